@@ -1,0 +1,29 @@
+using Branelor;
+using Branelor.MeaConfigurations;
+using Branelor.Tools;
+using Branelor.Tools.WpfTools;
+using Branelor.Tools.DisplayControls;
+using System.Collections.Generic;
+using System.Text;
+using System.Xml.Serialization;
+using Branelor.Tools.MathTools;
+using System.Xml.Schema;
+
+namespace CommonInstruments.CommonSpikeAnalyzer
+{
+	/// <summary>
+	/// Selects whether the ASCII export writes all parameters into one file or one file per
+	/// parameter.
+	/// </summary>
+	public enum EnAsciiFormat
+	{
+		AllInOneFile,
+		OneFilePerParameter
+	}
+
+	/// <summary>
+	/// The export is passed the analyzer instance explicitly, so a delegate can write the
+	/// histograms of any analyzer into the shared builder.
+	/// </summary>
+	internal delegate void ExportHistograms(List<MeaElectrode> electrodes, StringBuilder sb, SpikeAnalyzerBase thisPointer);
+}

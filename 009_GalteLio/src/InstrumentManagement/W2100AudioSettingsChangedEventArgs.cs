@@ -1,0 +1,10 @@
+namespace GalteLio.InstrumentManagement
+{
+    public class W2100AudioSettingsChangedEventArgs
+    {
+        public W2100AudioSettingsChangedEventArgs()
+        {
+
+        }
+    }
+}

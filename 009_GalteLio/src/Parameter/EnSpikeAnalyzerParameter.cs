@@ -1,0 +1,23 @@
+using System;
+
+namespace GalteLio.Parameter
+{
+    /// <summary>
+    /// enum of all spike analyzer parameter (have been output in "statistics" export format)
+    /// </summary>
+    [Serializable]
+    public enum EnSpikeAnalyzerParameter
+    {
+        /// <summary>
+        /// note! the value of the attribute determinates the order in which the data is outputted.
+        /// </summary>
+        [ParameterDescription("Isi", 1000.0, "ms", 2)]
+        Isi = 0,
+
+        /// <summary>
+        /// The output order comes from the attribute.
+        /// </summary>
+        [ParameterDescription("Frequency", 1.0, "Hz", 3)]
+        Frequency = 1
+    }
+}

@@ -1,0 +1,15 @@
+namespace GalteLio.Persistance
+{
+    /// <summary>
+    /// Options for adding a date or date-and-time to saved file names.
+    /// </summary>
+    public enum EnFilenamePrefixSuffix
+    {
+        /// <summary>
+        /// Value 0, so an unset field defaults to adding nothing.
+        /// </summary>
+        None,
+        Date,
+        DateTime
+    }
+}

@@ -1,0 +1,645 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Threading;
+using AlnoTra.SysaLio.DaqConfiguration;
+using AlnoTra.SysaLio.DaqDisplay;
+using AlnoTra.SysaLio.W2100MappingDialog;
+using BranelorDigitalEventTool;
+using BranelorDigitalEventTool.Common;
+using BranelorDispatcher;
+using BranelorDisplayControls;
+using WelraTra;
+using WelraTra.Helper;
+using GalteLio.Commands.Device;
+using GalteLio.Commands.Device.Handshake;
+using GalteLio.InstrumentManagement;
+using GalteLio.Logging.Client;
+using GalteLio.ManagementApi;
+using GalteLio.MessageNotification.Messages;
+using GalteLio.Numerics;
+using NorneMex.Core.ExtensionDefinitions;
+using NorneMex.Core.Instruments.Accessories;
+using NorneMex.Core.Instruments.Contracts;
+using NorneMex.Core.Ports;
+using JaldeVia;
+using Branelor.DeviceTools;
+using Branelor.Tools;
+using Branelor.DataStream;
+using NorneMex.Core.Streams;
+using BranelorUserControls.SfGridHelper;
+using BranelorUserControls.TreeHelper;
+using BranelorWpfTools;
+using Microsoft.Win32;
+using System.Diagnostics;
+using WelraTra.Contracts;
+using NorneMex.Core.Instruments;
+using Syncfusion.Windows.Shared;
+using Tuple = System.Tuple;
+using Syncfusion.UI.Xaml.ScrollAxis;
+using BranelorWpfSignalStrength;
+using BranelorInstrumentBase;
+
+namespace AlnoTra.SysaLio
+{
+    public partial class DataAcquisition : DataProcessingInstrument, IDevice, IDataAcquisition, IHardwareDataAcquisition,
+        ICapableOfLayoutChange, IDaqW2100Stimulator, IExperimentTimer
+    {
+        private void ParentOnDataAcquired(object sender, DataSource.DataIEventArgs arg)
+        {
+            Work(td.StreamID, td.PhysicalUnitInfoHandler, arg);
+        }
+
+        private void ParentOnContinuousData(object sender, DataSource.DataIEventArgs arg)
+        {
+            // Continuous data is forwarded only for W2100 sources, while the other streams are
+            // always forwarded.
+            if (IsW2100DataSource())
+            {
+                Work(te.StreamID, te.PhysicalUnitInfoHandler, arg);
+            }
+        }
+
+        private void ParentOnTriggerData(object arg1, DataSource.DataIEventArgs arg2)
+        {
+            Work(sz.StreamID, sz.PhysicalUnitInfoHandler, arg2);
+        }
+
+        private void ParentOnTriggerOutData(object arg1, DataSource.DataIEventArgs arg2)
+        {
+            Work(ta.StreamID, ta.PhysicalUnitInfoHandler, arg2);
+        }
+
+        private void ParentOnAnalogTriggerData(object arg1, DataSource.DataIEventArgs arg2)
+        {
+            Work(tf.StreamID, tf.PhysicalUnitInfoHandler, arg2);
+        }
+
+        private void ParentOnAnalogData(object arg1, DataSource.DataIEventArgs arg2)
+        {
+            Work(tb.StreamID, tb.PhysicalUnitInfoHandler, arg2);
+        }
+
+        private void CalculateRatio(SortedDictionary<int, long> countValidSamplePoints,
+            SortedDictionary<int, long> countTotalSamplePoints, bool finalRatio)
+        {
+            List<double> ratios = new List<double>();
+            foreach (int streamId in countValidSamplePoints.Keys.ToList())
+            {
+                // A stream with no samples yet gives NaN rather than dividing by zero. Keys come
+                // from the valid counts, and the total counts must hold the same keys or the
+                // lookup throws.
+                if (countTotalSamplePoints[streamId] <= 0)
+                {
+                    ratios.Add(double.NaN);
+                }
+                else
+                {
+                    ratios.Add((double)countValidSamplePoints[streamId] / countTotalSamplePoints[streamId]);
+                }
+
+                // The counters are cleared per stream while the keys are kept, so the next
+                // interval starts from zero. The keys are copied with ToList first, because
+                // writing to the dictionary while enumerating its live Keys would throw.
+                ub[streamId] = 0;
+                uc[streamId] = 0;
+            }
+
+            if (Settings.IsInstrumentWindowOpen)
+            {
+                StaHelper.act(new StaMethod(UpdateSubthreshRatio), ratios, finalRatio);
+            }
+        }
+
+        private void UpdateSubthreshRatio(List<double> ratios, bool finalRatio)
+        {
+            W2100ConfigCtrlViewModel viewModel = ti.DaqViewModel as W2100ConfigCtrlViewModel;
+            UI.Dispatcher.BeginInvoke(new System.Action(() =>
+            {
+                viewModel.UpdateSubthreshSampleRatio(ratios, finalRatio);
+            }));
+        }
+
+        private void SendDataAvailableToOutputPort(DataPacketEventArgs args)
+        {
+            DataOutPort continuousPort = Ports.GetDataOutPort(args.StreamID.StreamType, args.StreamID.SpecificType);
+            if (continuousPort != null)
+            {
+                // Each packet is framed the same way, with first data, then the data, then
+                // progress, all using the packet's end time. Streams without a port are dropped
+                // silently.
+                continuousPort.SendEvtFirstData(new ProgressEventArgs(args.DataPacket.To, args.StreamID));
+                continuousPort.SendEvtNewData(args);
+                continuousPort.SendEvtProgress(new ProgressEventArgs(args.DataPacket.To, args.StreamID));
+            }
+        }
+
+        private void SetDataSource()
+        {
+            tg.Property.DeviceDataSource = EnDataSource.DataOutputHandler;
+
+            if (tg.DeviceID.BusType == DeviceID.EnBranelorBusType.BranelorUsbBus)
+            {
+                tg.Property.DeviceDataSourceBus = EnDataSourceBus.DataSourceUSBCallbackMultiSequential;
+            }
+            else if (tg.DeviceID.BusType == DeviceID.EnBranelorBusType.BranelorTcpBus)
+            {
+                tg.Property.DeviceDataSourceBus = EnDataSourceBus.DataSourceTCPCallbackMultiSequential;
+            }
+        }
+
+        protected override ResultTuple DoStartDataProcessing(StartDataProcessingEventArgs args)
+        {
+            sd.Start();
+
+            se.Start();
+
+            // Fresh counters are created for each run, so the sample ratios never carry over from
+            // an earlier acquisition.
+            ub = new SortedDictionary<int, long>();
+            uc = new SortedDictionary<int, long>();
+            tz = new SortedDictionary<int, long>();
+            ua = new SortedDictionary<int, long>();
+            ResetValues();
+
+            DoResumeDataProcessing(0);
+            tk = true;
+            tl = 0;
+            tm = 0;
+            uj = null;
+
+            // Statistics are measured again only when none are stored yet.
+            if (sm.Count == 0)
+            {
+                sn = true;
+                so = null;
+                DacqRtFeedback.RemeasureStatisticalValuesforAllArrays = true;
+            }
+
+            return Branelor.Tools.ResultTuple.CreateOkTuple();
+        }
+
+        protected override ResultTuple DoStopDataProcessing(bool fromRecordingFinished)
+        {
+            tk = false;
+
+            // On a manual stop, the SCU headstage is powered back on if it is off. When the
+            // recording ends by itself, it is powered off and the uq callback runs.
+            if (!fromRecordingFinished)
+            {
+                if (tg.DeviceID.IsScuDevice() && !IsScuHsPowered())
+                {
+                    PowerScuHs(true);
+                }
+                ti.IsDataAcquisitionRunning = false;
+            }
+
+            ud.Clear();
+
+            if (fromRecordingFinished && tg.DeviceID.IsScuDevice())
+            {
+                PowerScuHs(false);
+                uq?.Invoke();
+            }
+
+            return Branelor.Tools.ResultTuple.CreateOkTuple();
+        }
+
+        public void PowerScuHs(bool power)
+        {
+            // Headstage power is switched only in multi-instance mode with exactly one headstage.
+            // Otherwise this does nothing, and IsScuHsPowered returns false.
+            if (tg.Me2100Settings.IsMe2100MultiInstanceMode && tg.Me2100Settings.HeadstageSettings.Count == 1)
+            {
+                int headstageIndex = tg.Me2100Settings.HeadstageSettings.Values.First().HeadstageConnectorIndex;
+                tg.PowerScuHs(headstageIndex, power);
+            }
+        }
+
+        public bool IsScuHsPowered()
+        {
+            if (tg.Me2100Settings.IsMe2100MultiInstanceMode && tg.Me2100Settings.HeadstageSettings.Count == 1)
+            {
+                int headstageIndex = tg.Me2100Settings.HeadstageSettings.Values.First().HeadstageConnectorIndex;
+                tg.IsScuHsPowered(headstageIndex, out bool isOn);
+                return isOn;
+            }
+            else
+            {
+                return false;
+            }
+        }
+
+        public bool IsScuHsAvailable()
+        {
+            // This assumes at least one headstage setting exists. With none, First throws.
+            int headstageIndex = tg.Me2100Settings.HeadstageSettings.Values.First().HeadstageConnectorIndex;
+            tg.IsScuHsAvailable(headstageIndex, out bool isAvailable);
+            return isAvailable;
+        }
+
+        protected override ResultTuple DoSuspendDataProcessing()
+        {
+            return Branelor.Tools.ResultTuple.CreateOkTuple();
+        }
+
+        protected override ResultTuple DoResumeDataProcessing(long currentTimeStampInNanoSeconds)
+        {
+            if (Settings.IsInstrumentWindowOpen)
+            {
+                if (IsW2100DataSource())
+                {
+                    // Passing null clears the ratio display when data processing resumes.
+                    StaHelper.act(new StaMethod(UpdateSubthreshRatio), null, false);
+                }
+                UIAction.Invoke(() => CheckLabViewRegistryEntry());
+            }
+
+            return Branelor.Tools.ResultTuple.CreateOkTuple();
+        }
+
+        protected override void DoContinuousWork(DataEventArgs dataEventArgs)
+        {
+            if (tk)
+            {
+                if (IsDataAcquisitionCanceled)
+                {
+                    return;
+                }
+
+                bool isW2100DataSource = tg.DeviceID.IsW2100Device();
+                bool isChannel1StimulatorSideBandSetAfterChannel1 = isW2100DataSource && tg.W2100Settings
+                    .GetSelectedW2100HeadstageSettings().Any(whs =>
+                        whs.EnableSidebandOnCveChannel20);
+                bool isChannel2StimulatorSideBandSetAfterChannel2 = isW2100DataSource && tg.W2100Settings.GetSelectedW2100HeadstageSettings().Any(whs =>
+                   whs.EnableSidebandOnMToChannel2);
+
+                DataPacketEventArgs dataPacketEventArgs = (DataPacketEventArgs)dataEventArgs;
+
+                if (dataEventArgs.StreamID.Equals(su.StreamID))
+                {
+                    // While measuring has not yet got its reference time, old statistics in sm are
+                    // dropped so that only data from this run is used.
+                    if (sn && !so.HasValue)
+                    {
+                        sm.Clear();
+                    }
+
+                    // Statistics for the thresholds are gathered from the first electrode packet
+                    // until 500 ms after it, when From is in microseconds. After that, sn is
+                    // cleared and the absolute thresholds are computed once. Spike sorting
+                    // templates are sent only when feedback is on in that mode. Any failure is
+                    // logged and shown, but acquisition continues.
+                    if (sn && so.HasValue)
+                    {
+                        long packetStartTime = dataPacketEventArgs.DataPacket.From;
+                        const long extraTimeAfterStimulationUs = 500 * 1000;
+                        if (packetStartTime >= (so.Value + extraTimeAfterStimulationUs))
+                        {
+                            sn = false;
+                            if (GetDeviceID().IsRealtimeFeedbackAvailable())
+                            {
+                                CalcAbsoluteThresholdsFromStatistics(true, true);
+
+                                if (DataAcquisitionSettings.GetRtFeedbackOn() && DataAcquisitionSettings.GetRtFeedbackDetectionType() == EnRtFeedbackType.feedbackSpikeSorting)
+                                {
+                                    ResultTuple result = DacqRtFeedback.SendRealtimeSpikeSortingTemplateParameters(tg);
+                                    if (!result.IsOK())
+                                    {
+                                        Trace.TraceWarning("Could not download realtime feedback parameters: " + result.Message);
+                                        MessageBox.Show("Could not download realtime feedback parameters: " + result.Message);
+                                    }
+                                }
+                            }
+                        }
+                    }
+                    // This runs after the timeout check, so the packet that sets so is also the
+                    // first one counted by the statistics below.
+                    if (sn && !so.HasValue)
+                    {
+                        so = dataPacketEventArgs.DataPacket.From;
+                    }
+
+                    if (sn)
+                    {
+                        CalculateStatisticalValues(dataPacketEventArgs.DataPacket);
+                    }
+                }
+
+                if (Settings.IsInstrumentWindowOpen)
+                {
+                    if (dataEventArgs.StreamID.Equals(su.StreamID))
+                    {
+                        OverviewZoomDisplayViewModel rm = (OverviewZoomDisplayViewModel)ti.DaqDisplayViewModel;
+                        RawDataPacket<int> daqDisplayData;
+
+                        // When uh is set, a resampled copy is sent to the activity display and
+                        // used for gap filling under the ui lock. That same copy is then given to
+                        // the overview display.
+                        if (uh)
+                        {
+                            lock (ui)
+                            {
+                                int sampleTimeStampFactor = (int)(1000000 / (su.PhysicalUnitInfoHandler.SampleRate));
+
+                                daqDisplayData = dataPacketEventArgs.DataPacket.GetCopyFromTo(dataPacketEventArgs.DataPacket.From, dataPacketEventArgs.DataPacket.To, sampleTimeStampFactor);
+                                SendDataToActivityDisplay(uh, daqDisplayData, ug, null);
+                                ApplyGapFillData(uh, ug, su.PhysicalUnitInfoHandler.NumberOfAdcBits, daqDisplayData);
+                            }
+                        }
+                        else
+                        {
+                            daqDisplayData = dataPacketEventArgs.DataPacket;
+                        }
+
+                        rm.AddElectrodeData(daqDisplayData);
+                        if (ti.DaqOverviewDisplayViewModel?.IsMultiWell ?? false)
+                        {
+                            // The multiwell overview is updated on the UI thread. The packet is
+                            // captured as it is, so it must not be changed afterwards.
+                            UIAction.BeginInvoke(() =>
+                            {
+                                (ti.DaqViewModel as OverviewStreamDaqConfigCtrlViewModel)?.AddElectrodeData(
+                                    daqDisplayData);
+                            });
+                        }
+                    }
+                    else if (dataEventArgs.StreamID.Equals(sv.StreamID))
+                    {
+                        UIAction.BeginInvoke(() =>
+                        {
+                            (ti.DaqViewModel as W2100ConfigCtrlViewModel).AddThresholdOverview(
+                                dataPacketEventArgs.DataPacket);
+                        });
+                    }
+                    else if (isChannel1StimulatorSideBandSetAfterChannel1 &&
+                             dataEventArgs.StreamID.Equals(
+                                 ta.StreamID))
+                    {
+                        UIAction.BeginInvoke(() =>
+                        {
+                            (ti.DaqViewModel as W2100ConfigCtrlViewModel)
+                                .AddChannel1StimulatorSideBandOverview(dataPacketEventArgs.DataPacket);
+                        });
+                    }
+                    else if (isChannel1StimulatorSideBandSetAfterChannel1 &&
+                             dataEventArgs.StreamID.Equals(
+                                 sz.StreamID))
+                    {
+                        UIAction.BeginInvoke(() =>
+                        {
+                            (ti.DaqViewModel as W2100ConfigCtrlViewModel)
+                                .AddChannel2StimulatorSideBandOverview(dataPacketEventArgs.DataPacket);
+                        });
+                    }
+                    else if (GetDeviceID().IsRealtimeFeedbackAvailable() && dataEventArgs.StreamID.Equals(sx.StreamID))
+                    {
+                        // Each digital feedback channel maps its output bit to a list of
+                        // electrodes. Every electrode in that list gets the same spike times and
+                        // the same raw bit data from the first chunk.
+                        for (int channel = 0; channel < DataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.NumberOfDigitalChannels; channel++)
+                        {
+                            int currentDigOut = DataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.DigOut[channel];
+                            List<int> currentAssociatedList = DataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.AssociatedList[channel];
+                            Dictionary<int, List<long>> spikeEventTimes = new Dictionary<int, List<long>>();
+                            Dictionary<int, int[]> spikeDetectBitData = new Dictionary<int, int[]>();
+
+                            bool isRtFeedbackOn = DataAcquisitionSettings.IsRtFeedbackOn();
+
+                            // Spike times are only taken while realtime feedback is on. When it is
+                            // off, an empty dictionary is still passed, so the display gets no
+                            // events.
+                            if (isRtFeedbackOn)
+                            {
+                                List<long> spikeTimes = GetSpikeEventforSingleChannel(currentDigOut, dataPacketEventArgs.DataPacket);
+
+                                foreach (int electrode in currentAssociatedList)
+                                {
+                                    spikeEventTimes.Add(electrode, spikeTimes);
+                                }
+                            }
+
+                            foreach (int electrode in currentAssociatedList)
+                            {
+                                spikeDetectBitData.Add(electrode, dataPacketEventArgs.DataPacket.Data.First().Value.Data);
+                            }
+
+                            long timestampFirstDaqValue = dataPacketEventArgs.DataPacket.From;
+                            int sampleBufferSize = dataPacketEventArgs.DataPacket.Data.First().Value.Data.Length;
+
+                            ti.DaqDisplayViewModel.AddSpikeEventData(spikeEventTimes);
+                            ti.DaqDisplayViewModel.AddFeedbackData(isRtFeedbackOn, currentDigOut, timestampFirstDaqValue, spikeDetectBitData, sampleBufferSize);
+                        }
+                    }
+                    else if (isChannel2StimulatorSideBandSetAfterChannel2 && dataEventArgs.StreamID.Equals(tb.StreamID))
+                    {
+                        if (!((OverviewZoomDisplayViewModel)ti.DaqDisplayViewModel).ZoomOffline)
+                        {
+                            UIAction.BeginInvoke(() =>
+                            {
+                                (ti.DaqViewModel as W2100ConfigCtrlViewModel)
+                                    .AddThresholdAux(
+                                        dataPacketEventArgs.DataPacket);
+                            });
+                        }
+                    }
+                    else if (GetDeviceID().IsW2100Device() && dataEventArgs.StreamID.Equals(te.StreamID))
+                    {
+                        // Samples equal to 0 are counted as valid for each channel. ub and uc are
+                        // the counters for the current interval, and tz and ua are the running
+                        // totals, which are added to at the same time. The first time a channel
+                        // appears, all four dictionaries get an entry so that the += below cannot
+                        // throw.
+                        foreach (KeyValuePair<int, DataChunk<int>> dataChunk in dataPacketEventArgs.DataPacket.Data)
+                        {
+                            if (!ub.ContainsKey(dataChunk.Key))
+                            {
+                                ub.Add(dataChunk.Key, 0);
+                                uc.Add(dataChunk.Key, 0);
+                                tz.Add(dataChunk.Key, 0);
+                                ua.Add(dataChunk.Key, 0);
+                            }
+
+                            int countValidSpkSamplePoints = dataChunk.Value.Data.Count(sp => sp == 0);
+                            int countTotalSpkSamplePoints = dataChunk.Value.Data.Length;
+
+                            ub[dataChunk.Key] += countValidSpkSamplePoints;
+                            uc[dataChunk.Key] += countTotalSpkSamplePoints;
+                            tz[dataChunk.Key] += countValidSpkSamplePoints;
+                            ua[dataChunk.Key] += countTotalSpkSamplePoints;
+                        }
+
+                        // The ratio is reported once the total count of the first channel equals
+                        // the electrode sample rate, which is one second of samples.
+                        // CalculateRatio then resets ub and uc. The check uses equality, so a
+                        // total that steps past the rate without matching it exactly never
+                        // triggers until the counters change.
+                        KeyValuePair<int, long> sampleRate = uc.First();
+                        if (sampleRate.Value == tg.Property.SampleRateElectrodes)
+                        {
+                            CalculateRatio(ub, uc, false);
+                        }
+                    }
+
+                    if (dataEventArgs.StreamID.Equals(tc.StreamID))
+                    {
+                        // The stimulation overview expects uint data, so each chunk is converted,
+                        // keeping its ID, timestamp and Last flag.
+                        Branelor.DataStream.RawDataPacket<uint> packetToSend = new RawDataPacket<uint>(dataPacketEventArgs.DataPacket.From, dataPacketEventArgs.DataPacket.To, new Dictionary<int, DataChunk<uint>>());
+                        foreach (var item in dataPacketEventArgs.DataPacket.Data)
+                        {
+                            DataChunk<uint> dataChunk = new DataChunk<uint>(item.Value.ID, item.Value.TimeStamp, item.Value.Last,
+                                Array.ConvertAll(item.Value.Data, x => (uint)x));
+                            packetToSend.Data.Add(item.Key, dataChunk);
+                        }
+
+                        UIAction.BeginInvoke(() =>
+                        {
+                            (ti.DaqViewModel as W2100ConfigCtrlViewModel)
+                                .AddStimulationOverview(packetToSend);
+                        });
+                    }
+                }
+
+                // Event data is turned from int to uint, handed to se, and framed by the
+                // first-data and progress events on the sy port. The early return skips the low
+                // current check for this stream.
+                if (dataEventArgs.StreamID.Equals(sx.StreamID))
+                {
+                    DataOutPort port = Ports.GetDataOutPort(sy.StreamID.StreamType);
+                    port.SendEvtFirstData(new ProgressEventArgs(dataPacketEventArgs.DataPacket.To, sy.StreamID));
+
+                    Branelor.DataStream.RawDataPacket<uint> eventPacket = new RawDataPacket<uint>(dataPacketEventArgs.DataPacket.From, dataPacketEventArgs.DataPacket.To, new Dictionary<int, DataChunk<uint>>());
+                    foreach (var item in dataPacketEventArgs.DataPacket.Data)
+                    {
+                        DataChunk<uint> eventChunk = new DataChunk<uint>(item.Value.ID, item.Value.TimeStamp, item.Value.Last,
+                            Array.ConvertAll(item.Value.Data, x => (uint)x));
+                        eventPacket.Data.Add(item.Key, eventChunk);
+                    }
+
+                    se.Work(eventPacket);
+                    port.SendEvtProgress(new ProgressEventArgs(dataPacketEventArgs.DataPacket.To, sy.StreamID));
+                    return;
+                }
+
+                if (isChannel2StimulatorSideBandSetAfterChannel2 &&
+                    dataEventArgs.StreamID.Equals(tc.StreamID))
+                {
+                    SendLowCurrentStimulationOutputToDigitalPort(dataPacketEventArgs);
+                }
+            }
+        }
+
+        private void SendLowCurrentStimulationOutputToDigitalPort(DataPacketEventArgs dataPacketEventArgs)
+        {
+            List<Tuple<string, string, string>> lowCurrent = new List<Tuple<string, string, string>>();
+            foreach (WpaSetting wpaSetting in tg.W2100Settings.GetSelectedW2100HeadstageSettings())
+            {
+                int headstageTimeSlot = wpaSetting.W2100TimeSlotNumber;
+                int sideBandChannelIndex = W2100ChannelConfiguration.GetStimulatorSideBandChannelIDForTimeSlot(headstageTimeSlot, tg.DeviceID.IsRealtimeFeedbackAvailable());
+                // The sideband channel index depends on the time slot and on whether realtime
+                // feedback is available. If that channel is missing from the packet, the
+                // dictionary lookup throws.
+                int[] data = dataPacketEventArgs.DataPacket.Data[sideBandChannelIndex].Data;
+                bool low1 = data.Any(b => b == ((int)EnStimDataLowAmplitude.Channel1));
+                bool low2 = data.Any(b => b == ((int)EnStimDataLowAmplitude.Channel2));
+
+                // sg keeps, for each headstage time slot, whether low current was already reported
+                // on channel 1 and channel 2. Only a new low state is added to the warning, so
+                // each channel warns at most once until sg is reset. Both channels are checked on
+                // their own, and the empty string marks a channel that is not part of this
+                // warning.
+                if ((low1 && !sg[headstageTimeSlot].Item1) || (low2 && !sg[headstageTimeSlot].Item2))
+                {
+                    lowCurrent.Add(Tuple.Create(wpaSetting.SerialNumber, low1 && !sg[headstageTimeSlot].Item1 ? "Channel 1" : string.Empty,
+                        low2 && !sg[headstageTimeSlot].Item2 ? "Channel 2" : string.Empty));
+                }
+
+                // The flags are sticky. They are ORed, so a later packet without low current never
+                // clears an earlier report.
+                sg[headstageTimeSlot] = Tuple.Create(sg[headstageTimeSlot].Item1 | low1,
+                    sg[headstageTimeSlot].Item2 | low2);
+            }
+
+            if (lowCurrent.Any())
+            {
+                string msg = "Low stimulation current on the following headstage(s) and channel(s):";
+                foreach (var current in lowCurrent)
+                {
+                    msg += "\n" + current.Item1 + " " + current.Item2 + " " + current.Item3;
+                }
+
+                // The message box is shown through the UI dispatcher because this method runs on
+                // the acquisition path. One box lists all headstages that newly reported low
+                // current in this packet.
+                UIAction.BeginInvoke(() =>
+                {
+                    MessageBox.Show(msg);
+                });
+            }
+        }
+
+        private List<long> GetSpikeEventforSingleChannel(int bit, Branelor.DataStream.RawDataPacket<int> data)
+        {
+            // Converts a sample index into a timestamp offset, in microseconds per sample when the
+            // sample rate is in Hz. At 20000 Hz the factor is 50, so sample 4 lies at From + 200.
+            // Integer division truncates rates that do not divide 1000000 evenly.
+            int sampleTimeStampFactor = (int)(1000000 / (sw.PhysicalUnitInfoHandler.GetSampleRate()));
+
+            List<long> spikes = new List<long>();
+
+            List<int> oredered = new List<int>(data.Data.Keys);
+
+            // Only the first chunk is examined, and its bits carry the feedback outputs.
+            // Dictionary key order is not guaranteed to be sorted, so the first key is whichever
+            // key enumerates first. An empty packet would throw here.
+            int firstKey = oredered[0];
+
+            int[] itds = data.Data[firstKey].Data;
+            for (int i = 0; i < itds.Length; i++)
+            {
+                // The first sample of a packet is compared with the last sample of the previous
+                // packet, which is held in uj, so an edge that falls across a packet boundary is
+                // still found. uj is reset to null at start, so the first packet of a run has no
+                // predecessor.
+                int? value1 = i > 0 ? itds[i - 1] : uj;
+
+                int value2 = itds[i];
+
+                bool temp0 = GetRawBit(bit, value1, value2);
+                if (temp0)
+                {
+                    spikes.Add(data.From + (i * sampleTimeStampFactor));
+                }
+            }
+            // Stores the last sample for the next packet. An empty data array would throw here, so
+            // packets are expected to hold at least one sample.
+            uj = itds[itds.Length - 1];
+
+            return spikes;
+        }
+
+        private bool GetRawBit(int bit, int? value1, int value2)
+        {
+            // With no previous sample, as on the first packet after start, no edge can be decided
+            // and the first sample is never reported as a spike.
+            if (value1 != null)
+            {
+                // Detects a rising edge on the selected bit: true only when the bit is 0 in the
+                // previous sample and 1 in the current one. Masking both values keeps other bits
+                // from affecting the comparison, so with bit 3 the mask is 8, and 0b0000 followed
+                // by 0b1000 gives 8 > 0. A falling edge or a steady bit gives false.
+                int mask = 1 << bit;
+                if ((value2 & mask) > (value1.Value & mask))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+    }
+}

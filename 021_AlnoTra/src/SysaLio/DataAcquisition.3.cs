@@ -1,0 +1,664 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.ComponentModel.Design;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Timers;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+using Branelor.DataStream;
+using JaldeVia;
+using Branelor.DeviceTools;
+using Branelor.DigitalEventTool;
+using Branelor.DisplayControls;
+using WelraTra;
+using Branelor.InstrumentBase;
+using Branelor.MeaConfigurations;
+using Branelor.PluginSDK;
+using Branelor.PluginSDK.DataStructures.Helpers;
+using Branelor.PluginSDK.DataStructures.Interfaces;
+using Branelor.Tools;
+using BranelorCore.SharedDataContracts;
+using AlnoTra;
+using AlnoTra.Common2100Stimulator;
+using AlnoTra.SysaLio;
+using AlnoTra.SysaLio.DaqConfiguration;
+using AlnoTra.MultiInstanceManager;
+using AlnoTra.MultiwellW2100MusicMode;
+using JaldeViaTools.SharedDataContracts;
+using GalteLio;
+using GalteLio.InstrumentManagement;
+using GalteLio.IPC;
+using BranelorInstrumentBase;
+using NorneMex.Core.ExtensionDefinitions;
+using NorneMex.Core.Instruments;
+using NorneMex.Core.Instruments.Accessories;
+using NorneMex.Core.Instruments.Charts;
+using NorneMex.Core.Instruments.Contracts;
+using NorneMex.Core.Instruments.Dialogs;
+using NorneMex.Core.Messages;
+using NorneMex.Core.Messages.EventArgs;
+using NorneMex.Core.Messages.MessageTypes;
+using NorneMex.Core.Ports;
+using NorneMex.Core.Streams;
+using NorneMex.Tools;
+using NorneMex.Tools.ConfigFileHandling;
+using BranelorUserControls;
+using MessageBox = System.Windows.MessageBox;
+using UserControl = System.Windows.Controls.UserControl;
+
+namespace AlnoTra.SysaLio
+{
+    public partial class DataAcquisition
+    {
+        private void InitializeFeedbackSettings(InfoStreamAnalog infoStreamAnalog)
+        {
+            se.Settings.SetInputStream(infoStreamAnalog);
+            se.Settings.SetOutputStreamDataSubType(enEventSubType.Virtual);
+
+            // Event IDs start at 1 and are numbered in pairs for each digital channel. Channel i
+            // gets 2i+1 for On and 2i+2 for Off, so with 3 channels the IDs run from 1 to 6.
+            var eventID = 0;
+
+            // Old definitions are cleared first, so a smaller channel count leaves no stale events
+            // behind. All events are tied to the first entity of the analog stream.
+            se.Settings.ClearEventDefinitions();
+            var id = infoStreamAnalog.Entities.GetIDs().First();
+            var analogChannel = infoStreamAnalog.Entities.GetItem(id);
+
+            for (var i = 0; i < DataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.NumberOfDigitalChannels; i++)
+            {
+                var onEvent0 = new EventDefinition
+                {
+                    EventID = ++eventID,
+                    DigitalChannelID = analogChannel.ID,
+                    Label = $"Feedback {i + 1} On",
+                    CombineMode = enCombineMode.And,
+                    BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.Unknown, 16))
+                    {
+                        [DataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.DigOut[i]] = enBitState.High
+                    }
+                };
+
+                se.Settings.SetEventDefinition(onEvent0);
+
+                var offEvent0 = new EventDefinition
+                {
+                    EventID = ++eventID,
+                    DigitalChannelID = analogChannel.ID,
+                    Label = $"Feedback {i + 1} Off",
+                    CombineMode = enCombineMode.And,
+                    BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.Unknown, 16))
+                    {
+                        [DataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.DigOut[i]] = enBitState.Low
+                    }
+                };
+
+                se.Settings.SetEventDefinition(offEvent0);
+            }
+        }
+
+        private void HandleModels(StreamSettings streamSettings)
+        {
+            var outDataPort = Ports.GetDataOutPort(EnStreamType.Events);
+            // The channel state map is copied rather than shared. A null map stays null.
+            outDataPort.OutPortStreamSettings.ChannelStateMap = streamSettings.ChannelStateMap?.Copy();
+            outDataPort.OutPortStreamSettings.MeaLayout = streamSettings.MeaLayout;
+            outDataPort.OutPortStreamSettings.DeviceID = streamSettings.DeviceID;
+            // This cast assumes the settings are SampledDataStreamSettings. Any other type yields
+            // null, and reading SelectedArrayIndex then throws.
+            outDataPort.OutPortStreamSettings.SelectedArrayIndex = (streamSettings as SampledDataStreamSettings).SelectedArrayIndex;
+        }
+
+        private void PopulateDigitalEventsForTrigger()
+        {
+            ((InfoStreamEvent) sy.InfoStream).Entities.Clear();
+            SetInfoStreamLabel(sy);
+            sy.InfoStream.Stream = sy.StreamID.Guid;
+            sy.InfoStream.SourceStream = Guid.Empty;
+            sy.InfoStream.StreamType = enStreamType.Events;
+
+            ((InfoStreamEvent) sy.InfoStream).DataSubType = enEventSubType.Virtual;
+
+            // Builds one event info item per event definition, using the analog channel whose ID
+            // matches the definition's DigitalChannelID. If no channel matches, an empty
+            // InfoChannel is used.
+            foreach (var eventDefinition in se.Settings.GetEventDefinitions().Values)
+            {
+                var channel = new InfoChannel();
+
+                foreach (var analogChannel in ((InfoStreamAnalog) sx.InfoStream).Entities.GetItems().Values)
+                {
+                    if (analogChannel.ID == eventDefinition.DigitalChannelID)
+                    {
+                        channel.Copy(analogChannel);
+                        break;
+                    }
+                }
+
+                var eventInfoItem = new InfoEvent
+                {
+                    ID = eventDefinition.EventID,
+                    Label = eventDefinition.Label,
+                    SourceChannels =
+                    {
+                        [channel.ID] = channel
+                    },
+                    GroupID = channel.GroupID,
+                    RawDataType = enRawDataType.Int32
+                };
+
+                ((InfoStreamEvent) sy.InfoStream).Entities.Add(eventInfoItem);
+            }
+        }
+
+        private void SendEventTimestamps(DigitalEventTool.DetectEventArgs obj)
+        {
+            var outDataPort = Ports.GetDataOutPort(EnStreamType.Events);
+
+            // The event info values are narrowed to int to match the Int32 raw data type declared
+            // for these events.
+            var dataEvent = new DataEvent<int>(obj.DataEvent.EventID, obj.DataEvent.TimeStamp,
+                                               obj.DataEvent.Duration, obj.DataEvent.Last,
+                                               Array.ConvertAll(obj.DataEvent.Info, x => (int) x));
+
+            var eventTimestampsEventArgs = new EventTimestampsEventArgs(sy.StreamID, dataEvent);
+            outDataPort.SendEvtNewEventTimestamps(eventTimestampsEventArgs);
+
+            // The same event is published twice, once as an event timestamp and once as a trigger
+            // timestamp, so consumers of either kind receive it.
+            var triggerEventArgs = new TriggerTimestampsEventArgs(sy.StreamID, dataEvent);
+            outDataPort.SendEvtNewTriggerTimestamps(triggerEventArgs);
+        }
+
+        private void CheckRfTimer(object sender, ElapsedEventArgs e)
+        {
+            // The timer callback runs on a thread pool thread. CheckRfStatus is moved to its own
+            // STA thread, and each tick starts a new thread.
+            var checkRfThread = new Thread(CheckRfStatus)
+            {
+                Name = "StartedFromTimerCallback"
+            };
+            checkRfThread.SetApartmentState(ApartmentState.STA);
+            checkRfThread.Start();
+        }
+
+        public (MeaLayout, int) GetCurrentMeaLayout() => (su.MeaLayout, su.SelectedArrayIndex);
+
+        public void HandleShutdown() => ti?.SetRfTimer(false);
+
+        public void InitializeSharedMemoryInfos(SharedMemoryInfo[] sharedMemoryInfos) => tv = sharedMemoryInfos.ToList();
+
+        public void DisplaySuspendLabel(bool suspended) => OnEvtDisplaySuspendLabel(suspended);
+
+        public void DisplaySuspendTime(long suspendTime) => OnEvtDisplaySuspendTime(suspendTime);
+
+        public void HandleSampleRateChangeOnOtherInstances(SharedMemoryInfo[] sharedMemoryInfos) => tv = sharedMemoryInfos.ToList();
+
+        public void HandleDataAcquisitionRunningChangeOnOtherInstances(SharedMemoryInfo[] sharedMemoryInfos) => tv = sharedMemoryInfos.ToList();
+
+        public void HandleW2100HeadstageSelectedChangedOnOtherInstances(SharedMemoryInfo[] sharedMemoryInfos)
+        {
+            W2100ConfigCtrlViewModel w2100ConfigCtrlView = ti.DaqViewModel as W2100ConfigCtrlViewModel;
+
+            // When the instrument window is closed there is no view to refresh.
+            if (!Settings.IsInstrumentWindowOpen)
+            {
+                return;
+            }
+
+            //This is only for the UI and has no impact on the MC_Data process. Don't use invoke because the shared memory thread would wait for the UI changes.
+            UI.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                w2100ConfigCtrlView?.RestoreHeadstage();
+            }));
+        }
+
+        /// <summary>
+        /// A change of audio settings in another instance switches audio off in this one.
+        /// </summary>
+        public void HandleW2100AudioSettingsChangedOnOtherInstances(SharedMemoryInfo[] sharedMemoryInfos) => ti.AudioSettingActive = false;
+
+        public long GetTickInMicroSec() => tg.Property.TickInMicroSec;
+
+        private ResultTuple CheckSampleRateForDeviceID()
+        {
+            // The rate clash check applies only to USB ME and W2100 devices. Every other device
+            // always gets an OK result here.
+            if (tg.DeviceID.IsUsbMeDevice() || tg.DeviceID.IsW2100Device())
+            {
+                for (var i = 0; i < tv.Count; i++)
+                {
+                    // Skips this process's own slot in the shared memory list, so the instance is
+                    // never compared against itself.
+                    if (i == GlobalEnvironment.InstanceIndex)
+                    {
+                        continue;
+                    }
+
+                    var sharedMemoryInfo = tv[i];
+
+                    // Only another instance that is already acquiring on the same IFB counts as a
+                    // clash. Stopped instances and other devices are ignored whatever their sample
+                    // rate.
+                    if (sharedMemoryInfo.IsDataAcquisitionStarted &&
+                        sharedMemoryInfo.DeviceInfoPartial.IsSameIFB(tg.DeviceID))
+                    {
+                        // Any difference in rate blocks the start. For example, another instance
+                        // running at 20000 Hz blocks a start at 10000 Hz.
+                        if (sharedMemoryInfo.SampleRate != tg.Property.SampleRateElectrodes)
+                        {
+                            var message = string.Format("The data acquisition device is running at a sample rate of {0} Hz in another instance of Multi Channel Experimenter.\n", sharedMemoryInfo.SampleRate)
+                                          + string.Format("Start of the data acquisition is not possible with {0} Hz", tg.Property.SampleRateElectrodes);
+
+                            return ResultTuple.CreateFailTuple(message);
+                        }
+                    }
+                }
+            }
+
+            return ResultTuple.CreateOkTuple();
+        }
+
+        public List<W2100StgInfo> GetW2100StgInfos() => tg.W2100Settings.GetW2100StgInfos();
+
+        public void HandleBeforeStimulusDownload(bool fromSleepMode)
+        {
+            // Downloads that come out of sleep mode leave the sample rate and the timer alone. The
+            // matching after-download call must get the same fromSleepMode value, or ul would be
+            // restored without having been saved.
+            if (!fromSleepMode)
+            {
+                // The RF status timer is switched off during the download. CheckRfStatus also
+                // checks to.Enabled and skips its UI update while it is off, so no status is
+                // pushed during the transfer.
+                to.Enabled = false;
+
+                //It is needed to set the sample rate down for the file downloads over slow USB connections
+                ul = tg.GetSampleRate();
+                // Lowering the rate to 1000 Hz keeps the slow USB link free for the stimulus file
+                // transfer. The previous rate is saved in ul first so that
+                // HandleAfterStimulusDownload can restore it.
+                tg.SetSampleRate(1000, true);
+            }
+        }
+
+        public void HandleAfterStimulusDownload(bool fromSleepMode)
+        {
+            if (!fromSleepMode)
+            {
+                // Restores the rate saved before the download, then turns the status timer back
+                // on. The rate is restored first so the timer never runs while the device is still
+                // at 1000 Hz.
+                tg.SetSampleRate(ul, true);
+                to.Enabled = true;
+            }
+        }
+
+        public List<W2100StgInfo> GetMe2100StgInfos() => tg.DeviceID.Me2100Settings.GetMe2100StgInfos();
+
+        public bool IsW2100DataSource() => tg.DeviceID.IsW2100Device();
+
+        public DeviceID GetDeviceID() => tg.DeviceID;
+
+        private void CheckRfStatus()
+        {
+            Tuple<int, Color>[] statusColorTuples;
+            string[] stgCharges;
+
+            if (tg.DeviceID.IsWirelessDevice())
+            {
+                statusColorTuples = new Tuple<int, Color>[1];
+                stgCharges = new string[1];
+                statusColorTuples[0] = CheckWpaConnectionRfStatus();
+                stgCharges[0] = string.Empty;
+
+                // The status is still read from the device, but the UI is only updated while the
+                // timer is enabled. This keeps stale values from being written during a stimulus
+                // download.
+                if (!to.Enabled)
+                {
+                    return;
+                }
+
+                // Invoke is synchronous here, so this worker thread waits until the UI has applied
+                // the status.
+                UI.Dispatcher.Invoke(() =>
+                {
+                    ti.DaqViewModel.RfStatus = statusColorTuples[0];
+                    ti.DaqViewModel.ConnectionStatus = stgCharges[0];
+                });
+
+                return;
+            }
+
+            // The st flag suppresses the per-STG status poll for W2100. Non-wireless devices that
+            // are not W2100 have no RF status to show.
+            if (!tg.DeviceID.IsW2100Device() || st)
+            {
+                return;
+            }
+
+            CheckWpaConnectionStatusAndCharge(out statusColorTuples, out stgCharges);
+
+            if (to.Enabled)
+            {
+                UI.Dispatcher.Invoke(() =>
+                {
+                    ti.SetArrayVariableCount(statusColorTuples.Length);
+
+                    for (var i = 0; i < statusColorTuples.Length; i++)
+                    {
+                        ti.UpdateStgConnectionStatus(i, statusColorTuples[i].Item1, statusColorTuples[i].Item2, stgCharges[i]);
+                    }
+                });
+            }
+        }
+
+        private Tuple<int, Color> CheckWpaConnectionRfStatus()
+        {
+            if (tg.GetWpaRfConnectionStatus(out uint status).IsOK())
+            {
+                Color color;
+
+                // Bit 0 of the status word marks a bidirectional link and bit 1 marks a
+                // connection. Without bit 0 the result is code 3 in red. With bit 0 but without
+                // bit 1 it is code 2 in green. With both bits it is code 1 in yellow. For example,
+                // a status of 0b01 gives code 2 in green.
+                var isBidirectionalComType = status & 0b1;
+                var isConnected = status & 0b10;
+
+                if (isBidirectionalComType == 0)
+                {
+                    const int statusCode = 3;
+                    color = Colors.Red;
+                    return Tuple.Create(statusCode, color);
+                }
+
+                if (isConnected == 0)
+                {
+                    const int statusCode = 2;
+                    color = Colors.LawnGreen;
+                    return Tuple.Create(statusCode, color);
+                }
+
+                {
+                    const int statusCode = 1;
+                    color = Colors.Yellow;
+                    return Tuple.Create(statusCode, color);
+                }
+            }
+
+            {
+                // Reached only when the status query fails. The result is code 4 in blue-violet.
+                const int statusCode = 4;
+                System.Windows.Media.Color color = Colors.BlueViolet;
+                return Tuple.Create(statusCode, color);
+            }
+        }
+
+        private void CheckWpaConnectionStatusAndCharge(out Tuple<int, System.Windows.Media.Color>[] statusColorTuple, out string[] chargeString)
+        {
+            DeviceResult result = tg.GetW2100ConnectionStatusAndCharge(out DataSource.EnWpaConnectionState[] connectionStates, out chargeString);
+
+            // The output array has one entry per connection state returned by the device, so an
+            // empty array leaves both outputs without status entries.
+            statusColorTuple = new Tuple<int, Color>[connectionStates.Length];
+
+            for (var i = 0; i < connectionStates.Length; i++)
+            {
+                Color statusColor;
+                int rfStatus;
+
+                // A failed query marks every entry 555 in blue-violet, even though
+                // connectionStates may still hold values. Any connection state that is not listed
+                // here falls through to 444 in brown.
+                if (!result.IsOK())
+                {
+                    statusColor = Colors.BlueViolet;
+                    rfStatus = 555;
+                }
+
+                else if (connectionStates[i] == DataSource.EnWpaConnectionState.Disconnected)
+                {
+                    statusColor = Colors.Red;
+                    rfStatus = 333;
+                }
+
+                else if (connectionStates[i] == DataSource.EnWpaConnectionState.ConnectedToOtherWaferPas)
+                {
+                    statusColor = Colors.Yellow;
+                    rfStatus = 111;
+                }
+
+                else if (connectionStates[i] == DataSource.EnWpaConnectionState.Connected)
+                {
+                    statusColor = Colors.LawnGreen;
+                    rfStatus = 222;
+                }
+
+                else
+                {
+                    statusColor = Colors.Brown;
+                    rfStatus = 444;
+                }
+
+                statusColorTuple[i] = Tuple.Create(rfStatus, statusColor);
+            }
+        }
+
+        private ResultTuple LoadAndApplyMeaConfiguration(bool deviceIDChanged)
+        {
+            // When tn is set, the configuration is only reloaded if the device ID changed. The
+            // current MEA layout is kept either way.
+            if (tn)
+            {
+                if (deviceIDChanged)
+                {
+                    var resultReloadConfiguration = tg.LoadConfiguration(DataAcquisitionSettings.PathToConfigFiles, DataAcquisitionSettings.PathToCustomLayouts);
+
+                    if (!resultReloadConfiguration.IsOK())
+                    {
+                        return ResultTuple.CreateFailTuple(resultReloadConfiguration.Message);
+                    }
+                }
+
+                return ResultTuple.CreateOkTuple();
+            }
+
+            var resultLoadConfiguration = tg.LoadConfiguration(DataAcquisitionSettings.PathToConfigFiles, DataAcquisitionSettings.PathToCustomLayouts);
+
+            if (resultLoadConfiguration.IsOK())
+            {
+                // The default MEA layout is applied only when HandlingSoloMultiInstance returns
+                // true. Otherwise the existing layout in su stays as it is.
+                if (HandlingSoloMultiInstance())
+                {
+                    su.MeaLayout = tg.MeaConfiguration.GetDefaultMeaLayout();
+                }
+            }
+
+            else
+            {
+                return ResultTuple.CreateFailTuple(resultLoadConfiguration.Message);
+            }
+
+
+            return ResultTuple.CreateOkTuple();
+        }
+
+        private void UpdateBranelorDisplayControls()
+        {
+            su.ChannelStateMap = DataAcquisitionSettings.ElectrodeChannelStateMap;
+
+            UpdateMeaLayout();
+
+            // UpdateMeaLayout can leave the layout null. An 8-electrode linear dummy layout then
+            // stands in for it, so the calls below always get a layout to work with.
+            if (su.MeaLayout == null)
+            {
+                su.MeaLayout = MeaLayout.GetStandardDummyLinearLayout(setupRows: false, 8, 0, 8, "Wireless_Mock");
+            }
+
+            ti.InitializeMultiwellLayout(false, su.MeaLayout, DataAcquisitionSettings.MultiwellLayoutSettings, DataAcquisitionSettings.GetRtFeedbackLayoutSettings(),
+                                         ButtonPanelViewModel.EnButtonPanelType.DataAcquisition);
+
+            // Multi-linear multiwell layouts select the lowest array index among their electrodes.
+            // This overrides whatever index was stored before.
+            if (su.MeaLayout.MultiWellInfo?.MultiLinearLayoutInfo != null)
+            {
+                DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex = su.MeaLayout.electrodes.Min(e => e.ArrayIndex);
+            }
+
+            // The selected array index must be copied into su before the device-ID check and the
+            // ADC display update, because both read su.
+            su.SelectedArrayIndex = DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex;
+
+            CheckDeviceIDChangeForApplyingDefaultLayout(deviceIDChanged: false);
+
+            if (su.ChannelStateMap != null)
+            {
+                UpdateAdcDisplayControl(su);
+            }
+
+            ti.SetSelectedArrayIndex(DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex);
+        }
+
+        private void UpdateAdditionalAdcSettings()
+        {
+            UpdateAdcDisplayControl(sx, tg.AdcChannelGroups.FeedbackChannelGroup);
+            UpdateAdcDisplayControl(tc, tg.AdcChannelGroups.StgChannelGroup);
+            UpdateAdcDisplayControl(td, tg.AdcChannelGroups.ScuStgChannelGroup);
+            UpdateAdcDisplayControl(te, tg.AdcChannelGroups.QualityChannelGroup);
+            UpdateAdcDisplayControl(ta, tg.AdcChannelGroups.GyroChannelGroup);
+            UpdateAdcDisplayControl(sz, tg.AdcChannelGroups.AccChannelGroup);
+            UpdateAdcDisplayControl(tb, tg.AdcChannelGroups.OptoStimChannelGroup);
+            UpdateAdcDisplayControl(tf, tg.AdcChannelGroups.PeltavikQualityChannelGroup);
+        }
+
+        private void InitializeChannelStateMapsToDefaultChannels(bool isDeviceConnected)
+        {
+            if (tn)
+            {
+                InitAdcDigitalInChannels();
+
+                sv.ChannelStateMap = DataAcquisitionSettings.AuxiliaryChannelStateMap;
+
+                UpdateAuxDisplayControl(DataAcquisitionSettings.AuxiliaryChannelStateMap, tg.AdcChannelGroups.AnalogChannelGroup);
+
+                List<int> digitalChannelIDs = new List<int>(DataAcquisitionSettings.DigitalChannelStateMap.ChannelIDs.Keys);
+                InitAdcDigitalOutChannels(digitalChannelIDs);
+
+                sw.ChannelStateMap = DataAcquisitionSettings.DigitalChannelStateMap;
+            }
+
+            else
+            {
+                InitAdcDigitalInChannels();
+
+                if (!tg.DeviceID.IsMea21_256Device())
+                {
+                    InitAdcDigitalOutDefault();
+                }
+
+                List<int> digOutputChannelIDs = tg.AdcChannelGroups.DigitalChannelGroup.GetAvailableHardwareIDs();
+                InitAdcDigitalOutChannels(digOutputChannelIDs);
+
+                InitDigitalChannelStateMap();
+            }
+
+            // MEA21_256 devices get the default digital-out setup and the auxiliary display only
+            // in the tn case.
+            if (!tg.DeviceID.IsMea21_256Device())
+            {
+                UpdateAdcDisplayControl(sv);
+            }
+
+            else if (tn)
+            {
+                InitAdcDigitalOutDefault();
+                UpdateAdcDisplayControl(sv);
+            }
+
+            UpdateAdcDisplayControl(sw);
+
+            // The saved feedback map is used only when tn is set and no device is connected.
+            // Otherwise the map is rebuilt from the device, and in both cases it is then updated
+            // and saved back.
+            if (tn && !isDeviceConnected)
+            {
+                sx.ChannelStateMap = DataAcquisitionSettings.FeedbackChannelStateMap;
+            }
+
+            else
+            {
+                tu.InitializeFeedbackChannelStateMap(sx);
+            }
+
+            tu.UpdateFeedbackChannelStateMap(sx, IsW2100MultiWellMode);
+            DataAcquisitionSettings.FeedbackChannelStateMap = sx.ChannelStateMap;
+            UpdateAdcDisplayControl(sx);
+
+            if (tn && !isDeviceConnected)
+            {
+                td.ChannelStateMap = DataAcquisitionSettings.ScuChannelStateMap;
+            }
+
+            // The SCU map is updated before it is initialized. This order is the reverse of the
+            // feedback map.
+            tu.UpdateScuStgChannelStateMap(td, IsScuStimulatorMultiInstanceMode);
+            tu.InitializeScuStgChannelStateMap(td);
+            DataAcquisitionSettings.ScuChannelStateMap = td.ChannelStateMap;
+            UpdateAdcDisplayControl(td);
+
+            tu.UpdatePeltavikQualityChannelStateMap(tf);
+            tu.InitializePeltavikQualityChannelStateMap(tf);
+
+            DataAcquisitionSettings.PeltavikQualityChannelStateMap = tf.ChannelStateMap;
+            UpdateAdcDisplayControl(tf);
+        }
+
+        private void UpdateAllChannelStateMapsForDisplayControls()
+        {
+            tu.UpdateStgSidebandChannelStateMap(tc, su, IsW2100MultiWellMode);
+
+            var numberOfArrays = su.MeaLayout.GetNumberOfArrays();
+            // The sideband map must be sized to the number of arrays in the current layout, so
+            // su.MeaLayout must already be set.
+            tu.InitializeStgSidebandChannelStateMap(tc, numberOfArrays);
+
+            DataAcquisitionSettings.StgSidebandChannelStateMap = tc.ChannelStateMap;
+            UpdateAdcDisplayControl(tc);
+            // Initialize event tool since its channel state map have changed since last run
+            M2100StimulatorBase.SetupDigitalEventTool(sd, tc.MeaLayout, (InfoStreamAnalog) tc.InfoStream, false);
+
+            tu.UpdateQualitySidebandChannelStateMap(te);
+            tu.InitializeQualitySidebandChannelStateMap(te);
+            DataAcquisitionSettings.QualitySidebandChannelStateMap = te.ChannelStateMap;
+            UpdateAdcDisplayControl(te);
+
+            tu.UpdateGyroChannelStateMap(ta);
+            ta.PhysicalUnitInfoHandler = tg.UpsampledPhysicalUnitFactorsGyro;
+            tu.InitializeGyroChannelStateMap(ta);
+            DataAcquisitionSettings.GyroChannelStateMap = ta.ChannelStateMap;
+            UpdateAdcDisplayControl(ta);
+
+            tu.UpdateAccChannelStateMap(sz);
+            sz.PhysicalUnitInfoHandler = tg.UpsampledPhysicalUnitFactorsAcc;
+            tu.InitializeAccChannelStateMap(sz);
+            DataAcquisitionSettings.AccChannelStateMap = sz.ChannelStateMap;
+            UpdateAdcDisplayControl(sz);
+
+            tu.UpdateOptoStimChannelStateMap(tb);
+            tb.PhysicalUnitInfoHandler = tg.PhysicalUnitFactorsOptoStim;
+            tu.InitializeOptoStimChannelStateMap(tb);
+
+            DataAcquisitionSettings.OptoStimChannelStateMap = tb.ChannelStateMap;
+            UpdateAdcDisplayControl(tb);
+        }
+    }
+}

@@ -1,0 +1,723 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Windows;
+using JaldeVia;
+using Branelor.DeviceTools;
+using Branelor.DeviceTools.CI4200;
+using Branelor.DeviceTools.CI4600;
+using Branelor.DeviceTools.HW3000;
+using Branelor.DeviceTools.MCR;
+using Branelor.Tools;
+using Branelor.DataStream;
+using GalteLio.IPC.Settings.Helper;
+using Branelor.MeaConfigurations;
+using Branelor.AudioOutputDriver;
+using SysaLio.Settings.FileDescription.Recording;
+using GalteLio;
+using GalteLio.Basistech;
+using GalteLio.Helpers;
+using GalteLio.InstrumentManagement;
+using GalteLio.IPC.DigitalOut;
+using GalteLio.Layout;
+using GalteLio.MEACP.StimulationProtocol.StimulationDecisionMaking;
+using GalteLio.Parameter;
+using GalteLio.Streams;
+using BranelorInstrumentBase.Icons;
+using BranelorInstrumentBase.RoutedEvents;
+using NorneMex.Core.DataInterfaces.Layout;
+using NorneMex.Core.ExtensionDefinitions;
+using NorneMex.Core.Instruments.Contracts;
+using NorneMex.Core.IoC;
+using NorneMex.Core.Ports;
+using NorneMex.Core.Streams;
+using BranelorUserControls;
+using BranelorUserControls.ButtonPanelViewModel;
+using BranelorRealtimeFiltering.FilterInterfaces;
+using GalteLio.RawDataFileInfo;
+using AlnoTra.SysaLio.ViewModel;
+using AlnoTra.SysaLio.ViewModel.Common;
+using BranelorRefImplFilerPlugins.RawDataTools.RawDataFiler;
+using BranelorDisplayControls.Common;
+using WelraTra.Helper;
+using SysaLio.Settings.FileDescription.Extensions;
+using AlnoTra.SysaLio.Settings;
+using AlnoTra.SysaLio.ViewModel.DigitalOut;
+using AlnoTra.SysaLio.DigitalOut;
+using AlnoTra.SysaLio.ViewModel.Recording.Event.Reduction;
+using AlnoTra.SysaLio.DaqConfiguration;
+namespace AlnoTra.SysaLio
+{
+	public partial class DataAcquisition : DataProcessingInstrument, IDevice, IDataAcquisition, IHardwareDataAcquisition, ICapableOfLayoutChange, IDaqW2100Stimulator, IExperimentTimer
+	{
+		private void OnEvtMeasurementStateChanged(object sender, JaldeVia.DataSource.StateEventArgs e)
+		{
+			// The handler is copied once, so a subscriber leaving mid-call cannot cause a null
+			// invoke. If there are no subscribers, the method returns before suspend mode is
+			// evaluated.
+			Action<DaqStatusChangedEventArgs> action = evtDaqStatusChanged;
+			if (action == null)
+			{
+				return;
+			}
+			Action<DaqStatusChangedEventArgs> action3 = action;
+			bool flag = false;
+			long num = -1L;
+			// In suspend mode, the Initial and Completed states carry the acquisition duration,
+			// and the service states carry the sleep duration. Every other state, or suspend mode
+			// off, sends false and -1.
+			if (dataSource.W2100Settings.SuspendModeEnabled)
+			{
+				if (e.State == JaldeVia.DataSource.EnState.Initial || e.State == JaldeVia.DataSource.EnState.Completed)
+				{
+					flag = true;
+					num = dataSource.W2100Settings.SuspendModeAcqDuration;
+				}
+				else if (e.State == JaldeVia.DataSource.EnState.ServiceListening || e.State == JaldeVia.DataSource.EnState.Service)
+				{
+					flag = true;
+					num = dataSource.W2100Settings.SuspendModeSleepDuration;
+				}
+			}
+			EnDaqStatus arg;
+			switch (e.State)
+			{
+				case JaldeVia.DataSource.EnState.Initial:
+					isExpTimerRunning = false;
+					action3(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.Deinitialized, flag, num));
+					break;
+				// Both service states raise ServiceListening and then Stopped, in that order, so
+				// listeners end up in Stopped.
+				case JaldeVia.DataSource.EnState.ServiceListening:
+					action3(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.ServiceListening, flag, num));
+					action3(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.Stopped, flag, num));
+					break;
+				case JaldeVia.DataSource.EnState.Service:
+					// Service marks the experiment timer as running. Completed uses this to tell
+					// whether a Measuring status was already sent.
+					isExpTimerRunning = true;
+					action3(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.ServiceListening, flag, num));
+					action3(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.Stopped, flag, num));
+					break;
+				case JaldeVia.DataSource.EnState.Running:
+					action3(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.Measuring, flag, num));
+					break;
+				case JaldeVia.DataSource.EnState.Completed:
+					// If Completed arrives without a preceding Service state, Measuring is raised
+					// first, so listeners always see Measuring before DataAvailable.
+					if (!isExpTimerRunning)
+					{
+						action3(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.Measuring, flag, num));
+					}
+					isExpTimerRunning = false;
+					action3(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.DataAvailable, flag, num));
+					break;
+				case JaldeVia.DataSource.EnState.Failed:
+					{
+						// Only the two temperature protection reasons map to Overheated. Every
+						// other reason, including ones added later, maps to Failed.
+						switch (e.ReasonForStop)
+						{
+							case JaldeVia.DataSource.EnReasonForStop.Unknown:
+								arg = EnDaqStatus.Failed;
+								break;
+							case JaldeVia.DataSource.EnReasonForStop.DataDelayed:
+								arg = EnDaqStatus.Failed;
+								break;
+							case JaldeVia.DataSource.EnReasonForStop.ErrorAtStart:
+								arg = EnDaqStatus.Failed;
+								break;
+							case JaldeVia.DataSource.EnReasonForStop.UsbMeTemperatureProtection:
+								arg = EnDaqStatus.Overheated;
+								break;
+							case JaldeVia.DataSource.EnReasonForStop.Me2100TemperatureProtection:
+								arg = EnDaqStatus.Overheated;
+								break;
+							default:
+								arg = EnDaqStatus.Failed;
+								break;
+						}
+						action3(new DaqStatusChangedEventArgs(e.TimeStamp, arg, flag, num));
+						break;
+					}
+			}
+		}
+
+		private ResultTuple ActivateMeaLayoutIndependentModules(string simPath, string simFile, bool tradeFair, bool fromArrival)
+		{
+			tempPath = simPath;
+			tempFile = simFile;
+			fromDownload = tradeFair;
+			ResultTuple resultTuple;
+			try
+			{
+				// The second value decides the failure path. When it is true, the device was found
+				// but could not start, so a disabled layout is shown instead of the error layout.
+				var (deviceResult, flag) = dataSource.Initialize(DataAcquisitionSettings.IsRtFeedbackOn(), isMiniHeadWithChannelTest);
+				if (deviceResult.IsOK())
+				{
+					// Wireless devices do not keep the digital data out port, so it is removed
+					// before the modules are set up.
+					if (dataSource.DeviceID.IsWirelessDevice())
+					{
+						DataOutPort dataOutPort = Ports.GetDataOutPort(EnStreamType.Digital);
+						if (dataOutPort != null)
+						{
+							RemoveDataOutPort(dataOutPort);
+						}
+					}
+					InitializeEventTableParameter();
+					InitializeRecordingControlSettingsViewModel();
+					InitializeSpikeDetectionTimingList();
+					SetDeviceIsConnectedState();
+					resultTuple = ActivateMeaLayoutDependentModules(fromArrival);
+					if (dataSource.DeviceID.IsRealtimeFeedbackAvailable())
+					{
+						daqViewModel.DaqDisplayViewModel.CopySpikeThresholdsToOverview();
+					}
+					// The sample rate event is raised after the layout modules are activated, so
+					// the new layout's streams receive the rate.
+					OnEvtSampleRateChanged(new SampleRateChangedEventArgs(dataSource.Property.SampleRateElectrodes, dataSource.Property.TickInMicroSec));
+					ShowInstrument(isMiniHeadWithChannelTest);
+				}
+				else
+				{
+					resultTuple = ResultTuple.CreateFailTuple(deviceResult.Message);
+					daqViewModel.IsDataAcquisitionConnected = false;
+					if (dataSource.DeviceID.IsRealtimeFeedbackAvailable())
+					{
+						daqViewModel.InitializeRealtimeFeedbackViewModel();
+					}
+					if (!flag)
+					{
+						if (openInConfigMode)
+						{
+							UpdateGlobalInstrumentControls();
+							SetErrorLayout(setAsOpenedLayout: false);
+						}
+					}
+					else
+					{
+						InitializeEventTableParameter();
+						SetDisableLayout(dataSource.DeviceID.IsW2100Device());
+					}
+					ShowInstrument(isMiniHeadWithChannelTest);
+				}
+			}
+			catch (Exception ex)
+			{
+				daqViewModel.IsDataAcquisitionConnected = false;
+				resultTuple = ResultTuple.CreateFailTuple(ex.Message);
+			}
+			// Digital out is set up even when initialization failed or threw, except for MEA21_256
+			// devices, whose digital out is set up elsewhere.
+			if (!dataSource.DeviceID.IsMea21_256Device())
+			{
+				InitializeDigitalOutViewModelAndStimConfiguration();
+			}
+			return resultTuple;
+		}
+
+		private void SetDeviceIsConnectedState()
+		{
+			if (!dataSource.DeviceID.IsWirelessDevice())
+			{
+				if (dataSource.DeviceID.IsW2100Device())
+				{
+					daqViewModel.IsDataAcquisitionConnected = true;
+				}
+				else
+				{
+					daqViewModel.IsDataAcquisitionConnected = dataSource.DeviceID.IsHeadstageConnected();
+				}
+			}
+			else
+			{
+				daqViewModel.IsDataAcquisitionConnected = true;
+			}
+		}
+
+		private bool IsSampleRateAlwaysDependentFromMeaLayoutLibrary()
+		{
+			// Returns true for the listed families and for CI4600 VDI, and false for all others.
+			if (!dataSource.DeviceID.IsMcCardDevice() && !dataSource.DeviceID.IsUsbMeDevice() && !dataSource.DeviceID.IsMea1060Device() && !dataSource.DeviceID.IsMea21Device() && !dataSource.DeviceID.IsMea21LiteDevice() && !dataSource.DeviceID.IsPeltavikDevice() && !dataSource.DeviceID.IsWirelessDevice())
+			{
+				return dataSource.DeviceID.IsCi4600VDIDevice();
+			}
+			return true;
+		}
+
+		private ResultTuple ActivateMeaLayoutDependentModules(bool fromArrival)
+		{
+			// Controls are disabled and the error layout is set as the opened layout first. Each
+			// device branch then replaces it, so an unmatched device is left showing the error
+			// layout, apart from the multiwell fallback.
+			DisableGlobalInstrumentControls();
+			SetErrorLayout(setAsOpenedLayout: true);
+			ResultTuple result = ResultTuple.CreateOkTuple();
+			if (dataSource.DeviceID.IsWirelessDevice())
+			{
+				if (openInConfigMode)
+				{
+					UpdateGlobalInstrumentControls();
+				}
+				else
+				{
+					SetElectrodeSampleRate();
+				}
+				ActivateGlobalTrigger();
+				SetElectrodeSampleRateForW2100AndMcRackDevice();
+				SetAdcs(electrodeStreamSettings.ChannelStateMap, dataSource.AdcChannelGroups.ElectrodeChannelGroup);
+				// Replace must come before AddOrRemove in every branch, so streams are rebuilt
+				// before channels are added or removed.
+				SetDataSource(EnStreamSettingsChangedAction.Replace);
+				SetDataSource(EnStreamSettingsChangedAction.AddOrRemove);
+			}
+			else if (dataSource.DeviceID.IsW2100Device())
+			{
+				IChannelLayoutDescription channelLayoutDescription = ChannelDisplayLayoutDescriptionFactory.GetFromElectrodeArrayLayout(analogStreamSettings.DisplayMeaLayout.GetDisplayElectrodeArrayLayout(0));
+				CreateDisplayLayout(daqViewModel.DaqDisplayViewModel, channelLayoutDescription);
+				InitializeW2100Stimulator();
+				InitializeRealtimeFeedbackViewModel();
+				SetDataSource(EnStreamSettingsChangedAction.Replace);
+				SetDataSource(EnStreamSettingsChangedAction.AddOrRemove);
+			}
+			else if (dataSource.DeviceID.IsScuDevice())
+			{
+				if (!openInConfigMode)
+				{
+					int num = 0;
+					// In multi-instance mode, the first valid headstage matching the selected
+					// serial number wins. Otherwise the last valid headstage wins. With no valid
+					// headstage, the count stays 0 for the default layout.
+					foreach (KeyValuePair<string, Me2100HeadstageSetting> headstageSetting in dataSource.DeviceID.Me2100Settings.HeadstageSettings)
+					{
+						if (dataSource.DeviceID.Me2100Settings.IsMe2100MultiInstanceMode)
+						{
+							if (Me2100HeadstageSetting.IsValidMe2100HeadstageSerialNumber(headstageSetting.Value.SerialNumber) && headstageSetting.Value.SerialNumber == dataSource.DeviceID.Me2100Settings.SelectedMultiInstanceSerialNumber)
+							{
+								num = headstageSetting.Value.NumberOfElectrodeChannels;
+								break;
+							}
+						}
+						else if (Me2100HeadstageSetting.IsValidMe2100HeadstageSerialNumber(headstageSetting.Value.SerialNumber))
+						{
+							num = headstageSetting.Value.NumberOfElectrodeChannels;
+						}
+					}
+					if (electrodeStreamSettings.MeaLayout == null)
+					{
+						electrodeStreamSettings.MeaLayout = dataSource.MeaConfiguration.GetDefaultMeaLayout(dataSource.DeviceID.PropDeviceConfig.AdapterType, num);
+					}
+					DataAcquisitionSettings.SelectedMeaID = new MeaIdentifier(electrodeStreamSettings.MeaLayout.MeaID, electrodeStreamSettings.MeaLayout.MeaName);
+				}
+				result = SetW2100ElectrodeStreamSettings();
+				if (!IsCommunicationAvailable())
+				{
+					daqViewModel.SetDaqOverviewDisplayViewModel(null);
+				}
+				SetElectrodeSampleRateForW2100AndMcRackDevice();
+				InitializeRealtimeFeedbackViewModel();
+				SetDataSource(EnStreamSettingsChangedAction.Replace);
+				SetDataSource(EnStreamSettingsChangedAction.AddOrRemove);
+			}
+			else if (dataSource.DeviceID.IsMea21_256Device())
+			{
+				if (openInConfigMode)
+				{
+					UpdateGlobalInstrumentControls();
+				}
+				GetRecordingLayoutConfiguration(out var meaID);
+				// The layout is also applied in config mode when the device has just arrived, so a
+				// layout picked from the hardware replaces the configured one.
+				if (!openInConfigMode || fromArrival)
+				{
+					if (electrodeStreamSettings.MeaLayout == null)
+					{
+						// An existing layout is kept. The hardware derived ID only fills an empty
+						// one.
+						electrodeStreamSettings.MeaLayout = dataSource.MeaConfiguration.GetPredefinedMeaLayoutFromID(meaID.MeaID);
+					}
+					(daqViewModel.DaqViewModel as MeaConfigCtrlViewModel).SetSelectedMeaID(meaID);
+				}
+				SetElectrodeSampleRateForW2100AndMcRackDevice();
+				InitializeRealtimeFeedbackViewModel();
+				SetDataSource(EnStreamSettingsChangedAction.Replace);
+				SetDataSource(EnStreamSettingsChangedAction.AddOrRemove);
+			}
+			else if (dataSource.DeviceID.IsCi4600VDIDevice())
+			{
+				if (openInConfigMode)
+				{
+					UpdateGlobalInstrumentControls();
+				}
+				else
+				{
+					SetElectrodeSampleRate();
+				}
+				SetSimpleHeadstage();
+				SetElectrodeSampleRateForW2100AndMcRackDevice();
+				SetAdcs(electrodeStreamSettings.ChannelStateMap, dataSource.AdcChannelGroups.ElectrodeChannelGroup);
+				SetDataSource(EnStreamSettingsChangedAction.Replace);
+				SetDataSource(EnStreamSettingsChangedAction.AddOrRemove);
+			}
+			else if (dataSource.DeviceID.IsMcCardDevice())
+			{
+				if (openInConfigMode)
+				{
+					UpdateGlobalInstrumentControls();
+				}
+				else
+				{
+					SetElectrodeSampleRate();
+				}
+				SetElectrodeSampleRateForW2100AndMcRackDevice();
+				SetAdcs(electrodeStreamSettings.ChannelStateMap, dataSource.AdcChannelGroups.ElectrodeChannelGroup);
+				SetDataSource(EnStreamSettingsChangedAction.Replace);
+				SetDataSource(EnStreamSettingsChangedAction.AddOrRemove);
+			}
+			else if (dataSource.DeviceID.IsUsbMeDevice())
+			{
+				bool isDual = false;
+				if (dataSource.DeviceID.IsUsbMe64Device() || dataSource.DeviceID.IsUsbMe128Device() || dataSource.DeviceID.IsUsbMe256Device())
+				{
+					InitializeMe64Resources(isMiniHeadWithChannelTest);
+					if (openInConfigMode)
+					{
+						// Dual mode is only checked for ME64, ME128 and ME256 in config mode. When
+						// it has changed, audio is reconfigured without writing settings before
+						// the audio channels are rebuilt.
+						isDual = IsDualModeChanged();
+					}
+				}
+				if (openInConfigMode)
+				{
+					UpdateGlobalInstrumentControls();
+					if (isDual)
+					{
+						ConfigureAud(null, writeSettings: false);
+					}
+					daqViewModel.InitializeAndAddAudioChannels();
+					InitializeAudioDisplayViewModel();
+				}
+				else
+				{
+					SetElectrodeSampleRate();
+				}
+				SetElectrodeSampleRateForW2100AndMcRackDevice();
+				SetAdcs(electrodeStreamSettings.ChannelStateMap, dataSource.AdcChannelGroups.ElectrodeChannelGroup);
+				SetDataSource(EnStreamSettingsChangedAction.Replace);
+				SetDataSource(EnStreamSettingsChangedAction.AddOrRemove);
+			}
+			else if (dataSource.DeviceID.IsMea1060Device())
+			{
+				if (openInConfigMode)
+				{
+					UpdateGlobalInstrumentControls();
+				}
+				else
+				{
+					SetElectrodeSampleRate();
+				}
+				SetElectrodeSampleRateForW2100AndMcRackDevice();
+				SetAdcs(electrodeStreamSettings.ChannelStateMap, dataSource.AdcChannelGroups.ElectrodeChannelGroup);
+				SetDataSource(EnStreamSettingsChangedAction.Replace);
+				SetDataSource(EnStreamSettingsChangedAction.AddOrRemove);
+			}
+			else if (dataSource.DeviceID.IsMea21Device() || dataSource.DeviceID.IsMea21LiteDevice() || dataSource.DeviceID.IsPeltavikDevice())
+			{
+				if (openInConfigMode)
+				{
+					UpdateGlobalInstrumentControls();
+					OnEvtMeaLayoutChanged(new MeaLayoutChangedEventArgs(dataSource.DeviceID, electrodeStreamSettings.MeaLayout, 0));
+				}
+				else
+				{
+					SetElectrodeSampleRate();
+				}
+				SetElectrodeSampleRateForW2100AndMcRackDevice();
+				SetAdcs(electrodeStreamSettings.ChannelStateMap, dataSource.AdcChannelGroups.ElectrodeChannelGroup);
+				InitializeRealtimeFeedbackViewModel();
+				SetDataSource(EnStreamSettingsChangedAction.Replace);
+				SetDataSource(EnStreamSettingsChangedAction.AddOrRemove);
+			}
+			else
+			{
+				daqViewModel.InitializeMultiwellLayout(isMultiwellReplay: false, electrodeStreamSettings.MeaLayout, DataAcquisitionSettings.MultiwellLayoutSettings, DataAcquisitionSettings.GetRtFeedbackLayoutSettings(), EnButtonPanelType.MultiPlate);
+				ReconfigureAudioWithTimeMarkerIfNecessary(writeSettings: false);
+			}
+			return result;
+		}
+
+		private void InitializeDigitalOutViewModelAndStimConfiguration()
+		{
+			// Devices without digital out return here, leaving dOHandler unchanged.
+			bool flag = DigitalOutSettings.IsDigOutAvailable(dataSource.DeviceID.ProductID);
+			if (!flag)
+			{
+				return;
+			}
+			bool flag2 = dataSource.DeviceID.IsMea21_256Device();
+			if (flag2)
+			{
+				JaldeVia.DataSource.EnStimulationLayoutConfiguration stimulationLayoutConfiguration = dataSource.GetStimulationLayoutConfiguration();
+				// When the device reports a different stimulation layout than the one the settings
+				// were saved with, the saved bit and stimulus infos are thrown away. With empty
+				// lists, InitInfos below rebuilds them for the new layout, because it runs only
+				// when BitInfos is empty.
+				if (stimulationLayoutConfiguration != DataAcquisitionSettings.DigitalOutSettings.StimulationLayoutConfigurationForMea21_256)
+				{
+					DataAcquisitionSettings.DigitalOutSettings.BitInfos.Clear();
+					DataAcquisitionSettings.DigitalOutSettings.StimulusInfos.Clear();
+				}
+				DataAcquisitionSettings.DigitalOutSettings.SetStimulationLayoutConfigurationForMea21_256(stimulationLayoutConfiguration);
+			}
+			else
+			{
+				// Devices other than MEA21_256 always get the default layout. That way a later
+				// MEA21_256 session sees a mismatch and resets its infos.
+				DataAcquisitionSettings.DigitalOutSettings.SetStimulationLayoutConfigurationForMea21_256(JaldeVia.DataSource.EnStimulationLayoutConfiguration.SelectValidDefault);
+			}
+			if (DataAcquisitionSettings.DigitalOutSettings.BitInfos.Count == 0)
+			{
+				DataAcquisitionSettings.DigitalOutSettings.InitInfos(dataSource.DeviceID);
+			}
+			if (dataSource.DeviceID.IsMe2100OrMea2100LpMultiInstance())
+			{
+				foreach (BitInfo bitInfo in DataAcquisitionSettings.DigitalOutSettings.BitInfos)
+				{
+					// The remapping runs in both directions, so a settings file saved in the other
+					// mode is brought into line with the current mode. The order of the two checks
+					// does not matter, because each one only matches the instruments the other
+					// leaves alone.
+					if (IsScuStimulatorMultiInstanceMode && (bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.W2107_01 || bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.W2107_02 || bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.W2107_03 || bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.W2107_04))
+					{
+						bitInfo.DigitalOutInstrument = EnDigitalOutInstrument.ScuStimulator;
+					}
+					if (!IsScuStimulatorMultiInstanceMode && bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.ScuStimulator)
+					{
+						// Outside SCU stimulator multi-instance mode, a bit owned by the SCU
+						// stimulator is spread back over the four W2107 stimulators by its virtual
+						// device index modulo 4. For example, virtual device 6 maps to W2107_01 +
+						// 2, which is W2107_03. This relies on W2107_01 to W2107_04 being
+						// consecutive enum values.
+						bitInfo.DigitalOutInstrument = EnDigitalOutInstrument.W2107_01 + bitInfo.VirtualVirtualDevice % 4;
+					}
+				}
+			}
+			int virtualVirtualDevice = dataSource.DeviceID.GetVirtualVirtualDevice();
+			// The handler from an earlier activation is unsubscribed before it is replaced.
+			// Otherwise it would keep raising shared memory changes into this instance, and the
+			// bit infos would be overwritten twice.
+			if (dOHandler != null)
+			{
+				dOHandler.EvtSharedMemoryChanged -= OnEvtSharedMemoryForDigitalOutChanged;
+			}
+			dOHandler = new DigitalOutHandler();
+			dOHandler.EvtSharedMemoryChanged += OnEvtSharedMemoryForDigitalOutChanged;
+			// MaxInstanceCount sizes the shared region across instances. This instance's virtual
+			// device tells the handler which slot belongs to it.
+			dOHandler.Init(base.GlobalEnvironment.MaxInstanceCount, virtualVirtualDevice, DataAcquisitionSettings.DigitalOutSettings.BitInfos);
+			// Only the instance whose virtual device is the digital out master in shared memory
+			// configures the hardware and publishes. Every other instance takes the master's bit
+			// list as it stands, so all running instances share one digital out setup.
+			if (virtualVirtualDevice != dOHandler.GetSharedMemoryInfo().VirtualVirtualDeviceOfDigitalOutMaster)
+			{
+				DataAcquisitionSettings.DigitalOutSettings.BitInfos = dOHandler.GetSharedMemoryInfo().BitInfos;
+			}
+			else
+			{
+				ConfigureDigitalOuts(fromDownload: false);
+				PublishDigitalOutConfiguration();
+			}
+			DownloadStimulusInfos(fromDownload: false);
+			UpdateDigitalOutViewModelFromDaqSettings();
+		}
+
+		private void InitializeRealtimeFeedbackViewModel()
+		{
+			if (!dataSource.DeviceID.IsRealtimeFeedbackAvailable())
+			{
+				return;
+			}
+			CreateRealtimeFeedbackViewModelMultiStream((InfoStreamAnalog)digitalStreamSettings.InfoStream);
+			InitializeRealtimeFeedbackFilterViewModel();
+			BindRtFeedbackStreamAndFillLayoutSettings(digitalStreamSettings);
+		}
+
+		private void GetRecordingLayoutConfiguration(out MeaIdentifier meaID)
+		{
+			// If no adapter case matches for SixWell or NineWell, meaID stays at its default
+			// value.
+			meaID = new MeaIdentifier();
+			if (openInConfigMode)
+			{
+				Branelor.MeaConfigurations.MeaLayout meaLayout = electrodeStreamSettings.MeaLayout;
+				meaID = new MeaIdentifier(meaLayout.MeaID, meaLayout.MeaName);
+				return;
+			}
+			JaldeVia.DataSource.EnStimulationLayoutConfiguration stimulationLayoutConfiguration = dataSource.GetStimulationLayoutConfiguration();
+			Branelor.DeviceTools.DeviceID.EnAdapterType adapterType = dataSource.DeviceID.PropDeviceConfig.AdapterType;
+			if (stimulationLayoutConfiguration == JaldeVia.DataSource.EnStimulationLayoutConfiguration.Mea256)
+			{
+				if (adapterType == Branelor.DeviceTools.DeviceID.EnAdapterType.Mea256)
+				{
+					meaID.MeaID = "256MEA_MEA2100";
+					meaID.MeaName = "256MEA for MEA2100-256";
+				}
+				else if (adapterType == Branelor.DeviceTools.DeviceID.EnAdapterType.Mea256AdapterB)
+				{
+					meaID.MeaID = "MEA_256MEA_MEA2100_252_6";
+					meaID.MeaName = "MEA2100-256MEA ADPTB";
+				}
+				else if (adapterType == Branelor.DeviceTools.DeviceID.EnAdapterType.Mea256AdapterC)
+				{
+					meaID.MeaID = "MEA_256MEA_MEA2100_252_9";
+					meaID.MeaName = "MEA2100-256MEA ADPTC";
+				}
+				else if (adapterType == Branelor.DeviceTools.DeviceID.EnAdapterType.Linear256)
+				{
+					meaID.MeaID = "Linear256_MEA2100_256";
+					meaID.MeaName = "256MEA for MEA2100-256";
+				}
+				else if (adapterType == Branelor.DeviceTools.DeviceID.EnAdapterType.None && base.GlobalEnvironment.TestMode)
+				{
+					meaID.MeaID = "Linear256_MEA2100_256";
+					meaID.MeaName = "Linear252 MEA2100-256";
+				}
+				else
+				{
+					meaID.MeaID = "MEA2100_256MEA";
+					meaID.MeaName = "MEA2100_256MEA";
+				}
+			}
+			else if (stimulationLayoutConfiguration == JaldeVia.DataSource.EnStimulationLayoutConfiguration.SixWell)
+			{
+				if (adapterType == Branelor.DeviceTools.DeviceID.EnAdapterType.Mea256)
+				{
+					meaID.MeaID = "6Well_MEA2100_256";
+					meaID.MeaName = "6 Well MEA for MEA2100-256";
+				}
+				else if (adapterType == Branelor.DeviceTools.DeviceID.EnAdapterType.MultiWell256)
+				{
+					meaID.MeaID = "256_6wellMEA2100";
+					meaID.MeaName = "256-6wellMEA";
+				}
+				else if (adapterType == Branelor.DeviceTools.DeviceID.EnAdapterType.Mea256AdapterB)
+				{
+					meaID.MeaID = "MEA_256MEA_MEA2100_252_6";
+					meaID.MeaName = "256-6WellMEA ADPTB";
+				}
+			}
+			else if (stimulationLayoutConfiguration == JaldeVia.DataSource.EnStimulationLayoutConfiguration.NineWell)
+			{
+				if (adapterType == Branelor.DeviceTools.DeviceID.EnAdapterType.Mea256)
+				{
+					meaID.MeaID = "9Well_MEA2100_256";
+					meaID.MeaName = "9 Well MEA for MEA2100-256";
+				}
+				else if (adapterType == Branelor.DeviceTools.DeviceID.EnAdapterType.MultiWell256)
+				{
+					meaID.MeaID = "256_9wellMEA2100";
+					meaID.MeaName = "256-9wellMEA";
+				}
+				else if (adapterType == Branelor.DeviceTools.DeviceID.EnAdapterType.Mea256AdapterC)
+				{
+					meaID.MeaID = "MEA_256MEA_MEA2100_252_9";
+					meaID.MeaName = "256-9WellMEA ADPTC";
+				}
+			}
+		}
+
+		/// <summary>
+		/// This is raised by the shared memory handler when another instance publishes. It adopts
+		/// the shared bit list and re-downloads this instance's own stimulus infos.
+		/// </summary>
+		private void OnEvtSharedMemoryForDigitalOutChanged(SharedMemoryForDigtialOutEventArgs sharedMemoryForDigitalOutEventArgs)
+		{
+			DigitalOutSettings digitalOutSettings = DataAcquisitionSettings.DigitalOutSettings;
+			List<BitInfo> bitInfos = dOHandler.GetSharedMemoryInfo().BitInfos;
+			digitalOutSettings.BitInfos = bitInfos;
+			DownloadStimulusInfos(fromDownload: false);
+			UpdateDigitalOutViewModelFromDaqSettings();
+		}
+
+		private void UpdateDigitalOutViewModelFromDaqSettings()
+		{
+			// When the UI thread is required, only the config mode update is queued on the
+			// dispatcher. The master mode views and the instrument notification are not run on
+			// this path.
+			if (isUiThreadRequired)
+			{
+				base.UI.Dispatcher.BeginInvoke(new Action(UpdateDigitalOutViewModelConfigMode));
+				return;
+			}
+			UpdateDigitalOutViewModelMasterMode();
+			UpdateInstrumentsFromDigitalOutSelection();
+		}
+
+		private void UpdateDigitalOutViewModelMasterMode()
+		{
+			int virtualVirtualDeviceOfDigitalOutMaster = dOHandler.GetSharedMemoryInfo().VirtualVirtualDeviceOfDigitalOutMaster;
+			daqViewModel.DigitalOutViewModel.DigitalOutSelectViewModel.CreateVMs(virtualVirtualDeviceOfDigitalOutMaster);
+			daqViewModel.DigitalOutViewModel.DigitalOutGeneratorViewModel.CreateVMs();
+		}
+
+		public void UpdateInstrumentsFromDigitalOutSelection()
+		{
+			this.evtNewBitInfosForDigitalOut?.Invoke(DataAcquisitionSettings.DigitalOutSettings.BitInfos);
+		}
+
+		public string GetIfbIOVoltage()
+		{
+			if (dataSource != null)
+			{
+				return dataSource.GetIfbIOVoltage();
+			}
+			return "N/A";
+		}
+
+		public void ConfigureDigitalOuts(bool fromDownload)
+		{
+			dacqDigOutHelper.ConfigureDigitalOuts(fromDownload);
+		}
+
+		public void DownloadStimulusInfos(bool fromDownload)
+		{
+			int virtualVirtualDevice = dataSource.DeviceID.GetVirtualVirtualDevice();
+			for (int i = 0; i < DataAcquisitionSettings.DigitalOutSettings.BitInfos.Count; i++)
+			{
+				BitInfo bitInfo = DataAcquisitionSettings.DigitalOutSettings.BitInfos[i];
+				// StimulusInfos is read with the same index as BitInfos, so both lists must always
+				// have the same length and order. A shorter StimulusInfos throws here.
+				StimulusInfo stimulusInfo = DataAcquisitionSettings.DigitalOutSettings.StimulusInfos[i];
+				// Only bits that target the MEA21_256 stimulator of this instance's own virtual
+				// device are downloaded. Bits owned by other instances are skipped.
+				if (bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.Mea21_256 && bitInfo.VirtualVirtualDevice == virtualVirtualDevice)
+				{
+					DeviceResult deviceResult = dacqDigOutHelper.CheckAppropriateDigBitOrStimInfoIsInvalid_(bitInfo, stimulusInfo);
+					if (!deviceResult.IsOK())
+					{
+						// An invalid bit or stimulus pairing is always reported, and all later
+						// bits are skipped.
+						MessageBox.Show(deviceResult.Message);
+						break;
+					}
+					deviceResult = DownloadStimulusInfos_(bitInfo, stimulusInfo);
+					if (!deviceResult.IsOK())
+					{
+						// A failed download during startup or a shared memory update ends the loop
+						// silently. Only an explicit download shows the error, and it then returns
+						// without trying the remaining bits.
+						if (!fromDownload)
+						{
+							break;
+						}
+						MessageBox.Show(deviceResult.Message);
+						return;
+					}
+				}
+			}
+		}
+	}
+}

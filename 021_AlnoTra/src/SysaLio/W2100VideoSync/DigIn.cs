@@ -1,0 +1,13 @@
+namespace AlnoTra.SysaLio.W2100VideoSync
+{
+    /// <summary>
+    /// Digital input channel; only created within this assembly.
+    /// </summary>
+    public class DigIn : DigInOutInfo
+    {
+        internal DigIn(int channelIndex)
+            : base(channelIndex)
+        {
+        }
+    }
+}

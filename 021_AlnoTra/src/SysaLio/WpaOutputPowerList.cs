@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using JaldeVia;
+using JaldeVia.DataSource;
+
+namespace AlnoTra.SysaLio
+{
+    public class WpaOutputPowerInfo
+    {
+        private EnWpaRfOutputPower myOutputPower;
+        private string myOutputPowerString;
+
+        public EnWpaRfOutputPower OutputPower
+        {
+            get { return myOutputPower; }
+            private set { myOutputPower = value; }
+        }
+
+        public string OutputPowerString
+        {
+            get { return myOutputPowerString; }
+            private set { myOutputPowerString = value; }
+        }
+
+        /// <summary>
+        /// Maps the enum value of the output power to an integer level (1, 2, 3 or 4, otherwise 0)
+        /// </summary>
+        public int OutputPowerValue
+        {
+            get
+            {
+                int volumeValue = 0;
+
+                switch (OutputPower)
+                {
+                    case EnWpaRfOutputPower.High1:
+                        volumeValue = 4;
+                        break;
+                    case EnWpaRfOutputPower.Medium2:
+                        volumeValue = 3;
+                        break;
+                    case EnWpaRfOutputPower.Medium1:
+                        volumeValue = 2;
+                        break;
+                    case EnWpaRfOutputPower.Low1:
+                        volumeValue = 1;
+                        break;
+                }
+
+                return volumeValue;
+            }
+        }
+
+        public WpaOutputPowerInfo(EnWpaRfOutputPower outputPower)
+        {
+            OutputPower = outputPower;
+            OutputPowerString = DataSourceWireless.GetWpaRfOutputPowerString(outputPower);
+        }
+
+        public override string ToString()
+        {
+            return OutputPowerString;
+        }
+    }
+
+    /// <summary>
+    /// Every EnWpaRfOutputPower value, in enum order, wrapped for selection.
+    /// </summary>
+    public class WpaRfOutputPowerList
+    {
+        private List<WpaOutputPowerInfo> myPowerValues;
+
+
+        public List<WpaOutputPowerInfo> PowerValues
+        {
+            get { return myPowerValues; }
+            set { myPowerValues = value; }
+        }
+
+        public WpaRfOutputPowerList()
+        {
+            PowerValues = new List<WpaOutputPowerInfo>();
+            Array enumTemp = Enum.GetValues(typeof(EnWpaRfOutputPower));
+
+            foreach (var tempPowerValue in enumTemp)
+            {
+                WpaOutputPowerInfo outputPowerInfoTemp = new WpaOutputPowerInfo((EnWpaRfOutputPower)tempPowerValue);
+                PowerValues.Add(outputPowerInfoTemp);
+            }
+        }
+    }
+}
