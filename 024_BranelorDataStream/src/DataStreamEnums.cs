@@ -215,48 +215,6 @@ namespace Branelor.DataStream {
     }
 
     /// <summary>
-    /// Sub Types of spike stream
-    /// </summary>
-    public enum enSpikeSubType {
-        /// <summary>
-        /// Unknown
-        /// </summary>
-        Unknown = 0,
-        /// <summary>
-        /// Single
-        /// </summary>
-        Single,
-    }
-
-    /// <summary>
-    /// Sub Types of TimeValue stream
-    /// </summary>
-    public enum enTimeValueSubType {
-        /// <summary>
-        /// Undefined
-        /// </summary>
-        Undefined = 0,
-        /// <summary>
-        /// Analyzer
-        /// </summary>
-        Analyzer,
-    }
-
-    /// <summary>
-    /// Sub Types of TimeStamp stream
-    /// </summary>
-    public enum enTimeStampSubType {
-        /// <summary>
-        /// NeuralSpike
-        /// </summary>
-        NeuralSpike,
-        /// <summary>
-        /// heart beat
-        /// </summary>
-        Heartbeat
-    }
-
-    /// <summary>
     /// Sub Types of Marker stream
     /// </summary>
     public enum enMarkerSubType {

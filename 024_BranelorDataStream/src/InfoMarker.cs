@@ -1,4 +1,5 @@
 using System;
+using System.Xml;
 
 namespace Branelor.DataStream
 {
@@ -47,6 +48,51 @@ namespace Branelor.DataStream
             InfoMarker result = new InfoMarker();
             result.Copy(this);
             return result;
+        }
+
+        /// <summary>
+        /// Writes the InfoMarker to an Xml writer
+        /// </summary>
+        /// <param name="writer">An Xml writer</param>
+        public override void Write(XmlWriter writer)
+        {
+            writer.WriteStartElement(name);
+            writer.WriteAttributeString("Version", writeVersion.ToString());
+            writer.WriteElementString("ID", this.ID.ToString());
+            writer.WriteElementString("GroupID", this.GroupID.ToString());
+            writer.WriteElementString("Label", this.Label);
+            writer.WriteEndElement();
+        }
+
+        /// <summary>
+        /// Initializes the InfoMarker from an opened Xml reader.
+        /// An exception is thrown if the element name does not match.
+        /// </summary>
+        /// <param name="reader">An Xml reader</param>
+        public override void Read(XmlReader reader)
+        {
+            reader.Read();
+            reader.IsStartElement();
+            if (name != reader.Name)
+            {
+                throw new FieldAccessException("Cannot read " + name);
+            }
+            while (reader.Read())
+            {
+                if (reader.NodeType == XmlNodeType.EndElement && reader.Name == name)
+                {
+                    break;
+                }
+                if (reader.NodeType == XmlNodeType.Element && !reader.IsEmptyElement)
+                {
+                    if ("ID" == reader.Name)
+                        this.ID = int.Parse(reader.ReadString());
+                    else if ("GroupID" == reader.Name)
+                        this.GroupID = int.Parse(reader.ReadString());
+                    else if ("Label" == reader.Name)
+                        this.Label = reader.ReadString();
+                }
+            }
         }
     }
 }

@@ -1,0 +1,26 @@
+using Branelor.DataStream;
+using Xunit;
+
+namespace Tests
+{
+    public class BranelorDataStreamTests
+    {
+        private static DataChunk<int> Chunk(long timeStamp, int first)
+        {
+            return new DataChunk<int>(0, timeStamp, false, new[] { first, first + 1, first + 2, first + 3 });
+        }
+
+        [Fact]
+        public void RingBufferKeepsTheNewestChunksAndReadsAcrossChunkBorders()
+        {
+            var buffer = new RingBuffer<int>(3, 10);
+            for (int i = 0; i < 4; i++) buffer.Write(Chunk(i * 40, i * 4));
+
+            Assert.Equal(40, buffer.From);
+            Assert.Equal(150, buffer.To);
+            Assert.Equal(new[] { 6, 7, 8, 9 }, buffer.Read(60, 100));
+            Assert.Equal(13, buffer.Read(130L));
+            Assert.Null(buffer.Read(0, 40));
+        }
+    }
+}
