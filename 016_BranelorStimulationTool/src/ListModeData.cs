@@ -19,7 +19,7 @@ namespace Branelor.StimulationTool
         #region Fields
         /// <summary>
         /// Index into ElectrodePatterns. It is not checked against the list bounds, so callers of
-        /// SetCurrentPatternID must keep it in range.
+        /// SetCurrentPatternIX must keep it in range.
         /// </summary>
         private int currentPattern;
         #endregion
@@ -84,7 +84,7 @@ namespace Branelor.StimulationTool
         }
 
         //Add a new electrode selection pattern to the end of the sequence
-        internal void AddNewPattern(string name, ElectrodeSelection selection)
+        internal void AddNewPatternWithSites(string name, ElectrodeSelection selection)
         {
             // The name argument is ignored. The name is always rebuilt from the selection and the
             // 1-based position, e.g. the third pattern gets "3: P " followed by the selection
@@ -107,7 +107,7 @@ namespace Branelor.StimulationTool
             // returned pattern is a separate copy from the one added to the list, which is built
             // by AddNewPattern.
             ListModePattern pattern = GetCurrentPattern().Copy();
-            AddNewPattern(pattern.Name, pattern.Sites);
+            AddNewPatternWithSites(pattern.Name, pattern.Sites);
             return pattern;
         }
 
@@ -162,7 +162,7 @@ namespace Branelor.StimulationTool
         }
 
 
-        internal int GetCurrentPatternID()
+        internal int GetCurrentPatternIX()
         {
             return this.currentPattern;
         }
@@ -170,7 +170,7 @@ namespace Branelor.StimulationTool
         /// <summary>
         /// Sets the ID (the index number in the sequence) of the current pattern
         /// </summary>
-        internal void SetCurrentPatternID(int newPattern)
+        internal void SetCurrentPatternIX(int newPattern)
         {
             this.currentPattern = newPattern;
         }

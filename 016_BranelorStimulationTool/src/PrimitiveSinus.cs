@@ -64,9 +64,9 @@ namespace Branelor.StimulationTool
             }
             set
             {
-                // Writes are dropped unless the restriction is Standard. The stored value is kept
-                // and shows again when the restriction returns to Standard.
-                if (OutputRestriction != enOutputRestriciton.Standard)
+                // Writes are dropped unless the output is unrestricted. The stored value is kept
+                // and shows again when the restriction returns to None.
+                if (OutputRestriction != enOutputRestriciton.None)
                 {
                     return;
                 }
@@ -89,7 +89,7 @@ namespace Branelor.StimulationTool
             }
             set
             {
-                if (OutputRestriction != enOutputRestriciton.Standard)
+                if (OutputRestriction != enOutputRestriciton.None)
                 {
                     return;
                 }

@@ -581,7 +581,7 @@ namespace Branelor.StimulationTool {
         toolStripButtonMarker.Image = global::Branelor.StimulationTool.Properties.Resources.marker_strikethrough;
     }
 
-    internal void RestParams() {
+    internal void ApplyValues() {
 
       decimal temp1 = numericUpDownAmplitudePulse1.Value;
       decimal temp2 = numericUpDownAmplitudePulse2.Value;

@@ -11,7 +11,6 @@ using System;
 // ReSharper disable ComplexConditionExpression
 using System.Drawing;
 using System.Windows.Forms;
-using Branelor.Usb;
 
 namespace Branelor.StimulationTool
 {
@@ -485,7 +484,7 @@ namespace Branelor.StimulationTool
         /// Reading Value on a NumericUpDown commits any text the user typed but has not yet
         /// confirmed. That raises ValueChanged, so pending edits reach the primitive.
         /// </summary>
-        internal void ConfigurationIsComplete()
+        internal void ApplyValues()
         {
             _ = numericUpDownAmplitude.Value;
             _ = numericUpDownCycles.Value;

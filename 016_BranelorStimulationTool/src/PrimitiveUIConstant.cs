@@ -263,7 +263,7 @@ namespace Branelor.StimulationTool
             this.toolStripButtonMarker.Image = Properties.Resources.marker_strikethrough;
         }
 
-        internal void CommitValues()
+        internal void ApplyValues()
         {
             var numericUpDownAmplitudeValue = this.numericUpDownAmplitude.Value;
             var numericUpDownHoursValue = this.numericUpDownHours.Value;

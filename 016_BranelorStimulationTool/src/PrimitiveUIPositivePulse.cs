@@ -701,9 +701,22 @@ namespace Branelor.StimulationTool
             }
 
         }
-        internal void TestIfWorking()
+        /// <summary>
+        /// Reading Value commits text the user typed but has not confirmed, so pending edits reach
+        /// the primitive through ValueChanged.
+        /// </summary>
+        internal void ApplyValues()
         {
-
+            _ = numericUpDownAmplitudePulse1.Value;
+            _ = numericUpDownDurationPulse1.Value;
+            _ = numericUpDownDurationPulse1MilliSec.Value;
+            _ = numericUpDownDurationPulse1Sec.Value;
+            _ = numericUpDownCycles.Value;
+            _ = numericUpDownISI.Value;
+            _ = numericUpDownDeltaAmplitudePulse1.Value;
+            _ = numericUpDownDeltaDurationPulse1.Value;
+            _ = numericUpDownDeltaDurationPulse1MilliSec.Value;
+            _ = numericUpDownDeltaDurationPulse1Sec.Value;
         }
 
         /// <summary>

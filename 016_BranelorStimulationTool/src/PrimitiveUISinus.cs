@@ -124,7 +124,7 @@ namespace Branelor.StimulationTool
                 numericUpDownDeltaAmplitude.Value = (int)(primitive.DeltaAmplitude * 0.001);
             }
 
-            if (primitive.OutputRestriction == enOutputRestriciton.BipolarRange)
+            if (primitive.OutputRestriction == enOutputRestriciton.None)
             {
                 numericUpDownShift.Enabled = true;
                 numericUpDownPhase.Enabled = true;
@@ -430,9 +430,9 @@ namespace Branelor.StimulationTool
         }
 
         /// <summary>
-        /// Dummy input for static analysis
+        /// Reading Value commits text the user typed but has not confirmed.
         /// </summary>
-        internal void SetupTestInput()
+        internal void ApplyValues()
         {
             var x = numericUpDownAmplitude.Value;
             var y = numericUpDownCycles.Value;

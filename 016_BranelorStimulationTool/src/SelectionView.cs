@@ -489,7 +489,7 @@ namespace Branelor.StimulationTool {
             this.toolStrip.BackColor = toolStripBackgroundColor;
         }
 
-        internal void SetArtefactSuppression(SettingsStimulator.enArtefactSuppression artefactSuppression) {
+        internal void SetArtefactSuppressionMode(SettingsStimulator.enArtefactSuppression artefactSuppression) {
             switch (artefactSuppression) {
                 case SettingsStimulator.enArtefactSuppression.None:
                     this.toolStripButtonBlanking.Checked = false;
@@ -658,7 +658,7 @@ namespace Branelor.StimulationTool {
 
             var numberOfStgsAutoStart = 0;
             foreach (var val in this.currentStartModes.Values) {
-                if (val == SettingsStimulator.enStartMode.Auto) {
+                if (val == SettingsStimulator.enStartMode.Manual) {
                     numberOfStgsAutoStart++;
                 }
             }
@@ -731,7 +731,7 @@ namespace Branelor.StimulationTool {
                 this.toolStripButtonStartStopAllChannels.Image = Resources.CMOS_MEA_Control_stop_24;
                 this.toolStripButtonStartStopAllChannels.ToolTipText = this.Settings.NumberOfStimulatorGroups > 1 ? "Stop Stimuli" : "Stop all Stimuli";
             }
-            // Start/stop all is enabled either for starting (an Auto-mode stimulator exists,
+            // Start/stop all is enabled either for starting (a Manual-mode stimulator exists,
             // starting is allowed and some stimulator is ready to start manually) or for stopping
             // (something runs and stopping is allowed). In both cases it also requires the minimum
             // connection.
@@ -741,7 +741,7 @@ namespace Branelor.StimulationTool {
             } else {
                 this.toolStripButtonStartStopAllChannels.Enabled = false;
             }
-            this.StgSettingsView.SetEnable(this.setupStgAllowed, this.setupStgAllowed && this.dedicatedElectrodesAllowed, this.setupStgAllowed && anyStgStoped, this.setupStgAllowed);
+            this.StgSettingsView.SetEnabled(this.setupStgAllowed, this.setupStgAllowed && this.dedicatedElectrodesAllowed, this.setupStgAllowed && anyStgStoped, this.setupStgAllowed);
             // Raised on every GUI refresh, including refreshes where nothing visible changed.
             this.OnEvtGuiStateChanged(new GuiStateChangedEventArgs(this.toolStripButtonStartStopAllChannels.ToolTipText, this.toolStripButtonStartStopAllChannels.Enabled, numberOfStgsRunning, numberOfAllStgsRunning, this.downloadAndStart, this.startStgAllowed, this.stopStgAllowed, this.stimulusAndElectrodeDefined));
         }
@@ -790,7 +790,7 @@ namespace Branelor.StimulationTool {
             return Settings.SelectedElementColor[(stgId - 1) % Settings.NumberOfStimulatorsPerHeadstage + 1];
         }
 
-        internal void SetDockStyle(DockStyle dockStyle) {
+        internal void SetToolbarDock(DockStyle dockStyle) {
             this.toolStrip.Dock = dockStyle;
         }
 
@@ -841,7 +841,7 @@ namespace Branelor.StimulationTool {
         /// </summary>
         private void OnMouseEnter(SelectionGrid.enType type, Point position) {
             switch (type) {
-                case SelectionGrid.enType.Element:
+                case SelectionGrid.enType.GridElement:
                     foreach (InfoSite item in this.layout) {
                         if (item.GridX == position.X && item.GridY == position.Y) {
                             this.toolStripLabelCurrentElectrodePosition.Text = item.Name;
@@ -849,10 +849,10 @@ namespace Branelor.StimulationTool {
                         }
                     }
                     break;
-                case SelectionGrid.enType.BorderlineHorizontal:
+                case SelectionGrid.enType.RowElement:
                     this.toolStripLabelCurrentElectrodePosition.Text = "Row (" + position.Y.ToString() + ")";
                     break;
-                case SelectionGrid.enType.BorderlineVertical:
+                case SelectionGrid.enType.ColumnElement:
                     this.toolStripLabelCurrentElectrodePosition.Text = "Column (" + position.X.ToString() + ")";
                     break;
             }
@@ -1126,12 +1126,12 @@ namespace Branelor.StimulationTool {
         }
 
         /// <summary>
-        /// Returns every stimulator whose start mode is Auto, whatever its current state.
+        /// Returns every stimulator whose start mode is Manual, whatever its current state.
         /// </summary>
         internal List<Int32> GetAllIdleStimulatorsIds() {
             List<Int32> ilst = new List<Int32>();
             foreach (Int32 i in this.currentStartModes.Keys) {
-                if (this.currentStartModes[i] == SettingsStimulator.enStartMode.Auto) {
+                if (this.currentStartModes[i] == SettingsStimulator.enStartMode.Manual) {
                     ilst.Add(i);
                 }
             }
@@ -1163,7 +1163,7 @@ namespace Branelor.StimulationTool {
             var masc = this.StgSettingsView;
             var bs = this.toolStripButtonBlanking.Checked;
             var ds = this.toolStripButtonDedicatedStim.Checked;
-            masc.OnMenuArtefactSuppresionChanged(bs, ds);
+            masc.UpdateArtefactSuppression(bs, ds);
             var artefactSuppression = SettingsStimulator.enArtefactSuppression.None;
             if (this.toolStripButtonBlanking.Checked && this.toolStripButtonDedicatedStim.Checked) {
                 artefactSuppression = SettingsStimulator.enArtefactSuppression.DedicatedAndBlanking;
@@ -1481,7 +1481,7 @@ namespace Branelor.StimulationTool {
             }
             if (saveFileDialog.ShowDialog() == DialogResult.OK) {
                 try {
-                    this.ListModeData.Write(saveFileDialog.FileName);
+                    this.ListModeData.WriteFile(saveFileDialog.FileName);
                 } catch (Exception ex) {
                     MessageBox.Show("Could not write electrode pattern file: " + ex.Message);
                 }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using Branelor.FormsTools.SelectionGrid;
+using static Branelor.FormsTools.SelectionGrid;
 
 namespace Branelor.StimulationTool
 {
@@ -142,7 +142,7 @@ namespace Branelor.StimulationTool
             // The grid is shown as a background style without a border and fills the available
             // space by default.
             GridVisible = true;
-            GridStyle = enStyle.Background;
+            GridStyle = enStyle.GridLines;
 
             GridBorder = false;
             AutoSizeElements = true;
@@ -224,7 +224,7 @@ namespace Branelor.StimulationTool
         /// Sets the output mode buttons from outside without raising EvtOutputModeChanged. Any mode
         /// other than Current or Voltage leaves both buttons unchanged.
         /// </summary>
-        internal void UpdateOutputMode(enOutputMode mode)
+        internal void SetOutputMode(enOutputMode mode)
         {
             // prevent firing events
             notify = false;
@@ -270,7 +270,7 @@ namespace Branelor.StimulationTool
         /// Maps the suppression enum onto the two buttons: blanking and dedicated are independent
         /// flags, and DedicatedAndBlanking turns both on.
         /// </summary>
-        internal void UpdateArtefactSuppression(SettingsStimulator.enArtefactSuppression suppression)
+        internal void SetArtefactSuppressionMode(SettingsStimulator.enArtefactSuppression suppression)
         {
             // prevent firing events
             notify = false;
@@ -307,7 +307,7 @@ namespace Branelor.StimulationTool
         /// <summary>
         /// Sets the checkbox without raising EvtExperimentStrictnessSettingsChanged.
         /// </summary>
-        internal void UpdateExperimentStrictness(bool blockRecordingWhileUserInput)
+        internal void SetButtonRestrictionEnabled(bool blockRecordingWhileUserInput)
         {
             // prevent firing events
             notify = false;

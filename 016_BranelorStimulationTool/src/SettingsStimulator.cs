@@ -1908,7 +1908,7 @@ namespace Branelor.StimulationTool
     /// Primitives are shared by reference, not cloned, and both objects then subscribe to their
     /// state events.
     /// </summary>
-    internal void DeepCopy(SettingsStimulator rhs)
+    internal void CopySettingsFrom(SettingsStimulator rhs)
     {
       if (this.EvtResetStarting != null)
       {

@@ -210,7 +210,7 @@ namespace Branelor.StimulationTool
             Configuration.OffsetOfFirstStimulus = offsetOfFirstStimulus;
             Configuration.NumberOfStimulatorButtonsPerHeadstage = numberOfStimulatorButtonsPerHeadstage;
 
-            SelectionView.SetupNumberOfElements(numberOfStimulators, numberOfStimulatorsPerHeadstage,
+            SelectionView.CreateGui(numberOfStimulators, numberOfStimulatorsPerHeadstage,
                 offsetOfFirstStimulus, numberOfStimulatorButtonsPerHeadstage);
 
             UpdateStimulatorColors();
@@ -293,7 +293,7 @@ namespace Branelor.StimulationTool
         }
 
         /// <summary>
-        /// Read-only configuration is applied after UpdateFromStimulatorSettings, so
+        /// Read-only configuration is applied after CopySettingsFrom, so
         /// OutputRestriction and StimulatorProtocol from Configuration override whatever the
         /// incoming settings carry.
         /// </summary>
@@ -310,7 +310,7 @@ namespace Branelor.StimulationTool
                 AddStimulator(settingsStimulator.StimulusID);
             }
 
-            Settings.Stimulators[settingsStimulator.StimulusID].UpdateFromStimulatorSettings(settingsStimulator);
+            Settings.Stimulators[settingsStimulator.StimulusID].CopySettingsFrom(settingsStimulator);
             Settings.Stimulators[settingsStimulator.StimulusID].ArtefactSuppression = artefact;
             FixupReadOnlyConfiguration(Settings.Stimulators[settingsStimulator.StimulusID]);
 
@@ -393,7 +393,7 @@ namespace Branelor.StimulationTool
 
         private void UpdateStimulusOverlay()
         {
-            StimulusOverlayView.ClearAllStimulationTraces();
+            StimulusOverlayView.ClearGrid();
             var headstageStimIndexes = GetStimulatorIDsOfCurrentHeadstage(currentHeadstageIndex);
             var headstageStimIndexesWithAvailableStimulator = new List<int>();
             foreach (var index in headstageStimIndexes)
@@ -404,7 +404,7 @@ namespace Branelor.StimulationTool
                 }
             }
 
-            StimulusOverlayView.SetupStimulator(headstageStimIndexesWithAvailableStimulator);
+            StimulusOverlayView.SetTraceColoursByStimulusID(headstageStimIndexesWithAvailableStimulator);
         }
 
         /// <summary>
@@ -686,11 +686,11 @@ namespace Branelor.StimulationTool
         private void SetupView()
         {
             StimulusDefinitionView.InitializePalettePanel(Configuration.SupportedPrimitives);
-            StimulusDefinitionView.SetSitesVisible(Configuration.ShowMarkerPort);
-            StimulusDefinitionView.SetStimulusStartModeVisible(Configuration.ShowDlgStimulusDefinitionStartStimulusMode);
+            StimulusDefinitionView.SetMarkerPortVisibility(Configuration.ShowMarkerPort);
+            StimulusDefinitionView.SetStartStimulusModeVisible(Configuration.ShowDlgStimulusDefinitionStartStimulusMode);
 
             StimulusDefinitionView.SetStimulusDefinitionActive(selectedStimulusID >= 0);
-            StimulusDefinitionView.SetDisplayColors(
+            StimulusDefinitionView.SetColors(
                 Configuration.ColorPanel,
                 Configuration.ColorToolBar,
                 Configuration.ColorDisplayBackground,
@@ -718,11 +718,11 @@ namespace Branelor.StimulationTool
                     break;
             }
 
-            StimulusOverlayView.SetDisplayColors(Configuration.ColorDisplayBackground,
+            StimulusOverlayView.ApplyColorSettingsToGraph(Configuration.ColorDisplayBackground,
                 Configuration.ColorDisplayForeground, Configuration.ShowDisplayGrid);
             StimulusOverlayView.LineWidth = Configuration.LineWidthSeriesOverlay;
 
-            SelectionView.SetupGlobalParameters();
+            SelectionView.AdjustGuiSettings();
             // This call must stay before the outputMode test below, because it loads outputMode
             // from the stimulator settings.
             var suppressionMode = ReadArtefactSuppressionMode();
@@ -751,21 +751,21 @@ namespace Branelor.StimulationTool
                     break;
             }
 
-            StimulusDefinitionView.SetLabelText(
+            StimulusDefinitionView.SetLabels(
                 Configuration.DigitalInputLabel,
                 Configuration.DigitalOutputLabel,
                 Configuration.FeedbackLabel
             );
 
-            SelectionView.SetDownloadAndStart(Configuration.DownloadAndStart);
+            SelectionView.SetDownloadAndStartOptionEnabled(Configuration.DownloadAndStart);
         }
 
         private void SetupViewElements()
         {
-            SelectionView.SetupActivityMapPresentation(Configuration.ShowSelectionViewButtonDisplayActivityMap);
-            SelectionView.SetupArtefactSuppressionPresentation(Configuration.ShowSelectionViewButtonArtefactSuppression);
-            SelectionView.SetupSettingsPresentation(Configuration.ShowSelectionViewButtonSettings);
-            SelectionView.SetupPresentation(Configuration.ShowSelectionViewButtonDefineStimulus);
+            SelectionView.SetActivityMapEnabled(Configuration.ShowSelectionViewButtonDisplayActivityMap);
+            SelectionView.SetStimulationChannelArtefactSuppressionEnabled(Configuration.ShowSelectionViewButtonArtefactSuppression);
+            SelectionView.SetSettingsButtonEnabled(Configuration.ShowSelectionViewButtonSettings);
+            SelectionView.SetDefineStimButtonEnabled(Configuration.ShowSelectionViewButtonDefineStimulus);
             SelectionView.Settings.AutoSizeElements = Configuration.ElectrodeAutoSize;
             SelectionView.Settings.LabelsOnElectrodeVisible = Configuration.LabelsOnElectrodeVisible;
             SelectionView.Settings.ElectrodeLabelFontSize = Configuration.ElectrodeLabelFontSize;
@@ -784,7 +784,7 @@ namespace Branelor.StimulationTool
 
             SelectionView.Settings.MaxNumberOfListModePatterns = Configuration.MaxNumberOfListModePatterns;
 
-            SelectionView.SetGuiState(Configuration.ColorPanel, Configuration.ColorToolBar);
+            SelectionView.SetBackgroundColors(Configuration.ColorPanel, Configuration.ColorToolBar);
         }
 
         /// <summary>
@@ -845,8 +845,8 @@ namespace Branelor.StimulationTool
             var headstageStimIndexes = GetStimulatorIDsOfCurrentHeadstage(headstageIndex);
             Settings.ListModeData.Clear();
 
-            SelectionView.SetMeaLayout(layout, meaID, meaName, stimulatorNames, headstageStimIndexes, Configuration.ScuInfo);
-            SelectionView.Collapse();
+            SelectionView.InitializeSelectionView(layout, meaID, meaName, stimulatorNames, headstageStimIndexes, Configuration.ScuInfo);
+            SelectionView.SetListModePattern();
 
             // allElectrodes is true, so this does not depend on the old headstage index. The host
             // is not notified.
@@ -878,7 +878,7 @@ namespace Branelor.StimulationTool
         public void ClearLayout()
         {
             displayChannelIDs.Clear();
-            SelectionView.ClearMeaLayout();
+            SelectionView.ResetSelectionView();
         }
 
         public void SetActivityMap(Image image)
@@ -993,7 +993,7 @@ namespace Branelor.StimulationTool
             SelectionView.SetStimulatorStates(states);
             if (selectedStimulusID >= 0 && stimulatorStates.ContainsKey(selectedStimulusID))
             {
-                StimulusDefinitionView.SetStimulatorState(stimulatorStates[selectedStimulusID]);
+                StimulusDefinitionView.ApplyState(stimulatorStates[selectedStimulusID]);
             }
         }
 
@@ -1012,7 +1012,7 @@ namespace Branelor.StimulationTool
             setupStgAllowed = setupStg;
             startStgAllowed = startStg;
             stopStgAllowed = stopStg;
-            SelectionView.SetDownloadStgAndStartStgButtonState(setupStgAllowed, startStgAllowed, stopStgAllowed);
+            SelectionView.SetAllowUserInput(setupStgAllowed, startStgAllowed, stopStgAllowed);
             StimulusDefinitionView.SetStimulusDefinitionActive(setupStg);
         }
 
@@ -1029,14 +1029,14 @@ namespace Branelor.StimulationTool
 
             if (stimulusID == selectedStimulusID)
             {
-                StimulusDefinitionView.SetPointsToDraw(stimulusID, pattern);
+                StimulusDefinitionView.SetStimulusSamples(stimulusID, pattern);
             }
 
             // Empty patterns are stored but leave the overlay trace as it was. A non-empty pattern
             // needs the ID in Settings.Stimulators.
             if (pattern.Count != 0)
             {
-                StimulusOverlayView.UpdateStimulationTrace(pattern, Settings.Stimulators[stimulusID]);
+                StimulusOverlayView.RenderPlot(pattern, Settings.Stimulators[stimulusID]);
             }
         }
 
@@ -1055,7 +1055,7 @@ namespace Branelor.StimulationTool
             if (stimulusID != selectedStimulusID)
                 return;
 
-            StimulusDefinitionView.SetMarkerToDraw(stimulusID, pattern);
+            StimulusDefinitionView.DrawSync(stimulusID, pattern);
         }
 
         /// <summary>
@@ -1139,7 +1139,7 @@ namespace Branelor.StimulationTool
                 }
             }
 
-            SelectionView.SetStartMode(startModeByStimulusID);
+            SelectionView.InitializeStimulatorStartModes(startModeByStimulusID);
             // Stimuli loaded by a reset are not known to be on the device, so any stimulator with
             // primitives is flagged for download.
             foreach (var stimulusID in Settings.Stimulators.Keys)
@@ -1154,7 +1154,7 @@ namespace Branelor.StimulationTool
             {
                 UpdatePaletteVisibility();
                 SelectionView.ListModeData = Settings.ListModeData;
-                SelectionView.Collapse();
+                SelectionView.SetListModePattern();
 
                 SelectionView.SetListModeActive(true);
                 StimulusDefinitionView.SetListModeActive(true);
@@ -1238,7 +1238,7 @@ namespace Branelor.StimulationTool
                 startModePerStimulusID[stimulator.StimulusID] = stimulator.StartMode;
             }
 
-            SelectionView.SetStartMode(startModePerStimulusID);
+            SelectionView.InitializeStimulatorStartModes(startModePerStimulusID);
 
             if (EvtStartMode != null)
                 EvtStartMode(e);
@@ -1250,7 +1250,7 @@ namespace Branelor.StimulationTool
             switch (command)
             {
                 // The download command is ignored while no stimulus is selected.
-                case StimulusDefinitionView.EnDefinitionCommand.DownloadStimulus:
+                case StimulusDefinitionView.EnDefinitionCommand.Download:
                     if (selectedStimulusID == -1)
                         return;
                     EvtDownloadStimulus?.Invoke(new DownloadStimulusEventArgs(selectedStimulusID));
@@ -1290,7 +1290,7 @@ namespace Branelor.StimulationTool
             var command = e.Command;
             switch (command)
             {
-                case SelectionView.enCommand.ClearSelection:
+                case SelectionView.enCommand.ClearSiteSelection:
                 {
                     var idList = e.StimulusIDs;
                     switch (idList.Count)
@@ -1358,7 +1358,7 @@ namespace Branelor.StimulationTool
                     // while setup is allowed.
                     if (currentStates.ContainsKey(selectedStimulusID))
                     {
-                        StimulusDefinitionView.SetStimulatorState(currentStates[selectedStimulusID]);
+                        StimulusDefinitionView.ApplyState(currentStates[selectedStimulusID]);
                         StimulusDefinitionView.SetStimulusDefinitionActive(setupStgAllowed);
                     }
                     else
@@ -1484,7 +1484,7 @@ namespace Branelor.StimulationTool
         /// </summary>
         public Tuple<List<int>, List<int>> GetIDsForDownloadAndStart()
         {
-            var stimIDs = SelectionView.GetStimulatorIDsRequiringDownload();
+            var stimIDs = SelectionView.GetAllIdleStimulatorsIds();
             return Tuple.Create(CheckDownloadStimulusIds(stimIDs), stimIDs);
         }
 
@@ -1507,12 +1507,12 @@ namespace Branelor.StimulationTool
             if (outputMode == enOutputMode.Current && Configuration.SingleElectrodeSelection)
             {
                 ClearStimulatorStimuli();
-                SelectionView.SetRestrictToSingleElectrodeSelection(false);
+                SelectionView.SetInteractiveSiteSelection(true);
             }
 
             if (outputMode == enOutputMode.Voltage)
             {
-                SelectionView.SetRestrictToSingleElectrodeSelection(true);
+                SelectionView.SetInteractiveSiteSelection(false);
                 if (Configuration.SingleElectrodeSelection)
                 {
                     ClearStimulatorStimuli();
@@ -1565,7 +1565,7 @@ namespace Branelor.StimulationTool
             {
                 SelectionView.SetArtefactSuppressionMode(firstSuppressionMode);
                 var isElectrodeBlankingModeElectrode = (firstSuppressionMode == SettingsStimulator.enArtefactSuppression.Blanking);
-                SettingsView.SetElectrodeBlankingParameterVisibility(isElectrodeBlankingModeElectrode, false);
+                SettingsView.UpdateArtefactSuppression(isElectrodeBlankingModeElectrode, false);
                 SendSelection(true, true);
             }
 
@@ -1781,7 +1781,7 @@ namespace Branelor.StimulationTool
                 }
             }
 
-            SelectionView.SetStimulationSelection(newSelection);
+            SelectionView.DefineElectrodeSelection(newSelection);
         }
 
         /// <summary>
@@ -1838,7 +1838,7 @@ namespace Branelor.StimulationTool
                 stimulusAvailable[kv.Key] = hasTarget & hasStimulus;
             }
 
-            SelectionView.SetStimulatorReadyStates(stimulusAvailable);
+            SelectionView.SetStimulusElectrodeDefined(stimulusAvailable);
         }
 
         private void FixupReadOnlyConfiguration(SettingsStimulator settings)

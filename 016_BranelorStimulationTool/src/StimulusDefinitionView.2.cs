@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Steema.TeeChart.Styles;
 using Steema.TeeChart;
-using Branelor.Usb;
 
 namespace Branelor.StimulationTool
 {
@@ -157,7 +156,7 @@ namespace Branelor.StimulationTool
             if (this.settings.StartMode == SettingsStimulator.enStartMode.Feedback)
                 this.toolStripLabelStartTriggerPort.Text = "Feedback";
             else
-                this.ChangeTriggerLables(this.inputTriggerLabel, this.outputTriggerLabel, this.feedbackLabel);
+                this.SetLabels(this.inputTriggerLabel, this.outputTriggerLabel, this.feedbackLabel);
             // The cast to ToolStripMenuItem holds because DropDownItems.Add with a string on a
             // ToolStripDropDownButton creates menu items.
             foreach (ToolStripMenuItem dropDownItem in this.toolStripDropDownButtonRetriggerAction.DropDownItems)
@@ -203,7 +202,7 @@ namespace Branelor.StimulationTool
                     this.toolStripButtonDownload.Image = (System.Drawing.Image)Resources.CMOS_MEA_Control_set_stimulator_32px;
             }
             // Runs last, after all settings are shown.
-            this.EnableToolStrip();
+            this.EvaluateControlState();
         }
 
         /// <summary>
@@ -273,9 +272,9 @@ namespace Branelor.StimulationTool
                         break;
                 }
                 this.flowLayoutPanelStimulus.Controls.Add((Control)primitiveItem);
-                primitiveItem.MouseDown += new MouseEventHandler(this.primitiveItem_MouseDown);
-                primitiveItem.MouseUp += new MouseEventHandler(this.primitiveItem_MouseUp);
-                primitiveItem.MouseMove += new MouseEventHandler(this.primitiveItem_MouseMove);
+                primitiveItem.MouseDown += new MouseEventHandler(this.PrimitiveItem_MouseDown);
+                primitiveItem.MouseUp += new MouseEventHandler(this.PrimitiveItem_MouseUp);
+                primitiveItem.MouseMove += new MouseEventHandler(this.PrimitiveItem_MouseMove);
                 // The first primitive is selected as the items are created; an empty stimulus
                 // selects nothing.
                 if (index == 0)
@@ -346,16 +345,16 @@ namespace Branelor.StimulationTool
         }
 
         /// <summary>
-        /// Refreshes both the property grid and the stimulus strip whenever settings report a
+        /// Redraws the primitive chart and its band on the stimulus whenever settings report a
         /// changed primitive.
         /// </summary>
-        private void Settings_PrimitiveChanged(SettingsStimulator.PrimitiveChangedEventArgs e)
+        private void HandlerPrimitiveChanged(SettingsStimulator.PrimitiveChangedEventArgs e)
         {
-            this.UpdatePropertyGrid(e.Primitive);
-            this.UpdateFlowLayoutPanel(e.Primitive);
+            this.ShowVirtualChannelStimulus(e.Primitive);
+            this.ShowPrimitiveColorBand(e.Primitive);
         }
 
-        private void primitiveItem_MouseDown(object sender, MouseEventArgs e)
+        private void PrimitiveItem_MouseDown(object sender, MouseEventArgs e)
         {
             // While a loop marker is pressed, drops onto the stimulus panel are turned off; the
             // MouseMove handler turns them back on after a drag.
@@ -366,7 +365,7 @@ namespace Branelor.StimulationTool
             this.SelectPrimitiveItem((PrimitiveItem)sender);
         }
 
-        private void primitiveItem_MouseMove(object sender, MouseEventArgs e)
+        private void PrimitiveItem_MouseMove(object sender, MouseEventArgs e)
         {
             if (!this.mouseDownOnPrimitiveItem)
                 return;

@@ -1,4 +1,3 @@
-using BranelorTools;
 using Steema.TeeChart;
 using Steema.TeeChart.Styles;
 using Steema.TeeChart.Tools;
@@ -391,7 +390,7 @@ namespace Branelor.StimulationTool
     /// docking take the strip's height from the panel. Left and right docking widen the control by
     /// the strip's width. An unchanged dock returns early and leaves the sizes alone.
     /// </summary>
-    internal void SetToolStripDock(DockStyle dock)
+    internal void SetToolbarDock(DockStyle dock)
     {
       if (toolStrip.Dock == dock)
       {
@@ -651,7 +650,7 @@ namespace Branelor.StimulationTool
       if (!initializing)
       {
         settings.Loop = !settings.Loop;
-        UpdateLoopButton();
+        UpdateToolStrip();
       }
     }
 
@@ -662,9 +661,9 @@ namespace Branelor.StimulationTool
         // The clicked item's text must match an enStartMode member name, or Enum.Parse throws.
         settings.StartMode = (SettingsStimulator.enStartMode)Enum.Parse(typeof(SettingsStimulator.enStartMode), e.ClickedItem.ToString());
 
-        // Trigger mode needs a retrigger action, so None becomes Gate. Manual start always uses
-        // Ignore. Any other combination is left unchanged.
-        if (settings.StartMode == SettingsStimulator.enStartMode.Trigger && settings.RetriggerAction == SettingsStimulator.enRetriggerAction.None)
+        // Switching to digital input start turns the Ignore left by manual start into Gate.
+        // Manual start always uses Ignore. Any other combination is left unchanged.
+        if (settings.StartMode == SettingsStimulator.enStartMode.DigitalInput && settings.RetriggerAction == SettingsStimulator.enRetriggerAction.Ignore)
         {
           settings.RetriggerAction = SettingsStimulator.enRetriggerAction.Gate;
         }
@@ -676,7 +675,7 @@ namespace Branelor.StimulationTool
           }
         }
 
-        UpdateStartModeButton();
+        UpdateToolStrip();
       }
     }
 

@@ -66,7 +66,7 @@ namespace Branelor.StimulationTool
             // exactly, or Enum.Parse throws; every tool strip click lands here, so the name has to
             // match for any item clicked.
             settings.RetriggerAction = (SettingsStimulator.enRetriggerAction)Enum.Parse(typeof(SettingsStimulator.enRetriggerAction), e.ClickedItem.ToString());
-            UpdateStartButtonControls();
+            UpdateToolStrip();
         }
 
 
@@ -79,7 +79,15 @@ namespace Branelor.StimulationTool
             if (enabled)
                 settings.Loop = false;
 
-            UpdateStartButtonControls();
+            UpdateToolStrip();
+        }
+
+        /// <summary>
+        /// In list mode the palette is shown only while the first stimulator is selected.
+        /// </summary>
+        internal void PalVisibleForListMode(bool visible)
+        {
+            this.flowLayoutPanelPalette.Visible = visible;
         }
 
         protected override void Dispose(bool disposing)

@@ -1,8 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Branelor.Usb;
-using Branelor.Forms.Tools.ControlExtension;
-using Branelor.StimulationTool.Resources;
 
 namespace Branelor.StimulationTool
 {
@@ -18,7 +15,8 @@ namespace Branelor.StimulationTool
             Save,
             Import,
             Download,
-            CloseDialog
+            CloseDialog,
+            OK
         }
 
         /// <summary>

@@ -204,7 +204,7 @@ namespace Branelor.StimulationTool
             this.toolStripButtonLoadStimulus.Size = new System.Drawing.Size(28, 28);
             this.toolStripButtonLoadStimulus.Text = "toolStripButton2";
             this.toolStripButtonLoadStimulus.ToolTipText = "Load Stimulus";
-            this.toolStripButtonLoadStimulus.Click += new System.EventHandler(this.toolStripButtonLoadStimulus_Click);
+            this.toolStripButtonLoadStimulus.Click += new System.EventHandler(this.toolStripButtonImport_Click);
             // 
             // toolStripButtonSaveStimulus
             // 
@@ -217,7 +217,7 @@ namespace Branelor.StimulationTool
             this.toolStripButtonSaveStimulus.Size = new System.Drawing.Size(28, 28);
             this.toolStripButtonSaveStimulus.Text = "toolStripButton1";
             this.toolStripButtonSaveStimulus.ToolTipText = "Save Stimulus";
-            this.toolStripButtonSaveStimulus.Click += new System.EventHandler(this.toolStripButtonSaveStimulus_Click);
+            this.toolStripButtonSaveStimulus.Click += new System.EventHandler(this.toolStripButtonExport_Click);
             // 
             // toolStripButtonClearStimulus
             // 
@@ -230,7 +230,7 @@ namespace Branelor.StimulationTool
             this.toolStripButtonClearStimulus.Size = new System.Drawing.Size(28, 28);
             this.toolStripButtonClearStimulus.Text = "toolStripButton4";
             this.toolStripButtonClearStimulus.ToolTipText = "Clear Stimulus";
-            this.toolStripButtonClearStimulus.Click += new System.EventHandler(this.toolStripButtonClearStimulus_Click);
+            this.toolStripButtonClearStimulus.Click += new System.EventHandler(this.toolStripButtonClear_Click);
             // 
             // toolStripSeparator1
             // 
@@ -269,7 +269,7 @@ namespace Branelor.StimulationTool
             this.toolStripDropDownButtonStartStimulusMode.Size = new System.Drawing.Size(29, 25);
             this.toolStripDropDownButtonStartStimulusMode.Text = "toolStripDropDownButton1";
             this.toolStripDropDownButtonStartStimulusMode.ToolTipText = "Set Mode to start stimulation";
-            this.toolStripDropDownButtonStartStimulusMode.DropDownItemClicked += new System.Windows.Forms.ToolStripItemClickedEventHandler(this.ToolStripDropDownButtonStartStimulusMode_DropDownItemClicked);
+            this.toolStripDropDownButtonStartStimulusMode.DropDownItemClicked += new System.Windows.Forms.ToolStripItemClickedEventHandler(this.toolStripDropDownButtonStartStimulusMode_DropDownItemClicked);
             // 
             // toolStripLabelStartTriggerPort
             // 
@@ -296,7 +296,7 @@ namespace Branelor.StimulationTool
             this.toolStripDropDownButtonRetriggerAction.Size = new System.Drawing.Size(29, 25);
             this.toolStripDropDownButtonRetriggerAction.Text = "toolStripDropDownButton1";
             this.toolStripDropDownButtonRetriggerAction.ToolTipText = "Set Mode to start stimulation";
-            this.toolStripDropDownButtonRetriggerAction.DropDownItemClicked += new System.Windows.Forms.ToolStripItemClickedEventHandler(this.ToolStripDropDownButtonRetriggerAction_DropDownItemClicked);
+            this.toolStripDropDownButtonRetriggerAction.DropDownItemClicked += new System.Windows.Forms.ToolStripItemClickedEventHandler(this.toolStrip_ItemClicked);
             // 
             // toolStripSeparatorStartStimulusMode
             // 
@@ -315,7 +315,7 @@ namespace Branelor.StimulationTool
             this.toolStripButtonDownload.Size = new System.Drawing.Size(28, 28);
             this.toolStripButtonDownload.Text = "Download";
             this.toolStripButtonDownload.ToolTipText = "Download Stimulus to Stimulator";
-            this.toolStripButtonDownload.Click += new System.EventHandler(this.toolStripButtonDownload_OnClick);
+            this.toolStripButtonDownload.Click += new System.EventHandler(this.toolStripButtonDownload_Click);
             // 
             // panelMover
             // 

@@ -9,7 +9,6 @@ using Steema.TeeChart;
 using Steema.TeeChart.Drawing;
 using Steema.TeeChart.Tools;
 using Steema.TeeChart.Styles;
-using Steema.TeeChart.Functions;
 
 namespace Branelor.StimulationTool
 {
@@ -170,10 +169,10 @@ namespace Branelor.StimulationTool
             this.settings.EvtOutputRestriction += HandlerOutputRestriction;
 
             // Initialize view UI data context and event handlers for D&D.
-            flowLayoutPanelStimulus.DragEnter += HanderDragOnStimulusUI;
-            flowLayoutPanelStimulus.DragDrop += HanderDroppedOnStimulusUI;
-            panelTrash.DragEnter += HandlerDragOnTrash;
-            panelTrash.DragDrop += HandlerDroppedOnTrash;
+            flowLayoutPanelStimulus.DragEnter += primitiveItemsTableLayoutPanel_DragEnter;
+            flowLayoutPanelStimulus.DragDrop += primitiveItemsTableLayoutPanel_DragDrop;
+            panelTrash.DragEnter += primitiveItemsTableLayoutPanel_DragEnter;
+            panelTrash.DragDrop += flowLayoutPanelStimulation_DragDrop;
 
             // lineSync is added before lineStimulus, so the stimulus trace is drawn on top of the
             // marker.
@@ -185,7 +184,7 @@ namespace Branelor.StimulationTool
             LineWidthSync = 3;
             LineWidthPrimitive = 1;
 
-            tChartStimulus.ClickSeries += HandlerClickSeries;
+            tChartStimulus.ClickSeries += Primitives_SeriesSetPrimitive;
             
             // ResetComponents runs before ApplyState because EvaluateControlState depends on the
             // filled UI. The handle usually does not exist yet, so ApplyState may only store the
@@ -210,17 +209,17 @@ namespace Branelor.StimulationTool
 
         private void HandlerStimulatorResetFinished(SettingsStimulator sender)
         {
-            SetDownloadState(false);
+            SetDownloadStimulusButtonActive(false);
             ResetComponents();
         }
 
         internal void ResetComponents()
         {
-            ClearPrimitiveItems();
+            ClearStimulusView();
 
             // Write the data to the view components.
             SettingsStimulator data = settings;
-            CreatePaletteItems(data);
+            AddPrimitivesInFlowLayoutPanel(data);
 
             // Empty combo boxes and fill them with loaded data.
             toolStripComboBoxMarkerPort.Items.Clear();
@@ -255,10 +254,10 @@ namespace Branelor.StimulationTool
                 foreach (int id in settings.SelectableTriggerPortIDs)
                     toolStripComboBoxTriggerPort.Items.Add(id);
             }
-            PrapareUIDataContext();
+            UpdateToolStrip();
         }
 
-        internal void SetParameters(SettingsStimulator settings, Color colorStimulusTrace)
+        internal void UpdateSettingsForStimulator(SettingsStimulator settings, Color colorStimulusTrace)
         {
             {
                 // Handlers are detached from the previous settings before the swap, so events from
@@ -360,12 +359,12 @@ namespace Branelor.StimulationTool
                 tChartStimulus.Header.Visible = false;
             }
 
-            // With a selection, HighlightPrimitive redraws the band for the new curve. Without
+            // With a selection, ShowPrimitiveColorBand redraws the band for the new curve. Without
             // one, any old bands are removed so no stale highlight is left over the new trace.
             if (selectedPrimitiveItem != null)
             {
-                Primitive prim = selectedPrimitiveItem.Primitive;
-                HighlightPrimitive(prim);
+                PrimitiveBaseCore prim = selectedPrimitiveItem.Primitive;
+                ShowPrimitiveColorBand(prim);
             }
             else
             {
@@ -414,19 +413,19 @@ namespace Branelor.StimulationTool
             }
         }
 
-        internal void SetDownloadState(bool downloaded)
+        internal void SetDownloadStimulusButtonActive(bool downloaded)
         {
             if (this.InvokeRequired)
             {
                 // These methods can be called from worker threads. The call is rerun synchronously
                 // on the UI thread, and the original call returns without doing anything more.
-                this.Invoke(new DelegateSetDownloadState(SetDownloadState), new object[] { downloaded });
+                this.Invoke(new DelegateSetDownloadState(SetDownloadStimulusButtonActive), new object[] { downloaded });
                 return;
             }
             // A pattern that has not been downloaded marks the view as needing a download, which
             // enables the Download button in EvaluateControlState.
             this.downloadRequired = !downloaded;
-            PrapareUIDataContext();
+            UpdateToolStrip();
         }
 
         internal void ApplyState(StimulationTool.enState state)
@@ -446,11 +445,11 @@ namespace Branelor.StimulationTool
             }
         }
 
-        internal void SetAllowUserInput(bool allow)
+        internal void SetStimulusDefinitionActive(bool allow)
         {
             if (this.InvokeRequired)
             {
-                this.Invoke(new DelegateAllowUserInput(SetAllowUserInput), new object[] { allow });
+                this.Invoke(new DelegateAllowUserInput(SetStimulusDefinitionActive), new object[] { allow });
                 return;
             }
             this.allowUserInput = allow;
@@ -468,7 +467,7 @@ namespace Branelor.StimulationTool
         /// </summary>
         private void EvaluateControlState()
         {
-            if (currentState == StimulationTool.enState.Connected && allowUserInput)
+            if (currentState == StimulationTool.enState.Idle && allowUserInput)
             {
                 Enabled = true;
                 toolStripButtonDownload.Enabled = downloadRequired && downloadAllowed;

@@ -118,7 +118,7 @@ namespace Branelor.StimulationTool
                     }
                     trace.Add(t * 0.001, 0);
                 }
-                if (settings.StimulatorProtocol == enStimulatorProtocol.Arbitrary)
+                if (settings.StimulatorProtocol == enStimulatorProtocol.Step)
                 {
                     t = 0;
                     trace.Add(0, 0);
