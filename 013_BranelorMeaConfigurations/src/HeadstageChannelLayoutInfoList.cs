@@ -7,7 +7,7 @@ namespace Branelor.MeaConfigurations
     /// <summary>
     /// This class wraps up a List of HeadstageChannelLayoutInfo objects and provides convience fucntions to work with them in the right order
     /// </summary>
-    public class HeadstageChannelLayoutInfoList : IEnumerable
+    public class HeadstageChannelLayoutInfoList : IEnumerable<HeadstageChannelLayoutInfo>
     {
         private List<HeadstageChannelLayoutInfo> layoutInfos;
 
@@ -17,9 +17,14 @@ namespace Branelor.MeaConfigurations
         }
 
         //for easy iteration in a foreach loop in right order
-        public IEnumerator GetEnumerator()
+        public IEnumerator<HeadstageChannelLayoutInfo> GetEnumerator()
         {
-            return (IEnumerator)layoutInfos.GetEnumerator();
+            return layoutInfos.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
 
         public void AddHeadstageChannelLayoutInfo(HeadstageChannelLayoutInfo i)

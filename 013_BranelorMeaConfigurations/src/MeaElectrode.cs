@@ -57,7 +57,20 @@ namespace Branelor.MeaConfigurations
             Stimulation = 3,
             RecordingStimulation = 4,
             RecordingReference = 5,
-            Void = 6
+            Void = 6,
+            Normal = 7,
+            Regular = 8,
+            RegularElectrode = 9,
+            StimulationOnly = 10,
+            Ground = 11,
+            Guard = 12,
+            MeaSense = 13,
+            Hide = 14,
+            NotUsed = 15,
+            Preset = 16,
+            Preset_RetSig = 17,
+            VipTiming = 18,
+            ADI = 19
         }
 
         private EnElectrodeType electrodeType;

@@ -1,5 +1,4 @@
 using Branelor.DeviceTools;
-using Branelor.DeviceTools.DeviceInterface;
 using Branelor.Tools;
 using System;
 using System.Xml.Linq;
@@ -83,9 +82,9 @@ namespace Branelor.MeaConfigurations
                 deviceName = root.Element("Custom").Element("DeviceName").Value;
                 // VendorID, ProductID and BCDDevice are stored as hex text, so "1A2B" is read as
                 // 0x1A2B.
-                vendorID = Convert.ToUInt16(root.Element("Custom").Element("VendorID").Value, 16);
-                productID = Convert.ToUInt16(root.Element("Custom").Element("ProductID").Value, 16);
-                bcdDevice = Convert.ToUInt16(root.Element("Custom").Element("BCDDevice").Value, 16);
+                vendorID = System.Convert.ToUInt16(root.Element("Custom").Element("VendorID").Value, 16);
+                productID = System.Convert.ToUInt16(root.Element("Custom").Element("ProductID").Value, 16);
+                bcdDevice = System.Convert.ToUInt16(root.Element("Custom").Element("BCDDevice").Value, 16);
                 AdapterType = PropertyDeviceConfig.GetAdapterTypeFromString(root.Element("Custom").Element("AdapterType").Value);
                 maxParallelMeaConnectors = int.Parse(root.Element("Custom").Element("MaxParallelMEAConnectors").Value);
                 connector = root.Element("Custom").Element("Connector").Value;

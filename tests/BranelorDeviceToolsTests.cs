@@ -1,0 +1,134 @@
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml;
+using System.Xml.Linq;
+using Branelor.DeviceTools;
+using Branelor.MeaConfigurations;
+using Xunit;
+
+namespace Tests
+{
+    public class BranelorDeviceToolsTests
+    {
+        /// <summary>
+        /// Writes as the data source does, indented and without declaration.
+        /// </summary>
+        private static string Write(System.Action<XmlWriter> write)
+        {
+            var text = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(text, new XmlWriterSettings { Indent = true, OmitXmlDeclaration = true }))
+            {
+                write(writer);
+            }
+
+            return text.ToString();
+        }
+
+        private static XmlReader Reader(string xml)
+        {
+            XmlReader reader = XmlReader.Create(new StringReader(xml));
+            reader.MoveToContent();
+            return reader;
+        }
+
+        [Fact]
+        public void RawValuesConvertWithTheFactorOfResolutionRangeAndGain()
+        {
+            var handler = new PhysicalUnitInfoHandler { Unit = "V", Exponent = -12 };
+
+            handler.SetConversionFactor(16, 1, 1m);
+
+            Assert.Equal(30517.578125m, handler.GetConversionFactor());
+            Assert.Equal((30517578125L, -18, "V"), handler.GetConversionFactorAsLongIntegralWithExp());
+
+            handler.SetUserDefinedGainAndUpdateConversionFactor(2m, 61035);
+
+            Assert.Equal(30517.5m, handler.GetConversionFactor());
+            Assert.Equal((305175L, -13, "V"), handler.GetConversionFactorAsLongIntegralWithExp());
+        }
+
+        [Fact]
+        public void ScuSettingsSavedAsXmlLoadBackWithTheirHeadstages()
+        {
+            var settings = new Me2100ScuSettings("ME2100") { IsMe2100MultiInstanceMode = true, SuspendModeEnabled = true, SuspendModeAcqDuration = 60 };
+            var first = new Me2100HeadstageSetting("HS", 4, "H0001", 2, DeviceID.EnScuHeadstageId.HS12) { HeadstageConnectorIndex = 2 };
+            first.ChannelSelection[1] = false;
+            settings.CreateHeadstageSettingsFromScan(new[] { first, new Me2100HeadstageSetting("HS", 2, "H0002", 0, DeviceID.EnScuHeadstageId.Scu) }.ToList());
+
+            var loaded = new Me2100ScuSettings();
+            loaded.Read(Reader(Write(settings.Write)));
+
+            Assert.Equal(new[] { "H0001", "H0002" }, loaded.HeadstageSettings.Keys);
+            Me2100HeadstageSetting hs = loaded.HeadstageSettings["H0001"];
+            Assert.Equal(new[] { true, false, true, true }, hs.ChannelSelection);
+            Assert.Equal(("HS 4", 2, DeviceID.EnScuHeadstageId.HS12), (hs.Label, hs.HeadstageConnectorIndex, hs.ScuHeadstageId));
+            Assert.Equal((true, true, 60, "ME2100"), (loaded.IsMe2100MultiInstanceMode, loaded.SuspendModeEnabled, loaded.SuspendModeAcqDuration, loaded.DeviceName));
+        }
+
+        [Fact]
+        public void DeviceConfigReadThroughYaxTakesDefaultsForOptionalElementsAndFailsOnRequiredOnes()
+        {
+            var config = new PropertyDeviceConfig { ChannelCountHS1 = 60, ConsecutiveHeadstageIndex = 3, HeadstageId = DeviceID.EnHeadstageId.SCU };
+            XElement xml = XElement.Parse(YaxSerialization.ToXmlString(config));
+            xml.Element("ConsecutiveHeadstageIndex").Remove();
+            xml.Element("HeadstageId").Remove();
+
+            Assert.True(YaxSerialization.FromXmlString(xml.ToString(), out PropertyDeviceConfig loaded).IsOK());
+            Assert.Equal((60, 0, DeviceID.EnHeadstageId.DeviceNotConnected), (loaded.ChannelCountHS1, loaded.ConsecutiveHeadstageIndex, loaded.HeadstageId));
+
+            xml.Element("ChannelCountHS1").Remove();
+            var result = YaxSerialization.FromXmlString(xml.ToString(), out PropertyDeviceConfig failed);
+
+            Assert.False(result.IsOK());
+            Assert.Contains("ChannelCountHS1", result.Message);
+            Assert.Null(failed);
+        }
+
+        [Fact]
+        public void ChannelGroupsTakeConsecutiveHardwareIDsInGroupOrder()
+        {
+            var groups = new AdcChannelGroups();
+
+            groups.SetHwChannelIDs(68, 8, 1, 1, 4, 0, 0, 0, 0, 0);
+
+            Assert.Equal(Enumerable.Range(0, 60), groups.ElectrodeChannelGroup.GetAvailableHardwareIDs());
+            Assert.Equal(Enumerable.Range(60, 8), groups.AnalogChannelGroup.GetAvailableHardwareIDs());
+            Assert.Equal(new[] { 68 }, groups.DigitalChannelGroup.GetAvailableHardwareIDs());
+            Assert.Equal(Enumerable.Range(70, 4), groups.StgChannelGroup.GetAvailableHardwareIDs());
+            Assert.Equal(74, groups.TotalNumberOfChannels);
+
+            groups.ElectrodeChannelGroup.EnableChannel(5, false);
+
+            Assert.False(groups.ElectrodeChannelGroup.IsChannelEnabled(5));
+            Assert.Equal(59, groups.ElectrodeChannelGroup.GetSelectedHardwareIDs().Count);
+        }
+
+        [Fact]
+        public void DeviceIsFoundAgainFromItsInstrumentNameAndItsSavedXml()
+        {
+            var device = new DeviceID("Vendor", "MEA2100", "MEA2100-System", "00123-A", "1", "", 0x1E26, 0xC541, 0x100, DeviceID.EnBranelorBusType.BranelorUsbBus);
+            device.PropDeviceConfig.VirtualDevice = 1;
+            device.PropDeviceConfig.AdapterType = DeviceID.EnAdapterType.MEA60;
+
+            DeviceID fromName = DeviceID.FromNameConformingString(device.ToNameConformingString("HS7"));
+            var other = new DeviceID(device);
+            other.PropDeviceConfig.VirtualDevice = 0;
+
+            Assert.True(device.Equals(fromName));
+            Assert.True(fromName.IsMea21Device());
+            Assert.False(device.Equals(other));
+            Assert.True(DeviceID.NameConformingStringEqualsWithoutVirtualDevice(device.ToNameConformingString(), other.ToNameConformingString()));
+
+            var loaded = new DeviceID();
+            XmlReader reader = Reader("<DataSource>" + Write(device.Write) + "<Next/></DataSource>");
+            reader.Read();
+            loaded.Read(reader);
+            reader.Read();
+
+            Assert.Equal("Next", reader.Name);
+            Assert.True(device.Equals(loaded));
+            Assert.Equal((device.DeviceName, device.BcdDevice, device.PropDeviceConfig.AdapterType), (loaded.DeviceName, loaded.BcdDevice, loaded.PropDeviceConfig.AdapterType));
+        }
+    }
+}
