@@ -52,8 +52,8 @@ namespace CalibFileHandling
                         if (fi.Extension == "." + DataReader.CalibFileExtension)
                         {
                             CalibrationFileInfo info = GetCalibrationFileInfo(fi, devID);
-                            // Files that fail to read are left out silently; other exceptions from
-                            // reading still propagate to the caller.
+                            // Files that fail to read or belong to another device are left out
+                            // silently; other exceptions from reading still propagate to the caller.
                             if (info != null)
                                 result.Add(info);
                         }
@@ -69,14 +69,14 @@ namespace CalibFileHandling
         /// </summary>
         /// <param name="fi">file to open and analyze</param>
         /// <param name="devID">ID of device</param>
-        /// <returns>information needed, null if file is not a valid file</returns>
+        /// <returns>information needed, null if file is not a valid file or not one of the device's vendor and product ID</returns>
         private static CalibrationFileInfo GetCalibrationFileInfo(FileInfo fi, DeviceID devID)
         {
             try
             {
                 CalibReader reader = new CalibReader(fi.FullName);
 
-                if (reader.Read().IsOk)
+                if (reader.Read().IsOk && reader.Device.VendorID == devID.VendorID && reader.Device.ProductID == devID.ProductID)
                 {
                     CalibrationFileInfo result = new CalibrationFileInfo();
                     result.SerialNumber = reader.Device.SerialNumber;
