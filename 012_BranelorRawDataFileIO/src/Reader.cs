@@ -207,8 +207,8 @@ namespace Branelor.RawDataFileIO
                 return false;
 
             int entityID = RecordingHdr[recording].EntityMap[stream][id];
-            long preInterval = RecordingHdr[recording].GetPreInterval(stream, id);
-            int typeSingleItem = RecordingHdr[recording].GetTypeSingleItem(stream, id);
+            long preInterval = RecordingHdr[recording].GetTick(stream, id);
+            int typeSingleItem = RecordingHdr[recording].GetRawDataBytes(stream, id);
 
             // Seeking dispatches on stream type, because each chunk kind stores its time and size
             // differently.
@@ -262,8 +262,8 @@ namespace Branelor.RawDataFileIO
                 return false;
 
             var entityID = RecordingHdr[recording].EntityMap[stream][id];
-            long preInterval = RecordingHdr[recording].GetPreInterval(stream, id);
-            int typeSingleItem = RecordingHdr[recording].GetTypeSingleItem(stream, id);
+            long preInterval = RecordingHdr[recording].GetTick(stream, id);
+            int typeSingleItem = RecordingHdr[recording].GetRawDataBytes(stream, id);
 
             var streamSegment = RecordingHdr[recording].SegmentStreams[stream];
             var segment = streamSegment.Entities.GetItem(id);
@@ -1913,7 +1913,7 @@ namespace Branelor.RawDataFileIO
             // Set internal variables
             currentRecordingID = recording;
             // Entities without a first chunk give -1, and then false is returned.
-            fPosNextID[entityID] = RecordingHdr[recording].GetFPosFirstChunk(entityID);
+            fPosNextID[entityID] = RecordingHdr[recording].GetFirstEntityChunk(entityID);
             fPosNext = fPosNextID[entityID];
 
             return fPosNext != -1;
@@ -1933,7 +1933,7 @@ namespace Branelor.RawDataFileIO
             // chunk.
             if (!header.Index.ContainsKey(entityID) || header.Index[entityID][0, 0] > timeStamp)
             {
-                fPosNextID[entityID] = header.GetFPosFirstChunk(entityID);
+                fPosNextID[entityID] = header.GetFirstEntityChunk(entityID);
                 return;
             }
 

@@ -203,7 +203,7 @@ namespace Branelor.DataInterface
                         int idx = 0;
                         foreach (var item in s.ChannelStateMap.ChannelIDs)
                         {
-                            if (item.Value == NorneMex.Core.Streams.ChannelStateMap.EnChannelState.Used)
+                            if (item.Value == NorneMex.Core.Streams.ChannelStateMap.EnChannelState.Selected)
                             {
                                 var ev = new InfoEvent
                                 {

@@ -134,6 +134,18 @@ namespace Branelor.DataInterface
         public MeaLayout MeaLayoutPeltavikQuality { get; set; }
 
         /// <summary>
+        /// Layouts of the files of version 1, whose streams hold no layout of their own
+        /// </summary>
+        [YAXErrorIfMissed(YAXExceptionTypes.Ignore, DefaultValue = null)]
+        public MeaLayout ElectrodeLayout { get; set; }
+
+        [YAXErrorIfMissed(YAXExceptionTypes.Ignore, DefaultValue = null)]
+        public MeaLayout AllElectrodesLayout { get; set; }
+
+        [YAXErrorIfMissed(YAXExceptionTypes.Ignore, DefaultValue = null)]
+        public MeaLayout SpikeStreamLayout { get; set; }
+
+        /// <summary>
         /// MultiLinearLayoutInfo
         /// </summary>
         [YAXErrorIfMissed(YAXExceptionTypes.Ignore, DefaultValue = null)]

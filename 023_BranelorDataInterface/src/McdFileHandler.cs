@@ -11,6 +11,7 @@ using NorneMex.Core.Streams;
 using Branelor.DeviceTools;
 using Branelor.MeaConfigurations;
 using Branelor.Tools;
+using Convert = System.Convert;
 
 namespace Branelor.DataInterface
 {

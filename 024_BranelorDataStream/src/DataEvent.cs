@@ -45,6 +45,14 @@ namespace Branelor.DataStream
 		}
 
 		/// <summary>
+		/// Event without information: Info is empty.
+		/// </summary>
+		public DataEvent(int id, long timeStamp, long duration, bool last)
+			: this(id, timeStamp, duration, last, new T[0])
+		{
+		}
+
+		/// <summary>
 		/// Instantaneous event: duration is zero and it is not the last one.
 		/// </summary>
 		public DataEvent(int id, long timeStamp, T[] info)

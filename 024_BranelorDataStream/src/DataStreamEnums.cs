@@ -57,7 +57,43 @@ namespace Branelor.DataStream {
         /// <summary>
         /// Marker
         /// </summary>
-        Marker
+        Marker,
+        /// <summary>
+        /// Analog (same value)
+        /// </summary>
+        AnalogStream = Analog,
+        /// <summary>
+        /// Analog (same value)
+        /// </summary>
+        AnalogSampledData = Analog,
+        /// <summary>
+        /// Analog (same value)
+        /// </summary>
+        eAnalog = Analog,
+        /// <summary>
+        /// Analog (same value)
+        /// </summary>
+        stAnalog = Analog,
+        /// <summary>
+        /// Event (same value)
+        /// </summary>
+        EventStream = Event,
+        /// <summary>
+        /// Event (same value)
+        /// </summary>
+        Events = Event,
+        /// <summary>
+        /// Segment (same value)
+        /// </summary>
+        enSegment = Segment,
+        /// <summary>
+        /// TimeStamp (same value)
+        /// </summary>
+        enTimeStamp = TimeStamp,
+        /// <summary>
+        /// Undefined (same value)
+        /// </summary>
+        stUnspecific = Undefined,
     }
 
     /// <summary>
@@ -111,7 +147,47 @@ namespace Branelor.DataStream {
         /// <summary>
         /// String
         /// </summary>
-        String
+        String,
+        /// <summary>
+        /// Int (same value)
+        /// </summary>
+        Int32 = Int,
+        /// <summary>
+        /// Int (same value)
+        /// </summary>
+        DT_Int32 = Int,
+        /// <summary>
+        /// UInt (same value)
+        /// </summary>
+        UInt32 = UInt,
+        /// <summary>
+        /// Event information words, Int (same value)
+        /// </summary>
+        Event = Int,
+        /// <summary>
+        /// Raw ADC values, Int (same value)
+        /// </summary>
+        Raw = Int,
+        /// <summary>
+        /// Signed 16 bit device values, Short (same value)
+        /// </summary>
+        Signed16 = Short,
+        /// <summary>
+        /// Unsigned 16 bit device values, UShort (same value)
+        /// </summary>
+        UINT16Values = UShort,
+        /// <summary>
+        /// 14 bit ADC extended to 16 bit, UShort (same value)
+        /// </summary>
+        Type14Ext16ADC = UShort,
+        /// <summary>
+        /// 24 bit device values, Int (same value)
+        /// </summary>
+        Int24Values = Int,
+        /// <summary>
+        /// 21 bit ADC values, Int (same value)
+        /// </summary>
+        Type21ADC = Int,
     }
 
     /// <summary>
@@ -134,6 +210,42 @@ namespace Branelor.DataStream {
         /// Average
         /// </summary>
         Average,
+        /// <summary>
+        /// Cutout of a signal
+        /// </summary>
+        Cutout,
+        /// <summary>
+        /// Spike cutouts of the recorder, Spike (same value)
+        /// </summary>
+        ssSpikes = Spike,
+        /// <summary>
+        /// Spike cutouts of the spike sorter
+        /// </summary>
+        SpikeCutouts,
+        /// <summary>
+        /// Voltage cutouts of the spike detector
+        /// </summary>
+        enVoltage,
+        /// <summary>
+        /// Sweeps
+        /// </summary>
+        SweepStream,
+        /// <summary>
+        /// Averaged sweeps
+        /// </summary>
+        AverageSweepStream,
+        /// <summary>
+        /// Raw segments of an older recording
+        /// </summary>
+        RawSegments,
+        /// <summary>
+        /// Electrode stimulus status
+        /// </summary>
+        ssElectrodeStimulusStatus,
+        /// <summary>
+        /// Frame status
+        /// </summary>
+        ssFrameStatus,
     }
 
     /// <summary>
@@ -171,7 +283,87 @@ namespace Branelor.DataStream {
         /// <summary>
         /// Acquisition
         /// </summary>
-        Acquisition
+        Acquisition,
+        /// <summary>
+        /// Event
+        /// </summary>
+        Event,
+        /// <summary>
+        /// Time
+        /// </summary>
+        Time,
+        /// <summary>
+        /// User defined
+        /// </summary>
+        UserDefined,
+        /// <summary>
+        /// User event
+        /// </summary>
+        UserEvent,
+        /// <summary>
+        /// Custom event
+        /// </summary>
+        CustomEvent,
+        /// <summary>
+        /// Virtual
+        /// </summary>
+        Virtual,
+        /// <summary>
+        /// Stimulus generator
+        /// </summary>
+        STG,
+        /// <summary>
+        /// TTL input
+        /// </summary>
+        TTLInput,
+        /// <summary>
+        /// Rising edge of an analog signal
+        /// </summary>
+        AnalogEvent_Rising_Edge,
+        /// <summary>
+        /// Falling edge of an analog signal
+        /// </summary>
+        AnalogEvent_Falling_Edge,
+        /// <summary>
+        /// Stimulus trigger
+        /// </summary>
+        StimTriggerEvents,
+        /// <summary>
+        /// Manual trigger
+        /// </summary>
+        ManualTriggerEvents,
+        /// <summary>
+        /// Gain change
+        /// </summary>
+        IGainChangeEvents,
+        /// <summary>
+        /// Digital input
+        /// </summary>
+        DTlEvents,
+        /// <summary>
+        /// Action potential features
+        /// </summary>
+        afActionPotential,
+        /// <summary>
+        /// Scalar features
+        /// </summary>
+        afScalars,
+        /// <summary>
+        /// Spike features
+        /// </summary>
+        afSpikes,
+        /// <summary>
+        /// Waveform features
+        /// </summary>
+        afWaveformData,
+        /// <summary>
+        /// Spike raster
+        /// </summary>
+        esSpikeRaster,
+        /// <summary>
+        /// Quality information of single cells
+        /// </summary>
+        siCellIndividualQualityInfo,
     }
 
     /// <summary>
@@ -185,7 +377,11 @@ namespace Branelor.DataStream {
         /// <summary>
         /// CMosSensor
         /// </summary>
-        CMosSensor
+        CMosSensor,
+        /// <summary>
+        /// Electrode
+        /// </summary>
+        Electrode,
     }
 
     /// <summary>
@@ -211,7 +407,35 @@ namespace Branelor.DataStream {
         /// <summary>
         /// Acquisition Info
         /// </summary>
-        AcquisitionInfo
+        AcquisitionInfo,
+        /// <summary>
+        /// None
+        /// </summary>
+        None,
+        /// <summary>
+        /// Mapping
+        /// </summary>
+        Mapping,
+        /// <summary>
+        /// Continuous spike data
+        /// </summary>
+        SpikeContinuous,
+        /// <summary>
+        /// General
+        /// </summary>
+        eGeneral,
+        /// <summary>
+        /// Raw data
+        /// </summary>
+        sgRawDataAnalog,
+        /// <summary>
+        /// Calculated data
+        /// </summary>
+        sgRawCalAnalog,
+        /// <summary>
+        /// Enhanced MEA data
+        /// </summary>
+        sgMeaEnhanced,
     }
 
     /// <summary>
@@ -284,6 +508,18 @@ namespace Branelor.DataStream {
         /// segment streaming 0: average of each segment (during recording)
         /// </summary>
         Average,
+        /// <summary>
+        /// Spike cutout
+        /// </summary>
+        enSpike,
+        /// <summary>
+        /// Fixed window
+        /// </summary>
+        Fixed,
+        /// <summary>
+        /// Information segment
+        /// </summary>
+        INFO_SEGMENT,
     }
     #endregion
 }

@@ -7,7 +7,10 @@ namespace Branelor.DataStream
     {
         unknown,
         finalized,
-        indexed
+        indexed,
+        Default,
+        enNone,
+        tsSpikes
     }
 
     /// <summary>

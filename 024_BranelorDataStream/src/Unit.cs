@@ -78,7 +78,18 @@ namespace Branelor.DataStream
         /// <summary>
         /// Degree per second
         /// </summary>
-        DegreePerSecond
+        DegreePerSecond,
+        /// <summary>
+        /// Other names of the units above (same values)
+        /// </summary>
+        Unknown = NoUnit,
+        UnitNone = NoUnit,
+        Second = s,
+        Volt = V,
+        UnitV = V,
+        UnitA = A,
+        UnitG = g,
+        UnitRps = DegreePerSecond
     }
 
     /// <summary>

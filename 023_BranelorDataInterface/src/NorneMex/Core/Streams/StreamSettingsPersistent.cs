@@ -1,0 +1,72 @@
+using System.Collections.Generic;
+using Branelor.DataInterface;
+using Branelor.MeaConfigurations;
+using Branelor.Tools;
+using YAXLib;
+
+namespace NorneMex.Core.Streams
+{
+    /// <summary>
+    /// The stream settings of a recording as the recorder stores them beside the raw data file: the
+    /// data file information and the settings of every recorded stream. It stands in this part
+    /// because it holds a DataFileInfo.
+    /// </summary>
+    [YAXSerializeAs("StreamSettingsPersistent")]
+    public class StreamSettingsPersistent
+    {
+        /// <summary>
+        /// Extension of the raw data files written by the recorder
+        /// </summary>
+        public static readonly string SampledDataFileExtension = "msrd";
+
+        public StreamSettingsPersistent()
+            : this(new DataFileInfo())
+        {
+        }
+
+        public StreamSettingsPersistent(DataFileInfo dataFileInfo)
+        {
+            Version = 2;
+            RecorderDataFileSettings = dataFileInfo;
+            AllSettings = new List<StreamSettings>();
+        }
+
+        /// <summary>
+        /// 1 for files that keep the MEA layouts in the data file information only
+        /// </summary>
+        [YAXErrorIfMissed(YAXExceptionTypes.Ignore, DefaultValue = 1)]
+        [YAXAttributeForClass()]
+        public int Version { get; private set; }
+
+        public DataFileInfo RecorderDataFileSettings { get; set; }
+
+        public List<StreamSettings> AllSettings { get; set; }
+
+        /// <summary>
+        /// The layout of the electrode streams, null if the data file information holds none
+        /// </summary>
+        public MeaLayout GetElectrodeMeaLayout()
+        {
+            return RecorderDataFileSettings.GetMeaLayoutElectrode();
+        }
+
+        /// <summary>
+        /// The layout of the first stream that has one, null if none has
+        /// </summary>
+        public MeaLayout GetGlobalMeaLayout()
+        {
+            return StreamSettings.GetMeaLayout(AllSettings);
+        }
+
+        public string ToXmlString()
+        {
+            return YaxSerialization.ToXmlString(this);
+        }
+
+        /// <param name="configFilePath">The folder of the MEA layout files.</param>
+        public static ResultTuple FromXmlString(string xmlString, out StreamSettingsPersistent settings, string configFilePath)
+        {
+            return YaxSerialization.FromXmlString(xmlString, out settings, YAXExceptionHandlingPolicies.ThrowErrorsOnly);
+        }
+    }
+}

@@ -1,0 +1,16 @@
+// Plain stand-in for MC_StreamNetLib, the outside library through which part 023 reads recordings
+// of an older file format (no registry serves it). It reads no such file: OpenFile refuses every
+// file, so no stream, chunk or event of it ever exists; the members below are the called ones.
+using System;
+
+namespace MC_StreamNetLib
+{
+    public class CMC_TimeStampNet : IDisposable
+    {
+        public long GetLocalDateTimeTicks() => 0;
+        public DateTime GetLocalDateTime() => new DateTime(0);
+        public void Dispose()
+        {
+        }
+    }
+}

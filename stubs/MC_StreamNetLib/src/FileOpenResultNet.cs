@@ -1,0 +1,12 @@
+// Plain stand-in for MC_StreamNetLib, the outside library through which part 023 reads recordings
+// of an older file format (no registry serves it). It reads no such file: OpenFile refuses every
+// file, so no stream, chunk or event of it ever exists; the members below are the called ones.
+namespace MC_StreamNetLib
+{
+    public enum FileOpenResultNet
+    {
+        FileOpenResult_OK,
+        FileOpenResult_FileNotFound,
+        FileOpenResult_UnknownFormat
+    }
+}
