@@ -500,8 +500,7 @@ namespace Branelor.DeviceTools
             this.IsSameProduct(other) && BoardSerialNumber(this.SerialNumber) == BoardSerialNumber(other.SerialNumber);
 
         public bool EqualsWithoutVirtualDevice(DeviceID other) =>
-            this.IsSameProduct(other) && this.SerialNumber == other.SerialNumber &&
-            this.PropDeviceConfig.AdapterType == other.PropDeviceConfig.AdapterType;
+            this.IsSameProduct(other) && this.SerialNumber == other.SerialNumber;
 
         public bool Equals(DeviceID other) =>
             this.EqualsWithoutVirtualDevice(other) && this.PropDeviceConfig.VirtualDevice == other.PropDeviceConfig.VirtualDevice;

@@ -210,5 +210,15 @@ namespace Branelor.DeviceList
         /// CYPRESS CONTROLLER BASED USB DEVICE
         /// </summary>
         JALDEVIA_USB_CYPRESS = 9991,
+
+        /// <summary>
+        /// The MEA system (data acquisition)
+        /// </summary>
+        BranelorMeaSystem = BRANELOR_MEA_DEVICE,
+
+        /// <summary>
+        /// The stimulator of the MEA system
+        /// </summary>
+        PellaRa = BRANELOR_STG_DEVICE,
     }
 }

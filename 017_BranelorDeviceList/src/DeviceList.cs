@@ -28,7 +28,7 @@ namespace Branelor.DeviceList
         public DeviceList(SupportedDevices supported, BranelorUsbListDeviceEnum usbListDeviceEnum)
         {
             supportedDevices = supported;
-            deviceEnum = usbListDeviceEnum;
+            deviceEnum = (DeviceEnumNet)usbListDeviceEnum;
             usbList = new CBranelorUsbListNet(deviceEnum);
             usbList.DeviceArrival += new OnDeviceArrivalRemoval(HandleDeviceArrival);
             usbList.DeviceRemoval += new OnDeviceArrivalRemoval(HandleDeviceRemoval);
@@ -190,7 +190,7 @@ namespace Branelor.DeviceList
                         // This is overwritten for every matching headstage, so the device config
                         // ends up holding the ID of the last matching connector, even if that
                         // headstage is not added below.
-                        deviceID.PropDeviceConfig.HeadstageId = hsId;
+                        deviceID.PropDeviceConfig.HeadstageId = (DeviceID.EnHeadstageId)hsId;
                         // The first matching headstage is always kept. Later ones are kept in
                         // multi-instance mode, or when their Gain and AdcRange match the first
                         // one. Otherwise they are dropped silently and the consecutive index does
@@ -725,7 +725,7 @@ namespace Branelor.DeviceList
                 const uint headstageConnectorIndex2100 = 0;
                 HeadstageIdEnumNet hsId =
                     device.GetHeadstageID(hsIndex == 'A' ? headstageConnectorIndex2100 : headstageConnectorIndex2100 + 1);
-                propDeviceConfig.HeadstageId = hsId;
+                propDeviceConfig.HeadstageId = (DeviceID.EnHeadstageId)hsId;
             }
             catch (CUsbExceptionNet e)
             {
@@ -910,14 +910,14 @@ namespace Branelor.DeviceList
                 otherDevId = new DeviceID(listEntry.Manufacturer, listEntry.Product, deviceName, listEntry.SerialNumber,
                     listEntry.HwVersion,
                     "N/A", (ushort)listEntry.DeviceId.IdVendor, (ushort)listEntry.DeviceId.IdProduct,
-                    (ushort)listEntry.DeviceId.BcdDevice, listEntry.DeviceId.BusType);
+                    (ushort)listEntry.DeviceId.BcdDevice, (DeviceID.EnBranelorBusType)listEntry.DeviceId.BusType);
             }
             else if ((int)listEntry.DeviceId.IdVendor == 0x10E8)
             {
                 otherDevId = new DeviceID(listEntry.Manufacturer, listEntry.Product, listEntry.DeviceName,
                     listEntry.SerialNumber, listEntry.HwVersion,
                     "N/A", (ushort)listEntry.DeviceId.IdVendor, (ushort)listEntry.DeviceId.IdProduct,
-                    (ushort)listEntry.DeviceId.BcdDevice, listEntry.DeviceId.BusType);
+                    (ushort)listEntry.DeviceId.BcdDevice, (DeviceID.EnBranelorBusType)listEntry.DeviceId.BusType);
             }
 
             return otherDevId;

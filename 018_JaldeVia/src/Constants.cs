@@ -48,12 +48,17 @@ namespace JaldeVia {
     {
         Undefined = 0, 
         PCI = 1,
-        USB = 2
+        USB = 2,
+        DataSourceTCPCallbackMultiSequential = 3,
+        BRANELOR_INTERFACE_BOARD = PCI,
+        DataSourceUSBCallbackMultiSequential = USB,
+        Unknown = USB
     };
 
     public enum EnDataSource
     {
         Undefined = 0,
-        Hardware = 1
+        Hardware = 1,
+        DataOutputHandler = Hardware
     };
 }

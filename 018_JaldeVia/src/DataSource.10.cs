@@ -293,7 +293,7 @@ namespace JaldeVia
       bool wasCon = ConnectIfNecessary();
       try
       {
-        functionsNet.SetAnalogOutDACRange(value);
+        functionsNet.SetAnalogOutDACRange((AnalogOutDacRangeEnumNet)value);
       }
       catch (CUsbExceptionNet e)
       {
@@ -314,7 +314,7 @@ namespace JaldeVia
       EnAnalogOutDacRange result;
       try
       {
-        result = functionsNet.GetAnalogOutDACRange();
+        result = (EnAnalogOutDacRange)functionsNet.GetAnalogOutDACRange();
       }
       catch (CUsbExceptionNet)
       {
@@ -472,7 +472,7 @@ namespace JaldeVia
       EnAnalogOutDacRange result;
       try
       {
-        result = functionsNet.GetDacRange();
+        result = (EnAnalogOutDacRange)functionsNet.GetDacRange();
       }
       catch (CUsbExceptionNet)
       {
@@ -495,7 +495,7 @@ namespace JaldeVia
       bool wasCon = ConnectIfNecessary();
       try
       {
-        functionsNet.SetDacRange(value);
+        functionsNet.SetDacRange((AnalogOutDacRangeEnumNet)value);
       }
       catch (CUsbExceptionNet e)
       {
@@ -854,11 +854,23 @@ namespace JaldeVia
       return results;
     }
 
+    /// <summary>
+    /// Enables in the group the channels of the headstages on connector hsIndex and returns the
+    /// span they occupy.
+    /// </summary>
+    private int EnableChannelsInGroup(SCUDacqGroupChannelEnumNet groupIndex, int hsIndex, DeviceID deviceID,
+        CSCUDacqGroupChannelSelectionNet dacqGroupChannelSelectionNet, uint virtualDevice)
+    {
+      var sample = new VirtualDeviceHolder { virtualDevice = virtualDevice };
+      var buffer = new ChannelSelectionHolder { dacqGroupChannelSelectionNet = dacqGroupChannelSelectionNet };
+      return EnableChannels(groupIndex, hsIndex, ref sample, ref buffer);
+    }
+
     private int EnableChannels(
         SCUDacqGroupChannelEnumNet groupIndex,
         int hsIndex,
-        ref d lpSample,
-        ref e lpBuffer)
+        ref VirtualDeviceHolder lpSample,
+        ref ChannelSelectionHolder lpBuffer)
     {
       List<bool> channelsWeWant = FindWhichElectrodesAreVisibleFromClientConnectorIndex(hsIndex);
 
@@ -877,7 +889,7 @@ namespace JaldeVia
       // Nothing is sent to the group when no headstage matches the connector.
       if (channelsWeWant.Count > 0)
       {
-        ((__n516d413a2d54aea0777b50ed)lpBuffer.dacqGroupChannelSelectionNet).EnableChannelsInGroup(
+        lpBuffer.dacqGroupChannelSelectionNet.EnableChannelsInGroup(
           groupIndex,
           channelsWeWant,
           virtualDevice);

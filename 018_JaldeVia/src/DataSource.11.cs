@@ -1,20 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
-using Branelor.Core;
-using Branelor.Data;
-using Branelor.Data.Timestamps;
-using JaldeVia.Internal;
-using JaldeVia.Internal.ErrorRegister;
-using JaldeVia.Internal.TimeCalibration;
-using JaldeVia.Internal.TimestampsNET;
 using Branelor.DeviceTools;
-using Branelor.BranelorXmlNET;
 using Branelor.Usb;
-using Branelor.Usb.CMOSDatatypes;
-using Branelor.Usb.Configuration.CMOS;
-using Branelor.Usb.FrameRateReduction;
-using Branelor.Usb.InputMultiplex;
-using Branelor.Usb.Stimulation;
 
 namespace JaldeVia {
     public partial class DataSource : IDisposable  {
@@ -224,6 +211,11 @@ namespace JaldeVia {
             PlusMinus2Comma5Volts = 0,
             PlusMinus5Volts = 1,
             PlusMinus10Volts = 2,
+
+            /// <summary>
+            /// Reported when the range cannot be read.
+            /// </summary>
+            V_160 = PlusMinus2Comma5Volts,
         }
 
         /// <summary>

@@ -6,11 +6,7 @@ namespace JaldeVia {
 	using Branelor.DeviceTools;
 	using Branelor.Usb;
 	using Branelor.DataStream;
-	using Branelor.DataStream.MeaDataStream;
-	using Branelor.CyberAmplifier;
-	using Branelor.DataStream.MeaRawIO;
 	using Branelor.MeaConfigurations;
-	using Branelor.MeaProtocols;
 
 	using Branelor.UsbUpdateNetDll;
 
@@ -195,6 +191,7 @@ namespace JaldeVia {
 		private long timeStampWirelessDoDacqStart = -1;
 
 		private readonly object syncLock = new object();
+		private bool isMasterClock;
 		private readonly object testConnectLock = new object();
 
 		/// <summary>
@@ -362,6 +359,10 @@ namespace JaldeVia {
 		public DataSourceWireless DataSourceWireless => dataSourceWireless;
 
 		public DataSourceFeedbackFunctions DataSourceFeedbackFunctions => dataSourceFeedbackFunctions;
+
+		private Action<int> am;
+		private Action<DeviceErrorArgs> an;
+		private DataQueueWatchdogEventHandler ao;
 
 		/// <summary>
 		/// event will be called, when data loss is detected
@@ -665,6 +666,22 @@ namespace JaldeVia {
 				needsDeviceDeletion = true;
 			}
 			return (result, needsDeviceDeletion);
+		}
+
+		/// <summary>
+		/// Sends the realtime feedback mode to the device and reads its channel layout, taking
+		/// the initial channel groups from the device when asked.
+		/// </summary>
+		private void SetRealtimeFeedbackMode(bool initalValuesShouldBeTakenFromDevice, bool realtimeFeedbackOnOff, out DeviceResult deviceResult) {
+			this.SetSampleRateAndChannelBlockSize(initalValuesShouldBeTakenFromDevice, realtimeFeedbackOnOff, out deviceResult);
+		}
+
+		/// <summary>
+		/// Remembers whether the device runs on its own clock (it is the master of its sync
+		/// group).
+		/// </summary>
+		private void StoreMasterClock() {
+			this.isMasterClock = this.meaDevice.IsMasterClock((uint)this.DeviceID.GetMeaVirtualDeviceOrScuHeadstageConnectorIndex());
 		}
 
 		#endregion

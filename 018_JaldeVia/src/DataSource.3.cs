@@ -6,8 +6,6 @@ using Branelor.DeviceTools;
 using Branelor.DeviceList;
 using Branelor.Usb;
 using System.Threading;
-using Branelor.BranelorTools;
-using Branelor.BranelorTools.W2100;
 
 namespace JaldeVia
 {
@@ -27,10 +25,10 @@ namespace JaldeVia
             switch (Property.DeviceDataSourceBus)
             {
                 case EnDataSourceBus.BRANELOR_INTERFACE_BOARD:
-                    this.meaDevice = new CMC_CardDeviceNet(OnChannelData, OnError);
+                    this.meaDevice = new CMC_CardDeviceNet(OnEvtData, OnEvtMsg);
                     break;
                 case EnDataSourceBus.USB:
-                    this.meaDevice = new CMeaUSBDeviceNet(OnChannelData, OnError);
+                    this.meaDevice = new CMeaUSBDeviceNet(OnEvtData, OnEvtMsg);
                     break;
             }
         }
@@ -163,7 +161,7 @@ namespace JaldeVia
         {
             if (fromInitialize)
             {
-                return this.GetUserDefinedGainFromDevice();
+                return this.GetDefaultGainForElectrodes();
             }
             return this.PhysicalUnitFactorsElectrodes.UserDefinedGain; // just return internal value
         }
@@ -183,7 +181,7 @@ namespace JaldeVia
                     // as "Device not found" instead of as an exception.
                     try
                     {
-                        listEntry = DeviceList.DeviceList.GetListEntryForDeviceID(this.DeviceID, DeviceEnumNet.BRANELOR_ALL_DEVICES);
+                        listEntry = Branelor.DeviceList.DeviceList.GetListEntryForDeviceID(this.DeviceID, DeviceEnumNet.BRANELOR_ALL_DEVICES);
                     }
                     catch (CUsbExceptionNet)
                     {
@@ -379,15 +377,15 @@ namespace JaldeVia
         {
             switch (position)
             {
-                case EnMe2100ReferenceElectrodeSwitchPosition.Position1:
+                case EnMe2100ReferenceElectrodeSwitchPosition.Electrode8:
                     return ReferenceElectrodeSwitchPositionEnumNet.Position1;
-                case EnMe2100ReferenceElectrodeSwitchPosition.Position2:
+                case EnMe2100ReferenceElectrodeSwitchPosition.Electrode16:
                     return ReferenceElectrodeSwitchPositionEnumNet.Position2;
-                case EnMe2100ReferenceElectrodeSwitchPosition.Position3:
+                case EnMe2100ReferenceElectrodeSwitchPosition.Electrode24:
                     return ReferenceElectrodeSwitchPositionEnumNet.Position3;
-                case EnMe2100ReferenceElectrodeSwitchPosition.Position4:
+                case EnMe2100ReferenceElectrodeSwitchPosition.Electrode32:
                     return ReferenceElectrodeSwitchPositionEnumNet.Position4;
-                case EnMe2100ReferenceElectrodeSwitchPosition.ShortCircuit:
+                case EnMe2100ReferenceElectrodeSwitchPosition.Reference:
                     return ReferenceElectrodeSwitchPositionEnumNet.ShortCircuit;
             }
 
@@ -940,6 +938,71 @@ namespace JaldeVia
             this.DisconnectIfNecessary(connected);
 
             return res;
+        }
+
+        /// <summary>
+        /// Enables in the electrode group the channels selected on the wireless headstage: for a
+        /// W2100 the channels of each selected headstage, 32 per time slot, otherwise those of the
+        /// selected wireless probe.
+        /// </summary>
+        private void ApplyHardwareSelectedChannels()
+        {
+            List<int> hardwareIDs = this.AdcChannelGroups.ElectrodeChannelGroup.GetAvailableHardwareIDs();
+            if (this.DeviceID.IsW2100Device())
+            {
+                foreach (WpaSetting setting in this.W2100Settings.Settings.Values.Where(s => s.W2100Selected && s.W2100TimeSlotNumber >= 0))
+                {
+                    for (int i = 0; i < setting.ChannelSelection.Count; i++)
+                    {
+                        int index = setting.W2100TimeSlotNumber * W2100ChannelConfiguration.ElectrodeChannelsPerHS + i;
+                        if (index < hardwareIDs.Count)
+                        {
+                            this.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(hardwareIDs[index], setting.ChannelSelection[i]);
+                        }
+                    }
+                }
+            }
+            else
+            {
+                bool[] selected = this.WpaSettings.GetSelectedChannels();
+                for (int i = 0; i < Math.Min(selected.Length, hardwareIDs.Count); i++)
+                {
+                    this.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(hardwareIDs[i], selected[i]);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Puts the W2100 headstage of the time slot into recording (MEA) mode.
+        /// </summary>
+        private DeviceResult SwitchToMeaMode(HeadStageIDType headstage, int timeSlotNumber, CMeaDeviceNet device)
+        {
+            try
+            {
+                new CW2100_FunctionNet(device).SetHeadstageMeaMode(timeSlotNumber);
+                return DeviceResult.CreateOkResult();
+            }
+            catch (CUsbExceptionNet e)
+            {
+                return DeviceResult.CreateFailResult("Could not switch headstage " + headstage.SN + " to MEA mode: " + e.Message);
+            }
+        }
+
+        /// <summary>
+        /// Switches on the offset correction of the amplifiers of the W2100 headstage of the time
+        /// slot.
+        /// </summary>
+        private DeviceResult SetOffsetCorrectionForWpaHeadstage(HeadStageIDType headstage, int timeSlotNumber)
+        {
+            try
+            {
+                new CW2100_FunctionNet(this.meaDevice).SetHeadstageOffsetCorrection(true, timeSlotNumber);
+                return DeviceResult.CreateOkResult();
+            }
+            catch (CUsbExceptionNet e)
+            {
+                return DeviceResult.CreateFailResult("Could not set the offset correction of headstage " + headstage.SN + ": " + e.Message);
+            }
         }
 
         #endregion

@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Branelor.DeviceTools;
 using Branelor.Usb;
-using Mea.Config;
 
 namespace JaldeVia
 {
@@ -371,7 +370,7 @@ namespace JaldeVia
         {
             // Opto-stim factors are only set when some headstage has its opto-stim channel
             // selected. Otherwise the previous factors remain.
-            var wpaSetting = this.W2100Settings.Settings.Values.ToList().FindAll(setting => setting.OptoStimChannelSelected == true).FirstOrDefault();
+            var wpaSetting = this.W2100Settings.Settings.Values.ToList().FindAll(setting => setting.W2100Selected && setting.HasOptoStimCurrentChannel).FirstOrDefault();
             if (wpaSetting == null)
             {
                 return;
@@ -408,7 +407,7 @@ namespace JaldeVia
                 var wasConnectedBeforeFunctionCall = ConnectIfNecessary();
 
                 List<Me2100HeadstageSetting> headstageSettingList;
-                if ((deviceResult = DeviceList.DeviceList.DoScanForMe2100Headstages(
+                if ((deviceResult = Branelor.DeviceList.DeviceList.DoScanForMe2100Headstages(
                             this.meaDevice,
                             this.DeviceID,
                             out headstageSettingList,
@@ -707,6 +706,53 @@ namespace JaldeVia
             {
                 return EnStimulationLayoutConfiguration.Unknown;
             }
+        }
+
+        /// <summary>
+        /// Switches the spike detection of the realtime feedback on, if realtime feedback is on,
+        /// or off.
+        /// </summary>
+        private void SwitchOnOffSpikeDetectionAmplifierTest(bool on, bool realtimeFeedbackOnOff, out DeviceResult result)
+        {
+            result = DeviceResult.CreateOkResult();
+            try
+            {
+                meaDevice.MeaFeedbackFunctionNet.FeedbackSetFeedback((byte)(on && realtimeFeedbackOnOff ? 1 : 0), 0xFFFF, 0);
+            }
+            catch (CUsbExceptionNet ex)
+            {
+                result = DeviceResult.CreateFailResult("Could not switch the spike detection: " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Wakes the selected W2100 headstages: their sampling is switched on. USB errors are
+        /// ignored; the caller goes on with the wake-up.
+        /// </summary>
+        private void EnterActiveState()
+        {
+            try
+            {
+                var wu2100 = new CW2100_FunctionNet((CBranelorUsbNet)this.meaDevice);
+                foreach (var setting in this.W2100Settings.Settings.Values.Where(s => s.W2100Selected))
+                {
+                    wu2100.SetHeadstageSamplingActive(true, setting.W2100TimeSlotNumber);
+                }
+            }
+            catch (CUsbExceptionNet)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Restarts the time stamp bookkeeping at the given stamp, so the gap of a suspend is not
+        /// taken for lost data.
+        /// </summary>
+        private void ResetTimeTable(long timeStamp)
+        {
+            prevTimeStampElectrodes = timeStamp;
+            prevTimeStampDigital = timeStamp;
+            prevTimeStampQuality = timeStamp;
         }
     }
 }

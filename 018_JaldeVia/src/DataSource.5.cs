@@ -39,7 +39,7 @@ namespace JaldeVia
                 // and the whole start fails.
                 if(DeviceID.IsW2100Device())
                 {
-                    if(ConnectSelectedWirelessHeadstages())
+                    if(IsW2100HeadstageSelected())
                     {
                         wirelessWakingState = EnWirelessWakingState.Awake;
                     }
@@ -91,8 +91,8 @@ namespace JaldeVia
                         sampleSizeNet = SampleSizeNet.SampleSize16Bit;
 
                         dataQueueUS = new DataQueue<Dictionary<int, ushort[]>>("Branelor.DataQueue");
-                        dataQueueUS.EvtData += OnDataQueueData;
-                        dataQueueUS.EvtWatchdog += OnDataQueueWatchdog;
+                        dataQueueUS.EvtData += ProcessMeaData;
+                        dataQueueUS.EvtWatchdog += dataQueueUS_EvtWatchdog;
                         dataQueueUS.Name += DeviceID.SerialNumber;
                     }
                     else if(dataGetMode == DataModeEnumNet.MCDAQLib_DATAMODE_32BIT_INT_EXTENDED_FLOAT_RESOLUTION)
@@ -100,8 +100,8 @@ namespace JaldeVia
                         sampleSizeNet = SampleSizeNet.SampleSize24Signed;
 
                         dataQueueI = new DataQueue<Dictionary<int, int[]>>("Branelor.DataQueue");
-                        dataQueueI.EvtData += OnDataQueueData_i;
-                        dataQueueI.EvtWatchdog += OnDataQueueWatchdog_i;
+                        dataQueueI.EvtData += SendRawData;
+                        dataQueueI.EvtWatchdog += dataQueueI_EvtWatchdog;
                         dataQueueI.Name += DeviceID.SerialNumber;
                     }
                     else if(dataGetMode == DataModeEnumNet.MCDAQLib_DATAMODE_32BIT_INT_EXTENDED_INT_RESOLUTION)
@@ -109,19 +109,19 @@ namespace JaldeVia
                         sampleSizeNet = SampleSizeNet.SampleSize32Signed;
 
                         dataQueueI = new DataQueue<Dictionary<int, int[]>>("Branelor.DataQueue");
-                        dataQueueI.EvtData += OnDataQueueData_i;
-                        dataQueueI.EvtWatchdog += OnDataQueueWatchdog_i;
+                        dataQueueI.EvtData += SendRawData;
+                        dataQueueI.EvtWatchdog += dataQueueI_EvtWatchdog;
                         dataQueueI.Name += DeviceID.SerialNumber;
                     }
 
                     // The queue started here is chosen by RawDataType, while the queue created
                     // above is chosen by the device data mode. The two must agree, or a queue that
                     // was never created is started.
-                    if (RawDataType == Branelor.DataStream.enRawDataType.UINT16Values)
+                    if (RawDataType == Branelor.DataStream.enRawDataType.UShort)
                     {
                         dataQueueUS.Start();
                     }
-                    else if (RawDataType == Branelor.DataStream.enRawDataType.Int24Values)
+                    else if (RawDataType == Branelor.DataStream.enRawDataType.Int)
                     {
                         dataQueueI.Start();
                     }
@@ -160,17 +160,17 @@ namespace JaldeVia
                     {
                         if(DeviceID.IsW2100Device())
                         {
-                            Tuple<Dictionary<int, int>, AdcChannelGroups>   w2100ChannelConfiguration  = W2100ChannelConfiguration.GetW2100ChannelConfiguration(AdcChannelGroups, DeviceID.IsRealtimeFeedbackAvailable());
+                            Tuple<Dictionary<int, int>, AdcChannelGroups>   w2100ChannelConfiguration  = W2100ChannelConfiguration.CreateAdcChannelGroups(AdcChannelGroups, DeviceID.IsRealtimeFeedbackAvailable());
 
                             w2100ChannelDictionary = w2100ChannelConfiguration.Item1;
                             w2100AdcChannelGroups  = w2100ChannelConfiguration.Item2;
 
                             bool[] selectedAnalogChannels = W2100ChannelConfiguration.GetAnalogChannelSelection(selectedChannels, DeviceID.IsRealtimeFeedbackAvailable());
-                            bool[] selectedStimSbChannels = W2100ChannelConfiguration.GetStimulatorSidebandChannelSelection(w2100AdcChannelGroups.GetAvailableHardwareIds(AdcChannelGroups.EnChannelGroup.StimulatorSideband));
-                            bool[] selectedPacChannels    = W2100ChannelConfiguration.GetQualityChannelSelection(w2100AdcChannelGroups.GetAvailableHardwareIds(AdcChannelGroups.EnChannelGroup.Pac));
+                            bool[] selectedStimSbChannels = W2100ChannelConfiguration.GetStimulatorSidebandChannelSelection(w2100AdcChannelGroups.GetAvailableHardwareIds(AdcChannelGroups.EnChannelGroup.StgSideband));
+                            bool[] selectedPacChannels    = W2100ChannelConfiguration.GetQualityChannelSelection(w2100AdcChannelGroups.GetAvailableHardwareIds(AdcChannelGroups.EnChannelGroup.Quality));
                             bool[] selectedGyroChannels   = W2100ChannelConfiguration.GetGyroChannelSelection(w2100AdcChannelGroups.GetAvailableHardwareIds(AdcChannelGroups.EnChannelGroup.Gyro));
                             bool[] selectedAccChannels    = W2100ChannelConfiguration.GetAccChannelSelection(w2100AdcChannelGroups.GetAvailableHardwareIds(AdcChannelGroups.EnChannelGroup.Acc));
-                            bool[] selectedOptoStimChannel = W2100ChannelConfiguration.GetOptoStimCurrentChannelSelection(w2100AdcChannelGroups.GetAvailableHardwareIds(AdcChannelGroups.EnChannelGroup.OptoStimCurrent));
+                            bool[] selectedOptoStimChannel = W2100ChannelConfiguration.GetOptoStimCurrentChannelSelection(w2100AdcChannelGroups.GetAvailableHardwareIds(AdcChannelGroups.EnChannelGroup.OptoStim));
 
                             // Analog channels, 32 bit samples
                             meaDevice.ChannelBlock.SetSelectedChannelsQueue(selectedAnalogChannels, rawDataSegmentSize * 20, rawDataSegmentSize, sampleSizeNet, SampleDstSizeNet.SampleDstSize32Bit, samplingValues.Item1);
@@ -271,13 +271,38 @@ namespace JaldeVia
             }
         }
 
+        /// <summary>
+        /// Switches the realtime feedback of the device on or off, where it has one, configures
+        /// the channels and reads the block layout and the available sample rates. Returns the
+        /// channels per block, the analog channels and the digital channels.
+        /// </summary>
+        private (int, int, int) SetSampleRateAndChannelBlockSize(bool initalValuesShouldBeTakenFromDevice, bool realtimeFeedbackOnOff, out DeviceResult deviceResult)
+        {
+            if (DeviceID.IsRealtimeFeedbackAvailable())
+            {
+                try
+                {
+                    meaDevice.MeaFeedbackFunctionNet.FeedbackSetFeedback((byte)(realtimeFeedbackOnOff ? 1 : 0), 0xFFFF, 0);
+                }
+                catch (CUsbExceptionNet ex)
+                {
+                    deviceResult = DeviceResult.CreateFailResult("Could not set the realtime feedback mode: " + ex.Message);
+                    return (0, 0, 0);
+                }
+            }
+
+            var layout = TryConnectForNewDevice(initalValuesShouldBeTakenFromDevice, false, out deviceResult);
+            GetSampleRates();
+            return layout;
+        }
+
         private void CalculateSuspendModeTimeStamps(long timeStampStart)
         {
             // One high-pass filter at 100 mHz on any channel switches the whole setting to the
             // longer settling constant. Otherwise the 1 Hz constant is kept.
             var SettlingTimeForRegularHighPasses    = SuspendModeSettlingTimeAfterSleepAt1HzHighPass;
 
-            foreach (var channelConfigurations in GetActualFilterConfigurations())
+            foreach (var channelConfigurations in GetAllFilterPropertiesW2100())
                 foreach (var channelConfiguration in channelConfigurations)
                     if (channelConfiguration.FilterBand == FilterBandEnumNet.FilterBand_High_pass && channelConfiguration.CornerFrequencymHz == 100)
                         SettlingTimeForRegularHighPasses = SuspendModeSettlingTimeAfterSleepAt100MHzHighPass;
@@ -357,7 +382,7 @@ namespace JaldeVia
             dataQueueUS.Finish();
 
             // Send the state stopped event
-            ak?.Invoke(this, new StateEventArgs(EnState.Stopped, timeStampRecording, reason));
+            EvtState?.Invoke(this, new StateEventArgs(EnState.Stopped, timeStampRecording, reason));
         }
 
         private void OnEvtMsg(string funcName, int lResult)
@@ -410,7 +435,7 @@ namespace JaldeVia
             // Once run is false, incoming callbacks are ignored without reading the device.
             if (run)
             {
-                if (RawDataType == Branelor.DataStream.enRawDataType.UINT16Values)
+                if (RawDataType == Branelor.DataStream.enRawDataType.UShort)
                 {
                     int lChkSum;
 
@@ -432,7 +457,7 @@ namespace JaldeVia
                         // Ignore USB errors
                     }
                 }
-                else if (RawDataType == Branelor.DataStream.enRawDataType.Int24Values)
+                else if (RawDataType == Branelor.DataStream.enRawDataType.Int)
                 {
                     int lChkSum;
                     // In 24-bit mode only callbacks with handle -1 are read. Any other handle is

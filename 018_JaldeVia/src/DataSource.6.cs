@@ -122,74 +122,74 @@ namespace JaldeVia
                 // .NET event methods here.
                 if (!wirelessNotAwake)
                 {
-                    if ((y != null) && (meaDataI.Count > 0))
+                    if ((EvtElectrodeChannelDataI != null) && (meaDataI.Count > 0))
                     {
                         if (IsDataAcquisitionOn)
-                            foreach (var dc in this.meaDataI.Values) { Debug.WriteLine($"{dc.ChannelID} : {dc.T0}"); }
-                        y(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, meaDataI)));
+                            foreach (var dc in this.meaDataI.Values) { Debug.WriteLine($"{dc.ID} : {dc.TimeStamp}"); }
+                        EvtElectrodeChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, meaDataI)));
                         // The sample step is checked against the previous electrode timestamp
                         // before that timestamp is overwritten.
-                        CheckSampleIndexStepAndReportToDeviceLogCounterTable(timeStampRecording, prevTimeStampElectrodes);
+                        CheckTimeStampInSequence(timeStampRecording, prevTimeStampElectrodes);
                         prevTimeStampElectrodes = timeStampRecording;
                         dataSended[0] = true;
                     }
 
-                    if ((z != null) && (auxiliaryDataI.Count > 0))
+                    if ((EvtAuxiliaryChannelDataI != null) && (auxiliaryDataI.Count > 0))
                     {
                         if (IsDataAcquisitionOn)
-                            foreach (var dc in this.auxiliaryDataI.Values) { Debug.WriteLine($"{dc.ChannelID} : {dc.T0}"); }
-                        z(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, auxiliaryDataI)));
+                            foreach (var dc in this.auxiliaryDataI.Values) { Debug.WriteLine($"{dc.ID} : {dc.TimeStamp}"); }
+                        EvtAuxiliaryChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, auxiliaryDataI)));
                         dataSended[1] = true;
                     }
 
-                    if ((aa != null) && (digitalDataI.Count > 0))
+                    if ((EvtDigitalChannelDataI != null) && (digitalDataI.Count > 0))
                     {
                         if (IsDataAcquisitionOn)
-                            foreach (var dc in this.digitalDataI.Values) { Debug.WriteLine($"{dc.ChannelID} : {dc.T0}"); }
-                        aa(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, digitalDataI)));
-                        CheckSampleIndexStepAndReportToDeviceLogCounterTable(timeStampRecording, prevTimeStampDigital);
+                            foreach (var dc in this.digitalDataI.Values) { Debug.WriteLine($"{dc.ID} : {dc.TimeStamp}"); }
+                        EvtDigitalChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, digitalDataI)));
+                        CheckTimeStampInSequence(timeStampRecording, prevTimeStampDigital);
                         prevTimeStampDigital = timeStampRecording;
                         dataSended[2] = true;
                     }
 
-                    if ((ab != null) && (feedbackDataI.Count > 0))
+                    if ((EvtFeedbackChannelDataI != null) && (feedbackDataI.Count > 0))
                     {
-                        ab(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, feedbackDataI)));
+                        EvtFeedbackChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, feedbackDataI)));
                     }
 
-                    if ((ac != null) && (stgDataI.Count > 0))
+                    if ((EvtStgStatusChannelDataI != null) && (stgDataI.Count > 0))
                     {
                         if (IsDataAcquisitionOn)
-                            foreach (var dc in this.stgDataI.Values) { Debug.WriteLine($"{dc.ChannelID} : {dc.T0}"); }
-                        ac(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, stgDataI)));
+                            foreach (var dc in this.stgDataI.Values) { Debug.WriteLine($"{dc.ID} : {dc.TimeStamp}"); }
+                        EvtStgStatusChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, stgDataI)));
                         dataSended[3] = true;
                     }
 
-                    if ((ah != null) && (gyroDataI.Count > 0))
+                    if ((EvtGyroChannelDataI != null) && (gyroDataI.Count > 0))
                     {
-                        ah(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, gyroDataI)));
+                        EvtGyroChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, gyroDataI)));
                     }
 
-                    if ((ag != null) && (accDataI.Count > 0))
+                    if ((EvtAccChannelDataI != null) && (accDataI.Count > 0))
                     {
-                        ag(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, accDataI)));
+                        EvtAccChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, accDataI)));
                     }
 
-                    if ((ai != null) && (optoStimCurrentDataI.Count > 0))
+                    if ((EvtOptoStimCurrentChannelDataI != null) && (optoStimCurrentDataI.Count > 0))
                     {
-                        ai(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, optoStimCurrentDataI)));
+                        EvtOptoStimCurrentChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, optoStimCurrentDataI)));
                     }
                 }
 
                 // This block sits outside the awake check so that step checking and timestamp
                 // tracking continue during sleep. Only the event itself is suppressed.
-                if ((af != null) && (qualityDataI.Count > 0))
+                if ((EvtQualityChannelDataI != null) && (qualityDataI.Count > 0))
                 {
                     if (IsDataAcquisitionOn)
-                        foreach (DataChunk<int> dc in this.qualityDataI.Values) { Debug.WriteLine($"{dc.ChannelID} : {dc.T0}"); }
+                        foreach (DataChunk<int> dc in this.qualityDataI.Values) { Debug.WriteLine($"{dc.ID} : {dc.TimeStamp}"); }
                     if (!wirelessNotAwake)
-                        af(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, qualityDataI)));
-                    CheckSampleIndexStepAndReportToDeviceLogCounterTable(timeStampRecording, prevTimeStampQuality);
+                        EvtQualityChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, qualityDataI)));
+                    CheckTimeStampInSequence(timeStampRecording, prevTimeStampQuality);
                     prevTimeStampQuality = timeStampRecording;
                     dataSended[4] = true;
                 }
@@ -206,7 +206,7 @@ namespace JaldeVia
 
                     oldTimeStampRecording = timeStampRecording;
 
-                    aj?.Invoke(new SegmentTickEventArgs(timeStampRecording));
+                    EvtDataSegmentTick?.Invoke(new SegmentTickEventArgs(timeStampRecording));
 
                     // suspend mode stuff
                     if (DeviceID.IsW2100Device() && W2100Settings.SuspendModeEnabled)
@@ -226,14 +226,14 @@ namespace JaldeVia
                             // headstages. For example, 12,000,000 µs remaining becomes 10,000,000
                             // µs, leaving a margin for the suspend itself to complete.
                             long timeAvailable = (long)((timeStampWirelessDoWarmUp - timeStampRecording) / 1.2); // we extend the safety duration because suspending takes some time
-                            if (WirelessSetMultiHeadstagesToSuspendState(timeslots.ToArray(), timeAvailable).IsOK()) // put everybody to sleep
+                            if (SetW2100HeadstagesForCertainTimeInactiveSamplingState(timeslots.ToArray(), timeAvailable).IsOK()) // put everybody to sleep
                             {
                                 wirelessWakingState = EnWirelessWakingState.Sleeping;
 
                                 // Suspended is reported only when the suspend call succeeds. On
                                 // failure the state stays Awake and the attempt is repeated on the
                                 // next block that carries quality data.
-                                ak?.Invoke(this, new StateEventArgs(EnState.Suspended, timeStampRecording, EnReasonForStop.Unknown));
+                                EvtState?.Invoke(this, new StateEventArgs(EnState.Suspended, timeStampRecording, EnReasonForStop.Unknown));
                             }
                         }
                         else if ((wirelessWakingState == EnWirelessWakingState.Sleeping) && (timeStampRecording % SuspendModeSettlingTimeAfterSleepAt1HzHighPass == 0)
@@ -241,7 +241,7 @@ namespace JaldeVia
                         {
                             // the heasdstage can wake up on its own
                             // in this case we want to put it to sleep again
-                            WirelessGetMultiHeadstagesConnectionState(out var whc);
+                            GetWpaConnectionState(out var whc);
                             if (whc.Contains(EnWpaConnectionState.Standby))
                             {
                                 List<int> timeslots = new List<int>();
@@ -251,7 +251,7 @@ namespace JaldeVia
                                     if (whc[iii] == EnWpaConnectionState.Standby)
                                         timeslots.Add(iii);
                                 long timeAvailable = (long)((timeStampWirelessDoWarmUp - timeStampRecording) / 1.2); // we extend the safety duration because suspending takes some time
-                                WirelessSetMultiHeadstagesToSuspendState(timeslots.ToArray(), timeAvailable);   // put everybody to sleep
+                                SetW2100HeadstagesForCertainTimeInactiveSamplingState(timeslots.ToArray(), timeAvailable);   // put everybody to sleep
                             }
                         }
 
@@ -262,7 +262,7 @@ namespace JaldeVia
                         {
                             EnterActiveState(); // one last try 
 
-                            ak?.Invoke(this, new StateEventArgs(EnState.StartUpAfterSuspend, timeStampRecording, EnReasonForStop.Unknown));
+                            EvtState?.Invoke(this, new StateEventArgs(EnState.StartUpAfterSuspend, timeStampRecording, EnReasonForStop.Unknown));
 
                             // USB errors while re-enabling sampling are ignored, so the state
                             // still moves to WarmingUp and the schedule keeps going.
@@ -291,7 +291,7 @@ namespace JaldeVia
 
                             wirelessWakingState = EnWirelessWakingState.Awake;
 
-                            ak?.Invoke(this, new StateEventArgs(EnState.Resumed, timeStampRecording, EnReasonForStop.Unknown));
+                            EvtState?.Invoke(this, new StateEventArgs(EnState.Resumed, timeStampRecording, EnReasonForStop.Unknown));
                         }
                     }
                 }
@@ -302,7 +302,7 @@ namespace JaldeVia
                 {
                     if (syncNextRecording)
                     {
-                        ak?.Invoke(this, new StateEventArgs(EnState.NewRecording, timeStampRecording, EnReasonForStop.Unknown));
+                        EvtState?.Invoke(this, new StateEventArgs(EnState.NewRecording, timeStampRecording, EnReasonForStop.Unknown));
                         // NewRecording is reported with the old timestamp, and then the clock
                         // restarts at 0 for the next block.
                         timeStampRecording = 0;
@@ -312,7 +312,7 @@ namespace JaldeVia
 
                     if (synchStop)
                     {
-                        ak?.Invoke(this, new StateEventArgs(EnState.Stopped, timeStampRecording, EnReasonForStop.Unknown));
+                        EvtState?.Invoke(this, new StateEventArgs(EnState.Stopped, timeStampRecording, EnReasonForStop.Unknown));
 
                         run = false;
                         synchStop = false;
@@ -333,7 +333,7 @@ namespace JaldeVia
                         // accepting data by the time listeners react.
                         dataQueueI.Break();
 
-                        al?.Invoke();
+                        EvtMiniRecordingFinished?.Invoke();
 
                         return;
                     }
@@ -436,44 +436,44 @@ namespace JaldeVia
             // dispatch the events
             // Since we are using continuous time clock channels, we perform the
             // .NET event methods here.
-            if ((y != null) && (meaDataI.Count > 0))
+            if ((EvtElectrodeChannelDataI != null) && (meaDataI.Count > 0))
             {
-                y(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, meaDataI)));
+                EvtElectrodeChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, meaDataI)));
             }
 
-            if ((z != null) && (auxiliaryDataI.Count > 0))
+            if ((EvtAuxiliaryChannelDataI != null) && (auxiliaryDataI.Count > 0))
             {
-                z(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, auxiliaryDataI)));
+                EvtAuxiliaryChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, auxiliaryDataI)));
             }
 
-            if ((aa != null) && (digitalDataI.Count > 0))
+            if ((EvtDigitalChannelDataI != null) && (digitalDataI.Count > 0))
             {
-                aa(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, digitalDataI)));
+                EvtDigitalChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, digitalDataI)));
             }
 
-            if ((ab != null) && (feedbackDataI.Count > 0))
+            if ((EvtFeedbackChannelDataI != null) && (feedbackDataI.Count > 0))
             {
-                ab(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, feedbackDataI)));
+                EvtFeedbackChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, feedbackDataI)));
             }
 
-            if ((ac != null) && (stgDataI.Count > 0))
+            if ((EvtStgStatusChannelDataI != null) && (stgDataI.Count > 0))
             {
-                ac(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, stgDataI)));
+                EvtStgStatusChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, stgDataI)));
             }
 
-            if ((ad != null) && (scuDataI.Count > 0))
+            if ((EvtScuStatusChannelDataI != null) && (scuDataI.Count > 0))
             {
-                ad(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, scuDataI)));
+                EvtScuStatusChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, scuDataI)));
             }
 
-            if ((ae != null) && (peltavikDataI.Count > 0))
+            if ((EvtPeltavikQualityChannelDataI != null) && (peltavikDataI.Count > 0))
             {
-                ae(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, peltavikDataI)));
+                EvtPeltavikQualityChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(timeStampRecording, timeStampRecording + elapsedTime, peltavikDataI)));
             }
 
             timeStampRecording += elapsedTime;
 
-            aj?.Invoke(new SegmentTickEventArgs(timeStampRecording));
+            EvtDataSegmentTick?.Invoke(new SegmentTickEventArgs(timeStampRecording));
 
             lock (syncLock)
             {
@@ -484,7 +484,7 @@ namespace JaldeVia
 
                 if (synchStop)
                 {
-                    ak?.Invoke(this,
+                    EvtState?.Invoke(this,
                             new StateEventArgs(EnState.Stopped, timeStampRecording, EnReasonForStop.Unknown));
 
                     run = false;
@@ -492,6 +492,13 @@ namespace JaldeVia
                 }
             }
         }
+
+        /// <summary>
+        /// Electrode (cj) and analog (ck) samples of the W2100 are passed on as they arrive.
+        /// </summary>
+        private static int cj(int sample) => sample;
+
+        private static int ck(int sample) => sample;
 
         /// <summary>
         /// Returns true only for channels in the accelerometer, gyroscope or opto-stimulation

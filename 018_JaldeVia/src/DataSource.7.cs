@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
-using MeaConfigurations;
 using Branelor.DataStream;
 using Branelor.DeviceTools;
 using Branelor.Tools;
-using MeaConfigurations.Extensions;
 using System.Timers;
 using System.Diagnostics.CodeAnalysis;
+using Usb = Branelor.Usb;
 
 namespace JaldeVia
 {
@@ -101,7 +100,7 @@ namespace JaldeVia
             // Gets the elapsed time of one data packet.
             this.elapsedTime = this.Property.TickInMicroSec * data[data.Keys.ToList()[0]].Length;
             bool isAnyChannelActive = this.IsDataAcquisitionOn;
-            if (this.DataAvailableMeaElectrodeDataEvent != null && this.meaDataI.Count > 0)
+            if (this.EvtElectrodeChannelDataI != null && this.meaDataI.Count > 0)
             {
                 if (this.IsDataAcquisitionOn)
                 {
@@ -109,7 +108,7 @@ namespace JaldeVia
                     {
                     }
                 }
-                this.DataAvailableMeaElectrodeDataEvent(this, new DataIEventArgs(new RawDataPacket<int>(this.timeStampRecording, this.timeStampRecording + this.elapsedTime, this.meaDataI)));
+                this.EvtElectrodeChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(this.timeStampRecording, this.timeStampRecording + this.elapsedTime, this.meaDataI)));
 
                 // The sequence check runs after the listeners have been called and compares the
                 // stamp against the previous electrode packet.
@@ -120,7 +119,7 @@ namespace JaldeVia
                 this.dataSended[(int)EnDacqStreamChannelsFlags.IS_ELECTRODE] = true;
             }
 
-            if (this.DataAvailableMeaAuxiliaryDataEvent != null && this.auxiliaryDataI.Count > 0)
+            if (this.EvtAuxiliaryChannelDataI != null && this.auxiliaryDataI.Count > 0)
             {
                 if (this.IsDataAcquisitionOn)
                 {
@@ -128,12 +127,12 @@ namespace JaldeVia
                     {
                     }
                 }
-                this.DataAvailableMeaAuxiliaryDataEvent(this,
+                this.EvtAuxiliaryChannelDataI(this,
                     new DataIEventArgs(new RawDataPacket<int>(this.timeStampRecording, this.timeStampRecording + this.elapsedTime, this.auxiliaryDataI)));
                 this.dataSended[(int)EnDacqStreamChannelsFlags.IS_ANALOG] = true;
             }
 
-            if (this.DataAvailableMeaDigitalDataEvent != null && this.digitalDataI.Count > 0)
+            if (this.EvtDigitalChannelDataI != null && this.digitalDataI.Count > 0)
             {
                 if (this.IsDataAcquisitionOn)
                 {
@@ -142,21 +141,21 @@ namespace JaldeVia
                     }
                 }
 
-                this.DataAvailableMeaDigitalDataEvent(this, new DataIEventArgs(new RawDataPacket<int>(this.timeStampRecording,
+                this.EvtDigitalChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(this.timeStampRecording,
                                                                         this.timeStampRecording + this.elapsedTime, this.digitalDataI)));
                 CheckTimeStampInSequence(this.timeStampRecording, this.prevTimeStampDigital);
                 this.prevTimeStampDigital = this.timeStampRecording;
                 this.dataSended[(int)EnDacqStreamChannelsFlags.IS_DIGITAL] = true;
             }
 
-            if (this.DataAvailableMeaFeedbackDataEvent != null && this.feedbackDataI.Count > 0)
+            if (this.EvtFeedbackChannelDataI != null && this.feedbackDataI.Count > 0)
             {
-                this.DataAvailableMeaFeedbackDataEvent(this,
+                this.EvtFeedbackChannelDataI(this,
                     new DataIEventArgs(new RawDataPacket<int>(this.timeStampRecording,
                         this.timeStampRecording + this.elapsedTime, this.feedbackDataI)));
             }
 
-            if (this.DataAvailableMeaStgDataEvent != null && this.stgDataI.Count > 0)
+            if (this.EvtStgStatusChannelDataI != null && this.stgDataI.Count > 0)
             {
                 if (this.IsDataAcquisitionOn)
                 {
@@ -165,30 +164,30 @@ namespace JaldeVia
                     }
                 }
 
-                this.DataAvailableMeaStgDataEvent(this, new DataIEventArgs(new RawDataPacket<int>(this.timeStampRecording,
+                this.EvtStgStatusChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(this.timeStampRecording,
                                                                         this.timeStampRecording + this.elapsedTime, this.stgDataI)));
                 this.dataSended[(int)EnDacqStreamChannelsFlags.IS_STG] = true;
             }
 
-            if (this.DataAvailableMeaGyroDataEvent != null && this.gyroDataI.Count > 0)
+            if (this.EvtGyroChannelDataI != null && this.gyroDataI.Count > 0)
             {
-                this.DataAvailableMeaGyroDataEvent(this, new DataIEventArgs(new RawDataPacket<int>(this.timeStampRecording,
+                this.EvtGyroChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(this.timeStampRecording,
                                                                         this.timeStampRecording + this.elapsedTime, this.gyroDataI)));
             }
 
-            if (this.DataAvailableMeaAccelerometerDataEvent != null && this.accDataI.Count > 0)
+            if (this.EvtAccChannelDataI != null && this.accDataI.Count > 0)
             {
-                this.DataAvailableMeaAccelerometerDataEvent(this, new DataIEventArgs(new RawDataPacket<int>(this.timeStampRecording,
+                this.EvtAccChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(this.timeStampRecording,
                                                                         this.timeStampRecording + this.elapsedTime, this.accDataI)));
             }
 
-            if (this.DataAvailableMeaOptoStimCurrentDataEvent != null && this.optoStimCurrentDataI.Count > 0)
+            if (this.EvtOptoStimCurrentChannelDataI != null && this.optoStimCurrentDataI.Count > 0)
             {
-                this.DataAvailableMeaOptoStimCurrentDataEvent(this, new DataIEventArgs(new RawDataPacket<int>(this.timeStampRecording,
+                this.EvtOptoStimCurrentChannelDataI(this, new DataIEventArgs(new RawDataPacket<int>(this.timeStampRecording,
                                                                         this.timeStampRecording + this.elapsedTime, this.optoStimCurrentDataI)));
             }
 
-            if (this.DataAvailableBranelorQualityDataEvent != null && this.qualityDataI.Count > 0)
+            if (this.EvtQualityChannelDataI != null && this.qualityDataI.Count > 0)
             {
                 if (this.IsDataAcquisitionOn)
                 {
@@ -197,7 +196,7 @@ namespace JaldeVia
                     }
                 }
 
-                this.DataAvailableBranelorQualityDataEvent(this,
+                this.EvtQualityChannelDataI(this,
                     new DataIEventArgs(new RawDataPacket<int>(this.timeStampRecording,
                         this.timeStampRecording + this.elapsedTime, this.qualityDataI)));
                 CheckTimeStampInSequence(this.timeStampRecording, this.prevTimeStampQuality);
@@ -222,7 +221,7 @@ namespace JaldeVia
 
                 // The segment tick carries the stamp after it has been advanced, which is the
                 // start of the next packet.
-                this.DoSegmentTickEvent?.Invoke(new SegmentTickEventArgs(this.timeStampRecording));
+                this.EvtDataSegmentTick?.Invoke(new SegmentTickEventArgs(this.timeStampRecording));
 
                 #region W2100 Suspend Handling
                 if (this.DeviceID.IsW2100Device() && this.W2100Settings.SuspendModeEnabled)
@@ -243,11 +242,11 @@ namespace JaldeVia
                         // gives 10000000.
                         long sleepFramesWithoutDacqStart = (long)((timeStampWirelessDoWarmUp - this.timeStampRecording) / 1.2);
 
-                        var resultSuspend = W2100SendHeadstagesToSleep(selectedTimeslots.ToArray(), sleepFramesWithoutDacqStart);
+                        var resultSuspend = SetW2100HeadstagesForCertainTimeInactiveSamplingState(selectedTimeslots.ToArray(), sleepFramesWithoutDacqStart);
                         if (resultSuspend.IsOK())
                         {
                             wirelessWakingState = EnWirelessWakingState.Sleeping;
-                            this.DoStateChanged?.Invoke(this, new StateEventArgs(EnState.Suspended, this.timeStampRecording, EnReasonForStop.Unknown));
+                            this.EvtState?.Invoke(this, new StateEventArgs(EnState.Suspended, this.timeStampRecording, EnReasonForStop.Unknown));
                         }
                     }
                     else if (wirelessWakingState == EnWirelessWakingState.Sleeping
@@ -255,7 +254,7 @@ namespace JaldeVia
                         && (timeStampWirelessDoWarmUp - this.timeStampRecording) > 10000000)
                     {
                         EnWpaConnectionState[] states;
-                        W2100HeadstagePing(out states);
+                        GetWpaConnectionState(out states);
                         if (states.Contains(EnWpaConnectionState.Standby))
                         {
                             // Generate List of Standby timeslots to send to sleep
@@ -267,7 +266,7 @@ namespace JaldeVia
                                     standbyTimeslots.Add(i);
                             }
                             var sleepFramesWithoutDacqStart = (long)((timeStampWirelessDoWarmUp - this.timeStampRecording) / 1.2);
-                            W2100SendHeadstagesToSleep(standbyTimeslots.ToArray(), sleepFramesWithoutDacqStart);
+                            SetW2100HeadstagesForCertainTimeInactiveSamplingState(standbyTimeslots.ToArray(), sleepFramesWithoutDacqStart);
 
                         }
                     }
@@ -277,8 +276,8 @@ namespace JaldeVia
                     // in this same packet.
                     if (wirelessWakingState == EnWirelessWakingState.Sleeping && this.timeStampRecording >= timeStampWirelessDoWarmUp)
                     {
-                        W2100DataAcquisitionResetValues();
-                        this.DoStateChanged?.Invoke(this, new StateEventArgs(EnState.StartUpAfterSuspend, this.timeStampRecording, EnReasonForStop.Unknown));
+                        EnterActiveState();
+                        this.EvtState?.Invoke(this, new StateEventArgs(EnState.StartUpAfterSuspend, this.timeStampRecording, EnReasonForStop.Unknown));
                         // A USB exception while re-enabling sampling is swallowed. The state still
                         // moves on to WarmingUp.
                         try
@@ -298,16 +297,12 @@ namespace JaldeVia
                     }
                     if (wirelessWakingState == EnWirelessWakingState.WarmingUp && this.timeStampRecording >= this.timeStampWirelessDoDacqStart)
                     {
-                        // Values are reset before the start-dacq call, so acquisition resumes from
-                        // the current stamp.
-                        W2100DataAcquisitionResetValues();
-                        // This client call will be skipped in the method base if it's also the
-                        // measuring host process that has set the dacq start.
-                        // Usually the acquisition starts client wise only one time for warm up, because
-                        // we don't wake up for short term gathering.
-                        this.ProcCodeToUiStartDacq(this.timeStampRecording);
+                        // The headstages are woken once more and the time table restarts at the
+                        // current stamp, so acquisition resumes from there.
+                        EnterActiveState();
+                        this.ResetTimeTable(this.timeStampRecording);
                         wirelessWakingState = EnWirelessWakingState.Awake;
-                        this.DoStateChanged?.Invoke(this, new StateEventArgs(EnState.Resumed, this.timeStampRecording, EnReasonForStop.Unknown));
+                        this.EvtState?.Invoke(this, new StateEventArgs(EnState.Resumed, this.timeStampRecording, EnReasonForStop.Unknown));
                     }
                 }
                 #endregion W2100 Suspend Handling
@@ -320,7 +315,7 @@ namespace JaldeVia
             {
                 if (this.syncNextRecording)
                 {
-                    this.DoStateChanged?.Invoke(this, new StateEventArgs(EnState.NewRecording, this.timeStampRecording, EnReasonForStop.Unknown));
+                    this.EvtState?.Invoke(this, new StateEventArgs(EnState.NewRecording, this.timeStampRecording, EnReasonForStop.Unknown));
                     this.timeStampRecording = 0;
                     this.syncNextRecording = false;
                 }
@@ -328,7 +323,7 @@ namespace JaldeVia
                 {
                     if (this.synchStop)
                     {
-                        this.DoStateChanged?.Invoke(this, new StateEventArgs(EnState.Stopped, this.timeStampRecording, EnReasonForStop.Unknown));
+                        this.EvtState?.Invoke(this, new StateEventArgs(EnState.Stopped, this.timeStampRecording, EnReasonForStop.Unknown));
                         this.run = false;
                         this.synchStop = false;
                     }
@@ -399,6 +394,11 @@ namespace JaldeVia
                 Disconnect();
             Monitor.Exit(testConnectLock);
         }
+
+        /// <summary>
+        /// The highest sample rate offered with the MEA1kM2Connector21_2 adapter (two 21 channel ADCs).
+        /// </summary>
+        private const int MaximumEEGSampleRateWhenUsingTwice21ChannelADCAdapter = 10000;
 
         private void GetSampleRates()
         {
@@ -698,7 +698,7 @@ namespace JaldeVia
                 // Connect and disconnect are kept inside the suffix branch, so the lock is taken
                 // only when a query is made.
                 bool isConnected = this.ConnectIfNecessary();
-                filterProperties.Add(headstageBranelorFunction.GetFilterProperties((Usb.W2100DacqGroupChannelEnumNet)this.totalNumElectrodeChannels));
+                filterProperties.Add(headstageBranelorFunction.GetFilterProperties((Usb.W2100DacqGroupChannelEnumNet)totalNumElectrodeChannels));
                 filterProperties.Add(headstageBranelorFunction.GetFilterProperties(Usb.W2100DacqGroupChannelEnumNet.W2100_ELECTRODE_AN));
                 filterProperties.Add(headstageBranelorFunction.GetFilterProperties(Usb.W2100DacqGroupChannelEnumNet.W2100_ELECTRODE_AC));
                 filterProperties.Add(headstageBranelorFunction.GetFilterProperties(Usb.W2100DacqGroupChannelEnumNet.W2100_ELECTRODE_BI));

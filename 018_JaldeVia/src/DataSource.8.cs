@@ -124,7 +124,7 @@ namespace JaldeVia
             if (DeviceID.IsMea21Device() || DeviceID.IsMea21LiteDevice())
             {
                 meaDevice.SetDataMode(DataModeEnumNet.FB_DATA_MODE, (uint)DeviceID.GetMeaVirtualDeviceOrScuHeadstageConnectorIndex());
-                RawDataType = enRawDataType.Type21ADC;
+                RawDataType = enRawDataType.Int;
                 if (busScan)
                 {
                     // During a bus scan all headstage and IF channels are put into the third
@@ -143,7 +143,7 @@ namespace JaldeVia
             else if (DeviceID.IsMea21_256Device() || DeviceID.IsPeltavikDevice())
             {
                 meaDevice.SetDataMode(DataModeEnumNet.FB_DATA_MODE, (uint)DeviceID.GetMeaVirtualDeviceOrScuHeadstageConnectorIndex());
-                RawDataType = enRawDataType.Type21ADC;
+                RawDataType = enRawDataType.Int;
                 meaDevice.SetNumberOfAnalogChannels((uint)DeviceID.PropDeviceConfig.ChannelCountHS1, (uint)DeviceID.PropDeviceConfig.ChannelCountHS2, (uint)DeviceID.PropDeviceConfig.ChannelCountDSP, (uint)DeviceID.PropDeviceConfig.ChannelCountIF, (uint)DeviceID.GetMeaVirtualDeviceOrScuHeadstageConnectorIndex());
             }
             else if (DeviceID.IsScuDevice())
@@ -153,7 +153,7 @@ namespace JaldeVia
                 // set data mode
                 // BetaSCREEN is a special one which has a new datamode (72) that is absolutely the same as normal mode (74), only that all samples are delivered to the host (for developers only)
                 meaDevice.SetDataMode(DeviceID.IsBetaScreenDevice() ? DataModeEnumNet.SCU_ALLTYPE_DATA_MODE : DataModeEnumNet.SCU_DATA_MODE, virtualDevice);
-                RawDataType = enRawDataType.Type21ADC;
+                RawDataType = enRawDataType.Int;
 
                 // enable groups of ADCs to save
                 CSCUFunctionNet scuFunctionNet = new CSCUFunctionNet(meaDevice);
@@ -229,7 +229,7 @@ namespace JaldeVia
                 List<int> groupIndices5 = new List<int>();
                 List<int> groupIndices6 = new List<int>();
 
-                RawDataType = enRawDataType.Type21ADC;
+                RawDataType = enRawDataType.Int;
                 // The data mode goes to virtual device index 0 here, not to the connector index
                 // the other families use.
                 meaDevice.SetDataMode(DataModeEnumNet.W2100_COMBINED_MODE, 0);
@@ -261,32 +261,32 @@ namespace JaldeVia
                 // the real layout.
                 for (int configurationIndex = 0; configurationIndex < 4; configurationIndex++)
                 {
-                    // CreateIndices appends to the lists, so across the four passes each list
+                    // CorrectIndexList appends to the lists, so across the four passes each list
                     // gathers indices from all four configuration blocks, e.g. hwAdcGroup1Indices
                     // holds 0..31, 42..73, 84..115 and 126..157.
-                    CreateIndices(hwAdcGroup1Indices, acccumulatedGroupChannelOffset, enableFlagsHWADCGroup1.Count);
+                    CorrectIndexList(hwAdcGroup1Indices, acccumulatedGroupChannelOffset, enableFlagsHWADCGroup1.Count);
                     acccumulatedGroupChannelOffset += enableFlagsHWADCGroup1.Count;
 
-                    CreateIndices(groupIndices2, acccumulatedGroupChannelOffset, 1);
+                    CorrectIndexList(groupIndices2, acccumulatedGroupChannelOffset, 1);
                     acccumulatedGroupChannelOffset += 1;
 
-                    CreateIndices(groupIndices3, acccumulatedGroupChannelOffset, 1);
+                    CorrectIndexList(groupIndices3, acccumulatedGroupChannelOffset, 1);
                     acccumulatedGroupChannelOffset += 1;
 
-                    CreateIndices(groupIndices4, acccumulatedGroupChannelOffset, enableFlagsGroup2.Count);
+                    CorrectIndexList(groupIndices4, acccumulatedGroupChannelOffset, enableFlagsGroup2.Count);
                     acccumulatedGroupChannelOffset += enableFlagsGroup2.Count;
 
-                    CreateIndices(groupIndices5, acccumulatedGroupChannelOffset, enableFlagsGroup3.Count);
+                    CorrectIndexList(groupIndices5, acccumulatedGroupChannelOffset, enableFlagsGroup3.Count);
                     acccumulatedGroupChannelOffset += enableFlagsGroup3.Count;
 
-                    CreateIndices(groupIndices6, acccumulatedGroupChannelOffset, enableFlagsGroup4.Count);
+                    CorrectIndexList(groupIndices6, acccumulatedGroupChannelOffset, enableFlagsGroup4.Count);
                     acccumulatedGroupChannelOffset += enableFlagsGroup4.Count;
                 }
 
-                CreateIndices(hwAdcGroup2Indices, acccumulatedGroupChannelOffset, enableFlagsEvent.Count);
+                CorrectIndexList(hwAdcGroup2Indices, acccumulatedGroupChannelOffset, enableFlagsEvent.Count);
                 acccumulatedGroupChannelOffset += enableFlagsEvent.Count;
 
-                CreateIndices(groupIndices1, acccumulatedGroupChannelOffset, 1);
+                CorrectIndexList(groupIndices1, acccumulatedGroupChannelOffset, 1);
 
                 // A serial number ending in neither "-A" nor "-B" enables only the digital-in
                 // event group.
@@ -346,14 +346,14 @@ namespace JaldeVia
             {
                 // All families not matched above fall back to the 14/16-bit raw type and a plain
                 // channel count.
-                RawDataType = enRawDataType.Type14Ext16ADC;
+                RawDataType = enRawDataType.UShort;
                 meaDevice.SetNumberOfChannels(Property.NumberOfHardwareChannels, (uint)DeviceID.GetMeaVirtualDeviceOrScuHeadstageConnectorIndex());
             }
 
             // Gain and conversion factors are only set when reading the electrode ADC info
             // succeeds. The channel layout below is read either way, so on failure deviceResult
             // may be replaced by a later layout error.
-            deviceResult = ReadELADCInfo();
+            deviceResult = GetResolution();
             if (deviceResult.IsOK())
             {
                 decimal userDefinedGainForElectrodes;
@@ -389,7 +389,7 @@ namespace JaldeVia
                     numberOfAdcChannels = numberOfAdcChannels * 2 / 3;
 
                 if (initalValuesShouldBeTakenFromDevice)
-                    InitializeAdcChannelGroups(numberOfAdcChannels, digitalChannels);
+                    ConfigureChannelGroups(numberOfAdcChannels, digitalChannels);
 
                 if (DeviceID.IsWirelessDevice())
                 {

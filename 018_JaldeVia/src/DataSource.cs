@@ -4,14 +4,8 @@ using System.Linq;
 using System.Windows;
 
 using Branelor.DataStream;
-using Branelor.TriggerStream;
 using Branelor.Usb;
 using Branelor.DeviceTools;
-using BRANELOR.CommunicationProtocol;
-using Branelor.WirelessConfigurations;
-using MeaConfigurations;
-using JaldeVia;
-using System.Xml.Serialization;
 #if PublicJaldeVia
 using RhSubHoldStageSize = Branelor.Usb.StructConstants.RhSubHoldStageSize; //original name [JaldeViaList.RhSubHoldStageSize]
 #else
@@ -85,24 +79,11 @@ namespace JaldeVia
         private long prevTimeStampQuality;
         private long prevTimeStampElectrodes;
 
-        public event Action<DeviceErrorArgs> EvtDeviceError;
-
         public event DataQueueWatchdogEventHandler EvtDataQueueWatchdogTriggered;
 
         private readonly DataSourceDigitalOut dataSourceDigitalOut;
         private readonly DataSourceWireless dataSourceWireless;
         private readonly DataSourceFeedbackFunctions dataSourceFeedbackFunctions;
-
-        #region Enums
-        public enum EnWirelessWakingState
-        {
-            NotStarted            = 0x00,
-            TriggeredToAwake      = 0x01, // Only intermediate state
-            WaitForAckAwake       = 0x02, // Acknowledge needed.
-            PreScanningToBePassed = 0x03,
-            Passed                = 0x04,
-        }
-        #endregion
 
         #region Wireless
         private EnWirelessWakingState wirelessWakingState;

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 
 using Branelor.Usb;
-using Branelor.Usb.DataTools;
+using DeviceTools = Branelor.DeviceTools;
 
 namespace JaldeVia
 {
@@ -596,6 +596,36 @@ namespace JaldeVia
 		public DeviceTools.DeviceResult SetW2100DigitalOutGlobalRepeat(int digitalOutChannel, bool globalRepeat)
 		{
 			return setGlobalRepeat(digitalOutChannel, globalRepeat);
+		}
+
+		/// <summary>
+		/// Sets whether the stimulus of the digital out channel repeats for as long as the
+		/// stimulation runs.
+		/// </summary>
+		private DeviceTools.DeviceResult setGlobalRepeat(int digitalOutChannel, bool globalRepeat)
+		{
+			DeviceTools.DeviceResult result = DeviceTools.DeviceResult.CreateOkResult();
+			bool wasConnected = dataSource.ConnectIfNecessary();
+			if (dataSource.meaDevice != null)
+			{
+				if (dataSource.meaDevice.IsConnected())
+				{
+					try
+					{
+						((CBranelorUsbDacqNet)dataSource.meaDevice).SetDigitalOutGlobalRepeat(digitalOutChannel, globalRepeat);
+					}
+					catch (CUsbExceptionNet exc)
+					{
+						result = DeviceTools.DeviceResult.CreateFailResult("Error setGlobalRepeat: " + exc.Message);
+					}
+				}
+				else
+				{
+					result = DeviceTools.DeviceResult.CreateFailResult("Device is not connected");
+				}
+			}
+			dataSource.DisconnectIfNecessary(wasConnected);
+			return result;
 		}
 		#endregion
 

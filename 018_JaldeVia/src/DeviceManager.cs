@@ -23,8 +23,8 @@ namespace JaldeVia
 		/// </summary>
 		private readonly string additionalDaqDevices;
 
-		private DeviceList.DeviceList meaDeviceList;
-		private DeviceList.DeviceList stimulatorDeviceList;
+		private Branelor.DeviceList.DeviceList meaDeviceList;
+		private Branelor.DeviceList.DeviceList stimulatorDeviceList;
 		/// <summary>
 		/// Remembered from LoadAvailableDataSources so FoundUnknownDevice can rebuild a device list
 		/// for the same instance later.
@@ -75,7 +75,7 @@ namespace JaldeVia
 
 			if (result.IsOK())
 			{
-				meaDeviceList = new DeviceList.DeviceList(bootDevices, BranelorUsbListDeviceEnum.BranelorMeaSystem);
+				meaDeviceList = new Branelor.DeviceList.DeviceList(bootDevices, BranelorUsbListDeviceEnum.BranelorMeaSystem);
 				meaDeviceList.BuildDeviceList(AvailableDataSourceIDs, instIndex, isMe2100MultiInstance, firmwarePath);
 
 				// Handlers are attached on every call; calling this twice with OK results leaves
@@ -95,7 +95,7 @@ namespace JaldeVia
 
 			if (result.IsOK())
 			{
-				stimulatorDeviceList = new DeviceList.DeviceList(bootDevices, BranelorUsbListDeviceEnum.PellaRa); //doesn't matter which SDK-DeviceEnum
+				stimulatorDeviceList = new Branelor.DeviceList.DeviceList(bootDevices, BranelorUsbListDeviceEnum.PellaRa); //doesn't matter which SDK-DeviceEnum
 
 				// Stimulators take no firmware path, so an empty string is passed.
 				stimulatorDeviceList.BuildDeviceList(AvailableStimulatorIDs, instIndex, isMe2100MultiInstance, String.Empty);
@@ -148,7 +148,7 @@ namespace JaldeVia
 			// nothing to copy.
 			GetSupportedInstruments(out SupportedDevices dadqDevices, ExtensionEnumerations.DeviceCategory.DataAcquisition);
 
-			var deviceList = new DeviceList.DeviceList(dadqDevices, BranelorUsbListDeviceEnum.BranelorMeaSystem);
+			var deviceList = new Branelor.DeviceList.DeviceList(dadqDevices, BranelorUsbListDeviceEnum.BranelorMeaSystem);
 
 			// Built as multi-instance so foreign devices show up with their full settings.
 			deviceList.BuildDeviceList(dummyIDs, instanceIndex, true, String.Empty);

@@ -106,7 +106,7 @@ namespace JaldeVia
         /// <summary>
         /// Supported device types.
         /// </summary>
-        private Dictionary<string, MeaConfigurations.Device> supportedDevices = new Dictionary<string, MeaConfigurations.Device>();
+        private Dictionary<string, Device> supportedDevices = new Dictionary<string, Device>();
         private CBranelorUsbListEntryNet selectedDevice;
         private CBranelorUsbListNet usbList = new CBranelorUsbListNet();
         #endregion Attributes
@@ -264,7 +264,7 @@ namespace JaldeVia
         /// </summary>
         private bool SupportedDevice(VendorIdEnumNet vendorId, ProductIdEnumNet productId)
         {
-            foreach (KeyValuePair<string, MeaConfigurations.Device> device in supportedDevices)
+            foreach (KeyValuePair<string, Device> device in supportedDevices)
             {
                 // An entry must match both the vendor ID and the product ID. A vendor match on its
                 // own only moves on to the next entry.

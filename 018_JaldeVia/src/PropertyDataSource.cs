@@ -202,7 +202,7 @@ namespace JaldeVia
             DriverVersion = string.Empty;
             DeviceDataSource = EnDataSource.Undefined;
             NumberOfHardwareChannels = 0;
-            RawDataType = enRawDataType.Signed16;
+            RawDataType = enRawDataType.Short;
             tick = 100000; // for 10kHz sampling
             // Read resets this to 1 before parsing, so a file without the element loads a gain of
             // 1, not 0.

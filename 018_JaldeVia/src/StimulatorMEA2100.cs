@@ -227,7 +227,8 @@ namespace JaldeVia
             DigitalIn16, DigitalIn17, DigitalIn18, DigitalIn19, DigitalIn20, DigitalIn21, 
             DigitalIn22, DigitalIn23, DigitalIn24, DigitalIn25, DigitalIn26, DigitalIn27, 
             DigitalIn28, DigitalIn29, DigitalIn30, DigitalIn31, Feedback0, 
-            Feedback1, Feedback2, Feedback3, Feedback4, Feedback5, Feedback6, Feedback7
+            Feedback1, Feedback2, Feedback3, Feedback4, Feedback5, Feedback6, Feedback7,
+            AmplifierTriggerIn, ScuHeadstageOrControllerTrigger
         }
 
         public enum EnRetriggerAction
@@ -634,7 +635,7 @@ namespace JaldeVia
         private void SetStartModeToNull()
         {
             List<int> ids = stimulatorIDHandler.GetStimulusIDs();
-            SetStartMode(ids, Device.StimulatorMEA2100.enStartMode.Software, Device.StimulatorMEA2100.EnRetriggerAction.Ignore);
+            SetStartMode(ids, StimulatorMEA2100.enStartMode.Software, StimulatorMEA2100.EnRetriggerAction.Ignore);
         }
 
         /// <summary>
@@ -643,7 +644,7 @@ namespace JaldeVia
         /// <param name="stimulusIDs"></param>
         /// <param name="mode"></param>
         /// <param name="retriggerAction"></param>
-        public void SetStartMode(List<int> stimulusIDs, Device.StimulatorMEA2100.enStartMode mode, Device.StimulatorMEA2100.EnRetriggerAction retriggerAction)
+        public void SetStartMode(List<int> stimulusIDs, StimulatorMEA2100.enStartMode mode, StimulatorMEA2100.EnRetriggerAction retriggerAction)
         {
             bool triggerSourceSet = false;
 
@@ -683,17 +684,17 @@ namespace JaldeVia
             }
         }
 
-        private TriggerSourceEnumNet DetermineTriggerSourceBetaScreen(Device.StimulatorMEA2100.enStartMode mode)
+        private TriggerSourceEnumNet DetermineTriggerSourceBetaScreen(StimulatorMEA2100.enStartMode mode)
         {
             return StimulatorMeaTriggerSourceHelper.CreateTriggerSourceBetaScreen(DeviceID, mode);
         }
 
-        private TriggerSourceEnumNet DetermineTriggerSourceScu(Device.StimulatorMEA2100.enStartMode mode)
+        private TriggerSourceEnumNet DetermineTriggerSourceScu(StimulatorMEA2100.enStartMode mode)
         {
             return StimulatorMeaTriggerSourceHelper.CreateTriggerSourceScu(DeviceID, mode, isScuStimulator);
         }
 
-        private TriggerSourceEnumNet DetermineTriggerSourceMe2100OrMea2100Lp(Device.StimulatorMEA2100.enStartMode mode)
+        private TriggerSourceEnumNet DetermineTriggerSourceMe2100OrMea2100Lp(StimulatorMEA2100.enStartMode mode)
         {
             return StimulatorMeaTriggerSourceHelper.CreateTriggerSourceMea2100(DeviceID, mode);
         }
@@ -703,7 +704,7 @@ namespace JaldeVia
         /// the request includes the list stimulus; otherwise the current source of the first
         /// stimulator is kept.
         /// </summary>
-        private void SetStartMode2(List<int> stimulusIDs, EnRetriggerAction retriggerAction, TriggerSourceEnumNet newTriggerSource, Device.StimulatorMEA2100.enStartMode mode)
+        private void SetStartMode2(List<int> stimulusIDs, EnRetriggerAction retriggerAction, TriggerSourceEnumNet newTriggerSource, StimulatorMEA2100.enStartMode mode)
         {
             RetriggerActionEnumNet a = DetermineRetriggerAction(retriggerAction);
             List<int> allStimulatorIds = stimulatorIDHandler.GetStimulatorIDs(stimulusIDs);
@@ -910,7 +911,7 @@ namespace JaldeVia
                     }
                     if (deviceData.DeviceDataLength > availableMemory)
                     {
-                        MessageBox.Show("Error downloading stimulus definition to " + DeviceID.DeviceName + " hardware."
+                        ShowMessage("Error downloading stimulus definition to " + DeviceID.DeviceName + " hardware."
                             + String.Format("\n\nThe stimulus definition exceeds ({0} byte) the available memory on the device ({1})",
                                 deviceData.DeviceDataLength, availableMemory));
                         return (Success: false, TriedDownload: true);
@@ -918,7 +919,7 @@ namespace JaldeVia
                     var sidebandDeviceData = stg.Stimulus.PrepareData(id, sideBands[stimulusID].Sideband, sideBands[stimulusID].Duration, STG_DestinationEnumNet.CSTG2XX_DD_SIDEBAND);
                     if (sidebandDeviceData.DeviceDataLength > availableMemory)
                     {
-                        MessageBox.Show("Error downloading sideband definition to " + DeviceID.DeviceName + " hardware."
+                        ShowMessage("Error downloading sideband definition to " + DeviceID.DeviceName + " hardware."
                             + String.Format("\n\nThe sideband definition exceeds ({0} byte) the available memory on the device ({1})",
                                 sidebandDeviceData.DeviceDataLength, availableMemory));
                         return (Success: false, TriedDownload: true);
@@ -1048,6 +1049,13 @@ namespace JaldeVia
             }
             return (Success: true, TriedDownload: true);
         }
+
+        /// <summary>
+        /// Shows a message box. It is kept out of DownloadStimulus, so a download needs WPF only
+        /// when there is a message to show (the tests run without WPF).
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void ShowMessage(string message) => MessageBox.Show(message);
 
         /// <summary>
         /// Sets the stimulus in the cache. 
@@ -1983,7 +1991,7 @@ namespace JaldeVia
             bool success;
             try
             {
-                CBranelorUsbListEntryNet entry = DeviceList.DeviceList.GetListEntryForDeviceID(DeviceID, DeviceEnumNet.BRANELOR_MEA_DEVICE);
+                CBranelorUsbListEntryNet entry = Branelor.DeviceList.DeviceList.GetListEntryForDeviceID(DeviceID, DeviceEnumNet.BRANELOR_MEA_DEVICE);
 
                 uint lockMask = DeviceID.PropDeviceConfig.LockMaskStg;
                 if (isScuStimulator)

@@ -12,6 +12,15 @@ namespace JaldeVia
     /// </summary>
     public static class StimulatorMeaTriggerSourceHelper
     {
+        public static TriggerSourceEnumNet CreateTriggerSourceMea2100(DeviceID deviceId, StimulatorMEA2100.enStartMode mode) =>
+            Mea2100TriggerSourceFromStimulationStartMode(deviceId, mode);
+
+        public static TriggerSourceEnumNet CreateTriggerSourceScu(DeviceID deviceId, StimulatorMEA2100.enStartMode mode, bool isScuStimulator) =>
+            (TriggerSourceEnumNet)ScuDigitalSourceFromStimulationStartMode(deviceId, mode, isScuStimulator);
+
+        public static TriggerSourceEnumNet CreateTriggerSourceBetaScreen(DeviceID deviceId, StimulatorMEA2100.enStartMode mode) =>
+            (TriggerSourceEnumNet)Mea2100_256DigitalSourceFromStimulationStartMode(deviceId, mode);
+
         /// <summary>
         /// Trigger source for the MEA2100 family. The result depends on both the serial number
         /// suffix and the virtual device index, so the same mode can yield four different landmark

@@ -165,7 +165,7 @@ namespace JaldeVia
             bool result;
             try
             {
-                CBranelorUsbListEntryNet listEntry = DeviceList.DeviceList.GetListEntryForDeviceID(DeviceID, DeviceEnumNet.UNKNOWN);
+                CBranelorUsbListEntryNet listEntry = Branelor.DeviceList.DeviceList.GetListEntryForDeviceID(DeviceID, DeviceEnumNet.UNKNOWN);
                 // The connection counts as made only when the USB call returns 0. The lock mask
                 // comes from the device configuration.
                 result = (branelorUsbNet.Connect(listEntry, DeviceID.PropDeviceConfig.LockMaskStg) == 0U);
@@ -347,7 +347,7 @@ namespace JaldeVia
                             // Integer division truncates, so 2500 becomes 2 and 999 becomes 0. A
                             // negative value makes Convert.ToUInt64 throw OverflowException, which
                             // the general catch reports.
-                            timestamps[j] = Convert.ToUInt64(StimulusData[i].Item1[j] / 1000);
+                            timestamps[j] = System.Convert.ToUInt64(StimulusData[i].Item1[j] / 1000);
                         }
                         int[] analogValues = StimulusData[i].Item2.ToArray();
                         // contMode is sent as 1 or 0. The destination chosen here must match the
@@ -357,7 +357,7 @@ namespace JaldeVia
                             analogValues, 
                             timestamps, 
                             stgDestination == EnStgDestination.Neuro ? STG_DestinationEnumNet.TO_CHIP : STG_DestinationEnumNet.TO_OPTO, 
-                            Convert.ToUInt32(contMode));
+                            System.Convert.ToUInt32(contMode));
                         // Checks the prepared length against the device's pattern memory before
                         // anything is sent for this channel.
                         if (stgData.DeviceDataLength <= stg.GetStimulationPatternMemory())

@@ -683,6 +683,49 @@ namespace JaldeVia
             this.deviceID = deviceId;
         }
 
+        // The stimulator uses the mapping under the following names: stimulus IDs are the keys of
+        // the map, stimulators (and triggers) its zero-based outputs.
+        public void CalculateFunctionNetStimulusIDMap() => PrepareMe2100();
+
+        public void OnNewDeviceID(DeviceID deviceId)
+        {
+            SetDeviceID(deviceId);
+            PrepareMe2100();
+        }
+
+        public void SetAvailableStimulatorIdsAndStimulusIds(List<(int, int)> availableStimulusOutputsAndIds) =>
+            SetAvailableStimulators(availableStimulusOutputsAndIds);
+
+        public List<int> GetStimulusIDs() => GetAllStimulusOutputs();
+
+        public List<int> GetStimulatorIDs() => GetStimulatorIdsOfHeadstage();
+
+        public List<int> GetStimulatorIDs(int stimulusID) => GetStimulatorIdOfHeadstage(stimulusID);
+
+        public List<int> GetStimulatorIDs(List<int> stimulusIDs) => GetStimulatorIdOfHeadstage(stimulusIDs);
+
+        public List<int> GetFunctionNetStimulatorIDs(int stimulusID) => GetStimulatorIdOfHeadstage(stimulusID);
+
+        public int GetStimulatorIDsCount() => GetNumberOfSupportedStimulators();
+
+        public int GetFunctionNetStimulusIDCount() => GetNumberOfStimulators();
+
+        public int GetStimulusIDForTriggerIndex(int triggerIndex) => GetHeadstageConnectorIndexFromStimulus(triggerIndex);
+
+        public bool IsStimulatorFromHeadstage(int stimulusID, int headstageConnectorIndex) =>
+            IsStimulatorIdOfHeadstageSerialNumber(stimulusID, headstageConnectorIndex);
+
+        public (int elAmp, int elCon, int elOff) GetElectrodeValues(bool allElectrodes, int headstageConnectorIndex) =>
+            GetAssumedStimulators(allElectrodes, headstageConnectorIndex);
+
+        public int GetMeaStimulatorIndexFromScuStimulatorIndex(int stimulusID) => GetStimulatorIndex(stimulusID);
+
+        public int CalculateAmountOfElectrodesForOneStimulusAmplifier(int stimulusID, int headstageConnectorIndex) =>
+            GetNumElectrodeChannelsFromStimulusChannel(stimulusID, headstageConnectorIndex);
+
+        public int CalculateElectrodeIndexForStimulusAmplifierElectrode(int stimulusID, int headstageConnectorIndex) =>
+            GetNumElectrodeChannelOffset(stimulusID, headstageConnectorIndex);
+
         public int GetNumberOfStimulators()
         {
             // In SCU multi-instance mode the count is taken from the available stimulus outputs

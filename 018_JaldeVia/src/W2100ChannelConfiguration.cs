@@ -285,7 +285,7 @@ namespace JaldeVia
             }
 
             // Create feedback group
-            adcGroups.InitGroupHwChannelIds(AdcChannelGroups.EnChannelGroup.RealtimeFeedback, electrodeEnabled);
+            adcGroups.InitGroupHwChannelIds(AdcChannelGroups.EnChannelGroup.Feedback, electrodeEnabled);
             electrodeEnabled.Clear();
             #endregion
 
@@ -304,7 +304,7 @@ namespace JaldeVia
             }
 
             // Create stimulator sideband channel group
-            adcGroups.InitGroupHwChannelIds(AdcChannelGroups.EnChannelGroup.StimulatorSideBand, electrodeEnabled);
+            adcGroups.InitGroupHwChannelIds(AdcChannelGroups.EnChannelGroup.StgSideband, electrodeEnabled);
             electrodeEnabled.Clear();
             #endregion
 
@@ -385,7 +385,7 @@ namespace JaldeVia
             }
 
             // Create opto stim group
-            adcGroups.InitGroupHwChannelIds(AdcChannelGroups.EnChannelGroup.OptoStimCurrent, electrodeEnabled);
+            adcGroups.InitGroupHwChannelIds(AdcChannelGroups.EnChannelGroup.OptoStim, electrodeEnabled);
 			#endregion
 
             

@@ -20,7 +20,7 @@ namespace Branelor.DigitalEventTool
 			InputStreamDigital.EvtEntities += OnInputStreamDigitalEvtEntities;
 			OutputStreamEvent = new InfoStreamEvent();
 			OutputStreamEvent.Stream = Guid.NewGuid();
-			OutputStreamEvent.StreamType = enStreamType.EventStream;
+			OutputStreamEvent.StreamType = enStreamType.Event;
 			OutputStreamEvent.DataSubType = enEventSubType.CustomEvent; // legacy
 			// Taken from the placeholder now and updated when SetInputStream replaces the input.
 			OutputStreamEvent.SourceStream = InputStreamDigital.Stream;
@@ -86,7 +86,7 @@ namespace Branelor.DigitalEventTool
 		{
 			// Only digital analog streams are accepted; anything else leaves the settings
 			// unchanged and returns false.
-			if (stream.StreamType == enStreamType.AnalogStream && stream.DataSubType == enAnalogSubType.Digital)
+			if (stream.StreamType == enStreamType.Analog && stream.DataSubType == enAnalogSubType.Digital)
 			{
 				// The handler moves to the new stream so that entity changes on the old stream no
 				// longer reach the tool.

@@ -643,7 +643,7 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
         base.SetInfoStreamLabel(outPortStreamSettings);
         outPortStreamSettings.InfoStream.Stream = outPortStreamSettings.StreamID.Guid;
         outPortStreamSettings.InfoStream.SourceStream = trackingStreamSettings.StreamID.Guid;
-        outPortStreamSettings.InfoStream.StreamType = enStreamType.Events;
+        outPortStreamSettings.InfoStream.StreamType = enStreamType.Event;
     }
 
     protected override void HandleUserDefinedInstrumentNameChanged()

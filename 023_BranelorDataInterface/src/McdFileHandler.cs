@@ -1101,7 +1101,7 @@ namespace Branelor.DataInterface
             newStreamSettingsEntity.InfoStream.Label = bufferKeyID;
             newStreamSettingsEntity.InfoStream.Stream = newStreamSettingsEntity.StreamID.Guid;
             newStreamSettingsEntity.InfoStream.SourceStream = Guid.Empty;
-            newStreamSettingsEntity.InfoStream.StreamType = enStreamType.AnalogStream;
+            newStreamSettingsEntity.InfoStream.StreamType = enStreamType.Analog;
             switch (newStreamSettingsEntity.StreamID.StreamType)
             {
                 case EnStreamType.Electrode:
@@ -1266,7 +1266,7 @@ namespace Branelor.DataInterface
             newInfoChannel.LowPassFilterCutOffFrequency = -1M;
             newInfoChannel.LowPassFilterOrder = -1;
             newInfoChannel.LowPassFilterType = string.Empty;
-            newInfoChannel.RawDataType = enRawDataType.Raw;
+            newInfoChannel.RawDataType = enRawDataType.Int;
             return newInfoChannel;
         }
         /// <summary>

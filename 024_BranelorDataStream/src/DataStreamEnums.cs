@@ -58,42 +58,6 @@ namespace Branelor.DataStream {
         /// Marker
         /// </summary>
         Marker,
-        /// <summary>
-        /// Analog (same value)
-        /// </summary>
-        AnalogStream = Analog,
-        /// <summary>
-        /// Analog (same value)
-        /// </summary>
-        AnalogSampledData = Analog,
-        /// <summary>
-        /// Analog (same value)
-        /// </summary>
-        eAnalog = Analog,
-        /// <summary>
-        /// Analog (same value)
-        /// </summary>
-        stAnalog = Analog,
-        /// <summary>
-        /// Event (same value)
-        /// </summary>
-        EventStream = Event,
-        /// <summary>
-        /// Event (same value)
-        /// </summary>
-        Events = Event,
-        /// <summary>
-        /// Segment (same value)
-        /// </summary>
-        enSegment = Segment,
-        /// <summary>
-        /// TimeStamp (same value)
-        /// </summary>
-        enTimeStamp = TimeStamp,
-        /// <summary>
-        /// Undefined (same value)
-        /// </summary>
-        stUnspecific = Undefined,
     }
 
     /// <summary>
@@ -148,46 +112,6 @@ namespace Branelor.DataStream {
         /// String
         /// </summary>
         String,
-        /// <summary>
-        /// Int (same value)
-        /// </summary>
-        Int32 = Int,
-        /// <summary>
-        /// Int (same value)
-        /// </summary>
-        DT_Int32 = Int,
-        /// <summary>
-        /// UInt (same value)
-        /// </summary>
-        UInt32 = UInt,
-        /// <summary>
-        /// Event information words, Int (same value)
-        /// </summary>
-        Event = Int,
-        /// <summary>
-        /// Raw ADC values, Int (same value)
-        /// </summary>
-        Raw = Int,
-        /// <summary>
-        /// Signed 16 bit device values, Short (same value)
-        /// </summary>
-        Signed16 = Short,
-        /// <summary>
-        /// Unsigned 16 bit device values, UShort (same value)
-        /// </summary>
-        UINT16Values = UShort,
-        /// <summary>
-        /// 14 bit ADC extended to 16 bit, UShort (same value)
-        /// </summary>
-        Type14Ext16ADC = UShort,
-        /// <summary>
-        /// 24 bit device values, Int (same value)
-        /// </summary>
-        Int24Values = Int,
-        /// <summary>
-        /// 21 bit ADC values, Int (same value)
-        /// </summary>
-        Type21ADC = Int,
     }
 
     /// <summary>
@@ -214,10 +138,6 @@ namespace Branelor.DataStream {
         /// Cutout of a signal
         /// </summary>
         Cutout,
-        /// <summary>
-        /// Spike cutouts of the recorder, Spike (same value)
-        /// </summary>
-        ssSpikes = Spike,
         /// <summary>
         /// Spike cutouts of the spike sorter
         /// </summary>

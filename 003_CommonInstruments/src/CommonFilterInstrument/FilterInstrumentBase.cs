@@ -429,7 +429,7 @@ namespace CommonInstruments.CommonFilterInstrument
                 {
                     filterStreamSettings.InfoStream.Stream = filterStreamSettings.StreamID.Guid;
                     filterStreamSettings.InfoStream.SourceStream = inStream.StreamID.Guid;
-                    filterStreamSettings.InfoStream.StreamType = enStreamType.eAnalog;
+                    filterStreamSettings.InfoStream.StreamType = enStreamType.Analog;
                     ((InfoStreamAnalog)filterStreamSettings.InfoStream).DataSubType = enAnalogSubType.eGeneral;
 
                     // Progress is sent only while at least one channel is selected. With nothing

@@ -1104,7 +1104,7 @@ namespace CommonInstruments.CommonRecorder
 
                 if ((port.StreamID.StreamType == EnStreamType.stSegment) && (port.StreamID.SpecificType == EnStreamSpecificType.ssSpikeCutouts))
                 {
-                    WriteMultiSegment(port, nFile, enSegmentSubType.ssSpikes);
+                    WriteMultiSegment(port, nFile, enSegmentSubType.Spike);
                     continue;
                 }
 
@@ -1717,7 +1717,7 @@ namespace CommonInstruments.CommonRecorder
                     int rawDataBytes = -1;
                     bool validStream = true;
 
-                    if (stream == Branelor.DataStream.enStreamType.stAnalog)
+                    if (stream == Branelor.DataStream.enStreamType.Analog)
                     {
                         // For these stream types, hardware IDs missing from the header are
                         // skipped, so unselected channels are not written.
@@ -1754,7 +1754,7 @@ namespace CommonInstruments.CommonRecorder
                             }
                         }
                     }
-                    else if (stream == Branelor.DataStream.enStreamType.stUnspecific)
+                    else if (stream == Branelor.DataStream.enStreamType.Undefined)
                     {
                         Trace.WriteLine("Could not WriteAnalogDataPacket: streamType is undefined");
                         return;
@@ -1793,7 +1793,7 @@ namespace CommonInstruments.CommonRecorder
                                 var stream = currentRecordingHdr[i].GetStreamType(e.StreamID.Guid);
                                 int rawDataBytes = -1;
 
-                                if (stream == Branelor.DataStream.enStreamType.stAnalog)
+                                if (stream == Branelor.DataStream.enStreamType.Analog)
                                 {
                                     rawDataBytes = currentRecordingHdr[i].AnalogStreams[e.StreamID.Guid].Entities.GetItem(hid).RawDataBytes;
                                 }
@@ -1829,7 +1829,7 @@ namespace CommonInstruments.CommonRecorder
                             var stream = currentRecordingHdr[s].GetStreamType(e.StreamID.Guid);
                             int rawDataBytes = -1;
 
-                            if (stream == Branelor.DataStream.enStreamType.stAnalog)
+                            if (stream == Branelor.DataStream.enStreamType.Analog)
                             {
                                 rawDataBytes = currentRecordingHdr[s].AnalogStreams[e.StreamID.Guid].Entities.GetItem(hid).RawDataBytes;
                             }

@@ -854,13 +854,13 @@ namespace CommonInstruments.CommonSpikeDetector
                 SetInfoStreamLabel(spikeDetectorTimestampStreamSettings);
                 spikeDetectorTimestampStreamSettings.InfoStream.Stream = spikeDetectorTimestampStreamSettings.StreamID.Guid;
                 spikeDetectorTimestampStreamSettings.InfoStream.SourceStream = staff.StreamID.Guid;
-                spikeDetectorTimestampStreamSettings.InfoStream.StreamType = Branelor.DataStream.enStreamType.enTimeStamp;
+                spikeDetectorTimestampStreamSettings.InfoStream.StreamType = Branelor.DataStream.enStreamType.TimeStamp;
                 ((InfoStreamTimeStamp)spikeDetectorTimestampStreamSettings.InfoStream).DataSubType = Branelor.DataStream.enTimeStampSubType.enNone;
 
                 SetInfoStreamLabel(spikeDetectorSegmentStreamSettings);
                 spikeDetectorSegmentStreamSettings.InfoStream.Stream = spikeDetectorSegmentStreamSettings.StreamID.Guid;
                 spikeDetectorSegmentStreamSettings.InfoStream.SourceStream = staff.StreamID.Guid;
-                spikeDetectorSegmentStreamSettings.InfoStream.StreamType = Branelor.DataStream.enStreamType.enSegment;
+                spikeDetectorSegmentStreamSettings.InfoStream.StreamType = Branelor.DataStream.enStreamType.Segment;
                 ((InfoStreamSegment)spikeDetectorSegmentStreamSettings.InfoStream).DataSubType = Branelor.DataStream.enSegmentSubType.enVoltage;
 
                 // With no selected channels, the outputs report no progress.

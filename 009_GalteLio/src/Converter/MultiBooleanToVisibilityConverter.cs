@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 
@@ -10,6 +11,14 @@ namespace GalteLio.Converter
     /// </summary>
     public partial class MultiBooleanToVisibilityConverter : IMultiValueConverter
     {
+        /// <summary>
+        /// Visible when all values are true, else collapsed.
+        /// </summary>
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            return values.All(e => e is bool b && b) ? Visibility.Visible : Visibility.Collapsed;
+        }
+
         /// <summary>
         /// ConvertBack is not supported.
         /// </summary>

@@ -20,6 +20,20 @@ namespace GalteLio.InstrumentManagement
         PausedState,
         StoppingProcess,
         StoppedStateNormal,
-        StoppedStateError
+        StoppedStateError,
+        PreparingProcess,
+        Initializing,
+        Deinitialized,
+        ServiceListening,
+        Measuring,
+        DataAvailable,
+        Finalizing,
+        Stopped,
+        Failed,
+        Overheated,
+        Sleeping,
+        SuspendStarted,
+        SuspendStopped,
+        ConnectionInterruption
     }
 }

@@ -3,27 +3,16 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using System.Diagnostics;
-using System.Windows;
-using CommonUI.Wpf.View;
 using Branelor.DeviceTools;
-using Branelor.NorneMexTools.Controls.Wpf.Templates;
-using GalteLio.Execution.Validation;
 using GalteLio.Parameter;
-using GalteLio.Update.VersionMigration;
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Instruments.Accessories.VisualAppearance;
-using Mea2100ExtensionHelpers;
-using NorneMex.Core.Extensions.Loader;
 using NorneMex.Core.Instruments.Accessories;
 using NorneMex.Core.Instruments.Contracts;
 using NorneMex.Core.Ports;
 using NorneMex.Core.Streams;
-using NorneMex.Core.Streams.Formats.TimedTrigger;
-using Mea2100Stimulator;
-using MeaConfigurations;
 using Branelor.Tools;
 using GalteLio.Persistance;
-using Branelor.DeviceTools.Base;
 
 namespace GalteLio.InstrumentManagement
 {
@@ -540,7 +529,7 @@ namespace GalteLio.InstrumentManagement
                     // snapshot matches the setup at start time.
                     var Xml_Experiment = new SerializationXmlData(GetConnectionsVersion(), GetInstrumentXmlElements(),
                         GetConnectionXmlElements(), GetSyncConnectionXmlElements());
-                    recorder.SetExperimentXmlString(PersistanceTools.GenerateXmlExperiment(string.Empty, "Recorder generated", Xml_Experiment));
+                    recorder.SetExperimentXmlString(PersistanceTools.CreateExperimentXmlElementString(string.Empty, "Recorder generated", Xml_Experiment));
                     recorder.SetInstrumentXmlElements(GetInstrumentXmlElements());
                     recorder.SetInstrumentSettingsHtml(GetInstrumentSettingsHtmlForDevice());
                     var dataAcquisition = instruments.GetDataAcquisition();
@@ -762,7 +751,7 @@ namespace GalteLio.InstrumentManagement
                 EnableRecorder(true);
                 var Xml_Experiment = new SerializationXmlData(GetConnectionsVersion(), GetInstrumentXmlElements(),
                     GetConnectionXmlElements(), GetSyncConnectionXmlElements());
-                recorderInstrument.SetExperimentXmlString(PersistanceTools.GenerateXmlExperiment(string.Empty, "Offline Recorder generated", Xml_Experiment));
+                recorderInstrument.SetExperimentXmlString(PersistanceTools.CreateExperimentXmlElementString(string.Empty, "Offline Recorder generated", Xml_Experiment));
                 recorderInstrument.SetInstrumentXmlElements(GetInstrumentXmlElements());
                 recorderInstrument.SetInstrumentSettingsHtml(GetInstrumentSettingsHtmlForDevice());
                 var dataAcquisition = instruments.GetDataAcquisition();

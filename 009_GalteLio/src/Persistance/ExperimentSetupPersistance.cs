@@ -85,7 +85,7 @@ namespace GalteLio.Persistance
         instrumentControl.GetConnectionXmlElements(),
         instrumentControl.GetSyncConnectionXmlElements());
 
-      XElement experimentElement = XElement.Parse(PersistanceTools.GetExperimentXElementString(originalFileName, description, info));
+      XElement experimentElement = XElement.Parse(PersistanceTools.CreateExperimentXmlElementString(originalFileName, description, info));
       root.Add(experimentElement);
 
       //Set the diagram settings

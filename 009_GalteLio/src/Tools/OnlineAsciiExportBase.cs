@@ -5,7 +5,6 @@ using System.Text;
 using Branelor.MeaConfigurations;
 using Branelor.Tools;
 using NorneMex.Core.Instruments.Accessories;
-using NorneMex.Core.Instruments.Analyzer;
 using NorneMex.Core.Streams;
 
 namespace GalteLio.Tools

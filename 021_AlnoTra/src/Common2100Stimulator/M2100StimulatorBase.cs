@@ -1199,7 +1199,7 @@ namespace AlnoTra.Common2100Stimulator
                 int id = samplingChannel.ID;
                 eventItem.SourceChannels[id] = samplingChannel;
                 eventItem.GroupID = samplingChannel.GroupID;
-                eventItem.RawDataType = enRawDataType.UInt32;
+                eventItem.RawDataType = enRawDataType.UInt;
                 
                 var e = eventItem;
                 ((InfoStreamEvent)this.eventStreamSettings.InfoStream).Entities.Add(e);

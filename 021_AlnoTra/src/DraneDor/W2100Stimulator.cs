@@ -1048,7 +1048,7 @@ namespace AlnoTra.DraneDor
                 };
                 infoEventNew.SourceChannels[intInfoChannel.ID] = intInfoChannel;
                 infoEventNew.GroupID = intInfoChannel.GroupID;
-                infoEventNew.RawDataType = Branelor.DataStream.enRawDataType.Event;
+                infoEventNew.RawDataType = Branelor.DataStream.enRawDataType.Int;
                 ((Branelor.DataStream.InfoStreamEvent)_streamsettings_Out_Event.InfoStream).Entities.Add(infoEventNew);
             }
         }

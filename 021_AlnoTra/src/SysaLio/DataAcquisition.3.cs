@@ -120,7 +120,7 @@ namespace AlnoTra.SysaLio
             SetInfoStreamLabel(sy);
             sy.InfoStream.Stream = sy.StreamID.Guid;
             sy.InfoStream.SourceStream = Guid.Empty;
-            sy.InfoStream.StreamType = enStreamType.Events;
+            sy.InfoStream.StreamType = enStreamType.Event;
 
             ((InfoStreamEvent) sy.InfoStream).DataSubType = enEventSubType.Virtual;
 
@@ -149,7 +149,7 @@ namespace AlnoTra.SysaLio
                         [channel.ID] = channel
                     },
                     GroupID = channel.GroupID,
-                    RawDataType = enRawDataType.Int32
+                    RawDataType = enRawDataType.Int
                 };
 
                 ((InfoStreamEvent) sy.InfoStream).Entities.Add(eventInfoItem);

@@ -452,7 +452,7 @@ namespace AlnoTra.SysaLio
                             info.LowPassFilterCutOffFrequency = -1;
                             info.LowPassFilterOrder = -1;
                             info.LowPassFilterType = string.Empty;
-                            info.RawDataType = enRawDataType.DT_Int32;  //higher resolution, better precision for downsampled signals - errors in data processing chain
+                            info.RawDataType = enRawDataType.Int;  //higher resolution, better precision for downsampled signals - errors in data processing chain
                             ((InfoStreamAnalog)streamSettings.InfoStream).Entities.Add(info);
                         }
                     }

@@ -1,0 +1,105 @@
+// Stand-in for one device on the USB bus (the device side, not rebuilt): what it reports about
+// itself, the samples it was handed to deliver, and what was downloaded to it.
+namespace Branelor.Usb
+{
+    using System.Collections.Generic;
+
+    public class NamedDevice
+    {
+        // The ADC of the stand-in device: 24 bit signed samples over +-262144 uV, i.e. 31250 pV per
+        // digit.
+        internal const int AdcBits = 24;
+        internal const int RangeInMicroVolt = 262144;
+        internal const int ResolutionInPicoVolt = 31250;
+
+        public NamedDevice(ushort vendorId, ushort productId, string serialNumber)
+        {
+            VendorId = vendorId;
+            ProductId = productId;
+            SerialNumber = serialNumber;
+            DeviceName = "Device " + productId.ToString("X4");
+            Manufacturer = string.Empty;
+            Product = DeviceName;
+            HwVersion = string.Empty;
+            FirmwareVersion = string.Empty;
+            Samples = new int[0][];
+            ChannelData = new Dictionary<(uint Channel, STG_DestinationEnumNet Target), (int[] Amplitude, ulong[] Duration)>();
+        }
+
+        public ushort VendorId { get; }
+
+        public ushort ProductId { get; }
+
+        public ushort BcdDevice { get; set; }
+
+        public string SerialNumber { get; }
+
+        public string DeviceName { get; set; }
+
+        public string Manufacturer { get; set; }
+
+        public string Product { get; set; }
+
+        public string HwVersion { get; set; }
+
+        /// <summary>
+        /// Version of the firmware in the device's main destination.
+        /// </summary>
+        public string FirmwareVersion { get; set; }
+
+        /// <summary>
+        /// The adapter or headstage the device reports.
+        /// </summary>
+        public AdapterTypeEnumNet AdapterType { get; set; } = AdapterTypeEnumNet.NoHeadstage;
+
+        /// <summary>
+        /// Number of ADC channels (electrodes and analog inputs).
+        /// </summary>
+        public int AnalogChannels { get; set; }
+
+        /// <summary>
+        /// Number of digital words per frame that follow the analog channels.
+        /// </summary>
+        public int DigitalChannels { get; set; }
+
+        /// <summary>
+        /// The samples the device delivers while acquiring, one array per channel: the analog
+        /// channels first, then the digital words. Missing channels deliver zeros.
+        /// </summary>
+        public int[][] Samples { get; set; }
+
+        /// <summary>
+        /// Stimulus and sideband data downloaded to the stimulators, by stimulator channel and
+        /// destination.
+        /// </summary>
+        public Dictionary<(uint Channel, STG_DestinationEnumNet Target), (int[] Amplitude, ulong[] Duration)> ChannelData { get; }
+
+        internal bool W2100MultiHeadstageMode { get; set; }
+
+        internal StimulationLayoutConfigurationEnumNet StimulationLayout { get; set; }
+
+        internal Dictionary<uint, (int Vds, int Vgs)> GrapheneVoltages { get; } = new Dictionary<uint, (int Vds, int Vgs)>();
+
+        /// <summary>
+        /// Trigger mask of the last start request.
+        /// </summary>
+        public uint StartedTriggers { get; internal set; }
+
+        internal int Sample(int channel, int frame)
+        {
+            int[][] samples = Samples;
+            return channel < samples.Length && frame < samples[channel].Length ? samples[channel][frame] : 0;
+        }
+
+        internal int NumberOfFrames()
+        {
+            int frames = 0;
+            foreach (int[] channel in Samples)
+            {
+                frames = System.Math.Max(frames, channel.Length);
+            }
+
+            return frames;
+        }
+    }
+}

@@ -1,0 +1,48 @@
+// Stand-in for the device library's enum of the digital sources of the Peltavik data acquisition.
+namespace Branelor.Usb
+{
+    public enum PELTAVIK_DACQDigitalSourceEnumNet
+    {
+        OpenEnded,
+        BuiltInClock,
+        DigitalInBit0,
+        DigitalInBit1,
+        DigitalInBit2,
+        DigitalInBit3,
+        DigitalInBit4,
+        DigitalInBit5,
+        DigitalInBit6,
+        DigitalInBit7,
+        DigitalInBit8,
+        DigitalInBit9,
+        DigitalInBit10,
+        DigitalInBit11,
+        DigitalInBit12,
+        DigitalInBit13,
+        DigitalInBit14,
+        DigitalInBit15,
+        DigitalInBit16,
+        DigitalInBit17,
+        DigitalInBit18,
+        DigitalInBit19,
+        DigitalInBit20,
+        DigitalInBit21,
+        DigitalInBit22,
+        DigitalInBit23,
+        DigitalInBit24,
+        DigitalInBit25,
+        DigitalInBit26,
+        DigitalInBit27,
+        DigitalInBit28,
+        DigitalInBit29,
+        DigitalInBit30,
+        DigitalInBit31,
+        BitportChange,
+        WordChange,
+        NegativeEdgeD1,
+        PositiveEdgeD1,
+        Timer,
+        Software,
+        BothEdgesD1
+    }
+}
