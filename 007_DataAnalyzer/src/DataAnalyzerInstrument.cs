@@ -90,7 +90,7 @@ namespace DataAnalyzer
         {
             Settings = new DataAnalyzerSettings();
 
-            SampledDataStreamSettings sampledDataStreamSettings = new SampledDataStreamSettings(EnStreamType.Data, EnStreamSpecificType.Sampled, "Raw Data", true)
+            SampledDataStreamSettings sampledDataStreamSettings = new SampledDataStreamSettings(EnStreamType.Electrode, EnStreamSpecificType.ElectrodeRaw, "Raw Data", true)
                 { 
                     InfoStream = new InfoStreamAnalog()
                 };
@@ -444,7 +444,7 @@ namespace DataAnalyzer
                 case EnStreamSettingsChangedAction.All:
                     // Assumes the in-port already holds a stream with this GUID; otherwise
                     // indexing [0] throws.
-                    List<StreamSettings> streamSettingsList = base.Ports.GetDataInPort(EnStreamType.Data).InPortStreamSettings.FindAll((StreamSettings p) => p.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
+                    List<StreamSettings> streamSettingsList = base.Ports.GetDataInPort(EnStreamType.Electrode).InPortStreamSettings.FindAll((StreamSettings p) => p.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
 
                     if (args.StreamSettings.ChannelStateMap == null)
                     {
@@ -468,14 +468,14 @@ namespace DataAnalyzer
 
         protected void SetInPortMeaLayout(StreamSettingsChangedEventArgs args)
         {
-            List<StreamSettings> streamSettingsList = base.Ports.GetDataInPort(EnStreamType.Data).InPortStreamSettings.FindAll((StreamSettings p) => p.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
+            List<StreamSettings> streamSettingsList = base.Ports.GetDataInPort(EnStreamType.Electrode).InPortStreamSettings.FindAll((StreamSettings p) => p.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
             streamSettingsList[0].MeaLayout = args.StreamSettings.MeaLayout;
 
         }
 
         protected void SetInPortSampledStreamSettings(StreamSettingsChangedEventArgs args)
         {
-            List<StreamSettings> streamSettingsList = base.Ports.GetDataInPort(EnStreamType.Data).InPortStreamSettings.FindAll((StreamSettings p) => p.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
+            List<StreamSettings> streamSettingsList = base.Ports.GetDataInPort(EnStreamType.Electrode).InPortStreamSettings.FindAll((StreamSettings p) => p.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
             ((SampledDataStreamSettings)streamSettingsList[0]).PhysicalUnitInfoHandler = ((SampledDataStreamSettings)args.StreamSettings).PhysicalUnitInfoHandler;
             streamSettingsList[0].SelectedArrayIndex = args.StreamSettings.SelectedArrayIndex;
             streamSettingsList[0].InfoStream = args.StreamSettings.InfoStream.Copy();
@@ -524,7 +524,7 @@ namespace DataAnalyzer
         /// </summary>
         private void SetInPortChannelStateMap(StreamSettingsChangedEventArgs args)
         {
-            List<StreamSettings> streamSettingsList = base.Ports.GetDataInPort(EnStreamType.Data).InPortStreamSettings.FindAll((StreamSettings p) => p.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
+            List<StreamSettings> streamSettingsList = base.Ports.GetDataInPort(EnStreamType.Electrode).InPortStreamSettings.FindAll((StreamSettings p) => p.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
 
             if (args.StreamSettings.ChannelStateMap == null)
             {
@@ -546,7 +546,7 @@ namespace DataAnalyzer
         /// </summary>
         private StreamSettings GetInPortStreamSettings()
         {
-            DataInPort dataInPort = base.Ports.GetDataInPort(EnStreamType.Data);
+            DataInPort dataInPort = base.Ports.GetDataInPort(EnStreamType.Electrode);
 
             StreamSettings streamSettings;
             if (dataInPort.InPortStreamSettings.Count > 0)

@@ -180,7 +180,7 @@ namespace WelraTra.Helper
             double cSMinusGap = canvasSize - (rowOrCol - 1) * separationGap;
 
             double tvalue = Math.Truncate(cSMinusGap / rowOrCol);
-            double excessvalue = cSMinusGap - ((rowOrCol * tvalue) + (rowOrCol - 1) * separationGap);
+            double excessvalue = cSMinusGap - rowOrCol * tvalue;
 
             calculateUniformOffsets(tvalue, separationGap, excessvalue, offsetArray);
             return tvalue;

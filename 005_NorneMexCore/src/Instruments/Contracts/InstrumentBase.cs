@@ -157,6 +157,21 @@ namespace NorneMex.Core.Instruments.Contracts
         }
 
         /// <summary>
+        /// Marks the instrument's window as closed and lets the instrument clean up after it
+        /// (UiWindowClosing). The diagram passes true when the window closes because the instrument
+        /// is removed.
+        /// </summary>
+        public void HandleUiWindowClose(bool instrumentRemoved)
+        {
+            if (Settings != null)
+            {
+                Settings.IsInstrumentWindowOpen = false;
+            }
+
+            UiWindowClosing();
+        }
+
+        /// <summary>
         /// Lets the instrument release its device when it is removed (DoHandleRemove).
         /// </summary>
         public void HandleRemove()

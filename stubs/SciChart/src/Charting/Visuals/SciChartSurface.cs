@@ -1,6 +1,10 @@
 // Stand-in for SciChart's SciChartSurface (SciChart.Charting.Visuals), a chart renderer that no
-// registry serves: a plain control. The runtime licence key is accepted and nothing is checked.
+// registry serves: a plain control that keeps its axes and series. The runtime licence key is
+// accepted and nothing is checked.
+using System.Collections.ObjectModel;
 using System.Windows.Controls;
+using SciChart.Charting.Visuals.Axes;
+using SciChart.Charting.Visuals.RenderableSeries;
 
 namespace SciChart.Charting.Visuals
 {
@@ -9,5 +13,11 @@ namespace SciChart.Charting.Visuals
         public static void SetRuntimeLicenseKey(string key)
         {
         }
+
+        public ObservableCollection<IRenderableSeries> RenderableSeries { get; } = new ObservableCollection<IRenderableSeries>();
+
+        public IAxis XAxis { get; set; }
+
+        public IAxis YAxis { get; set; }
     }
 }

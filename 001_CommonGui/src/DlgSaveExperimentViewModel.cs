@@ -1,4 +1,4 @@
-namespace ExperimenterMain.LoadSaveExperiment
+namespace CommonGui
 {
     /// <summary>
     /// Is responsible for defining the properties that can be set in the

@@ -1,0 +1,33 @@
+// Stand-in for SciChart's XyDataSeries<TX, TY> (SciChart.Charting.Model.DataSeries), part of a
+// chart renderer that no registry serves: keeps the appended points.
+using System.Collections.Generic;
+
+namespace SciChart.Charting.Model.DataSeries
+{
+    public class XyDataSeries<TX, TY> : IDataSeries<TX, TY>
+    {
+        public IList<TX> XValues { get; } = new List<TX>();
+
+        public IList<TY> YValues { get; } = new List<TY>();
+
+        public void Append(TX x, TY y)
+        {
+            XValues.Add(x);
+            YValues.Add(y);
+        }
+
+        public void Append(IEnumerable<TX> x, IEnumerable<TY> y)
+        {
+            foreach (var value in x)
+                XValues.Add(value);
+            foreach (var value in y)
+                YValues.Add(value);
+        }
+
+        public void Clear()
+        {
+            XValues.Clear();
+            YValues.Clear();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+// Stand-in for Syncfusion's ConnectionDeleteRoutedEventArgs (Syncfusion.Windows.Diagram, WPF diagram), which no registry
+// serves: what the diagram view tells the handlers of one of its events.
+using System.Windows;
+
+namespace Syncfusion.Windows.Diagram
+{
+    public class ConnectionDeleteRoutedEventArgs : RoutedEventArgs
+    {
+        public LineConnector DeletedLineConnector { get; set; }
+
+        public bool Cancel { get; set; }
+    }
+}

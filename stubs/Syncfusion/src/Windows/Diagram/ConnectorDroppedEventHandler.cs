@@ -1,0 +1,6 @@
+// Stand-in for Syncfusion's ConnectorDroppedEventHandler (Syncfusion.Windows.Diagram, WPF diagram), which no registry
+// serves: the handler of one of the diagram view's events.
+namespace Syncfusion.Windows.Diagram
+{
+    public delegate void ConnectorDroppedEventHandler(object sender, ConnectorDroppedRoutedEventArgs e);
+}

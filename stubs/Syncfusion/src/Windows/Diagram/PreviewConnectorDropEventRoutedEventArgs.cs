@@ -1,0 +1,10 @@
+// Stand-in for Syncfusion's PreviewConnectorDropEventRoutedEventArgs (Syncfusion.Windows.Diagram, WPF diagram), which no registry
+// serves: what the diagram view tells the handlers of one of its events.
+using System.Windows;
+
+namespace Syncfusion.Windows.Diagram
+{
+    public class PreviewConnectorDropEventRoutedEventArgs : RoutedEventArgs
+    {
+    }
+}
