@@ -100,11 +100,11 @@ namespace CommonInstruments.CommonBurstAnalyzer
                 var conversionFactor = ParameterHelper.GetDescription(EnBurstAnalyzerParameter.Duration).ConversionFactorForExport;
                 line = line + (item.Item2.Duration / conversionFactor).ToString("F" + ParameterHelper.GetDescription(EnBurstAnalyzerParameter.Duration).Precision) + "\t";
 
-                conversionFactor = ParameterHelper.GetDescription(EnBurstAnalyzerParameter.SpikeCount).ConversionFactorForExport;
-                line = line + (item.Item2.SpikeCount / conversionFactor).ToString("F" + ParameterHelper.GetDescription(EnBurstAnalyzerParameter.SpikeCount).Precision) + "\t";
+                conversionFactor = ParameterHelper.GetDescription(EnBurstAnalyzerParameter.Count).ConversionFactorForExport;
+                line = line + (item.Item2.SpikeCount / conversionFactor).ToString("F" + ParameterHelper.GetDescription(EnBurstAnalyzerParameter.Count).Precision) + "\t";
 
-                conversionFactor = ParameterHelper.GetDescription(EnBurstAnalyzerParameter.SpikeFrequency).ConversionFactorForExport;
-                line = line + (item.Item2.SpikeFrequency / conversionFactor).ToString("F" + ParameterHelper.GetDescription(EnBurstAnalyzerParameter.SpikeFrequency).Precision) + "\t";
+                conversionFactor = ParameterHelper.GetDescription(EnBurstAnalyzerParameter.Frequency).ConversionFactorForExport;
+                line = line + (item.Item2.SpikeFrequency / conversionFactor).ToString("F" + ParameterHelper.GetDescription(EnBurstAnalyzerParameter.Frequency).Precision) + "\t";
 
                 // long.MinValue marks a burst with no preceding burst and is exported as NaN.
                 if (item.Item2.InterBurstInterval != long.MinValue)
@@ -157,8 +157,8 @@ namespace CommonInstruments.CommonBurstAnalyzer
                 var burstWriter = this.mapArrayIndexToStreamWriter[arrayIndex];
                 var builder = new StringBuilder();
                 var aggregatedBurstExportConfig = new AggregatedBurstExportConfig();
-                BurstAsciiExporter.WriteNetworkBurstData(electrodes, builder, aggregatedBurstExportConfig, biDictionary, burstDetectorOnlineProviders);
-                BurstAsciiExporter.WriteBurstData(arrayIndex, builder, new AggregatedBurstExportConfig(), networkBurstDetectorOnlineProviders);
+                BurstAsciiExporter.ExportBursts(electrodes, builder, aggregatedBurstExportConfig, biDictionary, burstDetectorOnlineProviders);
+                BurstAsciiExporter.ExportAggregatedNetworkBurstResultsForArray(arrayIndex, builder, new AggregatedBurstExportConfig(), networkBurstDetectorOnlineProviders);
 
                 burstWriter.Write(builder.ToString());
             }

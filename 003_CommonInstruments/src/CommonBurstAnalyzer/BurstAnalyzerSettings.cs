@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Branelor.Tools;
-using BranelorUserControls.Misc;
 using BranelorDisplayControls;
 using BranelorDisplayControls.BurstAnalyzerDisplay;
 using BranelorDisplayControls.BurstAnalyzerParameterDisplay;
@@ -35,7 +34,7 @@ namespace CommonInstruments.CommonBurstAnalyzer
 
             // Mean firing rate is the only analyzer parameter selected by default; the list has a
             // private setter, so callers change its contents, not the reference.
-            AnalyzerParameters = new List<GalteLio.Parameter.EnBurstAnalyzerParameter> { GalteLio.Parameter.EnBurstAnalyzerParameter.MeanFiringRate };
+            AnalyzerParameters = new List<GalteLio.Parameter.EnBurstAnalyzerParameter> { GalteLio.Parameter.EnBurstAnalyzerParameter.Frequency };
         }
 
         #endregion

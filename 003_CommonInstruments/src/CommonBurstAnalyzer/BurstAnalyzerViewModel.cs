@@ -2,9 +2,7 @@ using System;
 using System.Windows.Input;
 using BranelorDisplayControls.BurstAnalyzerDisplay;
 using BranelorDisplayControls.BurstAnalyzerParameterDisplay;
-using BranelorMathTools.MathNet.Record;
 using WpfTools.MVVM;
-using WpfTools.Widgets;
 using static BranelorDisplayControls.BurstAnalyzerDisplay.BurstAsciiExportConfig;
 using System.Collections.ObjectModel;
 using Branelor.NeuroTools;
@@ -69,8 +67,8 @@ namespace CommonInstruments.CommonBurstAnalyzer
 
             AvailableSpikeCountModes = new ObservableCollection<NetworkBurstDetectorAlgorithm.enSpikeCountMode>
             {
-                NetworkBurstDetectorAlgorithm.enSpikeCountMode.MaxFiring,
-                NetworkBurstDetectorAlgorithm.enSpikeCountMode.Gaussian
+                NetworkBurstDetectorAlgorithm.enSpikeCountMode.TotalSpikeCount,
+                NetworkBurstDetectorAlgorithm.enSpikeCountMode.BurstSpikeCount
             };
 
             exportViewModel = new BurstAsciiExportDialogViewModel();

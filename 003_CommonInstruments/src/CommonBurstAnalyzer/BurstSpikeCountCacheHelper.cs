@@ -89,7 +89,7 @@ namespace CommonInstruments.CommonBurstAnalyzer
                         int index = localSpikeCache[id];
                         // Counts spikes in [start, end), including start and excluding end, so
                         // adjacent periods do not count a spike twice.
-                        spikeCount += CountTimestamps(spikeCache[id], start, end, true, false, ref index);
+                        spikeCount += GetSpikeCount(spikeCache[id], start, end, true, false, ref index);
                         localSpikeCache[id] = index;
                     }
 

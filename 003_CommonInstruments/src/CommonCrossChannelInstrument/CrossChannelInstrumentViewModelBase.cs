@@ -1,5 +1,4 @@
 using BranelorDisplayControls;
-using BranelorDisplayControls.ElectrodeArrayDisplay;
 using WelraTra.Helper;
 using System;
 using System.Collections.Concurrent;
@@ -9,12 +8,9 @@ using Branelor.DataStream;
 using Branelor.MeaConfigurations;
 using WpfTools.MVVM;
 using Branelor.Tools;
-using WelraTra.Enumerations;
 using NorneMex.Core.Instruments.Accessories;
 using NorneMex.Core.Instruments.Accessories.VisualAppearance;
 using NorneMex.Core.Streams;
-using SciChart.Charting.Visuals.Axes;
-using SciChart.Charting.Themes;
 using NorneMex.Core.Instruments;
 using System.Threading;
 

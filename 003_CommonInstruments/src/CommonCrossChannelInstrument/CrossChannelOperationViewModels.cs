@@ -1,4 +1,3 @@
-using WelraTra.Converter;
 using WelraTra.Helper;
 using NorneMex.Core.Streams;
 using System;

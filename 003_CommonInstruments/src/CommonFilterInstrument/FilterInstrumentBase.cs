@@ -2,13 +2,12 @@ using Branelor.DataStream;
 using Branelor.DeviceTools;
 using Branelor.DspFilterNet;
 using Branelor.MeaConfigurations;
-using NorneMex.Core.Helpers;
 using NorneMex.Core.Instruments.Accessories;
 using NorneMex.Core.Instruments.Contracts;
 using NorneMex.Core.Ports;
 using NorneMex.Core.Streams;
-using BranelorUserControls.ButtonPanelItem;
-using BranelorUserControls.ButtonPanelViewModel;
+using static BranelorUserControls.ButtonPanelItem;
+using static BranelorUserControls.ButtonPanelViewModel;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -57,7 +56,7 @@ namespace CommonInstruments.CommonFilterInstrument
         protected void InitializeStreams()
         {
             StreamSettings infoStreamSettings = new StreamSettings(
-                EnStreamType.eAnalog,
+                EnStreamType.Electrode,
                 EnStreamSpecificType.eAnalog,
                 "Raw Data")
             {
@@ -65,7 +64,7 @@ namespace CommonInstruments.CommonFilterInstrument
             };
             AddDataInPort(infoStreamSettings);
             filterStreamSettings = new SampledDataStreamSettings(
-                EnStreamType.eAnalog,
+                EnStreamType.Electrode,
                 EnStreamSpecificType.eFilteredAnalog,
                 "Filter Data")
             {
@@ -85,7 +84,7 @@ namespace CommonInstruments.CommonFilterInstrument
         /// <returns></returns>
         protected StreamSettings GetInPortStreamSettings()
         {
-            DataInPort dataInPort = Ports.GetDataInPort(EnStreamType.eAnalog);
+            DataInPort dataInPort = Ports.GetDataInPort(EnStreamType.Electrode);
             return dataInPort.InPortStreamSettings.Count > 0 ? dataInPort.InPortStreamSettings[0] : null;
         }
 
@@ -114,8 +113,8 @@ namespace CommonInstruments.CommonFilterInstrument
                     {
                         if (isFromDeserialize == false)
                         {
-                            FilterSettings.MultiwellLayoutSettings.InitButtonStates(inPortLayout, null, EnMeaButtonState.Unselected);
-                            filterInstrumentViewModel.MultiwellLayoutViewModel.InitializeLayout(false, inPortLayout, FilterSettings.MultiwellLayoutSettings, EnButtonPanelType.eSinglePanelArray, EnMeaButtonState.Unselected);
+                            FilterSettings.MultiwellLayoutSettings.InitButtonStates(inPortLayout, null, EnMeaButtonState.NotSelected);
+                            filterInstrumentViewModel.MultiwellLayoutViewModel.InitializeLayout(false, inPortLayout, FilterSettings.MultiwellLayoutSettings, EnButtonPanelType.Single, EnMeaButtonState.NotSelected);
                             if (sampledDataStreamSettings.ChannelStateMap != null)
                             {
                                 foreach (KeyValuePair<int, ChannelStateMap.EnChannelState> channel in sampledDataStreamSettings.ChannelStateMap.ChannelIDs)
@@ -131,7 +130,7 @@ namespace CommonInstruments.CommonFilterInstrument
                             // When the map read back during deserialization no longer matches the
                             // input map, the layout is reset. Otherwise the saved selection is
                             // kept.
-                            filterInstrumentViewModel.MultiwellLayoutViewModel.InitializeLayout(!doesInPortStreamSettingsChannelStateMapMatchesEarlierOne, inPortLayout, FilterSettings.MultiwellLayoutSettings, EnButtonPanelType.eSinglePanelArray, EnMeaButtonState.Unselected);
+                            filterInstrumentViewModel.MultiwellLayoutViewModel.InitializeLayout(!doesInPortStreamSettingsChannelStateMapMatchesEarlierOne, inPortLayout, FilterSettings.MultiwellLayoutSettings, EnButtonPanelType.Single, EnMeaButtonState.NotSelected);
 
                             if (doesInPortStreamSettingsChannelStateMapMatchesEarlierOne)
                             {
@@ -159,8 +158,8 @@ namespace CommonInstruments.CommonFilterInstrument
 
                         if (isFromDeserialize == false)
                         {
-                            FilterSettings.MultiwellLayoutSettings.InitButtonStates(arrayLayout, null, EnMeaButtonState.Unselected);
-                            filterInstrumentViewModel.MultiwellLayoutViewModel.InitializeLayout(false, arrayLayout, FilterSettings.MultiwellLayoutSettings, EnButtonPanelType.eSinglePanelArray, EnMeaButtonState.Unselected);
+                            FilterSettings.MultiwellLayoutSettings.InitButtonStates(arrayLayout, null, EnMeaButtonState.NotSelected);
+                            filterInstrumentViewModel.MultiwellLayoutViewModel.InitializeLayout(false, arrayLayout, FilterSettings.MultiwellLayoutSettings, EnButtonPanelType.Single, EnMeaButtonState.NotSelected);
                             foreach (int channel in arrayLayout.GetHardwareIDsForArray(0))
                             {
                                 if (sampledDataStreamSettings.ChannelStateMap != null && sampledDataStreamSettings.ChannelStateMap.ChannelIDs.ContainsKey(channel))
@@ -179,7 +178,7 @@ namespace CommonInstruments.CommonFilterInstrument
                         }
                         else
                         {
-                            filterInstrumentViewModel.MultiwellLayoutViewModel.InitializeLayout(!doesInPortStreamSettingsChannelStateMapMatchesEarlierOne, arrayLayout, FilterSettings.MultiwellLayoutSettings, EnButtonPanelType.eSinglePanelArray, EnMeaButtonState.Unselected);
+                            filterInstrumentViewModel.MultiwellLayoutViewModel.InitializeLayout(!doesInPortStreamSettingsChannelStateMapMatchesEarlierOne, arrayLayout, FilterSettings.MultiwellLayoutSettings, EnButtonPanelType.Single, EnMeaButtonState.NotSelected);
 
                             if (doesInPortStreamSettingsChannelStateMapMatchesEarlierOne)
                             {
@@ -396,7 +395,7 @@ namespace CommonInstruments.CommonFilterInstrument
 
         protected void SetInPortChannelStateMap(StreamSettingsChangedEventArgs args)
         {
-            DataInPort infoDataInPort = Ports.GetDataInPort(EnStreamType.eAnalog);
+            DataInPort infoDataInPort = Ports.GetDataInPort(EnStreamType.Electrode);
             // Looks up the input settings that carry the changed stream's GUID. This assumes at
             // least one is present, since [0] throws on an empty result.
             var inPortStreamSettings = infoDataInPort.InPortStreamSettings.FindAll(e => e.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
@@ -422,7 +421,7 @@ namespace CommonInstruments.CommonFilterInstrument
         {
             if (GetInPortStreamSettings() is SampledDataStreamSettings inStream)
             {
-                ObjectListSafe<InfoChannel> filterInfos = ((InfoStreamAnalog)filterStreamSettings.InfoStream).Entities;
+                StreamItems<InfoChannel> filterInfos = ((InfoStreamAnalog)filterStreamSettings.InfoStream).Entities;
                 // The output channel list is rebuilt from scratch each time, so deselected
                 // channels disappear from it.
                 filterInfos.Clear();
@@ -452,7 +451,7 @@ namespace CommonInstruments.CommonFilterInstrument
                     {
                         foreach (KeyValuePair<int, ChannelStateMap.EnChannelState> channel in inStream.ChannelStateMap.ChannelIDs)
                         {
-                            if (channel.Value == ChannelStateMap.EnChannelState.eSelected)
+                            if (channel.Value == ChannelStateMap.EnChannelState.Selected)
                             {
                                 InfoChannel infoCH = new InfoChannel();
                                 infoCH.Copy(
@@ -472,7 +471,7 @@ namespace CommonInstruments.CommonFilterInstrument
 
         protected void SetInPortSampledStreamSettings(StreamSettingsChangedEventArgs args)
         {
-            DataInPort infoDataInPort = Ports.GetDataInPort(EnStreamType.eAnalog);
+            DataInPort infoDataInPort = Ports.GetDataInPort(EnStreamType.Electrode);
             var inPortStreamSettings = infoDataInPort.InPortStreamSettings.FindAll(e => e.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
             ((SampledDataStreamSettings)inPortStreamSettings[0]).PhysicalUnitInfoHandler = ((SampledDataStreamSettings)args.StreamSettings).PhysicalUnitInfoHandler;
             inPortStreamSettings[0].SelectedArrayIndex = args.StreamSettings.SelectedArrayIndex;
@@ -481,14 +480,14 @@ namespace CommonInstruments.CommonFilterInstrument
 
         protected void SetInPortMeaLayout(StreamSettingsChangedEventArgs args)
         {
-            DataInPort dataInPort = Ports.GetDataInPort(EnStreamType.eAnalog);
+            DataInPort dataInPort = Ports.GetDataInPort(EnStreamType.Electrode);
             var inPortStreamSettings = dataInPort.InPortStreamSettings.FindAll(e => e.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
             inPortStreamSettings[0].MeaLayout = args.StreamSettings.MeaLayout;
         }
 
         protected void CopySettingsToOutPort(StreamSettingsChangedEventArgs args)
         {
-            DataOutPort dataOutPort = Ports.GetDataOutPort(EnStreamType.eAnalog);
+            DataOutPort dataOutPort = Ports.GetDataOutPort(EnStreamType.Electrode);
 
             // The map is copied so that later selection edits here do not change the upstream map.
             dataOutPort.OutPortStreamSettings.ChannelStateMap = args.StreamSettings.ChannelStateMap?.Copy();
@@ -504,13 +503,13 @@ namespace CommonInstruments.CommonFilterInstrument
             StreamSettings inPortSettings = GetInPortStreamSettings();
             // This throws if the input stream has no channel state map. A deselected channel is
             // marked unused rather than removed.
-            inPortSettings.ChannelStateMap.ChannelIDs[hwid] = selected ? ChannelStateMap.EnChannelState.eSelected : ChannelStateMap.EnChannelState.eUnused;
+            inPortSettings.ChannelStateMap.ChannelIDs[hwid] = selected ? ChannelStateMap.EnChannelState.Selected : ChannelStateMap.EnChannelState.eUnused;
 
             // The info stream is rebuilt before the output map is copied, so downstream sees
             // matching channel info and selection in the same event.
             MakeInfoFromChannelStateMap();
 
-            DataOutPort dataOutPort = Ports.GetDataOutPort(EnStreamType.eAnalog);
+            DataOutPort dataOutPort = Ports.GetDataOutPort(EnStreamType.Electrode);
             dataOutPort.OutPortStreamSettings.ChannelStateMap = inPortSettings.ChannelStateMap?.Copy();
 
             StreamSettingsChangedEventArgs settingsChangeArgs = new StreamSettingsChangedEventArgs(
@@ -530,7 +529,7 @@ namespace CommonInstruments.CommonFilterInstrument
             SampledDataStreamSettings inPortStreamSettings = (SampledDataStreamSettings)GetInPortStreamSettings();
             foreach (KeyValuePair<int, ChannelStateMap.EnChannelState> channelState in inPortStreamSettings.ChannelStateMap.ChannelIDs)
             {
-                if (channelState.Value == ChannelStateMap.EnChannelState.eSelected)
+                if (channelState.Value == ChannelStateMap.EnChannelState.Selected)
                 {
                     int arrayIndex = inPortStreamSettings.MeaLayout.GetArrayFromHardwareID(channelState.Key);
                     // Each array can have its own filter parameters, and the sample rate comes
@@ -545,19 +544,19 @@ namespace CommonInstruments.CommonFilterInstrument
             }
         }
 
-        private FilterNet FilterSetup(double samplingRate, LorreNia.MineRix.FilterParameter filterSettings)
+        private FilterNet FilterSetup(decimal samplingRate, LorreNia.MineRix.FilterParameter filterSettings)
         {
             ParamsNet args = new ParamsNet { SampleRate = samplingRate };
             // An IIR filter takes only its resonance frequency. Order, ripple and bandwidth are
             // set only for the other families, and ripple applies only to Chebyshev types.
-            if (filterSettings.FilterFamilyType == FamilyType.Infinite_Impulse_Response)
+            if (filterSettings.FilterFamilyType == FamilyType.Notch)
             {
                 args.Frequency = filterSettings.ResonanceFrequency;
             }
             else
             {
                 args.Frequency = filterSettings.Frequency;
-                if (filterSettings.FilterFamilyType == FamilyType.Chebyshev || filterSettings.FilterFamilyType == FamilyType.Inverse_Chebyshev)
+                if (filterSettings.FilterFamilyType == FamilyType.ChebyshevTypeI)
                 {
                     args.RippleDb = filterSettings.RippleDb;
                 }
@@ -578,7 +577,7 @@ namespace CommonInstruments.CommonFilterInstrument
 
             SampledDataStreamSettings streamSettings = filterStreamSettings;
             SetInfoStreamLabel(streamSettings);
-            DataOutPort dataOutPort = Ports.GetDataOutPort(EnStreamType.eAnalog);
+            DataOutPort dataOutPort = Ports.GetDataOutPort(EnStreamType.Electrode);
 
             if (dataOutPort != null)
             {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Branelor.CommonBranelorTypes;
 using Branelor.DataStream;
 using GalteLio.Parameter;
 

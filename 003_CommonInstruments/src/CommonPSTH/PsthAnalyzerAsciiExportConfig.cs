@@ -71,7 +71,7 @@ namespace CommonInstruments.CommonPSTH
                     return MeanSpikeFrequency;
                 case EnPsthAnalyzerParameter.NumberOfSpikes:
                     return NumberOfSpikes;
-                case EnPsthAnalyzerParameter.RelativeTimeOfFirstSpike:
+                case EnPsthAnalyzerParameter.RelativeTimestampOfFirstSpike:
                     return RelativeTimeOfFirstSpike;
                 default:
                     return true;

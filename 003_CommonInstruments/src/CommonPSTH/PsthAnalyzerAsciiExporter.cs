@@ -28,7 +28,7 @@ namespace CommonInstruments.CommonPSTH {
             // Only electrodes whose HardwareID is listed in the config are kept. If none match,
             // the file still gets its header lines but no electrode data.
             electrodes = electrodes.Where(e => config.Electrodes.Contains(e.HardwareID)).ToList();
-            if (config.AsciiFormat == EnAsciiFormat.SingleFile) {
+            if (config.AsciiFormat == EnAsciiFormat.AllInOneFile) {
                 // The prompt comes before any text is built. Declining leaves the existing file
                 // untouched.
                 if (!checkIfFileCanBeReplace(baseFileName)) {

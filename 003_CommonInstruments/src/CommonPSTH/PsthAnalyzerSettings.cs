@@ -95,7 +95,7 @@ namespace CommonInstruments.CommonPSTH
             // duplicate entry.
             AnalyzerParameters = new List<EnPsthAnalyzerParameter>()
             {
-                EnPsthAnalyzerParameter.Type_NormalPsth
+                EnPsthAnalyzerParameter.NumberOfSpikes
             };
         }
     }

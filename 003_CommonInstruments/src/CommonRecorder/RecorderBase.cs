@@ -46,7 +46,7 @@ namespace CommonInstruments.CommonRecorder
 
             var streamSettings = new List<StreamSettings>
                                      {
-                                         new SampledDataStreamSettings(EnStreamType.stAnalog, EnStreamSpecificType.saRawDataAnalog, "Raw Data", true)
+                                         new SampledDataStreamSettings(EnStreamType.Electrode, EnStreamSpecificType.ElectrodeRaw, "Raw Data", true)
                                      };
             AddContinuousDataInPort(streamSettings, EnPortMultiplicity.RequiredWritableSingle);
 
@@ -1090,19 +1090,19 @@ namespace CommonInstruments.CommonRecorder
                     continue;
                 }
 
-                if ((port.StreamID.StreamType == EnStreamType.stAnalog) || (port.StreamID.StreamType == EnStreamType.stCalculated) || (port.StreamID.StreamType == EnStreamType.stInfo))
+                if ((port.StreamID.StreamType == EnStreamType.Electrode) || (port.StreamID.StreamType == EnStreamType.stCalculated) || (port.StreamID.StreamType == EnStreamType.stInfo))
                 {
                     WriteMultiAnalogInfo(port, nFile);
                     continue;
                 }
 
-                if ((port.StreamID.StreamType == EnStreamType.stTimeStamps) && (port.StreamID.SpecificType == EnStreamSpecificType.stsSpikeTimeStamps))
+                if ((port.StreamID.StreamType == EnStreamType.TimeStamp) && (port.StreamID.SpecificType == EnStreamSpecificType.TimeStamp))
                 {
                     WriteMultiTimeStampInfo(port, nFile);
                     continue;
                 }
 
-                if ((port.StreamID.StreamType == EnStreamType.stSegment) && (port.StreamID.SpecificType == EnStreamSpecificType.ssSpikeCutouts))
+                if ((port.StreamID.StreamType == EnStreamType.Segment) && (port.StreamID.SpecificType == EnStreamSpecificType.Segment))
                 {
                     WriteMultiSegment(port, nFile, enSegmentSubType.Spike);
                     continue;
@@ -1120,7 +1120,7 @@ namespace CommonInstruments.CommonRecorder
                     continue;
                 }
 
-                if ((port.StreamID.StreamType == EnStreamType.stEvent) && (port.StreamID.SpecificType == EnStreamSpecificType.seEventData))
+                if ((port.StreamID.StreamType == EnStreamType.Event) && (port.StreamID.SpecificType == EnStreamSpecificType.seEventData))
                 {
                     WriteMultiEventInfo(port, nFile);
                 }
@@ -1567,7 +1567,7 @@ namespace CommonInstruments.CommonRecorder
 
             switch (specificType)
             {
-                case EnStreamSpecificType.saRawDataAnalog:
+                case EnStreamSpecificType.ElectrodeRaw:
                 case EnStreamSpecificType.saDownsampledAnalog:
                     result = enAnalogSubType.sgRawDataAnalog;
                     break;
@@ -1584,9 +1584,9 @@ namespace CommonInstruments.CommonRecorder
                 case EnStreamSpecificType.siMeaEnhancedPELTAVIK:
                     result = enAnalogSubType.sgMeaEnhanced;
                     break;
-                case EnStreamSpecificType.saFilteredAnalog:
+                case EnStreamSpecificType.eFilteredAnalog:
                 {
-                    if (type == EnStreamType.stAnalog)
+                    if (type == EnStreamType.Electrode)
                     {
                         result = enAnalogSubType.sgRawDataAnalog;
                     }
@@ -1626,10 +1626,10 @@ namespace CommonInstruments.CommonRecorder
 
             var stream = dataPacket.StreamID;
 
-            if ((stream.StreamType == EnStreamType.stAnalog && stream.SpecificType == EnStreamSpecificType.saRawDataAnalog) ||
+            if ((stream.StreamType == EnStreamType.Electrode && stream.SpecificType == EnStreamSpecificType.ElectrodeRaw) ||
                 (stream.StreamType == EnStreamType.stCalculated && stream.SpecificType == EnStreamSpecificType.saRawCalAnalog) ||
-                (stream.StreamType == EnStreamType.stAnalog && stream.SpecificType == EnStreamSpecificType.saFilteredAnalog) ||
-                (stream.StreamType == EnStreamType.stAnalog && stream.SpecificType == EnStreamSpecificType.saDownsampledAnalog) ||
+                (stream.StreamType == EnStreamType.Electrode && stream.SpecificType == EnStreamSpecificType.eFilteredAnalog) ||
+                (stream.StreamType == EnStreamType.Electrode && stream.SpecificType == EnStreamSpecificType.saDownsampledAnalog) ||
                 (stream.StreamType == EnStreamType.stCalculated && stream.SpecificType == EnStreamSpecificType.saSpikeRateAverages) ||
                 (stream.StreamType == EnStreamType.stCalculated && stream.SpecificType == EnStreamSpecificType.saEventRateAverages) ||
                 (stream.StreamType == EnStreamType.stCalculated && stream.SpecificType == EnStreamSpecificType.saBurstRateAverages) ||
@@ -2024,7 +2024,7 @@ namespace CommonInstruments.CommonRecorder
             // Segments are checked against the start using the segment's start, which is the
             // timestamp minus the pre-trigger interval. A segment that begins before the recording
             // is dropped.
-            long preInterval = ((InfoStreamSegment)Ports.GetDataInPort(EnStreamType.stSegment).InPortStreamSettings.Find(data => data.StreamID.Guid == e.StreamID.Guid).InfoStream).Entities.GetItem(dsea.Segment.SegmentID).PreInterval;
+            long preInterval = ((InfoStreamSegment)Ports.GetDataInPort(EnStreamType.Segment).InPortStreamSettings.Find(data => data.StreamID.Guid == e.StreamID.Guid).InfoStream).Entities.GetItem(dsea.Segment.SegmentID).PreInterval;
             if (dsea.GetTimestamp() - preInterval < firstTimeStamp)
             {
                 return;
@@ -2072,7 +2072,7 @@ namespace CommonInstruments.CommonRecorder
             var da = (DataAverageEventArgs)e;
 
             // Averages use the same pre-interval check as segments.
-            long preInterval = ((InfoStreamSegment)Ports.GetDataInPort(EnStreamType.stSegment).InPortStreamSettings.Find(data => data.StreamID.Guid == e.StreamID.Guid).InfoStream).Entities.GetItem(da.Average.SegmentID).PreInterval;
+            long preInterval = ((InfoStreamSegment)Ports.GetDataInPort(EnStreamType.Segment).InPortStreamSettings.Find(data => data.StreamID.Guid == e.StreamID.Guid).InfoStream).Entities.GetItem(da.Average.SegmentID).PreInterval;
             if (e.GetTimestamp() - preInterval < firstTimeStamp)
             {
                 return;
@@ -2334,7 +2334,7 @@ namespace CommonInstruments.CommonRecorder
                             return true;
                         }
                     }
-                    else if ((streamSettings.StreamID.StreamType == EnStreamType.stTimeStamps && streamSettings.StreamID.SpecificType == EnStreamSpecificType.seEventData) ||
+                    else if ((streamSettings.StreamID.StreamType == EnStreamType.TimeStamp && streamSettings.StreamID.SpecificType == EnStreamSpecificType.seEventData) ||
                              (streamSettings.StreamID.StreamType == EnStreamType.stElectrodeStimulusStatus && streamSettings.StreamID.SpecificType == EnStreamSpecificType.ssElectrodeStimulusStatus))
                     {
                         return true;
@@ -2659,7 +2659,7 @@ namespace CommonInstruments.CommonRecorder
                         triggerSetups.First().AddContinuousStream(streamID);
                     }
 
-                    if (streamID.StreamType == EnStreamType.stEvent)
+                    if (streamID.StreamType == EnStreamType.Event)
                     {
                         if (triggerSetups.First().AvailableTriggerStreams == null)
                         {
@@ -2697,7 +2697,7 @@ namespace CommonInstruments.CommonRecorder
                     progressHandler.AddStream(changedSettings);
                     UpdateStreamInfoControl();
 
-                    if (streamID.StreamType == EnStreamType.stEvent)
+                    if (streamID.StreamType == EnStreamType.Event)
                     {
                         SetStartStopTriggerAndStandByOnConnectionChanged((InfoStreamEvent)changedSettings.InfoStream);
                     }
@@ -2740,7 +2740,7 @@ namespace CommonInstruments.CommonRecorder
                     OnEvtRecorderInputChanged(new RecorderInputChangedEventArgs(IsInputStreamAndChannelExisting()));
                     progressHandler.UpdateDoesNotSendProgress(streamID, changedSettings.DoesNotSendProgress);
 
-                    if (streamID.StreamType == EnStreamType.stEvent)
+                    if (streamID.StreamType == EnStreamType.Event)
                     {
                         SetStartStopTriggerAndStandByOnConnectionChanged((InfoStreamEvent)changedSettings.InfoStream);
                     }
@@ -2756,14 +2756,14 @@ namespace CommonInstruments.CommonRecorder
 
                     OnEvtRecorderInputChanged(new RecorderInputChangedEventArgs(IsInputStreamAndChannelExisting()));
 
-                    if (streamID.StreamType == EnStreamType.stEvent)
+                    if (streamID.StreamType == EnStreamType.Event)
                     {
                         triggerSetups.First().RemoveAvailableTriggerStream(streamID, streamID.SourceInstrumentID);
                     }
 
                     UpdateStreamInfoControl();
 
-                    if (streamID.StreamType == EnStreamType.stEvent)
+                    if (streamID.StreamType == EnStreamType.Event)
                     {
                         var entityInfos = CreateTriggerStreamEntityInfos();
                         recorderViewModel.TriggerSetupViewModel.AddStreamInfo(triggerSetups.First().AvailableTriggerStreams, entityInfos, true);
@@ -2782,7 +2782,7 @@ namespace CommonInstruments.CommonRecorder
 
                 case EnStreamSettingsChangedAction.EventInfoChanged:
                 {
-                    if (streamID.StreamType == EnStreamType.stEvent)
+                    if (streamID.StreamType == EnStreamType.Event)
                     {
                         SetStartStopTriggerAndStandByOnConnectionChanged((InfoStreamEvent)changedSettings.InfoStream);
                     }

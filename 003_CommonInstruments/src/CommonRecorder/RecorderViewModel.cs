@@ -1,7 +1,6 @@
 using CommonInstruments.CommonRecorder.StreamInfoControl;
 using GalteLio.Persistance;
 using NorneMex.Core.Instruments.TriggerHandling;
-using NorneMex.Core.Branelor.Folders;
 using NorneMex.Core.Streams;
 using Branelor.DataStream;
 using Branelor.Tools;

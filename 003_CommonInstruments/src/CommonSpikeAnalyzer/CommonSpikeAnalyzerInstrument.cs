@@ -1,13 +1,6 @@
-using Branelor;
 using Branelor.MeaConfigurations;
-using Branelor.Tools;
-using Branelor.Tools.WpfTools;
-using Branelor.Tools.DisplayControls;
 using System.Collections.Generic;
 using System.Text;
-using System.Xml.Serialization;
-using Branelor.Tools.MathTools;
-using System.Xml.Schema;
 
 namespace CommonInstruments.CommonSpikeAnalyzer
 {

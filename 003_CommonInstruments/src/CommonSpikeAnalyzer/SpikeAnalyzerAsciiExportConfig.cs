@@ -122,7 +122,7 @@ namespace CommonInstruments.CommonSpikeAnalyzer
     {
       switch (parameter)
       {
-        case EnSpikeAnalyzerParameter.ISI:
+        case EnSpikeAnalyzerParameter.Isi:
           return Isi;
         case EnSpikeAnalyzerParameter.Frequency:
           return Frequency;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Branelor.MeaConfigurations;
-using NorneMex.Core.Extensions;
 using NorneMex.Core.Streams;
 using BranelorUserControls;
 using WpfTools.MVVM;

@@ -4,7 +4,6 @@ using System.Text;
 using Branelor.DataStream;
 using GalteLio.Parameter;
 using GalteLio.Tools;
-using ReflectionAttributeExtensions;
 using Branelor.MeaConfigurations;
 using System.IO;
 using NorneMex.Core.Instruments.Accessories;
@@ -89,8 +88,8 @@ namespace CommonInstruments.CommonSpikeAnalyzer
         string strLine = branelorElectrode.Name + "\t";
         // Timestamps are in microseconds, so 2500000 becomes "2.50000" seconds.
         strLine += (((double)analyzerData.timestamp) / 1e6).ToString("F5") + "\t";
-        var factor = ParameterHelper.GetDescription(EnSpikeAnalyzerParameter.ISI).ConversionFactorForExport;
-        strLine += (analyzerData.isi / factor).ToString("F" + ParameterHelper.GetDescription(EnSpikeAnalyzerParameter.ISI).Precision) + "\t";
+        var factor = ParameterHelper.GetDescription(EnSpikeAnalyzerParameter.Isi).ConversionFactorForExport;
+        strLine += (analyzerData.isi / factor).ToString("F" + ParameterHelper.GetDescription(EnSpikeAnalyzerParameter.Isi).Precision) + "\t";
         factor = ParameterHelper.GetDescription(EnSpikeAnalyzerParameter.Frequency).ConversionFactorForExport;
         strLine += (analyzerData.frequency / factor).ToString("F" + ParameterHelper.GetDescription(EnSpikeAnalyzerParameter.Frequency).Precision) + "\t";
         strLine += "-";

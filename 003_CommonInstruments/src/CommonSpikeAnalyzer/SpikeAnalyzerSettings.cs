@@ -18,8 +18,8 @@ namespace CommonInstruments.CommonSpikeAnalyzer
         {
             this.SpikeAnalyzerDisplaySettings = new SpikeAnalyzerDisplaySettings();
             this.SpikeAnalyzerBinDisplaySettings = new SpikeAnalyzerDisplaySettings();
-            this.AnalyzerParameters = new List<EnAllSpikeAnalyzerParameter>{EnAllSpikeAnalyzerParameter.SIS_FirstChannelIndex};
-            this.AnalyzerBinParameters = new List<EnAllSpikeAnalyzerParameter>{EnAllSpikeAnalyzerParameter.BRS_SpikeNumberPerSecond};
+            this.AnalyzerParameters = new List<EnAllSpikeAnalyzerParameter>{EnAllSpikeAnalyzerParameter.Isi};
+            this.AnalyzerBinParameters = new List<EnAllSpikeAnalyzerParameter>{EnAllSpikeAnalyzerParameter.Frequency};
             // Bin time is held in nanoseconds, so the default 1000000000 is one second.
             this.BinTime = 1000000000;
         }

@@ -46,10 +46,10 @@ namespace CommonInstruments.CommonSpikeAnalyzer
                 // parameterless case.
                 CmdExportResults = new ActionCommand(ExportResults, CanExport);
 
-                var analyzerParameters = new List<EnAllSpikeAnalyzerParameter>{ EnAllSpikeAnalyzerParameter.SIS_FirstChannelIndex, EnAllSpikeAnalyzerParameter.SIS_SpikeNumber };
+                var analyzerParameters = new List<EnAllSpikeAnalyzerParameter>{ EnAllSpikeAnalyzerParameter.Isi, EnAllSpikeAnalyzerParameter.Number };
                 SpikeAnalyzerDisplayViewModel = new SpikeAnalyzerDisplayViewModel(analyzerParameters, spikeAnalyzer.SpikeAnalyzerSettings.SpikeAnalyzerDisplaySettings, true);
                 
-                var analyzerBinParameters = new List<EnAllSpikeAnalyzerParameter>{ EnAllSpikeAnalyzerParameter.SIS_SpikeNumber, EnAllSpikeAnalyzerParameter.BRS_SpikeNumberPerSecond };
+                var analyzerBinParameters = new List<EnAllSpikeAnalyzerParameter>{ EnAllSpikeAnalyzerParameter.Number, EnAllSpikeAnalyzerParameter.Frequency };
                 SpikeAnalyzerBinDisplayViewModel = new SpikeAnalyzerDisplayViewModel(analyzerBinParameters, spikeAnalyzer.SpikeAnalyzerSettings.SpikeAnalyzerBinDisplaySettings, false);
 
                 SpikeAnalyzerHistoDisplayViewModel = new SpikeAnalyzerHistoDisplayViewModel();

@@ -12,7 +12,6 @@ using GalteLio.Numerics;
 using WelraTra.Helper;
 using static BranelorUserControls.ButtonPanelViewModel;
 using static BranelorUserControls.ButtonPanelItem;
-using static BranelorUserControls.ButtonPanelGridViewModel;
 using NorneMex.Core.Instruments.Contracts;
 
 namespace CommonInstruments.CommonSpikeDetector
@@ -67,12 +66,12 @@ namespace CommonInstruments.CommonSpikeDetector
         // Stream Settings werden eingerichtet
         protected void InitializeStreams()
         {
-            SampledDataStreamSettings raw = new SampledDataStreamSettings(EnStreamType.AnalogData, EnStreamSpecificType.Raw, "Raw Data", true)
+            SampledDataStreamSettings raw = new SampledDataStreamSettings(EnStreamType.Electrode, EnStreamSpecificType.Raw, "Raw Data", true)
             {
                 InfoStream = new Branelor.DataStream.InfoStreamAnalog()
             };
 
-            spikeDetectorSegmentStreamSettings = new SampledDataStreamSettings(EnStreamType.SegmentData, EnStreamSpecificType.Segment, "Spike Data", true)
+            spikeDetectorSegmentStreamSettings = new SampledDataStreamSettings(EnStreamType.Segment, EnStreamSpecificType.Segment, "Spike Data", true)
             {
                 InfoStream = new Branelor.DataStream.InfoStreamSegment(),
                 DoesNotSendProgress = true
@@ -83,7 +82,7 @@ namespace CommonInstruments.CommonSpikeDetector
 
             AddDataInPort(raw);
 
-            spikeDetectorTimestampStreamSettings = new StreamSettings(EnStreamType.TimeStampData, EnStreamSpecificType.TimeStamp, "Spike Timestamps", true)
+            spikeDetectorTimestampStreamSettings = new StreamSettings(EnStreamType.TimeStamp, EnStreamSpecificType.TimeStamp, "Spike Timestamps", true)
             {
                 InfoStream = new Branelor.DataStream.InfoStreamTimeStamp(),
                 DoesNotSendProgress = true
@@ -95,7 +94,7 @@ namespace CommonInstruments.CommonSpikeDetector
         protected StreamSettings GetInPortStreamSettings()
         {
             // die SpikeDetector-Application hat nur 1 InputPort
-            DataInPort inport = Ports.GetDataInPort(EnStreamType.AnalogData);
+            DataInPort inport = Ports.GetDataInPort(EnStreamType.Electrode);
             // es ist nur 1 StreamSettings vorhanden
             if (inport.InPortStreamSettings.Count > 0)
             {
@@ -150,7 +149,7 @@ namespace CommonInstruments.CommonSpikeDetector
                         if (!isFromDeserialize)
                         {
                             SpikeDetectorSettings.MultiwellLayoutSettings.InitButtonStates(singleLayout, null, EnMeaButtonState.Enabled);
-                            spikeDetectorViewModel.MultiwellLayoutViewModel.InitializeLayout(false, singleLayout, SpikeDetectorSettings.MultiwellLayoutSettings, EnButtonPanelType.SingleWell, EnMeaButtonState.Enabled);
+                            spikeDetectorViewModel.MultiwellLayoutViewModel.InitializeLayout(false, singleLayout, SpikeDetectorSettings.MultiwellLayoutSettings, EnButtonPanelType.Single, EnMeaButtonState.Enabled);
 
                             if (inportStreamSettings.ChannelStateMap != null)
                                 foreach (var channelId in inportStreamSettings.ChannelStateMap.ChannelIDs)
@@ -161,7 +160,7 @@ namespace CommonInstruments.CommonSpikeDetector
                         }
                         else
                         {
-                            spikeDetectorViewModel.MultiwellLayoutViewModel.InitializeLayout(!isSameSetup, singleLayout, SpikeDetectorSettings.MultiwellLayoutSettings, EnButtonPanelType.SingleWell, EnMeaButtonState.Enabled);
+                            spikeDetectorViewModel.MultiwellLayoutViewModel.InitializeLayout(!isSameSetup, singleLayout, SpikeDetectorSettings.MultiwellLayoutSettings, EnButtonPanelType.Single, EnMeaButtonState.Enabled);
 
                             // Änderung
                             if (isSameChannelSetup)
@@ -182,7 +181,7 @@ namespace CommonInstruments.CommonSpikeDetector
                         if (!isFromDeserialize)
                         {
                             SpikeDetectorSettings.MultiwellLayoutSettings.InitButtonStates(subArrayLayout, null, EnMeaButtonState.Enabled);
-                            spikeDetectorViewModel.MultiwellLayoutViewModel.InitializeLayout(false, subArrayLayout, SpikeDetectorSettings.MultiwellLayoutSettings, EnButtonPanelType.SingleWell, EnMeaButtonState.Enabled);
+                            spikeDetectorViewModel.MultiwellLayoutViewModel.InitializeLayout(false, subArrayLayout, SpikeDetectorSettings.MultiwellLayoutSettings, EnButtonPanelType.Single, EnMeaButtonState.Enabled);
 
                             foreach (var hwid in subArrayLayout.GetHardwareIDsForArray(0))
                             {
@@ -197,7 +196,7 @@ namespace CommonInstruments.CommonSpikeDetector
                         }
                         else
                         {
-                            spikeDetectorViewModel.MultiwellLayoutViewModel.InitializeLayout(!isSameSetup, subArrayLayout, SpikeDetectorSettings.MultiwellLayoutSettings, EnButtonPanelType.SingleWell, EnMeaButtonState.Enabled);
+                            spikeDetectorViewModel.MultiwellLayoutViewModel.InitializeLayout(!isSameSetup, subArrayLayout, SpikeDetectorSettings.MultiwellLayoutSettings, EnButtonPanelType.Single, EnMeaButtonState.Enabled);
                             
                             // Änderung
                             if (isSameChannelSetup)
@@ -270,7 +269,7 @@ namespace CommonInstruments.CommonSpikeDetector
                                 if(!settings.RisingThresholdValue.ContainsKey(hwid))
                                     settings.RisingThresholdValue[hwid] = 120;
                             }
-                            else if (settings.Detection == DetectionType.Hysteresis)
+                            else if (settings.Detection == DetectionType.Threshold)
                             {
                                 // Channels without collected statistics keep their previous
                                 // threshold.
@@ -301,7 +300,7 @@ namespace CommonInstruments.CommonSpikeDetector
                                 if(!settings.FallingThresholdValue.ContainsKey(hwid)) 
                                     settings.FallingThresholdValue[hwid] = -120;
                             }
-                            else if (settings.Detection == DetectionType.Hysteresis)
+                            else if (settings.Detection == DetectionType.Threshold)
                             {
                                 if (detectionDataStore.statValEstimates.ContainsKey(hwid))
                                 {
@@ -427,7 +426,7 @@ namespace CommonInstruments.CommonSpikeDetector
                             headerJumpUs = headerJumpUsLong <= 0 ? 0 : (int)(headerJumpUsLong / timeStampIncrementUs);
 
                             // Slope-Detection soll durchgeführt werden
-                            if (settingsByArrayIndex.Detection == DetectionType.ManualThreshold || settingsByArrayIndex.Detection == DetectionType.Hysteresis)
+                            if (settingsByArrayIndex.Detection == DetectionType.ManualThreshold || settingsByArrayIndex.Detection == DetectionType.Threshold)
                             {
                                 isRisingThreshold = settingsByArrayIndex.RisingThresholdValue.ContainsKey(chanDataPair.Key);
                                 if (isRisingThreshold)
@@ -446,7 +445,7 @@ namespace CommonInstruments.CommonSpikeDetector
                                 minSlopeRaiseTimeFrames = (int) settingsByArrayIndex.MinSlopeRaiseTime / timeStampIncrementUs;
                                 maxSlopeRaiseTimeFrames = (int) settingsByArrayIndex.MaxSlopeRaiseTime / timeStampIncrementUs;
 
-                                if (settingsByArrayIndex.SlopeDetection == SlopeDetectionType.Fixed) 
+                                if (settingsByArrayIndex.SlopeDetection == SlopeDetectionType.SlopeAmplitude) 
                                     minSlopeAmplitude = ConvertPhysicalValueToAdcValue((double)settingsByArrayIndex.MinSlopeAmplitude, gainValues.CalibrationData[chanDataPair.Key]);
                                 else if (settingsByArrayIndex.SlopeDetection == SlopeDetectionType.SlopeStdDev)  
                                 {
@@ -464,7 +463,7 @@ namespace CommonInstruments.CommonSpikeDetector
 
                             List<int> frameIdcs;
 
-                            if (settingsByArrayIndex.Detection == DetectionType.ManualThreshold || settingsByArrayIndex.Detection == DetectionType.Hysteresis)
+                            if (settingsByArrayIndex.Detection == DetectionType.ManualThreshold || settingsByArrayIndex.Detection == DetectionType.Threshold)
                             {
                                 // lastMeasuredValue carries the final sample of the previous
                                 // packet, so a crossing right at the packet boundary is still
@@ -752,8 +751,8 @@ namespace CommonInstruments.CommonSpikeDetector
 
         protected void CopySettingsToOutPort(StreamSettingsChangedEventArgs args)
         {
-            DataOutPort outputPortSegment = this.Ports.GetDataOutPort(EnStreamType.SegmentData);
-            DataOutPort outputPortTimestamp = this.Ports.GetDataOutPort(EnStreamType.TimeStampData);
+            DataOutPort outputPortSegment = this.Ports.GetDataOutPort(EnStreamType.Segment);
+            DataOutPort outputPortTimestamp = this.Ports.GetDataOutPort(EnStreamType.TimeStamp);
             if (args.StreamSettings.ChannelStateMap != null)
             {
                 outputPortSegment.OutPortStreamSettings.ChannelStateMap = args.StreamSettings.ChannelStateMap.Copy();
@@ -786,8 +785,8 @@ namespace CommonInstruments.CommonSpikeDetector
 
             MakeInfoFromChannelStateMap();
 
-            var outputPortSegment = this.Ports.GetDataOutPort(EnStreamType.SegmentData);
-            var outputPortTimestamp = this.Ports.GetDataOutPort(EnStreamType.TimeStampData);
+            var outputPortSegment = this.Ports.GetDataOutPort(EnStreamType.Segment);
+            var outputPortTimestamp = this.Ports.GetDataOutPort(EnStreamType.TimeStamp);
             if (inStreamSettings.ChannelStateMap != null)
             {
                 outputPortSegment.OutPortStreamSettings.ChannelStateMap = inStreamSettings.ChannelStateMap.Copy();
@@ -808,7 +807,7 @@ namespace CommonInstruments.CommonSpikeDetector
 
         protected void SetInPortSampledStreamSettings(StreamSettingsChangedEventArgs args)
         {
-            List<StreamSettings> inPort = this.Ports.GetDataInPort(EnStreamType.AnalogData).InPortStreamSettings.FindAll(e => e.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
+            List<StreamSettings> inPort = this.Ports.GetDataInPort(EnStreamType.Electrode).InPortStreamSettings.FindAll(e => e.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
             ((SampledDataStreamSettings)inPort[0]).PhysicalUnitInfoHandler = ((SampledDataStreamSettings)args.StreamSettings).PhysicalUnitInfoHandler;
             inPort[0].SelectedArrayIndex = args.StreamSettings.SelectedArrayIndex;
             inPort[0].InfoStream = args.StreamSettings.InfoStream.Copy();
@@ -816,7 +815,7 @@ namespace CommonInstruments.CommonSpikeDetector
 
         protected void SetInPortChannelStateMap(StreamSettingsChangedEventArgs args)
         {
-            List<StreamSettings> inPort = this.Ports.GetDataInPort(EnStreamType.AnalogData).InPortStreamSettings.FindAll(e => e.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
+            List<StreamSettings> inPort = this.Ports.GetDataInPort(EnStreamType.Electrode).InPortStreamSettings.FindAll(e => e.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
             if (args.StreamSettings.ChannelStateMap != null)
             {
                 // An empty input map is seeded with a copy and then merged with the incoming
@@ -835,7 +834,7 @@ namespace CommonInstruments.CommonSpikeDetector
 
         protected void SetInPortMeaLayout(StreamSettingsChangedEventArgs args)
         {
-            List<StreamSettings> inPort = this.Ports.GetDataInPort(EnStreamType.AnalogData).InPortStreamSettings.FindAll(e => e.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
+            List<StreamSettings> inPort = this.Ports.GetDataInPort(EnStreamType.Electrode).InPortStreamSettings.FindAll(e => e.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
             inPort[0].MeaLayout = args.StreamSettings.MeaLayout;
         }
 
@@ -961,14 +960,14 @@ namespace CommonInstruments.CommonSpikeDetector
             this.spikeDetectorViewModel.UserDefinedInstrumentName = this.UserDefinedInstrumentName;
             SetInfoStreamLabel(this.spikeDetectorTimestampStreamSettings);
             SetInfoStreamLabel(this.spikeDetectorSegmentStreamSettings);
-            DataOutPort outSegmentPort = this.Ports.GetDataOutPort(EnStreamType.SegmentData);
+            DataOutPort outSegmentPort = this.Ports.GetDataOutPort(EnStreamType.Segment);
             if (outSegmentPort != null)
             {
                 StreamSettingsChangedEventArgs argsSegmentSettings = new StreamSettingsChangedEventArgs(outSegmentPort.OutPortStreamSettings, outSegmentPort, EnStreamSettingsChangedAction.SettingsUpdated);
                 outSegmentPort.SendEvtStreamSettingsChanged(argsSegmentSettings);
             }
 
-            DataOutPort outTimestampPort = this.Ports.GetDataOutPort(EnStreamType.TimeStampData);
+            DataOutPort outTimestampPort = this.Ports.GetDataOutPort(EnStreamType.TimeStamp);
             if (outTimestampPort != null)
             {
                 StreamSettingsChangedEventArgs argsTimestampSettings = new StreamSettingsChangedEventArgs(outTimestampPort.OutPortStreamSettings, outTimestampPort, EnStreamSettingsChangedAction.SettingsUpdated);

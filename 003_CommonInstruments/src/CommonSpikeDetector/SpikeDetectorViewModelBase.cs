@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Data;
 using NorneMex.Core.Instruments.Accessories.VisualAppearance;
-using NorneMex.Core.Instruments.Services;
-using BranelorWpfTools.Converters;
 using WpfTools.Binding;
 using WpfTools.MVVM;
 using System.Windows;
@@ -18,7 +16,7 @@ namespace CommonInstruments.CommonSpikeDetector
     /// are shown as stored value / 1000, and setters trigger recalculation where detection results
     /// depend on them.
     /// </summary>
-    public abstract class SpikeDetectorViewModelBase : ViewModelBase, SpikeDetectorOnlineDisplay.IArraySpikeThresholds 
+    public abstract class SpikeDetectorViewModelBase : ViewModelBase, BranelorDisplayControls.SpikeDetectorOnlineDisplay.IArraySpikeThresholds 
     {
         private decimal preTriggerIncrement;
         private decimal postTriggerIncrement;
@@ -538,12 +536,12 @@ namespace CommonInstruments.CommonSpikeDetector
         /// The explicit interface members return the per-electrode threshold dictionaries of the
         /// selected array. The public string properties with the same names are for display.
         /// </summary>
-        System.Collections.Generic.Dictionary<int, decimal> SpikeDetectorOnlineDisplay.IArraySpikeThresholds.RisingThresholdValue
+        System.Collections.Generic.Dictionary<int, decimal> BranelorDisplayControls.SpikeDetectorOnlineDisplay.IArraySpikeThresholds.RisingThresholdValue
         {
             get { return spikeDetector.GetDetectorSettings(this.SelectedArray).RisingThresholdValue; }
         }
 
-        System.Collections.Generic.Dictionary<int, decimal> SpikeDetectorOnlineDisplay.IArraySpikeThresholds.FallingThresholdValue
+        System.Collections.Generic.Dictionary<int, decimal> BranelorDisplayControls.SpikeDetectorOnlineDisplay.IArraySpikeThresholds.FallingThresholdValue
         {
             get { return spikeDetector.GetDetectorSettings(this.SelectedArray).FallingThresholdValue; }
         }

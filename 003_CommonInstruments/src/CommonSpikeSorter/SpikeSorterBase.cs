@@ -150,7 +150,7 @@ namespace CommonInstruments.CommonSpikeSorter
         private void InitializePorts()
         {
             var streamSettings = new SampledDataStreamSettings
-                (EnStreamType.ADInt16Stream, EnStreamSpecificType.SpikeCutouts, "Spike Cutouts",
+                (EnStreamType.Segment, EnStreamSpecificType.Segment, "Spike Cutouts",
                 isDataSource: true)
             {
                 InfoStream = new InfoStreamSegment(),
@@ -158,7 +158,7 @@ namespace CommonInstruments.CommonSpikeSorter
             AddDataInPort(streamSettings);
 
             spikeCutoutsOutStreamSettings = new SampledDataStreamSettings
-                (EnStreamType.ADInt16Stream, EnStreamSpecificType.SpikeCutouts, "Spike Data", isDataSource: true)
+                (EnStreamType.Segment, EnStreamSpecificType.Segment, "Spike Data", isDataSource: true)
                 {
                     InfoStream = new InfoStreamSegment(),
                     DoesNotSendProgress = true
@@ -172,7 +172,7 @@ namespace CommonInstruments.CommonSpikeSorter
         /// </summary>
         private StreamSettings GetSelectedSettingsAsSampledDataStreamSettings()
         {
-            var port = Ports.GetDataInPort(EnStreamType.ADInt16Stream);
+            var port = Ports.GetDataInPort(EnStreamType.Segment);
             if (!port.InPortStreamSettings.Any())
             {
                 return null;
@@ -185,7 +185,7 @@ namespace CommonInstruments.CommonSpikeSorter
         {
             // Streams are matched by GUID, and the first match is assumed to exist. An unknown
             // stream makes localSettings[0] throw.
-            var localSettings = Ports.GetDataInPort(EnStreamType.ADInt16Stream).InPortStreamSettings
+            var localSettings = Ports.GetDataInPort(EnStreamType.Segment).InPortStreamSettings
                 .FindAll(e => e.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
             if (args.StreamSettings.ChannelStateMap == null)
             {
@@ -493,9 +493,9 @@ namespace CommonInstruments.CommonSpikeSorter
             // Progress is sent around the data, with the same To timestamp used for first-data,
             // the sweeps and progress, so downstream consumers see consistent timing.
             var dataSweepsArgs = new DataSweepsEventArgs(spikeCutoutsOutStreamSettings.StreamID, dataSweepsEventArgs.From, dataSweepsEventArgs.To, outputSweeps);
-            Ports.GetDataOutPort(EnStreamType.ADInt16Stream).SendEvtFirstData(new ProgressEventArgs(dataSweepsArgs.To, spikeCutoutsOutStreamSettings.StreamID));
-            Ports.GetDataOutPort(EnStreamType.ADInt16Stream).SendEvtNewDataSweeps(dataSweepsArgs);
-            Ports.GetDataOutPort(EnStreamType.ADInt16Stream).SendEvtProgress(new ProgressEventArgs(dataSweepsArgs.To, spikeCutoutsOutStreamSettings.StreamID));
+            Ports.GetDataOutPort(EnStreamType.Segment).SendEvtFirstData(new ProgressEventArgs(dataSweepsArgs.To, spikeCutoutsOutStreamSettings.StreamID));
+            Ports.GetDataOutPort(EnStreamType.Segment).SendEvtNewDataSweeps(dataSweepsArgs);
+            Ports.GetDataOutPort(EnStreamType.Segment).SendEvtProgress(new ProgressEventArgs(dataSweepsArgs.To, spikeCutoutsOutStreamSettings.StreamID));
         }
 
         protected void ClearDisplayData()
@@ -532,7 +532,7 @@ namespace CommonInstruments.CommonSpikeSorter
                     SetSampleRateAndConversionFactor(args);
                     break;
                 case EnStreamSettingsChangedAction.SwitchedDataSource:
-                    var sourceSettings = Ports.GetDataInPort(EnStreamType.ADInt16Stream).InPortStreamSettings
+                    var sourceSettings = Ports.GetDataInPort(EnStreamType.Segment).InPortStreamSettings
                                         .FindAll(e => e.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
                     if (args.StreamSettings.ChannelStateMap == null)
                     {
@@ -570,7 +570,7 @@ namespace CommonInstruments.CommonSpikeSorter
                     CopySettingsToOutPort(args);
                     break;
                 case EnStreamSettingsChangedAction.ElectrodeArrayIndexChanged:
-                    var localSettings = Ports.GetDataInPort(EnStreamType.ADInt16Stream).InPortStreamSettings
+                    var localSettings = Ports.GetDataInPort(EnStreamType.Segment).InPortStreamSettings
                                         .FindAll(e => e.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
                     localSettings[0].SelectedArrayIndex = args.StreamSettings.SelectedArrayIndex;
                     SetArrayIndexFromStreamStreamSettingsChanged(args, args.StreamSettings.SelectedArrayIndex);
@@ -579,14 +579,14 @@ namespace CommonInstruments.CommonSpikeSorter
                     ((SampledDataStreamSettings)GetSelectedSettingsAsSampledDataStreamSettings()).Ge2100OffsetCorrection
                         = ((SampledDataStreamSettings)args.StreamSettings).Ge2100OffsetCorrection;
                     MakeInfoFromChannelStateMap();
-                    ((SampledDataStreamSettings)Ports.GetDataOutPort(EnStreamType.ADInt16Stream).OutPortStreamSettings).Ge2100OffsetCorrection
+                    ((SampledDataStreamSettings)Ports.GetDataOutPort(EnStreamType.Segment).OutPortStreamSettings).Ge2100OffsetCorrection
                         = ((SampledDataStreamSettings)args.StreamSettings).Ge2100OffsetCorrection;
                     SetSampleRateAndConversionFactor(args);
                     break;
                 case EnStreamSettingsChangedAction.Ge2100RenormalizationValueSet:
                     ((SampledDataStreamSettings)GetSelectedSettingsAsSampledDataStreamSettings()).Ge2100OffsetCorrection
                         = ((SampledDataStreamSettings)args.StreamSettings).Ge2100OffsetCorrection;
-                    ((SampledDataStreamSettings)Ports.GetDataOutPort(EnStreamType.ADInt16Stream).OutPortStreamSettings).Ge2100OffsetCorrection
+                    ((SampledDataStreamSettings)Ports.GetDataOutPort(EnStreamType.Segment).OutPortStreamSettings).Ge2100OffsetCorrection
                         = ((SampledDataStreamSettings)args.StreamSettings).Ge2100OffsetCorrection;
                     spikeSorterViewModel.spikeSorterDisplayViewModel.GainValues.Ge2100OffsetCorrection =
                         ((SampledDataStreamSettings)GetSelectedSettingsAsSampledDataStreamSettings()).Ge2100OffsetCorrection;
@@ -602,7 +602,7 @@ namespace CommonInstruments.CommonSpikeSorter
 
         protected void CopySettingsToOutPort(StreamSettingsChangedEventArgs args)
         {
-            var outPort = Ports.GetDataOutPort(EnStreamType.ADInt16Stream);
+            var outPort = Ports.GetDataOutPort(EnStreamType.Segment);
             // The out port gets its own copy of the map, so selection changes on it do not affect
             // the input.
             outPort.OutPortStreamSettings.ChannelStateMap = args.StreamSettings.ChannelStateMap?.Copy();
@@ -712,14 +712,14 @@ namespace CommonInstruments.CommonSpikeSorter
 
         private void SetAndCopyMeaLayout(StreamSettingsChangedEventArgs e)
         {
-            var localSettings = Ports.GetDataInPort(EnStreamType.ADInt16Stream).InPortStreamSettings
+            var localSettings = Ports.GetDataInPort(EnStreamType.Segment).InPortStreamSettings
                 .FindAll(a => a.StreamID.Guid.Equals(e.StreamSettings.StreamID.Guid));
             localSettings[0].MeaLayout = e.StreamSettings.MeaLayout;
         }
 
         private void SetAndCopyInfoStream(StreamSettingsChangedEventArgs e)
         {
-            var localSettings = Ports.GetDataInPort(EnStreamType.ADInt16Stream).InPortStreamSettings
+            var localSettings = Ports.GetDataInPort(EnStreamType.Segment).InPortStreamSettings
                .FindAll(a => a.StreamID.Guid.Equals(e.StreamSettings.StreamID.Guid));
             localSettings[0].SelectedArrayIndex = e.StreamSettings.SelectedArrayIndex;
             localSettings[0].InfoStream = e.StreamSettings.InfoStream.Copy();

@@ -2,7 +2,6 @@ using System.Windows;
 
 using BranelorDisplayControls.SpikeSorterDisplay;
 
-using WpfTools.MsgBox;
 using WpfTools.MVVM;
 using System.Collections.Generic;
 using System;

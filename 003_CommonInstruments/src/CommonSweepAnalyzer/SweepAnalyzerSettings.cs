@@ -89,7 +89,7 @@ namespace CommonInstruments.CommonSweepAnalyzer
 
         public void SetDefaultAnalyzerParameters()
         {
-            AnalyzerParameters = new List<EnSweepAnalyzerParameter>{ EnSweepAnalyzerParameter.MinMax, EnSweepAnalyzerParameter.Minimum };
+            AnalyzerParameters = new List<EnSweepAnalyzerParameter>{ EnSweepAnalyzerParameter.PeakPeak, EnSweepAnalyzerParameter.Minimum };
         }
 
         /// <summary>

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using Branelor.MeaConfigurations;
 using Branelor.Tools;
 using BranelorDisplayControls.Common;
+using ExampleUserControls.Utilities;
 using BranelorDisplayControls.SweepAnalyzerDisplay;
 using BranelorDisplayControls.SweepAnalyzerParameterDisplay;
 using GalteLio.Parameter;

@@ -85,7 +85,7 @@ namespace CommonInstruments.CommonSweeps
 			SampledDataStreamSettings sampledDataStreamSettings = new SampledDataStreamSettings(EnStreamType.Electrode, EnStreamSpecificType.ChannelData, "Raw Data", true);
 			AddDataInPort(sampledDataStreamSettings);
 
-			var triggerInPortStreamSettings = new StreamSettings(EnStreamType.Trigger, EnStreamSpecificType.AnalogEvents, "Trigger Input Stream Settings", true);
+			var triggerInPortStreamSettings = new StreamSettings(EnStreamType.Event, EnStreamSpecificType.AnalogEvents, "Trigger Input Stream Settings", true);
 			AddTriggerInPort(triggerInPortStreamSettings, EnPortMultiplicity.Unlimited);
 
 			this.sweepStreamSettings = new SampledDataStreamSettings(EnStreamType.Sweep, EnStreamSpecificType.Continuous, "Sweeps", true)
@@ -161,8 +161,8 @@ namespace CommonInstruments.CommonSweeps
 
 			switch (this.SweepsSettings.AverageSettings.AverageType)
 			{
-				case AverageType.PerBurst:
-				case AverageType.PerRecording:
+				case AverageType.SumUp:
+				case AverageType.AverageLastN:
 				{
 					// An averager is made per channel in mapChannelIdToSegmentId. The map must
 					// therefore be filled by UpdateInfoStreamForOutPorts before processing
@@ -314,8 +314,8 @@ namespace CommonInstruments.CommonSweeps
 
 				switch (this.SweepsSettings.AverageSettings.AverageType)
 				{
-					case AverageType.PerBurst:
-					case AverageType.PerRecording:
+					case AverageType.SumUp:
+					case AverageType.AverageLastN:
 					{
 						// The mean and standard deviation are cast to int by truncation to fit
 						// DataAverage<int>. The average keeps the window's own start and end
@@ -335,12 +335,12 @@ namespace CommonInstruments.CommonSweeps
 
 				switch (this.SweepsSettings.AverageSettings.AverageType)
 				{
-					case AverageType.NoAverage:
+					case AverageType.Disabled:
 					{
 						break;
 					}
-					case AverageType.PerBurst:
-					case AverageType.PerRecording:
+					case AverageType.SumUp:
+					case AverageType.AverageLastN:
 					{
 						if (this.averagerDictionary[hwid].IsCompleted)
 						{

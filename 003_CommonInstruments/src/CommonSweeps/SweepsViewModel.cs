@@ -81,11 +81,11 @@ namespace CommonInstruments.CommonSweeps
             this.AverageDisplayViewModel.IsZoomExportEnabled = true;
 
             // Goes through the setter, which already forwards true to the sweeps. The explicit
-            // SetCountVisibility call below repeats this.
+            // SetNotificationVisibility call below repeats this.
             this.IsCountVisibleInApplication = true;
             this.triggerStreamEntityInfos = new TriggerStreamEntityInfos();
 
-            this.sweeps.SetCountVisibility(true);
+            this.sweeps.SetNotificationVisibility(true);
 
             this.AvailablePreTrigger = new ObservableCollection<long>();
             foreach (long availablePreTrigger in this.sweeps.SweepsSettings.AvailablePreTrigger)
@@ -298,7 +298,7 @@ namespace CommonInstruments.CommonSweeps
             {
                 if (this.sweeps == null)
                 {
-                    return AverageType.MovingAverage;
+                    return AverageType.AverageLastN;
                 }
 
                 return averageType;
@@ -405,7 +405,7 @@ namespace CommonInstruments.CommonSweeps
                 this.isCountVisibleInApplication = value;
                 // No change notification is raised here, so the view is not told when this changes
                 // from code.
-                this.sweeps.SetCountVisibility(value);
+                this.sweeps.SetNotificationVisibility(value);
             }
         }
 

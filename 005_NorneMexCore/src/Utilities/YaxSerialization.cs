@@ -9,12 +9,12 @@ namespace NorneMex.Utilities
     /// </summary>
     public static class YaxSerialization
     {
-        public static ResultTuple FromXmlString<T>(string xmlString, out T obj, YAXExceptionHandlingPolicies exceptionHandlingPolicies = 0) where T : class, new()
+        public static ResultTuple FromXmlString<T>(this string xmlString, out T obj, YAXExceptionHandlingPolicies exceptionHandlingPolicies = 0) where T : class, new()
         {
             return Branelor.MeaConfigurations.YaxSerialization.FromXmlString(xmlString, out obj, exceptionHandlingPolicies);
         }
 
-        public static string ToXmlString<T>(T obj)
+        public static string ToXmlString<T>(this T obj)
         {
             return Branelor.MeaConfigurations.YaxSerialization.ToXmlString(obj);
         }

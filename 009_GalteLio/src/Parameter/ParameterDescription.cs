@@ -51,7 +51,7 @@ namespace GalteLio.Parameter
     /// value must be an enum member. A value with no named field, such as a combined flag, makes
     /// GetField return null, and the call then throws.
     /// </summary>
-    public static ParameterDescription GetDescription(object value)
+    public static ParameterDescription GetDescription(this System.Enum value)
     {
       ParameterDescription[] attributes = (ParameterDescription[])value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(ParameterDescription), false);
 

@@ -10,6 +10,11 @@ namespace GalteLio.Persistance
         /// </summary>
         None,
         Date,
-        DateTime
+        DateTime,
+
+        /// <summary>
+        /// A running number, so that every recording file is numbered.
+        /// </summary>
+        AppendNumber
     }
 }

@@ -1,4 +1,3 @@
-using GalteLio.Dialogs;
 using System.Windows;
 using System.Windows.Controls;
 using Xceed.Wpf.Toolkit;

@@ -20,7 +20,7 @@ namespace LorreNia.MineRix
             // Defaults for a new instance: second-order Butterworth highpass at 200 with 0.5 dB
             // ripple, 10 bandwidth and 50 resonance frequency.
             this.FilterFamilyType        = FamilyType.Butterworth;
-            this.FilterPassType          = FilterType.Highpass;
+            this.FilterPassType          = FilterType.High_Pass;
             this.Order                   = 2;
             this.RippleDb                = 0.5m;
             this.Frequency               = 200m;

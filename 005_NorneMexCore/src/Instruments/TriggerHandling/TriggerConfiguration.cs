@@ -64,6 +64,23 @@ namespace NorneMex.Core.Instruments.TriggerHandling
             return (TriggerConfiguration)MemberwiseClone();
         }
 
+        /// <summary>
+        /// Takes over every setting of <paramref name="other"/>.
+        /// </summary>
+        public void Copy(TriggerConfiguration other)
+        {
+            Name = other.Name;
+            TriggerType = other.TriggerType;
+            TriggerMode = other.TriggerMode;
+            EventStreamIDStart = other.EventStreamIDStart;
+            EventEntityIDStart = other.EventEntityIDStart;
+            EventStreamIDStop = other.EventStreamIDStop;
+            EventEntityIDStop = other.EventEntityIDStop;
+            InfoEventStart = other.InfoEventStart;
+            PreTriggerTimeMilliSec = other.PreTriggerTimeMilliSec;
+            PostTriggerTimeMilliSec = other.PostTriggerTimeMilliSec;
+        }
+
         public EnTriggerMode GetTriggerMode()
         {
             return TriggerMode;

@@ -1,0 +1,90 @@
+using System.Collections.ObjectModel;
+using System.Linq;
+using Branelor.MeaConfigurations;
+using NorneMex.Core.Streams;
+using WpfTools.MVVM;
+
+namespace BranelorUserControls
+{
+    /// <summary>
+    /// View model of a <see cref="MultiwellLayout"/>: one button panel per electrode array of the
+    /// layout, whose buttons are the button states kept in the <see cref="MultiwellLayoutSettings"/>.
+    /// </summary>
+    public class MultiwellLayoutViewModel : ViewModelBase
+    {
+        public MultiwellLayoutViewModel()
+        {
+            ButtonPanels = new ObservableCollection<ButtonPanelViewModel>();
+        }
+
+        public MeaLayout Layout { get; private set; }
+
+        public MultiwellLayoutSettings Settings { get; private set; }
+
+        public ObservableCollection<ButtonPanelViewModel> ButtonPanels { get; }
+
+        public string Title => Settings?.Title;
+
+        /// <summary>
+        /// Builds a button panel for each array of <paramref name="layout"/> from the button states of
+        /// <paramref name="settings"/>. With <paramref name="reinitialize"/> the states start anew in
+        /// <paramref name="defaultState"/>; electrodes that have no state yet get it as well.
+        /// </summary>
+        public void InitializeLayout(bool reinitialize, MeaLayout layout, MultiwellLayoutSettings settings, ButtonPanelViewModel.EnButtonPanelType panelType, ButtonPanelItem.EnMeaButtonState defaultState)
+        {
+            Layout = layout;
+            Settings = settings;
+            ButtonPanels.Clear();
+            if (reinitialize)
+            {
+                settings.InitButtonStates(layout, null, defaultState);
+            }
+
+            var states = settings.GetMeaButtonStates();
+            for (int arrayIndex = 0; arrayIndex < layout.GetNumberOfArrays(); arrayIndex++)
+            {
+                var panel = new ButtonPanelViewModel(panelType, layout.DisplayGridRows(arrayIndex), layout.DisplayGridColumns(arrayIndex));
+                foreach (int hardwareID in layout.GetHardwareIDsForArray(arrayIndex))
+                {
+                    if (!states.TryGetValue(hardwareID, out var button))
+                    {
+                        button = new ButtonPanelItem(hardwareID, layout.GetElectrodeFromHardwareID(hardwareID)?.Name, defaultState);
+                        states[hardwareID] = button;
+                    }
+
+                    panel.Buttons.Add(button);
+                }
+
+                ButtonPanels.Add(panel);
+            }
+
+            OnChanged(nameof(Layout));
+            OnChanged(nameof(Title));
+        }
+
+        /// <summary>
+        /// Shows the state of a channel on its button: a selected channel is selected, any other
+        /// state is not.
+        /// </summary>
+        public void SetButtonSelected(int arrayIndex, int hardwareID, ChannelStateMap.EnChannelState channelState)
+        {
+            SetButtonSelected(arrayIndex, hardwareID, channelState == ChannelStateMap.EnChannelState.Selected
+                ? ButtonPanelItem.EnMeaButtonState.Selected
+                : ButtonPanelItem.EnMeaButtonState.NotSelected);
+        }
+
+        public void SetButtonSelected(int arrayIndex, int hardwareID, ButtonPanelItem.EnMeaButtonState buttonState)
+        {
+            if (arrayIndex < 0 || arrayIndex >= ButtonPanels.Count)
+            {
+                return;
+            }
+
+            var button = ButtonPanels[arrayIndex].Buttons.FirstOrDefault(b => b.HardwareID == hardwareID);
+            if (button != null)
+            {
+                button.ButtonState = buttonState;
+            }
+        }
+    }
+}

@@ -1,0 +1,333 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Branelor.DataStream;
+using Branelor.DspFilterNet;
+using Branelor.MathTools.Clustering;
+using Branelor.MathTools.FeatureSpace;
+using Branelor.NeuroTools;
+using Branelor.NeuroTools.Sorting;
+using CommonInstruments.CommonBurstAnalyzer;
+using CommonInstruments.CommonCrossChannelInstrument;
+using CommonInstruments.CommonPSTH;
+using CommonInstruments.CommonRecorder;
+using CommonInstruments.CommonSpikeAnalyzer;
+using CommonInstruments.CommonSpikeDetector;
+using CommonInstruments.CommonSweepAnalyzer;
+using GalteLio.Persistance;
+using GalteLio.Parameter;
+using NorneMex.Core.Instruments.Accessories;
+using NorneMex.Core.Streams;
+using Xunit;
+
+namespace Tests
+{
+    public class CommonInstrumentsTests
+    {
+        private const int SampleRate = 10000;
+
+        [Fact]
+        public void SpikeDetectorSettingsKeepTheThresholdsOfEachDetectorThroughXml()
+        {
+            var settings = new SpikeDetectorSettings();
+            settings.DetectorSettings["DummySerial"].FallingThresholdValue[7] = -42.5m;
+            settings.DetectorSettings["DummySerial"].Detection = DetectionType.Slope;
+
+            Assert.True(SpikeDetectorSettings.FromXmlString(settings.GetXmlString(), out var read).IsOK());
+
+            Assert.Equal(-42.5m, read.DetectorSettings["DummySerial"].FallingThresholdValue[7]);
+            Assert.Equal(DetectionType.Slope, read.DetectorSettings["DummySerial"].Detection);
+            Assert.NotNull(read.SpikeDetectorDisplaySettings.SpikeCutoutDisplaySettings);
+        }
+
+        private static BurstDetector Detector(List<(BurstDetectorAlgorithm.BurstEventArgs burst, long interval)> found)
+        {
+            var settings = new BurstDetectorSettings(true);
+            var detector = new BurstDetector(1)
+            {
+                MaxIntervalStart = settings.MaxIntervalStart,
+                MaxIntervalEnd = settings.MaxIntervalEnd,
+                MinIntervalBetween = settings.MinIntervalBetween,
+                MinDuration = settings.MinDuration,
+                MinSpikeCount = settings.MinSpikeCount,
+            };
+            detector.EvtBurstEnd += (s, e) => found.Add(e);
+            return detector;
+        }
+
+        private static TimeStamp[] Spikes(params long[] milliseconds) => milliseconds.Select(t => new TimeStamp(t * 1000, 0)).ToArray();
+
+        [Fact]
+        public void BurstAnalyzerFindsTheBurstsOfASpikeTrainByItsRules()
+        {
+            var found = new List<(BurstDetectorAlgorithm.BurstEventArgs burst, long interval)>();
+            var detector = Detector(found);
+
+            // Defaults: spikes at most 50 ms apart, at least 4 spikes lasting 50 ms, 100 ms between bursts.
+            detector.AddTimestamps(Spikes(0, 20, 40, 60, 80, 500, 1000, 1010, 1030, 1050, 1070, 1090));
+            detector.SetCurrentTimestamp(2000000);
+
+            Assert.Equal(2, found.Count);
+            Assert.Equal((0L, 80000L, 5), (found[0].burst.Burst.Timestamp, found[0].burst.Burst.Duration, found[0].burst.Burst.SpikeCount));
+            Assert.Equal((1000000L, 90000L, 6), (found[1].burst.Burst.Timestamp, found[1].burst.Burst.Duration, found[1].burst.Burst.SpikeCount));
+            Assert.Equal(long.MinValue, found[0].interval);
+            Assert.Equal(920000, found[1].interval);
+            Assert.Equal(12, detector.NumberOfSpikes);
+            Assert.Equal(2, detector.NumberOfBursts);
+            Assert.Equal(100 * 11 / 12.0, detector.PercentageSpikesInBursts, 6);
+        }
+
+        [Fact]
+        public void BurstsThatAreTooShortTooSparseOrTooCloseAreRejectedOrJoined()
+        {
+            var found = new List<(BurstDetectorAlgorithm.BurstEventArgs burst, long interval)>();
+            var detector = Detector(found);
+
+            // Three spikes only; four spikes within 30 ms; then two bursts 60 ms apart, joined.
+            detector.AddTimestamps(Spikes(0, 20, 40, 500, 510, 520, 530, 1000, 1020, 1040, 1060, 1120, 1140, 1160, 1180));
+            detector.Flush();
+
+            var burst = Assert.Single(found).burst.Burst;
+            Assert.Equal(1000000, burst.Timestamp);
+            Assert.Equal(180000, burst.Duration);
+            Assert.Equal(8, burst.SpikeCount);
+        }
+
+        [Fact]
+        public void NetworkBurstIsFoundWhenEnoughChannelsBurstTogether()
+        {
+            var settings = new NetworkBurstDetectorSettings(true) { MinChannelsActive = 3, MinSimultaneousChannels = 2 };
+            var detector = new NetworkBurstDetector(0)
+            {
+                MinChannelsActive = settings.MinChannelsActive,
+                MinSimultaneousChannels = settings.MinSimultaneousChannels,
+                SpikeCountMode = settings.SpikeCountMode,
+                MaxSpikeBurstDecisionDelay = 100000,
+            };
+            detector.SetNumberOfChannels(3);
+            var found = new List<Burst>();
+            detector.EvtNetworkBurstDetected += (s, e) => found.Add(e.eventArgs.NetworkBurst);
+
+            for (int channel = 1; channel <= 3; channel++)
+            {
+                detector.AddTimeStamps(channel, Spikes(1000 + channel * 10, 1050, 1100 + channel * 10));
+                detector.CollectBurst(channel, new Burst(channel, (1000 + channel * 10) * 1000, (100 * 1000), 3));
+            }
+
+            // A lone burst of one channel much later is no network burst.
+            detector.CollectBurst(1, new Burst(1, 5000000, 50000, 3));
+            detector.AnalyzeCollectedBursts();
+            detector.SetCurrentTimestamp(10000000, 100000);
+
+            var networkBurst = Assert.Single(found);
+            Assert.Equal(1010000, networkBurst.Timestamp);
+            Assert.Equal(120000, networkBurst.Duration);
+            Assert.Equal(9, networkBurst.SpikeCount);
+        }
+
+        [Fact]
+        public void PsthCountsTheSpikesAroundEachTriggerPerBin()
+        {
+            var histogram = new PsthHistogram(10, 20, PsthInstrumentBase.BinWidthInMicroSeconds);
+
+            histogram.AddTrigger(new long[] { -10000, -9500, 0, 500, 19999, 20000, -10001 });
+            histogram.AddTrigger(new long[] { 0, 5000 });
+
+            Assert.Equal(30, histogram.Counts.Length);
+            Assert.Equal(2, histogram.Counts[0]);
+            Assert.Equal(3, histogram.Counts[10]);
+            Assert.Equal(1, histogram.Counts[15]);
+            Assert.Equal(1, histogram.Counts[29]);
+            Assert.Equal(7, histogram.Counts.Sum());
+        }
+
+        [Fact]
+        public void PsthAnalyzerMeasuresTheSpikesInTheRegionOfInterest()
+        {
+            var settings = new PsthAnalyzerSettings();
+            settings.RoiDictionary["MEA"] = new RoiMap { RoisPerChannel = new Dictionary<int, List<Roi>> { { 5, new List<Roi> { new Roi(2000000, 4000000) } } } };
+            var analyzer = new PsthAnalyzer();
+            analyzer.SetSettings(settings);
+
+            analyzer.AnalyzeSpikes("MEA", 7000000, new Dictionary<int, TimeStamp[]> { { 0, new[] { new TimeStamp(1000, 0), new TimeStamp(2000, 0), new TimeStamp(2500, 0), new TimeStamp(4000, 0) } } },
+                new Dictionary<int, int> { { 5, 0 } }, out var data);
+
+            Assert.Equal(2, data[5].NumberOfSpikes);
+            Assert.Equal(2000, data[5].RelativeTimestampOfFirstSpike);
+            Assert.Equal(2000, data[5].MeanSpikeFrequency, 6);
+        }
+
+        [Fact]
+        public void SpikeAnalyzerGivesIntervalsAndBinCountsOfTheTimestampsItReceives()
+        {
+            var analyzer = new Analyzer();
+            analyzer.AddAnalyzer(3);
+            analyzer.SetSettings(new SpikeAnalyzerSettings { BinTime = 100000000 });
+            analyzer.Reset();
+            analyzer.SetStartTimeForFirstBin(0);
+
+            var args = new SpikeTimestampsEventArgs(new StreamID(EnStreamType.TimeStamp, EnStreamSpecificType.TimeStamp, "Spikes", Guid.NewGuid()), new DataTimeStamp(3, 0, 250000, false, Spikes(10, 30, 60, 120, 210)));
+            analyzer.AnalyzeSpikes(args, out var spikes, out var bins);
+
+            Assert.Equal(new[] { double.NaN, 20000, 30000, 60000, 90000 }, spikes.AnalyzerData.Select(d => d.isi));
+            Assert.Equal(50, spikes.AnalyzerData[1].frequency, 6);
+            Assert.Equal(new[] { 3.0, 1.0 }, bins.AnalyzerData.Select(d => d.number));
+            Assert.Equal(new long[] { 100000, 200000 }, bins.AnalyzerData.Select(d => d.timestamp));
+            Assert.Equal(5, analyzer.GetTotalNumberOfSpikes(3));
+            Assert.Equal(1, analyzer.GetHistogram(3)[2]);
+        }
+
+        [Fact]
+        public void ButterworthHighPassRemovesAnOffsetAndKeepsAFastSignal()
+        {
+            var parameters = new ParamsNet { SampleRate = SampleRate, Frequency = 300, Order = 2 };
+            var filter = FilterFactoryNet.CreateFilter(FamilyType.Butterworth, FilterType.High_Pass, parameters);
+            var offset = Enumerable.Repeat(1000, 2000).ToArray();
+            filter.Process(offset);
+            Assert.InRange(offset.Last(), -1, 1);
+
+            var fast = FilterFactoryNet.CreateFilter(FamilyType.Butterworth, FilterType.High_Pass, parameters);
+            var sine = Enumerable.Range(0, 2000).Select(i => (int)(1000 * Math.Sin(2 * Math.PI * 2000 * i / SampleRate))).ToArray();
+            fast.Process(sine);
+            Assert.InRange(sine.Skip(1000).Max(), 950, 1050);
+        }
+
+        [Fact]
+        public void NotchRemovesItsFrequencyAndAFilterRefusesACutoffAboveNyquist()
+        {
+            var notch = FilterFactoryNet.CreateFilter(FamilyType.Notch, FilterType.None, new ParamsNet { SampleRate = SampleRate, Frequency = 50 });
+            var mains = Enumerable.Range(0, 20000).Select(i => (int)(1000 * Math.Sin(2 * Math.PI * 50 * i / SampleRate))).ToArray();
+            notch.Process(mains);
+            Assert.InRange(mains.Skip(15000).Max(), 0, 30);
+
+            Assert.Throws<ArgumentException>(() => FilterFactoryNet.CreateFilter(FamilyType.Bessel, FilterType.Low_Pass, new ParamsNet { SampleRate = SampleRate, Frequency = 6000, Order = 2 }));
+        }
+
+        [Fact]
+        public void SpikeSorterSeparatesTwoSpikeShapesIntoTwoUnits()
+        {
+            var sorter = new ChannelSpikeSorter(new PcaFeatureSpace(), new GMeans(0.001)) { MostDiscriminantSubspaceDimension = 3 };
+            var random = new Random(1);
+            int[] Shape(int depth) => Enumerable.Range(0, 30).Select(i => (int)(-depth * Math.Exp(-(i - 10) * (i - 10) / 8.0) + random.Next(-5, 6))).ToArray();
+            for (int i = 0; i < 50; i++)
+            {
+                sorter.AddSpike(new Spike { Cutout = Shape(i % 2 == 0 ? 100 : 300), Timestamp = i });
+            }
+
+            var sorted = sorter.Sort(4);
+
+            var small = sorted.Where(s => s.Timestamp % 2 == 0).Select(s => s.UnitID).Distinct().ToList();
+            var large = sorted.Where(s => s.Timestamp % 2 == 1).Select(s => s.UnitID).Distinct().ToList();
+            Assert.Single(small);
+            Assert.Single(large);
+            Assert.NotEqual(small[0], large[0]);
+            Assert.Equal(large[0], sorter.GetUnit(new Spike { Cutout = Shape(300) }));
+        }
+            [Fact]
+        public void SweepAnalyzerMeasuresEachRegionOfInterestAndThePairedPulseRatio()
+        {
+            // 10 kHz, first sample 10 ms before the trigger; a negative pulse of -100 µV at 5 ms and
+            // one of -50 µV at 25 ms after it, each falling over 1 ms.
+            var samples = new double[500];
+            for (int i = 0; i < 10; i++)
+            {
+                samples[140 + i] = -10 * (i + 1);
+                samples[340 + i] = -5 * (i + 1);
+            }
+
+            var rois = new List<Roi> { new Roi(0, 20000000), new Roi(20000000, 40000000) };
+            var events = SweepAnalyzerAlgorithm.AnalyzeSweep(4, 123, samples, -10000, 100, rois);
+
+            Assert.Equal(3, events.Count);
+            Assert.Equal(-100, events[0].ParameterValues[EnSweepAnalyzerParameter.Minimum]);
+            Assert.Equal(4900, events[0].ParameterValues[EnSweepAnalyzerParameter.TimeMinimum]);
+            Assert.Equal(100, events[0].ParameterValues[EnSweepAnalyzerParameter.PeakPeak]);
+            Assert.Equal(-50, events[1].ParameterValues[EnSweepAnalyzerParameter.Minimum]);
+            Assert.Equal(-55, events[0].ParameterValues[EnSweepAnalyzerParameter.Area], 6);
+            Assert.Equal(-100000, events[0].ParameterValues[EnSweepAnalyzerParameter.Slope1090], 0);
+            Assert.Equal(500, events[2].ParameterValues[EnSweepAnalyzerParameter.PairedPulseMinimum], 6);
+        }
+
+        [Fact]
+        public void SweepAnalyzerGivesNoValuesForARegionOutsideTheSweep()
+        {
+            var events = SweepAnalyzerAlgorithm.AnalyzeSweep(4, 0, new double[10], 0, 100, new List<Roi> { new Roi(5000000, 6000000) });
+
+            Assert.True(double.IsNaN(Assert.Single(events).ParameterValues[EnSweepAnalyzerParameter.Maximum]));
+        }
+
+        [Fact]
+        public void RecorderNamesItsFileAfterPrefixBaseNameAndSuffixAndReadsItsSettingsBack()
+        {
+            var settings = new RecorderSettings { BaseFileName = "Run", PathToDataFiles = "data", Suffix = EnFilenamePrefixSuffix.Date, AllInOneFile = true };
+
+            string path = settings.CreateActualFileNameWithPath();
+
+            Assert.Equal(System.IO.Path.Combine("data", "Run_" + DateTime.Now.ToString("yyyy-MM-dd")), path);
+            settings.SkipFileNameCreation = true;
+            settings.ActualFileName = "Given";
+            Assert.Equal(System.IO.Path.Combine("data", "Given"), settings.CreateActualFileNameWithPath());
+
+            var read = new RecorderSettings();
+            Assert.True(read.LoadFromXmlString("<Recorder>" + settings.GetXmlString() + "</Recorder>").IsOK());
+            Assert.Equal("Run", read.BaseFileName);
+            Assert.True(read.AllInOneFile);
+            Assert.Equal(EnFilenamePrefixSuffix.Date, read.Suffix);
+            Assert.NotNull(read.TriggerSetup);
+        }
+            private static RawDataPacket<int> Packet(params (int id, int[] data)[] channels)
+        {
+            return new RawDataPacket<int>(0, 300, channels.ToDictionary(c => c.id, c => new DataChunk<int>(c.id, 0, false, c.data)));
+        }
+
+        private static List<ChannelIdentifier> Domain => new List<ChannelIdentifier> { new ChannelIdentifier(1, "A"), new ChannelIdentifier(2, "B"), new ChannelIdentifier(3, "C") };
+
+        [Fact]
+        public void CrossChannelComplexReferenceSubtractsTheAverageOfTheReferenceChannels()
+        {
+            var settings = new ComplexReferenceSettings(Domain);
+            Assert.True(settings.TryToAddReferenceChannel(new ChannelIdentifier(2, "B"), ComplexReferenceSettings.MatchMode.All));
+            Assert.True(settings.TryToAddReferenceChannel(new ChannelIdentifier(99, "C"), ComplexReferenceSettings.MatchMode.AtLeastLabel));
+            var operation = CrossChannelOperationTypeFactory.GetCrossChannelOperationType(settings);
+
+            var output = operation.Process(Packet((1, new[] { 100, 0, 7 }), (2, new[] { 40, 10, 3 }), (3, new[] { 61, 20, 5 })), null);
+
+            Assert.Equal(new[] { 50, -15, 3 }, output[1].Data);
+            Assert.Equal(new[] { -10, -5, -1 }, output[2].Data);
+        }
+
+        [Fact]
+        public void CrossChannelSimpleReferenceAndPairwiseOperationsSubtractTheirChannels()
+        {
+            var simple = CrossChannelOperationTypeFactory.GetCrossChannelOperationType(new SimpleReferenceSettings(3, "C", Domain));
+            var pairwise = new PairwiseChannelSettings();
+            pairwise.AddPair(new ChannelIdentifier(1, "A"), new ChannelIdentifier(2, "B"));
+            var packet = Packet((1, new[] { 10, 20 }), (2, new[] { 1, 2 }), (3, new[] { 5, 5 }));
+
+            var referenced = simple.Process(packet, null);
+            var differences = CrossChannelOperationTypeFactory.GetCrossChannelOperationType(pairwise).Process(packet, null);
+
+            Assert.Equal(new[] { 1, 2 }, referenced.Keys.OrderBy(k => k));
+            Assert.Equal(new[] { 5, 15 }, referenced[1].Data);
+            Assert.Equal(new[] { 9, 18 }, Assert.Single(differences).Value.Data);
+            Assert.IsType<PairwiseChannelOperation>(CrossChannelOperationTypeFactory.GetCrossChannelOperationType(pairwise));
+        }
+
+        [Fact]
+        public void CrossChannelSettingsKeepTheOperationOfEachArrayThroughXml()
+        {
+            var complex = new ComplexReferenceSettings(Domain);
+            complex.TryToAddReferenceChannel(new ChannelIdentifier(3, "C"), ComplexReferenceSettings.MatchMode.ID);
+            var settings = new CrossChannelInstrumentSettings();
+            settings.CrossChannelOperationSettingsPerArray["MEA"] = complex;
+            settings.CrossChannelOperationSettingsPerArray["Other"] = new SimpleReferenceSettings(1, "A", Domain);
+
+            Assert.True(CrossChannelInstrumentSettings.FromXmlString(settings.GetXmlString(), out var read).IsOK());
+
+            var readComplex = Assert.IsType<ComplexReferenceSettings>(read.CrossChannelOperationSettingsPerArray["MEA"]);
+            Assert.Equal(3, Assert.Single(readComplex.ReferenceChannels).ID);
+            Assert.Equal(3, readComplex.ChannelDomain.Count);
+            Assert.Equal(1, ((SimpleReferenceSettings)read.CrossChannelOperationSettingsPerArray["Other"]).ReferenceChannel.ID);
+        }
+    }
+}
