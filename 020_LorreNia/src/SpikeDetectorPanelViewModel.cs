@@ -174,9 +174,9 @@ internal class SpikeDetectorPanelViewModel : SpikeDetectorViewModelBase
     {
         this.AvailableDetectionTypes = new List<DetectionType>
                                            {
-                                               DetectionType.CompleteRawData,
-                                               DetectionType.NEO,
-                                               DetectionType.SignalDependent
+                                               DetectionType.ManualThreshold,
+                                               DetectionType.Slope,
+                                               DetectionType.Threshold
                                            };
 
         if (detector == null)
@@ -266,7 +266,7 @@ internal class SpikeDetectorPanelViewModel : SpikeDetectorViewModelBase
     /// </summary>
     private void OnEvtChannelButtonChanged(ButtonChangedEventArgs obj)
     {
-        this.spikeDetector.UpdateChannelSelected(obj.HardwareID, obj.ButtonState == ButtonPanelItem.EnMeaButtonState.On);
+        this.spikeDetector.UpdateChannelSelected(obj.HardwareID, obj.ButtonState == ButtonPanelItem.EnMeaButtonState.Enabled);
     }
 
     #endregion

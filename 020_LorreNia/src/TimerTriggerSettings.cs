@@ -34,7 +34,7 @@ internal class TimerTriggerSettings : InstrumentSettings
       WaitTime                      = 0;
       // Default interval of 5 s: 5 * 1,000,000 * 1,000 = 5,000,000,000 ns.
       IntervalTime                  = 5L * 1000000 * 1000;
-      TimerTriggerRepeatMode        = EnTimerTriggerRepeatMode.Cont;
+      TimerTriggerRepeatMode        = EnTimerTriggerRepeatMode.Infinite;
       TimerTriggerRepeat            = 1;
       TriggerEventTimes             = new List<Int64>();
       // Ten event time slots; -1 marks an unused slot.

@@ -2,7 +2,7 @@ using Branelor.DataStream;
 using Branelor.MeaConfigurations;
 using Branelor.Tools;
 using LorreNia.SybeVik;
-using LorreNia.SybeVik.Properties;
+using LorreNia.Properties;
 using LorreNia.VeltaLor;
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Instruments.Accessories;
@@ -88,7 +88,7 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
         StreamSettings trackingStreamSettings = new SampledDataStreamSettings(EnStreamType.SampledData, EnStreamSpecificType.SD_AsciiRaw, OutputData.OutputPortName1, false);
         AddDataInPort(trackingStreamSettings);
 
-        outPortStreamSettings = new StreamSettings(EnStreamType.Events, EnStreamSpecificType.Any, OutputData.OutputPortName2, true);
+        outPortStreamSettings = new StreamSettings(EnStreamType.Event, EnStreamSpecificType.Any, OutputData.OutputPortName2, true);
         outPortStreamSettings.InfoStream = new InfoStreamEvent();
         // This do/while(false) runs exactly once; it only scopes the setup of the info stream. The
         // switch reads the settings that were just created, so the subtype reflects the default
@@ -376,7 +376,7 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
         DataPacketEventArgs e = (DataPacketEventArgs)args;
 
         do {
-            DataOutPort outPort = Ports.GetDataOutPort(EnStreamType.Events);
+            DataOutPort outPort = Ports.GetDataOutPort(EnStreamType.Event);
 
             // First-data and progress are sent for every packet, even ones that produce no
             // trigger, so downstream consumers can advance their time.
@@ -486,7 +486,7 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
             }
         } while (false);
 
-        DataOutPort dataOutPort = Ports.GetDataOutPort(EnStreamType.Events);
+        DataOutPort dataOutPort = Ports.GetDataOutPort(EnStreamType.Event);
         dataOutPort.SendEvtProgress(new ProgressEventArgs(e.DataPacket.To, outPortStreamSettings.StreamID));
     }
 
@@ -505,22 +505,24 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
 
         switch (changedAction)
         {
+            case EnStreamSettingsChangedAction.ConnectionAdded:
             case EnStreamSettingsChangedAction.StreamAdded:
                 SetOutputBetweenRecordings(args);
                 SetOutputBetweenRecordingsName();
                 UpdateOutPortStreamSettingsFromChannelStateMap(args);
-                progressHandler.AddStream(args.StreamSettings);
+                base.progressHandler.AddStream(args.StreamSettings);
                 break;
             case EnStreamSettingsChangedAction.DoesNotSendProgressChanged:
-                progressHandler.UpdateDoesNotSendProgress(args.StreamSettings.StreamID, args.StreamSettings.DoesNotSendProgress);
+                base.progressHandler.UpdateDoesNotSendProgress(args.StreamSettings.StreamID, args.StreamSettings.DoesNotSendProgress);
                 break;
+            case EnStreamSettingsChangedAction.ConnectionRemoved:
             case EnStreamSettingsChangedAction.StreamRemoved:
-                DataOutPort dataOutPort = Ports.GetDataOutPort(EnStreamType.Events);
+                DataOutPort dataOutPort = Ports.GetDataOutPort(EnStreamType.Event);
                 dataOutPort.OutPortStreamSettings.ChannelStateMap = null;
                 dataOutPort.OutPortStreamSettings.MeaLayout = null;
                 outPortStreamSettings.DoesNotSendProgress = true;
 
-                progressHandler.RemoveStream(args.StreamSettings.StreamID);
+                base.progressHandler.RemoveStream(args.StreamSettings.StreamID);
                 break;
             case EnStreamSettingsChangedAction.NextRecordingStarting:
                 CopyStreamInfoToInPort(args);
@@ -583,7 +585,7 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
 
     private void UpdateOutPortStreamSettingsFromChannelStateMap(StreamSettingsChangedEventArgs args)
     {
-        DataOutPort dataOutPort = Ports.GetDataOutPort(EnStreamType.Events);
+        DataOutPort dataOutPort = Ports.GetDataOutPort(EnStreamType.Event);
         ChannelStateMap csmOut = args.StreamSettings.ChannelStateMap;
 
         if (csmOut != null)
@@ -651,7 +653,7 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
         this.progressHandler.UserDefinedInstrumentName = this.UserDefinedInstrumentName;
 
         base.SetInfoStreamLabel(outPortStreamSettings);
-        DataOutPort dataOutPortEvents = Ports.GetDataOutPort(EnStreamType.Events);
+        DataOutPort dataOutPortEvents = Ports.GetDataOutPort(EnStreamType.Event);
         if (dataOutPortEvents != null)
         {
             StreamSettingsChangedEventArgs evt = new StreamSettingsChangedEventArgs(

@@ -181,7 +181,7 @@ internal class TriggerGeneratorViewModel : ViewModelBase
    /// </summary>
    public TriggerGeneratorViewModel()
    {
-      CmdGenerateTrigger = new ActionCommand((o) => { _TriggerGenerator.ManualTrigger.az(0); }, o => CanGenerateTrigger(o));
+      CmdGenerateTrigger = new ActionCommand((o) => { _TriggerGenerator.ManualTrigger.SetValue(0); }, o => CanGenerateTrigger(o));
 
       _WaitTimeUnits = new Units();
       _WaitTimeUnits.Add(new Unit("h", 3600000000000));
@@ -207,7 +207,7 @@ internal class TriggerGeneratorViewModel : ViewModelBase
    {
       _TriggerGenerator = triggerGenerator;
 
-      CmdGenerateTrigger = new ActionCommand((o) => { _TriggerGenerator.ManualTrigger.az(0); }, o => CanGenerateTrigger(o));
+      CmdGenerateTrigger = new ActionCommand((o) => { _TriggerGenerator.ManualTrigger.SetValue(0); }, o => CanGenerateTrigger(o));
 
       _WaitTimeUnits = new Units();
       _WaitTimeUnits.Add(new Unit("h", 3600000000000));
@@ -246,11 +246,11 @@ internal class TriggerGeneratorViewModel : ViewModelBase
 
    private void MEvtManualTriggerGenerated(int obj)
    {
-      _TriggerGenerator.ManualTrigger.az(obj);
+      _TriggerGenerator.ManualTrigger.SetValue(obj);
    }
    private void OnHotkeyManualTriggerGenerated(object sender, HotkeyEventArgs e)
    {
-      _TriggerGenerator.ManualTrigger.az(0);
+      _TriggerGenerator.ManualTrigger.SetValue(0);
    }
    private bool CanGenerateTrigger(object o)
    {

@@ -15,7 +15,8 @@ namespace BranelorUserControls
         {
             NotSelected,
             Selected,
-            Enabled
+            Enabled,
+            Unselectable
         }
 
         private EnMeaButtonState buttonState;

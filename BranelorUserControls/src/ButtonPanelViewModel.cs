@@ -14,7 +14,9 @@ namespace BranelorUserControls
         public enum EnButtonPanelType
         {
             Single,
-            Channels
+            Channels,
+            OnlyMultiwells,
+            Vertical
         }
 
         public ButtonPanelViewModel(EnButtonPanelType panelType, int rows, int columns)

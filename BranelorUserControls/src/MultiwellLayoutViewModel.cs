@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Branelor.MeaConfigurations;
@@ -12,9 +13,43 @@ namespace BranelorUserControls
     /// </summary>
     public class MultiwellLayoutViewModel : ViewModelBase
     {
+        private bool isArrayLayoutEnabled = true;
+
         public MultiwellLayoutViewModel()
         {
             ButtonPanels = new ObservableCollection<ButtonPanelViewModel>();
+        }
+
+        /// <summary>
+        /// A layout whose button states are kept in <paramref name="settings"/>.
+        /// </summary>
+        public MultiwellLayoutViewModel(MultiwellLayoutSettings settings)
+            : this()
+        {
+            Settings = settings;
+        }
+
+        /// <summary>
+        /// Raised when the user changes the state of a channel's button.
+        /// </summary>
+        public event Action<ButtonChangedEventArgs> EvtChannelButtonChanged;
+
+        /// <summary>
+        /// Raised with the index of the electrode array the user chose.
+        /// </summary>
+        public event Action<int> EvtSelectedElectrodeArrayChanged;
+
+        /// <summary>
+        /// Whether the user may change the buttons; off while data acquisition runs.
+        /// </summary>
+        public bool IsArrayLayoutEnabled
+        {
+            get => isArrayLayoutEnabled;
+            set
+            {
+                isArrayLayoutEnabled = value;
+                OnChanged();
+            }
         }
 
         public MeaLayout Layout { get; private set; }
@@ -60,6 +95,17 @@ namespace BranelorUserControls
 
             OnChanged(nameof(Layout));
             OnChanged(nameof(Title));
+        }
+
+        /// <summary>
+        /// Shows no layout until one is known.
+        /// </summary>
+        public void InitNotSetLayout(ButtonPanelViewModel.EnButtonPanelType panelType)
+        {
+            Layout = null;
+            ButtonPanels.Clear();
+            ButtonPanels.Add(new ButtonPanelViewModel(panelType, 0, 0));
+            OnChanged(nameof(Layout));
         }
 
         /// <summary>

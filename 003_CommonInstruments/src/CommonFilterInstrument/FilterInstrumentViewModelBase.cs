@@ -31,6 +31,16 @@ namespace CommonInstruments.CommonFilterInstrument
         public static readonly decimal[] ResonatorFrequencySelection = { 50m, 60m };
 
         /// <summary>
+        /// The filter orders the spinner steps through.
+        /// </summary>
+        public static readonly int[] OrderSelection = { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 };
+
+        /// <summary>
+        /// The pass band ripples of a Chebyshev filter the spinner steps through, in dB.
+        /// </summary>
+        public static readonly decimal[] RippleDbSelection = { 0.1m, 0.5m, 1m, 2m, 3m };
+
+        /// <summary>
         /// The cutoff frequencies the spinner steps through, in Hz.
         /// </summary>
         public static readonly decimal[] CutoffFrequencySelection =
@@ -220,6 +230,16 @@ namespace CommonInstruments.CommonFilterInstrument
             {
                 CutoffFrequencyValue = next;
             }
+        }
+
+        /// <summary>
+        /// Gives every array the filter of the shown array.
+        /// </summary>
+        public void ApplyFilterParametersToAllArrays()
+        {
+            filterInstrument.ApplySelectedFilterToAllArrays();
+            filterInstrument.RecalculateAndDrawFilteredData();
+            RefreshGui();
         }
 
         public virtual void RefreshGui()

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Branelor.Tools;
+using BranelorDisplayControls.FilterDisplay;
 using BranelorUserControls;
 using LorreNia.MineRix;
 using NorneMex.Core.Instruments.Accessories;
@@ -20,6 +21,7 @@ namespace CommonInstruments.CommonFilterInstrument
             Version = 1;
             FilterParameters = new Dictionary<string, FilterParameter> { { "DummySerial", new FilterParameter() } };
             MultiwellLayoutSettings = new MultiwellLayoutSettings();
+            FilterDisplaySettings = new FilterDisplaySettings();
         }
 
         [YAXErrorIfMissed(YAXExceptionTypes.Ignore, DefaultValue = false)]
@@ -42,6 +44,9 @@ namespace CommonInstruments.CommonFilterInstrument
 
         public MultiwellLayoutSettings MultiwellLayoutSettings { get; private set; }
 
+        [YAXErrorIfMissed(YAXExceptionTypes.Ignore)]
+        public FilterDisplaySettings FilterDisplaySettings { get; set; }
+
         [YAXDontSerialize]
         public int Count => FilterParameters?.Count ?? 0;
 
@@ -56,6 +61,11 @@ namespace CommonInstruments.CommonFilterInstrument
             if (result.IsOK() && (settings.FilterParameters == null || settings.FilterParameters.Count == 0))
             {
                 settings.FilterParameters = new Dictionary<string, FilterParameter> { { "DummySerial", new FilterParameter() } };
+            }
+
+            if (result.IsOK() && settings.FilterDisplaySettings == null)
+            {
+                settings.FilterDisplaySettings = new FilterDisplaySettings();
             }
 
             return result;

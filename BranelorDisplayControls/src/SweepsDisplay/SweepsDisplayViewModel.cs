@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using Branelor.DataStream;
 using Branelor.MeaConfigurations;
 using GalteLio;
 using NorneMex.Core.Instruments.Accessories.VisualAppearance;
@@ -78,11 +80,41 @@ namespace BranelorDisplayControls.SweepsDisplay
             OnChanged(nameof(PostTrigger));
         }
 
+        /// <summary>
+        /// The newest average of each electrode, by hardware ID.
+        /// </summary>
+        public Dictionary<int, DataAverage<int>> Averages { get; } = new Dictionary<int, DataAverage<int>>();
+
+        /// <summary>
+        /// Shows the sweep of the electrode <paramref name="hardwareID"/> that
+        /// <paramref name="segment"/> holds.
+        /// </summary>
+        public void AddSegmentData(int hardwareID, DataSegment<int> segment)
+        {
+            if (segment.Segments.TryGetValue(hardwareID, out int[] sweep))
+            {
+                SweepsOverviewDisplayViewModel.AddSweep(hardwareID, sweep);
+                SweepsZoomDisplayViewModel.AddSweep(hardwareID, sweep);
+            }
+        }
+
+        /// <summary>
+        /// Shows the mean of <paramref name="average"/> as the sweep of the electrode and keeps the
+        /// average for its standard deviation.
+        /// </summary>
+        public void AddAverageData(int hardwareID, DataAverage<int> average)
+        {
+            Averages[hardwareID] = average;
+            SweepsOverviewDisplayViewModel.AddSweep(hardwareID, average.Mean);
+            SweepsZoomDisplayViewModel.AddSweep(hardwareID, average.Mean);
+        }
+
         public void SetLayout(DisplayElectrodeArrayLayout layout)
         {
             Layout = layout;
             SweepsOverviewDisplayViewModel.ClearAllData();
             SweepsZoomDisplayViewModel.ClearAllData();
+            Averages.Clear();
             OnChanged(nameof(Layout));
         }
     }

@@ -358,6 +358,7 @@ namespace LorreNia.MineRix
 
             switch (changedAction)
             {
+                case EnStreamSettingsChangedAction.ConnectionAdded:
                 case EnStreamSettingsChangedAction.AddStream:
                     {
                         UpdateFilterSettings(deviceID, args.StreamSettings.MeaLayout);
@@ -429,6 +430,7 @@ namespace LorreNia.MineRix
                     }
                     break;
 
+                case EnStreamSettingsChangedAction.ConnectionRemoved:
                 case EnStreamSettingsChangedAction.RemoveStream:
                     DataOutPort outPort = Ports.GetDataOutPort(EnStreamType.Electrode);
                     outPort.OutPortStreamSettings.ChannelStateMap = null;

@@ -1,6 +1,5 @@
 using CommonInstruments.CommonBurstAnalyzer;
 using NorneMex.Core.ExtensionDefinitions;
-using NorneMex.Core.FlexibleSerialization;
 using NorneMex.Core.Ports;
 using NorneMex.Core.Streams;
 using Branelor.NeuroTools;
@@ -99,6 +98,7 @@ namespace LorreNia.PriteZa
 		{
 			switch (changedAction)
 			{
+				case EnStreamSettingsChangedAction.ConnectionAdded:
 				case EnStreamSettingsChangedAction.Initialize:
 				case EnStreamSettingsChangedAction.SrcDataFormatChanged:
 				case EnStreamSettingsChangedAction.SrcMeaLayoutChanged:

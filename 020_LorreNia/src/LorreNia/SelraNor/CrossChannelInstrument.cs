@@ -8,11 +8,9 @@ using CommonInstruments.CommonCrossChannelInstrument;
 using BranelorDisplayControls.DataDisplay;
 using WelraTra;
 using WelraTra.Helper;
-using LorreNia.SelraNor.Properties;
-using NorneMex.Core.CustomerService;
 using NorneMex.Core.ExtensionDefinitions;
-using NorneMex.Core.Helpers;
 using NorneMex.Core.Instruments.Accessories;
+using NorneMex.Core.Instruments.Accessories.VisualAppearance;
 using NorneMex.Core.Ports;
 using NorneMex.Core.Streams;
 using Branelor.DeviceTools;
@@ -25,16 +23,16 @@ namespace LorreNia.SelraNor
         UniqueName        = "CrossChannelInstrument",
         Description       = "Instrument to execute cross-channel operations on electrode raw data",
         DisplayName       = "Cross-Channel",
-        DeviceCategory    = DeviceCategory.None,
-        PaletteCategory   = PaletteCategory.General,
+        DeviceCategory    = "None",
+        PaletteCategory   = "General",
         Guid              = "92EBA94C-9644-406F-B160-908768816281",
-        OperationMode     = OperationMode.Experimenter,
+        OperationMode     = "Experimenter",
         VersionMajor      = 1,
         VersionMinor      = 0,
         VersionPatchLevel = 0,
         VersionBuild      = "0",
-        ReleaseTag        = ReleaseTag.Public,
-        StatusTag         = StatusTag.Standard,
+        ReleaseTag        = "Public",
+        StatusTag         = "Standard",
         Cardinality       = "Multiple",
         BundleName        = "LorreNia",
         Author            = "Example Instruments Ltd",
@@ -323,7 +321,7 @@ namespace LorreNia.SelraNor
                 // An operation of type None without a reference channel gets a default reference:
                 // the electrode whose ID is 0. If several match, the last one in hardware-ID order
                 // wins. If none match, the settings stay without a reference.
-                if (crossChannelOperationsPerArray[serialNumber].Type == CrossChannelOperationTypeEnum.None && ((SimpleReferenceSettings)crossChannelOperationsPerArray[serialNumber].Settings).ReferenceChannel == null)
+                if (crossChannelOperationsPerArray[serialNumber].Type == CrossChannelOperationTypeEnum.SimpleReference && ((SimpleReferenceSettings)crossChannelOperationsPerArray[serialNumber].Settings).ReferenceChannel == null)
                 {
                     MeaElectrode meaElectrode = null;
                     List<int> hardwareIDsForArray = newMeaLayout.GetHardwareIDsForArray(i);
@@ -427,7 +425,7 @@ namespace LorreNia.SelraNor
             return UI;
         }
 
-        public override void ThemeChanged(VisualAppearance.Theme oldTheme, VisualAppearance.Theme newTheme)
+        public override void ThemeChanged(Theme oldTheme, Theme newTheme)
         {
             crossChannelInstrumentViewModel.ThemeChanged(oldTheme, newTheme);
         }
@@ -527,10 +525,10 @@ namespace LorreNia.SelraNor
             // sent for every packet, so downstream time keeps advancing on empty packets.
             if (modifiedPacket.DataPacket.Data.Count > 0)
             {
-                Ports.GetDataOutPort(EnStreamType.Sampled).SendEvtFirstData(new ProgressEventArgs(modifiedPacket.DataPacket.To, modifiedPacket.StreamID));
-                Ports.GetDataOutPort(EnStreamType.Sampled).SendEvtNewData(modifiedPacket);
+                Ports.GetDataOutPort(EnStreamType.Electrode).SendEvtFirstData(new ProgressEventArgs(modifiedPacket.DataPacket.To, modifiedPacket.StreamID));
+                Ports.GetDataOutPort(EnStreamType.Electrode).SendEvtNewData(modifiedPacket);
             }
-            Ports.GetDataOutPort(EnStreamType.Sampled).SendEvtProgress(new ProgressEventArgs(modifiedPacket.DataPacket.To, modifiedPacket.StreamID));
+            Ports.GetDataOutPort(EnStreamType.Electrode).SendEvtProgress(new ProgressEventArgs(modifiedPacket.DataPacket.To, modifiedPacket.StreamID));
         }
 
         private void PlotMeaData(
@@ -562,6 +560,7 @@ namespace LorreNia.SelraNor
             enableSyncVm = false;
             switch (changedAction)
             {
+                case EnStreamSettingsChangedAction.ConnectionAdded:
                 case EnStreamSettingsChangedAction.AddStream:
                     SyncCrossChannelInstrumentSettingsWithMeaLayoutSettings(deviceID, args.StreamSettings.MeaLayout);
                     crossChannelInstrumentViewModel.SelectedArray = args.StreamSettings.SelectedArrayIndex;
@@ -599,8 +598,9 @@ namespace LorreNia.SelraNor
                     }
                     progressHandler.UpdateDoesNotSendProgress(args.StreamSettings.StreamID, args.StreamSettings.DoesNotSendProgress);
                     break;
+                case EnStreamSettingsChangedAction.ConnectionRemoved:
                 case EnStreamSettingsChangedAction.RemoveStream:
-                    var outPort                     = Ports.GetDataOutPort(EnStreamType.Sampled);
+                    var outPort                     = Ports.GetDataOutPort(EnStreamType.Electrode);
                     outPort.OutPortStreamSettings.ChannelStateMap = null;
                     outPort.OutPortStreamSettings.MeaLayout       = null;
                     // With no input stream the out-port stops reporting progress.
@@ -613,8 +613,8 @@ namespace LorreNia.SelraNor
                     break;
                 case EnStreamSettingsChangedAction.SetChannelStateMap:
                     //Set inPort channelStateMap
-                    Ports.GetDataInPort(EnStreamType.Sampled).InPortStreamSettings.FindAll(s => s.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid))[0].ChannelStateMap = args.StreamSettings.ChannelStateMap?.Copy();
-                    Ports.GetDataOutPort(EnStreamType.Sampled).OutPortStreamSettings.ChannelStateMap = args.StreamSettings.ChannelStateMap?.Copy();
+                    Ports.GetDataInPort(EnStreamType.Electrode).InPortStreamSettings.FindAll(s => s.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid))[0].ChannelStateMap = args.StreamSettings.ChannelStateMap?.Copy();
+                    Ports.GetDataOutPort(EnStreamType.Electrode).OutPortStreamSettings.ChannelStateMap = args.StreamSettings.ChannelStateMap?.Copy();
                     lock (eventSyncLock)
                     {
                         //Update ElectrodeDataStream
@@ -652,7 +652,7 @@ namespace LorreNia.SelraNor
                     SyncCrossChannelInstrumentSettingsWithMeaLayoutSettings(deviceID, args.StreamSettings.MeaLayout);
                     crossChannelInstrumentViewModel.SelectedArray = args.StreamSettings.SelectedArrayIndex;
                     // Every use below indexes [0], so a stream missing from the in-port throws.
-                    var matchingInStreams = Ports.GetDataInPort(EnStreamType.Sampled).InPortStreamSettings.FindAll(s => s.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
+                    var matchingInStreams = Ports.GetDataInPort(EnStreamType.Electrode).InPortStreamSettings.FindAll(s => s.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
                     if (args.StreamSettings.ChannelStateMap == null)
                     {
                         matchingInStreams[0].ChannelStateMap = null;
@@ -672,8 +672,8 @@ namespace LorreNia.SelraNor
                 case EnStreamSettingsChangedAction.SetSelectedArray:
                     lock(eventSyncLock)
                     {
-                        Ports.GetDataInPort(EnStreamType.Sampled).InPortStreamSettings.FindAll(s => s.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid))[0].SelectedArrayIndex = ((SampledDataStreamSettings)args.StreamSettings).SelectedArrayIndex;
-                        Ports.GetDataOutPort(EnStreamType.Sampled).OutPortStreamSettings.SelectedArrayIndex                                                                                                                                                         = ((SampledDataStreamSettings)args.StreamSettings).SelectedArrayIndex;
+                        Ports.GetDataInPort(EnStreamType.Electrode).InPortStreamSettings.FindAll(s => s.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid))[0].SelectedArrayIndex = ((SampledDataStreamSettings)args.StreamSettings).SelectedArrayIndex;
+                        Ports.GetDataOutPort(EnStreamType.Electrode).OutPortStreamSettings.SelectedArrayIndex                                                                                                                                                         = ((SampledDataStreamSettings)args.StreamSettings).SelectedArrayIndex;
                         SetSelectedElectrodeArray(((SampledDataStreamSettings)args.StreamSettings).SelectedArrayIndex, ((CrossChannelInstrumentViewModel)crossChannelInstrumentViewModel).IsDataAcquisitionRunning);
                         enableSyncVm = true;
                         SyncVm();

@@ -39,7 +39,7 @@ namespace LorreNia.SolmeLix
             LongtermDisplayViewModel.LongtermDisplayDisplayViewModel.SetDisplaySettings(LongtermDisplaySettings.LongtermDisplayDisplaySettings);
             // Accepts only raw sampled analog input; the analog info stream is filled in when a
             // source stream is connected.
-            StreamSettings streamSettings = new StreamSettings(EnStreamType.AnalogIn, EnStreamSpecificType.SampledRaw, "e2f0f7ba-41d7-4c42-ba6e-510c6f969247", true)
+            StreamSettings streamSettings = new StreamSettings(EnStreamType.Electrode, EnStreamSpecificType.ElectrodeRaw, "e2f0f7ba-41d7-4c42-ba6e-510c6f969247", true)
             {
                 InfoStream = new InfoStreamAnalog()
             };
@@ -149,6 +149,7 @@ namespace LorreNia.SolmeLix
             Action DoAction;
             switch (changedAction)
             {
+                case EnStreamSettingsChangedAction.ConnectionAdded:
                 case EnStreamSettingsChangedAction.SourceStreamAdded:
                     {
                         DoAction = () =>
@@ -180,6 +181,7 @@ namespace LorreNia.SolmeLix
                         };
                     }
                     break;
+                case EnStreamSettingsChangedAction.ConnectionRemoved:
                 case EnStreamSettingsChangedAction.SourceStreamSubscriptionCancelled:
                     {
                         DoAction = () => { progressHandler.RemoveStream(args.StreamSettings.StreamID); };
@@ -255,7 +257,7 @@ namespace LorreNia.SolmeLix
         /// </summary>
         private void UpdateCurrentStreamSettings(StreamSettingsChangedEventArgs args)
         {
-            var settingsList = Ports.GetDataInPort(EnStreamType.AnalogIn).InPortStreamSettings.FindAll(s => s.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
+            var settingsList = Ports.GetDataInPort(EnStreamType.Electrode).InPortStreamSettings.FindAll(s => s.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
             ((SampledDataStreamSettings)settingsList[0]).PhysicalUnitInfoHandler = ((SampledDataStreamSettings)args.StreamSettings).PhysicalUnitInfoHandler;
             settingsList[0].SelectedArrayIndex = args.StreamSettings.SelectedArrayIndex;
             // The info stream is copied rather than shared, so later changes to the incoming
@@ -282,7 +284,7 @@ namespace LorreNia.SolmeLix
         /// </summary>
         private void SetChannelStateMap(StreamSettingsChangedEventArgs args)
         {
-            var settingsList = Ports.GetDataInPort(EnStreamType.AnalogIn).InPortStreamSettings.FindAll(s => s.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
+            var settingsList = Ports.GetDataInPort(EnStreamType.Electrode).InPortStreamSettings.FindAll(s => s.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
             if (args.StreamSettings.ChannelStateMap == null)
             {
                 settingsList[0].ChannelStateMap = null;
@@ -326,7 +328,7 @@ namespace LorreNia.SolmeLix
         /// </summary>
         private StreamSettings GetUpdatedDataInPortStreamSettings()
         {
-            var inPort = Ports.GetDataInPort(EnStreamType.AnalogIn);
+            var inPort = Ports.GetDataInPort(EnStreamType.Electrode);
             if (inPort.InPortStreamSettings.Count > 0)
             {
                 return inPort.InPortStreamSettings[0];

@@ -8,8 +8,6 @@ using Branelor.DataStream;
 using Branelor.DeviceTools;
 using Branelor.Tools;
 using GalteLio.InstrumentManagement;
-using GalteLio.InstrumentManagement.Helpers;
-using GalteLioUI;
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Instruments.Accessories;
 using NorneMex.Core.Instruments.Accessories.VisualAppearance;
@@ -25,20 +23,20 @@ namespace LorreNia.SolveNex
         UniqueName = "DigitalEventDetector",
         Description = "Detect events from digital input",
         DisplayName = "Digital Event Detector",
-        DeviceCategory = BranelorSupportedDevice.None,
-        PaletteCategory = ExtensionBase.BranelorPaletteCategory.General,
+        DeviceCategory = "None",
+        PaletteCategory = "General",
         Guid = "4BF4AA2D-5D9D-48D8-8FFE-018270F37281",
-        OperationMode = OperationMode.Experimenter,
+        OperationMode = "Experimenter",
 
         VersionMajor = 1,
         VersionMinor = 0,
         VersionPatchLevel = 0,
         VersionBuild = "0",
 
-        ReleaseTag = ExtensionBase.BranelorExtensionAttribute.Release.Public,
-        StatusTag = ExtensionBase.BranelorExtensionAttribute.Status.Standard,
+        ReleaseTag = "Public",
+        StatusTag = "Standard",
 
-        Cardinality = ExtensionBase.BranelorExtensionAttribute.BranelorCardinality.Multiple,
+        Cardinality = "Multiple",
 
         BundleName = "LorreNia",
         Author = "Northwind Labs",
@@ -78,7 +76,7 @@ namespace LorreNia.SolveNex
 
             AddDataInPort(inSettings);
 
-            _dataOutSettings = new StreamSettings(EnStreamType.InfoEvent, EnStreamSpecificType.DigitalInputEvent,
+            _dataOutSettings = new StreamSettings(EnStreamType.Event, EnStreamSpecificType.DigitalInputEvent,
                 StringResources.DigitalEvents);
 
             var infoStreamEvent = new InfoStreamEvent
@@ -150,7 +148,7 @@ namespace LorreNia.SolveNex
 
             base.SetInfoStreamLabel(_dataOutSettings);
 
-            var dataOut = Ports.GetDataOutPort(EnStreamType.InfoEvent);
+            var dataOut = Ports.GetDataOutPort(EnStreamType.Event);
             if (dataOut == null) return;
 
             var args = new StreamSettingsChangedEventArgs(dataOut.OutPortStreamSettings, dataOut, EnStreamSettingsChangedAction.StreamSettingsChanged);
@@ -329,7 +327,7 @@ namespace LorreNia.SolveNex
 
             // First-data and progress are sent for every packet, even when it has no events, so
             // downstream consumers can advance to DataPacket.To.
-            Ports.GetDataOutPort(EnStreamType.InfoEvent).SendEvtFirstData(
+            Ports.GetDataOutPort(EnStreamType.Event).SendEvtFirstData(
                 new ProgressEventArgs(dataPacketArgs.DataPacket.To, _dataOutSettings.StreamID));
 
             foreach (var timeStamp in events)
@@ -340,14 +338,14 @@ namespace LorreNia.SolveNex
 
                 var timeStampsEventArgs = new EventTimestampsEventArgs(_dataOutSettings.StreamID, dataEvent);
 
-                Ports.GetDataOutPort(EnStreamType.InfoEvent).SendEvtNewEventTimestamps(timeStampsEventArgs);
+                Ports.GetDataOutPort(EnStreamType.Event).SendEvtNewEventTimestamps(timeStampsEventArgs);
 
                 var args2 = new TriggerTimestampsEventArgs(_dataOutSettings.StreamID, dataEvent);
 
-                Ports.GetDataOutPort(EnStreamType.InfoEvent).SendEvtNewTriggerTimestamps(args2);
+                Ports.GetDataOutPort(EnStreamType.Event).SendEvtNewTriggerTimestamps(args2);
             }
 
-            Ports.GetDataOutPort(EnStreamType.InfoEvent).SendEvtProgress(
+            Ports.GetDataOutPort(EnStreamType.Event).SendEvtProgress(
                 new ProgressEventArgs(dataPacketArgs.DataPacket.To, _dataOutSettings.StreamID));
         }
 
@@ -358,6 +356,7 @@ namespace LorreNia.SolveNex
             {
                 // The in-port map must be updated before the out-port copies it. The stream is
                 // then registered with the progress handler.
+                case EnStreamSettingsChangedAction.ConnectionAdded:
                 case EnStreamSettingsChangedAction.ChannelStateMapChanged:
                     HandleInPortStreamSettingsChanged(args);
                     HandleChannelStateMapChanged(args);
@@ -371,8 +370,9 @@ namespace LorreNia.SolveNex
 
                 // On a new connection, the out-port layout and map are cleared and progress is
                 // turned off until the settings arrive.
+                case EnStreamSettingsChangedAction.ConnectionRemoved:
                 case EnStreamSettingsChangedAction.Connect:
-                    var outPort = Ports.GetDataOutPort(EnStreamType.InfoEvent);
+                    var outPort = Ports.GetDataOutPort(EnStreamType.Event);
                     outPort.OutPortStreamSettings.ChannelStateMap = null;
                     outPort.OutPortStreamSettings.MeaLayout = null;
                     _dataOutSettings.DoesNotSendProgress = true;
@@ -521,7 +521,7 @@ namespace LorreNia.SolveNex
 
         private void HandleChannelStateMapChanged(StreamSettingsChangedEventArgs s)
         {
-            DataOutPort dataOut = Ports.GetDataOutPort(EnStreamType.InfoEvent);
+            DataOutPort dataOut = Ports.GetDataOutPort(EnStreamType.Event);
 
             if (s.StreamSettings.ChannelStateMap == null)
             {
@@ -831,7 +831,7 @@ namespace LorreNia.SolveNex
                         }
 
                         var ch2 = new InfoChannel();
-                        ch2.Copy((InfoStreamAnalog)inSettings.InfoStream.Entities.GetItem(channelId.Key));
+                        ch2.Copy(((InfoStreamAnalog)inSettings.InfoStream).Entities.GetItem(channelId.Key));
                         ch.SourceChannels[channelId.Key] = ch2;
                         ch.GroupID = ch2.GroupID;
                         ch.RawDataType = enRawDataType.Int;
@@ -850,7 +850,7 @@ namespace LorreNia.SolveNex
                 item.Value.Label = value;
             }
 
-            var outPort = Ports.GetDataOutPort(EnStreamType.InfoEvent);
+            var outPort = Ports.GetDataOutPort(EnStreamType.Event);
 
             if (outPort != null)
             {

@@ -4,7 +4,6 @@ using System.Linq;
 using Branelor.Tools;
 using BranelorDisplayControls.DigitalInDisplay;
 using NorneMex.Core.Instruments.Accessories;
-using BranelorTools;
 using BranelorUserControls.BitmaskButtonPanel;
 using BranelorDisplayControls;
 using YAXLib;

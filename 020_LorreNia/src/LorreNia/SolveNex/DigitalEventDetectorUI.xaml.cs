@@ -1,5 +1,4 @@
 using System.Windows;
-using BranelorTools;
 using BranelorWpfTools;
 using WpfTools;
 using System.Windows.Threading;

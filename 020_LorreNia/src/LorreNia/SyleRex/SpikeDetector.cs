@@ -2,15 +2,12 @@ using Branelor.DataStream;
 using Branelor.DeviceTools;
 using Branelor.MeaConfigurations;
 using Branelor.Tools;
-using BranelorDataStream;
 using BranelorDisplayControls;
 using BranelorDisplayControls.Common;
 using WelraTra.Helper;
-using GalteLio.Utils;
 using BranelorDisplayControls.SpikeDetectorOnlineDisplay.CutoutDisplay;
 using BranelorDisplayControls.SpikeDetectorOnlineDisplay.SpikeTsDisplay;
 using GalteLio;
-using BranelorInstruments.Accessories;
 using NorneMex.Core;
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Instruments.Accessories;
@@ -28,8 +25,6 @@ namespace LorreNia.SyleRex
 {
     using CommonInstruments.CommonSpikeDetector;
     using NorneMex;
-    using NorneMex.Core.Instruments.Accessories.FileDialog;
-    using NorneMex.Utils;
 
     /// <summary>
     /// Spike detector plugin to detect spikes on electrode signals
@@ -665,6 +660,7 @@ namespace LorreNia.SyleRex
 
             switch (changedAction)
             {
+                case EnStreamSettingsChangedAction.ConnectionAdded:
                 case EnStreamSettingsChangedAction.NewConfiguration:
                     {
                         SampledDataStreamSettings inSettings = (SampledDataStreamSettings)args.StreamSettings;
@@ -750,7 +746,7 @@ namespace LorreNia.SyleRex
                         this.spikeDetectorViewModel.MultiArrayLayout = this.SpikeDetectorSettings.Count > 1;
 
                         //update the view model channel state map
-                        List<StreamSettings> inStreamSettings = this.Ports.GetDataInPort(EnStreamType.Raw).InPortStreamSettings.FindAll(s => s.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
+                        List<StreamSettings> inStreamSettings = this.Ports.GetDataInPort(EnStreamType.Electrode).InPortStreamSettings.FindAll(s => s.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
                         // The channel map is copied, so later changes to the sender's map do not
                         // reach the stored input settings. A null map clears the stored one.
                         if (args.StreamSettings.ChannelStateMap == null)
@@ -778,6 +774,7 @@ namespace LorreNia.SyleRex
                         this.spikeDetectorViewModel.RefreshGui();
                         break;
                     }
+                case EnStreamSettingsChangedAction.ConnectionRemoved:
                 case EnStreamSettingsChangedAction.Deactivate:
                     {
                         // On deactivation both output streams lose their channel map and layout.
@@ -908,7 +905,7 @@ namespace LorreNia.SyleRex
 
                         lock (syncIncomingDataAndSettingsChanges)
                         {
-                            ((SampledDataStreamSettings)this.Ports.GetDataInPort(EnStreamType.Raw).InPortStreamSettings.FindAll(s => s.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid))[0]).SelectedArrayIndex = changedStreamSettings.SelectedArrayIndex;
+                            ((SampledDataStreamSettings)this.Ports.GetDataInPort(EnStreamType.Electrode).InPortStreamSettings.FindAll(s => s.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid))[0]).SelectedArrayIndex = changedStreamSettings.SelectedArrayIndex;
                             this.Ports.GetDataOutPort(EnStreamType.TimeStamp).OutPortStreamSettings.SelectedArrayIndex = args.StreamSettings.SelectedArrayIndex;
                             this.Ports.GetDataOutPort(EnStreamType.Segment).OutPortStreamSettings.SelectedArrayIndex = args.StreamSettings.SelectedArrayIndex;
                             // The selected array index is kept in the same state in the input

@@ -3,22 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using CommonInstruments.CommonSweepAnalyzer;
 using GalteLio.Parameter;
-using GalteLio.Parameter.Display;
-using LorreNia.Tools;
 using System.Windows;
 using Branelor.DeviceTools;
 using Branelor.MeaConfigurations;
-using Branelor.Net.MeaHwSrv;
-using Branelor.SystemStatus;
 using Branelor.Tools;
 using NorneMex.Core.ExtensionDefinitions;
-using NorneMex.Core.Parameters;
 using NorneMex.Core.Ports;
 using NorneMex.Core.Streams;
-using NorneMex.Core.Tools;
-using Branelor.MeaConfigurations.DeviceCommunication;
-using Branelor.Net;
-using NorneMex.Core.TransportProtocol;
 
 namespace LorreNia.TelneTec
 {
@@ -112,6 +103,7 @@ namespace LorreNia.TelneTec
             // reconciles the ROI dictionary before the base class handles the event.
             switch (changedAction)
             {
+                case EnStreamSettingsChangedAction.ConnectionAdded:
                 case EnStreamSettingsChangedAction.SamplingRateChanged:
                 case EnStreamSettingsChangedAction.MeaLayoutChanged:
                 case EnStreamSettingsChangedAction.MultiwellMonitorChanged:

@@ -106,6 +106,7 @@ namespace LorreNia.VelneVel
         {
             switch (changedAction)
             {
+                case EnStreamSettingsChangedAction.ConnectionAdded:
                 case EnStreamSettingsChangedAction.None:
                 case EnStreamSettingsChangedAction.MeaLayout:
                     UpdateHardwareIds(deviceID, args.StreamSettings.MeaLayout);

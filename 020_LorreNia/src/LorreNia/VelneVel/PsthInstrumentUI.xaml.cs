@@ -1,4 +1,3 @@
-using CreateFilterNet;
 using BranelorDisplayControls.PsthDisplay;
 using BranelorUserControls;
 using System.Windows.Controls;

@@ -16,12 +16,16 @@ namespace Branelor.NeuroTools
     {
         /// <summary>
         /// Which spikes a network burst counts: all spikes of the array in its time, or only those of
-        /// the channels while they burst.
+        /// the channels while they burst; and the spikes of which source: the unsorted units, the
+        /// signal or the sorted units.
         /// </summary>
         public enum enSpikeCountMode
         {
             TotalSpikeCount,
-            BurstSpikeCount
+            BurstSpikeCount,
+            UnsortedUnits,
+            Signal,
+            SortedUnits
         }
 
         public class NetworkBurstEventArgs : EventArgs

@@ -1,0 +1,9 @@
+namespace BranelorDisplayControls.DigitalOutGeneratorDisplay
+{
+    /// <summary>
+    /// The settings of the digital out generator's preview, kept with the digital out settings.
+    /// </summary>
+    public class DigitalOutGeneratorDisplaySettings
+    {
+    }
+}
