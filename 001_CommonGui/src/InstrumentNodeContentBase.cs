@@ -34,6 +34,10 @@ namespace CommonGui
 
         public string DisplayName => instrumentMetadata.Item1.DisplayName;
 
+        public ExtensionEnumerations.DeviceCategory DeviceCategory => ExtensionEnumerations.ParseDeviceCategoryString(instrumentMetadata.Item1.DeviceCategory);
+
+        public ExtensionEnumerations.PaletteCategory PaletteCategory => ExtensionEnumerations.ParsePaletteCategoryString(instrumentMetadata.Item1.PaletteCategory);
+
         /// <summary>
         /// The instrument's window content, null if it has none.
         /// </summary>

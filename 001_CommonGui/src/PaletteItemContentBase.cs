@@ -30,6 +30,19 @@ namespace CommonGui
 
         public string HeadstageSerialNumber { get; set; }
 
+        /// <summary>
+        /// The unique name of the plug-in whose instrument the item adds.
+        /// </summary>
+        public string UniqueName => instrumentMetadata?.UniqueName;
+
+        public string InstrumentDisplayName { get; set; }
+
+        public Uri ImageUri { get; set; }
+
+        public ExtensionEnumerations.PaletteCategory PaletteCategory { get; set; }
+
+        public ExtensionEnumerations.DeviceCategory DeviceCategory { get; set; }
+
         public virtual Visibility SettingsIconVisibility => Visibility.Hidden;
 
         public virtual string HeadstageToolTip => null;

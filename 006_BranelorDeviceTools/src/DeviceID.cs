@@ -387,6 +387,15 @@ namespace Branelor.DeviceTools
         public int GetVirtualVirtualDevice() => this.GetMeaVirtualDeviceOrScuHeadstageConnectorIndex();
 
         /// <summary>
+        /// The virtual device of the SCU headstage with the given serial number: its connector; for
+        /// an unknown headstage or another device, the virtual device of this instance.
+        /// </summary>
+        public int GetVirtualVirtualDevice(string headstageSerialNumber) =>
+            this.IsScuMultiInstance() && headstageSerialNumber != null && this.Me2100Settings.HeadstageSettings.TryGetValue(headstageSerialNumber, out Me2100HeadstageSetting setting)
+                ? setting.HeadstageConnectorIndex
+                : this.GetVirtualVirtualDevice();
+
+        /// <summary>
         /// Serial number of the SCU headstage on this instance's connector, or empty.
         /// </summary>
         public string GetScuMultiInstanceHeadstageSerialNumberForVirtualDevice()

@@ -48,5 +48,32 @@ namespace Branelor.MeaConfigurations
 
             return MeaLayout.InvalidHardwareID;
         }
+
+        /// <summary>
+        /// Shows the electrodes of array <paramref name="arrayIndex"/> of <paramref name="meaLayout"/>
+        /// in the cells of the electrodes with the same IDs; cells whose electrode that array lacks
+        /// stay empty.
+        /// </summary>
+        public void ChangeArrayIndex(int arrayIndex, MeaLayout meaLayout)
+        {
+            var hardwareIDOfElectrode = new Dictionary<int, int>();
+            foreach (int hardwareID in meaLayout.GetHardwareIDsForArray(arrayIndex))
+            {
+                hardwareIDOfElectrode[meaLayout.GetElectrodeIDForArray(arrayIndex, hardwareID)] = hardwareID;
+            }
+
+            List<MeaElectrode> shown = this.electrodes.Values.ToList();
+            this.electrodes.Clear();
+            foreach (MeaElectrode electrode in shown)
+            {
+                if (hardwareIDOfElectrode.TryGetValue(electrode.ID, out int hardwareID))
+                {
+                    MeaElectrode arrayElectrode = meaLayout.GetElectrodeFromHardwareID(hardwareID);
+                    var moved = new MeaElectrode(arrayElectrode);
+                    moved.SetGridPosition(electrode.GridRow, electrode.GridColumn);
+                    this.electrodes[hardwareID] = moved;
+                }
+            }
+        }
     }
 }

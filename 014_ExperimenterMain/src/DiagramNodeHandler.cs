@@ -4,7 +4,6 @@ using NorneMex.Core.Instruments;
 using NorneMex.Core.Instruments.Accessories;
 using NorneMex.Core.Instruments.Contracts;
 using JaldeVia;
-using MeaConfigurations;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,6 @@ using Branelor.DeviceTools;
 using NorneMex.Core.Instruments;
 using WpfTools.MVVM;
 using System.Collections.ObjectModel;
-using GalteLio.RecordSessionManagement;
 #region Additional Namespace Import
 
 #endregion

@@ -51,6 +51,11 @@ namespace ExperimenterMain
 						}
 				}
 
+				/// <summary>
+				/// The user-defined name cut to the docking title's length.
+				/// </summary>
+				public string ShortenedUserDefinedInstrumentName => Branelor.Tools.StringTools.TruncateWithEllipses(UserDefinedInstrumentName, 16);
+
 				public bool IsDacqConnected
 				{
 						get => isDacqConnected;

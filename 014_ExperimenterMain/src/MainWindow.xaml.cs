@@ -255,7 +255,7 @@ namespace ExperimenterMain
                 }
 
                 // bind device manager
-                this.deviceManager = new JaldeVia.DeviceManager(cmdLine.IsMe2100MultiInstanceMode());
+                this.deviceManager = new JaldeVia.DeviceManager(cmdLine.GetDaqPlugin());
                 this.symbolPaletteHandler.DeviceManager = this.deviceManager;
                 this.diagramNodeHandler.DeviceManager = this.deviceManager;
                 // The arrival and removal handlers are attached before the data sources are
@@ -280,7 +280,7 @@ namespace ExperimenterMain
                     this.symbolPaletteHandler.AddAvailableDataSourcesToPalette();
                 }
 
-                if (cmdLine.LoadRecordingSimulation())
+                if (cmdLine.IsReplayOnly())
                 {
                     Tuple<List<Tuple<string, IBranelorExtensionMetadata>>, List<IBranelorExtensionMetadata>> recordingSimulationMeta = InstrumentFactory.GetAllInstrumentDescriptionsWhere(
                                                                                                             i => i.DeviceCategory == ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.DataAcquisition),
@@ -336,10 +336,10 @@ namespace ExperimenterMain
                                             GrapheneOffsetCorrection = cmdLine.IsGrapheneOffsetCorrection,
                                             MultipleStimulationElectrodes = cmdLine.IsMultipleStimulationElectrodes,
                                             Theme = this.GetViewModel().CurrentTheme,
-                                            TraceLevel = CommandLineOptions.GetSystemDefaultTraceFilterLevel(cmdLine.PluginTraceLevelOption)
+                                            TraceLevel = CommandLineOptions.GetTraceLevel(cmdLine.PluginTraceLevelOption)
                                         };
             
-            (this.DataContext as MainWindowViewModel).Init(
+            (this.DataContext as MainWindowViewModel).SetExperimenterMain(
                 this, 
                 this.instrumentControl, 
                 this.DiagramView, 
@@ -353,7 +353,7 @@ namespace ExperimenterMain
                 this.DiagramControlMain, 
                 this.AppSettings,
                 globalEnvironment);
-            (this.DataContext as MainWindowViewModel).SetPaths(
+            (this.DataContext as MainWindowViewModel).SetEnvPaths(
                 this.AppSettings.PathToRackFiles,
                 this.AppSettings.PathToRecorderDataFiles,
                 this.AppSettings.PathToReplayerDataFiles,
@@ -364,12 +364,12 @@ namespace ExperimenterMain
                 this.AppSettings.PathToStimulusFiles,
                 pathToFirmwares);
             (this.DataContext as MainWindowViewModel).SetTitle(string.Empty, string.Empty);
-            (this.DataContext as MainWindowViewModel).HandleCommandLineArguments(
+            (this.DataContext as MainWindowViewModel).SetParameters(
                 cmdLine.DebugOption.IsMatched,
-                cmdLine.LoadRecordingSimulation(),
+                cmdLine.IsReplayOnly(),
                 cmdLine.IsReplayUntilStop,
                 cmdLine.IsSimulationMode,
-                cmdLine.IsMultipleStimulationElectrodesRequested(),
+                cmdLine.GetSimulationFile(),
                 cmdLine.EnableAccelerator,
                 cmdLine.EnableImpossibleMode,
                 cmdLine.EnableHighQuality);
@@ -460,7 +460,7 @@ namespace ExperimenterMain
                 // The wait cursor is reset only in the catch; on success it stays set here, and
                 // clearing it is left to later code.
                 System.Windows.Input.Mouse.OverrideCursor = Cursors.Wait;
-                this.GetViewModel().TransformNodeIntoInstrumentGui(content.UniqueName);
+                this.GetViewModel().CreateInstrumentFromPaletteItem(content.UniqueName);
             }
             catch
             {
@@ -610,7 +610,7 @@ namespace ExperimenterMain
             // Cleanup runs only once closing is no longer cancelled; the stimulator may be
             // missing, hence the null-conditional.
             this.instrumentControl.GetStimulator()?.HandleCloseDown();
-            this.GetViewModel().CloseLog();
+            this.GetViewModel().DisposeRemoteVideoHandler();
 
             // The cast is to the concrete DataAcquisition; other acquisition types skip the
             // feedback stop.

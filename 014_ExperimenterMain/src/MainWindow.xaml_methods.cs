@@ -284,7 +284,7 @@ namespace ExperimenterMain
             if (this.experimentSetupFileAtLoadTime != string.Empty && File.Exists(this.experimentSetupFileAtLoadTime))
             {
                 (string, string) experimentSetupStuff = (this.experimentSetupFileAtLoadTime, null);
-                this.GetViewModel().InitializeWithParameters(experimentSetupStuff);
+                this.GetViewModel().LoadExperimentWithDesiredFile(experimentSetupStuff);
             }
         }
 
@@ -335,7 +335,7 @@ namespace ExperimenterMain
             IBranelorExtensionMetadata sysaLioMetaData = this.deviceManager.DataAcquisitionMetaData;
             // Item1 is the node for this device; when it is null, Item2 not equal to -1 still
             // marks a related match in the diagram.
-            Tuple<Syncfusion.Windows.Diagram.Node, int> diagramNodeTupleForDeviceId = this.diagramNodeHandler.FindDiagramNodeForDeviceID(deviceId, true, false);
+            Tuple<Syncfusion.Windows.Diagram.Node, int> diagramNodeTupleForDeviceId = this.diagramNodeHandler.GetOriginNode(deviceId, true, false);
             if (diagramNodeTupleForDeviceId.Item1 != null)
             {
                 InstrumentNodeContent content = (InstrumentNodeContent)diagramNodeTupleForDeviceId.Item1.Content;
@@ -347,7 +347,7 @@ namespace ExperimenterMain
                     deviceId.Me2100Settings.SelectedMultiInstanceSerialNumber = content.DeviceID.Me2100Settings.SelectedMultiInstanceSerialNumber;
                 }
 
-                List<Syncfusion.Windows.Diagram.Node> dataAcquisitionNodes = this.diagramNodeHandler.FindDiagramDataSourceNodes(deviceId);
+                List<Syncfusion.Windows.Diagram.Node> dataAcquisitionNodes = this.diagramNodeHandler.GetHsVersion2Nodes(deviceId);
                 List<InstrumentNodeContent> contentsFromDataAcquisitionNodes = new List<InstrumentNodeContent>();
                 foreach (Syncfusion.Windows.Diagram.Node node in dataAcquisitionNodes)
                 {
@@ -371,7 +371,7 @@ namespace ExperimenterMain
                         false);
                     // The lookup is repeated after adding to the palette so the code below sees
                     // the node state after the addition.
-                    diagramNodeTupleForDeviceId = this.diagramNodeHandler.FindDiagramNodeForDeviceID(deviceId, true, true);
+                    diagramNodeTupleForDeviceId = this.diagramNodeHandler.GetOriginNode(deviceId, true, true);
                 }
                 else
                 {
@@ -398,7 +398,7 @@ namespace ExperimenterMain
                     // type matches.
                     if (!content.DeviceID.EqualsWithoutVirtualDevice(deviceId))
                     {
-                        this.diagramNodeHandler.EditNodeAppearanceOnLegalDeviceAction(
+                        this.diagramNodeHandler.UpdateReconnectedNodeContent(
                             diagramNodeTupleForDeviceId.Item1,
                             deviceId);
 
@@ -408,7 +408,7 @@ namespace ExperimenterMain
                         }
                         else
                         {
-                            this.diagramNodeHandler.EditNodeAppearanceOnLegalDeviceAction(content.DeviceID, false, false);
+                            this.diagramNodeHandler.UpdateDacqAndHsConnectionStateAfterAssistantSetup(content.DeviceID, false, false);
                         }
                     }
                     else
@@ -443,18 +443,18 @@ namespace ExperimenterMain
                         }
                         else
                         {
-                            this.diagramNodeHandler.EditNodeAppearanceOnLegalDeviceAction(content.DeviceID, false, false);
+                            this.diagramNodeHandler.UpdateDacqAndHsConnectionStateAfterAssistantSetup(content.DeviceID, false, false);
                         }
                     }
                 }
                 else
                 {
-                    this.diagramNodeHandler.EditNodeAppearanceOnLegalDeviceAction(content.DeviceID, false, false);
+                    this.diagramNodeHandler.UpdateDacqAndHsConnectionStateAfterAssistantSetup(content.DeviceID, false, false);
                 }
             }
             else
             {
-                this.diagramNodeHandler.EditNodeAppearanceOnLegalDeviceAction(deviceId, false, false);
+                this.diagramNodeHandler.UpdateDacqAndHsConnectionStateAfterAssistantSetup(deviceId, false, false);
             }
         }
 
@@ -469,7 +469,7 @@ namespace ExperimenterMain
         /// </param>
         private void EnableDataSourceNode(InstrumentNodeContent content, bool isEnabled)
         {
-            this.diagramNodeHandler.EditNodeAppearanceOnLegalDeviceAction(
+            this.diagramNodeHandler.UpdateDacqAndHsConnectionStateAfterAssistantSetup(
                 content.DeviceID, 
                 true, 
                 isEnabled);
@@ -499,7 +499,7 @@ namespace ExperimenterMain
         /// </param>
         private void HandleDeviceRemoval(DeviceID deviceId)
         {
-            Syncfusion.Windows.Diagram.Node slotNode = this.diagramNodeHandler.FindSlotNode();
+            Syncfusion.Windows.Diagram.Node slotNode = this.diagramNodeHandler.GetDataAcquisitionNode();
             // With no slot node, the source is removed from the palette before the node lookup, so
             // the later else branch can ask for the same removal a second time.
             if (slotNode == null)
@@ -507,11 +507,11 @@ namespace ExperimenterMain
                 this.symbolPaletteHandler.RemoveDataSourceFromPalette(deviceId);
             }
 
-            if (this.diagramNodeHandler.FindDiagramNodeForDeviceID(deviceId, false, false).Item1 != null)
+            if (this.diagramNodeHandler.GetOriginNode(deviceId, false, false).Item1 != null)
             {
                 // A device still used in the diagram keeps its node, but the node is shown
                 // disabled.
-                this.diagramNodeHandler.EditNodeAppearanceOnLegalDeviceAction(deviceId, true, false);
+                this.diagramNodeHandler.UpdateDacqAndHsConnectionStateAfterAssistantSetup(deviceId, true, false);
             }
             else
             {

@@ -1,7 +1,5 @@
 using JaldeVia;
-using JaldeViaTools.Device;
 using GalteLio;
-using GalteLio.Device;
 using GalteLio.InstrumentManagement;
 using GalteLio.IPC;
 using GalteLio.Persistance;
@@ -150,30 +148,29 @@ namespace ExperimenterMain
         {
             // Every command needs a can-execute predicate. Most of them return false while
             // acquisition runs, which locks the ribbon during a measurement.
-            CmdStartStopDataAcquisition = new WpfTools.MVVM.ActionCommand(CmdStartStopDataAcquisitionExecute, CmdStartStopDataAcquisitionCanExecute);
-            CmdStartStopStimulator = new WpfTools.MVVM.ActionCommand(CmdStartStopStimulatorExecute, CmdStartStopStimulatorCanExecute);
-            CmdStartStopScuStimulator = new WpfTools.MVVM.ActionCommand(CmdStartStopScuStimulatorExecute, CmdStartStopScuStimulatorCanExecute);
+            CmdStartStopDataAcquisition = new WpfTools.MVVM.ActionCommand(CmdStartStopDataAcquisitionExecute, StartStopDataAcquisitionCommandCanExecute);
+            CmdStartStopStimulator = new WpfTools.MVVM.ActionCommand(StartAllStimulatorsExecute, StartAllStimulatorsCommandCanExecute);
+            CmdStartStopScuStimulator = new WpfTools.MVVM.ActionCommand(StartAllScuStimulatorsExecute, StartAllScuStimulatorsCommandCanExecute);
             CmdSetDockingManagerState = new WpfTools.MVVM.ActionCommand(CmdSetDockingManagerStateExecute, CmdSetDockingManagerStateCanExecute);
-            // The recorder start/stop command is bound to the "Finished" handlers, not to handlers
-            // named after the command.
-            CmdStartStopRecorder = new WpfTools.MVVM.ActionCommand(CmdStartStopRecorderFinishedExecute, CmdStartStopRecorderFinishedCanExecute);
-            CmdEnableConnection = new WpfTools.MVVM.ActionCommand(CmdEnableConnectionExecute, CmdEnableConnectionCanExecute);
+            // The recorder start/stop command switches the recorder on and off.
+            CmdStartStopRecorder = new WpfTools.MVVM.ActionCommand(SwitchRecorderOnOffCommandExecute, CanSwitchRecorderOnOffCommandExecute);
+            CmdEnableConnection = new WpfTools.MVVM.ActionCommand(CmdEnableConnectionExecute, CanEditConnectionProperty);
             CmdNodeEditLabel = new WpfTools.MVVM.ActionCommand(CmdNodeEditLabelExecute, CmdNodeEditLabelCanExecute);
             CmdNodeContextMenuDisplayDeviceInfo = new WpfTools.MVVM.ActionCommand(CmdNodeContextMenuDisplayDeviceInfoExecute, CmdNodeContextMenuDisplayDeviceInfoCanExecute);
-            CmdClearExperiment = new WpfTools.MVVM.ActionCommand(CmdClearExperimentExecute, CmdClearExperimentCanExecute);
-            CmdLoadExperiment = new WpfTools.MVVM.ActionCommand(CmdLoadExperimentExecute, CmdLoadExperimentCanExecute);
-            CmdSaveExperiment = new WpfTools.MVVM.ActionCommand(CmdSaveExperimentExecute, CmdSaveExperimentCanExecute);
-            CmdSaveExperimentAs = new WpfTools.MVVM.ActionCommand(CmdSaveExperimentAsExecute, CmdSaveExperimentAsCanExecute);
-            // All seven predefined rack commands share the rack-1 can-execute predicate, so they
-            // are always enabled and disabled together.
-            CmdPredefinedRack = new WpfTools.MVVM.ActionCommand(CmdPredefinedRack1Execute, CmdPredefinedRack1CanExecute);
-            CmdPredefinedRack2 = new WpfTools.MVVM.ActionCommand(CmdPredefinedRack2Execute, CmdPredefinedRack1CanExecute);
-            CmdPredefinedRack3 = new WpfTools.MVVM.ActionCommand(CmdPredefinedRack3Execute, CmdPredefinedRack1CanExecute);
-            CmdPredefinedRack4 = new WpfTools.MVVM.ActionCommand(CmdPredefinedRack4Execute, CmdPredefinedRack1CanExecute);
-            CmdPredefinedRack5 = new WpfTools.MVVM.ActionCommand(CmdPredefinedRack5Execute, CmdPredefinedRack1CanExecute);
-            CmdPredefinedRack6 = new WpfTools.MVVM.ActionCommand(CmdPredefinedRack6Execute, CmdPredefinedRack1CanExecute);
-            CmdPredefinedRack7 = new WpfTools.MVVM.ActionCommand(CmdPredefinedRack7Execute, CmdPredefinedRack1CanExecute);
-            CmdDiagramFitToPage = new WpfTools.MVVM.ActionCommand(CmdDiagramFitToPageExecute, CmdDiagramFitToPageCanExecute);
+            CmdClearExperiment = new WpfTools.MVVM.ActionCommand(o => ClearExperimentDiagram(), CanEditConnectionProperty);
+            CmdLoadExperiment = new WpfTools.MVVM.ActionCommand(HandleLoadFromFileEvent, RequestImportSettingCanExecute);
+            CmdSaveExperiment = new WpfTools.MVVM.ActionCommand(HandleSaveExperimentAsEvent, CanSaveExperimentFile);
+            CmdSaveExperimentAs = new WpfTools.MVVM.ActionCommand(NewCommandExecute, CanSaveExperimentAs);
+            // All seven predefined rack commands share the latest-rack can-execute predicate, so
+            // they are always enabled and disabled together; the last two share the reserved one.
+            CmdPredefinedRack = new WpfTools.MVVM.ActionCommand(OpenScaffoldExperiment, CmdLatestRack_CanExecute);
+            CmdPredefinedRack2 = new WpfTools.MVVM.ActionCommand(OpenSorterExperiment, CmdLatestRack_CanExecute);
+            CmdPredefinedRack3 = new WpfTools.MVVM.ActionCommand(OpenSpikeSorterExperiment, CmdLatestRack_CanExecute);
+            CmdPredefinedRack4 = new WpfTools.MVVM.ActionCommand(ReservedCommand1, CmdLatestRack_CanExecute);
+            CmdPredefinedRack5 = new WpfTools.MVVM.ActionCommand(ReservedCommand2, CmdLatestRack_CanExecute);
+            CmdPredefinedRack6 = new WpfTools.MVVM.ActionCommand(ReservedCommand3, CmdLatestRack_CanExecute);
+            CmdPredefinedRack7 = new WpfTools.MVVM.ActionCommand(ReservedCommand3, CmdLatestRack_CanExecute);
+            CmdDiagramFitToPage = new WpfTools.MVVM.ActionCommand(ViewZoomresetCommandExecute, CmdSetDockingManagerStateCanExecute);
             CmdAboutDialog = new WpfTools.MVVM.ActionCommand(CmdAboutDialogExecute, CmdAboutDialogCanExecute);
             CmdHelp = new WpfTools.MVVM.ActionCommand(CmdHelpExecute, CmdHelpCanExecute);
             CmdOptionsDialog = new WpfTools.MVVM.ActionCommand(CmdOptionsDialogExecute, CmdOptionsDialogCanExecute);
@@ -251,14 +248,12 @@ namespace ExperimenterMain
         }
 
         /// <summary>
-        /// Check for new firmware via BranelorWebUpdate
+        /// Check for updates via BranelorWebUpdate
         /// </summary>
         /// <param name="arg"></param>
-        private async void CmdCheckForUpdatesExecute(object arg)
+        private void CmdCheckForUpdatesExecute(object arg)
         {
-            CommonGui.StandardCheckForUpdatesModule checkForUpdatesModule = new CommonGui.StandardCheckForUpdatesModule(instrumentControl, globalEnvironment);
-
-            await checkForUpdatesModule.CheckUpdateAsync();
+            CheckForUpdate(arg);
         }
 
         private void Dlg_DownloadFinished(object sender, Branelor.WebUpdate.Dialog.FileDownloadFinishedEventArgs e)
@@ -279,7 +274,7 @@ namespace ExperimenterMain
             //the window is shutting down and the data is lost anyway
             if (IsDataAcquisitionRunning)
             {
-                StopDataAcquisitionDueToWindowsShutdown();
+                StopDataAcquisitionFromDevices();
 
                 // Cleared only after the stop call returns. SessionEnding may already have stopped
                 // acquisition, and the flag check keeps the stop from running twice.
@@ -310,7 +305,7 @@ namespace ExperimenterMain
                 case Microsoft.Win32.SessionEndReasons.SystemShutdown:
                     if (IsDataAcquisitionRunning)
                     {
-                        StopDataAcquisitionDueToWindowsShutdown();
+                        StopDataAcquisitionFromDevices();
 
                         IsDataAcquisitionRunning = false;
                     }
@@ -335,7 +330,7 @@ namespace ExperimenterMain
                     // flag untouched.
                     if (IsDataAcquisitionRunning)
                     {
-                        StopDataAcquisitionDueToWindowsShutdown();
+                        StopDataAcquisitionFromDevices();
 
                         IsDataAcquisitionRunning = false;
                     }
@@ -387,7 +382,7 @@ namespace ExperimenterMain
                 Syncfusion.Windows.Diagram.Node newNode = diagramNodeHandler.CreateNode();
 
                 // An empty string is passed as the last argument.
-                OnAddInstrumentDiagramNode(new CommonGui.AddInstrumentNodeEventArgs(newNode, pic.UniqueName, pic.Guid, pic.NameWithDeviceID, string.Empty));
+                AddInstrument(new CommonGui.AddInstrumentNodeEventArgs(newNode, pic.UniqueName, pic.Guid, pic.NameWithDeviceID, string.Empty));
             }
         }
 
@@ -432,7 +427,7 @@ namespace ExperimenterMain
                 // An entry with an empty file name is skipped silently.
                 if (rackFile.absPath != string.Empty)
                 {
-                    OpenRackFile(rackFile);
+                    LoadExperimentWithDesiredFile(rackFile);
                 }
             }
         }

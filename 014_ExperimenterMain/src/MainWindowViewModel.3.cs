@@ -1,28 +1,15 @@
-using AlnoTra.DigitalEventDetectorWindow;
-using AlnoTra.SweepNotification;
-
 namespace ExperimenterMain
 {
     using CommonGui;
     using Branelor.Tools;
-    using AlnoTra.Branding;
-    using AlnoTra.Recorder;
-    using AlnoTra.SpikeDetector;
     using JaldeVia;
     using GalteLio.InstrumentManagement;
-    using GalteLio.InstrumentTable;
     using GalteLio.IPC;
     using GalteLio.PluginManagement;
     using NorneMex.Core.ExtensionDefinitions;
     using NorneMex.Core.Instruments.Contracts;
-    using NorneMex.Core.Logging;
     using NorneMex.Core.Ports;
     using NorneMex.Core.Streams;
-    using BranelorTools.UserControls.About;
-    using BranelorUserControls.StatusMessageDisplay;
-    using BranelorWebUpdate;
-    using BranelorWebUpdate.Commands;
-    using BranelorWpfTools.CustomCommands;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -31,11 +18,7 @@ namespace ExperimenterMain
     using System.Windows.Input;
     using Syncfusion.Windows.Diagram;
     using static NorneMex.Core.ExtensionDefinitions.ExtensionEnumerations;
-    using Digital = AlnoTra.DigitalEventDetector;
-    using Digital2100 = AlnoTra.DigitalEventDetector2100;
-    using Sweeps = AlnoTra.Sweeps;
     using DataAcquisition = AlnoTra.SysaLio.DataAcquisition;
-    using FilterInstrument = AlnoTra.FilterInstrument.FilterInstrument;
 
     /// <summary>
     /// ViewModel for the Experimenter main window.
@@ -101,7 +84,7 @@ namespace ExperimenterMain
                 // This reports the device to the program instance handler as enabled again, so it
                 // can be chosen once more after its node is gone.
                 this.programInstanceHandler.NotifyDeviceEnabledChange(this.InstanceIndex, instrumentNode.DeviceID, true);
-                this.HandleDacqDeviceRemoval(instrumentNode.DeviceID, instrumentNode.IsDacqConnected);
+                this.HandleDataAquisitionRemoval(instrumentNode.DeviceID, instrumentNode.IsDacqConnected);
                 this.symbolPaletteHandler.EnableDataAcquisitionPalette(true);
 
                 // While a data acquisition node exists this palette item stays disabled. It is
@@ -128,11 +111,11 @@ namespace ExperimenterMain
             }
             else if (instrumentNode.UniqueName == "DigitalEventDetector")
             {
-                this.EvGenLedViewModel.Reset(instrumentNode.InstrumentIdentifier.Instance);
+                this.EvGenLedViewModel.RemoveLedForInstance(instrumentNode.InstrumentIdentifier.Instance);
             }
             else if (instrumentNode.UniqueName == "Sweeps")
             {
-                this.SweepNotificationViewModel.HandleRemove(instrumentNode.InstrumentIdentifier.Instance);
+                this.SweepNotificationViewModel.RemoveNotificationCounterForInstance(instrumentNode.InstrumentIdentifier.Instance);
             }
             else if (instrumentNode.UniqueName == "BetaScreenInstrumentExperimenter")
             {
@@ -173,14 +156,14 @@ namespace ExperimenterMain
 
             if (inst != null)
             {
-                inst.EvtListModeActivated -= this.OnStgListModeActivated;
+                inst.EvtListModeActivated -= this.OnM2100StimulatorListModeActivatedChanged;
 
                 // For SCU devices only Stimulator2 hides the headstage LEDs. Other SCU categories
                 // only unsubscribe from events here.
                 if (instrumentNode.DeviceID.IsScuDevice())
                 {
-                    inst.EvtStatusChanged -= this.OnStgStatusChanged;
-                    inst.EvtGuiStateChanged -= this.OnStgGuiStateChanged;
+                    inst.EvtStatusChanged -= this.DaqMe2100StatusChanged;
+                    inst.EvtGuiStateChanged -= this.StgBoxWpaOrMe2100StateChanged;
 
                     if (instrumentNode.DeviceCategory == DeviceCategory.Stimulator2)
                     {
@@ -192,8 +175,8 @@ namespace ExperimenterMain
                 }
                 else
                 {
-                    inst.EvtStatusChanged -= this.OnStgStatusChanged;
-                    inst.EvtGuiStateChanged -= this.OnStgGuiStateChanged;
+                    inst.EvtStatusChanged -= this.DaqMe2100StatusChanged;
+                    inst.EvtGuiStateChanged -= this.StgBoxWpaOrMe2100StateChanged;
 
                     this.StgLedsMea2100Visibility = Visibility.Collapsed;
                     this.StgLedsMea2100Led3Visibility = Visibility.Collapsed;
@@ -201,14 +184,14 @@ namespace ExperimenterMain
 
                 // The stimulation tool colors on the hardware data acquisition are cleared for
                 // every Stimulator, and this assumes such an acquisition is present.
-                IHardwareDataAcquisition hwda = instrumentControl.GetHardwareDataAcquisition();
+                IHardwareDataAcquisition hwda = instrumentControl.GetHardwareDataAcquisition() as IHardwareDataAcquisition;
                 hwda.ClearStimulationToolColors();
             }
             else if (instrumentNode.Instrument is AlnoTra.DraneDor.W2100Stimulator stgW2100)
             {
                 /* W2100*************************************************************************************/
-                stgW2100.EvtStatusChanged -= this.OnStgW2100StatusChanged;
-                stgW2100.EvtGuiStateChanged -= this.OnStgGuiStateChanged;
+                stgW2100.EvtStatusChanged -= this.StgW2100StatusChanged;
+                stgW2100.EvtGuiStateChanged -= this.StgBoxWpaOrMe2100StateChanged;
 
                 // The data acquisition is told that no W2100 stimulator is attached, but only when
                 // it is the DataAcquisition plugin type.
@@ -226,8 +209,8 @@ namespace ExperimenterMain
             else if (instrumentNode.Instrument is AlnoTra.FenriDex.ME2100ScuStimulator stgMe2100)
             {
                 /* ME2100 SCU*************************************************************************************/
-                stgMe2100.EvtStatusChanged -= this.OnScuStgRecStatusChanged;
-                stgMe2100.EvtGuiStateChanged -= this.OnScuStgGuiStateChanged;
+                stgMe2100.EvtStatusChanged -= this.StgME2100StatusChanged;
+                stgMe2100.EvtGuiStateChanged -= this.HandleGuiState;
                 
                 this.StgLedsMe2100Scu1Visibility = Visibility.Collapsed;
                 this.StgLedsMe2100Scu2Visibility = Visibility.Collapsed;
@@ -273,7 +256,7 @@ namespace ExperimenterMain
 
             if (result.IsOK())
             {
-                result = this.CreateNodeAndReturnResult(e.Node, null, e.InstrumentNameWithDeviceID, e.HeadstageSerialNumber, instrument, false).Item1;
+                result = this.HandleNodeReplaceAndSelection(e.Node, null, e.InstrumentNameWithDeviceID, e.HeadstageSerialNumber, instrument, false).Item1;
 
                 // A device category is compared as a string, so a data acquisition device is
                 // matched by its category string.
@@ -330,7 +313,7 @@ namespace ExperimenterMain
                 Node newNode = this.diagramNodeHandler.CreateNode();
 
                 // node intialization && node and connection adding.
-                Tuple<ResultTuple, bool> update = this.CreateNodeAndReturnResult(newNode, paletteItemContent.DeviceID, instrumentNameWithDeviceIdAndInstance, paletteItemContent.HeadstageSerialNumber, instrument, false);
+                Tuple<ResultTuple, bool> update = this.HandleNodeReplaceAndSelection(newNode, paletteItemContent.DeviceID, instrumentNameWithDeviceIdAndInstance, paletteItemContent.HeadstageSerialNumber, instrument, false);
 
                 // The palette drop handling runs even when node creation fails. A null return then
                 // means the instrument was added to the control without a usable node.
@@ -433,7 +416,7 @@ namespace ExperimenterMain
 
             // The diagram is cleared first so that the template instruments get fresh nodes and
             // palette items are freed.
-            this.ClearDiagram();
+            this.ClearExperimentDiagram();
 
             Tuple<IBranelorExtensionMetadata, IMultichannelSuiteInstrument> dataAcqInstrument = this.CreateInstrumentFromPaletteItem("DataAcquisition");
             Tuple<IBranelorExtensionMetadata, IMultichannelSuiteInstrument> recorderInstrument = this.CreateInstrumentFromPaletteItem("Recorder");
@@ -463,7 +446,7 @@ namespace ExperimenterMain
                 return;
             }
 
-            this.ClearDiagram();
+            this.ClearExperimentDiagram();
 
             Tuple<IBranelorExtensionMetadata, IMultichannelSuiteInstrument> dataAcqInstrument = this.CreateInstrumentFromPaletteItem("DataAcquisition");
             Tuple<IBranelorExtensionMetadata, IMultichannelSuiteInstrument> digDetInst = this.CreateInstrumentFromPaletteItem("DigitalEventDetector");
@@ -484,7 +467,7 @@ namespace ExperimenterMain
                 return;
             }
 
-            this.ClearDiagram();
+            this.ClearExperimentDiagram();
 
             Tuple<IBranelorExtensionMetadata, IMultichannelSuiteInstrument> dataAcqInstrument = this.CreateInstrumentFromPaletteItem("DataAcquisition");
 
@@ -578,7 +561,7 @@ namespace ExperimenterMain
         {
             // Redrawing runs on a new thread that is started and not awaited, so the caller
             // returns before the diagram connections are drawn again.
-            new Thread(new ThreadStart(this.RedrawDiagramConnectionsThread)).Start();
+            new Thread(new ThreadStart(this.WaitForGuiLoadedThenOutputConnections)).Start();
         }
 
         /// <summary>
@@ -712,7 +695,7 @@ namespace ExperimenterMain
                 multiInstanceSerial = deviceID.Me2100Settings.SelectedMultiInstanceSerialNumber;
             }
 
-            result = this.CreateNodeAndReturnResult(newNode, 
+            result = this.HandleNodeReplaceAndSelection(newNode, 
                                                     deviceID, 
                                                     instrumentNameWithDeviceIdAndInstance, 
                                                     multiInstanceSerial,

@@ -146,7 +146,7 @@ namespace ExperimenterMain
             CurrentSelection.Item2.SetGlobalEnvironment(this.globalEnvironment);
             CurrentSelection.Item2.GlobalEnvironment.InstanceIndex = this.InstanceIndex;
 
-            ((DiagramNodeHandler)this.diagramNodeHandler).ReplaceNode(symbolPaletteNode, CurrentSelection, inOrNotInDeviceID, this.GetImageSource(CurrentSelection.Item1, inOrNotInDeviceID));
+            ((DiagramNodeHandler)this.diagramNodeHandler).FillPalettenItemWithContents(symbolPaletteNode, CurrentSelection, inOrNotInDeviceID, this.GetImageSource(CurrentSelection.Item1, inOrNotInDeviceID));
             this.diagramNodeHandler.SetNodeGeometry(symbolPaletteNode);
 
             // On an instance-mode mismatch the instrument settings are not loaded; the caller gets
@@ -170,10 +170,10 @@ namespace ExperimenterMain
             // If DeviceID (newInorNotInDeviceID) found the node is refreshed to ensure, that the right image is shown
             if (newInOrNotInDeviceID != null)
             {
-                ((DiagramNodeHandler)this.diagramNodeHandler).ReplaceNode(symbolPaletteNode, CurrentSelection, newInOrNotInDeviceID, this.GetImageSource(CurrentSelection.Item1, inOrNotInDeviceID));
+                ((DiagramNodeHandler)this.diagramNodeHandler).FillPalettenItemWithContents(symbolPaletteNode, CurrentSelection, newInOrNotInDeviceID, this.GetImageSource(CurrentSelection.Item1, inOrNotInDeviceID));
             }
 
-            ((DiagramNodeHandler)this.diagramNodeHandler).SetChannelCountProperties(symbolPaletteNode, isDataAcquisitionLoaded, isStimulatorLoaded);
+            ((DiagramNodeHandler)this.diagramNodeHandler).SetIsConnectedIntoNodeContent(symbolPaletteNode, isDataAcquisitionLoaded, isStimulatorLoaded);
 
             // Item1 is the load result and Item2 reports whether the saved device was not used as
             // saved.
@@ -350,7 +350,7 @@ namespace ExperimenterMain
                         multiInstanceSelectedSerialNumber = singleInstanceScu;
                     }
 
-                    this.symbolPaletteHandler.HandleDataAcquisitionNodeAddition(instrumentName, multiInstanceSelectedSerialNumber, true, addHeadStage: false, deviceID);
+                    this.symbolPaletteHandler.HandleDataAcquisitionNodeAddition(instrumentName, multiInstanceSelectedSerialNumber, true, withoutSelectedSerialNumberCheck: false, deviceID);
                 }
 
                 // The acquisition palette is disabled whether or not the load succeeded.
@@ -360,22 +360,22 @@ namespace ExperimenterMain
                 if (deviceID.IsWirelessDevice())
                 {
                     var numberOfHeadStages = pluginDc.GetNumberOfConnectedWpaHeadstages();
-                    ((DiagramNodeHandler)this.diagramNodeHandler).SetStgProperties(deviceID, dataAcquisitionLoaded, numberOfHeadStages > 0);
+                    ((DiagramNodeHandler)this.diagramNodeHandler).UpdateDacqAndHsConnectionStateAfterAssistantSetup(deviceID, dataAcquisitionLoaded, numberOfHeadStages > 0);
                 }
                 else if (deviceID.IsW2100Device())
                 {
                     var selectedHsCount = pluginDc.GetNumberOfSelectedW2100Headstages();
-                    ((DiagramNodeHandler)this.diagramNodeHandler).SetStgProperties(deviceID, dataAcquisitionLoaded, selectedHsCount > 0);
+                    ((DiagramNodeHandler)this.diagramNodeHandler).UpdateDacqAndHsConnectionStateAfterAssistantSetup(deviceID, dataAcquisitionLoaded, selectedHsCount > 0);
                     stimulatorLoaded = selectedHsCount > 0;
                 }
                 else if (deviceID.IsScuDevice())
                 {
                     var selectedHsCount = pluginDc.GetNumberOfSelectedMe2100Headstages();
-                    ((DiagramNodeHandler)this.diagramNodeHandler).SetStgProperties(deviceID, dataAcquisitionLoaded, selectedHsCount > 0);
+                    ((DiagramNodeHandler)this.diagramNodeHandler).UpdateDacqAndHsConnectionStateAfterAssistantSetup(deviceID, dataAcquisitionLoaded, selectedHsCount > 0);
                 }
                 else if (deviceID.IsMea21_256Device())
                 {
-                    ((DiagramNodeHandler)this.diagramNodeHandler).SetStgProperties(deviceID, dataAcquisitionLoaded, deviceID.IsHeadstageConnected());
+                    ((DiagramNodeHandler)this.diagramNodeHandler).UpdateDacqAndHsConnectionStateAfterAssistantSetup(deviceID, dataAcquisitionLoaded, deviceID.IsHeadstageConnected());
                     instrumentName = instrumentName.Replace("DataAcquisition", "Stimulator");
 
                     var meaLayout = pluginDc.GetCurrentMeaLayout().Item1;
@@ -391,16 +391,16 @@ namespace ExperimenterMain
                                 && meaLayout.GetNumberOfArrays() == 1);
 
                         is6or9ArrayFrame = this.globalEnvironment.TestMode? true : is6or9ArrayFrame;
-                        this.UpdateStimTabHsWellsList(deviceID, is6or9ArrayFrame);
+                        this.DoMeaLayoutChanged(deviceID, is6or9ArrayFrame);
                     }
                     else
                     {
-                        this.UpdateStimTabHsWellsList(deviceID, false);
+                        this.DoMeaLayoutChanged(deviceID, false);
                     }
                 }
                 else
                 {
-                    ((DiagramNodeHandler)this.diagramNodeHandler).SetStgProperties(deviceID, dataAcquisitionLoaded, deviceID.IsHeadstageConnected());
+                    ((DiagramNodeHandler)this.diagramNodeHandler).UpdateDacqAndHsConnectionStateAfterAssistantSetup(deviceID, dataAcquisitionLoaded, deviceID.IsHeadstageConnected());
                 }
 
                 // For W2100 devices the stimulator flag was already set from the selected
@@ -416,14 +416,14 @@ namespace ExperimenterMain
             {
                 AlnoTra.NorteTec.Replayer pluginReplayer = (AlnoTra.NorteTec.Replayer)instrumentTuple.Item2;
 
-                result = this.LoadReplayerSettings(pluginReplayer);
+                result = this.HandleDataReplayerInitialised(pluginReplayer);
                 this.symbolPaletteHandler.EnableDataAcquisitionPalette(false);
             }
             else if (instrumentTuple.Item1.UniqueName.EndsWith("Recorder"))
             {
                 Recorder pluginRecorder = (Recorder)instrumentTuple.Item2;
 
-                result = this.LoadRecorderSettings(pluginRecorder);
+                result = this.InitializeRecorder(pluginRecorder);
                 this.symbolPaletteHandler.EnableRecorderPalette(false);
             }
             else if (instrumentTuple.Item1.UniqueName == "DigitalEventDetector")
@@ -431,10 +431,10 @@ namespace ExperimenterMain
                 DigitalEventDetector digitalEvGen = (DigitalEventDetector)instrumentTuple.Item2;
                 digitalEvGen.EvtGeneratedEvent += this.OnGeneratedEvent;
                 digitalEvGen.EvtLedVisible += this.OnGeneratedEventLedVisible;
-                this.EvGenLedViewModel.AddOutputBox(digitalEvGen.ID.Instance);
+                this.EvGenLedViewModel.AddLedForInstance(digitalEvGen.ID.Instance);
                 if (digitalEvGen.DigitalEventDetectorSettings.IsLedVisibleInApplication)
                 {
-                    this.EvGenLedViewModel.SetOutputBoxVisibility(digitalEvGen.ID.Instance, true);
+                    this.EvGenLedViewModel.SetVisibilityOfInstance(digitalEvGen.ID.Instance, true);
                 }
             }
             else if (instrumentTuple.Item1.UniqueName == "Sweeps")
@@ -470,7 +470,7 @@ namespace ExperimenterMain
                 var hardwareAcq = this.instrumentControl.GetHardwareDataAcquisition() as IHardwareDataAcquisition;
                 var bitInfos = hardwareAcq.GetBitInfos();
                 ME2100ScuStimulator pluginScuStimulator = (ME2100ScuStimulator)instrumentTuple.Item2;
-                result = this.LoadScuStimulatorSettings(pluginScuStimulator, deviceID, hwSampleInterval, bitInfos);
+                result = this.AddBaseStimulator(pluginScuStimulator, deviceID, hwSampleInterval, bitInfos);
                 stimulatorLoaded = result.IsOK();
                 if (stimulatorLoaded)
                 {
@@ -487,7 +487,7 @@ namespace ExperimenterMain
                 // The W2100 load result is not stored; result stays as set before, so this branch
                 // never reports failure. stimulatorLoaded is true only if the acquisition plugin
                 // has selected headstages.
-                if (this.LoadW2100StimulatorSettings(pluginW2100Stimulator, deviceID, hwSampleInterval, bitInfos).IsOK())
+                if (this.AddW2100Stimulator(pluginW2100Stimulator, deviceID, hwSampleInterval, bitInfos).IsOK())
                 {
                     dataAcquisitionLoaded = true;
                     var dacq = this.instrumentControl.GetDataAcquisition();
@@ -539,29 +539,56 @@ namespace ExperimenterMain
             Task.Run(() => HandleExportError(exportErrorEventArgs));
         }
 
+        private void HandleExportError(ExportErrorEventArgs exportErrorEventArgs)
+        {
+            WpfTools.StandardMessageBoxes.DisplayStandardErrorMessage("Export error: " + exportErrorEventArgs.Message);
+        }
+
+        /// <summary>
+        /// Initialises the data acquisition for the device and lets it sync with a video server.
+        /// </summary>
+        private ResultTuple LoadDacqSettings(DataAcquisition dataAcquisition, DeviceID deviceID, bool enableChildSymbol)
+        {
+            ResultTuple result = this.AddDaq(dataAcquisition, deviceID, false);
+            this.HandleDataAcquisitionCreated(dataAcquisition);
+            return result;
+        }
+
+        /// <summary>
+        /// Ends the dispatcher's work; no later UI work is done.
+        /// </summary>
+        private void EndDispatcherFrame(bool keepRunning)
+        {
+            if (!keepRunning)
+            {
+                this.dispatcherStopped = true;
+                Application.Current.Dispatcher.InvokeShutdown();
+            }
+        }
+
         private void OnSweepNotificationRemoveCounters(int sourceInstrumentId)
         {
-            this.SweepNotificationViewModel.ResetOutputBox(sourceInstrumentId);
+            this.SweepNotificationViewModel.RemoveNotificationCounterForInstance(sourceInstrumentId);
         }
 
         private void OnSweepNotificationAddCounter(SweepNotificationAddCounterEventArgs saek)
         {
-            this.SweepNotificationViewModel.SetOutputBoxCounterName(saek.SourceInstrumentID.Instance, saek.NumberOfTrigger);
+            this.SweepNotificationViewModel.AddNotificationCounterForInstance(saek.SourceInstrumentID.Instance, saek.NumberOfTrigger);
         }
 
         private void OnSweepNotificationVisible(StatusBarVisibleEventArgs led)
         {
-            this.SweepNotificationViewModel.SetOutputBoxVisibility(led.InstrumentID.Instance, led.LedVisible);
+            this.SweepNotificationViewModel.SetVisibilityOfInstance(led.InstrumentID.Instance, led.LedVisible);
         }
 
         private void OnSweepNotification(SweepNotificationEventArgs sen)
         {
-            this.SweepNotificationViewModel.SetOutputBoxStartStopTime(sen.SourceInstrumentID, sen.TriggerIndex, sen.SweepCount);
+            this.SweepNotificationViewModel.UpdateSweepCount(sen.SourceInstrumentID, sen.TriggerIndex, sen.SweepCount);
         }
 
         private void OnGeneratedEventLedVisible(StatusBarVisibleEventArgs led)
         {
-            this.EvGenLedViewModel.SetOutputBoxVisibility(led.InstrumentID.Instance, led.LedVisible);
+            this.EvGenLedViewModel.SetVisibilityOfInstance(led.InstrumentID.Instance, led.LedVisible);
         }
 
         private void OnGeneratedEvent(GeneratedEventArgs generatedEventArgs)
@@ -569,7 +596,7 @@ namespace ExperimenterMain
             // Marshalled to the UI dispatcher because the event may be raised on a worker thread.
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                this.EvGenLedViewModel.FlashOutputBox(generatedEventArgs.InstrumentID.Instance);
+                this.mainWindow.HandleGeneratedDigitalEvent(generatedEventArgs);
             }));
         }
 
@@ -587,7 +614,7 @@ namespace ExperimenterMain
                 outPort.OutPortStreamSettings.StreamID.SetSourceInstrument(e.Instrument.ID);
             }
             this.replayerHasFileOpened = true;
-            ((DiagramNodeHandler)this.diagramNodeHandler).TriggerUpdateNodeGeometry(node);
+            ((DiagramNodeHandler)this.diagramNodeHandler).SetNodeGeometry(node);
         }
 
         /// <summary>
@@ -604,7 +631,7 @@ namespace ExperimenterMain
             }
 
             // Stop the instruments and prevent further configuration changes:
-            this.instrumentControl.StopAllInstruments(showMessageBox: false);
+            this.instrumentControl.StopAllInstruments(fromRecordingFinished: false);
             if (!Application.Current.Dispatcher.CheckAccess()) // If another thread is requesting the shutdown, the request has to be marshaled to the correct thread.
             {
                 Application.Current.Dispatcher.Invoke(new Action(() => this.OnShutdownToolStarting(null)));
@@ -621,8 +648,8 @@ namespace ExperimenterMain
         /// <returns>contains final result</returns>
         private ResultTuple LoadStimulatorSettings(Stimulator pluginStimulator, DeviceID deviceID, long hardwareAcquisitionSampleInterval, (Branelor.MeaConfigurations.MeaLayout, int) hardwareLayout, List<BitInfo> bitInfos)
         {
-            pluginStimulator.EvtStatusChanged += this.OnM2100StimulatorStatusChanged;
-            pluginStimulator.EvtGuiStateChanged += this.OnM2100StimulatorGuiStateChanged;
+            pluginStimulator.EvtStatusChanged += this.DaqMe2100StatusChanged;
+            pluginStimulator.EvtGuiStateChanged += this.StgBoxWpaOrMe2100StateChanged;
             pluginStimulator.EvtListModeActivated += this.OnM2100StimulatorListModeActivatedChanged;
 
             // Stays null for non-SCU devices; the SCU branch below is the only one that enumerates
@@ -632,8 +659,8 @@ namespace ExperimenterMain
             {
                 // In multi-instance mode only the connectors of the selected serial number are
                 // kept; otherwise all detected SCU connectors are used.
-                scuMultiInstanceHeadstageConnectorIds = deviceID.IsScuMultiInstance() ? GetScuInfos().Where(info => info.SerialNumber == deviceID.Me2100Settings.SelectedMultiInstanceSerialNumber).Select(s => s.HeadstageConnectorID).ToList()
-                : GetScuInfos().Select(info => info.HeadstageConnectorID).ToList();
+                scuMultiInstanceHeadstageConnectorIds = deviceID.IsScuMultiInstance() ? GetScuInfos().Where(info => info.SerialNumber == deviceID.Me2100Settings.SelectedMultiInstanceSerialNumber).Select(s => s.TimeslotNumber).ToList()
+                : GetScuInfos().Select(info => info.TimeslotNumber).ToList();
             }
 
             // Initialised before the LEDs are set, because IsConnected is queried afterwards.
@@ -676,7 +703,7 @@ namespace ExperimenterMain
                     }
                 }
 
-                this.SetScuStimulatorLeds(pluginStimulator.IsConnected(), headstageIds);
+                this.ModifyW2100Visibility(pluginStimulator.IsConnected(), headstageIds);
 
                 this.StgLedsMea2100_256_6WellVisibility = Visibility.Collapsed;  //Visibility for Mea-256 devices with 6_Well_Array connected
                 this.StgLedsMea2100_256_9WellVisibility = Visibility.Collapsed;  //Visibility for Mea-256 devices with 9_Well_Array connected

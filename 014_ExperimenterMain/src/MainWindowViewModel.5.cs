@@ -1,14 +1,7 @@
 using System.Collections.Generic;
 using System.Windows;
 using CommonGui;
-using CommonGui.ComponentViewModel;
-using CommonGui.Controls;
-using CommonGui.Resources;
-using CommonGui.Tools;
-using CommonInstruments.UserSettings;
-using CommonInstruments.UsrControls;
 using Branelor.DeviceTools;
-using Branelor.FileExtensions;
 using Branelor.Tools;
 using AlnoTra.SysaLio;
 using AlnoTra.FenriDex;
@@ -257,7 +250,7 @@ namespace ExperimenterMain
             {
                 foreach (int stimPort in e.Status.Keys)
                 {
-                    bool running = e.Status[stimPort] == StgStatusChangedEventArgs.EnStgStatus.Run;
+                    bool running = e.Status[stimPort] == StgStatusChangedEventArgs.EnStgStatus.Running;
 
                     switch (stimPort)
                     {
@@ -344,7 +337,7 @@ namespace ExperimenterMain
             {
                 foreach (int stimPort in e.Status.Keys)
                 {
-                    bool running = e.Status[stimPort] == StgStatusChangedEventArgs.EnStgStatus.Run;
+                    bool running = e.Status[stimPort] == StgStatusChangedEventArgs.EnStgStatus.Running;
 
                     switch (stimPort)
                     {
@@ -388,7 +381,7 @@ namespace ExperimenterMain
                 // drive the unnumbered green and blue LEDs.
                 foreach (int stimPort in e.Status.Keys)
                 {
-                    bool running = e.Status[stimPort] == StgStatusChangedEventArgs.EnStgStatus.Run;
+                    bool running = e.Status[stimPort] == StgStatusChangedEventArgs.EnStgStatus.Running;
 
                     switch (stimPort)
                     {
@@ -474,7 +467,7 @@ namespace ExperimenterMain
                 // Other ports are ignored.
                 foreach (int stimPort in e.Status.Keys)
                 {
-                    bool running = e.Status[stimPort] == StgStatusChangedEventArgs.EnStgStatus.Run;
+                    bool running = e.Status[stimPort] == StgStatusChangedEventArgs.EnStgStatus.Running;
 
                     switch (stimPort)
                     {
@@ -686,19 +679,19 @@ namespace ExperimenterMain
         {
             // All handlers are attached before Initialize, so events raised during initialization
             // are not lost.
-            dataAcquisition.EvtDataLoss += NumberOfFramesLost;
-            dataAcquisition.EvtDeviceError += DaqError;
-            dataAcquisition.EvtStatusChanged += DaqStatusChanged;
-            dataAcquisition.EvtDataSegmentTick += SegmentClockTick;
+            dataAcquisition.EvtDataLoss += UpdateRecorderDroppedFrames;
+            dataAcquisition.EvtDeviceError += HandleDeviceErrorEvent;
+            dataAcquisition.EvtStatusChanged += HandleDataAquisitionStatusChanged;
+            dataAcquisition.EvtDataSegmentTick += UpdateTimeSinceDataAcquisitionStart;
             dataAcquisition.EvtDisplaySuspendLabel += DisplaySuspendLabelChanged;
             dataAcquisition.EvtDisplaySuspendTime += DisplaySuspendTimeChanged;
             dataAcquisition.EvtConnectedWpaHeadstagesChanged += HandleConnectedHeadstageChanged;
-            dataAcquisition.EvtConnectedMe2100HeadstagesChanged += HandleConnectedMe2100HeadstagesChanged;
-            dataAcquisition.EvtW2100AudioSettingsChanged += HandleDaqW2100AudioSettingsChanged;
+            dataAcquisition.EvtConnectedMe2100HeadstagesChanged += HandleConnectedHeadstagesChanged;
+            dataAcquisition.EvtW2100AudioSettingsChanged += HandleW2100AudioSettingsChanged;
             dataAcquisition.EvtSampleRateChanged += HandleSampleRateChanged;
-            dataAcquisition.EvtMeaLayoutChanged += DaqMeaLayoutChanged;
-            dataAcquisition.EvtUpdateInstrumentFromDigitalOutSelection += HandleUpdateInstrumentFromDigitalOutSelection;
-            dataAcquisition.EvtMe2100ReferenceElectrodeSubtractionStatusChanged += DaqMe2100ReferenceElectrodeSubtractionStatusChanged;
+            dataAcquisition.EvtMeaLayoutChanged += HandleMeaLayoutChanged;
+            dataAcquisition.EvtUpdateInstrumentFromDigitalOutSelection += HandleStimulationToolChannelExpressionValid;
+            dataAcquisition.EvtMe2100ReferenceElectrodeSubtractionStatusChanged += HandleMe2100ReferenceElectrodeSubtractionStatus;
 
             bool useLinearAmplifierLayoutSettings = false;
             if (deviceId is not null)
@@ -716,8 +709,6 @@ namespace ExperimenterMain
                                                             replayerDataFilePath: replayerDataFilePath, simulationFilename: simulationFilename, tradeFairMode: tradeFairMode,
                                                             useLinearAmplifierLayoutSettings: useLinearAmplifierLayoutSettings, isSingleMultiWellMode: appSettings.IsW2100MultiWellMode, isMe2100MultiInstanceMode: appSettings.IsMe2100MultiInstanceMode,
                                                             scuStimulatorMultiMode: appSettings.IsScuStimulatorMultiInstanceMode, enableAccelerator: enableAccelerator, enableImpossibleMode: enableImpossibleMode, enableHighQuality: enableHighQuality);
-
-            AddBackupFilesPathToDeviceManager(dataAcquisition);
 
             dataAcquisition.InitializeSharedMemoryInfos(programInstanceHandler.GetSharedMemoryInfos());
 
@@ -775,7 +766,7 @@ namespace ExperimenterMain
         {
             // The suspend time reuses the segment clock handler, so the displayed time follows the
             // given frame number.
-            SegmentClockTick(frameNumber);
+            UpdateTimeSinceDataAcquisitionStart(frameNumber);
         }
 
         /// <summary>

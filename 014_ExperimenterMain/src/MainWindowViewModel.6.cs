@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
@@ -14,6 +15,7 @@ using GalteLio.InstrumentManagement;
 using GalteLio.Tools;
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Instruments.Accessories;
+using NorneMex.Core.Instruments.Accessories.VisualAppearance;
 using NorneMex.Core.Instruments.Contracts;
 using Syncfusion.Windows.Diagram;
 using Branelor.Tools;
@@ -331,7 +333,7 @@ namespace ExperimenterMain
                 // buffer capacity for the current diagram.
                 if (instrumentControl.HasHardwareDataAcquisition())
                 {
-                    return diagramNodeHandler.BufferCapacityIsSufficient();
+                    return ((DiagramNodeHandler)diagramNodeHandler).CheckAreAllNodesConnected();
                 }
                 if (instrumentControl.HasReplayer())
                 {
@@ -340,6 +342,76 @@ namespace ExperimenterMain
                 return false; // no dacq possible for this combination
             }
             return false;
+        }
+
+        /// <summary>
+        /// Starts the data acquisition, with the recorder when it is switched on, or stops it; a
+        /// failure is shown.
+        /// </summary>
+        private void CmdStartStopDataAcquisitionExecute(object e)
+        {
+            canExecuteStartStopDataAcquisition = false;
+            Branelor.Tools.ResultTuple result;
+            if (IsDataAcquisitionRunning)
+            {
+                result = StopDataAcquisitionFromDevices();
+                SetDataAcquisitionStopped(false);
+            }
+            else
+            {
+                result = StartDataAcquisitionFromDevices(IsRecorderEnabled, false);
+            }
+
+            canExecuteStartStopDataAcquisition = true;
+            if (!result.IsOK())
+            {
+                StandardMessageBoxes.DisplayStandardErrorMessage(result.Message);
+            }
+        }
+
+        /// <summary>
+        /// A mini recording of the suspend mode has finished: the acquisition stops until the
+        /// suspend time is over, and the diagram stays locked.
+        /// </summary>
+        public Task OnEvtMiniRecordingFinishedAsync()
+        {
+            instrumentControl.StopDataAcquisition(true);
+            SetDataAcquisitionStopped(true);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// The suspend time is over: the acquisition starts the next mini recording.
+        /// </summary>
+        public Task OnEvtMiniRecordingStartAsync()
+        {
+            Branelor.Tools.ResultTuple result = StartDataAcquisitionFromDevices(IsRecorderEnabled, true);
+            if (!result.IsOK())
+            {
+                StandardMessageBoxes.DisplayStandardErrorMessage(result.Message);
+            }
+
+            return Task.CompletedTask;
+        }
+
+        private void CmdEnableConnectionExecute(object e)
+        {
+            diagramNodeHandler.EnableConnections(true);
+        }
+
+        /// <summary>
+        /// The experiment setups of the rack folder, each with the time it was last saved as the
+        /// time it was last used.
+        /// </summary>
+        private List<ExperimentFileInfo> LoadMostRecentlyUsedInternal(bool showSubDirectories)
+        {
+            List<ExperimentFileInfo> experimentFileList = BuildExperimentFileList(showSubDirectories);
+            foreach (ExperimentFileInfo experimentFileInfo in experimentFileList)
+            {
+                experimentFileInfo.LastUsedTime = File.GetLastWriteTime(Path.Combine(experimentFileInfo.FileDirectory, experimentFileInfo.FileName));
+            }
+
+            return experimentFileList;
         }
 
         private bool IsAnyInternalProcessRunning(out string fileNameInstrument, out string fileNameInstance)
@@ -415,7 +487,7 @@ namespace ExperimenterMain
                 recorderStartTick = 0;
                 TimeSinceDataAcquisitionStarted = timerTickCounter.ToString();
                 TimeSinceRecorderStarted = timerTickCounter.ToString();
-                UpdateCurrentTimeCaption(0);
+                UpdateTimeSinceDataAcquisitionStart(0);
                 // Palette and connections stay locked while acquisition runs.
                 // SetDataAcquisitionStopped unlocks them again.
                 symbolPaletteHandler.EnableEntirePalette(false);
@@ -589,7 +661,7 @@ namespace ExperimenterMain
         }
         private void RequestImportSettingExecute(object e)
         {
-            ImportSetting();
+            HandleLoadFromFileEvent(e);
         }
 
         private bool ThemeChangeCommandisChecked(DlgOptionsViewModel.ThemeInfo e)
@@ -597,7 +669,7 @@ namespace ExperimenterMain
             return e.Theme == currentTheme;
         }
 
-        private bool ChangeThemeCommandCanExecute(VisualAppearance.Theme e)
+        private bool ChangeThemeCommandCanExecute(Theme e)
         {
             // The command is disabled for the theme already in use.
             return !(CurrentTheme == e);
@@ -622,7 +694,7 @@ namespace ExperimenterMain
                                      "BetaScreenExperimenter" : "MultiChannelExperimenter");
                 wus.DialogStyle = WebUpdateSettings.enDialogStyle.ShowNoChangedDialog;
                 WebUpdate webUpdate = new WebUpdate(wus, Assembly.GetExecutingAssembly().GetName().Version.ToString(), true);
-                webUpdate.EvtDownloadFinished += UpdateFinished;
+                webUpdate.EvtDownloadFinished += Dlg_DownloadFinished;
                 await webUpdate.ShowDialogAndCheck(null);
             }
             catch (Exception ex)
@@ -654,7 +726,7 @@ namespace ExperimenterMain
                     // Hidden connections are never drawn.
                     if (!connection.IsHidden)
                     {
-                        LineConnector lineConnector = GetLineConnection(connection);
+                        LineConnector lineConnector = CreateDiagramConnection(connection);
                         diagramModel.Connections.Add(lineConnector);
                     }
                 }

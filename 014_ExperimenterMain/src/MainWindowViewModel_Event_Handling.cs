@@ -83,7 +83,7 @@ namespace ExperimenterMain
            
                 item.IsEnabled = updateLayoutButton;
 				
-				((DiagramNodeHandler)diagramNodeHandler).SetMeaLayoutButtonsContentEnabled(deviceID, updateLayoutButton);
+				((DiagramNodeHandler)diagramNodeHandler).UpdateDacqAndHsConnectionStateMea21DeviceFamily(deviceID, updateLayoutButton);
 			}
                        
 
@@ -116,7 +116,7 @@ namespace ExperimenterMain
 
         private void HandleConnectedHeadstagesChanged(GalteLio.InstrumentManagement.ConnectedHeadstageChangedEventArgs e)
         {
-           ((DiagramNodeHandler)diagramNodeHandler).UpdateMe2100LayoutTabButtonWithMultiHsCon(e.DeviceID, true, e.NumberOfConnectedHeadstages > 0);
+           ((DiagramNodeHandler)diagramNodeHandler).UpdateDacqAndHsConnectionStateAfterAssistantSetup(e.DeviceID, true, e.NumberOfConnectedHeadstages > 0);
         }
 
         private void HandleStimulationToolChannelExpressionValid(List<GalteLio.Parameter.BitInfo> selectedChannels)
@@ -196,7 +196,7 @@ namespace ExperimenterMain
 
         private void HandleConnectedHeadstageChanged(GalteLio.InstrumentManagement.ConnectedHeadstageChangedEventArgs e)
         {
-            ((DiagramNodeHandler)diagramNodeHandler).UpdateMe2100LayoutTabButtonWithMultiHsCon(e.DeviceID, true, e.NumberOfConnectedHeadstages > 0);
+            ((DiagramNodeHandler)diagramNodeHandler).UpdateDacqAndHsConnectionStateAfterAssistantSetup(e.DeviceID, true, e.NumberOfConnectedHeadstages > 0);
             if (e.NotifyOtherInstances)
             {
                 programInstanceHandler.NotifyW2100HeadstageSelectedChanged(InstanceIndex);
@@ -229,7 +229,7 @@ namespace ExperimenterMain
 
                 if (freeMegaBytesAvailable < 1024)
                 {
-                    HandleStopRecorder(null);
+                    SwitchRecorderOnOffCommandExecute(null);
                     RecorderErrorMessage = "Recorder stopped due to low disk space";
                     IsRecorderError = true;
                 }
@@ -355,7 +355,7 @@ namespace ExperimenterMain
 
             IsRecorderRecording = e.IsRecording;
             // Sent on every recording event, not only when recording starts.
-            remoteVideoSync?.SendRecordingStarted(e.FileGuid, InstanceIndex);
+            remoteVideoSync?.SendRecordingStarted(e.FileGuid.GetValueOrDefault(), InstanceIndex);
 
             OnChanged("RecorderState");
 
@@ -364,7 +364,7 @@ namespace ExperimenterMain
         private Branelor.Tools.ResultTuple HandleDataReplayerInitialised(AlnoTra.NorteTec.Replayer replayer)
         {
             replayer.EvtReplayerStopped += HandleReplayerStopped;
-            replayer.EvtReplayerFileOpened += HandleReplayerFileOpened;
+            replayer.EvtReplayerFileOpened += OnReplayerFileOpened;
             replayer.EvtReconnectInstrumentsToReplayer += HandleReconnectInstrumentsToReplayer;
             replayer.EvtDisconnectInstrumentsFromReplayer += HandleDisconnectInstrumentsFromReplayer;
             // During replay the replayer's segment ticks drive the same elapsed-time display as
@@ -373,6 +373,21 @@ namespace ExperimenterMain
 
             return replayer.Initialize(replayerDataFilePath, ApplicationSettings.ConfigurationFilePath);
 
+        }
+
+        /// <summary>
+        /// The replayer has reached the end of its file: the acquisition is shown as stopped.
+        /// </summary>
+        private void HandleReplayerStopped(EventArgs e)
+        {
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (IsDataAcquisitionRunning)
+                {
+                    StopDataAcquisitionFromDevices();
+                    SetDataAcquisitionStopped(false);
+                }
+            }));
         }
 
         private void HandleDisconnectInstrumentsFromReplayer(EventArgs e)
@@ -386,7 +401,7 @@ namespace ExperimenterMain
                 var lineConnector = GetDiagramConnection(connection);
                 // Lines are matched by instrument pair only, so with several connections between
                 // the same two instruments the first line found is removed each time.
-                DiagramModel.Connections.Remove(lineConnector);
+                diagramModel.Connections.Remove(lineConnector);
             }
         }
         private void HandleReconnectInstrumentsToReplayer(EventArgs e) //when the replayer is closed or another file is opend, we try to reconnect the instruments to the restored replayer
@@ -412,14 +427,14 @@ namespace ExperimenterMain
                 // success.
                 if (success) { continue; }
 
-                var lineConnector = AddLineConnector(connection);
-                DiagramModel.Connections.Add(lineConnector);
+                var lineConnector = CreateDiagramConnection(connection);
+                diagramModel.Connections.Add(lineConnector);
             }
         }
 
         private Syncfusion.Windows.Diagram.LineConnector GetDiagramConnection(GalteLio.InstrumentManagement.Connection con)
         {
-            foreach (var line in DiagramModel.Connections)
+            foreach (var line in diagramModel.Connections)
             {
                 // Every line is expected to join instrument nodes; the casts throw for any other
                 // head, tail or content.
@@ -452,7 +467,7 @@ namespace ExperimenterMain
         {
             symbolPaletteHandler.HandleDataAcquisitionNodeRemoval(deviceID, connected);
 
-			((DiagramNodeHandler)diagramNodeHandler).UpdateMe2100LayoutTabButton(deviceID);
+			((DiagramNodeHandler)diagramNodeHandler).UpdateDacqAndHsConnectionStateMea21DeviceFamily(deviceID, false);
 
             //For ME2100 Subtraction HS Leds have to be set visible
             if (deviceID.IsMe2100Device())
@@ -463,6 +478,46 @@ namespace ExperimenterMain
                 SubtractionLeds4Me2100Visibility = Visibility.Visible;
                 OnChanged("SubtractionLedsMe2100Visibility");
             }
+        }
+
+        private void UsbConnectionLost()
+        {
+            HandleUsbDataConnectionLost(false);
+        }
+
+        /// <summary>
+        /// The device stopped sending: the acquisition is stopped and the user is told.
+        /// </summary>
+        private void HandleUsbDataConnectionLost(bool fromRecordingFinished)
+        {
+            ShowUsbDataConnectionLost(fromRecordingFinished);
+            WpfTools.StandardMessageBoxes.DisplayStandardErrorMessage("The data connection to the device was lost.");
+        }
+
+        /// <summary>
+        /// Shows the acquisition as stopped after the device's data connection was lost.
+        /// </summary>
+        private void ShowUsbDataConnectionLost(bool fromRecordingFinished = false)
+        {
+            if (IsDataAcquisitionRunning)
+            {
+                StopDataAcquisitionFromDevices();
+                SetDataAcquisitionStopped(fromRecordingFinished);
+            }
+        }
+
+        /// <summary>
+        /// Removes the instrument and its node from the diagram.
+        /// </summary>
+        private void RemoveInstrumentNode(InstrumentNodeContent content)
+        {
+            RemoveInstrument(content);
+            diagramModel.Nodes.Remove(diagramNodeHandler.GetNodeForInstrument(content.InstrumentIdentifier));
+        }
+
+        public void RefreshAvailableDevices()
+        {
+            OnChanged("IsUsbDevice");
         }
 
         private void ClearExperimentDiagram()
@@ -486,7 +541,7 @@ namespace ExperimenterMain
 
         private void HandleLoadFromFileEvent(object parameter)
         {
-            ValueTuple<string, string> fileNameFromDialog = GetFileNameToOpen();
+            ValueTuple<string, string> fileNameFromDialog = DlgLoadExperimentNameShow();
             // An empty file name means the dialog was cancelled.
             if (fileNameFromDialog.Item1 == string.Empty)
                 return;
@@ -573,7 +628,6 @@ namespace ExperimenterMain
                     instrumentControl.AddInstrument(loadedInstrument, true, null);
                 }
             }
-            SetEnabledOfLoadedInstruments();
 
             foreach (var loadedConnection in loadedExperimentSetup.LoadedConnections)
             {
@@ -618,7 +672,7 @@ namespace ExperimenterMain
 
             // A failed check after loading is shown only as a warning; the loaded setup is kept.
             var loadSetupTestResults =
-                SetupDataAcquisition(false);
+                LoadExperiment(false);
             if (!loadSetupTestResults.IsOK())
             {
                 WpfTools.StandardMessageBoxes.DisplayStandardWarningMessage(loadSetupTestResults.Message);
@@ -641,8 +695,8 @@ namespace ExperimenterMain
             }
 
             //The ME2100 USB Wakeup Pattern is not PIPE Wrappered. If "Wake-Up-Via-USB" is selected as Experimenter Mode and the experiment settings are loaded partially, the USB Wakeup pattern is not set properly in Experimenter (Only in LP (MCProbe 2100) mode)
-            var dac = instrumentControl.GetHardwareDataAcquisition();
-            var devAsIDev = dac as GalteLio.InstrumentManagement.IDevice;
+            var hardwareDac = instrumentControl.GetHardwareDataAcquisition();
+            var devAsIDev = hardwareDac as GalteLio.InstrumentManagement.IDevice;
 
             if (devAsIDev != null)
             {
@@ -656,7 +710,7 @@ namespace ExperimenterMain
                                 // For LP multi-instance ME2100 devices in suspend mode, the
                                 // experiment timer is set to follow the model trigger after
                                 // loading.
-                                instrumentControl.SetExperimentTimer(true, GalteLio.InstrumentManagement.EnExperimentTimer.EN_EXPERIMENT_TIMER_FROMMODELTRIGGER);
+                                instrumentControl.SetExperimentTimer(true, GalteLio.InstrumentManagement.EnExperimentTimer.DataSource);
                             }
                 }
             }

@@ -3,7 +3,6 @@ using Branelor.DeviceTools;
 using GalteLio.InstrumentManagement;
 using NorneMex.Core.Streams;
 using NorneMex.Core.Ports;
-using NorneMex.Core.StreamTypes;
 using Branelor.Tools;
 using WpfTools;
 using System.Windows;
@@ -18,7 +17,6 @@ using StdMessageBox = WpfTools.StandardMessageBoxes;
 using GalteLio.InstrumentManagement;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using MeaConfigurations;
 using NorneMex.Core.Instruments.Contracts;
 
 namespace ExperimenterMain
@@ -74,7 +72,7 @@ namespace ExperimenterMain
             // confirmed a name.
             if (doSaveExperimentFile && currentRackFileName != string.Empty)
             {
-                SaveExperimentSetup(fileName, "mse");
+                NewCommandExecute(fileName, "mse");
             }
         }
 

@@ -56,6 +56,23 @@ namespace ExperimenterMain
 
         public DeviceID DeviceID { get; }
 
+        /// <summary>
+        /// The device category string of the plug-in's metadata.
+        /// </summary>
+        public string MetadataDeviceCategory => this.instrumentMetadata.DeviceCategory;
+
+        public bool HasError { get; set; }
+
+        public string ErrorText { get; set; }
+
+        public string SerialNumber { get; set; }
+
+        public string Headstage { get; set; }
+
+        public string HeadstageType { get; set; }
+
+        public string MeaIndex { get; set; }
+
         public bool IsDacqConnected
         {
             get

@@ -5,7 +5,7 @@ using ExperimenterMain.DlgChangeWirelessDevice;
 using GalteLio.InstrumentManagement;
 using GalteLio.IPC;
 using GalteLio.PluginManagement;
-using GalteLio.Tools.GeneralTools;
+using static GalteLio.Tools.GeneralTools;
 using NorneMex.Core.ExtensionDefinitions;
 using JaldeVia;
 using Branelor.DeviceTools;

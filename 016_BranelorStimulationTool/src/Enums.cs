@@ -104,6 +104,22 @@ namespace Branelor.StimulationTool
         Me210032Ice40 = 29,
 
         /// <summary>
+        /// Headstages on an SCU connector, numbered as the SCU reports them
+        /// </summary>
+        Id12MW60M30 = 5,
+        Id1e6SteelWires = 6,
+        HsPt55MEA = 7,
+        HsCMOS128A = 8,
+        HsIDP128A = 9,
+        HsIDP128B = 10,
+        HsSp2S12RT75 = 11,
+
+        /// <summary>
+        /// A headstage that the stimulation tool has no type for
+        /// </summary>
+        Invalid = -1,
+
+        /// <summary>
         /// Used to mark headstage that should be ignore 
         /// in Delphy and AlreLix. 
         /// Mask is defined in CommonMode module

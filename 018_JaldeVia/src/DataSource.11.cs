@@ -80,6 +80,17 @@ namespace JaldeVia {
             /// DAQ-device was in suspended mode and now is back in working mode.
             /// </summary>
             Resumed = 6,
+
+            /// <summary>
+            /// States of a measurement with suspend mode (W2100): the acquisition period begins
+            /// (Initial) and ends with data available (Completed), the device sleeps (Service,
+            /// ServiceListening), or the measurement failed (Failed, with its reason for stop).
+            /// </summary>
+            Initial = 7,
+            Completed = 8,
+            Service = 9,
+            ServiceListening = 10,
+            Failed = 11,
         }
 
         /// <summary>
@@ -109,6 +120,13 @@ namespace JaldeVia {
             FailedStart = 3,
 
             Error = 4,
+
+            /// <summary>
+            /// Data arrived too late, or the device stopped to protect itself from overheating.
+            /// </summary>
+            DataDelayed = 5,
+            UsbMeTemperatureProtection = 6,
+            Me2100TemperatureProtection = 7,
         }
 
         /// <summary>

@@ -371,6 +371,34 @@ namespace JaldeVia
         }
 
         /// <summary>
+        /// Downloads the pulse pattern of the digital out stimulator of a digital output: the
+        /// level of each segment and its duration.
+        /// </summary>
+        public DeviceResult DownloadDigitalOutStimulatorData(int digitalOutChannel, int[] values, ulong[] durations)
+        {
+            DeviceResult result = DeviceResult.CreateOkResult();
+            bool wasConnected = this.ConnectIfNecessary();
+            if (this.meaDevice is CBranelorUsbDacqNet dacq && dacq.IsConnected())
+            {
+                try
+                {
+                    dacq.SetDigitalOutStimulatorData(digitalOutChannel, values, durations);
+                }
+                catch (CUsbExceptionNet exc)
+                {
+                    result = DeviceResult.CreateFailResult("Error DownloadDigitalOutStimulatorData: " + exc.Message);
+                }
+            }
+            else
+            {
+                result = DeviceResult.CreateFailResult("DownloadDigitalOutStimulatorData: the device is not connected.");
+            }
+
+            this.DisconnectIfNecessary(wasConnected);
+            return result;
+        }
+
+        /// <summary>
         /// Values outside the handled cases map to Position1.
         /// </summary>
         private ReferenceElectrodeSwitchPositionEnumNet ConvertEnMe2100ReferenceElectrodeSwitchPositionEnumToNet(EnMe2100ReferenceElectrodeSwitchPosition position)

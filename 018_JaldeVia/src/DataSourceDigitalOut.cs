@@ -776,7 +776,14 @@ namespace JaldeVia
 				case DeviceTools.EnMea2100DigitalSource.External:
 					return MEA2100DigitalSourceEnumNet.External;
 			}
-			// Only reached for a value with no case above. Debug builds stop here; release builds
+			// A value without a case goes to the driver value of the same name where the driver has
+			// one.
+			if (Enum.TryParse(source.ToString(), out MEA2100DigitalSourceEnumNet sameName))
+			{
+				return sameName;
+			}
+
+			// Only reached for a value the driver does not know. Debug builds stop here; release builds
 			// go on with the fallback below.
 			Debug.Assert(false);
 			// Release-build fallback for an unmapped value: the channel is driven by the Dig0
@@ -878,7 +885,14 @@ namespace JaldeVia
 				case DeviceTools.EnPeltavikDigitalSource.BothEdgesD1:
 					return PELTAVIK_DACQDigitalSourceEnumNet.BothEdgesD1;
 			}
-			// Only reached for a value with no case above. Debug builds stop here; release builds
+			// A value without a case goes to the driver value of the same name where the driver has
+			// one.
+			if (Enum.TryParse(source.ToString(), out PELTAVIK_DACQDigitalSourceEnumNet sameName))
+			{
+				return sameName;
+			}
+
+			// Only reached for a value the driver does not know. Debug builds stop here; release builds
 			// go on with the fallback below.
 			Debug.Assert(false);
 			// Release-build fallback for an unmapped value: positive edge on D1, with no error
@@ -1124,7 +1138,14 @@ namespace JaldeVia
 				case DeviceTools.EnMea2100_256_DigitalSource.BothEdgesD1:
 					return MEA2100_256DigitalSourceEnumNet.BothEdgesD1;
 			}
-			// Only reached for a value with no case above. Debug builds stop here; release builds
+			// A value without a case goes to the driver value of the same name where the driver has
+			// one.
+			if (Enum.TryParse(source.ToString(), out MEA2100_256DigitalSourceEnumNet sameName))
+			{
+				return sameName;
+			}
+
+			// Only reached for a value the driver does not know. Debug builds stop here; release builds
 			// go on with the fallback below.
 			Debug.Assert(false);
 			// Release-build fallback for an unmapped value: positive edge on D1.
@@ -1321,7 +1342,14 @@ namespace JaldeVia
 				case DeviceTools.EnME2100DigitalSource.External:
 					return SCUDigitalSourceEnumNet.External;
 			}
-			// Only reached for a value with no case above. Debug builds stop here; release builds
+			// A value without a case goes to the driver value of the same name where the driver has
+			// one.
+			if (Enum.TryParse(source.ToString(), out SCUDigitalSourceEnumNet sameName))
+			{
+				return sameName;
+			}
+
+			// Only reached for a value the driver does not know. Debug builds stop here; release builds
 			// go on with the fallback below.
 			Debug.Assert(false);
 			// Release-build fallback for an unmapped value: positive edge on D1.
@@ -1422,7 +1450,14 @@ namespace JaldeVia
 				case DeviceTools.EnW2100DigitalSource.External:
 					return W2100DigitalSourceEnumNet.External;
 			}
-			// Only reached for a value with no case above. Debug builds stop here; release builds
+			// A value without a case goes to the driver value of the same name where the driver has
+			// one.
+			if (Enum.TryParse(source.ToString(), out W2100DigitalSourceEnumNet sameName))
+			{
+				return sameName;
+			}
+
+			// Only reached for a value the driver does not know. Debug builds stop here; release builds
 			// go on with the fallback below.
 			Debug.Assert(false);
 			// Release-build fallback for an unmapped value: Dig0 rising trigger.

@@ -83,6 +83,14 @@ namespace JaldeVia
         /// </summary>
         public bool W2100Selected { get; set; }
 
+        /// <summary>
+        /// Whether the headstage sends the sideband of its stimulator channel 1 in the gyroscope
+        /// channels and that of its channel 2 in the stimulation current channels.
+        /// </summary>
+        public bool EnableSidebandOnCveChannel20 { get; set; }
+
+        public bool EnableSidebandOnMToChannel2 { get; set; }
+
         public int W2100CurrentRangeInNanoAmp { get; set; }
 
         public int W2100CurrentResolutionInNanoAmp { get; set; }

@@ -16,10 +16,16 @@ namespace BranelorUserControls
             NotSelected,
             Selected,
             Enabled,
-            Unselectable
+            Unselectable,
+            Unused,
+            StimActive,
+            SelectedBlack,
+            Pressed
         }
 
         private EnMeaButtonState buttonState;
+        private EnMeaButtonState stateBeforeClick;
+        private bool buttonClickSucceeded = true;
 
         public ButtonPanelItem()
         {
@@ -35,6 +41,46 @@ namespace BranelorUserControls
         public int HardwareID { get; set; }
 
         public string Label { get; set; }
+
+        /// <summary>
+        /// The electrode of the button: its ID, the array (well) of the multiwell MEA it belongs
+        /// to, that array's index in the displayed arrays, and the serial number of its headstage.
+        /// </summary>
+        public int ElectrodeID { get; set; }
+
+        public int MultiwellArrayIndex { get; set; }
+
+        public int ArrayIndex { get; set; }
+
+        public string SerialNumber { get; set; }
+
+        /// <summary>
+        /// False when the channel could not take the state the user clicked; the button then
+        /// returns to its state before the click.
+        /// </summary>
+        [YAXLib.YAXDontSerialize]
+        public bool ButtonClickSucceeded
+        {
+            get => buttonClickSucceeded;
+            set
+            {
+                buttonClickSucceeded = value;
+                if (!value)
+                {
+                    ButtonState = stateBeforeClick;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The user clicked the button and so set it to <paramref name="newState"/>.
+        /// </summary>
+        public void Click(EnMeaButtonState newState)
+        {
+            stateBeforeClick = ButtonState;
+            buttonClickSucceeded = true;
+            ButtonState = newState;
+        }
 
         public EnMeaButtonState ButtonState
         {

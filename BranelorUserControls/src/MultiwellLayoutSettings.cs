@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using Branelor.MeaConfigurations;
 using NorneMex.Core.Streams;
 
@@ -36,7 +38,7 @@ namespace BranelorUserControls
         /// Makes a button for every electrode of the layout. Channels that the state map holds and
         /// does not select start not selected; all others start in <paramref name="defaultState"/>.
         /// </summary>
-        public void InitButtonStates(MeaLayout layout, ChannelStateMap stateMap, ButtonPanelItem.EnMeaButtonState defaultState)
+        public void InitButtonStates(MeaLayout layout, ChannelStateMap stateMap = null, ButtonPanelItem.EnMeaButtonState defaultState = ButtonPanelItem.EnMeaButtonState.Selected)
         {
             MeaButtonStates = new Dictionary<int, ButtonPanelItem>();
             for (int arrayIndex = 0; arrayIndex < layout.GetNumberOfArrays(); arrayIndex++)
@@ -49,8 +51,52 @@ namespace BranelorUserControls
                         state = ButtonPanelItem.EnMeaButtonState.NotSelected;
                     }
 
-                    MeaButtonStates[hardwareID] = new ButtonPanelItem(hardwareID, layout.GetElectrodeFromHardwareID(hardwareID)?.Name, state);
+                    MeaButtonStates[hardwareID] = new ButtonPanelItem(hardwareID, layout.GetElectrodeFromHardwareID(hardwareID)?.Name, state)
+                    {
+                        ElectrodeID = layout.GetElectrodeIDForArray(arrayIndex, hardwareID),
+                        MultiwellArrayIndex = arrayIndex,
+                        ArrayIndex = arrayIndex
+                    };
                 }
+            }
+        }
+    
+        /// <summary>
+        /// Sets the state of the button of electrode <paramref name="electrodeID"/> of array
+        /// <paramref name="arrayIndex"/>.
+        /// </summary>
+        public void SetMeaButtonState(int arrayIndex, int electrodeID, ButtonPanelItem.EnMeaButtonState buttonState)
+        {
+            foreach (ButtonPanelItem button in MeaButtonStates.Values.Where(b => b.MultiwellArrayIndex == arrayIndex && b.ElectrodeID == electrodeID))
+            {
+                button.ButtonState = buttonState;
+            }
+        }
+
+        /// <summary>
+        /// Sets the button of the electrode selected or not, as the channel state says.
+        /// </summary>
+        public void SetMeaButtonState(int arrayIndex, int electrodeID, ChannelStateMap.EnChannelState channelState)
+        {
+            SetMeaButtonState(arrayIndex, electrodeID, channelState == ChannelStateMap.EnChannelState.Selected
+                ? ButtonPanelItem.EnMeaButtonState.Selected
+                : ButtonPanelItem.EnMeaButtonState.NotSelected);
+        }
+
+        /// <summary>
+        /// The button states of the electrodes of an array, by electrode ID; null if the states
+        /// cannot be read.
+        /// </summary>
+        public Dictionary<int, MeaButtonStateInfo> GetMeaButtonElectrodeIDStatesForArrayCatchException(int arrayIndex)
+        {
+            try
+            {
+                return MeaButtonStates.Values.Where(b => b.MultiwellArrayIndex == arrayIndex)
+                    .ToDictionary(b => b.ElectrodeID, b => new MeaButtonStateInfo(b.ElectrodeID, b.ButtonState));
+            }
+            catch (ArgumentException)
+            {
+                return null;
             }
         }
     }

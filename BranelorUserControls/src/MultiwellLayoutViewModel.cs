@@ -14,6 +14,7 @@ namespace BranelorUserControls
     public class MultiwellLayoutViewModel : ViewModelBase
     {
         private bool isArrayLayoutEnabled = true;
+        private int selectedArrayIndex;
 
         public MultiwellLayoutViewModel()
         {
@@ -83,13 +84,19 @@ namespace BranelorUserControls
                 {
                     if (!states.TryGetValue(hardwareID, out var button))
                     {
-                        button = new ButtonPanelItem(hardwareID, layout.GetElectrodeFromHardwareID(hardwareID)?.Name, defaultState);
+                        button = new ButtonPanelItem(hardwareID, layout.GetElectrodeFromHardwareID(hardwareID)?.Name, defaultState)
+                        {
+                            ElectrodeID = layout.GetElectrodeIDForArray(arrayIndex, hardwareID),
+                            MultiwellArrayIndex = arrayIndex,
+                            ArrayIndex = arrayIndex
+                        };
                         states[hardwareID] = button;
                     }
 
                     panel.Buttons.Add(button);
                 }
 
+                panel.EvtPanelButtonClicked += OnPanelButtonClicked;
                 ButtonPanels.Add(panel);
             }
 
@@ -100,6 +107,49 @@ namespace BranelorUserControls
         /// <summary>
         /// Shows no layout until one is known.
         /// </summary>
+        /// <summary>
+        /// Shows the single array of <paramref name="layout"/> (e.g. one well taken from a
+        /// multiwell MEA), every electrode not selected, to pick electrodes from.
+        /// </summary>
+        public void InitializeLayoutForDisplayLayout(MeaLayout layout, ButtonPanelViewModel.EnButtonPanelType panelType)
+        {
+            InitializeLayout(true, layout, new MultiwellLayoutSettings(), panelType, ButtonPanelItem.EnMeaButtonState.NotSelected);
+        }
+
+        public MeaLayout GetMeaLayout() => Layout;
+
+        /// <summary>
+        /// The array shown and its display grid.
+        /// </summary>
+        public int GetSelectedArrayIndex() => selectedArrayIndex;
+
+        public void SetSelectedArrayIndex(int arrayIndex)
+        {
+            selectedArrayIndex = arrayIndex;
+            OnChanged(nameof(LayoutRows));
+            OnChanged(nameof(LayoutColumns));
+        }
+
+        public int LayoutRows => Layout != null && selectedArrayIndex < Layout.GetNumberOfArrays() ? Layout.DisplayGridRows(selectedArrayIndex) : 0;
+
+        public int LayoutColumns => Layout != null && selectedArrayIndex < Layout.GetNumberOfArrays() ? Layout.DisplayGridColumns(selectedArrayIndex) : 0;
+
+        /// <summary>
+        /// Sets every button selected, or not.
+        /// </summary>
+        public void ResetButtonPanelStates(bool selected)
+        {
+            foreach (var button in ButtonPanels.SelectMany(panel => panel.Buttons))
+            {
+                button.ButtonState = selected ? ButtonPanelItem.EnMeaButtonState.Selected : ButtonPanelItem.EnMeaButtonState.NotSelected;
+            }
+        }
+
+        private void OnPanelButtonClicked(ButtonPanelItem button)
+        {
+            EvtChannelButtonChanged?.Invoke(new ButtonChangedEventArgs(button.HardwareID, button.ButtonState));
+        }
+
         public void InitNotSetLayout(ButtonPanelViewModel.EnButtonPanelType panelType)
         {
             Layout = null;

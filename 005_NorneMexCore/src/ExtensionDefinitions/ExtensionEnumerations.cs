@@ -20,6 +20,7 @@ namespace NorneMex.Core.ExtensionDefinitions
 
             DataAcquisition = 2,
             DaqAcquisition = DataAcquisition,
+            Dacq = DataAcquisition,
 
             Replayer = 3,
             Analyzer = Replayer,
@@ -42,6 +43,10 @@ namespace NorneMex.Core.ExtensionDefinitions
             Item = 12,
             HeadstageSelector = 13,
             Group = 14,
+
+            /// <summary>The headstages of a data acquisition device, in their two versions.</summary>
+            HsVersion1 = 15,
+            HsVersion2 = 16,
         }
 
         public enum PaletteCategory

@@ -42,6 +42,12 @@ namespace NorneMex.Core.Streams
 
         public MeaLayout MeaLayout { get; set; }
 
+        /// <summary>
+        /// The layout the channels of the stream are shown in, where it differs from the layout
+        /// that maps all its channels (e.g. only the selected auxiliary channels).
+        /// </summary>
+        public MeaLayout DisplayMeaLayout { get; set; }
+
         public int SelectedArrayIndex { get; set; }
 
         /// <summary>

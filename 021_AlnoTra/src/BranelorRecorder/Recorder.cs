@@ -3,10 +3,8 @@ using System.Windows;
 using System.Xml.Linq;
 using System.IO;
 using CommonInstruments;
-using AlnoTra.Properties;
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Instruments.TriggerHandling;
-using BranelorDataInterface;
 using Branelor.DataStream;
 
 namespace AlnoTra.BranelorRecorder

@@ -160,13 +160,13 @@ namespace AlnoTra.Common2100Stimulator
                         EventID = ++eventID,
                         DigitalChannelID = channel.ID,
                         Label = $"{srNumber} {dataSourceName} {groupIndex} Single Pulse Start",
-                        CombineMode = enCombineMode.ExactWord,
+                        CombineMode = enCombineMode.AND,
                         BitStates = Enumerable.Repeat(enBitState.Ignore, 8).ToList()
                     };
                     // Each pulse event watches only the stimulus-non-zero sideband bit and ignores
                     // the other seven, so a pulse start fires on that bit rising whatever the rest
                     // of the word does.
-                    pulseStart.BitStates[StimulatorMEA2100.SideBandBitForStimulusNonZero] = enBitState.Rising;
+                    pulseStart.BitStates[StimulatorMEA2100.SideBandBitForStimulusNonZero] = enBitState.RisingEdge;
                     digitalEventTool.Settings.SetEventDefinition(pulseStart);
 
                     EventDefinition pulseStop = new EventDefinition
@@ -174,10 +174,10 @@ namespace AlnoTra.Common2100Stimulator
                         EventID = ++eventID,
                         DigitalChannelID = channel.ID,
                         Label = $"{srNumber} {dataSourceName} {groupIndex} Single Pulse Stop",
-                        CombineMode = enCombineMode.ExactWord,
+                        CombineMode = enCombineMode.AND,
                         BitStates = Enumerable.Repeat(enBitState.Ignore, 8).ToList()
                     };
-                    pulseStop.BitStates[StimulatorMEA2100.SideBandBitForStimulusNonZero] = enBitState.Falling;
+                    pulseStop.BitStates[StimulatorMEA2100.SideBandBitForStimulusNonZero] = enBitState.FallingEdge;
                     digitalEventTool.Settings.SetEventDefinition(pulseStop);
 
                     EventDefinition markerStart = new EventDefinition
@@ -185,12 +185,12 @@ namespace AlnoTra.Common2100Stimulator
                         EventID = ++eventID,
                         DigitalChannelID = channel.ID,
                         Label = $"{srNumber} {dataSourceName} {groupIndex} Marker Start",
-                        CombineMode = enCombineMode.ExactWord,
+                        CombineMode = enCombineMode.AND,
                         BitStates = Enumerable.Repeat(enBitState.Ignore, 8).ToList()
                     };
                     // Marker events watch the sync-channel bit. This is the same bit
                     // Stg_EvtSideBand extracts for the unrolled marker preview.
-                    markerStart.BitStates[StimulatorMEA2100.SideBandBitForSyncChannel] = enBitState.Rising;
+                    markerStart.BitStates[StimulatorMEA2100.SideBandBitForSyncChannel] = enBitState.RisingEdge;
                     digitalEventTool.Settings.SetEventDefinition(markerStart);
 
                     EventDefinition markerStop = new EventDefinition
@@ -198,10 +198,10 @@ namespace AlnoTra.Common2100Stimulator
                         EventID = ++eventID,
                         DigitalChannelID = channel.ID,
                         Label = $"{srNumber} {dataSourceName} {groupIndex} Marker Stop",
-                        CombineMode = enCombineMode.ExactWord,
+                        CombineMode = enCombineMode.AND,
                         BitStates = Enumerable.Repeat(enBitState.Ignore, 8).ToList()
                     };
-                    markerStop.BitStates[StimulatorMEA2100.SideBandBitForSyncChannel] = enBitState.Falling;
+                    markerStop.BitStates[StimulatorMEA2100.SideBandBitForSyncChannel] = enBitState.FallingEdge;
                     digitalEventTool.Settings.SetEventDefinition(markerStop);
                 }
             }
@@ -258,9 +258,9 @@ namespace AlnoTra.Common2100Stimulator
             if (this.stg2100 != null)
             {
                 this.UnsubscribeFromStgEvents(this.stg2100);
-                // Every stimulator is reported Unpaired before the disconnect, while stg2100 still
+                // Every stimulator is reported Disconnected before the disconnect, while stg2100 still
                 // holds the device ID sent with the status.
-                this.SendStatusChange(StgStatusChangedEventArgs.EnStgStatus.Unpaired);
+                this.SendStatusChange(StgStatusChangedEventArgs.EnStgStatus.Disconnected);
                 if (this.stg2100.IsConnected())
                 {
                     this.stg2100.Disconnect();
@@ -382,7 +382,7 @@ namespace AlnoTra.Common2100Stimulator
 
         public void SetStimulationToolStimulatorConnected(bool connected)
         {
-            this.stimulationTool.SetStimulatorState(connected ? Branelor.StimulationTool.StimulationTool.enState.Available : Branelor.StimulationTool.StimulationTool.enState.NotAvailable);
+            this.stimulationTool.SetStimulatorState(connected ? Branelor.StimulationTool.StimulationTool.enState.Idle : Branelor.StimulationTool.StimulationTool.enState.Disconnected);
         }
 
         #endregion
@@ -431,16 +431,16 @@ namespace AlnoTra.Common2100Stimulator
         {
             switch (args.ListModeCommand)
             {
-                case SelectionView.EnListModeCommand.Load:
+                case SelectionView.EnListModeCommand.Activate:
                     var selection = args.ListModePatterns.GetSelectedElectrodeIDs();
                     // The selected electrode IDs of the list-mode patterns are sent with no
                     // artefact suppression (null).
                     this.stg2100.DownloadListMode(selection, null, this.meaLayout, this.arrayIndex, false, args.Loop, args.LoopCount);
                     break;
-                case SelectionView.EnListModeCommand.Disable:
+                case SelectionView.EnListModeCommand.Deactivate:
                     this.stg2100.DisableListMode();
                     break;
-                case SelectionView.EnListModeCommand.Resume:
+                case SelectionView.EnListModeCommand.Restart:
                     this.stg2100.ListModeRestart();
                     break;
                 // Commands other than Load, Disable and Resume are ignored here.
@@ -568,13 +568,13 @@ namespace AlnoTra.Common2100Stimulator
             }
 
             var electrodeIDs = new List<int>();
-            // Only electrodes whose stimulator uses SplitAxon or SwitchOff suppression are added
+            // Only electrodes whose stimulator uses DedicatedAndBlanking or Dedicated suppression are added
             // to the recording-enable list. Deselected electrodes and IDs already in the list are
             // skipped, so the list holds no duplicates. This list only grows here.
             foreach (var key in obj.ArtefactSuppression.Keys)
             {
-                if (obj.ArtefactSuppression[key] == SettingsStimulator.enArtefactSuppression.SplitAxon
-                || obj.ArtefactSuppression[key] == SettingsStimulator.enArtefactSuppression.SwitchOff)
+                if (obj.ArtefactSuppression[key] == SettingsStimulator.enArtefactSuppression.DedicatedAndBlanking
+                || obj.ArtefactSuppression[key] == SettingsStimulator.enArtefactSuppression.Dedicated)
                 {
                     foreach (var site in obj.Selection.Selection[key])
                     {
@@ -610,20 +610,20 @@ namespace AlnoTra.Common2100Stimulator
                     var suppressionCopy = new Dictionary<int, StimulatorMEA2100.enArtefactSuppression>();
                     foreach (KeyValuePair<int, SettingsStimulator.enArtefactSuppression> kv in obj.ArtefactSuppression)
                     {
-                        // Each stimulator starts at None, and CutTimeline, SplitAxon and SwitchOff
-                        // overwrite it. SplitAxon maps to the device's DropStimulus. Any other
+                        // Each stimulator starts at None, and Blanking, DedicatedAndBlanking and Dedicated
+                        // overwrite it. DedicatedAndBlanking maps to the device's BlankingAndDedicated. Any other
                         // value stays None.
                         suppressionCopy.Add(kv.Key, StimulatorMEA2100.enArtefactSuppression.None);
                         switch (kv.Value)
                         {
-                            case SettingsStimulator.enArtefactSuppression.CutTimeline:
-                                suppressionCopy[kv.Key] = StimulatorMEA2100.enArtefactSuppression.CutTimeline;
+                            case SettingsStimulator.enArtefactSuppression.Blanking:
+                                suppressionCopy[kv.Key] = StimulatorMEA2100.enArtefactSuppression.Blanking;
                                 break;
-                            case SettingsStimulator.enArtefactSuppression.SplitAxon:
-                                suppressionCopy[kv.Key] = StimulatorMEA2100.enArtefactSuppression.DropStimulus;
+                            case SettingsStimulator.enArtefactSuppression.DedicatedAndBlanking:
+                                suppressionCopy[kv.Key] = StimulatorMEA2100.enArtefactSuppression.BlankingAndDedicated;
                                 break;
-                            case SettingsStimulator.enArtefactSuppression.SwitchOff:
-                                suppressionCopy[kv.Key] = StimulatorMEA2100.enArtefactSuppression.SwitchOff;
+                            case SettingsStimulator.enArtefactSuppression.Dedicated:
+                                suppressionCopy[kv.Key] = StimulatorMEA2100.enArtefactSuppression.Dedicated;
                                 break;
                             default:
                                 break;
@@ -734,158 +734,156 @@ namespace AlnoTra.Common2100Stimulator
 
         protected StimulatorMEA2100.enStartMode TranslateStimToolStartModeToStgStartMode(SettingsStimulator.enStartMode stimStartMode, int triggerPort, int feedbackPort)
         {
-            // Manually is the result for any start mode that no case below handles.
-            StimulatorMEA2100.enStartMode stgStartMode = StimulatorMEA2100.enStartMode.Manually;
+            // Software is the result for any start mode that no case below handles.
+            StimulatorMEA2100.enStartMode stgStartMode = StimulatorMEA2100.enStartMode.Software;
             switch (stimStartMode)
             {
-                case SettingsStimulator.enStartMode.Manually:
-                    stgStartMode = StimulatorMEA2100.enStartMode.Manually;
-                    break;
-                case SettingsStimulator.enStartMode.Immediately:
+                case SettingsStimulator.enStartMode.Manual:
                     stgStartMode = StimulatorMEA2100.enStartMode.Software;
                     break;
-                case SettingsStimulator.enStartMode.UponTrigger:
+                case SettingsStimulator.enStartMode.DacqStart:
+                    stgStartMode = StimulatorMEA2100.enStartMode.OnDacqStart;
+                    break;
+                case SettingsStimulator.enStartMode.DigitalInput:
                     // The tool's trigger port ID is shifted by 16 before the lookup, so a port of
-                    // -16 maps to StimulationMarkerLow, -1 to SyncChannelHigh and 0 to
-                    // ScuTriggerLow. The 32 cases run in groups of eight: stimulation marker, sync
-                    // channel, SCU trigger, then blank. Any sum outside 0 to 31 falls back to
-                    // StimulationMarkerLow.
+                    // -16 maps to DigitalIn0, -1 to DigitalIn15 and 0 to DigitalIn16. Any sum
+                    // outside 0 to 31 falls back to DigitalIn0.
                     int triggerID = triggerPort + 16;
                     switch (triggerID)
                     {
                         case 0:
-                            stgStartMode = StimulatorMEA2100.enStartMode.StimulationMarkerLow;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn0;
                             break;
                         case 1:
-                            stgStartMode = StimulatorMEA2100.enStartMode.StimulationMarker01;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn1;
                             break;
                         case 2:
-                            stgStartMode = StimulatorMEA2100.enStartMode.StimulationMarker02;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn2;
                             break;
                         case 3:
-                            stgStartMode = StimulatorMEA2100.enStartMode.StimulationMarker03;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn3;
                             break;
                         case 4:
-                            stgStartMode = StimulatorMEA2100.enStartMode.StimulationMarker11;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn4;
                             break;
                         case 5:
-                            stgStartMode = StimulatorMEA2100.enStartMode.StimulationMarker21;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn5;
                             break;
                         case 6:
-                            stgStartMode = StimulatorMEA2100.enStartMode.StimulationMarker31;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn6;
                             break;
                         case 7:
-                            stgStartMode = StimulatorMEA2100.enStartMode.StimulationMarkerHigh;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn7;
                             break;
                         case 8:
-                            stgStartMode = StimulatorMEA2100.enStartMode.SyncChannelLow;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn8;
                             break;
                         case 9:
-                            stgStartMode = StimulatorMEA2100.enStartMode.SyncChannel01;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn9;
                             break;
                         case 10:
-                            stgStartMode = StimulatorMEA2100.enStartMode.SyncChannel02;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn10;
                             break;
                         case 11:
-                            stgStartMode = StimulatorMEA2100.enStartMode.SyncChannel03;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn11;
                             break;
                         case 12:
-                            stgStartMode = StimulatorMEA2100.enStartMode.SyncChannel11;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn12;
                             break;
                         case 13:
-                            stgStartMode = StimulatorMEA2100.enStartMode.SyncChannel21;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn13;
                             break;
                         case 14:
-                            stgStartMode = StimulatorMEA2100.enStartMode.SyncChannel31;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn14;
                             break;
                         case 15:
-                            stgStartMode = StimulatorMEA2100.enStartMode.SyncChannelHigh;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn15;
                             break;
                         case 16:
-                            stgStartMode = StimulatorMEA2100.enStartMode.ScuTriggerLow;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn16;
                             break;
                         case 17:
-                            stgStartMode = StimulatorMEA2100.enStartMode.ScuTrigger01;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn17;
                             break;
                         case 18:
-                            stgStartMode = StimulatorMEA2100.enStartMode.ScuTrigger02;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn18;
                             break;
                         case 19:
-                            stgStartMode = StimulatorMEA2100.enStartMode.ScuTrigger03;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn19;
                             break;
                         case 20:
-                            stgStartMode = StimulatorMEA2100.enStartMode.ScuTrigger11;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn20;
                             break;
                         case 21:
-                            stgStartMode = StimulatorMEA2100.enStartMode.ScuTrigger21;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn21;
                             break;
                         case 22:
-                            stgStartMode = StimulatorMEA2100.enStartMode.ScuTrigger31;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn22;
                             break;
                         case 23:
-                            stgStartMode = StimulatorMEA2100.enStartMode.ScuTriggerHigh;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn23;
                             break;
                         case 24:
-                            stgStartMode = StimulatorMEA2100.enStartMode.BlankLow;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn24;
                             break;
                         case 25:
-                            stgStartMode = StimulatorMEA2100.enStartMode.Blank01;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn25;
                             break;
                         case 26:
-                            stgStartMode = StimulatorMEA2100.enStartMode.Blank02;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn26;
                             break;
                         case 27:
-                            stgStartMode = StimulatorMEA2100.enStartMode.Blank03;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn27;
                             break;
                         case 28:
-                            stgStartMode = StimulatorMEA2100.enStartMode.Blank11;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn28;
                             break;
                         case 29:
-                            stgStartMode = StimulatorMEA2100.enStartMode.Blank21;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn29;
                             break;
                         case 30:
-                            stgStartMode = StimulatorMEA2100.enStartMode.Blank31;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn30;
                             break;
                         case 31:
-                            stgStartMode = StimulatorMEA2100.enStartMode.BlankHigh;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn31;
                             break;
                         default:
-                            stgStartMode = StimulatorMEA2100.enStartMode.StimulationMarkerLow;
+                            stgStartMode = StimulatorMEA2100.enStartMode.DigitalIn0;
                             break;
                     }
 
                     break;
-                case SettingsStimulator.enStartMode.UponAllStimulatorsReady:
+                case SettingsStimulator.enStartMode.Feedback:
                     // Feedback ports are used unshifted: 0 to 7 map to the eight feedback modes,
-                    // and any other value falls back to FeedbackLow.
+                    // and any other value falls back to Feedback0.
                     switch (feedbackPort)
                     {
                         case 0:
-                            stgStartMode = StimulatorMEA2100.enStartMode.FeedbackLow;
+                            stgStartMode = StimulatorMEA2100.enStartMode.Feedback0;
                             break;
                         case 1:
-                            stgStartMode = StimulatorMEA2100.enStartMode.FeedbackPort01;
+                            stgStartMode = StimulatorMEA2100.enStartMode.Feedback1;
                             break;
                         case 2:
-                            stgStartMode = StimulatorMEA2100.enStartMode.FeedbackPort02;
+                            stgStartMode = StimulatorMEA2100.enStartMode.Feedback2;
                             break;
                         case 3:
-                            stgStartMode = StimulatorMEA2100.enStartMode.FeedbackPort03;
+                            stgStartMode = StimulatorMEA2100.enStartMode.Feedback3;
                             break;
                         case 4:
-                            stgStartMode = StimulatorMEA2100.enStartMode.FeedbackPort11;
+                            stgStartMode = StimulatorMEA2100.enStartMode.Feedback4;
                             break;
                         case 5:
-                            stgStartMode = StimulatorMEA2100.enStartMode.FeedbackPort21;
+                            stgStartMode = StimulatorMEA2100.enStartMode.Feedback5;
                             break;
                         case 6:
-                            stgStartMode = StimulatorMEA2100.enStartMode.FeedbackPort31;
+                            stgStartMode = StimulatorMEA2100.enStartMode.Feedback6;
                             break;
                         case 7:
-                            stgStartMode = StimulatorMEA2100.enStartMode.FeedbackHigh;
+                            stgStartMode = StimulatorMEA2100.enStartMode.Feedback7;
                             break;
                         default:
-                            stgStartMode = StimulatorMEA2100.enStartMode.FeedbackLow;
+                            stgStartMode = StimulatorMEA2100.enStartMode.Feedback0;
                             break;
                     }
 
@@ -901,14 +899,14 @@ namespace AlnoTra.Common2100Stimulator
             StimulatorMEA2100.EnRetriggerAction enRetrigger = StimulatorMEA2100.EnRetriggerAction.Ignore;
             switch (retriggerAction)
             {
-                case SettingsStimulator.enRetriggerAction.None:
-                    enRetrigger = StimulatorMEA2100.EnRetriggerAction.None;
+                case SettingsStimulator.enRetriggerAction.Stop:
+                    enRetrigger = StimulatorMEA2100.EnRetriggerAction.Stop;
                     break;
                 case SettingsStimulator.enRetriggerAction.Restart:
                     enRetrigger = StimulatorMEA2100.EnRetriggerAction.Restart;
                     break;
-                case SettingsStimulator.enRetriggerAction.StopAndRestart:
-                    enRetrigger = StimulatorMEA2100.EnRetriggerAction.StopAndRestart;
+                case SettingsStimulator.enRetriggerAction.Gate:
+                    enRetrigger = StimulatorMEA2100.EnRetriggerAction.Gate;
                     break;
                 case SettingsStimulator.enRetriggerAction.Ignore:
                     enRetrigger = StimulatorMEA2100.EnRetriggerAction.Ignore;
@@ -923,7 +921,7 @@ namespace AlnoTra.Common2100Stimulator
         protected void OnStimulationToolEvtTriggerPort(SettingsStimulator.TriggerPortEventArgs obj)
         {
             SettingsStimulator.enStartMode startMode = this.stimulationTool.Settings.Stimulators[obj.StimulusID].StartMode;
-            var uponTriggerStartMode = SettingsStimulator.enStartMode.UponTrigger;
+            var uponTriggerStartMode = SettingsStimulator.enStartMode.DigitalInput;
 
             // A trigger-port change only re-sends the start mode when the stimulator actually
             // starts on a trigger. Otherwise the port has no effect on the device.
@@ -937,7 +935,7 @@ namespace AlnoTra.Common2100Stimulator
         protected void OnStimulationToolEvtFeedbackPort(SettingsStimulator.FeedbackPortEventArgs obj)
         {
             SettingsStimulator.enStartMode startMode = this.stimulationTool.Settings.Stimulators[obj.StimulusID].StartMode;
-            var uponReadyStartMode = SettingsStimulator.enStartMode.UponAllStimulatorsReady;
+            var uponReadyStartMode = SettingsStimulator.enStartMode.Feedback;
 
             // A feedback-port change matters only in UponAllStimulatorsReady mode.
             if (startMode == uponReadyStartMode)
@@ -970,7 +968,7 @@ namespace AlnoTra.Common2100Stimulator
                 // Each sideband word is split into bits, and only the sync-channel bit is kept, as
                 // 0 or 1, for the marker preview.
                 BitArray bitArray = new BitArray(BitConverter.GetBytes(point.Value));
-                int value = Convert.ToInt32(bitArray.Get(StimulatorMEA2100.SideBandBitForSyncChannel));
+                int value = System.Convert.ToInt32(bitArray.Get(StimulatorMEA2100.SideBandBitForSyncChannel));
                 unrolledMarker.Add(new DataPoint(point.Time, value));
             }
 
@@ -983,17 +981,17 @@ namespace AlnoTra.Common2100Stimulator
             var statusChangesStg = new Dictionary<int, StimulationTool.enState>();
             foreach (var state in obj.States.Values)
             {
-                // Only the StimulusControl task state is read. Busy and Completed are reported;
+                // Only the Stimulate task state is read. Running and Idle are reported;
                 // other states leave that stimulator out of both maps.
-                switch (state.TaskStates[StimulatorMEA2100.enTask.StimulusControl])
+                switch (state.TaskStates[StimulatorMEA2100.enTask.Stimulate])
                 {
-                    case StimulatorMEA2100.enState.Busy:
-                        statusChanges.Add(state.StimulusID, StgStatusChangedEventArgs.EnStgStatus.Busy);
-                        statusChangesStg.Add(state.StimulusID, StimulationTool.enState.Busy);
+                    case StimulatorMEA2100.enState.Running:
+                        statusChanges.Add(state.StimulusID, StgStatusChangedEventArgs.EnStgStatus.Running);
+                        statusChangesStg.Add(state.StimulusID, StimulationTool.enState.Running);
                         break;
-                    case StimulatorMEA2100.enState.Completed:
-                        statusChanges.Add(state.StimulusID, StgStatusChangedEventArgs.EnStgStatus.Available);
-                        statusChangesStg.Add(state.StimulusID, StimulationTool.enState.Available);
+                    case StimulatorMEA2100.enState.Idle:
+                        statusChanges.Add(state.StimulusID, StgStatusChangedEventArgs.EnStgStatus.Idle);
+                        statusChangesStg.Add(state.StimulusID, StimulationTool.enState.Idle);
                         break;
                     default:
                         break;
@@ -1214,7 +1212,7 @@ namespace AlnoTra.Common2100Stimulator
         /// </returns>
         protected virtual StreamSettings GetInPortStreamSettings()
         {
-            var dataInPort = this.Ports.GetDataInPort(EnStreamType.Sampled, EnStreamSpecificType.Sampled);
+            var dataInPort = this.Ports.GetDataInPort(EnStreamType.DigitalAux4Mc, EnStreamSpecificType.SidebandStimulus);
             // Only the first stream connected to the sampled in port is used. When none is
             // connected, null is returned.
             if (dataInPort.InPortStreamSettings.Count > 0)

@@ -3,7 +3,6 @@ namespace AlnoTra.Common2100Stimulator
     using JaldeVia;
     using static AlnoTra.Common2100Stimulator.M2100StimulatorSettings;
     using WpfTools.MVVM;
-    using static JaldeVia.AStgBlock;
 
     /// <summary>
     /// Base PellaRaViewModel

@@ -1,4 +1,4 @@
-using JaldeVia.StimulatorW2100;
+using static JaldeVia.StimulatorW2100;
 using Branelor.DeviceTools;
 using System;
 using System.Collections.Generic;

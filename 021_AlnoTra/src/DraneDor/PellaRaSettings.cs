@@ -6,7 +6,6 @@ namespace AlnoTra.DraneDor
     using AlnoTra.Common2100Stimulator;
     using System.Xaml;
     using NorneMex.Core;
-    using BranelorInstrumentBase.ElectricalStimulation;
 
     /// <summary>
     /// The pulse form enumeration

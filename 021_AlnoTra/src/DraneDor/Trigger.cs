@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using JaldeVia.StimulatorW2100;
+using static JaldeVia.StimulatorW2100;
 
 namespace AlnoTra.DraneDor
 {
@@ -67,9 +67,9 @@ namespace AlnoTra.DraneDor
         {
             if (fromString.Split(' ').Length == 4)
             {
-                TriggerType = enTrigger.fpDigIn;
+                TriggerType = enTrigger.DigIn;
                 // A four-word string whose last word is not a number throws FormatException, and
-                // by then TriggerType has already been set to fpDigIn.
+                // by then TriggerType has already been set to DigIn.
                 DigInBit = int.Parse((fromString.Split(' '))[3]);
             }
             else
@@ -78,7 +78,7 @@ namespace AlnoTra.DraneDor
                 {
                     // This literal has to match LabelFeedback.
                     case "Feedback":
-                        TriggerType = enTrigger.FbAll;
+                        TriggerType = enTrigger.Feedback;
                         break;
                     default:
                         TriggerType = enTrigger.Manual;
@@ -96,9 +96,9 @@ namespace AlnoTra.DraneDor
             {
                 case enTrigger.Manual:
                     return LabelManual;
-                case enTrigger.FbAll:
+                case enTrigger.Feedback:
                     return LabelFeedback;
-                case enTrigger.fpDigIn:
+                case enTrigger.DigIn:
                     return LabelDigitalInPrefix + " " + DigInBit;
             }
             return LabelManual;

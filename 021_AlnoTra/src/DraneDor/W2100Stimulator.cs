@@ -246,9 +246,9 @@ namespace AlnoTra.DraneDor
         public W2100Stimulator()
         {
             Settings = new W2100StimulatorSettings();
-            // Sideband data arrives on an analog input and detected events leave on an event
-            // output named OutputEventStreamName.
-            StreamSettings datasettings = new SampledDataStreamSettings(EnStreamType.Analog, EnStreamSpecificType.AnalogTyp6, "Stimulator Sideband Data", true);
+            // Sideband data arrives on the data acquisition's stimulator sideband stream and
+            // detected events leave on an event output named OutputEventStreamName.
+            StreamSettings datasettings = new SampledDataStreamSettings(EnStreamType.DigitalAux4Mc, EnStreamSpecificType.SidebandStimulus, "Stimulator Sideband Data", true);
             AddDataInPort(datasettings);
             _streamsettings_Out_Event = new StreamSettings(EnStreamType.Event, EnStreamSpecificType.Experiment, OutputEventStreamName, true);
             _streamsettings_Out_Event.InfoStream = new Branelor.DataStream.InfoStreamEvent();
@@ -468,7 +468,7 @@ namespace AlnoTra.DraneDor
                 }
                 else if (_viewModel.SelectedStgInfo.StimulationType == EnW2100StimulationType.Neuro)
                 {
-                    _stg.Download(false, Device.StimulatorW2100.EnStgDestination.Electric);
+                    _stg.Download(false, Device.StimulatorW2100.EnStgDestination.Neuro);
                 }
             }
             if (currentTimeSlotNumber != -1)
@@ -513,8 +513,8 @@ namespace AlnoTra.DraneDor
             _manuallyStartedW2100HeadStages.Clear();
             // The sampling rate in Hz comes from the tick in microseconds. Example: a tick of 50
             // gives 1000000 / 50 = 20000 Hz. A tick of 0 throws DivideByZeroException.
-            _viewModel.SetSamplingFrequency(1000000m / dataAcquisitionTickInMicroSec);
-            _viewModel.SetUseRealtimeFeedback(devID.IsRealtimeFeedbackAvailable());
+            _viewModel.DisplaySampleRate(1000000m / dataAcquisitionTickInMicroSec);
+            _viewModel.ChangeFeedbackTriggerEnabled(devID.IsRealtimeFeedbackAvailable());
             DeviceResult devResult = _stg.Initialize();
             if (devResult.IsOK())
             {
@@ -634,9 +634,9 @@ namespace AlnoTra.DraneDor
                     (stgInfo.StimulationType == EnW2100StimulationType.Opto)
                     &&
                     (
-                        (OptoStimulatorProperties[stgInfo.SerialNumber].DownloadChannel1 && (OptoStimulatorProperties[stgInfo.SerialNumber].StartTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.None))
+                        (OptoStimulatorProperties[stgInfo.SerialNumber].DownloadChannel1 && (OptoStimulatorProperties[stgInfo.SerialNumber].StartTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.Manual))
                         ||
-                        (OptoStimulatorProperties[stgInfo.SerialNumber].DownloadChannel2 && (OptoStimulatorProperties[stgInfo.SerialNumber].StartTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.None))
+                        (OptoStimulatorProperties[stgInfo.SerialNumber].DownloadChannel2 && (OptoStimulatorProperties[stgInfo.SerialNumber].StartTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.Manual))
                     ));
 
             bool neuro = false;
@@ -645,8 +645,8 @@ namespace AlnoTra.DraneDor
                 if (stgInfo.StimulationType == EnW2100StimulationType.Neuro)
                 {
                     NeuroStimulatorProperty prop = NeuroStimulatorProperties[stgInfo.SerialNumber];
-                    if ((prop.DownloadChannel1 && (prop.StartTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.None))
-                        || (prop.DownloadChannel2 && (prop.StartTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.None)))
+                    if ((prop.DownloadChannel1 && (prop.StartTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.Manual))
+                        || (prop.DownloadChannel2 && (prop.StartTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.Manual)))
                     {
                         neuro = true;
                         break;
@@ -662,9 +662,9 @@ namespace AlnoTra.DraneDor
                     (stgInfo.StimulationType == EnW2100StimulationType.Opto)
                     &&
                     (
-                        (OptoStimulatorProperties[stgInfo.SerialNumber].DownloadChannel1 && (OptoStimulatorProperties[stgInfo.SerialNumber].StopTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.None))
+                        (OptoStimulatorProperties[stgInfo.SerialNumber].DownloadChannel1 && (OptoStimulatorProperties[stgInfo.SerialNumber].StopTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.Manual))
                         ||
-                        (OptoStimulatorProperties[stgInfo.SerialNumber].DownloadChannel2 && (OptoStimulatorProperties[stgInfo.SerialNumber].StopTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.None))
+                        (OptoStimulatorProperties[stgInfo.SerialNumber].DownloadChannel2 && (OptoStimulatorProperties[stgInfo.SerialNumber].StopTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.Manual))
                     ));
 
             bool neuro = false;
@@ -673,8 +673,8 @@ namespace AlnoTra.DraneDor
                 if (stgInfo.StimulationType == EnW2100StimulationType.Neuro)
                 {
                     NeuroStimulatorProperty prop = NeuroStimulatorProperties[stgInfo.SerialNumber];
-                    if ((prop.DownloadChannel1 && (prop.StopTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.None))
-                        || (prop.DownloadChannel2 && (prop.StopTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.None)))
+                    if ((prop.DownloadChannel1 && (prop.StopTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.Manual))
+                        || (prop.DownloadChannel2 && (prop.StopTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.Manual)))
                     {
                         neuro = true;
                         break;
@@ -733,7 +733,7 @@ namespace AlnoTra.DraneDor
 
         public void SetDataAcquisitionTick(long dataAcquisitionTick)
         {
-            _viewModel.SetSamplingFrequency(1000000m/dataAcquisitionTick);
+            _viewModel.DisplaySampleRate(1000000m/dataAcquisitionTick);
         }
 
         protected override ResultTuple DoResumeDataProcessing(long currentTimeStampInNanoSeconds)
@@ -799,9 +799,9 @@ namespace AlnoTra.DraneDor
                 newdefinition.EventID = ++eventid;
                 newdefinition.DigitalChannelID = analogchannel.ID;
                 newdefinition.Label = preLabel + "STG " + stimNr + " Single Pulse Start";
-                newdefinition.CombineMode = enCombineMode.Or;
-                newdefinition.BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.DontCare, 4));
-                newdefinition.BitStates[0] = enBitState.One;
+                newdefinition.CombineMode = enCombineMode.OR;
+                newdefinition.BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.Ignore, 4));
+                newdefinition.BitStates[0] = enBitState.RisingEdge;
                 _digitalEventTool.Settings.SetEventDefinition(newdefinition);
                 _detectedEventLabels.Add(eventid, newdefinition.Label);
 
@@ -809,9 +809,9 @@ namespace AlnoTra.DraneDor
                 newdefinition1.EventID = ++eventid;
                 newdefinition1.DigitalChannelID = analogchannel.ID;
                 newdefinition1.Label = preLabel + "STG " + stimNr + " Single Pulse Stop";
-                newdefinition1.CombineMode = enCombineMode.Or;
-                newdefinition1.BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.DontCare, 4));
-                newdefinition1.BitStates[0] = enBitState.Zero;
+                newdefinition1.CombineMode = enCombineMode.OR;
+                newdefinition1.BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.Ignore, 4));
+                newdefinition1.BitStates[0] = enBitState.FallingEdge;
                 _digitalEventTool.Settings.SetEventDefinition(newdefinition1);
                 _detectedEventLabels.Add(eventid, newdefinition1.Label);
 
@@ -819,9 +819,9 @@ namespace AlnoTra.DraneDor
                 newdefinition2.EventID = ++eventid;
                 newdefinition2.DigitalChannelID = analogchannel.ID;
                 newdefinition2.Label = preLabel + "STG " + stimNr + " Stimulation Start";
-                newdefinition2.CombineMode = enCombineMode.Or;
-                newdefinition2.BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.DontCare, 4));
-                newdefinition2.BitStates[1] = enBitState.One;
+                newdefinition2.CombineMode = enCombineMode.OR;
+                newdefinition2.BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.Ignore, 4));
+                newdefinition2.BitStates[1] = enBitState.RisingEdge;
                 _digitalEventTool.Settings.SetEventDefinition(newdefinition2);
                 _detectedEventLabels.Add(eventid, newdefinition2.Label);
 
@@ -829,9 +829,9 @@ namespace AlnoTra.DraneDor
                 newdefinition3.EventID = ++eventid;
                 newdefinition3.DigitalChannelID = analogchannel.ID;
                 newdefinition3.Label = preLabel + "STG " + stimNr + " Stimulation Stop";
-                newdefinition3.CombineMode = enCombineMode.Or;
-                newdefinition3.BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.DontCare, 4));
-                newdefinition3.BitStates[1] = enBitState.Zero;
+                newdefinition3.CombineMode = enCombineMode.OR;
+                newdefinition3.BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.Ignore, 4));
+                newdefinition3.BitStates[1] = enBitState.FallingEdge;
                 _digitalEventTool.Settings.SetEventDefinition(newdefinition3);
                 _detectedEventLabels.Add(eventid, newdefinition3.Label);
 
@@ -840,9 +840,9 @@ namespace AlnoTra.DraneDor
                 newdefinition4.EventID = ++eventid;
                 newdefinition4.DigitalChannelID = analogchannel.ID;
                 newdefinition4.Label = preLabel + "STG " + stimNr + " Single Pulse Start";
-                newdefinition4.CombineMode = enCombineMode.Or;
-                newdefinition4.BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.DontCare, 4));
-                newdefinition4.BitStates[2] = enBitState.One;
+                newdefinition4.CombineMode = enCombineMode.OR;
+                newdefinition4.BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.Ignore, 4));
+                newdefinition4.BitStates[2] = enBitState.RisingEdge;
                 _digitalEventTool.Settings.SetEventDefinition(newdefinition4);
                 _detectedEventLabels.Add(eventid, newdefinition4.Label);
 
@@ -850,9 +850,9 @@ namespace AlnoTra.DraneDor
                 newdefinition5.EventID = ++eventid;
                 newdefinition5.DigitalChannelID = analogchannel.ID;
                 newdefinition5.Label = preLabel + "STG " + stimNr + " Single Pulse Stop";
-                newdefinition5.CombineMode = enCombineMode.Or;
-                newdefinition5.BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.DontCare, 4));
-                newdefinition5.BitStates[2] = enBitState.Zero;
+                newdefinition5.CombineMode = enCombineMode.OR;
+                newdefinition5.BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.Ignore, 4));
+                newdefinition5.BitStates[2] = enBitState.FallingEdge;
                 _digitalEventTool.Settings.SetEventDefinition(newdefinition5);
                 _detectedEventLabels.Add(eventid, newdefinition5.Label);
 
@@ -860,9 +860,9 @@ namespace AlnoTra.DraneDor
                 newdefinition6.EventID = ++eventid;
                 newdefinition6.DigitalChannelID = analogchannel.ID;
                 newdefinition6.Label = preLabel + "STG " + stimNr + " Stimulation Start";
-                newdefinition6.CombineMode = enCombineMode.Or;
-                newdefinition6.BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.DontCare, 4));
-                newdefinition6.BitStates[3] = enBitState.One;
+                newdefinition6.CombineMode = enCombineMode.OR;
+                newdefinition6.BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.Ignore, 4));
+                newdefinition6.BitStates[3] = enBitState.RisingEdge;
                 _digitalEventTool.Settings.SetEventDefinition(newdefinition6);
                 _detectedEventLabels.Add(eventid, newdefinition6.Label);
 
@@ -870,9 +870,9 @@ namespace AlnoTra.DraneDor
                 newdefinition7.EventID = ++eventid;
                 newdefinition7.DigitalChannelID = analogchannel.ID;
                 newdefinition7.Label = preLabel + "STG " + stimNr + " Stimulation Stop";
-                newdefinition7.CombineMode = enCombineMode.Or;
-                newdefinition7.BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.DontCare, 4));
-                newdefinition7.BitStates[3] = enBitState.Zero;
+                newdefinition7.CombineMode = enCombineMode.OR;
+                newdefinition7.BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.Ignore, 4));
+                newdefinition7.BitStates[3] = enBitState.FallingEdge;
                 _digitalEventTool.Settings.SetEventDefinition(newdefinition7);
                 _detectedEventLabels.Add(eventid, newdefinition7.Label);
             }
@@ -976,7 +976,7 @@ namespace AlnoTra.DraneDor
             // The input port's stream is matched by stream guid. The first match is updated and is
             // assumed to exist.
             var currentInStreams =
-                (Ports.GetDataInPort(EnStreamType.Analog, EnStreamSpecificType.AnalogTyp6))
+                (Ports.GetDataInPort(EnStreamType.DigitalAux4Mc, EnStreamSpecificType.SidebandStimulus))
                 .InPortStreamSettings.FindAll(p => p.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
             if (null == args.StreamSettings.ChannelStateMap)
             {
@@ -1057,7 +1057,7 @@ namespace AlnoTra.DraneDor
         private StreamSettings ReferenceToAnalogOutStreamSettings()
         {
             StreamSettings settings = null;
-            DataInPort inputPort = Ports.GetDataInPort(EnStreamType.Analog, EnStreamSpecificType.AnalogTyp6);
+            DataInPort inputPort = Ports.GetDataInPort(EnStreamType.DigitalAux4Mc, EnStreamSpecificType.SidebandStimulus);
             // Returns null when nothing is connected; otherwise the first input stream is used.
             if (inputPort.InPortStreamSettings.Count > 0)
             {
@@ -1084,7 +1084,7 @@ namespace AlnoTra.DraneDor
 
         private void SetInStream(StreamSettingsChangedEventArgs args)
         {
-            DataInPort inputPort = Ports.GetDataInPort(EnStreamType.Analog, EnStreamSpecificType.AnalogTyp6);
+            DataInPort inputPort = Ports.GetDataInPort(EnStreamType.DigitalAux4Mc, EnStreamSpecificType.SidebandStimulus);
             List<StreamSettings> currentInStreams =
                 inputPort.InPortStreamSettings.FindAll(p => p.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
 
@@ -1168,9 +1168,9 @@ namespace AlnoTra.DraneDor
                         }
                         else
                         {
-                            _stg.SetStartTrigger(0, Device.StimulatorW2100.enTrigger.None, 0,
+                            _stg.SetStartTrigger(0, Device.StimulatorW2100.enTrigger.Manual, 0,
                                 Device.StimulatorW2100.enEdge.Falling);
-                            _stg.SetStopTrigger(0, Device.StimulatorW2100.enTrigger.None, 0,
+                            _stg.SetStopTrigger(0, Device.StimulatorW2100.enTrigger.Manual, 0,
                                 Device.StimulatorW2100.enEdge.Falling);
                         }
                         if (optoStimulatorProperty.DownloadChannel2)
@@ -1182,9 +1182,9 @@ namespace AlnoTra.DraneDor
                         }
                         else
                         {
-                            _stg.SetStartTrigger(1, Device.StimulatorW2100.enTrigger.None, 0,
+                            _stg.SetStartTrigger(1, Device.StimulatorW2100.enTrigger.Manual, 0,
                                 Device.StimulatorW2100.enEdge.Falling);
-                            _stg.SetStopTrigger(1, Device.StimulatorW2100.enTrigger.None, 0,
+                            _stg.SetStopTrigger(1, Device.StimulatorW2100.enTrigger.Manual, 0,
                                 Device.StimulatorW2100.enEdge.Falling);
                         }
                         break;
@@ -1201,9 +1201,9 @@ namespace AlnoTra.DraneDor
                         }
                         else
                         {
-                            _stg.SetStartTrigger(0, Device.StimulatorW2100.enTrigger.None, 0,
+                            _stg.SetStartTrigger(0, Device.StimulatorW2100.enTrigger.Manual, 0,
                                 Device.StimulatorW2100.enEdge.Falling);
-                            _stg.SetStopTrigger(0, Device.StimulatorW2100.enTrigger.None, 0,
+                            _stg.SetStopTrigger(0, Device.StimulatorW2100.enTrigger.Manual, 0,
                                 Device.StimulatorW2100.enEdge.Falling);
                         }
                         if (neuroStimulatorProperty.DownloadChannel2)
@@ -1215,9 +1215,9 @@ namespace AlnoTra.DraneDor
                         }
                         else
                         {
-                            _stg.SetStartTrigger(1, Device.StimulatorW2100.enTrigger.None, 0,
+                            _stg.SetStartTrigger(1, Device.StimulatorW2100.enTrigger.Manual, 0,
                                 Device.StimulatorW2100.enEdge.Falling);
-                            _stg.SetStopTrigger(1, Device.StimulatorW2100.enTrigger.None, 0,
+                            _stg.SetStopTrigger(1, Device.StimulatorW2100.enTrigger.Manual, 0,
                                 Device.StimulatorW2100.enEdge.Falling);
                         }
                         break;
@@ -1298,7 +1298,7 @@ namespace AlnoTra.DraneDor
                         // The before and after download events are raised only for electric
                         // downloads; opto downloads raise neither.
                         OnEvtBeforeStimulusDownload(new StimulusDownloadEventArgs(fromSleepMode));
-                        DeviceResult res2 = _stg.Download(_viewModel.ContMode, Device.StimulatorW2100.EnStgDestination.Electric);
+                        DeviceResult res2 = _stg.Download(_viewModel.ContMode, Device.StimulatorW2100.EnStgDestination.Neuro);
                         if (!res2.IsOK())
                         {
                             result = ResultTuple.CreateFailTuple(res2.Message);
@@ -1359,22 +1359,22 @@ namespace AlnoTra.DraneDor
                     // trigger, because triggered channels are started by their trigger. Example:
                     // channel 1 free-running, channel 2 triggered gives 1; both free-running gives
                     // 3; none gives 0.
-                    if ((optoStimulatorProperty.StartTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.None) && optoStimulatorProperty.DownloadChannel1)
+                    if ((optoStimulatorProperty.StartTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.Manual) && optoStimulatorProperty.DownloadChannel1)
                     {
                         selection += 1;
                     }
-                    if ((optoStimulatorProperty.StartTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.None) && optoStimulatorProperty.DownloadChannel2)
+                    if ((optoStimulatorProperty.StartTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.Manual) && optoStimulatorProperty.DownloadChannel2)
                     {
                         selection += 2;
                     }
                     break;
                 case EnW2100StimulationType.Neuro:
                     NeuroStimulatorProperty neuroStimulatorProperty = NeuroStimulatorProperties[selectedStgInfo.SerialNumber];
-                    if ((neuroStimulatorProperty.StartTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.None) && neuroStimulatorProperty.DownloadChannel1)
+                    if ((neuroStimulatorProperty.StartTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.Manual) && neuroStimulatorProperty.DownloadChannel1)
                     {
                         selection += 1;
                     }
-                    if ((neuroStimulatorProperty.StartTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.None) && neuroStimulatorProperty.DownloadChannel2)
+                    if ((neuroStimulatorProperty.StartTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.Manual) && neuroStimulatorProperty.DownloadChannel2)
                     {
                         selection += 2;
                     }
@@ -1418,22 +1418,22 @@ namespace AlnoTra.DraneDor
                     // The stop mask ignores DownloadChannel1 and DownloadChannel2. Any channel
                     // without a stop trigger gets bit 1 or 2, the same encoding as
                     // StimuliSelection.
-                    if (optoStimulatorProperty.StopTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.None)
+                    if (optoStimulatorProperty.StopTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.Manual)
                     {
                         selection += 1;
                     }
-                    if (optoStimulatorProperty.StopTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.None)
+                    if (optoStimulatorProperty.StopTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.Manual)
                     {
                         selection += 2;
                     }
                     break;
                 case EnW2100StimulationType.Neuro:
                     NeuroStimulatorProperty neuroStimulatorProperty = NeuroStimulatorProperties[selectedStgInfo.SerialNumber];
-                    if (neuroStimulatorProperty.StopTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.None)
+                    if (neuroStimulatorProperty.StopTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.Manual)
                     {
                         selection += 1;
                     }
-                    if (neuroStimulatorProperty.StopTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.None)
+                    if (neuroStimulatorProperty.StopTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.Manual)
                     {
                         selection += 2;
                     }
@@ -1799,11 +1799,11 @@ namespace AlnoTra.DraneDor
                 case EnW2100StimulationType.Neuro:
                     // The && binds tighter than ||, so this reads as (channel 1 downloaded and
                     // untriggered) or (channel 2 downloaded and untriggered).
-                    return NeuroStimulatorProperties[serial].DownloadChannel1 && NeuroStimulatorProperties[serial].StartTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.None ||
-                    NeuroStimulatorProperties[serial].DownloadChannel2 && NeuroStimulatorProperties[serial].StartTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.None;
+                    return NeuroStimulatorProperties[serial].DownloadChannel1 && NeuroStimulatorProperties[serial].StartTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.Manual ||
+                    NeuroStimulatorProperties[serial].DownloadChannel2 && NeuroStimulatorProperties[serial].StartTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.Manual;
                 case EnW2100StimulationType.Opto:
-                    return OptoStimulatorProperties[serial].DownloadChannel1 && OptoStimulatorProperties[serial].StartTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.None ||
-                    OptoStimulatorProperties[serial].DownloadChannel2 && OptoStimulatorProperties[serial].StartTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.None;
+                    return OptoStimulatorProperties[serial].DownloadChannel1 && OptoStimulatorProperties[serial].StartTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.Manual ||
+                    OptoStimulatorProperties[serial].DownloadChannel2 && OptoStimulatorProperties[serial].StartTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.Manual;
             }
             // Types other than neuro and opto are never started or stopped.
             return false;
@@ -1814,11 +1814,11 @@ namespace AlnoTra.DraneDor
             switch (w2100StgInfo.StimulationType)
             {
                 case EnW2100StimulationType.Neuro:
-                    return NeuroStimulatorProperties[serial].DownloadChannel1 && NeuroStimulatorProperties[serial].StopTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.None ||
-                    NeuroStimulatorProperties[serial].DownloadChannel2 && NeuroStimulatorProperties[serial].StopTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.None;
+                    return NeuroStimulatorProperties[serial].DownloadChannel1 && NeuroStimulatorProperties[serial].StopTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.Manual ||
+                    NeuroStimulatorProperties[serial].DownloadChannel2 && NeuroStimulatorProperties[serial].StopTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.Manual;
                 case EnW2100StimulationType.Opto:
-                    return OptoStimulatorProperties[serial].DownloadChannel1 && OptoStimulatorProperties[serial].StopTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.None ||
-                    OptoStimulatorProperties[serial].DownloadChannel2 && OptoStimulatorProperties[serial].StopTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.None;
+                    return OptoStimulatorProperties[serial].DownloadChannel1 && OptoStimulatorProperties[serial].StopTrigger[0].TriggerType == Device.StimulatorW2100.enTrigger.Manual ||
+                    OptoStimulatorProperties[serial].DownloadChannel2 && OptoStimulatorProperties[serial].StopTrigger[1].TriggerType == Device.StimulatorW2100.enTrigger.Manual;
             }
             return false;
         }

@@ -3,7 +3,7 @@ namespace AlnoTra.DraneDor
     using System.Collections.Generic;
     using System.Windows;
     using System.Windows.Input;
-    using JaldeVia.StimulatorW2100;
+    using static JaldeVia.StimulatorW2100;
     using Branelor.DeviceTools;
     using WpfTools.MVVM;
 
@@ -229,7 +229,7 @@ namespace AlnoTra.DraneDor
                         
                         // The current range is applied after the neuro and IO curve properties are
                         // assigned, because it is read from the property that was just set.
-                        this.m_NeuroStimulatorCtrlViewModel.ApplyCurrentRange(
+                        this.m_NeuroStimulatorCtrlViewModel.UpdateIoCurveAvailablePulseAmplitudes(
                         this.m_NeuroStimulatorCtrlViewModel.NeuroStimulatorProperty.CurrentRangeInNanoAmp);
                     }
 
@@ -778,10 +778,10 @@ namespace AlnoTra.DraneDor
                 // The edge icon is hidden, not collapsed, unless the trigger type is DIGITAL_IN,
                 // so the layout keeps its space.
                 return this.m_SelectedStgInfo.StimulationType == EnW2100StimulationType.LedOnly
-                       ? (this.m_OptoStimulatorCtrlViewModel.OptoStimulatorProperty.StartTrigger[0].TriggerType == Trigger.DIGITAL_IN)
+                       ? (this.m_OptoStimulatorCtrlViewModel.OptoStimulatorProperty.StartTrigger[0].TriggerType == enTrigger.DigIn)
                              ? Visibility.Visible : Visibility.Hidden
                        : this.m_SelectedStgInfo.StimulationType == EnW2100StimulationType.NeuroOnly
-                             ? (this.m_NeuroStimulatorCtrlViewModel.NeuroStimulatorProperty.StartTrigger[0].TriggerType == Trigger.DIGITAL_IN)
+                             ? (this.m_NeuroStimulatorCtrlViewModel.NeuroStimulatorProperty.StartTrigger[0].TriggerType == enTrigger.DigIn)
                                    ? Visibility.Visible : Visibility.Hidden
                              : Visibility.Hidden;
             }
@@ -792,10 +792,10 @@ namespace AlnoTra.DraneDor
             get
             {
                 return this.m_SelectedStgInfo.StimulationType == EnW2100StimulationType.LedOnly
-                       ? (this.m_OptoStimulatorCtrlViewModel.OptoStimulatorProperty.StartTrigger[1].TriggerType == Trigger.DIGITAL_IN)
+                       ? (this.m_OptoStimulatorCtrlViewModel.OptoStimulatorProperty.StartTrigger[1].TriggerType == enTrigger.DigIn)
                              ? Visibility.Visible : Visibility.Hidden
                        : this.m_SelectedStgInfo.StimulationType == EnW2100StimulationType.NeuroOnly
-                             ? (this.m_NeuroStimulatorCtrlViewModel.NeuroStimulatorProperty.StartTrigger[1].TriggerType == Trigger.DIGITAL_IN)
+                             ? (this.m_NeuroStimulatorCtrlViewModel.NeuroStimulatorProperty.StartTrigger[1].TriggerType == enTrigger.DigIn)
                                    ? Visibility.Visible : Visibility.Hidden
                              : Visibility.Hidden;
             }
@@ -806,10 +806,10 @@ namespace AlnoTra.DraneDor
             get
             {
                 return this.m_SelectedStgInfo.StimulationType == EnW2100StimulationType.LedOnly
-                       ? (this.m_OptoStimulatorCtrlViewModel.OptoStimulatorProperty.StopTrigger[0].TriggerType == Trigger.DIGITAL_IN)
+                       ? (this.m_OptoStimulatorCtrlViewModel.OptoStimulatorProperty.StopTrigger[0].TriggerType == enTrigger.DigIn)
                              ? Visibility.Visible : Visibility.Hidden
                        : this.m_SelectedStgInfo.StimulationType == EnW2100StimulationType.NeuroOnly
-                             ? (this.m_NeuroStimulatorCtrlViewModel.NeuroStimulatorProperty.StopTrigger[0].TriggerType == Trigger.DIGITAL_IN)
+                             ? (this.m_NeuroStimulatorCtrlViewModel.NeuroStimulatorProperty.StopTrigger[0].TriggerType == enTrigger.DigIn)
                                  ? Visibility.Visible : Visibility.Hidden
                              : Visibility.Hidden;
             }
@@ -820,10 +820,10 @@ namespace AlnoTra.DraneDor
             get
             {
                 return this.m_SelectedStgInfo.StimulationType == EnW2100StimulationType.LedOnly
-                       ? (this.m_OptoStimulatorCtrlViewModel.OptoStimulatorProperty.StopTrigger[1].TriggerType == Trigger.DIGITAL_IN)
+                       ? (this.m_OptoStimulatorCtrlViewModel.OptoStimulatorProperty.StopTrigger[1].TriggerType == enTrigger.DigIn)
                              ? Visibility.Visible : Visibility.Hidden
                        : this.m_SelectedStgInfo.StimulationType == EnW2100StimulationType.NeuroOnly
-                             ? (this.m_NeuroStimulatorCtrlViewModel.NeuroStimulatorProperty.StopTrigger[1].TriggerType == Trigger.DIGITAL_IN)
+                             ? (this.m_NeuroStimulatorCtrlViewModel.NeuroStimulatorProperty.StopTrigger[1].TriggerType == enTrigger.DigIn)
                                  ? Visibility.Visible : Visibility.Hidden
                              : Visibility.Hidden;
             }
@@ -1015,10 +1015,10 @@ namespace AlnoTra.DraneDor
         private bool ProcessDigInIsOkForStart()
         {
             return this.SelectedStgInfo.StimulationType == EnW2100StimulationType.LedOnly
-                       ? (this.ShowDownloadChannel1 && this.m_OptoStimulatorCtrlViewModel.OptoStimulatorProperty.StartTrigger[0].TriggerType == Trigger.MANUAL) ||
-                         (this.ShowDownloadChannel2 && this.m_OptoStimulatorCtrlViewModel.OptoStimulatorProperty.StartTrigger[1].TriggerType == Trigger.MANUAL)
-                       : (this.ShowDownloadChannel1 && this.m_NeuroStimulatorCtrlViewModel.NeuroStimulatorProperty.StartTrigger[0].TriggerType == Trigger.MANUAL) ||
-                         (this.ShowDownloadChannel2 && this.m_NeuroStimulatorCtrlViewModel.NeuroStimulatorProperty.StartTrigger[1].TriggerType == Trigger.MANUAL);
+                       ? (this.ShowDownloadChannel1 && this.m_OptoStimulatorCtrlViewModel.OptoStimulatorProperty.StartTrigger[0].TriggerType == enTrigger.Manual) ||
+                         (this.ShowDownloadChannel2 && this.m_OptoStimulatorCtrlViewModel.OptoStimulatorProperty.StartTrigger[1].TriggerType == enTrigger.Manual)
+                       : (this.ShowDownloadChannel1 && this.m_NeuroStimulatorCtrlViewModel.NeuroStimulatorProperty.StartTrigger[0].TriggerType == enTrigger.Manual) ||
+                         (this.ShowDownloadChannel2 && this.m_NeuroStimulatorCtrlViewModel.NeuroStimulatorProperty.StartTrigger[1].TriggerType == enTrigger.Manual);
         }
 
         /// <summary>
@@ -1042,10 +1042,10 @@ namespace AlnoTra.DraneDor
         private bool ProcessDigInIsOkForStop()
         {
             return this.SelectedStgInfo.StimulationType == EnW2100StimulationType.LedOnly
-                      ? (this.ShowDownloadChannel1 && this.m_OptoStimulatorCtrlViewModel.OptoStimulatorProperty.StopTrigger[0].TriggerType == Trigger.MANUAL) ||
-                        (this.ShowDownloadChannel2 && this.m_OptoStimulatorCtrlViewModel.OptoStimulatorProperty.StopTrigger[1].TriggerType == Trigger.MANUAL)
-                      : (this.ShowDownloadChannel1 && this.m_NeuroStimulatorCtrlViewModel.NeuroStimulatorProperty.StopTrigger[0].TriggerType == Trigger.MANUAL) ||
-                        (this.ShowDownloadChannel2 && this.m_NeuroStimulatorCtrlViewModel.NeuroStimulatorProperty.StopTrigger[1].TriggerType == Trigger.MANUAL);
+                      ? (this.ShowDownloadChannel1 && this.m_OptoStimulatorCtrlViewModel.OptoStimulatorProperty.StopTrigger[0].TriggerType == enTrigger.Manual) ||
+                        (this.ShowDownloadChannel2 && this.m_OptoStimulatorCtrlViewModel.OptoStimulatorProperty.StopTrigger[1].TriggerType == enTrigger.Manual)
+                      : (this.ShowDownloadChannel1 && this.m_NeuroStimulatorCtrlViewModel.NeuroStimulatorProperty.StopTrigger[0].TriggerType == enTrigger.Manual) ||
+                        (this.ShowDownloadChannel2 && this.m_NeuroStimulatorCtrlViewModel.NeuroStimulatorProperty.StopTrigger[1].TriggerType == enTrigger.Manual);
         }
 
         private void Stop(object obj)
@@ -1184,8 +1184,8 @@ namespace AlnoTra.DraneDor
         /// </summary>
         public void ChangeFeedbackTriggerEnabled(bool feedbackAsTriggerEnabled)
         {
-            this.m_OptoStimulatorCtrlViewModel.SetFeedbackAsTriggeringEnabled(feedbackAsTriggerEnabled);
-            this.m_NeuroStimulatorCtrlViewModel.SetFeedbackAsTriggeringEnabled(feedbackAsTriggerEnabled);
+            this.m_OptoStimulatorCtrlViewModel.SetFeedbackAsStartModeEnabled(feedbackAsTriggerEnabled);
+            this.m_NeuroStimulatorCtrlViewModel.EnableFeedbackAsStartMode(feedbackAsTriggerEnabled);
         }
     }
 }

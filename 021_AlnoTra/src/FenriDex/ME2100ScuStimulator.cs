@@ -1,7 +1,6 @@
 #region Using Directives
 
 using AlnoTra.Common2100Stimulator;
-using AlnoTra.Properties;
 using GalteLio;
 using GalteLio.InstrumentManagement;
 using NorneMex.Core.ExtensionDefinitions;
@@ -27,17 +26,16 @@ namespace AlnoTra.FenriDex
         DeviceCategory = "StimulatorME2100Scu",
         PaletteCategory = "Stimulators",
         Guid = "42198EB9-FE94-4F84-A18D-6228E49D8109",
-        OperationMode = InstrumentFramework.EnOperationMode.Experimenter,
+        OperationMode = "Experimenter",
         VersionMajor = 1,
         VersionMinor = 0,
         VersionPatchLevel = 0,
         VersionBuild = "0",
-        ReleaseTag = InstrumentFramework.EnReleaseTag.Public,
-        StatusTag = InstrumentFramework.EnStatusTag.Standard,
-        SupportedDevices = new string[] {
-            "(0x1E26, 0xC546)","(0x1E26, 0xC548)"},
+        ReleaseTag = "Public",
+        StatusTag = "Standard",
+        SupportedDevices = "[(0x1E26, 0xC546);(0x1E26, 0xC548)]",
         BundleName = "AlnoTra",
-        Cardinality = InstrumentFramework.EnCardinality.Single,
+        Cardinality = "Single",
         Author = "Example Instruments GmbH",
         Copyright = "(c) 2017 Example Instruments GmbH. All rights reserved.",
         Url = "http://www.instruments.example",
@@ -71,10 +69,10 @@ namespace AlnoTra.FenriDex
 
             // add sideband port /////////////////////////////////////////////////////////
             SampledDataStreamSettings sampledDataInPortSettings = new SampledDataStreamSettings(
-                enStreamType: EnStreamType.DoubleData,
-                enStreamSpecificType: EnStreamSpecificType.GenericDoubleStream,
+                enStreamType: EnStreamType.DigitalAux4Mc,
+                enStreamSpecificType: EnStreamSpecificType.SidebandStimulusScu,
                 userDefinedName: "SCu Stimulator Sideband Data",
-                isDefaultStreamSettings: true);
+                isDataSource: true);
             this.AddDataInPort(sampledDataInPortSettings);
 
             this.Settings = new ME2100ScuStimulatorSettings();
@@ -176,9 +174,9 @@ namespace AlnoTra.FenriDex
                 this.stg2100 = new JaldeVia.StimulatorMEA2100(
                     this.GlobalEnvironment.TestMode,
                     deviceID,
-                    downloadFile: true,
-                    dacqMultiInstance: this.StimulatorSettings.IsScuStimulatorMultiInstance,
-                    wantedStimulatorMode: 2);
+                    isScuStimulator: true,
+                    isScuStimulatorMultiInstance: this.StimulatorSettings.IsScuStimulatorMultiInstance,
+                    numberOfME2100StimulatorsPerHeadstage: 2);
             }
 
             // Must run before InitAvailableStimulatorsAndStimuli and SetupStimulationTool, because
@@ -190,7 +188,7 @@ namespace AlnoTra.FenriDex
             this.deviceManager.EvtDeviceRemoval += this.DeviceManager_EvtDeviceRemoval;
 
             this.InitAvailableStimulatorsAndStimuli();
-            Branelor.DeviceTools.DeviceResult result = this.stg2100.Initialize(firstInit: false);
+            Branelor.DeviceTools.DeviceResult result = this.stg2100.Initialize(fromArrival: false);
 
             Branelor.Tools.ResultTuple returnValue;
             if (result.IsOK())
@@ -234,11 +232,11 @@ namespace AlnoTra.FenriDex
 
 
                 this.SubscribeToStimulationToolEvents();
-                this.stimulationTool.SetStimulatorState(Branelor.StimulationTool.StimulationTool.enState.Connected);
-                this.stimulationTool.SetOutputCapabilities(outputCapabilityCurrentRange: (int)this.stg2100.Property.CurrentRange,
-                    outputCapabilityCurrentResolution: this.stg2100.Property.CurrentResolution,
-                    outputCapabilityVoltageRange: (int)this.stg2100.Property.VoltageRange,
-                    outputCapabilityVoltageResolution: this.stg2100.Property.VoltageResolution);
+                this.stimulationTool.SetStimulatorState(Branelor.StimulationTool.StimulationTool.enState.Idle);
+                this.stimulationTool.SetOutputCapabilities(currentRange: (int)this.stg2100.Property.CurrentRange,
+                    currentResolution: this.stg2100.Property.CurrentResolution,
+                    voltageRange: (int)this.stg2100.Property.VoltageRange,
+                    voltageResolution: this.stg2100.Property.VoltageResolution);
 
                 this.CreateDummyLayoutInfo();
 
@@ -300,9 +298,9 @@ namespace AlnoTra.FenriDex
         /// </summary>
         private void RedoInitializeSteps()
         {
-            this.SendStatusChange(StgStatusChangedEventArgs.EnStgStatus.stgMovie);
+            this.SendStatusChange(StgStatusChangedEventArgs.EnStgStatus.Idle);
             this.stimulatorViewModel.StimDeviceName = this.stg2100.DeviceID.DeviceName;
-            this.stimulationTool.SetStimulatorState(Branelor.StimulationTool.StimulationTool.enState.Connected);
+            this.stimulationTool.SetStimulatorState(Branelor.StimulationTool.StimulationTool.enState.Idle);
         }
 
         private void SetupStimulationTool(Branelor.DeviceTools.DeviceID deviceID, long dataAcquisitionTickInMicroSec)
@@ -329,15 +327,15 @@ namespace AlnoTra.FenriDex
                     OutputMode = this.StimulatorSettings.StgMode == M2100StimulatorSettings.enStgMode.Current
                             ? Branelor.StimulationTool.enOutputMode.Current
                             : Branelor.StimulationTool.enOutputMode.Voltage,
-                    RetriggerAction = Branelor.StimulationTool.SettingsStimulator.enRetriggerAction.Continue,
-                    StartMode = Branelor.StimulationTool.SettingsStimulator.enStartMode.StartImmediately,
-                    StimulatorProtocol = Branelor.StimulationTool.enStimulatorProtocol.Unlogged,
+                    RetriggerAction = Branelor.StimulationTool.SettingsStimulator.enRetriggerAction.Ignore,
+                    StartMode = Branelor.StimulationTool.SettingsStimulator.enStartMode.Manual,
+                    StimulatorProtocol = Branelor.StimulationTool.enStimulatorProtocol.Step,
                     Tick = 20,
                     TriggerPortID = this.stimulationTool.Configuration.SelectableDigitalInputBits[0],
                     FeedbackPortID = this.stimulationTool.Configuration.SelectableFeedbackPortIDs[0],
                     DataAcquisitionTick = dataAcquisitionTickInMicroSec
                 };
-                settingsStimulator.AddSites(GetInfoSites(), resetSelection: false);
+                settingsStimulator.AddSites(GetInfoSites(), withNameComparison: false);
                 this.stimulationTool.SetStimulator(settingsStimulator);
             }
         }
@@ -354,7 +352,7 @@ namespace AlnoTra.FenriDex
 
                 this.stimulatorViewModel.StimDeviceName = "N/A";
 
-                this.SendStatusChange(StgStatusChangedEventArgs.EnStgStatus.stgNone);
+                this.SendStatusChange(StgStatusChangedEventArgs.EnStgStatus.Disconnected);
             }
         }
 
@@ -367,9 +365,9 @@ namespace AlnoTra.FenriDex
             // compares without the virtual device part, but arrival uses plain equality.
             if (this.stg2100?.DeviceID.Equals(deviceID) ?? false)
             {
-                // firstInit is true here, unlike Initialize which passes false. Stimuli are
+                // fromArrival is true here, unlike Initialize which passes false. Stimuli are
                 // re-sent only if the device initialized successfully.
-                if (this.stg2100.Initialize(firstInit: true).IsOK())
+                if (this.stg2100.Initialize(fromArrival: true).IsOK())
                 {
                     this.RedoInitializeSteps();
 
@@ -393,7 +391,7 @@ namespace AlnoTra.FenriDex
                     this.OnStimulationToolEvtSelection(new Branelor.StimulationTool.StimulationTool.SelectionEventArgs(this.bufferSelection, this.bufferSuppression, true));
 
                     this.isDeserialized = false;
-                    this.SendStatusChange(StgStatusChangedEventArgs.EnStgStatus.stgMovie);
+                    this.SendStatusChange(StgStatusChangedEventArgs.EnStgStatus.Idle);
                 }
             }
         }
@@ -426,17 +424,17 @@ namespace AlnoTra.FenriDex
             configStimulationTool.DigitalInputLabel = "Digital In";
             configStimulationTool.DigitalOutputLabel = "Digital Out";
             configStimulationTool.FeedbackLabel = "Feedback";
-            configStimulationTool.OutputRestriction = Branelor.StimulationTool.enOutputRestriciton.OnlyOutputMode;
+            configStimulationTool.OutputRestriction = Branelor.StimulationTool.enOutputRestriciton.PositiveRange;
 
             configStimulationTool.SupportedPrimitives.Clear();
             configStimulationTool.SupportedPrimitives.Add(Branelor.StimulationTool.enPrimitiveType.Arbitrary);
-            configStimulationTool.SupportedPrimitives.Add(Branelor.StimulationTool.enPrimitiveType.Burst);
-            configStimulationTool.SupportedPrimitives.Add(Branelor.StimulationTool.enPrimitiveType.Pulse);
+            configStimulationTool.SupportedPrimitives.Add(Branelor.StimulationTool.enPrimitiveType.Loop);
+            configStimulationTool.SupportedPrimitives.Add(Branelor.StimulationTool.enPrimitiveType.PositivePulse);
 
             configStimulationTool.DownloadAndStart = true;
             configStimulationTool.ToggleElectrodeSelection = true;
 
-            configStimulationTool.SelectableStartModes.Remove(Branelor.StimulationTool.SettingsStimulator.enStartMode.DoNotCareByDac);
+            configStimulationTool.SelectableStartModes.Remove(Branelor.StimulationTool.SettingsStimulator.enStartMode.Event);
             configStimulationTool.SelectableDigitalInputBits = new List<int> { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15 };
             configStimulationTool.SelectableMarkerPortIDs = new List<int> { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15 };
             configStimulationTool.SelectableFeedbackPortIDs = new List<int> { 0, 1, 2, 3, 4, 5, 6, 7 };
@@ -486,7 +484,7 @@ namespace AlnoTra.FenriDex
             else
             {
                 this.stimulationTool.UpdateNumberOfStimulatorsPerHeadstage(
-                numberOfStimulatorsPerHeadstage: configStimulationTool.NumberOfStimulatorsPerHeadstage,
+                numStimulatorsPerHeadstage: configStimulationTool.NumberOfStimulatorsPerHeadstage,
                 offsetOfFirstStimulus: configStimulationTool.OffsetOfFirstStimulus,
                 numberOfStimulatorButtonsPerHeadstage: configStimulationTool.NumberOfStimulatorButtonsPerHeadstage);
             }
@@ -573,7 +571,7 @@ namespace AlnoTra.FenriDex
         protected override StreamSettings GetInPortStreamSettings()
         {
             // search for corresponding input port
-            DataInPort dataInPort = this.Ports.GetDataInPort(enStreamType: EnStreamType.DoubleData, enStreamSpecificType: EnStreamSpecificType.GenericDoubleStream);
+            DataInPort dataInPort = this.Ports.GetDataInPort(enStreamType: EnStreamType.DigitalAux4Mc, enStreamSpecificType: EnStreamSpecificType.SidebandStimulusScu);
 
             // Returns null when the port has no stream settings. Callers must handle that case.
             if (dataInPort.InPortStreamSettings.Count > 0)

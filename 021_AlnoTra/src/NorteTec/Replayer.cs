@@ -149,7 +149,7 @@ namespace AlnoTra.NorteTec
             // Settings must exist before Initialize, which writes the paths into them.
             Settings = new ReplayerSettings();
 
-            _electrodeDataOutPortStreamSettings = new SampledDataStreamSettings(EnStreamType.ElectrodeData, EnStreamSpecificType.RawData, "Electrode Raw Data", true)
+            _electrodeDataOutPortStreamSettings = new SampledDataStreamSettings(EnStreamType.Electrode, EnStreamSpecificType.ElectrodeRaw, "Electrode Raw Data", true)
             {
                 PhysicalUnitInfoHandler = new PhysicalUnitInfoHandler(),
                 InfoStream = new InfoStreamAnalog()
@@ -313,9 +313,9 @@ namespace AlnoTra.NorteTec
             ResultTuple resultTuple;
             if (open_settings_file)
             {
-                // Fills _globalStreamSettings from the settings file. Default values are not
-                // filled in, so values come only from the file.
-                resultTuple = new SettingsFileHandler(ReplayerSettings.PathToDataFiles, ReplayerSettings.PathToConfigFiles).OpenSettingsFile(baseFileName, out _globalStreamSettings, fillDefaultValues: false, out var experimentSettingsInfo);
+                // Fills _globalStreamSettings from the settings file; the experiment stored in it
+                // is not loaded.
+                resultTuple = new SettingsFileHandler(ReplayerSettings.PathToDataFiles, ReplayerSettings.PathToConfigFiles).OpenSettingsFile(baseFileName, out _globalStreamSettings, doLoadExperiment: false, out var experimentSettingsInfo);
             }
             else if (open_mcd_file)
             {
@@ -326,10 +326,10 @@ namespace AlnoTra.NorteTec
                     FileName = baseFileName + extension,
                 };
 
-                resultTuple = mcdFileHandler.OpenMcdFile(mcdFileInfo, fillDefaultValues: false, out var fileInfo);
+                resultTuple = mcdFileHandler.OpenMcdFile(mcdFileInfo, loadingFileList: false, out var fileInfo);
                 // Stream settings are read even if opening failed. The result is checked only
                 // afterwards.
-                mcdFileHandler.GetStreamSettings(ref _globalStreamSettings);
+                mcdFileHandler.GetStreamSettings(out _globalStreamSettings);
             }
             else
             {
@@ -390,8 +390,8 @@ namespace AlnoTra.NorteTec
                 // If several electrode raw-data streams are present, the last one in AllSettings
                 // wins.
                 if (streamSettings is SampledDataStreamSettings sampledDataStreamSettings
-                    && sampledDataStreamSettings.StreamID.StreamType == EnStreamType.ElectrodeData
-                    && sampledDataStreamSettings.StreamID.SpecificType == EnStreamSpecificType.RawData)
+                    && sampledDataStreamSettings.StreamID.StreamType == EnStreamType.Electrode
+                    && sampledDataStreamSettings.StreamID.SpecificType == EnStreamSpecificType.ElectrodeRaw)
                 {
                     _electrodeDataOutPortStreamSettings = sampledDataStreamSettings;
                 }
@@ -506,7 +506,7 @@ namespace AlnoTra.NorteTec
 
             if (_electrodeDataOutPortStreamSettings != null)
             {
-                DataOutPort electrodeDataOutPort = Ports.GetDataOutPort(EnStreamType.ElectrodeData);
+                DataOutPort electrodeDataOutPort = Ports.GetDataOutPort(EnStreamType.Electrode);
                 if (electrodeDataOutPort == null)
                 {
                     AddDataOutPort(_electrodeDataOutPortStreamSettings);
@@ -636,8 +636,8 @@ namespace AlnoTra.NorteTec
         /// </summary>
         protected override void DoContinuousWork(DataEventArgs dataEventArgs)
         {
-            if (dataEventArgs.StreamID.StreamType == EnStreamType.ElectrodeData
-                && (dataEventArgs.StreamID.SpecificType == EnStreamSpecificType.RawData
+            if (dataEventArgs.StreamID.StreamType == EnStreamType.Electrode
+                && (dataEventArgs.StreamID.SpecificType == EnStreamSpecificType.ElectrodeRaw
                     || dataEventArgs.StreamID.SpecificType == EnStreamSpecificType.AuxiliaryAnalogData
                     || dataEventArgs.StreamID.SpecificType == EnStreamSpecificType.DigitalData))
             {
@@ -655,7 +655,7 @@ namespace AlnoTra.NorteTec
                     // way.
                     if (UI != null)
                     {
-                        if (dataEventArgs.StreamID.StreamType == EnStreamType.ElectrodeData && dataEventArgs.StreamID.SpecificType == EnStreamSpecificType.RawData)
+                        if (dataEventArgs.StreamID.StreamType == EnStreamType.Electrode && dataEventArgs.StreamID.SpecificType == EnStreamSpecificType.ElectrodeRaw)
                         {
                             _replayerViewModel.DaqDisplayVm.AddElectrodeData(dpArgs.DataPacket);
                         }
@@ -718,7 +718,7 @@ namespace AlnoTra.NorteTec
             ApplyMeaLayout(displayLayout);
 
             _electrodeDataOutPortStreamSettings.SelectedArrayIndex = arrayIndex;
-            DataOutPort dataOutPort = Ports.GetDataOutPort(EnStreamType.ElectrodeData);
+            DataOutPort dataOutPort = Ports.GetDataOutPort(EnStreamType.Electrode);
 
             // Consumers of the electrode port are notified so they pick up the new array index.
             var portStateMetaLayout = new StreamSettingsChangedEventArgs(dataOutPort.OutPortStreamSettings, dataOutPort, EnStreamSettingsChangedAction.ElectrodeLayoutOrSelectedChannelsChanged);

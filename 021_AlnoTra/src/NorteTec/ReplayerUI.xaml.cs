@@ -1,8 +1,5 @@
-using AlnoTra.SpikeDetector;
-using AlnoTra.StimControlPluginFolder.View.ElectrodeArray;
 using BranelorDisplayControls.DaqDisplay;
 using BranelorDisplayControls.SpikeDetectorOnlineDisplay;
-using NorneMex.Core.Buffer;
 using BranelorUserControls;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;

@@ -1,8 +1,6 @@
 using AlnoTra.NorteTec.OpenFileDialog;
-using AlnoTra.NoiseTest.DataCalculator;
 using BranelorDisplayControls.DaqDisplay;
 using BranelorDisplayControls.SpikeDetectorOnlineDisplay;
-using NorneMex.Core.Applications.ToolViews.Grid.Settings;
 using BranelorUserControls;
 using System;
 using System.Collections.Generic;

@@ -60,7 +60,7 @@ namespace AlnoTra.PellaRa
             isDeserialized = false;
 
             // The sideband input port is added in the constructor, before the settings exist.
-            SampledDataStreamSettings sdataStreamSettings = new SampledDataStreamSettings(EnStreamType.SingleValues, EnStreamSpecificType.SingleValueStimulator, "Stimulator Sideband Data", true);
+            SampledDataStreamSettings sdataStreamSettings = new SampledDataStreamSettings(EnStreamType.DigitalAux4Mc, EnStreamSpecificType.SidebandStimulus, "Stimulator Sideband Data", true);
             AddDataInPort(sdataStreamSettings);
 
             Settings = new StimulatorSettings();
@@ -125,7 +125,7 @@ namespace AlnoTra.PellaRa
             config.PathToStimulusPatternFiles = pathToStimulusFiles;
             config.SetElectrodeStyleCircles();
             // Immediate start is never offered; stimuli wait for a trigger.
-            config.SelectableStartModes.Remove(Branelor.StimulationTool.SettingsStimulator.enStartMode.Immediately);
+            config.SelectableStartModes.Remove(Branelor.StimulationTool.SettingsStimulator.enStartMode.DacqStart);
 
             if (deviceID.IsScuDevice())
             {
@@ -175,7 +175,7 @@ namespace AlnoTra.PellaRa
                     var sconnectorIndex = deviceID.GetScuMultiInstanceHeadstageConnectorIndex();
                     var isHeadstage2 = deviceID.IsScuMultiInstance() && sconnectorIndex != 0;
                     // The STG start mode is only offered on connector 0 of a multi-instance SCU.
-                    if (isHeadstage2) config.SelectableStartModes.Remove(Branelor.StimulationTool.SettingsStimulator.enStartMode.STG);
+                    if (isHeadstage2) config.SelectableStartModes.Remove(Branelor.StimulationTool.SettingsStimulator.enStartMode.Event);
                 }
             }
             else
@@ -193,7 +193,7 @@ namespace AlnoTra.PellaRa
                 // In 16x150 dual mode, virtual device 1 cannot use the STG start mode.
                 if (isMea21dualMode && virtualDevice == 1)
                 {
-                    config.SelectableStartModes.Remove(Branelor.StimulationTool.SettingsStimulator.enStartMode.STG);
+                    config.SelectableStartModes.Remove(Branelor.StimulationTool.SettingsStimulator.enStartMode.Event);
                 }
             }
 
@@ -281,11 +281,11 @@ namespace AlnoTra.PellaRa
             var artefactSuppression = Branelor.StimulationTool.SettingsStimulator.enArtefactSuppression.None;
 
             if (dedicated && blanking)
-                artefactSuppression = Branelor.StimulationTool.SettingsStimulator.enArtefactSuppression.DedicatedStimulationElectrodesAndBlankingForAllElectrodes;
+                artefactSuppression = Branelor.StimulationTool.SettingsStimulator.enArtefactSuppression.DedicatedAndBlanking;
             else if (blanking)
-                artefactSuppression = Branelor.StimulationTool.SettingsStimulator.enArtefactSuppression.BlankingForAllElectrodes;
+                artefactSuppression = Branelor.StimulationTool.SettingsStimulator.enArtefactSuppression.Blanking;
             else if (dedicated)
-                artefactSuppression = Branelor.StimulationTool.SettingsStimulator.enArtefactSuppression.DedicatedStimulationElectrodes;
+                artefactSuppression = Branelor.StimulationTool.SettingsStimulator.enArtefactSuppression.Dedicated;
 
             return artefactSuppression;
         }
@@ -490,7 +490,7 @@ namespace AlnoTra.PellaRa
                 SubscribeToStimulationToolEvents();
                 ((StimulatorViewModel)stimulatorViewModel).ListModeToggleEnabled = true; //enable LM button
 
-                stimulationTool.SetStimulatorState(Branelor.StimulationTool.StimulationTool.enState.Connected);
+                stimulationTool.SetStimulatorState(Branelor.StimulationTool.StimulationTool.enState.Idle);
                 stimulationTool.SetOutputCapabilities((int)stg2100.Property.CurrentRange, stg2100.Property.CurrentResolution,
                                                       (int)stg2100.Property.VoltageRange, stg2100.Property.VoltageResolution);
 
@@ -542,11 +542,11 @@ namespace AlnoTra.PellaRa
 
         private void InitializeConfiguratedStgDevice()
         {
-            SendStatusChange(StgStatusChangedEventArgs.EnStgStatus.InstrumentFound);
+            SendStatusChange(StgStatusChangedEventArgs.EnStgStatus.Idle);
 
             stimulatorViewModel.StimDeviceName = stg2100.DeviceID.DeviceName;
 
-            stimulationTool.SetStimulatorState(Branelor.StimulationTool.StimulationTool.enState.Connected);
+            stimulationTool.SetStimulatorState(Branelor.StimulationTool.StimulationTool.enState.Idle);
         }
 
         /// <summary>
@@ -595,9 +595,9 @@ namespace AlnoTra.PellaRa
                     Offset = 0,
                     OutputMode = StimulatorSettings.StgMode == M2100StimulatorSettings.enStgMode.Current ?
                     Branelor.StimulationTool.enOutputMode.Current : Branelor.StimulationTool.enOutputMode.Voltage,
-                    RetriggerAction = Branelor.StimulationTool.SettingsStimulator.enRetriggerAction.TerminateAndStartNewStimulation,
-                    StartMode = Branelor.StimulationTool.SettingsStimulator.enStartMode.TTLpulse,
-                    StimulatorProtocol = Branelor.StimulationTool.enStimulatorProtocol.BRANELOR,
+                    RetriggerAction = Branelor.StimulationTool.SettingsStimulator.enRetriggerAction.Restart,
+                    StartMode = Branelor.StimulationTool.SettingsStimulator.enStartMode.DigitalInput,
+                    StimulatorProtocol = Branelor.StimulationTool.enStimulatorProtocol.Step,
                     Tick = 20,
                     TriggerPortID = stimulationTool.Configuration.SelectableDigitalInputBits[0], //ID starts from 0 to 15
                     FeedbackPortID = stimulationTool.Configuration.SelectableFeedbackPortIDs[0],
@@ -894,7 +894,7 @@ namespace AlnoTra.PellaRa
 
                 OnStimulationToolEvtSelection(new Branelor.StimulationTool.StimulationTool.SelectionEventArgs(bufferSelection, bufferSuppression, true));
 
-                SendStatusChange(StgStatusChangedEventArgs.EnStgStatus.InstrumentFound);
+                SendStatusChange(StgStatusChangedEventArgs.EnStgStatus.Idle);
 
                 if (stg2100.DeviceID.IsMe2100Device())
                 {
@@ -926,7 +926,7 @@ namespace AlnoTra.PellaRa
                 stimulationTool.SetStimulatorState(Branelor.StimulationTool.StimulationTool.enState.Disconnected);
 
                 stimulatorViewModel.StimDeviceName = "N/A";
-                SendStatusChange(StgStatusChangedEventArgs.EnStgStatus.InstrumentLost);
+                SendStatusChange(StgStatusChangedEventArgs.EnStgStatus.Disconnected);
 
                 // Disable LM Button in UI
                 ((StimulatorViewModel)stimulatorViewModel).ListModeToggleEnabled = false;
@@ -1149,9 +1149,9 @@ namespace AlnoTra.PellaRa
                             Offset = 0,
                             OutputMode = StimulatorSettings.StgMode == M2100StimulatorSettings.enStgMode.Current ?
                             Branelor.StimulationTool.enOutputMode.Current : Branelor.StimulationTool.enOutputMode.Voltage,
-                            RetriggerAction = Branelor.StimulationTool.SettingsStimulator.enRetriggerAction.TerminateAndStartNewStimulation,
-                            StartMode = Branelor.StimulationTool.SettingsStimulator.enStartMode.TTLpulse,
-                            StimulatorProtocol = Branelor.StimulationTool.enStimulatorProtocol.BRANELOR,
+                            RetriggerAction = Branelor.StimulationTool.SettingsStimulator.enRetriggerAction.Restart,
+                            StartMode = Branelor.StimulationTool.SettingsStimulator.enStartMode.DigitalInput,
+                            StimulatorProtocol = Branelor.StimulationTool.enStimulatorProtocol.Step,
                             Tick = 20,
                             TriggerPortID = stimulationTool.Configuration.SelectableDigitalInputBits[0], //ID starts from 0 to 15
                             FeedbackPortID = stimulationTool.Configuration.SelectableFeedbackPortIDs[0],

@@ -11,7 +11,7 @@ using System.Windows.Automation.Peers;
 using System.Xml;
 using System.Xml.Linq;
 using YAXLib;
-using Branelor.MeaBase;
+using AlnoTra.Common2100Stimulator;
 using Branelor.Tools;
 using static AlnoTra.Common2100Stimulator.M2100StimulatorSettings;
 
@@ -106,7 +106,7 @@ namespace AlnoTra.PellaRa
 
 		/// <summary>
 		/// Derived from the first stimulator's artefact suppression: Blanking and
-		/// SmartElectrodesAndBlanking give true. The setter only updates the backing field, so with
+		/// DedicatedAndBlanking give true. The setter only updates the backing field, so with
 		/// stimulators present a set value is not seen by the getter.
 		/// </summary>
 		public bool Blanking
@@ -118,11 +118,11 @@ namespace AlnoTra.PellaRa
 					var localArtefactSuppression = SettingsStimulationTool.Stimulators.Values.First().ArtefactSuppression;
 					switch (localArtefactSuppression)
 					{
-						case SettingsStimulator.enArtefactSuppression.Disabled:
-		                case SettingsStimulator.enArtefactSuppression.SmartElectrodes:
+						case SettingsStimulator.enArtefactSuppression.None:
+		                case SettingsStimulator.enArtefactSuppression.Dedicated:
 							{ return false; }
 						case SettingsStimulator.enArtefactSuppression.Blanking:
-		                case SettingsStimulator.enArtefactSuppression.SmartElectrodesAndBlanking:
+		                case SettingsStimulator.enArtefactSuppression.DedicatedAndBlanking:
 							{ return true; }
                         default:
                             {
@@ -138,8 +138,8 @@ namespace AlnoTra.PellaRa
 			}
 		}
 		/// <summary>
-		/// Derived from the same artefact suppression value as Blanking: SmartElectrodes and
-		/// SmartElectrodesAndBlanking give true. Like Blanking, the setter only touches the backing
+		/// Derived from the same artefact suppression value as Blanking: Dedicated and
+		/// DedicatedAndBlanking give true. Like Blanking, the setter only touches the backing
 		/// field.
 		/// </summary>
 		public bool DedicatedStimulationElectrodes
@@ -151,11 +151,11 @@ namespace AlnoTra.PellaRa
 					var localArtefactSuppression = SettingsStimulationTool.Stimulators.Values.First().ArtefactSuppression;
 					switch (localArtefactSuppression)
 					{
-						case SettingsStimulator.enArtefactSuppression.Disabled:
+						case SettingsStimulator.enArtefactSuppression.None:
 		                case SettingsStimulator.enArtefactSuppression.Blanking:
 							{ return false; }
-						case SettingsStimulator.enArtefactSuppression.SmartElectrodes:
-		                case SettingsStimulator.enArtefactSuppression.SmartElectrodesAndBlanking:
+						case SettingsStimulator.enArtefactSuppression.Dedicated:
+		                case SettingsStimulator.enArtefactSuppression.DedicatedAndBlanking:
 							{ return true; }
                         default:
                             {

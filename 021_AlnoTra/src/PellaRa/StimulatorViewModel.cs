@@ -1,9 +1,6 @@
-using AlnoTra.PellaRa.Resources;
-using Branelor.BasicDataTypes.Extensions;
 using System;
 using System.Windows;
 using Branelor.StimulationTool;
-using Branelor.DeviceTools.Extensions;
 
 namespace AlnoTra.PellaRa
 {

@@ -61,44 +61,44 @@ namespace AlnoTra.SysaLio
                 var bitSource = bitInfo.DigitalOutInstrument;
                 switch (bitSource)
                 {
-                    case EnDigitalOutInstrument.CustomCl:
+                    case EnDigitalOutInstrument.Zero:
                         result = SetClDigitalOut(bitInfo);
                         break;
-                    case EnDigitalOutInstrument.CustomDig:
+                    case EnDigitalOutInstrument.DigitalOutStimulator:
                         result = SetDigDigitalOut(bitInfo);
                         break;
-                    case EnDigitalOutInstrument.Sync1:
-                    case EnDigitalOutInstrument.Sync2:
-                    case EnDigitalOutInstrument.Sync3:
-                    case EnDigitalOutInstrument.Sync4:
-                    case EnDigitalOutInstrument.Sync5:
-                    case EnDigitalOutInstrument.Sync6:
-                    case EnDigitalOutInstrument.Sync7:
-                    case EnDigitalOutInstrument.Sync8:
-                    case EnDigitalOutInstrument.Sync9:
-                    case EnDigitalOutInstrument.Sync10:
-                    case EnDigitalOutInstrument.Sync11:
-                    case EnDigitalOutInstrument.Sync12:
-                    case EnDigitalOutInstrument.Sync13:
-                    case EnDigitalOutInstrument.Sync14:
-                    case EnDigitalOutInstrument.Sync15:
-                    case EnDigitalOutInstrument.Sync16:
-                    case EnDigitalOutInstrument.Sync17:
-                    case EnDigitalOutInstrument.Sync18:
+                    case EnDigitalOutInstrument.Stimulator1:
+                    case EnDigitalOutInstrument.Stimulator2:
+                    case EnDigitalOutInstrument.Stimulator3:
+                    case EnDigitalOutInstrument.Stimulator4:
+                    case EnDigitalOutInstrument.Stimulator5:
+                    case EnDigitalOutInstrument.Stimulator6:
+                    case EnDigitalOutInstrument.Stimulator7:
+                    case EnDigitalOutInstrument.Stimulator8:
+                    case EnDigitalOutInstrument.Stimulator9:
+                    case EnDigitalOutInstrument.Stimulator10:
+                    case EnDigitalOutInstrument.Stimulator11:
+                    case EnDigitalOutInstrument.Stimulator12:
+                    case EnDigitalOutInstrument.Stimulator13:
+                    case EnDigitalOutInstrument.Stimulator14:
+                    case EnDigitalOutInstrument.Stimulator15:
+                    case EnDigitalOutInstrument.Stimulator16:
+                    case EnDigitalOutInstrument.Stimulator17:
+                    case EnDigitalOutInstrument.Stimulator18:
                         result = SetSyncDigitalOut(bitInfo);
                         break;
-                    case EnDigitalOutInstrument.SP:
+                    case EnDigitalOutInstrument.RtFeedback:
                         result = SetSpDigitalOut(bitInfo);
                         break;
-                    case EnDigitalOutInstrument.VDAC:
+                    case EnDigitalOutInstrument.VideoSync:
                         result = SetVdacDigitalOut(bitInfo);
                         break;
-                    case EnDigitalOutInstrument.ScuSync:
+                    case EnDigitalOutInstrument.ScuStimulatorMultiInstanceMode:
                         // ScuSync is rewritten to Sync9..Sync12 by the virtual device index modulo
                         // 4. For example, index 6 gives 6 % 4 = 2 and so Sync11. This relies on
                         // Sync9 to Sync12 being consecutive values in EnDigitalOutInstrument.
                         var scuSyncBitInfo = new BitInfo(bitInfo.Bit, bitInfo.VirtualVirtualDevice,
-                                                         (EnDigitalOutInstrument)((int)EnDigitalOutInstrument.Sync9 + (bitInfo.VirtualVirtualDevice % 4)));
+                                                         (EnDigitalOutInstrument)((int)EnDigitalOutInstrument.Stimulator9 + (bitInfo.VirtualVirtualDevice % 4)));
                         // The rewritten bit info keeps the same bit and virtual device index, so
                         // SetSyncDigitalOut sees an ordinary Sync9..Sync12 entry.
                         result = SetSyncDigitalOut(scuSyncBitInfo);
@@ -119,11 +119,20 @@ namespace AlnoTra.SysaLio
                     {
                         // This shows a modal WPF message box, so it blocks the calling thread
                         // until the user closes it.
-                        System.Windows.MessageBox.Show(result.Message);
+                        ShowMessage(result.Message);
                     }
                     break;
                 }
             }
+        }
+
+        /// <summary>
+        /// Shows a message to the user. Kept apart so that configuring the outputs does not need
+        /// the WPF assemblies unless a message is shown.
+        /// </summary>
+        private static void ShowMessage(string message)
+        {
+            System.Windows.MessageBox.Show(message);
         }
 
         /// <summary>
@@ -225,66 +234,66 @@ namespace AlnoTra.SysaLio
                 // trigger.
                 switch (stimulusInfo.StartTrigger)
                 {
-                    case EnStartStopTrigger.CustomCl:
+                    case EnStartStopTrigger.Manual:
                         triggerSource = EnMea2100DigitalSource.CustomCL_0_UWired;
                         virtualIndex = 0;
                         break;
-                    case EnStartStopTrigger.CustomDig:
+                    case EnStartStopTrigger.Dacq:
                         // CustomDig maps to the _1_ variant of the source, not the _0_ one that
                         // SetDigDigitalOut uses.
                         triggerSource = EnMea2100DigitalSource.CustomDig_1_UWired;
                         sidebandSource = EnMea2100DigitalSource.CustomDig_1_UWired;
                         virtualIndex = ownerDevice.GetVirtualVirtualDevice();
                         break;
-                    case EnStartStopTrigger.DigitalIn1:
+                    case EnStartStopTrigger.DigIn1:
                         triggerSource = EnMea2100DigitalSource.DigitalIn1;
                         break;
-                    case EnStartStopTrigger.DigitalIn2:
+                    case EnStartStopTrigger.DigIn2:
                         triggerSource = EnMea2100DigitalSource.DigitalIn2;
                         break;
-                    case EnStartStopTrigger.DigitalIn3:
+                    case EnStartStopTrigger.DigIn3:
                         triggerSource = EnMea2100DigitalSource.DigitalIn3;
                         break;
-                    case EnStartStopTrigger.DigitalIn4:
+                    case EnStartStopTrigger.DigIn4:
                         triggerSource = EnMea2100DigitalSource.DigitalIn4;
                         break;
-                    case EnStartStopTrigger.DigitalIn5:
+                    case EnStartStopTrigger.DigIn5:
                         triggerSource = EnMea2100DigitalSource.DigitalIn5;
                         break;
-                    case EnStartStopTrigger.DigitalIn6:
+                    case EnStartStopTrigger.DigIn6:
                         triggerSource = EnMea2100DigitalSource.DigitalIn6;
                         break;
-                    case EnStartStopTrigger.DigitalIn7:
+                    case EnStartStopTrigger.DigIn7:
                         triggerSource = EnMea2100DigitalSource.DigitalIn7;
                         break;
-                    case EnStartStopTrigger.DigitalIn8:
+                    case EnStartStopTrigger.DigIn8:
                         triggerSource = EnMea2100DigitalSource.DigitalIn8;
                         break;
-                    case EnStartStopTrigger.DigitalIn9:
+                    case EnStartStopTrigger.DigIn9:
                         triggerSource = EnMea2100DigitalSource.DigitalIn9;
                         break;
-                    case EnStartStopTrigger.DigitalIn10:
+                    case EnStartStopTrigger.DigIn10:
                         triggerSource = EnMea2100DigitalSource.DigitalIn10;
                         break;
-                    case EnStartStopTrigger.DigitalIn11:
+                    case EnStartStopTrigger.DigIn11:
                         triggerSource = EnMea2100DigitalSource.DigitalIn11;
                         break;
-                    case EnStartStopTrigger.DigitalIn12:
+                    case EnStartStopTrigger.DigIn12:
                         triggerSource = EnMea2100DigitalSource.DigitalIn12;
                         break;
-                    case EnStartStopTrigger.DigitalIn13:
+                    case EnStartStopTrigger.DigIn13:
                         triggerSource = EnMea2100DigitalSource.DigitalIn13;
                         break;
-                    case EnStartStopTrigger.DigitalIn14:
+                    case EnStartStopTrigger.DigIn14:
                         triggerSource = EnMea2100DigitalSource.DigitalIn14;
                         break;
-                    case EnStartStopTrigger.DigitalIn15:
+                    case EnStartStopTrigger.DigIn15:
                         triggerSource = EnMea2100DigitalSource.DigitalIn15;
                         break;
-                    case EnStartStopTrigger.DigitalIn16:
+                    case EnStartStopTrigger.DigIn16:
                         triggerSource = EnMea2100DigitalSource.DigitalIn16;
                         break;
-                    case EnStartStopTrigger.SP:
+                    case EnStartStopTrigger.RealtimeFeedback:
                         // SP maps to the combined trigger source.
                         triggerSource = EnMea2100DigitalSource.BRANELORCombinedTrigger69_36;
                         break;
@@ -313,64 +322,64 @@ namespace AlnoTra.SysaLio
                 var sidebandSource = EnW2100DigitalSource.CustomCL_0_UWired;
                 switch (stimulusInfo.StartTrigger)
                 {
-                    case EnStartStopTrigger.CustomCl:
+                    case EnStartStopTrigger.Manual:
                         triggerSource = EnW2100DigitalSource.CustomCL_0_UWired;
                         virtualIndex = 0;
                         break;
-                    case EnStartStopTrigger.CustomDig:
+                    case EnStartStopTrigger.Dacq:
                         triggerSource = EnW2100DigitalSource.CustomDig_1_UWired;
                         sidebandSource = EnW2100DigitalSource.CustomDig_1_UWired;
                         virtualIndex = ownerDevice.GetVirtualVirtualDevice();
                         break;
-                    case EnStartStopTrigger.DigitalIn1:
+                    case EnStartStopTrigger.DigIn1:
                         triggerSource = EnW2100DigitalSource.DigitalIn1;
                         break;
-                    case EnStartStopTrigger.DigitalIn2:
+                    case EnStartStopTrigger.DigIn2:
                         triggerSource = EnW2100DigitalSource.DigitalIn2;
                         break;
-                    case EnStartStopTrigger.DigitalIn3:
+                    case EnStartStopTrigger.DigIn3:
                         triggerSource = EnW2100DigitalSource.DigitalIn3;
                         break;
-                    case EnStartStopTrigger.DigitalIn4:
+                    case EnStartStopTrigger.DigIn4:
                         triggerSource = EnW2100DigitalSource.DigitalIn4;
                         break;
-                    case EnStartStopTrigger.DigitalIn5:
+                    case EnStartStopTrigger.DigIn5:
                         triggerSource = EnW2100DigitalSource.DigitalIn5;
                         break;
-                    case EnStartStopTrigger.DigitalIn6:
+                    case EnStartStopTrigger.DigIn6:
                         triggerSource = EnW2100DigitalSource.DigitalIn6;
                         break;
-                    case EnStartStopTrigger.DigitalIn7:
+                    case EnStartStopTrigger.DigIn7:
                         triggerSource = EnW2100DigitalSource.DigitalIn7;
                         break;
-                    case EnStartStopTrigger.DigitalIn8:
+                    case EnStartStopTrigger.DigIn8:
                         triggerSource = EnW2100DigitalSource.DigitalIn8;
                         break;
-                    case EnStartStopTrigger.DigitalIn9:
+                    case EnStartStopTrigger.DigIn9:
                         triggerSource = EnW2100DigitalSource.DigitalIn9;
                         break;
-                    case EnStartStopTrigger.DigitalIn10:
+                    case EnStartStopTrigger.DigIn10:
                         triggerSource = EnW2100DigitalSource.DigitalIn10;
                         break;
-                    case EnStartStopTrigger.DigitalIn11:
+                    case EnStartStopTrigger.DigIn11:
                         triggerSource = EnW2100DigitalSource.DigitalIn11;
                         break;
-                    case EnStartStopTrigger.DigitalIn12:
+                    case EnStartStopTrigger.DigIn12:
                         triggerSource = EnW2100DigitalSource.DigitalIn12;
                         break;
-                    case EnStartStopTrigger.DigitalIn13:
+                    case EnStartStopTrigger.DigIn13:
                         triggerSource = EnW2100DigitalSource.DigitalIn13;
                         break;
-                    case EnStartStopTrigger.DigitalIn14:
+                    case EnStartStopTrigger.DigIn14:
                         triggerSource = EnW2100DigitalSource.DigitalIn14;
                         break;
-                    case EnStartStopTrigger.DigitalIn15:
+                    case EnStartStopTrigger.DigIn15:
                         triggerSource = EnW2100DigitalSource.DigitalIn15;
                         break;
-                    case EnStartStopTrigger.DigitalIn16:
+                    case EnStartStopTrigger.DigIn16:
                         triggerSource = EnW2100DigitalSource.DigitalIn16;
                         break;
-                    case EnStartStopTrigger.SP:
+                    case EnStartStopTrigger.RealtimeFeedback:
                         triggerSource = EnW2100DigitalSource.BRANELORCombinedTrigger69_36;
                         break;
                     default:
@@ -393,64 +402,64 @@ namespace AlnoTra.SysaLio
                 var sidebandSource = EnMea2100_256_DigitalSource.CustomCL_0_UWired;
                 switch (stimulusInfo.StartTrigger)
                 {
-                    case EnStartStopTrigger.CustomCl:
+                    case EnStartStopTrigger.Manual:
                         triggerSource = EnMea2100_256_DigitalSource.CustomCL_0_UWired;
                         virtualIndex = 0;
                         break;
-                    case EnStartStopTrigger.CustomDig:
+                    case EnStartStopTrigger.Dacq:
                         triggerSource = EnMea2100_256_DigitalSource.CustomDig_1_UWired;
                         sidebandSource = EnMea2100_256_DigitalSource.CustomDig_1_UWired;
                         virtualIndex = ownerDevice.GetVirtualVirtualDevice();
                         break;
-                    case EnStartStopTrigger.DigitalIn1:
+                    case EnStartStopTrigger.DigIn1:
                         triggerSource = EnMea2100_256_DigitalSource.DigitalIn1;
                         break;
-                    case EnStartStopTrigger.DigitalIn2:
+                    case EnStartStopTrigger.DigIn2:
                         triggerSource = EnMea2100_256_DigitalSource.DigitalIn2;
                         break;
-                    case EnStartStopTrigger.DigitalIn3:
+                    case EnStartStopTrigger.DigIn3:
                         triggerSource = EnMea2100_256_DigitalSource.DigitalIn3;
                         break;
-                    case EnStartStopTrigger.DigitalIn4:
+                    case EnStartStopTrigger.DigIn4:
                         triggerSource = EnMea2100_256_DigitalSource.DigitalIn4;
                         break;
-                    case EnStartStopTrigger.DigitalIn5:
+                    case EnStartStopTrigger.DigIn5:
                         triggerSource = EnMea2100_256_DigitalSource.DigitalIn5;
                         break;
-                    case EnStartStopTrigger.DigitalIn6:
+                    case EnStartStopTrigger.DigIn6:
                         triggerSource = EnMea2100_256_DigitalSource.DigitalIn6;
                         break;
-                    case EnStartStopTrigger.DigitalIn7:
+                    case EnStartStopTrigger.DigIn7:
                         triggerSource = EnMea2100_256_DigitalSource.DigitalIn7;
                         break;
-                    case EnStartStopTrigger.DigitalIn8:
+                    case EnStartStopTrigger.DigIn8:
                         triggerSource = EnMea2100_256_DigitalSource.DigitalIn8;
                         break;
-                    case EnStartStopTrigger.DigitalIn9:
+                    case EnStartStopTrigger.DigIn9:
                         triggerSource = EnMea2100_256_DigitalSource.DigitalIn9;
                         break;
-                    case EnStartStopTrigger.DigitalIn10:
+                    case EnStartStopTrigger.DigIn10:
                         triggerSource = EnMea2100_256_DigitalSource.DigitalIn10;
                         break;
-                    case EnStartStopTrigger.DigitalIn11:
+                    case EnStartStopTrigger.DigIn11:
                         triggerSource = EnMea2100_256_DigitalSource.DigitalIn11;
                         break;
-                    case EnStartStopTrigger.DigitalIn12:
+                    case EnStartStopTrigger.DigIn12:
                         triggerSource = EnMea2100_256_DigitalSource.DigitalIn12;
                         break;
-                    case EnStartStopTrigger.DigitalIn13:
+                    case EnStartStopTrigger.DigIn13:
                         triggerSource = EnMea2100_256_DigitalSource.DigitalIn13;
                         break;
-                    case EnStartStopTrigger.DigitalIn14:
+                    case EnStartStopTrigger.DigIn14:
                         triggerSource = EnMea2100_256_DigitalSource.DigitalIn14;
                         break;
-                    case EnStartStopTrigger.DigitalIn15:
+                    case EnStartStopTrigger.DigIn15:
                         triggerSource = EnMea2100_256_DigitalSource.DigitalIn15;
                         break;
-                    case EnStartStopTrigger.DigitalIn16:
+                    case EnStartStopTrigger.DigIn16:
                         triggerSource = EnMea2100_256_DigitalSource.DigitalIn16;
                         break;
-                    case EnStartStopTrigger.SP:
+                    case EnStartStopTrigger.RealtimeFeedback:
                         triggerSource = EnMea2100_256_DigitalSource.BRANELORCombinedTrigger69_36;
                         break;
                     default:
@@ -477,64 +486,64 @@ namespace AlnoTra.SysaLio
                 var sidebandSource = EnME2100DigitalSource.CustomCL_0_UWired;
                 switch (stimulusInfo.StartTrigger)
                 {
-                    case EnStartStopTrigger.CustomCl:
+                    case EnStartStopTrigger.Manual:
                         triggerSource = EnME2100DigitalSource.CustomCL_0_UWired;
                         virtualIndex = 0;
                         break;
-                    case EnStartStopTrigger.CustomDig:
+                    case EnStartStopTrigger.Dacq:
                         triggerSource = EnME2100DigitalSource.CustomDig_1_UWired;
                         sidebandSource = EnME2100DigitalSource.CustomDig_1_UWired;
                         virtualIndex = ownerDevice.GetVirtualVirtualDevice();
                         break;
-                    case EnStartStopTrigger.DigitalIn1:
+                    case EnStartStopTrigger.DigIn1:
                         triggerSource = EnME2100DigitalSource.DigitalIn1;
                         break;
-                    case EnStartStopTrigger.DigitalIn2:
+                    case EnStartStopTrigger.DigIn2:
                         triggerSource = EnME2100DigitalSource.DigitalIn2;
                         break;
-                    case EnStartStopTrigger.DigitalIn3:
+                    case EnStartStopTrigger.DigIn3:
                         triggerSource = EnME2100DigitalSource.DigitalIn3;
                         break;
-                    case EnStartStopTrigger.DigitalIn4:
+                    case EnStartStopTrigger.DigIn4:
                         triggerSource = EnME2100DigitalSource.DigitalIn4;
                         break;
-                    case EnStartStopTrigger.DigitalIn5:
+                    case EnStartStopTrigger.DigIn5:
                         triggerSource = EnME2100DigitalSource.DigitalIn5;
                         break;
-                    case EnStartStopTrigger.DigitalIn6:
+                    case EnStartStopTrigger.DigIn6:
                         triggerSource = EnME2100DigitalSource.DigitalIn6;
                         break;
-                    case EnStartStopTrigger.DigitalIn7:
+                    case EnStartStopTrigger.DigIn7:
                         triggerSource = EnME2100DigitalSource.DigitalIn7;
                         break;
-                    case EnStartStopTrigger.DigitalIn8:
+                    case EnStartStopTrigger.DigIn8:
                         triggerSource = EnME2100DigitalSource.DigitalIn8;
                         break;
-                    case EnStartStopTrigger.DigitalIn9:
+                    case EnStartStopTrigger.DigIn9:
                         triggerSource = EnME2100DigitalSource.DigitalIn9;
                         break;
-                    case EnStartStopTrigger.DigitalIn10:
+                    case EnStartStopTrigger.DigIn10:
                         triggerSource = EnME2100DigitalSource.DigitalIn10;
                         break;
-                    case EnStartStopTrigger.DigitalIn11:
+                    case EnStartStopTrigger.DigIn11:
                         triggerSource = EnME2100DigitalSource.DigitalIn11;
                         break;
-                    case EnStartStopTrigger.DigitalIn12:
+                    case EnStartStopTrigger.DigIn12:
                         triggerSource = EnME2100DigitalSource.DigitalIn12;
                         break;
-                    case EnStartStopTrigger.DigitalIn13:
+                    case EnStartStopTrigger.DigIn13:
                         triggerSource = EnME2100DigitalSource.DigitalIn13;
                         break;
-                    case EnStartStopTrigger.DigitalIn14:
+                    case EnStartStopTrigger.DigIn14:
                         triggerSource = EnME2100DigitalSource.DigitalIn14;
                         break;
-                    case EnStartStopTrigger.DigitalIn15:
+                    case EnStartStopTrigger.DigIn15:
                         triggerSource = EnME2100DigitalSource.DigitalIn15;
                         break;
-                    case EnStartStopTrigger.DigitalIn16:
+                    case EnStartStopTrigger.DigIn16:
                         triggerSource = EnME2100DigitalSource.DigitalIn16;
                         break;
-                    case EnStartStopTrigger.SP:
+                    case EnStartStopTrigger.RealtimeFeedback:
                         triggerSource = EnME2100DigitalSource.BRANELORCombinedTrigger69_36;
                         break;
                     default:
@@ -561,61 +570,61 @@ namespace AlnoTra.SysaLio
                 // becomes custom CL.
                 switch (stimulusInfo.StartTrigger)
                 {
-                    case EnStartStopTrigger.CustomCl:
+                    case EnStartStopTrigger.Manual:
                         triggerSource = EnPeltavikDigitalSource.CustomCL_0_UWired;
                         virtualIndex = 0;
                         break;
-                    case EnStartStopTrigger.CustomDig:
+                    case EnStartStopTrigger.Dacq:
                         triggerSource = EnPeltavikDigitalSource.CustomDig_1_UWired;
                         sidebandSource = EnPeltavikDigitalSource.CustomDig_1_UWired;
                         virtualIndex = ownerDevice.GetVirtualVirtualDevice();
                         break;
-                    case EnStartStopTrigger.DigitalIn1:
+                    case EnStartStopTrigger.DigIn1:
                         triggerSource = EnPeltavikDigitalSource.DigitalIn1;
                         break;
-                    case EnStartStopTrigger.DigitalIn2:
+                    case EnStartStopTrigger.DigIn2:
                         triggerSource = EnPeltavikDigitalSource.DigitalIn2;
                         break;
-                    case EnStartStopTrigger.DigitalIn3:
+                    case EnStartStopTrigger.DigIn3:
                         triggerSource = EnPeltavikDigitalSource.DigitalIn3;
                         break;
-                    case EnStartStopTrigger.DigitalIn4:
+                    case EnStartStopTrigger.DigIn4:
                         triggerSource = EnPeltavikDigitalSource.DigitalIn4;
                         break;
-                    case EnStartStopTrigger.DigitalIn5:
+                    case EnStartStopTrigger.DigIn5:
                         triggerSource = EnPeltavikDigitalSource.DigitalIn5;
                         break;
-                    case EnStartStopTrigger.DigitalIn6:
+                    case EnStartStopTrigger.DigIn6:
                         triggerSource = EnPeltavikDigitalSource.DigitalIn6;
                         break;
-                    case EnStartStopTrigger.DigitalIn7:
+                    case EnStartStopTrigger.DigIn7:
                         triggerSource = EnPeltavikDigitalSource.DigitalIn7;
                         break;
-                    case EnStartStopTrigger.DigitalIn8:
+                    case EnStartStopTrigger.DigIn8:
                         triggerSource = EnPeltavikDigitalSource.DigitalIn8;
                         break;
-                    case EnStartStopTrigger.DigitalIn9:
+                    case EnStartStopTrigger.DigIn9:
                         triggerSource = EnPeltavikDigitalSource.DigitalIn9;
                         break;
-                    case EnStartStopTrigger.DigitalIn10:
+                    case EnStartStopTrigger.DigIn10:
                         triggerSource = EnPeltavikDigitalSource.DigitalIn10;
                         break;
-                    case EnStartStopTrigger.DigitalIn11:
+                    case EnStartStopTrigger.DigIn11:
                         triggerSource = EnPeltavikDigitalSource.DigitalIn11;
                         break;
-                    case EnStartStopTrigger.DigitalIn12:
+                    case EnStartStopTrigger.DigIn12:
                         triggerSource = EnPeltavikDigitalSource.DigitalIn12;
                         break;
-                    case EnStartStopTrigger.DigitalIn13:
+                    case EnStartStopTrigger.DigIn13:
                         triggerSource = EnPeltavikDigitalSource.DigitalIn13;
                         break;
-                    case EnStartStopTrigger.DigitalIn14:
+                    case EnStartStopTrigger.DigIn14:
                         triggerSource = EnPeltavikDigitalSource.DigitalIn14;
                         break;
-                    case EnStartStopTrigger.DigitalIn15:
+                    case EnStartStopTrigger.DigIn15:
                         triggerSource = EnPeltavikDigitalSource.DigitalIn15;
                         break;
-                    case EnStartStopTrigger.DigitalIn16:
+                    case EnStartStopTrigger.DigIn16:
                         triggerSource = EnPeltavikDigitalSource.DigitalIn16;
                         break;
                     default:
@@ -668,58 +677,58 @@ namespace AlnoTra.SysaLio
                 {
                     switch (ba.DigitalOutInstrument)
                     {
-                        case EnDigitalOutInstrument.Sync1:
+                        case EnDigitalOutInstrument.Stimulator1:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_0_Sync1;
                             break;
-                        case EnDigitalOutInstrument.Sync2:
+                        case EnDigitalOutInstrument.Stimulator2:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_0_Sync2;
                             break;
-                        case EnDigitalOutInstrument.Sync3:
+                        case EnDigitalOutInstrument.Stimulator3:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_0_Sync3;
                             break;
-                        case EnDigitalOutInstrument.Sync4:
+                        case EnDigitalOutInstrument.Stimulator4:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_0_Sync4;
                             break;
-                        case EnDigitalOutInstrument.Sync5:
+                        case EnDigitalOutInstrument.Stimulator5:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_0_Sync5;
                             break;
-                        case EnDigitalOutInstrument.Sync6:
+                        case EnDigitalOutInstrument.Stimulator6:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_0_Sync6;
                             break;
-                        case EnDigitalOutInstrument.Sync7:
+                        case EnDigitalOutInstrument.Stimulator7:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_0_Sync7;
                             break;
-                        case EnDigitalOutInstrument.Sync8:
+                        case EnDigitalOutInstrument.Stimulator8:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_0_Sync8;
                             break;
-                        case EnDigitalOutInstrument.Sync9:
+                        case EnDigitalOutInstrument.Stimulator9:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_0_Sync9;
                             break;
-                        case EnDigitalOutInstrument.Sync10:
+                        case EnDigitalOutInstrument.Stimulator10:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_0_Sync10;
                             break;
-                        case EnDigitalOutInstrument.Sync11:
+                        case EnDigitalOutInstrument.Stimulator11:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_0_Sync11;
                             break;
-                        case EnDigitalOutInstrument.Sync12:
+                        case EnDigitalOutInstrument.Stimulator12:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_0_Sync12;
                             break;
-                        case EnDigitalOutInstrument.Sync13:
+                        case EnDigitalOutInstrument.Stimulator13:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_0_Sync13;
                             break;
-                        case EnDigitalOutInstrument.Sync14:
+                        case EnDigitalOutInstrument.Stimulator14:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_0_Sync14;
                             break;
-                        case EnDigitalOutInstrument.Sync15:
+                        case EnDigitalOutInstrument.Stimulator15:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_0_Sync15;
                             break;
-                        case EnDigitalOutInstrument.Sync16:
+                        case EnDigitalOutInstrument.Stimulator16:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_0_Sync16;
                             break;
-                        case EnDigitalOutInstrument.Sync17:
+                        case EnDigitalOutInstrument.Stimulator17:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_0_Sync17;
                             break;
-                        case EnDigitalOutInstrument.Sync18:
+                        case EnDigitalOutInstrument.Stimulator18:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_0_Sync18;
                             break;
                         default:
@@ -733,58 +742,58 @@ namespace AlnoTra.SysaLio
                 {
                     switch (ba.DigitalOutInstrument)
                     {
-                        case EnDigitalOutInstrument.Sync1:
+                        case EnDigitalOutInstrument.Stimulator1:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_1_Sync1;
                             break;
-                        case EnDigitalOutInstrument.Sync2:
+                        case EnDigitalOutInstrument.Stimulator2:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_1_Sync2;
                             break;
-                        case EnDigitalOutInstrument.Sync3:
+                        case EnDigitalOutInstrument.Stimulator3:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_1_Sync3;
                             break;
-                        case EnDigitalOutInstrument.Sync4:
+                        case EnDigitalOutInstrument.Stimulator4:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_1_Sync4;
                             break;
-                        case EnDigitalOutInstrument.Sync5:
+                        case EnDigitalOutInstrument.Stimulator5:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_1_Sync5;
                             break;
-                        case EnDigitalOutInstrument.Sync6:
+                        case EnDigitalOutInstrument.Stimulator6:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_1_Sync6;
                             break;
-                        case EnDigitalOutInstrument.Sync7:
+                        case EnDigitalOutInstrument.Stimulator7:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_1_Sync7;
                             break;
-                        case EnDigitalOutInstrument.Sync8:
+                        case EnDigitalOutInstrument.Stimulator8:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_1_Sync8;
                             break;
-                        case EnDigitalOutInstrument.Sync9:
+                        case EnDigitalOutInstrument.Stimulator9:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_1_Sync9;
                             break;
-                        case EnDigitalOutInstrument.Sync10:
+                        case EnDigitalOutInstrument.Stimulator10:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_1_Sync10;
                             break;
-                        case EnDigitalOutInstrument.Sync11:
+                        case EnDigitalOutInstrument.Stimulator11:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_1_Sync11;
                             break;
-                        case EnDigitalOutInstrument.Sync12:
+                        case EnDigitalOutInstrument.Stimulator12:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_1_Sync12;
                             break;
-                        case EnDigitalOutInstrument.Sync13:
+                        case EnDigitalOutInstrument.Stimulator13:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_1_Sync13;
                             break;
-                        case EnDigitalOutInstrument.Sync14:
+                        case EnDigitalOutInstrument.Stimulator14:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_1_Sync14;
                             break;
-                        case EnDigitalOutInstrument.Sync15:
+                        case EnDigitalOutInstrument.Stimulator15:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_1_Sync15;
                             break;
-                        case EnDigitalOutInstrument.Sync16:
+                        case EnDigitalOutInstrument.Stimulator16:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_1_Sync16;
                             break;
-                        case EnDigitalOutInstrument.Sync17:
+                        case EnDigitalOutInstrument.Stimulator17:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_1_Sync17;
                             break;
-                        case EnDigitalOutInstrument.Sync18:
+                        case EnDigitalOutInstrument.Stimulator18:
                             mea221_256 = EnMea2100_256_DigitalSource.CustomCL_1_Sync18;
                             break;
                         default:
@@ -814,7 +823,7 @@ namespace AlnoTra.SysaLio
 
                     switch (ba.DigitalOutInstrument)
                     {
-                        case EnDigitalOutInstrument.Sync1:
+                        case EnDigitalOutInstrument.Stimulator1:
                             var syncBase1 = isFirstStimulator ? (int)EnME2100DigitalSource.CustomCL_0_Sync1 :
                                                                 (int)EnME2100DigitalSource.CustomCL_1_Sync1;
                             // In multi-instance mode the two sync bases are offset by twice the
@@ -824,7 +833,7 @@ namespace AlnoTra.SysaLio
                             // stimulator (5 / 4 = 1) and gives CustomCL_1_Sync1 + 2 * 1.
                             meScu = (EnME2100DigitalSource)(syncBase1 + 2 * (ba.VirtualVirtualDevice % 4));
                             break;
-                        case EnDigitalOutInstrument.Sync2:
+                        case EnDigitalOutInstrument.Stimulator2:
                             var syncBase2 = isFirstStimulator ? (int)EnME2100DigitalSource.CustomCL_0_Sync2 :
                                                                 (int)EnME2100DigitalSource.CustomCL_1_Sync2;
                             // This uses the same stride-of-two offset as Sync1, starting from the
@@ -834,16 +843,16 @@ namespace AlnoTra.SysaLio
                         // Sync9 to Sync12 pick only the stimulator and take no per-instance
                         // offset. Sync3 to Sync8 and Sync13 and up fall back to the unwired source
                         // in this mode.
-                        case EnDigitalOutInstrument.Sync9:
+                        case EnDigitalOutInstrument.Stimulator9:
                             meScu = isFirstStimulator ? EnME2100DigitalSource.CustomCL_0_Sync9 : EnME2100DigitalSource.CustomCL_1_Sync9;
                             break;
-                        case EnDigitalOutInstrument.Sync10:
+                        case EnDigitalOutInstrument.Stimulator10:
                             meScu = isFirstStimulator ? EnME2100DigitalSource.CustomCL_0_Sync10 : EnME2100DigitalSource.CustomCL_1_Sync10;
                             break;
-                        case EnDigitalOutInstrument.Sync11:
+                        case EnDigitalOutInstrument.Stimulator11:
                             meScu = isFirstStimulator ? EnME2100DigitalSource.CustomCL_0_Sync11 : EnME2100DigitalSource.CustomCL_1_Sync11;
                             break;
-                        case EnDigitalOutInstrument.Sync12:
+                        case EnDigitalOutInstrument.Stimulator12:
                             meScu = isFirstStimulator ? EnME2100DigitalSource.CustomCL_0_Sync12 : EnME2100DigitalSource.CustomCL_1_Sync12;
                             break;
                         default:
@@ -857,40 +866,40 @@ namespace AlnoTra.SysaLio
 
                     switch (ba.DigitalOutInstrument)
                     {
-                        case EnDigitalOutInstrument.Sync1:
+                        case EnDigitalOutInstrument.Stimulator1:
                             meScu = isFirstStimulator ? EnME2100DigitalSource.CustomCL_0_Sync1 : EnME2100DigitalSource.CustomCL_1_Sync1;
                             break;
-                        case EnDigitalOutInstrument.Sync2:
+                        case EnDigitalOutInstrument.Stimulator2:
                             meScu = isFirstStimulator ? EnME2100DigitalSource.CustomCL_0_Sync2 : EnME2100DigitalSource.CustomCL_1_Sync2;
                             break;
-                        case EnDigitalOutInstrument.Sync3:
+                        case EnDigitalOutInstrument.Stimulator3:
                             meScu = isFirstStimulator ? EnME2100DigitalSource.CustomCL_0_Sync3 : EnME2100DigitalSource.CustomCL_1_Sync3;
                             break;
-                        case EnDigitalOutInstrument.Sync4:
+                        case EnDigitalOutInstrument.Stimulator4:
                             meScu = isFirstStimulator ? EnME2100DigitalSource.CustomCL_0_Sync4 : EnME2100DigitalSource.CustomCL_1_Sync4;
                             break;
-                        case EnDigitalOutInstrument.Sync5:
+                        case EnDigitalOutInstrument.Stimulator5:
                             meScu = isFirstStimulator ? EnME2100DigitalSource.CustomCL_0_Sync5 : EnME2100DigitalSource.CustomCL_1_Sync5;
                             break;
-                        case EnDigitalOutInstrument.Sync6:
+                        case EnDigitalOutInstrument.Stimulator6:
                             meScu = isFirstStimulator ? EnME2100DigitalSource.CustomCL_0_Sync6 : EnME2100DigitalSource.CustomCL_1_Sync6;
                             break;
-                        case EnDigitalOutInstrument.Sync7:
+                        case EnDigitalOutInstrument.Stimulator7:
                             meScu = isFirstStimulator ? EnME2100DigitalSource.CustomCL_0_Sync7 : EnME2100DigitalSource.CustomCL_1_Sync7;
                             break;
-                        case EnDigitalOutInstrument.Sync8:
+                        case EnDigitalOutInstrument.Stimulator8:
                             meScu = isFirstStimulator ? EnME2100DigitalSource.CustomCL_0_Sync8 : EnME2100DigitalSource.CustomCL_1_Sync8;
                             break;
-                        case EnDigitalOutInstrument.Sync9:
+                        case EnDigitalOutInstrument.Stimulator9:
                             meScu = isFirstStimulator ? EnME2100DigitalSource.CustomCL_0_Sync9 : EnME2100DigitalSource.CustomCL_1_Sync9;
                             break;
-                        case EnDigitalOutInstrument.Sync10:
+                        case EnDigitalOutInstrument.Stimulator10:
                             meScu = isFirstStimulator ? EnME2100DigitalSource.CustomCL_0_Sync10 : EnME2100DigitalSource.CustomCL_1_Sync10;
                             break;
-                        case EnDigitalOutInstrument.Sync11:
+                        case EnDigitalOutInstrument.Stimulator11:
                             meScu = isFirstStimulator ? EnME2100DigitalSource.CustomCL_0_Sync11 : EnME2100DigitalSource.CustomCL_1_Sync11;
                             break;
-                        case EnDigitalOutInstrument.Sync12:
+                        case EnDigitalOutInstrument.Stimulator12:
                             meScu = isFirstStimulator ? EnME2100DigitalSource.CustomCL_0_Sync12 : EnME2100DigitalSource.CustomCL_1_Sync12;
                             break;
                         default:

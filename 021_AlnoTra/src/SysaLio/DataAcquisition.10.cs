@@ -7,20 +7,10 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using AlnoTra.SysaLio.DaqConfiguration;
-using AlnoTra.SysaLio.DaqDisplay;
-using AlnoTra.SysaLio.W2100MappingDialog;
-using BranelorDigitalEventTool;
-using BranelorDigitalEventTool.Common;
-using BranelorDispatcher;
 using BranelorDisplayControls;
 using WelraTra;
 using WelraTra.Helper;
-using GalteLio.Commands.Device;
-using GalteLio.Commands.Device.Handshake;
 using GalteLio.InstrumentManagement;
-using GalteLio.Logging.Client;
-using GalteLio.ManagementApi;
-using GalteLio.MessageNotification.Messages;
 using GalteLio.Numerics;
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Instruments.Accessories;
@@ -31,18 +21,13 @@ using Branelor.DeviceTools;
 using Branelor.Tools;
 using Branelor.DataStream;
 using NorneMex.Core.Streams;
-using BranelorUserControls.SfGridHelper;
-using BranelorUserControls.TreeHelper;
 using BranelorWpfTools;
 using Microsoft.Win32;
 using System.Diagnostics;
-using WelraTra.Contracts;
 using NorneMex.Core.Instruments;
-using Syncfusion.Windows.Shared;
 using Tuple = System.Tuple;
-using Syncfusion.UI.Xaml.ScrollAxis;
 using BranelorWpfSignalStrength;
-using BranelorInstrumentBase;
+using AlnoTra.SysaLio.RealtimeFeedback;
 
 namespace AlnoTra.SysaLio
 {
@@ -51,7 +36,7 @@ namespace AlnoTra.SysaLio
     {
         private void ParentOnDataAcquired(object sender, DataSource.DataIEventArgs arg)
         {
-            Work(td.StreamID, td.PhysicalUnitInfoHandler, arg);
+            Handle_EvtAcquisition(scuSidebandDataStreamSettings.StreamID, scuSidebandDataStreamSettings.PhysicalUnitInfoHandler, arg);
         }
 
         private void ParentOnContinuousData(object sender, DataSource.DataIEventArgs arg)
@@ -60,28 +45,28 @@ namespace AlnoTra.SysaLio
             // always forwarded.
             if (IsW2100DataSource())
             {
-                Work(te.StreamID, te.PhysicalUnitInfoHandler, arg);
+                Handle_EvtAcquisition(qualitySidebandDataStreamSettings.StreamID, qualitySidebandDataStreamSettings.PhysicalUnitInfoHandler, arg);
             }
         }
 
         private void ParentOnTriggerData(object arg1, DataSource.DataIEventArgs arg2)
         {
-            Work(sz.StreamID, sz.PhysicalUnitInfoHandler, arg2);
+            Handle_EvtAcquisition(acceleroDataStreamSettings.StreamID, acceleroDataStreamSettings.PhysicalUnitInfoHandler, arg2);
         }
 
         private void ParentOnTriggerOutData(object arg1, DataSource.DataIEventArgs arg2)
         {
-            Work(ta.StreamID, ta.PhysicalUnitInfoHandler, arg2);
+            Handle_EvtAcquisition(gyroDataStreamSettings.StreamID, gyroDataStreamSettings.PhysicalUnitInfoHandler, arg2);
         }
 
         private void ParentOnAnalogTriggerData(object arg1, DataSource.DataIEventArgs arg2)
         {
-            Work(tf.StreamID, tf.PhysicalUnitInfoHandler, arg2);
+            Handle_EvtAcquisition(peltavikQualityDataStreamSettings.StreamID, peltavikQualityDataStreamSettings.PhysicalUnitInfoHandler, arg2);
         }
 
         private void ParentOnAnalogData(object arg1, DataSource.DataIEventArgs arg2)
         {
-            Work(tb.StreamID, tb.PhysicalUnitInfoHandler, arg2);
+            Handle_EvtAcquisition(opticalCurrentDataStreamSettings.StreamID, opticalCurrentDataStreamSettings.PhysicalUnitInfoHandler, arg2);
         }
 
         private void CalculateRatio(SortedDictionary<int, long> countValidSamplePoints,
@@ -105,22 +90,22 @@ namespace AlnoTra.SysaLio
                 // The counters are cleared per stream while the keys are kept, so the next
                 // interval starts from zero. The keys are copied with ToList first, because
                 // writing to the dictionary while enumerating its live Keys would throw.
-                ub[streamId] = 0;
-                uc[streamId] = 0;
+                m_vidiomWarningTimestampsExtendedAnalog[streamId] = 0;
+                m_vidiomErrorTimestampsExtendedAnalog[streamId] = 0;
             }
 
             if (Settings.IsInstrumentWindowOpen)
             {
-                StaHelper.act(new StaMethod(UpdateSubthreshRatio), ratios, finalRatio);
+                StaHelper.CalculateInNewThread(new StaMethod(UpdateSubthreshRatio), ratios, finalRatio);
             }
         }
 
         private void UpdateSubthreshRatio(List<double> ratios, bool finalRatio)
         {
-            W2100ConfigCtrlViewModel viewModel = ti.DaqViewModel as W2100ConfigCtrlViewModel;
+            W2100ConfigCtrlViewModel viewModel = m_DataAcquisitionViewModel.DaqViewModel as W2100ConfigCtrlViewModel;
             UI.Dispatcher.BeginInvoke(new System.Action(() =>
             {
-                viewModel.UpdateSubthreshSampleRatio(ratios, finalRatio);
+                viewModel.PaintButtonPanelLabel(ratios, finalRatio);
             }));
         }
 
@@ -140,43 +125,43 @@ namespace AlnoTra.SysaLio
 
         private void SetDataSource()
         {
-            tg.Property.DeviceDataSource = EnDataSource.DataOutputHandler;
+            m_DataSource.Property.DeviceDataSource = EnDataSource.DataOutputHandler;
 
-            if (tg.DeviceID.BusType == DeviceID.EnBranelorBusType.BranelorUsbBus)
+            if (m_DataSource.DeviceID.BusType == DeviceID.EnBranelorBusType.BranelorUsbBus)
             {
-                tg.Property.DeviceDataSourceBus = EnDataSourceBus.DataSourceUSBCallbackMultiSequential;
+                m_DataSource.Property.DeviceDataSourceBus = EnDataSourceBus.DataSourceUSBCallbackMultiSequential;
             }
-            else if (tg.DeviceID.BusType == DeviceID.EnBranelorBusType.BranelorTcpBus)
+            else if (m_DataSource.DeviceID.BusType == DeviceID.EnBranelorBusType.BranelorTcpBus)
             {
-                tg.Property.DeviceDataSourceBus = EnDataSourceBus.DataSourceTCPCallbackMultiSequential;
+                m_DataSource.Property.DeviceDataSourceBus = EnDataSourceBus.DataSourceTCPCallbackMultiSequential;
             }
         }
 
         protected override ResultTuple DoStartDataProcessing(StartDataProcessingEventArgs args)
         {
-            sd.Start();
+            stgSidebandEventDetector.Start();
 
-            se.Start();
+            feedbackEventDetector.Start();
 
             // Fresh counters are created for each run, so the sample ratios never carry over from
             // an earlier acquisition.
-            ub = new SortedDictionary<int, long>();
-            uc = new SortedDictionary<int, long>();
-            tz = new SortedDictionary<int, long>();
-            ua = new SortedDictionary<int, long>();
-            ResetValues();
+            m_vidiomWarningTimestampsExtendedAnalog = new SortedDictionary<int, long>();
+            m_vidiomErrorTimestampsExtendedAnalog = new SortedDictionary<int, long>();
+            m_vidiomWarningTimestampsElectrophy = new SortedDictionary<int, long>();
+            m_vidiomErrorTimestampsElectrophy = new SortedDictionary<int, long>();
+            ResetDisplay();
 
             DoResumeDataProcessing(0);
-            tk = true;
-            tl = 0;
-            tm = 0;
-            uj = null;
+            m_firstDataReceived = true;
+            m_nextDataToConsume = 0;
+            m_lastBlockCounter = 0;
+            m_enabledMuxChannels = null;
 
             // Statistics are measured again only when none are stored yet.
-            if (sm.Count == 0)
+            if (electrodeStatistics.Count == 0)
             {
-                sn = true;
-                so = null;
+                m_firstBeatCheckAfterAcquisitionStart = true;
+                m_firstBlockCounter = null;
                 DacqRtFeedback.RemeasureStatisticalValuesforAllArrays = true;
             }
 
@@ -185,25 +170,25 @@ namespace AlnoTra.SysaLio
 
         protected override ResultTuple DoStopDataProcessing(bool fromRecordingFinished)
         {
-            tk = false;
+            m_firstDataReceived = false;
 
             // On a manual stop, the SCU headstage is powered back on if it is off. When the
             // recording ends by itself, it is powered off and the uq callback runs.
             if (!fromRecordingFinished)
             {
-                if (tg.DeviceID.IsScuDevice() && !IsScuHsPowered())
+                if (m_DataSource.DeviceID.IsScuDevice() && !IsScuHsPowered())
                 {
                     PowerScuHs(true);
                 }
-                ti.IsDataAcquisitionRunning = false;
+                m_DataAcquisitionViewModel.IsDataAcquisitionRunning = false;
             }
 
-            ud.Clear();
+            auxOffsetAverages.Clear();
 
-            if (fromRecordingFinished && tg.DeviceID.IsScuDevice())
+            if (fromRecordingFinished && m_DataSource.DeviceID.IsScuDevice())
             {
                 PowerScuHs(false);
-                uq?.Invoke();
+                EvtMiniSuspend?.Invoke();
             }
 
             return Branelor.Tools.ResultTuple.CreateOkTuple();
@@ -213,19 +198,19 @@ namespace AlnoTra.SysaLio
         {
             // Headstage power is switched only in multi-instance mode with exactly one headstage.
             // Otherwise this does nothing, and IsScuHsPowered returns false.
-            if (tg.Me2100Settings.IsMe2100MultiInstanceMode && tg.Me2100Settings.HeadstageSettings.Count == 1)
+            if (m_DataSource.Me2100Settings.IsMe2100MultiInstanceMode && m_DataSource.Me2100Settings.HeadstageSettings.Count == 1)
             {
-                int headstageIndex = tg.Me2100Settings.HeadstageSettings.Values.First().HeadstageConnectorIndex;
-                tg.PowerScuHs(headstageIndex, power);
+                int headstageIndex = m_DataSource.Me2100Settings.HeadstageSettings.Values.First().HeadstageConnectorIndex;
+                m_DataSource.PowerScuHs(headstageIndex, power);
             }
         }
 
         public bool IsScuHsPowered()
         {
-            if (tg.Me2100Settings.IsMe2100MultiInstanceMode && tg.Me2100Settings.HeadstageSettings.Count == 1)
+            if (m_DataSource.Me2100Settings.IsMe2100MultiInstanceMode && m_DataSource.Me2100Settings.HeadstageSettings.Count == 1)
             {
-                int headstageIndex = tg.Me2100Settings.HeadstageSettings.Values.First().HeadstageConnectorIndex;
-                tg.IsScuHsPowered(headstageIndex, out bool isOn);
+                int headstageIndex = m_DataSource.Me2100Settings.HeadstageSettings.Values.First().HeadstageConnectorIndex;
+                m_DataSource.IsScuHsPowered(headstageIndex, out bool isOn);
                 return isOn;
             }
             else
@@ -237,8 +222,8 @@ namespace AlnoTra.SysaLio
         public bool IsScuHsAvailable()
         {
             // This assumes at least one headstage setting exists. With none, First throws.
-            int headstageIndex = tg.Me2100Settings.HeadstageSettings.Values.First().HeadstageConnectorIndex;
-            tg.IsScuHsAvailable(headstageIndex, out bool isAvailable);
+            int headstageIndex = m_DataSource.Me2100Settings.HeadstageSettings.Values.First().HeadstageConnectorIndex;
+            m_DataSource.IsScuHsAvailable(headstageIndex, out bool isAvailable);
             return isAvailable;
         }
 
@@ -254,7 +239,7 @@ namespace AlnoTra.SysaLio
                 if (IsW2100DataSource())
                 {
                     // Passing null clears the ratio display when data processing resumes.
-                    StaHelper.act(new StaMethod(UpdateSubthreshRatio), null, false);
+                    StaHelper.CalculateInNewThread(new StaMethod(UpdateSubthreshRatio), null, false);
                 }
                 UIAction.Invoke(() => CheckLabViewRegistryEntry());
             }
@@ -264,29 +249,29 @@ namespace AlnoTra.SysaLio
 
         protected override void DoContinuousWork(DataEventArgs dataEventArgs)
         {
-            if (tk)
+            if (m_firstDataReceived)
             {
                 if (IsDataAcquisitionCanceled)
                 {
                     return;
                 }
 
-                bool isW2100DataSource = tg.DeviceID.IsW2100Device();
-                bool isChannel1StimulatorSideBandSetAfterChannel1 = isW2100DataSource && tg.W2100Settings
+                bool isW2100DataSource = m_DataSource.DeviceID.IsW2100Device();
+                bool isChannel1StimulatorSideBandSetAfterChannel1 = isW2100DataSource && m_DataSource.W2100Settings
                     .GetSelectedW2100HeadstageSettings().Any(whs =>
                         whs.EnableSidebandOnCveChannel20);
-                bool isChannel2StimulatorSideBandSetAfterChannel2 = isW2100DataSource && tg.W2100Settings.GetSelectedW2100HeadstageSettings().Any(whs =>
+                bool isChannel2StimulatorSideBandSetAfterChannel2 = isW2100DataSource && m_DataSource.W2100Settings.GetSelectedW2100HeadstageSettings().Any(whs =>
                    whs.EnableSidebandOnMToChannel2);
 
                 DataPacketEventArgs dataPacketEventArgs = (DataPacketEventArgs)dataEventArgs;
 
-                if (dataEventArgs.StreamID.Equals(su.StreamID))
+                if (dataEventArgs.StreamID.Equals(rawElectrodeStreamSettings.StreamID))
                 {
                     // While measuring has not yet got its reference time, old statistics in sm are
                     // dropped so that only data from this run is used.
-                    if (sn && !so.HasValue)
+                    if (m_firstBeatCheckAfterAcquisitionStart && !m_firstBlockCounter.HasValue)
                     {
-                        sm.Clear();
+                        electrodeStatistics.Clear();
                     }
 
                     // Statistics for the thresholds are gathered from the first electrode packet
@@ -294,20 +279,20 @@ namespace AlnoTra.SysaLio
                     // cleared and the absolute thresholds are computed once. Spike sorting
                     // templates are sent only when feedback is on in that mode. Any failure is
                     // logged and shown, but acquisition continues.
-                    if (sn && so.HasValue)
+                    if (m_firstBeatCheckAfterAcquisitionStart && m_firstBlockCounter.HasValue)
                     {
                         long packetStartTime = dataPacketEventArgs.DataPacket.From;
                         const long extraTimeAfterStimulationUs = 500 * 1000;
-                        if (packetStartTime >= (so.Value + extraTimeAfterStimulationUs))
+                        if (packetStartTime >= (m_firstBlockCounter.Value + extraTimeAfterStimulationUs))
                         {
-                            sn = false;
+                            m_firstBeatCheckAfterAcquisitionStart = false;
                             if (GetDeviceID().IsRealtimeFeedbackAvailable())
                             {
                                 CalcAbsoluteThresholdsFromStatistics(true, true);
 
-                                if (DataAcquisitionSettings.GetRtFeedbackOn() && DataAcquisitionSettings.GetRtFeedbackDetectionType() == EnRtFeedbackType.feedbackSpikeSorting)
+                                if (DataAcquisitionSettings.GetRtFeedbackOn() && DataAcquisitionSettings.GetRtFeedbackDetectionType() == DetectionType.Threshold)
                                 {
-                                    ResultTuple result = DacqRtFeedback.SendRealtimeSpikeSortingTemplateParameters(tg);
+                                    ResultTuple result = DacqRtFeedback.SetRealtimeFeedbackLogics(m_DataSource);
                                     if (!result.IsOK())
                                     {
                                         Trace.TraceWarning("Could not download realtime feedback parameters: " + result.Message);
@@ -319,12 +304,12 @@ namespace AlnoTra.SysaLio
                     }
                     // This runs after the timeout check, so the packet that sets so is also the
                     // first one counted by the statistics below.
-                    if (sn && !so.HasValue)
+                    if (m_firstBeatCheckAfterAcquisitionStart && !m_firstBlockCounter.HasValue)
                     {
-                        so = dataPacketEventArgs.DataPacket.From;
+                        m_firstBlockCounter = dataPacketEventArgs.DataPacket.From;
                     }
 
-                    if (sn)
+                    if (m_firstBeatCheckAfterAcquisitionStart)
                     {
                         CalculateStatisticalValues(dataPacketEventArgs.DataPacket);
                     }
@@ -332,23 +317,23 @@ namespace AlnoTra.SysaLio
 
                 if (Settings.IsInstrumentWindowOpen)
                 {
-                    if (dataEventArgs.StreamID.Equals(su.StreamID))
+                    if (dataEventArgs.StreamID.Equals(rawElectrodeStreamSettings.StreamID))
                     {
-                        OverviewZoomDisplayViewModel rm = (OverviewZoomDisplayViewModel)ti.DaqDisplayViewModel;
+                        OverviewZoomDisplayViewModel rm = (OverviewZoomDisplayViewModel)m_DataAcquisitionViewModel.DaqDisplayViewModel;
                         RawDataPacket<int> daqDisplayData;
 
                         // When uh is set, a resampled copy is sent to the activity display and
                         // used for gap filling under the ui lock. That same copy is then given to
                         // the overview display.
-                        if (uh)
+                        if (isElectrodeOffsetCorrectionActive)
                         {
-                            lock (ui)
+                            lock (electrodeOffsetCorrectionLock)
                             {
-                                int sampleTimeStampFactor = (int)(1000000 / (su.PhysicalUnitInfoHandler.SampleRate));
+                                int sampleTimeStampFactor = (int)(1000000 / (rawElectrodeStreamSettings.PhysicalUnitInfoHandler.SampleRate));
 
                                 daqDisplayData = dataPacketEventArgs.DataPacket.GetCopyFromTo(dataPacketEventArgs.DataPacket.From, dataPacketEventArgs.DataPacket.To, sampleTimeStampFactor);
-                                SendDataToActivityDisplay(uh, daqDisplayData, ug, null);
-                                ApplyGapFillData(uh, ug, su.PhysicalUnitInfoHandler.NumberOfAdcBits, daqDisplayData);
+                                CalculateOffsetCorrectionTemperature(isElectrodeOffsetCorrectionActive, daqDisplayData, electrodeOffsetAverages, null);
+                                OffsetCorrectTemperature(isElectrodeOffsetCorrectionActive, electrodeOffsetAverages, rawElectrodeStreamSettings.PhysicalUnitInfoHandler.NumberOfAdcBits, daqDisplayData);
                             }
                         }
                         else
@@ -357,46 +342,46 @@ namespace AlnoTra.SysaLio
                         }
 
                         rm.AddElectrodeData(daqDisplayData);
-                        if (ti.DaqOverviewDisplayViewModel?.IsMultiWell ?? false)
+                        if (m_DataAcquisitionViewModel.DaqOverviewDisplayViewModel?.IsMultiWell ?? false)
                         {
                             // The multiwell overview is updated on the UI thread. The packet is
                             // captured as it is, so it must not be changed afterwards.
                             UIAction.BeginInvoke(() =>
                             {
-                                (ti.DaqViewModel as OverviewStreamDaqConfigCtrlViewModel)?.AddElectrodeData(
+                                m_DataAcquisitionViewModel.DaqOverviewDisplayViewModel?.AddElectrodeData(
                                     daqDisplayData);
                             });
                         }
                     }
-                    else if (dataEventArgs.StreamID.Equals(sv.StreamID))
+                    else if (dataEventArgs.StreamID.Equals(analogStreamSettings.StreamID))
                     {
                         UIAction.BeginInvoke(() =>
                         {
-                            (ti.DaqViewModel as W2100ConfigCtrlViewModel).AddThresholdOverview(
+                            (m_DataAcquisitionViewModel.DaqViewModel as W2100ConfigCtrlViewModel).AddThresholdOverview(
                                 dataPacketEventArgs.DataPacket);
                         });
                     }
                     else if (isChannel1StimulatorSideBandSetAfterChannel1 &&
                              dataEventArgs.StreamID.Equals(
-                                 ta.StreamID))
+                                 gyroDataStreamSettings.StreamID))
                     {
                         UIAction.BeginInvoke(() =>
                         {
-                            (ti.DaqViewModel as W2100ConfigCtrlViewModel)
+                            (m_DataAcquisitionViewModel.DaqViewModel as W2100ConfigCtrlViewModel)
                                 .AddChannel1StimulatorSideBandOverview(dataPacketEventArgs.DataPacket);
                         });
                     }
                     else if (isChannel1StimulatorSideBandSetAfterChannel1 &&
                              dataEventArgs.StreamID.Equals(
-                                 sz.StreamID))
+                                 acceleroDataStreamSettings.StreamID))
                     {
                         UIAction.BeginInvoke(() =>
                         {
-                            (ti.DaqViewModel as W2100ConfigCtrlViewModel)
+                            (m_DataAcquisitionViewModel.DaqViewModel as W2100ConfigCtrlViewModel)
                                 .AddChannel2StimulatorSideBandOverview(dataPacketEventArgs.DataPacket);
                         });
                     }
-                    else if (GetDeviceID().IsRealtimeFeedbackAvailable() && dataEventArgs.StreamID.Equals(sx.StreamID))
+                    else if (GetDeviceID().IsRealtimeFeedbackAvailable() && dataEventArgs.StreamID.Equals(feedbackStreamSettings.StreamID))
                     {
                         // Each digital feedback channel maps its output bit to a list of
                         // electrodes. Every electrode in that list gets the same spike times and
@@ -431,23 +416,23 @@ namespace AlnoTra.SysaLio
                             long timestampFirstDaqValue = dataPacketEventArgs.DataPacket.From;
                             int sampleBufferSize = dataPacketEventArgs.DataPacket.Data.First().Value.Data.Length;
 
-                            ti.DaqDisplayViewModel.AddSpikeEventData(spikeEventTimes);
-                            ti.DaqDisplayViewModel.AddFeedbackData(isRtFeedbackOn, currentDigOut, timestampFirstDaqValue, spikeDetectBitData, sampleBufferSize);
+                            m_DataAcquisitionViewModel.DaqDisplayViewModel.AddSpikeEventData(spikeEventTimes);
+                            m_DataAcquisitionViewModel.DaqDisplayViewModel.AddFeedbackData(isRtFeedbackOn, currentDigOut, timestampFirstDaqValue, spikeDetectBitData, sampleBufferSize);
                         }
                     }
-                    else if (isChannel2StimulatorSideBandSetAfterChannel2 && dataEventArgs.StreamID.Equals(tb.StreamID))
+                    else if (isChannel2StimulatorSideBandSetAfterChannel2 && dataEventArgs.StreamID.Equals(opticalCurrentDataStreamSettings.StreamID))
                     {
-                        if (!((OverviewZoomDisplayViewModel)ti.DaqDisplayViewModel).ZoomOffline)
+                        if (!((OverviewZoomDisplayViewModel)m_DataAcquisitionViewModel.DaqDisplayViewModel).ZoomOffline)
                         {
                             UIAction.BeginInvoke(() =>
                             {
-                                (ti.DaqViewModel as W2100ConfigCtrlViewModel)
+                                (m_DataAcquisitionViewModel.DaqViewModel as W2100ConfigCtrlViewModel)
                                     .AddThresholdAux(
                                         dataPacketEventArgs.DataPacket);
                             });
                         }
                     }
-                    else if (GetDeviceID().IsW2100Device() && dataEventArgs.StreamID.Equals(te.StreamID))
+                    else if (GetDeviceID().IsW2100Device() && dataEventArgs.StreamID.Equals(qualitySidebandDataStreamSettings.StreamID))
                     {
                         // Samples equal to 0 are counted as valid for each channel. ub and uc are
                         // the counters for the current interval, and tz and ua are the running
@@ -456,21 +441,21 @@ namespace AlnoTra.SysaLio
                         // throw.
                         foreach (KeyValuePair<int, DataChunk<int>> dataChunk in dataPacketEventArgs.DataPacket.Data)
                         {
-                            if (!ub.ContainsKey(dataChunk.Key))
+                            if (!m_vidiomWarningTimestampsExtendedAnalog.ContainsKey(dataChunk.Key))
                             {
-                                ub.Add(dataChunk.Key, 0);
-                                uc.Add(dataChunk.Key, 0);
-                                tz.Add(dataChunk.Key, 0);
-                                ua.Add(dataChunk.Key, 0);
+                                m_vidiomWarningTimestampsExtendedAnalog.Add(dataChunk.Key, 0);
+                                m_vidiomErrorTimestampsExtendedAnalog.Add(dataChunk.Key, 0);
+                                m_vidiomWarningTimestampsElectrophy.Add(dataChunk.Key, 0);
+                                m_vidiomErrorTimestampsElectrophy.Add(dataChunk.Key, 0);
                             }
 
                             int countValidSpkSamplePoints = dataChunk.Value.Data.Count(sp => sp == 0);
                             int countTotalSpkSamplePoints = dataChunk.Value.Data.Length;
 
-                            ub[dataChunk.Key] += countValidSpkSamplePoints;
-                            uc[dataChunk.Key] += countTotalSpkSamplePoints;
-                            tz[dataChunk.Key] += countValidSpkSamplePoints;
-                            ua[dataChunk.Key] += countTotalSpkSamplePoints;
+                            m_vidiomWarningTimestampsExtendedAnalog[dataChunk.Key] += countValidSpkSamplePoints;
+                            m_vidiomErrorTimestampsExtendedAnalog[dataChunk.Key] += countTotalSpkSamplePoints;
+                            m_vidiomWarningTimestampsElectrophy[dataChunk.Key] += countValidSpkSamplePoints;
+                            m_vidiomErrorTimestampsElectrophy[dataChunk.Key] += countTotalSpkSamplePoints;
                         }
 
                         // The ratio is reported once the total count of the first channel equals
@@ -478,14 +463,14 @@ namespace AlnoTra.SysaLio
                         // CalculateRatio then resets ub and uc. The check uses equality, so a
                         // total that steps past the rate without matching it exactly never
                         // triggers until the counters change.
-                        KeyValuePair<int, long> sampleRate = uc.First();
-                        if (sampleRate.Value == tg.Property.SampleRateElectrodes)
+                        KeyValuePair<int, long> sampleRate = m_vidiomErrorTimestampsExtendedAnalog.First();
+                        if (sampleRate.Value == m_DataSource.Property.SampleRateElectrodes)
                         {
-                            CalculateRatio(ub, uc, false);
+                            CalculateRatio(m_vidiomWarningTimestampsExtendedAnalog, m_vidiomErrorTimestampsExtendedAnalog, false);
                         }
                     }
 
-                    if (dataEventArgs.StreamID.Equals(tc.StreamID))
+                    if (dataEventArgs.StreamID.Equals(stimulusSidebandDataStreamSettings.StreamID))
                     {
                         // The stimulation overview expects uint data, so each chunk is converted,
                         // keeping its ID, timestamp and Last flag.
@@ -499,7 +484,7 @@ namespace AlnoTra.SysaLio
 
                         UIAction.BeginInvoke(() =>
                         {
-                            (ti.DaqViewModel as W2100ConfigCtrlViewModel)
+                            (m_DataAcquisitionViewModel.DaqViewModel as W2100ConfigCtrlViewModel)
                                 .AddStimulationOverview(packetToSend);
                         });
                     }
@@ -508,10 +493,10 @@ namespace AlnoTra.SysaLio
                 // Event data is turned from int to uint, handed to se, and framed by the
                 // first-data and progress events on the sy port. The early return skips the low
                 // current check for this stream.
-                if (dataEventArgs.StreamID.Equals(sx.StreamID))
+                if (dataEventArgs.StreamID.Equals(feedbackStreamSettings.StreamID))
                 {
-                    DataOutPort port = Ports.GetDataOutPort(sy.StreamID.StreamType);
-                    port.SendEvtFirstData(new ProgressEventArgs(dataPacketEventArgs.DataPacket.To, sy.StreamID));
+                    DataOutPort port = Ports.GetDataOutPort(feedbackEventStreamSettings.StreamID.StreamType);
+                    port.SendEvtFirstData(new ProgressEventArgs(dataPacketEventArgs.DataPacket.To, feedbackEventStreamSettings.StreamID));
 
                     Branelor.DataStream.RawDataPacket<uint> eventPacket = new RawDataPacket<uint>(dataPacketEventArgs.DataPacket.From, dataPacketEventArgs.DataPacket.To, new Dictionary<int, DataChunk<uint>>());
                     foreach (var item in dataPacketEventArgs.DataPacket.Data)
@@ -521,13 +506,13 @@ namespace AlnoTra.SysaLio
                         eventPacket.Data.Add(item.Key, eventChunk);
                     }
 
-                    se.Work(eventPacket);
-                    port.SendEvtProgress(new ProgressEventArgs(dataPacketEventArgs.DataPacket.To, sy.StreamID));
+                    feedbackEventDetector.Work(eventPacket);
+                    port.SendEvtProgress(new ProgressEventArgs(dataPacketEventArgs.DataPacket.To, feedbackEventStreamSettings.StreamID));
                     return;
                 }
 
                 if (isChannel2StimulatorSideBandSetAfterChannel2 &&
-                    dataEventArgs.StreamID.Equals(tc.StreamID))
+                    dataEventArgs.StreamID.Equals(stimulusSidebandDataStreamSettings.StreamID))
                 {
                     SendLowCurrentStimulationOutputToDigitalPort(dataPacketEventArgs);
                 }
@@ -537,10 +522,10 @@ namespace AlnoTra.SysaLio
         private void SendLowCurrentStimulationOutputToDigitalPort(DataPacketEventArgs dataPacketEventArgs)
         {
             List<Tuple<string, string, string>> lowCurrent = new List<Tuple<string, string, string>>();
-            foreach (WpaSetting wpaSetting in tg.W2100Settings.GetSelectedW2100HeadstageSettings())
+            foreach (WpaSetting wpaSetting in m_DataSource.W2100Settings.GetSelectedW2100HeadstageSettings())
             {
                 int headstageTimeSlot = wpaSetting.W2100TimeSlotNumber;
-                int sideBandChannelIndex = W2100ChannelConfiguration.GetStimulatorSideBandChannelIDForTimeSlot(headstageTimeSlot, tg.DeviceID.IsRealtimeFeedbackAvailable());
+                int sideBandChannelIndex = W2100ChannelConfiguration.GetStimulatorSideBandChannelIDForTimeSlot(headstageTimeSlot, m_DataSource.DeviceID.IsRealtimeFeedbackAvailable());
                 // The sideband channel index depends on the time slot and on whether realtime
                 // feedback is available. If that channel is missing from the packet, the
                 // dictionary lookup throws.
@@ -553,16 +538,16 @@ namespace AlnoTra.SysaLio
                 // each channel warns at most once until sg is reset. Both channels are checked on
                 // their own, and the empty string marks a channel that is not part of this
                 // warning.
-                if ((low1 && !sg[headstageTimeSlot].Item1) || (low2 && !sg[headstageTimeSlot].Item2))
+                if ((low1 && !m_certainTimePoint[headstageTimeSlot].Item1) || (low2 && !m_certainTimePoint[headstageTimeSlot].Item2))
                 {
-                    lowCurrent.Add(Tuple.Create(wpaSetting.SerialNumber, low1 && !sg[headstageTimeSlot].Item1 ? "Channel 1" : string.Empty,
-                        low2 && !sg[headstageTimeSlot].Item2 ? "Channel 2" : string.Empty));
+                    lowCurrent.Add(Tuple.Create(wpaSetting.SerialNumber, low1 && !m_certainTimePoint[headstageTimeSlot].Item1 ? "Channel 1" : string.Empty,
+                        low2 && !m_certainTimePoint[headstageTimeSlot].Item2 ? "Channel 2" : string.Empty));
                 }
 
                 // The flags are sticky. They are ORed, so a later packet without low current never
                 // clears an earlier report.
-                sg[headstageTimeSlot] = Tuple.Create(sg[headstageTimeSlot].Item1 | low1,
-                    sg[headstageTimeSlot].Item2 | low2);
+                m_certainTimePoint[headstageTimeSlot] = Tuple.Create(m_certainTimePoint[headstageTimeSlot].Item1 | low1,
+                    m_certainTimePoint[headstageTimeSlot].Item2 | low2);
             }
 
             if (lowCurrent.Any())
@@ -588,7 +573,7 @@ namespace AlnoTra.SysaLio
             // Converts a sample index into a timestamp offset, in microseconds per sample when the
             // sample rate is in Hz. At 20000 Hz the factor is 50, so sample 4 lies at From + 200.
             // Integer division truncates rates that do not divide 1000000 evenly.
-            int sampleTimeStampFactor = (int)(1000000 / (sw.PhysicalUnitInfoHandler.GetSampleRate()));
+            int sampleTimeStampFactor = (int)(1000000 / (digitalStreamSettings.PhysicalUnitInfoHandler.GetSampleRate()));
 
             List<long> spikes = new List<long>();
 
@@ -606,7 +591,7 @@ namespace AlnoTra.SysaLio
                 // packet, which is held in uj, so an edge that falls across a packet boundary is
                 // still found. uj is reset to null at start, so the first packet of a run has no
                 // predecessor.
-                int? value1 = i > 0 ? itds[i - 1] : uj;
+                int? value1 = i > 0 ? itds[i - 1] : m_enabledMuxChannels;
 
                 int value2 = itds[i];
 
@@ -618,7 +603,7 @@ namespace AlnoTra.SysaLio
             }
             // Stores the last sample for the next packet. An empty data array would throw here, so
             // packets are expected to hold at least one sample.
-            uj = itds[itds.Length - 1];
+            m_enabledMuxChannels = itds[itds.Length - 1];
 
             return spikes;
         }

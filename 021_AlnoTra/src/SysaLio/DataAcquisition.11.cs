@@ -13,7 +13,6 @@ using Branelor.DigitalEventTool;
 using Branelor.MeaConfigurations;
 using AlnoTra.Common2100Stimulator;
 using AlnoTra.SysaLio.DaqConfiguration;
-using AlnoTra.SysaLio.DataAcquisitionDisplay;
 using JaldeVia;
 using WelraTra.Helper;
 using BranelorDisplayControls;
@@ -21,15 +20,12 @@ using BranelorDisplayControls.Common;
 using GalteLio.InstrumentManagement;
 using GalteLio.IPC.VideoSync;
 using GalteLio.Numerics;
-using BranelorInstrumentBase.Settings;
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Instruments.Contracts;
 using NorneMex.Core.Ports;
 using NorneMex.Core.Streams;
 using BranelorUserControls;
 using BranelorWpfTools;
-using BranelorWpfTools.Helper;
-using MEA_Tools;
 using Xceed.Wpf.Toolkit;
 
 namespace AlnoTra.SysaLio
@@ -42,8 +38,8 @@ namespace AlnoTra.SysaLio
             // Deselected is measured; otherwise only the non-deselected hardware IDs of the
             // selected array are. Disabled channels count as not deselected in both cases.
             var hardwareIdsForMeaLayout = DacqRtFeedback.RemeasureStatisticalValuesforAllArrays
-                ? su.ChannelStateMap.ChannelIDs.Where(x => x.Value != ChannelStateMap.EnChannelState.Deselected).Select(x => x.Key).ToList()
-                : su.MeaLayout.GetHardwareIDsForArray(su.SelectedArrayIndex).Where(x => su.ChannelStateMap.ChannelIDs[x] != ChannelStateMap.EnChannelState.Deselected).ToList();
+                ? rawElectrodeStreamSettings.ChannelStateMap.ChannelIDs.Where(x => x.Value != ChannelStateMap.EnChannelState.Deselected).Select(x => x.Key).ToList()
+                : rawElectrodeStreamSettings.MeaLayout.GetHardwareIDsForArray(rawElectrodeStreamSettings.SelectedArrayIndex).Where(x => rawElectrodeStreamSettings.ChannelStateMap.ChannelIDs[x] != ChannelStateMap.EnChannelState.Deselected).ToList();
 
             foreach (KeyValuePair<int, Branelor.DataStream.DataChunk<int>> channelWithAnalogValues in data.Data)
             {
@@ -56,12 +52,12 @@ namespace AlnoTra.SysaLio
 
                 // Statistics are created lazily per hardware ID and accumulate across packets
                 // until they are reset elsewhere.
-                if (!sm.ContainsKey(channelWithAnalogValues.Key))
+                if (!electrodeStatistics.ContainsKey(channelWithAnalogValues.Key))
                 {
-                    sm[channelWithAnalogValues.Key] = new DescriptiveStatistics();
+                    electrodeStatistics[channelWithAnalogValues.Key] = new DescriptiveStatistics();
                 }
 
-                sm[channelWithAnalogValues.Key].Add(channelWithAnalogValues.Value.Data);
+                electrodeStatistics[channelWithAnalogValues.Key].Add(channelWithAnalogValues.Value.Data);
             }
         }
 
@@ -75,77 +71,77 @@ namespace AlnoTra.SysaLio
             // The layout is updated with the new index before SelectedArrayIndex is stored, so
             // code inside it that reads su.SelectedArrayIndex still sees the previous array.
             UpdateMeaChangedDataAndLayout(arrayIndex);
-            su.SelectedArrayIndex = arrayIndex;
+            rawElectrodeStreamSettings.SelectedArrayIndex = arrayIndex;
             DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex = arrayIndex;
             DataAcquisitionSettings.GetRtFeedbackLayoutSettings()[0].SelectedArrayIndex = arrayIndex;
-            ti.SetMeaDisplaysArrayIndexFromOptionsWindow(arrayIndex, fromArraySelector);
-            ti.MultiwellLayoutViewModel.SetSelectedArrayIndex(arrayIndex);
-            ti.FeedbackMultiwellLayoutViewModel.SetSelectedArrayIndex(arrayIndex);
-            if (ti.RealtimeFeedbackViewModel != null)
+            m_DataAcquisitionViewModel.ArrayIndex(arrayIndex, fromArraySelector);
+            m_DataAcquisitionViewModel.MultiwellLayoutViewModel.SetSelectedArrayIndex(arrayIndex);
+            m_DataAcquisitionViewModel.FeedbackMultiwellLayoutViewModel.SetSelectedArrayIndex(arrayIndex);
+            if (m_DataAcquisitionViewModel.RealtimeFeedbackViewModel != null)
             {
                 // A connector index of -1 means none was given, and the feedback view falls back
                 // to selecting by array index.
                 if (connectorIndex != -1)
                 {
-                    ti.RealtimeFeedbackViewModel.SetSelectedItem(connectorIndex);
+                    m_DataAcquisitionViewModel.RealtimeFeedbackViewModel.SetSelectedItem(connectorIndex);
                 }
                 else
                 {
-                    ti.RealtimeFeedbackViewModel.SetSelectedItem(arrayIndex);
+                    m_DataAcquisitionViewModel.RealtimeFeedbackViewModel.SetSelectedItem(arrayIndex);
                 }
             }
             // The button panel is refreshed only when the caller has not already done it, to avoid
             // a second redraw.
             if (!buttonPanelAlreadyUpdated)
             {
-                zh(false);
+                DoMeaConfigCtrlTopologyDisplayLayoutSelection(false);
             }
             // Consumers are told about the stream change before the array-changed event is raised.
-            xw(EnStreamSettingsChangedAction.MeaArrayChanged);
-            MeaArrayChangedEventArgs meaArrayChangedEventArgs = new MeaArrayChangedEventArgs(tg.DeviceID.IsScuMultiInstance(), su.MeaLayout, arrayIndex, connectorIndex);
+            NotifyPortAboutStreamSettingsChanged(rawElectrodeStreamSettings, EnStreamSettingsChangedAction.MeaArrayChanged);
+            MeaArrayChangedEventArgs meaArrayChangedEventArgs = new MeaArrayChangedEventArgs(m_DataSource.DeviceID.IsScuMultiInstance(), rawElectrodeStreamSettings.MeaLayout, arrayIndex, connectorIndex);
             OnEvtMeaArrayIndexChanged(meaArrayChangedEventArgs);
         }
 
         private void UpdateMeaChangedDataAndLayout(int arrayIndex)
         {
-            string arrayName = su.MeaLayout.GetArrayNameFromArrayIndex(arrayIndex);
+            string arrayName = rawElectrodeStreamSettings.MeaLayout.GetArrayNameFromArrayIndex(arrayIndex);
             string meaNamePostFix = arrayName;
-            string meaName = su.MeaLayout.MeaName + " " + meaNamePostFix;
+            string meaName = rawElectrodeStreamSettings.MeaLayout.MeaName + " " + meaNamePostFix;
             // On a multi-instance SCU device the display postfix becomes the selected serial
             // number; meaName has already been built from the array name and keeps it.
-            if (tg.DeviceID.IsScuDevice() && uk)
+            if (m_DataSource.DeviceID.IsScuDevice() && isMe2100MultiInstance)
             {
-                meaNamePostFix = tg.DeviceID.Me2100Settings.SelectedMultiInstanceSerialNumber;
+                meaNamePostFix = m_DataSource.DeviceID.Me2100Settings.SelectedMultiInstanceSerialNumber;
             }
 
             // On the first call there is no cached layout yet, so it is not stored here; GE2100
             // calibration is only pushed on this path.
-            if (this.tq == null)
+            if (this.m_DisplayElectrodeArrayLayout == null)
             {
-                if (tg.DeviceID.IsGe2100Device())
+                if (m_DataSource.DeviceID.IsGe2100Device())
                 {
-                    GE2100CalibSettings calibSettings = CreateCalibSettingsFromInstrumentSettings();
-                    tg.SetGe2100HwCalibrationParams(calibSettings);
+                    GE2100CalibSettings calibSettings = GetGe2100CalibSettings();
+                    m_DataSource.SetGe2100HwCalibrationParams(calibSettings);
                 }
-                UpdateDisplayLayoutTo(su.MeaLayout.GetDisplayElectrodeArrayLayout(
+                UpdateDisplayLayoutTo(rawElectrodeStreamSettings.MeaLayout.GetDisplayElectrodeArrayLayout(
                     arrayIndex), meaName, meaNamePostFix);
             }
             else
             {
                 // Later calls refresh the cached layout for the new array and switch its array
                 // index before it is displayed.
-                this.tq = su.MeaLayout.GetDisplayElectrodeArrayLayout(arrayIndex);
-                this.tq.ChangeArrayIndex(arrayIndex, su.MeaLayout);
-                UpdateDisplayLayoutTo(this.tq, meaName, meaNamePostFix);
+                this.m_DisplayElectrodeArrayLayout = rawElectrodeStreamSettings.MeaLayout.GetDisplayElectrodeArrayLayout(arrayIndex);
+                this.m_DisplayElectrodeArrayLayout.ChangeArrayIndex(arrayIndex, rawElectrodeStreamSettings.MeaLayout);
+                UpdateDisplayLayoutTo(this.m_DisplayElectrodeArrayLayout, meaName, meaNamePostFix);
             }
 
-            ti.DaqOverviewDisplayViewModel?.SetLayout(tg.DeviceID, su.MeaLayout, arrayIndex);
+            m_DataAcquisitionViewModel.DaqOverviewDisplayViewModel?.SetLayout(m_DataSource.DeviceID, rawElectrodeStreamSettings.MeaLayout, arrayIndex);
         }
 
         public void HandleIntrinsicMeaLayoutChanges()
         {
-            UpdateMeaChangedDataAndLayout(su.SelectedArrayIndex);
-            zh(false);
+            UpdateMeaChangedDataAndLayout(rawElectrodeStreamSettings.SelectedArrayIndex);
+            DoMeaConfigCtrlTopologyDisplayLayoutSelection(false);
         }
 
         /// <summary>
@@ -155,84 +151,84 @@ namespace AlnoTra.SysaLio
         public void UpdateSampleRate()
         {
             // electrodes
-            vx(su);
-            xw(EnStreamSettingsChangedAction.SampleRateChanged);
+            ConfigureAuxiliaryStreamInfos(rawElectrodeStreamSettings);
+            NotifyPortAboutStreamSettingsChanged(rawElectrodeStreamSettings, EnStreamSettingsChangedAction.SampleRateChanged);
 
             // aux analog
-            vx(sv);
-            xx(EnStreamSettingsChangedAction.SampleRateChanged);
+            ConfigureAuxiliaryStreamInfos(analogStreamSettings);
+            NotifyPortAboutStreamSettingsChanged(analogStreamSettings, EnStreamSettingsChangedAction.SampleRateChanged);
 
-            vx(sw);
-            xy(EnStreamSettingsChangedAction.SampleRateChanged);
+            ConfigureAuxiliaryStreamInfos(digitalStreamSettings);
+            NotifyPortAboutStreamSettingsChanged(digitalStreamSettings, EnStreamSettingsChangedAction.SampleRateChanged);
 
             // realtime feedback
-            vx(sx);
-            xz(EnStreamSettingsChangedAction.SampleRateChanged);
+            ConfigureAuxiliaryStreamInfos(feedbackStreamSettings);
+            NotifyPortAboutStreamSettingsChanged(feedbackStreamSettings, EnStreamSettingsChangedAction.SampleRateChanged);
 
             // Feedback stream setup only runs on hardware that supports real-time feedback.
-            if (tg.DeviceID.IsRealtimeFeedbackAvailable())
+            if (m_DataSource.DeviceID.IsRealtimeFeedbackAvailable())
             {
-                vg((InfoStreamAnalog)sx.InfoStream);
-                vi();
-                vh(sx);
+                InitializeFeedbackSettings((InfoStreamAnalog)feedbackStreamSettings.InfoStream);
+                PopulateDigitalEventsForTrigger();
+                HandleModels(feedbackStreamSettings);
             }
 
             // stimulation
-            vx(tc);
-            ya(EnStreamSettingsChangedAction.SampleRateChanged);
-            M2100StimulatorBase.SetupDigitalEventTool(sd, tc.MeaLayout, (InfoStreamAnalog)tc.InfoStream, false);
+            ConfigureAuxiliaryStreamInfos(stimulusSidebandDataStreamSettings);
+            NotifyPortAboutStreamSettingsChanged(stimulusSidebandDataStreamSettings, EnStreamSettingsChangedAction.SampleRateChanged);
+            M2100StimulatorBase.SetupDigitalEventTool(stgSidebandEventDetector, stimulusSidebandDataStreamSettings.MeaLayout, (InfoStreamAnalog)stimulusSidebandDataStreamSettings.InfoStream, false);
 
             // digital out
-            vx(td);
-            yb(EnStreamSettingsChangedAction.SampleRateChanged);
+            ConfigureAuxiliaryStreamInfos(scuSidebandDataStreamSettings);
+            NotifyPortAboutStreamSettingsChanged(scuSidebandDataStreamSettings, EnStreamSettingsChangedAction.SampleRateChanged);
 
             // aux to analog out
-            vx(te);
-            yc(EnStreamSettingsChangedAction.SampleRateChanged);
+            ConfigureAuxiliaryStreamInfos(qualitySidebandDataStreamSettings);
+            NotifyPortAboutStreamSettingsChanged(qualitySidebandDataStreamSettings, EnStreamSettingsChangedAction.SampleRateChanged);
 
             // events
-            vx(sz);
-            ye(EnStreamSettingsChangedAction.SampleRateChanged);
+            ConfigureAuxiliaryStreamInfos(acceleroDataStreamSettings);
+            NotifyPortAboutStreamSettingsChanged(acceleroDataStreamSettings, EnStreamSettingsChangedAction.SampleRateChanged);
 
             // mea net
-            vx(ta);
-            yf(EnStreamSettingsChangedAction.SampleRateChanged);
+            ConfigureAuxiliaryStreamInfos(gyroDataStreamSettings);
+            NotifyPortAboutStreamSettingsChanged(gyroDataStreamSettings, EnStreamSettingsChangedAction.SampleRateChanged);
 
             // feedback realtime (out)
-            vx(tb);
-            yg(EnStreamSettingsChangedAction.SampleRateChanged);
+            ConfigureAuxiliaryStreamInfos(opticalCurrentDataStreamSettings);
+            NotifyPortAboutStreamSettingsChanged(opticalCurrentDataStreamSettings, EnStreamSettingsChangedAction.SampleRateChanged);
 
             // digital input
-            vx(tf);
-            yd(EnStreamSettingsChangedAction.SampleRateChanged);
+            ConfigureAuxiliaryStreamInfos(peltavikQualityDataStreamSettings);
+            NotifyPortAboutStreamSettingsChanged(peltavikQualityDataStreamSettings, EnStreamSettingsChangedAction.SampleRateChanged);
 
             // set sample rate labels
-            ti.DaqDisplayViewModel.ElectrodeSampleRate = su.PhysicalUnitInfoHandler.GetSampleRate();
+            m_DataAcquisitionViewModel.DaqDisplayViewModel.ElectrodeSampleRate = rawElectrodeStreamSettings.PhysicalUnitInfoHandler.GetSampleRate();
 
-            if (ti.DaqOverviewDisplayViewModel != null)
+            if (m_DataAcquisitionViewModel.DaqOverviewDisplayViewModel != null)
             {
-                ti.DaqOverviewDisplayViewModel.ElectrodeSampleRate = su.PhysicalUnitInfoHandler.GetSampleRate();
+                m_DataAcquisitionViewModel.DaqOverviewDisplayViewModel.ElectrodeSampleRate = rawElectrodeStreamSettings.PhysicalUnitInfoHandler.GetSampleRate();
             }
 
             // The aux sample rate label is only set when aux channels exist.
-            if (sv.ChannelStateMap.ChannelIDs.Count > 0)
+            if (analogStreamSettings.ChannelStateMap.ChannelIDs.Count > 0)
             {
-                ti.DaqDisplayViewModel.AnalogDisplayViewModel.AuxSampleRate = sv.PhysicalUnitInfoHandler.GetSampleRate();
+                m_DataAcquisitionViewModel.DaqDisplayViewModel.AnalogDisplayViewModel.AuxSampleRate = analogStreamSettings.PhysicalUnitInfoHandler.GetSampleRate();
             }
 
-            OnEvtSampleRateChanged(new SampleRateChangedEventArgs(ti.SampleRate, tg.Property.TickInMicroSec));
+            OnEvtSampleRateChanged(new SampleRateChangedEventArgs(m_DataAcquisitionViewModel.SampleRate, m_DataSource.Property.TickInMicroSec));
         }
 
         public decimal UpdateUserDefinedGainAndCalculateStepFactor()
         {
-            tg.SetUserDefinedGainForElectrodes(ti.UserDefinedGain);
-            vw(su);
-            WelraTra.Helper.IChannelLayoutDescription channelLayout = BranelorDisplayControls.Common.ChannelDisplayLayoutDescriptionFactory.GetFromElectrodeArrayLayout(su.MeaLayout.GetDisplayElectrodeArrayLayout(su.SelectedArrayIndex));
-            zj(channelLayout, null);
+            m_DataSource.SetUserDefinedGainForElectrodes(m_DataAcquisitionViewModel.UserDefinedGain);
+            SetPhysicalUnitInfos(rawElectrodeStreamSettings);
+            WelraTra.Helper.IChannelLayoutDescription channelLayout = BranelorDisplayControls.Common.ChannelDisplayLayoutDescriptionFactory.GetFromElectrodeArrayLayout(rawElectrodeStreamSettings.MeaLayout.GetDisplayElectrodeArrayLayout(rawElectrodeStreamSettings.SelectedArrayIndex));
+            InitializeElectrodeDisplayLayout(channelLayout, null);
             // Gain changes are sent to consumers with the sample rate action.
-            xw(EnStreamSettingsChangedAction.SampleRateChanged);
+            NotifyPortAboutStreamSettingsChanged(rawElectrodeStreamSettings, EnStreamSettingsChangedAction.SampleRateChanged);
             // Example: a conversion factor of 2,500,000 gives a step factor of 2.5.
-            return su.PhysicalUnitInfoHandler.GetConversionFactor() / 1000000;
+            return rawElectrodeStreamSettings.PhysicalUnitInfoHandler.GetConversionFactor() / 1000000;
         }
 
         public bool UpdateChannelSelected(int hardwareID, bool selected)
@@ -242,15 +238,15 @@ namespace AlnoTra.SysaLio
                 // Deselecting the last selected electrode is refused and returns false without
                 // touching the state map or the ADC group, so at least one channel always stays
                 // selected.
-                if (su.ChannelStateMap.GetNumberOfSelectedChannels() == 1)
+                if (rawElectrodeStreamSettings.ChannelStateMap.GetNumberOfSelectedChannels() == 1)
                 {
                     return false;
                 }
             }
-            su.ChannelStateMap.ChannelIDs[hardwareID] = selected ? ChannelStateMap.EnChannelState.Selected : ChannelStateMap.EnChannelState.Deselected;
-            tg.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(hardwareID, selected);
-            vy(su);
-            xw(EnStreamSettingsChangedAction.ChannelSelectionChanged);
+            rawElectrodeStreamSettings.ChannelStateMap.ChannelIDs[hardwareID] = selected ? ChannelStateMap.EnChannelState.Selected : ChannelStateMap.EnChannelState.Deselected;
+            m_DataSource.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(hardwareID, selected);
+            ConfigureInfoStream(rawElectrodeStreamSettings);
+            NotifyPortAboutStreamSettingsChanged(rawElectrodeStreamSettings, EnStreamSettingsChangedAction.ChannelSelectionChanged);
             return true;
         }
 
@@ -259,11 +255,11 @@ namespace AlnoTra.SysaLio
             foreach (var changedButton in changedButtons)
             {
                 bool selected = changedButton.ButtonState == ButtonPanelItem.EnMeaButtonState.Selected;
-                su.ChannelStateMap.ChannelIDs[changedButton.HardwareID] = selected ? ChannelStateMap.EnChannelState.Selected : ChannelStateMap.EnChannelState.Deselected;
-                tg.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(changedButton.HardwareID, selected);
+                rawElectrodeStreamSettings.ChannelStateMap.ChannelIDs[changedButton.HardwareID] = selected ? ChannelStateMap.EnChannelState.Selected : ChannelStateMap.EnChannelState.Deselected;
+                m_DataSource.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(changedButton.HardwareID, selected);
             }
-            vy(su);
-            xw(EnStreamSettingsChangedAction.ChannelSelectionChanged);
+            ConfigureInfoStream(rawElectrodeStreamSettings);
+            NotifyPortAboutStreamSettingsChanged(rawElectrodeStreamSettings, EnStreamSettingsChangedAction.ChannelSelectionChanged);
         }
 
         public void UpdateChannelsSelected(List<(int, bool)> hardwareIDWithOffsetFromIndexAndSelection, bool headstageLayoutChange)
@@ -274,35 +270,35 @@ namespace AlnoTra.SysaLio
                 // Only channels that are currently Selected can change state; Deselected or
                 // Disabled channels are left as they are in the map and are always disabled in the
                 // ADC group, whatever the requested selection.
-                if (su.ChannelStateMap.ChannelIDs[hardwareIDWithOffsetFromIndex] == ChannelStateMap.EnChannelState.Selected)
+                if (rawElectrodeStreamSettings.ChannelStateMap.ChannelIDs[hardwareIDWithOffsetFromIndex] == ChannelStateMap.EnChannelState.Selected)
                 {
-                    su.ChannelStateMap.ChannelIDs[hardwareIDWithOffsetFromIndex] = selected ? ChannelStateMap.EnChannelState.Selected : ChannelStateMap.EnChannelState.Deselected;
+                    rawElectrodeStreamSettings.ChannelStateMap.ChannelIDs[hardwareIDWithOffsetFromIndex] = selected ? ChannelStateMap.EnChannelState.Selected : ChannelStateMap.EnChannelState.Deselected;
                     isChannelEnabled = selected;
                 }
-                tg.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(hardwareIDWithOffsetFromIndex, isChannelEnabled);
+                m_DataSource.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(hardwareIDWithOffsetFromIndex, isChannelEnabled);
             }
-            vy(su);
+            ConfigureInfoStream(rawElectrodeStreamSettings);
             // A headstage layout change is reported as a channel selection change; every other
             // caller is treated as an array change, so consumers rebuild their layout.
             if (headstageLayoutChange)
             {
-                xw(EnStreamSettingsChangedAction.ChannelSelectionChanged);
+                NotifyPortAboutStreamSettingsChanged(rawElectrodeStreamSettings, EnStreamSettingsChangedAction.ChannelSelectionChanged);
             }
             else
             {
-                xw(EnStreamSettingsChangedAction.MeaArrayChanged);
+                NotifyPortAboutStreamSettingsChanged(rawElectrodeStreamSettings, EnStreamSettingsChangedAction.MeaArrayChanged);
             }
         }
 
         public void UpdateAllChannelsSelected(bool selected)
         {
-            su.ChannelStateMap.SetAllChannelsSelected(selected);
-            foreach (int hardwareID in su.ChannelStateMap.ChannelIDs.Keys)
+            rawElectrodeStreamSettings.ChannelStateMap.SetAllChannelsSelected(selected);
+            foreach (int hardwareID in rawElectrodeStreamSettings.ChannelStateMap.ChannelIDs.Keys)
             {
-                tg.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(hardwareID, selected);
+                m_DataSource.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(hardwareID, selected);
             }
-            vy(su);
-            xw(EnStreamSettingsChangedAction.ChannelSelectionChanged);
+            ConfigureInfoStream(rawElectrodeStreamSettings);
+            NotifyPortAboutStreamSettingsChanged(rawElectrodeStreamSettings, EnStreamSettingsChangedAction.ChannelSelectionChanged);
         }
 
         public void UpdateAuxiliaryChannelSettings(bool fromInitialize)
@@ -311,15 +307,15 @@ namespace AlnoTra.SysaLio
             // the display layout is built.
             if (!fromInitialize)
             {
-                vv();
-                yo();
+                UpdateAuxiliaryChannelStateMap();
+                SetSelectedChannels();
             }
             // Aux channels use the single layout at index 0.
-            WelraTra.Helper.IChannelLayoutDescription visibleChannelLayout = BranelorDisplayControls.Common.ChannelDisplayLayoutDescriptionFactory.GetFromElectrodeArrayLayout(sv.DisplayMeaLayout.GetDisplayElectrodeArrayLayout(0));
-            zi(ti.DaqDisplayViewModel, visibleChannelLayout);
-            vy(sv);
-            zm(ti.DaqDisplayViewModel);
-            xx(EnStreamSettingsChangedAction.AuxChanSelectionAndArrangementChanged);
+            WelraTra.Helper.IChannelLayoutDescription visibleChannelLayout = BranelorDisplayControls.Common.ChannelDisplayLayoutDescriptionFactory.GetFromElectrodeArrayLayout(analogStreamSettings.DisplayMeaLayout.GetDisplayElectrodeArrayLayout(0));
+            UpdateAnalogDisplayLayout(m_DataAcquisitionViewModel.DaqDisplayViewModel, visibleChannelLayout);
+            ConfigureInfoStream(analogStreamSettings);
+            SetAuxiliaryAnalogLayout(m_DataAcquisitionViewModel.DaqDisplayViewModel);
+            NotifyPortAboutStreamSettingsChanged(analogStreamSettings, EnStreamSettingsChangedAction.AuxChanSelectionAndArrangementChanged);
         }
 
         public void HandleWpaHeadstagesChanged(int numberOfConnectedHeadstages, bool notifyOtherInstances)
@@ -328,20 +324,20 @@ namespace AlnoTra.SysaLio
             // with at least one headstage connected and the tr flag set.
             if (DataAcquisitionSettings.IsInstrumentWindowOpen)
             {
-                to.Enabled = numberOfConnectedHeadstages > 0 && tr;
+                timer.Enabled = numberOfConnectedHeadstages > 0 && m_hideStreams;
             }
 
-            OnEvtConnectedWpaHeadstagesChanged(new ConnectedHeadstageChangedEventArgs(numberOfConnectedHeadstages, tg.DeviceID, notifyOtherInstances));
+            OnEvtConnectedWpaHeadstagesChanged(new ConnectedHeadstageChangedEventArgs(numberOfConnectedHeadstages, m_DataSource.DeviceID, notifyOtherInstances));
         }
 
         public void HandleMe2100HeadstagesChanged(int numberOfConnectedHeadstages, bool notifyOtherInstances)
         {
-            OnEvtConnectedMe2100HeadstagesChanged(new ConnectedHeadstageChangedEventArgs(numberOfConnectedHeadstages, tg.DeviceID, notifyOtherInstances));
+            OnEvtConnectedMe2100HeadstagesChanged(new ConnectedHeadstageChangedEventArgs(numberOfConnectedHeadstages, m_DataSource.DeviceID, notifyOtherInstances));
         }
 
         public void SetAudioChannels(int leftElectrodeID, int leftVolume, int rightElectrodeID, int rightVolume)
         {
-            tg.SetAudioChannels(leftElectrodeID, leftVolume, rightElectrodeID, rightVolume);
+            m_DataSource.SetAudioChannels(leftElectrodeID, leftVolume, rightElectrodeID, rightVolume);
         }
 
         public void SetW2100AudioConfig(int leftElectrodeID, int amplLeft, int rightElectrodeID, int amplRight,
@@ -354,17 +350,17 @@ namespace AlnoTra.SysaLio
             List<int> electrodeIDs = new List<int> { rightElectrodeID, leftElectrodeID };
             List<int> amplitudes = new List<int> { amplRight, amplLeft };
 
-            tg.SetW2100AudioConfig(receivers, headstageIndexes, electrodeIDs, amplitudes);
+            m_DataSource.SetW2100AudioConfig(receivers, headstageIndexes, electrodeIDs, amplitudes);
         }
 
         public void SetRfTimer(bool enabled)
         {
-            to.Enabled = enabled;
+            timer.Enabled = enabled;
         }
 
         public bool GetRfTimer()
         {
-            return to.Enabled;
+            return timer.Enabled;
         }
 
         public void AudioSettingsActivated()
@@ -379,22 +375,22 @@ namespace AlnoTra.SysaLio
 
         internal void SendEvtExperimentTimerChanged(EnExperimentTimer experimentTimer, bool activated)
         {
-            ve?.Invoke(new ExperimentTimerChangedEventArgs(experimentTimer, activated));
+            EvtTimerActivated?.Invoke(new ExperimentTimerChangedEventArgs(experimentTimer, activated));
         }
 
         public bool UploadFeedbackFirmwareIfNecessary(string firmwarePath)
         {
             // The timer is paused for the upload and restored in the finally block to its earlier
             // state, so a failed or throwing upload still leaves it as it was.
-            bool stimulatorTimerEnabled = to.Enabled;
-            to.Enabled = false;
+            bool stimulatorTimerEnabled = timer.Enabled;
+            timer.Enabled = false;
             // Starts as a failure, so if the upload call throws, the finally block still shows a
             // message and the method cannot report success.
             DeviceResult result = DeviceResult.CreateFailResult("Firmware upload failed.");
             try
             {
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-                result = tg.DataSourceFeedbackFunctions.UploadFeedbackFirmwareIfNecessary(DataAcquisitionSettings.FirmwareFilePath);
+                result = m_DataSource.DataSourceFeedbackFunctions.UploadFeedbackFirmwareIfNecessary(DataAcquisitionSettings.FirmwareFilePath);
             }
             finally
             {
@@ -403,7 +399,7 @@ namespace AlnoTra.SysaLio
                 {
                     System.Windows.MessageBox.Show(result.Message);
                 }
-                to.Enabled = stimulatorTimerEnabled;
+                timer.Enabled = stimulatorTimerEnabled;
             }
             return result.IsOK();
         }
@@ -414,13 +410,13 @@ namespace AlnoTra.SysaLio
             // device is connected and the firmware is loaded; otherwise nothing happens.
             if (GetDeviceID().IsRealtimeFeedbackAvailable())
             {
-                if (ti != null)
+                if (m_DataAcquisitionViewModel != null)
                 {
-                    if (ti.IsDataAcquisitionConnected)
+                    if (m_DataAcquisitionViewModel.IsDataAcquisitionConnected)
                     {
-                        if (tg.DataSourceFeedbackFunctions.IsFeedbackFirmwareUploaded())
+                        if (m_DataSource.DataSourceFeedbackFunctions.IsFeedbackFirmwareUploaded())
                         {
-                            tg.DataSourceFeedbackFunctions.FeedbackSetFeedback((byte)0, (ushort)0, (ushort)0);
+                            m_DataSource.DataSourceFeedbackFunctions.FeedbackSetFeedback((byte)0, (ushort)0, (ushort)0);
                         }
                     }
                 }
@@ -430,8 +426,8 @@ namespace AlnoTra.SysaLio
         public void RemeasureStatisticalValues(bool remeasureStatisticsforAllArrays)
         {
             // Only sets flags; the remeasurement itself happens as later packets arrive.
-            sn = true;
-            so = null;
+            m_firstBeatCheckAfterAcquisitionStart = true;
+            m_firstBlockCounter = null;
             DacqRtFeedback.RemeasureStatisticalValuesforAllArrays = remeasureStatisticsforAllArrays;
         }
 
@@ -444,37 +440,37 @@ namespace AlnoTra.SysaLio
 
         public void SetIsStimulatorRunning(bool atLeastOneStimulatorIsRunning)
         {
-            ti.IsStimulatorRunning = atLeastOneStimulatorIsRunning;
+            m_DataAcquisitionViewModel.IsStimulatorRunning = atLeastOneStimulatorIsRunning;
         }
 
         public void SetRemoteVideoSync(RemoteVideoSync remote)
         {
-            ti.SetRemoteVideoSync(remote);
+            m_DataAcquisitionViewModel.SetRemoteVideoSync(remote);
         }
 
         public void SetW2100StimulatorAdded(bool isW2100StimulatorAdded)
         {
-            ti.SetW2100StimulatorAdded(isW2100StimulatorAdded);
+            m_DataAcquisitionViewModel.SetW2100StimulatorAdded(isW2100StimulatorAdded);
         }
 
         public void SetIsRecorderRunning(bool isRecorderRunning)
         {
-            ti.SetIsRecorderRunning(isRecorderRunning);
+            m_DataAcquisitionViewModel.SetIsRecorderRecording(isRecorderRunning);
         }
 
         public void SetStimulationToolColors(int numberOfStimulatorsPerHeadstage, Dictionary<int, Color> stimulationToolColors)
         {
-            this.ti.DaqDisplayViewModel.StimulatorEventViewModel.SetStimulationToolColors(numberOfStimulatorsPerHeadstage, stimulationToolColors);
+            this.m_DataAcquisitionViewModel.DaqDisplayViewModel.StimulatorEventViewModel.SetStimulationToolColors(numberOfStimulatorsPerHeadstage, stimulationToolColors);
         }
 
         public void ClearStimulationToolColors()
         {
-            this.ti.DaqDisplayViewModel.StimulatorEventViewModel.ClearStimulationToolColors();
+            this.m_DataAcquisitionViewModel.DaqDisplayViewModel.StimulatorEventViewModel.ClearStimulationToolColors();
         }
 
         public void ReferenceElectrodeSwitchPositionChanged(int hsIndex, EnMe2100ReferenceElectrodeSwitchPosition me2100ReferenceElectrodeSwitchPosition, EnMe2100ReferenceElectrodeMode me2100ReferenceElectrodeMode, bool selectAsReference)
         {
-            int hwID = Me2100ReferenceElectrodeHelper.GetHwIDFromMe2100ReferenceElectrodeSwitchPosition(hsIndex, me2100ReferenceElectrodeSwitchPosition, this.su.MeaLayout);
+            int hwID = Me2100ReferenceElectrodeHelper.GetHwIDFromMe2100ReferenceElectrodeSwitchPosition(hsIndex, me2100ReferenceElectrodeSwitchPosition, this.rawElectrodeStreamSettings.MeaLayout);
             // A result of -1 means the switch position maps to no electrode; the layout is still
             // refreshed and the event still raised.
             if (hwID != -1)
@@ -483,13 +479,13 @@ namespace AlnoTra.SysaLio
             }
             HandleIntrinsicMeaLayoutChanges();
 
-            MeaLayoutChangedEventArgs e = new MeaLayoutChangedEventArgs(tg.DeviceID, su.MeaLayout, hsIndex);
+            MeaLayoutChangedEventArgs e = new MeaLayoutChangedEventArgs(m_DataSource.DeviceID, rawElectrodeStreamSettings.MeaLayout, hsIndex);
             OnEvtMeaLayoutChanged(e);
         }
 
         private void UpdateLayoutAndChannelSelectionForMe2100ReferenceElectrode(EnMe2100ReferenceElectrodeMode me2100ReferenceElectrodeMode, bool selectAsReference, int hwID)
         {
-            MeaElectrode electrodeFromHardwareID = this.su.MeaLayout.GetElectrodeFromHardwareID(hwID);
+            MeaElectrode electrodeFromHardwareID = this.rawElectrodeStreamSettings.MeaLayout.GetElectrodeFromHardwareID(hwID);
             electrodeFromHardwareID.SetMe2100ReferenceElectrode(selectAsReference);
             // A reference in Off mode stays a selected, recorded channel; in bypass mode it is
             // Disabled and removed from acquisition. Other modes only mark the electrode.
@@ -497,21 +493,21 @@ namespace AlnoTra.SysaLio
             {
                 if (me2100ReferenceElectrodeMode == EnMe2100ReferenceElectrodeMode.Off)
                 {
-                    this.su.ChannelStateMap.ChannelIDs[hwID] = ChannelStateMap.EnChannelState.Selected;
-                    this.tg.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(hwID, true);
+                    this.rawElectrodeStreamSettings.ChannelStateMap.ChannelIDs[hwID] = ChannelStateMap.EnChannelState.Selected;
+                    this.m_DataSource.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(hwID, true);
                 }
-                else if (me2100ReferenceElectrodeMode == EnMe2100ReferenceElectrodeMode.ByPassReferenceSignal)
+                else if (me2100ReferenceElectrodeMode == EnMe2100ReferenceElectrodeMode.SubtractOn)
                 {
-                    this.su.ChannelStateMap.ChannelIDs[hwID] = ChannelStateMap.EnChannelState.Disabled;
-                    this.tg.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(hwID, false);
+                    this.rawElectrodeStreamSettings.ChannelStateMap.ChannelIDs[hwID] = ChannelStateMap.EnChannelState.Disabled;
+                    this.m_DataSource.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(hwID, false);
                 }
             }
             else
             {
                 // Releasing a reference always selects and enables the channel again, whatever its
                 // state was before.
-                this.su.ChannelStateMap.ChannelIDs[hwID] = ChannelStateMap.EnChannelState.Selected;
-                this.tg.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(hwID, true);
+                this.rawElectrodeStreamSettings.ChannelStateMap.ChannelIDs[hwID] = ChannelStateMap.EnChannelState.Selected;
+                this.m_DataSource.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(hwID, true);
             }
         }
         #endregion

@@ -13,79 +13,32 @@ using System.Windows.Media;
 using System.Windows.Threading;
 
 using Microsoft.Win32;
-using Syncfusion.Windows.Shared;
 using Xceed.Wpf.Toolkit;
 using YAXLib;
 using Brushes = System.Windows.Media.Brushes;
 using Color = System.Windows.Media.Color;
-using CSV = AlnoTra.SysaLio.Csv;
 using Label = System.Windows.Controls.Label;
 using MessageBox = System.Windows.MessageBox;
 using JaldeVia;
 using Branelor.DeviceTools;
-using Branelor.BranelorDataStream;
 using Branelor.MeaConfigurations;
-using AlnoTra.Localization;
-using AlnoTra.SysaLio.AuxiliaryChannelsSettings;
-using AlnoTra.SysaLio.AuxiliaryChannelsSettings.AuxiliaryChannel;
-using AlnoTra.SysaLio.AuxiliaryChannelsSettings.AuxiliaryChannelFilterFramework;
 using AlnoTra.SysaLio.DaqConfiguration;
-using AlnoTra.SysaLio.DataAcquisitionPropertyPages;
-using AlnoTra.SysaLio.DataAcquisitionPropertyPages.DSPage;
 using AlnoTra.SysaLio.DigitalOut;
-using AlnoTra.SysaLio.DigitalOutControl;
-using AlnoTra.SysaLio.Filtering;
-using AlnoTra.SysaLio.Playback;
-using AlnoTra.SysaLioPlugin.DigitalOut;
-using AlnoTra.StimulationTool;
 
-using BranelorDigitalEventTool;
-using MeaConfigurations;
 
-using SysaLio.Properties;
-using JaldeViaTools;
-using JaldeViaTools.Utility;
-using BranelorDispatcher;
 using GalteLio;
-using GalteLio.Error;
-using GalteLio.Hardware;
 using GalteLio.InstrumentManagement;
 using GalteLio.Layout;
 using GalteLio.Numerics;
-using BranelorInstrumentBase;
-using NorneMex.Core.Commands;
-using NorneMex.Core.Commands.UndoRedo;
-using NorneMex.Core.Documents;
-using NorneMex.Core.Events;
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Instruments.Contracts;
-using NorneMex.Core.Instruments.Events;
-using NorneMex.Core.MeaArray;
 using NorneMex.Core.Ports;
-using NorneMex.Core.Recording;
-using NorneMex.Core.Stimulation;
 using NorneMex.Core.Streams;
-using NorneMex.Core.Utilities.Helper;
-using NorneMex.Core.Utilities.Tools;
-using NorneMex.Resources;
 using NorneMex.Utilities;
-using NorneMex.Utilities.SystemTime;
 
-using BranelorStimulationTool;
-using BranelorTools;
-using BranelorTools.FileSystem;
 using BranelorUserControls;
-using BranelorUserControls.FileOpen;
 using BranelorWpfTools;
-using BranelorWpfTools.Controls;
-using MeaPlatesLayouts;
 using CalibFileHandling;
-using BranelorWpfTools.Controls.LabelSetters;
-using BranelorWpfTools.Controls.LabelSetters.MultilabelingHelper;
-using BranelorWpfTools.Converter;
-using BranelorWpfTools.Controls.Messagebox;
-using BranelorCommonDataStructures;
-using SysaLio.Properties.DataAcquisition;
 using Syncfusion.Windows.Tools.Controls;
 using Timer = System.Timers.Timer;
 
@@ -101,13 +54,13 @@ namespace AlnoTra.SysaLio
         public void Me2100ReferenceElectrodeModeChanged(int hsIndex, int hsConnectorIndex, EnMe2100ReferenceElectrodeSwitchPosition newMe2100ReferenceElectrodeSwitchPosition,
             EnMe2100ReferenceElectrodeMode me2100ReferenceElectrodeMode)
         {
-            int hwIDFromMe2100ReferenceElectrodeSwitchPosition =Me2100ReferenceElectrodeHelper.GetHwIDFromMe2100ReferenceElectrodeSwitchPosition(hsIndex, newMe2100ReferenceElectrodeSwitchPosition, su.MeaLayout);
+            int hwIDFromMe2100ReferenceElectrodeSwitchPosition =Me2100ReferenceElectrodeHelper.GetHwIDFromMe2100ReferenceElectrodeSwitchPosition(hsIndex, newMe2100ReferenceElectrodeSwitchPosition, rawElectrodeStreamSettings.MeaLayout);
             // A return value of -1 means the switch position maps to no hardware channel.
             // Subtraction is then reported as off, and the channel map and layout are left
             // unchanged.
             if (hwIDFromMe2100ReferenceElectrodeSwitchPosition == -1)
             {
-                ur?.Invoke(new Me2100ReferenceElectrodeSubtractionStatusEventArgs(tg.DeviceID, hsConnectorIndex, false));
+                EvtMe2100ReferenceElectrodeSubtractionStatusChanged?.Invoke(new Me2100ReferenceElectrodeSubtractionStatusEventArgs(m_DataSource.DeviceID, hsConnectorIndex, false));
                 return;
             }
 
@@ -115,21 +68,21 @@ namespace AlnoTra.SysaLio
             {
                 // In substrate ground mode, the reference electrode is recorded as a normal
                 // selected channel, and subtraction is reported as off.
-                case EnMe2100ReferenceElectrodeMode.SubstrateGround:
+                case EnMe2100ReferenceElectrodeMode.Off:
                     {
-                        su.ChannelStateMap.ChannelIDs[hwIDFromMe2100ReferenceElectrodeSwitchPosition] = ChannelStateMap.EnChannelState.Selected;
-                        tg.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(
+                        rawElectrodeStreamSettings.ChannelStateMap.ChannelIDs[hwIDFromMe2100ReferenceElectrodeSwitchPosition] = ChannelStateMap.EnChannelState.Selected;
+                        m_DataSource.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(
                hwIDFromMe2100ReferenceElectrodeSwitchPosition, true);
-                        ur?.Invoke(new Me2100ReferenceElectrodeSubtractionStatusEventArgs(tg.DeviceID, hsConnectorIndex, false));
+                        EvtMe2100ReferenceElectrodeSubtractionStatusChanged?.Invoke(new Me2100ReferenceElectrodeSubtractionStatusEventArgs(m_DataSource.DeviceID, hsConnectorIndex, false));
                         break;
                     }
                 // In composite mode, the electrode is marked as Reference and removed from
                 // acquisition, and subtraction is reported as on.
-                case EnMe2100ReferenceElectrodeMode.Composite:
+                case EnMe2100ReferenceElectrodeMode.SubtractOn:
                     {
-                        su.ChannelStateMap.ChannelIDs[hwIDFromMe2100ReferenceElectrodeSwitchPosition] = ChannelStateMap.EnChannelState.Reference;
-                        tg.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(hwIDFromMe2100ReferenceElectrodeSwitchPosition, false);
-                        ur?.Invoke(new Me2100ReferenceElectrodeSubtractionStatusEventArgs(tg.DeviceID, hsConnectorIndex, true));
+                        rawElectrodeStreamSettings.ChannelStateMap.ChannelIDs[hwIDFromMe2100ReferenceElectrodeSwitchPosition] = ChannelStateMap.EnChannelState.Reference;
+                        m_DataSource.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(hwIDFromMe2100ReferenceElectrodeSwitchPosition, false);
+                        EvtMe2100ReferenceElectrodeSubtractionStatusChanged?.Invoke(new Me2100ReferenceElectrodeSubtractionStatusEventArgs(m_DataSource.DeviceID, hsConnectorIndex, true));
                         break;
                     }
             }
@@ -140,7 +93,7 @@ namespace AlnoTra.SysaLio
 
             // This passes 0 as the array index, whereas SynchronizeLayoutAndSettings passes
             // ti.SelectedArrayIndex.
-            GalteLio.InstrumentManagement.MeaLayoutChangedEventArgs meaLayoutChangedEventArgs = new GalteLio.InstrumentManagement.MeaLayoutChangedEventArgs(tg.DeviceID, su.MeaLayout, 0);
+            GalteLio.InstrumentManagement.MeaLayoutChangedEventArgs meaLayoutChangedEventArgs = new GalteLio.InstrumentManagement.MeaLayoutChangedEventArgs(m_DataSource.DeviceID, rawElectrodeStreamSettings.MeaLayout, 0);
 
             this.OnEvtMeaLayoutChanged(meaLayoutChangedEventArgs);
 
@@ -148,14 +101,14 @@ namespace AlnoTra.SysaLio
 
         public void CalcAbsoluteThresholdsFromStatistics(bool calculateRisingThresholds, bool calculateFallingThresholds)
         {
-            DacqRtFeedback.CalcAbsoluteThresholdsFromStatistics(calculateRisingThresholds, calculateFallingThresholds, sm);
+            DacqRtFeedback.CalculateDetectionThresholdsFromPreRecording(calculateRisingThresholds, calculateFallingThresholds, electrodeStatistics);
         }
 
         public void SetGe2100Parameters(string hs, GE2100CalibValues ge2100CalibValues)
         {
             // The hardware values are set before all MEA layouts are refreshed from them for this
             // headstage.
-            tg.SetGe2100HwCalibrationValues(hs, ge2100CalibValues);
+            m_DataSource.SetGe2100HwCalibrationValues(hs, ge2100CalibValues);
             UpdateGe2100ParamsInAllMeaLayouts(hs);
         }
 
@@ -170,9 +123,9 @@ namespace AlnoTra.SysaLio
             // The parameters are re-read from the device first, so the returned tuple reflects the
             // current hardware. The dictionary indexer throws for a headstage key that is not
             // present.
-            tg.GetGE2100Params();
+            m_DataSource.GetGE2100Params();
 
-            return tg.GE2100CalibSettings.Ge2100Calib[hs];
+            return m_DataSource.GE2100CalibSettings.Ge2100Calib[hs];
         }
 
         /// <summary>
@@ -183,12 +136,12 @@ namespace AlnoTra.SysaLio
         {
             foreach (var channel in channelInfos)
             {
-                var selectedChannelsWithSameId = su.ChannelStateMap.GetSelectedChannelIDs().Where(id => id == channel.ID);
+                var selectedChannelsWithSameId = rawElectrodeStreamSettings.ChannelStateMap.GetSelectedChannelIDs().Where(id => id == channel.ID);
                 // Only channels that are currently Selected in the channel state map take the
                 // calibration values. Entries for any other ID are ignored.
                 if (selectedChannelsWithSameId.Count() == 1)
                 {
-                    Branelor.DataStream.InfoChannel ich = ((Branelor.DataStream.InfoStreamAnalog)su.InfoStream).Entities.GetItem(channel.ID);
+                    Branelor.DataStream.InfoChannel ich = ((Branelor.DataStream.InfoStreamAnalog)rawElectrodeStreamSettings.InfoStream).Entities.GetItem(channel.ID);
 
                     ich.Offset = channel.OffsetAdc.Value;
 
@@ -200,13 +153,13 @@ namespace AlnoTra.SysaLio
                     ich.ConversionFactor = (int)(convFactor + 0.5 * Math.Sign(convFactor));
                     // The display keeps the unrounded factor divided by 10^6, so 59600 becomes
                     // 0.0596. The stream channel above gets the rounded integer instead.
-                    ti.DaqDisplayViewModel.GainValues.CalibrationData[channel.ID] = new ChannelCalibrationData(convFactor / 1000000, channel.OffsetAdc.Value);
+                    m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.CalibrationData[channel.ID] = new ChannelCalibrationData(convFactor / 1000000, channel.OffsetAdc.Value);
                 }
             }
 
             // This is copied after the loop, so the display gets the flag stored in su as well as
             // the new calibration data.
-            ti.DaqDisplayViewModel.GainValues.Ge2100OffsetCorrection = su.Ge2100OffsetCorrection;
+            m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.Ge2100OffsetCorrection = rawElectrodeStreamSettings.Ge2100OffsetCorrection;
 
             // This runs once after all channels are updated, not once per channel.
             ApplySettings(EnStreamSettingsChangedAction.ConversionFactorAndOffsetsChanged);
@@ -214,10 +167,10 @@ namespace AlnoTra.SysaLio
 
         public void SetGe2100OffsetCorrection(bool ge2100OffsetCorrection)
         {
-            ti.DaqDisplayViewModel.GainValues.Ge2100OffsetCorrection = ge2100OffsetCorrection;
-            su.Ge2100OffsetCorrection = ge2100OffsetCorrection;
+            m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.Ge2100OffsetCorrection = ge2100OffsetCorrection;
+            rawElectrodeStreamSettings.Ge2100OffsetCorrection = ge2100OffsetCorrection;
             // Update Thresholds,accordingly
-            var keys = new List<int>(ti.DaqDisplayViewModel.arraySpikeThresholds.FallingThresholdValue.Keys);
+            var keys = new List<int>(m_DataAcquisitionViewModel.DaqDisplayViewModel.arraySpikeThresholds.FallingThresholdValue.Keys);
             foreach (int key in keys)
             {
                 // Each threshold is shifted by ConversionFactor * Offset. It is added when
@@ -225,19 +178,19 @@ namespace AlnoTra.SysaLio
                 // back and forth cancels out. For example, a factor of 0.0596 and an offset of 100
                 // move the threshold by 5.96. Every threshold key must have an entry in
                 // CalibrationData, or the indexer throws.
-                ti.DaqDisplayViewModel.arraySpikeThresholds.FallingThresholdValue[key] += !ti.DaqDisplayViewModel.GainValues.Ge2100OffsetCorrection ? (decimal)ti.DaqDisplayViewModel.GainValues.CalibrationData[key].ConversionFactor * (decimal)ti.DaqDisplayViewModel.GainValues.CalibrationData[key].Offset
-                                                                                                                     : -(decimal)ti.DaqDisplayViewModel.GainValues.CalibrationData[key].ConversionFactor * (decimal)ti.DaqDisplayViewModel.GainValues.CalibrationData[key].Offset;
+                m_DataAcquisitionViewModel.DaqDisplayViewModel.arraySpikeThresholds.FallingThresholdValue[key] += !m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.Ge2100OffsetCorrection ? (decimal)m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.CalibrationData[key].ConversionFactor * (decimal)m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.CalibrationData[key].Offset
+                                                                                                                     : -(decimal)m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.CalibrationData[key].ConversionFactor * (decimal)m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.CalibrationData[key].Offset;
             }
-            var keys2 = new List<int>(ti.DaqDisplayViewModel.arraySpikeThresholds.RisingThresholdValue.Keys);
+            var keys2 = new List<int>(m_DataAcquisitionViewModel.DaqDisplayViewModel.arraySpikeThresholds.RisingThresholdValue.Keys);
             foreach (int key in keys2)
             {
-                ti.DaqDisplayViewModel.arraySpikeThresholds.RisingThresholdValue[key] += !ti.DaqDisplayViewModel.GainValues.Ge2100OffsetCorrection ? (decimal)ti.DaqDisplayViewModel.GainValues.CalibrationData[key].ConversionFactor * (decimal)ti.DaqDisplayViewModel.GainValues.CalibrationData[key].Offset
-                                                                                                                     : -(decimal)ti.DaqDisplayViewModel.GainValues.CalibrationData[key].ConversionFactor * (decimal)ti.DaqDisplayViewModel.GainValues.CalibrationData[key].Offset;
+                m_DataAcquisitionViewModel.DaqDisplayViewModel.arraySpikeThresholds.RisingThresholdValue[key] += !m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.Ge2100OffsetCorrection ? (decimal)m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.CalibrationData[key].ConversionFactor * (decimal)m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.CalibrationData[key].Offset
+                                                                                                                     : -(decimal)m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.CalibrationData[key].ConversionFactor * (decimal)m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.CalibrationData[key].Offset;
             }
             // The overview and zoom copies are refreshed only after both rising and falling
             // thresholds have been shifted.
-            ti.DaqDisplayViewModel.CopySpikeThresholdsToOverview();
-            ti.DaqDisplayViewModel.CopySpikeThresholdToZoom();
+            m_DataAcquisitionViewModel.DaqDisplayViewModel.CopySpikeThresholdsToOverview();
+            m_DataAcquisitionViewModel.DaqDisplayViewModel.CopySpikeThresholdToZoom();
             ApplySettings(EnStreamSettingsChangedAction.Ge2100OffsetCorrectionChanged);
         }
         #region Private Methods
@@ -249,7 +202,7 @@ namespace AlnoTra.SysaLio
         /// <returns>The array index.</returns>
         private int GetArrayIndex(MeaElectrode electrode)
         {
-            return su.MeaLayout.GetArrayID(electrode.HardwareID);
+            return rawElectrodeStreamSettings.MeaLayout.GetArrayID(electrode.HardwareID);
         }
 
         private void SynchronizeLayoutAndSettings()
@@ -259,18 +212,18 @@ namespace AlnoTra.SysaLio
             // multiwell layout are rebuilt. MeaLayoutApplied is sent only at the very end.
             NotifyStreamSettingsChanged(changedAction);
 
-            DataAcquisitionSettings.SelectedMeaID = new MeaIdentifier(su.MeaLayout.MeaID, su.MeaLayout.MeaName);
+            DataAcquisitionSettings.SelectedMeaID = new MeaIdentifier(rawElectrodeStreamSettings.MeaLayout.MeaID, rawElectrodeStreamSettings.MeaLayout.MeaName);
             LoadRegionsOfInterest(null, false);
             UpdateElectrodeArraySelection();
 
-            ti.InitializeMultiwellLayout(!tn, su.MeaLayout, DataAcquisitionSettings.MultiwellLayoutSettings, DataAcquisitionSettings.GetRtFeedbackLayoutSettings(), default(ButtonPanelViewModel.EnButtonPanelType));
-            if (tg.DeviceID.IsScuDevice())
+            m_DataAcquisitionViewModel.InitializeMultiwellLayout(!isConfigured, rawElectrodeStreamSettings.MeaLayout, DataAcquisitionSettings.MultiwellLayoutSettings, DataAcquisitionSettings.GetRtFeedbackLayoutSettings(), default(ButtonPanelViewModel.EnButtonPanelType));
+            if (m_DataSource.DeviceID.IsScuDevice())
             {
                 InitializeScuChannels();
             }
 
             UpdateElectrodeHighlights(false);
-            UpdateReferenceElectrodes();
+            DoLayout();
             UpdateGroundElectrodes();
 
             // Channel states are applied first, then ROIs, then the channel list, so each step
@@ -278,24 +231,24 @@ namespace AlnoTra.SysaLio
             ApplySettings(EnStreamSettingsChangedAction.ChannelStatesChanged);
             ApplySettings(EnStreamSettingsChangedAction.RoiChanged);
             ApplySettings(EnStreamSettingsChangedAction.ChannelsChanged);
-            if (tg.DeviceID.IsUsbMe64Device() || tg.DeviceID.IsUsbMe128Device() ||
-                tg.DeviceID.IsUsbMe256Device())
+            if (m_DataSource.DeviceID.IsUsbMe64Device() || m_DataSource.DeviceID.IsUsbMe128Device() ||
+                m_DataSource.DeviceID.IsUsbMe256Device())
             {
                 UpdateAuxiliaryChannelSettings(true);
             }
 
             // Audio and PELTAVIK channels are added only for headstage index 0 or a virtual device, so
             // a multi-headstage setup adds them once.
-            if ((tg.DeviceID.IsMea21Device() || tg.DeviceID.IsMea21LiteDevice() || tg.DeviceID.IsMea21_256Device() ||
-                 IsW2100DataSource() || tg.DeviceID.IsUsbMeDevice() || tg.DeviceID.IsScuDevice()) && tg.DeviceID.GetHeadstageIndexOrVirtualDevice() == 0)
+            if ((m_DataSource.DeviceID.IsMea21Device() || m_DataSource.DeviceID.IsMea21LiteDevice() || m_DataSource.DeviceID.IsMea21_256Device() ||
+                 IsW2100DataSource() || m_DataSource.DeviceID.IsUsbMeDevice() || m_DataSource.DeviceID.IsScuDevice()) && m_DataSource.DeviceID.GetHeadstageIndexOrVirtualDevice() == 0)
             {
-                ti.InitializeAndAddAudioChannels();
+                m_DataAcquisitionViewModel.InitializeAndAddAudioChannels();
                 InitPeltavikChannels();
             }
 
             // Unlike the reference-electrode handler, this passes the currently selected array
             // index.
-            OnEvtMeaLayoutChanged(new GalteLio.InstrumentManagement.MeaLayoutChangedEventArgs(tg.DeviceID, su.MeaLayout, ti.SelectedArrayIndex));
+            OnEvtMeaLayoutChanged(new GalteLio.InstrumentManagement.MeaLayoutChangedEventArgs(m_DataSource.DeviceID, rawElectrodeStreamSettings.MeaLayout, m_DataAcquisitionViewModel.SelectedArrayIndex));
 
             NotifyStreamSettingsChanged(EnStreamSettingsChangedAction.MeaLayoutApplied);
         }
@@ -303,13 +256,13 @@ namespace AlnoTra.SysaLio
         private bool HasHsAndAudioHasMaxThreeSelectedChannelsLinesEtc()
         {
             // When uk is set, the headstage count below is skipped and the method returns true.
-            bool available = uk;
+            bool available = isMe2100MultiInstance;
             if (available)
             {
                 return true;
             }
             int numberOfFullySelectedHs = 0;
-            foreach (var hsSettings in tg.DeviceID.Me2100Settings.HeadstageSettings)
+            foreach (var hsSettings in m_DataSource.DeviceID.Me2100Settings.HeadstageSettings)
             {
                 // Headstage keys that contain "?" are not counted.
                 if (!hsSettings.Key.Contains("?"))
@@ -334,14 +287,14 @@ namespace AlnoTra.SysaLio
 
         private void ResetDisplay()
         {
-            BranelorDisplayControls.DaqDisplay.DaqDisplayViewModel daqDisplayViewModel = ti.DaqDisplayViewModel;
+            BranelorDisplayControls.DaqDisplay.DaqDisplayViewModel daqDisplayViewModel = m_DataAcquisitionViewModel.DaqDisplayViewModel;
             daqDisplayViewModel.Clear();
             // Clearing the view model alone leaves the offline zoom and pause flags set, so they
             // are reset here as well.
-            ti.DaqDisplayViewModel.ZoomOffline = false;
-            ti.DaqDisplayViewModel.IsElectrodeDataDisplayPaused = false;
+            m_DataAcquisitionViewModel.DaqDisplayViewModel.ZoomOffline = false;
+            m_DataAcquisitionViewModel.DaqDisplayViewModel.IsElectrodeDataDisplayPaused = false;
 
-            ti.DaqDisplayViewModel.IsAnalogDataDisplayPaused = false;
+            m_DataAcquisitionViewModel.DaqDisplayViewModel.IsAnalogDataDisplayPaused = false;
         }
 
         /// <summary>
@@ -352,7 +305,7 @@ namespace AlnoTra.SysaLio
         /// </returns>
         private bool IsChannelSelectedForAcquisition(int channel)
         {
-            return su.ChannelStateMap.ChannelIDs[channel] == ChannelStateMap.EnChannelState.Selected;
+            return rawElectrodeStreamSettings.ChannelStateMap.ChannelIDs[channel] == ChannelStateMap.EnChannelState.Selected;
         }
 
         /// <summary>
@@ -525,7 +478,7 @@ namespace AlnoTra.SysaLio
                 {
                     // Eight sideband channels start after the electrode, IF and SCU sideband
                     // channels.
-                    selectedChannelsForInStream = Enumerable.Range(m_dataSource.DeviceID.PropDeviceConfig.ChannelCountHS1 + m_dataSource.DeviceID.PropDeviceConfig.ChannelCountHS2 + m_dataSource.DeviceID.PropDeviceConfig.ChannelCountIF + 1 + GetScuSidebandChannels(), 8).ToList();
+                    selectedChannelsForInStream = Enumerable.Range(m_dataSource.DeviceID.PropDeviceConfig.ChannelCountHS1 + m_dataSource.DeviceID.PropDeviceConfig.ChannelCountHS2 + m_dataSource.DeviceID.PropDeviceConfig.ChannelCountIF + 1 + GetScuOffset(), 8).ToList();
                 }
                 else if (m_dataSource.DeviceID.IsMea21Device() || m_dataSource.DeviceID.IsMea21LiteDevice())
                 {
@@ -623,7 +576,7 @@ namespace AlnoTra.SysaLio
                 {
                     // The four SCU channels follow the eight sideband channels that
                     // SetSidebandChannelStateMap selects.
-                    scuSelectedChannelsForInStream = Enumerable.Range(m_dataSource.DeviceID.PropDeviceConfig.ChannelCountHS1 + m_dataSource.DeviceID.PropDeviceConfig.ChannelCountHS2 + m_dataSource.DeviceID.PropDeviceConfig.ChannelCountIF + 1 + GetScuSidebandChannels() + 8, 4).ToList();
+                    scuSelectedChannelsForInStream = Enumerable.Range(m_dataSource.DeviceID.PropDeviceConfig.ChannelCountHS1 + m_dataSource.DeviceID.PropDeviceConfig.ChannelCountHS2 + m_dataSource.DeviceID.PropDeviceConfig.ChannelCountIF + 1 + GetScuOffset() + 8, 4).ToList();
                 }
 
                 var availableScuChannelIds = new Dictionary<int, bool>();

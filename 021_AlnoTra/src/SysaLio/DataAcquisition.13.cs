@@ -1,5 +1,4 @@
 using NorneMex.Core.Ports;
-using NorneMex.Core.Ports.Messages;
 using NorneMex.Core.Streams;
 using System;
 using System.Collections.Generic;
@@ -7,21 +6,12 @@ using System.Linq;
 using System.Xml.Serialization;
 using YAXLib;
 using System.Windows;
-using NorneMex.Core.Extensions;
-using NorneMex.Core.Blocks;
-using NorneMex.Core.Streams.Cursors;
 using NorneMex.Core.Instruments;
-using NorneMex.Core.Extensions.Presets;
 using JaldeVia;
-using JaldeViaContractMessages = JaldeVia.ContractMessages;
-using NorneMex.Core.SofteeTypes;
 using NorneMex.Core.Instruments.Contracts;
 using GalteLio.InstrumentManagement;
 using Branelor.MeaConfigurations;
-using GalteLio.Rendering;
 using System.Windows.Forms;
-using Branelor.UsbNet;
-using BranelorPorts.Messages;
 using Branelor.DeviceTools;
 
 namespace AlnoTra.SysaLio
@@ -39,13 +29,13 @@ namespace AlnoTra.SysaLio
             internal void SetQualityChannelStateMap(SampledDataStreamSettings qualityDataStreamSettings)
             {
                 List<int> enableHwIDs = new List<int>();
-                if (aar.IsW2100Device())
+                if (m_deviceId.IsW2100Device())
                 {
-                    foreach (WpaSetting setting in aas.W2100Settings.GetSelectedW2100HeadstageSettings())
+                    foreach (WpaSetting setting in m_dataSource.W2100Settings.GetSelectedW2100HeadstageSettings())
                     {
                         // One quality channel per headstage, indexed by its time slot. With offset
                         // 200 and slot 3 the ID is 203.
-                        enableHwIDs.Add(aas.GetW2100QualityChannelOffset(aas.DeviceID.IsRealtimeFeedbackAvailable()) + (int)setting.W2100TimeSlotNumber);
+                        enableHwIDs.Add(m_dataSource.GetW2100QualityChannelOffset(m_dataSource.DeviceID.IsRealtimeFeedbackAvailable()) + (int)setting.W2100TimeSlotNumber);
                     }
                 }
 
@@ -87,9 +77,9 @@ namespace AlnoTra.SysaLio
             internal void SetGyroChannelStateMap(SampledDataStreamSettings gyroDataStreamSettings)
             {
                 List<int> enableHwIDs = new List<int>();
-                if (aar.IsW2100Device())
+                if (m_deviceId.IsW2100Device())
                 {
-                    foreach (WpaSetting setting in aas.W2100Settings.GetSelectedW2100HeadstageSettings())
+                    foreach (WpaSetting setting in m_dataSource.W2100Settings.GetSelectedW2100HeadstageSettings())
                     {
                         if (setting.HasIMU)
                         {
@@ -97,7 +87,7 @@ namespace AlnoTra.SysaLio
                             {
                                 // Each time slot owns 3 consecutive IDs, one per axis. With offset
                                 // 100 and slot 2 the IDs are 106, 107 and 108.
-                                enableHwIDs.Add(aas.GetW2100GyroChannelOffset(aas.DeviceID.IsRealtimeFeedbackAvailable()) + (int)setting.W2100TimeSlotNumber * 3 + i);
+                                enableHwIDs.Add(m_dataSource.GetW2100GyroChannelOffset(m_dataSource.DeviceID.IsRealtimeFeedbackAvailable()) + (int)setting.W2100TimeSlotNumber * 3 + i);
                             }
                         }
                     }
@@ -127,12 +117,12 @@ namespace AlnoTra.SysaLio
                         gyroDataStreamSettings.ChannelStateMap.ChannelIDs[hwIdEnableState.Key] = ChannelStateMap.EnChannelState.Selected;
                         // The ADC group must be switched together with the state map, or the
                         // acquisition and the layout state will disagree.
-                        aas.AdcChannelGroups.GyroChannelGroup.EnableChannel(hwIdEnableState.Key, true);
+                        m_dataSource.AdcChannelGroups.GyroChannelGroup.EnableChannel(hwIdEnableState.Key, true);
                     }
                     else
                     {
                         gyroDataStreamSettings.ChannelStateMap.ChannelIDs[hwIdEnableState.Key] = ChannelStateMap.EnChannelState.Unavailable;
-                        aas.AdcChannelGroups.GyroChannelGroup.EnableChannel(hwIdEnableState.Key, false);
+                        m_dataSource.AdcChannelGroups.GyroChannelGroup.EnableChannel(hwIdEnableState.Key, false);
                     }
                 }
             }
@@ -143,15 +133,15 @@ namespace AlnoTra.SysaLio
             internal void SetAccChannelStateMap(SampledDataStreamSettings accDataStreamSettings)
             {
                 List<int> enableHwIDs = new List<int>();
-                if (aar.IsW2100Device())
+                if (m_deviceId.IsW2100Device())
                 {
-                    foreach (WpaSetting setting in aas.W2100Settings.GetSelectedW2100HeadstageSettings())
+                    foreach (WpaSetting setting in m_dataSource.W2100Settings.GetSelectedW2100HeadstageSettings())
                     {
                         if (setting.HasIMU)
                         {
                             for (int i = 0; i < 3; i++)
                             {
-                                enableHwIDs.Add(aas.GetW2100AccChannelOffset(aas.DeviceID.IsRealtimeFeedbackAvailable()) + (int)setting.W2100TimeSlotNumber * 3 + i);
+                                enableHwIDs.Add(m_dataSource.GetW2100AccChannelOffset(m_dataSource.DeviceID.IsRealtimeFeedbackAvailable()) + (int)setting.W2100TimeSlotNumber * 3 + i);
                             }
                         }
                     }
@@ -178,12 +168,12 @@ namespace AlnoTra.SysaLio
                     if (hwIdEnableState.Value)
                     {
                         accDataStreamSettings.ChannelStateMap.ChannelIDs[hwIdEnableState.Key] = ChannelStateMap.EnChannelState.Selected;
-                        aas.AdcChannelGroups.AccChannelGroup.EnableChannel(hwIdEnableState.Key, true);
+                        m_dataSource.AdcChannelGroups.AccChannelGroup.EnableChannel(hwIdEnableState.Key, true);
                     }
                     else
                     {
                         accDataStreamSettings.ChannelStateMap.ChannelIDs[hwIdEnableState.Key] = ChannelStateMap.EnChannelState.Unavailable;
-                        aas.AdcChannelGroups.AccChannelGroup.EnableChannel(hwIdEnableState.Key, false);
+                        m_dataSource.AdcChannelGroups.AccChannelGroup.EnableChannel(hwIdEnableState.Key, false);
                     }
                 }
             }
@@ -194,15 +184,15 @@ namespace AlnoTra.SysaLio
             internal void SetOptoStimChannelStateMap(SampledDataStreamSettings optoStimStreamSettings)
             {
                 List<int> enableHwIDs = new List<int>();
-                if (aar.IsW2100Device())
+                if (m_deviceId.IsW2100Device())
                 {
-                    foreach (WpaSetting setting in aas.W2100Settings.GetSelectedW2100HeadstageSettings())
+                    foreach (WpaSetting setting in m_dataSource.W2100Settings.GetSelectedW2100HeadstageSettings())
                     {
                         if (setting.HasOptoStimCurrentChannel)
                         {
                             for (int i = 0; i < 2; i++)
                             {
-                                enableHwIDs.Add(aas.GetW2100OptoStimChannelOffset(aas.DeviceID.IsRealtimeFeedbackAvailable()) + (int)setting.W2100TimeSlotNumber * 2 + i);
+                                enableHwIDs.Add(m_dataSource.GetW2100OptoStimChannelOffset(m_dataSource.DeviceID.IsRealtimeFeedbackAvailable()) + (int)setting.W2100TimeSlotNumber * 2 + i);
                             }
                         }
                     }
@@ -230,12 +220,12 @@ namespace AlnoTra.SysaLio
                     if (hwIdEnableState.Value)
                     {
                         optoStimStreamSettings.ChannelStateMap.ChannelIDs[hwIdEnableState.Key] = ChannelStateMap.EnChannelState.Selected;
-                        aas.AdcChannelGroups.OptoStimChannelGroup.EnableChannel(hwIdEnableState.Key, true);
+                        m_dataSource.AdcChannelGroups.OptoStimChannelGroup.EnableChannel(hwIdEnableState.Key, true);
                     }
                     else
                     {
                         optoStimStreamSettings.ChannelStateMap.ChannelIDs[hwIdEnableState.Key] = ChannelStateMap.EnChannelState.Unavailable;
-                        aas.AdcChannelGroups.OptoStimChannelGroup.EnableChannel(hwIdEnableState.Key, false);
+                        m_dataSource.AdcChannelGroups.OptoStimChannelGroup.EnableChannel(hwIdEnableState.Key, false);
                     }
                 }
             }
@@ -245,36 +235,36 @@ namespace AlnoTra.SysaLio
             /// </summary>
             internal void SetFeedbackLayout(SampledDataStreamSettings feedbackDataStreamSettings, bool isW2100MultiWellMode)
             {
-                if (aas.DeviceID.IsMea21Device() || aas.DeviceID.IsMea21LiteDevice() || aas.DeviceID.IsMea21_256Device() || aas.DeviceID.IsScuDevice() || aas.DeviceID.IsW2100Device())
+                if (m_dataSource.DeviceID.IsMea21Device() || m_dataSource.DeviceID.IsMea21LiteDevice() || m_dataSource.DeviceID.IsMea21_256Device() || m_dataSource.DeviceID.IsScuDevice() || m_dataSource.DeviceID.IsW2100Device())
                 {
-                    var channels = aas.AdcChannelGroups.FeedbackChannelGroup.GetAvailableHardwareIDs();
+                    var channels = m_dataSource.AdcChannelGroups.FeedbackChannelGroup.GetAvailableHardwareIDs();
                     // The channel group is empty before hardware reports anything, so fall back to
                     // a layout computed from the device configuration.
                     if (!channels.Any())
                     {
                         // This is the sum of all input channels. The feedback channel, when
                         // present, is the next ID after it.
-                        int maxHwId = aas.DeviceID.PropDeviceConfig.ChannelCountHS1 + aas.DeviceID.PropDeviceConfig.ChannelCountHS2 + aas.DeviceID.PropDeviceConfig.ChannelCountIF;
-                        if (aas.DeviceID.IsMea21Device() || aas.DeviceID.IsMea21LiteDevice())
+                        int maxHwId = m_dataSource.DeviceID.PropDeviceConfig.ChannelCountHS1 + m_dataSource.DeviceID.PropDeviceConfig.ChannelCountHS2 + m_dataSource.DeviceID.PropDeviceConfig.ChannelCountIF;
+                        if (m_dataSource.DeviceID.IsMea21Device() || m_dataSource.DeviceID.IsMea21LiteDevice())
                         {
                             // MEA21 and MEA21 Lite always get one feedback channel, whether or not
                             // realtime feedback is available.
                             channels = Enumerable.Range(maxHwId + 1, 1).ToList();
                         }
-                        else if (aas.DeviceID.IsMea21_256Device())
+                        else if (m_dataSource.DeviceID.IsMea21_256Device())
                         {
                             // A count of 0 gives an empty list. Math.Max below still asks for a
                             // single-row layout.
-                            channels = Enumerable.Range((maxHwId + 1), aas.DeviceID.IsRealtimeFeedbackAvailable() ? 1 : 0).ToList();
+                            channels = Enumerable.Range((maxHwId + 1), m_dataSource.DeviceID.IsRealtimeFeedbackAvailable() ? 1 : 0).ToList();
                         }
-                        else if (aas.DeviceID.IsScuDevice())
+                        else if (m_dataSource.DeviceID.IsScuDevice())
                         {
                             channels = Enumerable.Range((maxHwId + 1), GetScuOffset()).ToList();
                         }
-                        else if (aas.DeviceID.IsW2100Device())
+                        else if (m_dataSource.DeviceID.IsW2100Device())
                         {
                             // On W2100 the feedback channel has the fixed hardware ID 169.
-                            channels = Enumerable.Range(169, aas.DeviceID.IsRealtimeFeedbackAvailable() ? 1 : 0).ToList();
+                            channels = Enumerable.Range(169, m_dataSource.DeviceID.IsRealtimeFeedbackAvailable() ? 1 : 0).ToList();
                         }
                     }
 
@@ -298,20 +288,20 @@ namespace AlnoTra.SysaLio
             /// </summary>
             internal void SetSidebandLayout(SampledDataStreamSettings sidebandDataStreamSettings, SampledDataStreamSettings electrodeRawDataStreamSettings, bool isW2100MultiWellMode)
             {
-                if (aas.DeviceID.IsMea21Device() || aas.DeviceID.IsMea21LiteDevice() || aas.DeviceID.IsMea21_256Device())
+                if (m_dataSource.DeviceID.IsMea21Device() || m_dataSource.DeviceID.IsMea21LiteDevice() || m_dataSource.DeviceID.IsMea21_256Device())
                 {
-                    int maxHwId = aas.DeviceID.PropDeviceConfig.ChannelCountHS1 + aas.DeviceID.PropDeviceConfig.ChannelCountHS2 + aas.DeviceID.PropDeviceConfig.ChannelCountIF;
-                    if (aas.DeviceID.IsMea21Device() || aas.DeviceID.IsMea21LiteDevice())
+                    int maxHwId = m_dataSource.DeviceID.PropDeviceConfig.ChannelCountHS1 + m_dataSource.DeviceID.PropDeviceConfig.ChannelCountHS2 + m_dataSource.DeviceID.PropDeviceConfig.ChannelCountIF;
+                    if (m_dataSource.DeviceID.IsMea21Device() || m_dataSource.DeviceID.IsMea21LiteDevice())
                     {
                         // With realtime feedback the feedback channel takes maxHwId + 1, so the 3
                         // sideband channels start one higher. For example, with 60 inputs the
                         // range is 62..64 instead of 61..63.
-                        var channels = aas.DeviceID.IsRealtimeFeedbackAvailable() ? Enumerable.Range(maxHwId + 1 + 1, 3).ToList() : Enumerable.Range(maxHwId + 1, 3).ToList();
+                        var channels = m_dataSource.DeviceID.IsRealtimeFeedbackAvailable() ? Enumerable.Range(maxHwId + 1 + 1, 3).ToList() : Enumerable.Range(maxHwId + 1, 3).ToList();
 
                         sidebandDataStreamSettings.MeaLayout = MeaLayout.GetStandardValidLinearLayout(channels, "Sideband", "Single", Math.Max(1, channels.Count));
                         return;
                     }
-                    else if (aas.DeviceID.IsMea21_256Device())
+                    else if (m_dataSource.DeviceID.IsMea21_256Device())
                     {
                         int nrArrays = electrodeRawDataStreamSettings.MeaLayout.GetNumberOfArrays();
                         int nrStimChannels = 2;
@@ -333,7 +323,7 @@ namespace AlnoTra.SysaLio
 
                         // Sideband IDs start right after the inputs, or after the feedback channel
                         // when one is present.
-                        var channels = Enumerable.Range((maxHwId + 1 + (aas.DeviceID.IsRealtimeFeedbackAvailable() ? 1 : 0)), nrStimChannels).ToList();
+                        var channels = Enumerable.Range((maxHwId + 1 + (m_dataSource.DeviceID.IsRealtimeFeedbackAvailable() ? 1 : 0)), nrStimChannels).ToList();
 
                         sidebandDataStreamSettings.MeaLayout = new MeaLayout();
                         var multiLinearLayout = new Dictionary<string, List<MultiLinearLayoutInfo.MultiLinearChannel>>();
@@ -366,24 +356,24 @@ namespace AlnoTra.SysaLio
 
                 // W2100 sideband has 1 channel per selected headstage, starting at the device's
                 // sideband offset.
-                if (aar.IsW2100Device())
+                if (m_deviceId.IsW2100Device())
                 {
                     var multiLinearLayout = new MultiLinearLayoutInfo();
-                    FillMultiLinearLayoutFromPortionOfSDSSlotMapping(multiLinearLayout, aas.W2100Settings.GetSelectedW2100HeadstageSerialNumbers(), aas.GetW2100SidebandChannelOffset(aas.DeviceID.IsRealtimeFeedbackAvailable()), "Sideband Data", 1);
+                    CreateMultiLinearLayoutInfo(multiLinearLayout, m_dataSource.W2100Settings.GetSelectedW2100HeadstageSerialNumbers(), m_dataSource.GetW2100SidebandChannelOffset(m_dataSource.DeviceID.IsRealtimeFeedbackAvailable()), "Sideband Data", 1);
                     sidebandDataStreamSettings.MeaLayout = DataSourceMeaConfiguration
                         .GetDynamicWirelessLayout(true, "Wireless", "Sideband", multiLinearLayout, isW2100MultiWellMode);
                     return;
                 }
-                else if (aas.DeviceID.IsScuDevice())
+                else if (m_dataSource.DeviceID.IsScuDevice())
                 {
-                    int maxHwId = aas.DeviceID.PropDeviceConfig.ChannelCountHS1 + aas.DeviceID.PropDeviceConfig.ChannelCountHS2 + aas.DeviceID.PropDeviceConfig.ChannelCountIF;
+                    int maxHwId = m_dataSource.DeviceID.PropDeviceConfig.ChannelCountHS1 + m_dataSource.DeviceID.PropDeviceConfig.ChannelCountHS2 + m_dataSource.DeviceID.PropDeviceConfig.ChannelCountIF;
                     // SCU sideband starts after the inputs, one linear stim slot and the optional
                     // feedback channel. With 32 inputs and feedback on, this gives 34.
                     int offset = maxHwId + 1 /* => Linear Stim */ + GetScuOffset();
 
-                    if (aas.DeviceID.IsScuMultiInstance())
+                    if (m_dataSource.DeviceID.IsScuMultiInstance())
                     {
-                        int nr = aas.DeviceID.GetMeaVirtualDeviceOrScuHeadstageConnectorIndex();
+                        int nr = m_dataSource.DeviceID.GetMeaVirtualDeviceOrScuHeadstageConnectorIndex();
 
                         var scuChannels = new List<int>();
                         for (int i = 0; i < 2; i++) // 2 SCU channels per headstage/instance
@@ -406,7 +396,7 @@ namespace AlnoTra.SysaLio
                         {
                             headstageSerialNumbers.Add(Me2100HeadstageSetting.MakeInvalidMe2100HeadstageSerialNumber(i + 1));
                         }
-                        foreach (var pair in aas.DeviceID.Me2100Settings.HeadstageSettings)
+                        foreach (var pair in m_dataSource.DeviceID.Me2100Settings.HeadstageSettings)
                         {
                             // HeadstageConnectorIndex is used as a list index here, so it must lie
                             // below MaxNumberOfMe2100Headstages.
@@ -414,7 +404,7 @@ namespace AlnoTra.SysaLio
                         }
                         // The last argument is the number of channels per headstage. It must match
                         // the 2 IDs per headstage used in the multi-instance branch above.
-                        FillMultiLinearLayoutFromPortionOfSDSSlotMapping(multiLinearLayout, headstageSerialNumbers, offset, "Sideband Data", 2 /*current sideband consists of voltage0 and current0*/);
+                        CreateMultiLinearLayoutInfo(multiLinearLayout, headstageSerialNumbers, offset, "Sideband Data", 2 /*current sideband consists of voltage0 and current0*/);
 
                         sidebandDataStreamSettings.MeaLayout = DataSourceMeaConfiguration
                      .GetDynamicWirelessLayout(true, "Wireless", "Sideband", multiLinearLayout, isW2100MultiWellMode);
@@ -426,19 +416,19 @@ namespace AlnoTra.SysaLio
 
             internal void SetScuDataStreamLayout(SampledDataStreamSettings scuDataStreamSettings, bool isScuStimulatorMultiInstanceMode)
             {
-                if (aas.DeviceID.IsScuDevice())
+                if (m_dataSource.DeviceID.IsScuDevice())
                 {
-                    int maxHwId = aas.DeviceID.PropDeviceConfig.ChannelCountHS1 + aas.DeviceID.PropDeviceConfig.ChannelCountHS2 + aas.DeviceID.PropDeviceConfig.ChannelCountIF;
+                    int maxHwId = m_dataSource.DeviceID.PropDeviceConfig.ChannelCountHS1 + m_dataSource.DeviceID.PropDeviceConfig.ChannelCountHS2 + m_dataSource.DeviceID.PropDeviceConfig.ChannelCountIF;
                     // The stimulator range starts after the inputs, one linear stim slot, the
                     // optional feedback channel and 8 sideband channels. With 32 inputs and
                     // feedback on: 32 + 1 + 1 + 8 = 42.
                     int offset = maxHwId + 1 /* => Linear Stim */ + GetScuOffset() + 8 /* sideband */;
 
-                    if (aas.DeviceID.IsScuMultiInstance() && isScuStimulatorMultiInstanceMode)
+                    if (m_dataSource.DeviceID.IsScuMultiInstance() && isScuStimulatorMultiInstanceMode)
                     {
                         // In multi-instance stimulator mode each instance exposes only its own
                         // stimulator channel, at offset plus its connector index.
-                        int nr = aas.DeviceID.GetMeaVirtualDeviceOrScuHeadstageConnectorIndex();
+                        int nr = m_dataSource.DeviceID.GetMeaVirtualDeviceOrScuHeadstageConnectorIndex();
                         var channels = new List<int>()
                         {
                             offset + nr
@@ -462,7 +452,7 @@ namespace AlnoTra.SysaLio
 
             internal void SetPeltavikQualityLayout(SampledDataStreamSettings peltavikQualityDataStreamSettings)
             {
-                var channels = aas.AdcChannelGroups.PeltavikQualityChannelGroup.GetAvailableHardwareIDs();
+                var channels = m_dataSource.AdcChannelGroups.PeltavikQualityChannelGroup.GetAvailableHardwareIDs();
                 peltavikQualityDataStreamSettings.MeaLayout = MeaLayout.GetStandardValidLinearLayout(channels, "PELTAVIK Quality", "Single", Math.Max(1, channels.Count));
             }
 
@@ -475,9 +465,9 @@ namespace AlnoTra.SysaLio
             {
                 var multiLinearLayout = new MultiLinearLayoutInfo();
 
-                if (aar.IsW2100Device())
+                if (m_deviceId.IsW2100Device())
                 {
-                    FillMultiLinearLayoutFromPortionOfSDSSlotMapping(multiLinearLayout, aas.W2100Settings.GetSelectedW2100HeadstageSerialNumbers(), aas.GetW2100QualityChannelOffset(aas.DeviceID.IsRealtimeFeedbackAvailable()), "Quality Data", 1);
+                    CreateMultiLinearLayoutInfo(multiLinearLayout, m_dataSource.W2100Settings.GetSelectedW2100HeadstageSerialNumbers(), m_dataSource.GetW2100QualityChannelOffset(m_dataSource.DeviceID.IsRealtimeFeedbackAvailable()), "Quality Data", 1);
                 }
 
                 qualityDataStreamSettings.MeaLayout = DataSourceMeaConfiguration
@@ -488,11 +478,11 @@ namespace AlnoTra.SysaLio
             {
                 var multiLinearLayout = new MultiLinearLayoutInfo();
 
-                if (aar.IsW2100Device())
+                if (m_deviceId.IsW2100Device())
                 {
                     // 3 channels per headstage, matching the IDs enabled in
                     // SetGyroChannelStateMap.
-                    FillMultiLinearLayoutFromPortionOfSDSSlotMapping(multiLinearLayout, aas.W2100Settings.GetSelectedW2100HeadstageSerialNumbers(), aas.GetW2100GyroChannelOffset(aas.DeviceID.IsRealtimeFeedbackAvailable()), "Gyroscope Data", 3);
+                    CreateMultiLinearLayoutInfo(multiLinearLayout, m_dataSource.W2100Settings.GetSelectedW2100HeadstageSerialNumbers(), m_dataSource.GetW2100GyroChannelOffset(m_dataSource.DeviceID.IsRealtimeFeedbackAvailable()), "Gyroscope Data", 3);
                 }
 
                 gyroDataStreamSettings.MeaLayout = DataSourceMeaConfiguration
@@ -503,9 +493,9 @@ namespace AlnoTra.SysaLio
             {
                 var multiLinearLayout = new MultiLinearLayoutInfo();
 
-                if (aar.IsW2100Device())
+                if (m_deviceId.IsW2100Device())
                 {
-                    FillMultiLinearLayoutFromPortionOfSDSSlotMapping(multiLinearLayout, aas.W2100Settings.GetSelectedW2100HeadstageSerialNumbers(), aas.GetW2100AccChannelOffset(aas.DeviceID.IsRealtimeFeedbackAvailable()), "Accelerometer Data", 3);
+                    CreateMultiLinearLayoutInfo(multiLinearLayout, m_dataSource.W2100Settings.GetSelectedW2100HeadstageSerialNumbers(), m_dataSource.GetW2100AccChannelOffset(m_dataSource.DeviceID.IsRealtimeFeedbackAvailable()), "Accelerometer Data", 3);
                 }
 
                 accDataStreamSettings.MeaLayout = DataSourceMeaConfiguration
@@ -515,11 +505,11 @@ namespace AlnoTra.SysaLio
             {
                 var multiLinearLayout = new MultiLinearLayoutInfo();
 
-                if (aar.IsW2100Device())
+                if (m_deviceId.IsW2100Device())
                 {
                     // 2 channels per headstage, matching the IDs enabled in
                     // SetOptoStimChannelStateMap.
-                    FillMultiLinearLayoutFromPortionOfSDSSlotMapping(multiLinearLayout, aas.W2100Settings.GetSelectedW2100HeadstageSerialNumbers(), aas.GetW2100OptoStimChannelOffset(aas.DeviceID.IsRealtimeFeedbackAvailable()), "Opto Stim Current Data", 2);
+                    CreateMultiLinearLayoutInfo(multiLinearLayout, m_dataSource.W2100Settings.GetSelectedW2100HeadstageSerialNumbers(), m_dataSource.GetW2100OptoStimChannelOffset(m_dataSource.DeviceID.IsRealtimeFeedbackAvailable()), "Opto Stim Current Data", 2);
                 }
 
                 optoStimStreamSettings.MeaLayout = DataSourceMeaConfiguration
@@ -534,7 +524,7 @@ namespace AlnoTra.SysaLio
             {
                 // On realtime-feedback devices the first channel after the regular inputs is the
                 // feedback channel, so later SCU ranges shift up by this one.
-                int offset = aas.DeviceID.IsRealtimeFeedbackAvailable() ? 1 : 0; // Note that on SCU / linear chamber the first is a feedback channel
+                int offset = m_dataSource.DeviceID.IsRealtimeFeedbackAvailable() ? 1 : 0; // Note that on SCU / linear chamber the first is a feedback channel
                 return offset;
             }
         }

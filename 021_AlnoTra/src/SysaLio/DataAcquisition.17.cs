@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using AlnoTra.SysaLio.Interface;
 using AlnoTra.SysaLio.RealtimeFeedback;
 using GalteLio;
 using GalteLio.Numerics;
@@ -55,13 +54,13 @@ namespace AlnoTra.SysaLio
                 
                 //-------------rates
 
-                ushort inrs = (ushort)dataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.SpikeCount[dig];
+                ushort inrs = (ushort)_settings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.SpikeCount[dig];
                 // This converts the window from milliseconds to samples. For example, 50 ms at
                 // 25000 Hz gives 1250. The product is computed in int before dividing, so very
                 // large rates times windows can overflow.
-                uint time = (uint)((sampleRate * dataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.TimeWindow) / 1000);
+                uint time = (uint)((sampleRate * _settings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.TimeWindow) / 1000);
 
-                if (dataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.RateMode[dig] == EnRateMode.SingleRates)
+                if (_settings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.RateMode[dig] == EnRateMode.SingleRates)
                 {
                     for (i = 0; i < n_spikelogicchannels; i++)
                     {
@@ -174,28 +173,28 @@ namespace AlnoTra.SysaLio
                 for (ushort new_hardware_electrode = 0; new_hardware_electrode < 261; new_hardware_electrode++)
                 {
                      //  check if the hardwareID is configured for Feedback/Rate Detection
-                    if (dataAcquisitionSettings.IsRtFeedbackHardwareIDPresentForDigitalChannel(dig,
+                    if (_settings.IsRtFeedbackHardwareIDPresentForDigitalChannel(dig,
                             new_hardware_electrode))
                     {
                         // get the array where the HW electrode belongs to
-                        int arrayWhereTheHwId = streamSettings.MeaLayout.GetArrayFromHardwareID(new_hardware_electrode);
+                        int arrayWhereTheHwId = _chosenStreamSettings.MeaLayout.GetArrayFromHardwareID(new_hardware_electrode);
                         // the DetectionParameters (threshold, and slopes) for that array/WPA
                         RealtimeFeedbackDetectionParameter RTFdetParam =
-                            dataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackDetectionSettings
+                            _settings.RealtimeFeedbackSettings.RealtimeFeedbackDetectionSettings
                                 .RealtimeFeedbackDetectionParametersPerArray[arrayWhereTheHwId];
                         // select rising or falling
-                        if (dataAcquisitionSettings.IsRtFeedbackDigitalChannelSelected(dig, new_hardware_electrode) &&
+                        if (_settings.IsRtFeedbackDigitalChannelSelected(dig, new_hardware_electrode) &&
                             ((RTFdetParam.Slope == EnSlope.Falling &&
                               RTFdetParam.FallingThresholdValue.Keys.Contains(new_hardware_electrode)) ||
                              (RTFdetParam.Slope == EnSlope.Rising &&
                               RTFdetParam.RisingThresholdValue.Keys.Contains(new_hardware_electrode))))
                         {
                             
-                            var streamsetting = streamSettings.InfoStream;
+                            var streamsetting = _chosenStreamSettings.InfoStream;
 
                             // The electrode is recorded for this logic configuration even when its
                             // detector call fails.
-                            dataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings
+                            _settings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings
                                 .AssociatedList[dig].Add(new_hardware_electrode);
 
                             // -1 means this electrode has no detector yet. An electrode already
@@ -271,11 +270,11 @@ namespace AlnoTra.SysaLio
             
             private void ConfigureRealtimeFeedbackFilter( int sampleRate, DataSource branelorDataSource)
             {
-                int order = dataAcquisitionSettings.GetRtFeedbackFilterOrder();
+                int order = _settings.GetRtFeedbackFilterOrder();
                 // [37_18] Imperfect format for showing the filter parameters (low- and high-pass)
 
-                    double high_pass_filter = dataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.HighpassCutoffFrequency / sampleRate;
-                    double low_pass_filter = dataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.LowpassCutoffFrequency/ sampleRate;
+                    double high_pass_filter = _settings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.HighpassCutoffFrequency / sampleRate;
+                    double low_pass_filter = _settings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.LowpassCutoffFrequency/ sampleRate;
                 
                 if (branelorDataSource.DeviceID.IsMea21Device()
                     || branelorDataSource.DeviceID.IsMea21_256Device()
@@ -283,14 +282,14 @@ namespace AlnoTra.SysaLio
                     || branelorDataSource.DeviceID.IsW2100Device())
                 {
                     ButterworthFilterBandPassNet bandPassFilter = new ButterworthFilterBandPassNet(order, order, sampleRate,
-                        (double)dataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.BandpassFilter.CentralFrequency,
-                        (double)dataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.BandpassFilter.Bandwidth);
+                        (double)_settings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.BandpassFilter.CentralFrequency,
+                        (double)_settings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.BandpassFilter.Bandwidth);
                     // The standalone low- and high-pass filters use about half the order, rounded
                     // up. For example, order 4 gives 2 and order 5 gives 3.
                     ButterworthFilterLowPassNet lowPassFilter = new ButterworthFilterLowPassNet((order + 1) / 2, order, sampleRate, 
-                        dataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.LowpassCutoffFrequency);
+                        _settings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.LowpassCutoffFrequency);
                     ButterworthFilterHighPassNet highPassFilter = new ButterworthFilterHighPassNet((order + 1) / 2, order, sampleRate, 
-                        dataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.HighpassCutoffFrequency);
+                        _settings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.HighpassCutoffFrequency);
 
                     // [37_18]
                     branelorDataSource.DataSourceFeedbackFunctions.FeedbackSetIIRFilterParameter(24, 0, new double[0]);
@@ -298,7 +297,7 @@ namespace AlnoTra.SysaLio
                     branelorDataSource.DataSourceFeedbackFunctions.FeedbackSetIIRFilterParameter(26, 0, new double[0]);
                     branelorDataSource.DataSourceFeedbackFunctions.FeedbackSetIIRFilterParameter(27, 0, new double[0]);
 
-                    if (dataAcquisitionSettings.IsRtFeedbackBandpassOn())
+                    if (_settings.IsRtFeedbackBandpassOn())
                     {
                         // Band-pass takes precedence. When it is on, the separate low- and
                         // high-pass settings are ignored.
@@ -306,14 +305,14 @@ namespace AlnoTra.SysaLio
                     }
                     else
                     {
-                        if (dataAcquisitionSettings.IsRtFeedbackLowPassOn())
+                        if (_settings.IsRtFeedbackLowPassOn())
                         {
                             // Low-pass goes in slot 24 and high-pass in slot 26, so both can be
                             // active at once.
                             branelorDataSource.DataSourceFeedbackFunctions.FeedbackSetCreateFilter(24, lowPassFilter);
                         }
 
-                        if (dataAcquisitionSettings.IsRtFeedbackHighPassOn())
+                        if (_settings.IsRtFeedbackHighPassOn())
                         {
                             branelorDataSource.DataSourceFeedbackFunctions.FeedbackSetCreateFilter(26, highPassFilter);
                         }
@@ -440,12 +439,12 @@ namespace AlnoTra.SysaLio
             // [48_18] GUI for distributing a threshold across all electrodes
             public void SetManualThresholds(decimal risingThresholdValue, decimal fallingThresholdValue)
             {
-                if (streamSettings != null)
+                if (_chosenStreamSettings != null)
                 {
                     // Only channels marked Selected in the current array are changed. Channels in
                     // other arrays keep their thresholds.
-                    var queryHardwareIdsPerArray = streamSettings.MeaLayout.GetHardwareIDsForArray(streamSettings.SelectedArrayIndex).Where(channel => streamSettings.ChannelStateMap.ChannelIDs[channel] == ChannelStateMap.EnChannelState.Selected).ToList();
-                    var detectionParametersPerArray = dataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackDetectionSettings.RealtimeFeedbackDetectionParametersPerArray[streamSettings.SelectedArrayIndex];
+                    var queryHardwareIdsPerArray = _chosenStreamSettings.MeaLayout.GetHardwareIDsForArray(_chosenStreamSettings.SelectedArrayIndex).Where(channel => _chosenStreamSettings.ChannelStateMap.ChannelIDs[channel] == ChannelStateMap.EnChannelState.Selected).ToList();
+                    var detectionParametersPerArray = _settings.RealtimeFeedbackSettings.RealtimeFeedbackDetectionSettings.RealtimeFeedbackDetectionParametersPerArray[_chosenStreamSettings.SelectedArrayIndex];
 
                     foreach (var hardwareId in queryHardwareIdsPerArray)
                     {
@@ -481,9 +480,9 @@ namespace AlnoTra.SysaLio
                 {
                     // [37_18] if remeasure the statistical values for all arrays
                     // if the channelstatemap is null then the statValAsimates cannot be calculated and this function returns
-                    if (streamSettings.ChannelStateMap == null)
+                    if (_chosenStreamSettings.ChannelStateMap == null)
                         return;
-                    queryHardwareIds = streamSettings.ChannelStateMap.ChannelIDs.Where(enChannelState => enChannelState.Value == ChannelStateMap.EnChannelState.Selected).Select(enChannelState => enChannelState.Key).ToList();
+                    queryHardwareIds = _chosenStreamSettings.ChannelStateMap.ChannelIDs.Where(enChannelState => enChannelState.Value == ChannelStateMap.EnChannelState.Selected).Select(enChannelState => enChannelState.Key).ToList();
                     // The flag is cleared after one use, so later calls work on the selected array
                     // only.
                     RemeasureStatisticalValuesforAllArrays = false;
@@ -491,19 +490,19 @@ namespace AlnoTra.SysaLio
                 else
                 {
                     // [37_18] meaLayout may be null when stream is changed
-                    if (streamSettings.MeaLayout == null)
+                    if (_chosenStreamSettings.MeaLayout == null)
                         return;
-                    queryHardwareIds = streamSettings.MeaLayout.GetHardwareIDsForArray(streamSettings.SelectedArrayIndex).Where(IsSelected).ToList();
+                    queryHardwareIds = _chosenStreamSettings.MeaLayout.GetHardwareIDsForArray(_chosenStreamSettings.SelectedArrayIndex).Where(IsSelected).ToList();
                 }
 
                 foreach (var hardwareId in queryHardwareIds)
                 {
                     var arrayWhereTheHwId =
-                        streamSettings.MeaLayout.GetArrayFromHardwareID(hardwareId);
+                        _chosenStreamSettings.MeaLayout.GetArrayFromHardwareID(hardwareId);
                     var detectionParametersPerArray =
-                        dataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackDetectionSettings
+                        _settings.RealtimeFeedbackSettings.RealtimeFeedbackDetectionSettings
                             .RealtimeFeedbackDetectionParametersPerArray[arrayWhereTheHwId];
-                    var streamsetting = streamSettings.InfoStream;
+                    var streamsetting = _chosenStreamSettings.InfoStream;
                     if (calculateRisingThresholds)
                     {
                         if (detectionParametersPerArray.Slope == EnSlope.Rising)
@@ -518,7 +517,7 @@ namespace AlnoTra.SysaLio
                                     detectionParametersPerArray.RisingThresholdValue[hardwareId] = 120;
                                 }
                             }
-                            else if (detectionParametersPerArray.Detection == DetectionType.AutomaticThreshold && statValEstimates.ContainsKey(hardwareId))
+                            else if (detectionParametersPerArray.Detection == DetectionType.Threshold && statValEstimates.ContainsKey(hardwareId))
                             {
                                 // The threshold is the mean plus a factor times the standard
                                 // deviation in ADC units, converted to physical units. For
@@ -548,7 +547,7 @@ namespace AlnoTra.SysaLio
                                     detectionParametersPerArray.FallingThresholdValue[hardwareId] = -120;
                                 }
                             }
-                            else if (detectionParametersPerArray.Detection == DetectionType.AutomaticThreshold && statValEstimates.ContainsKey(hardwareId))
+                            else if (detectionParametersPerArray.Detection == DetectionType.Threshold && statValEstimates.ContainsKey(hardwareId))
                             {
                                 var value = statValEstimates[hardwareId].Mean + (double) detectionParametersPerArray.FallingStdDevFactor * statValEstimates[hardwareId].StandardDeviation;
                                 detectionParametersPerArray.FallingThresholdValue[hardwareId] = (decimal)PhysicalUnitFromAdcValue(value, _viewModel.DaqDisplayViewModel.GainValues.CalibrationData[hardwareId]);
@@ -568,7 +567,7 @@ namespace AlnoTra.SysaLio
             {
                 // The offset is subtracted only when Ge2100OffsetCorrection is true. A null
                 // streamSettings counts as no correction.
-                return ((value) - (streamSettings?.Ge2100OffsetCorrection == true ? calibrationData.Offset : 0)) *
+                return ((value) - (_chosenStreamSettings?.Ge2100OffsetCorrection == true ? calibrationData.Offset : 0)) *
                        calibrationData.ConversionFactor;
             }
 
@@ -578,12 +577,12 @@ namespace AlnoTra.SysaLio
             /// </summary>
             private int AdcValueFromPhysicalUnit(double value, ChannelCalibrationData calibrationData)
             {
-                return (int)Math.Round(((value) / calibrationData.ConversionFactor) + (streamSettings?.Ge2100OffsetCorrection == true ? calibrationData.Offset : 0));
+                return (int)Math.Round(((value) / calibrationData.ConversionFactor) + (_chosenStreamSettings?.Ge2100OffsetCorrection == true ? calibrationData.Offset : 0));
             }
 
             private bool IsSelected(int channel)
             {
-                return streamSettings.ChannelStateMap.ChannelIDs[channel] == ChannelStateMap.EnChannelState.Selected;
+                return _chosenStreamSettings.ChannelStateMap.ChannelIDs[channel] == ChannelStateMap.EnChannelState.Selected;
             }
                   
             #endregion

@@ -1,27 +1,12 @@
-using Analog.Properties;
 using CalibFileHandling;
 using CommonInstruments;
 using GrapheneCalibIO;
-using GuiServices;
-using BranelorDataInterface;
-using BranelorDispatcher;
-using BranelorDispatcherProxy;
 using BranelorDisplayControls;
 using WelraTra;
 using GalteLio.InstrumentManagement;
-using BranelorInterposerCoatingDialog;
-using BranelorOffsetCorrectionDialog;
-using BranelorOffsetCorrectionTool;
 using NorneMex.Core.ExtensionDefinitions;
-using NorneMex.Core.Hardware;
 using NorneMex.Core.Instruments.Accessories;
 using NorneMex.Core.Instruments.Contracts;
-using NorneMex.Core.Instruments.Events;
-using NorneMex.Core.Instruments.Extensions;
-using NorneMex.Core.Instruments.Services;
-using NorneMex.Core.TypeExtensions;
-using BranelorStimulationTool;
-using BranelorVideoControlSync;
 using Branelor.DataStream;
 using JaldeVia;
 using Branelor.MeaConfigurations;
@@ -165,7 +150,7 @@ namespace AlnoTra.SysaLio
         {
             MultiwellButtonPanelViewModel = new BranelorUserControls.ButtonPanelViewModel() 
             {
-                ButtonPanelType = BranelorUserControls.ButtonPanelViewModel.EnButtonPanelType.Summary  
+                PanelType = BranelorUserControls.ButtonPanelViewModel.EnButtonPanelType.Summary  
             };
 
             MultiwellButtonPanelViewModel.EvtPanelButtonClicked += OnPanelButtonClicked;

@@ -7,45 +7,26 @@ using System.Windows.Controls;
 using System.Xml.XPath;
 using System.Timers;
 
-using Branelor.Core;
-using Branelor.Core.Data;
-using Branelor.Core.Instruments;
-using Branelor.Core.Service;
-using Branelor.Core.Utility;
-using Branelor.Core.Utility.Extensions;
-using Branelor.Core.Views;
 using Branelor.DataStream;
 using Branelor.DeviceTools;
-using Branelor.GrapheneCalibLib;
 
 using GalteLio.InstrumentManagement;
 
-using BranelorInstrumentBase;
-using BranelorInstrumentBase.OpticalStimulation;
 
-using Branelor.Me2100.Core;
 
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Instruments.Accessories;
 using NorneMex.Core.Instruments.Contracts;
 using NorneMex.Core.Streams;
-using NorneMex.Wpf.Instruments.Accessories;
 
 using NorneMex.Utilities;
 
-using WpfUtilities.BindingUtilities;
 
-using Branelor.Me2100.Core.MainViewModel;
-using Branelor.Me2100.Core.RecordingParameterView;
-using Branelor.Me2100.Core.RecordingParameterView.Offset;
 
-using BranelorCoreUtility;
 
-using Branelor.Me2100.Core.AudioViewModel;
 
 using GalteLio.Numerics;
 
-using BranelorUsbNet;
 
 using YAXLib;
 
@@ -54,11 +35,8 @@ using WelraTra;
 
 using GalteLio.IPC.DigitalOut;
 
-using BranelorInstrumentFramework.Model.Device;
 
-using BranelorPeakHold;
 
-using BranelorStimulationTool;
 
 namespace AlnoTra.SysaLio
 {
@@ -79,15 +57,15 @@ namespace AlnoTra.SysaLio
             // The STG sideband detector decodes 8 digital bits, while the feedback detector below
             // decodes 16. Both are given an unbounded data queue (long.MaxValue), so detection
             // never drops queued samples because of a size limit.
-            stgSidebandEventDetector = new Branelor.DigitalEventTool.DigitalEventTool(0, "STG Sideband Event Detector");
+            stgSidebandEventDetector = new Branelor.DigitalEventTool.DigitalEventTool(0, "STG Sideband Event Detector", false);
             stgSidebandEventDetector.SetDataQueueLimit(false, long.MaxValue);
             stgSidebandEventDetector.SetDigitalBits(8);
             stgSidebandEventDetector.EvtDetect += OnStgSidebandEvtDetectHandler;
 
-            feedbackEventDetector = new Branelor.DigitalEventTool.DigitalEventTool(0, "Feedback Event Detector");
+            feedbackEventDetector = new Branelor.DigitalEventTool.DigitalEventTool(0, "Feedback Event Detector", false);
             feedbackEventDetector.SetDataQueueLimit(false, long.MaxValue);
             feedbackEventDetector.SetDigitalBits(16);
-            feedbackEventDetector.EvtDetect += OnFeedbackEvtDetectHandler;
+            feedbackEventDetector.EvtDetect += SendEventTimestamps;
 
 
             // Settings must exist before the stream settings are created and registered, because
@@ -97,8 +75,8 @@ namespace AlnoTra.SysaLio
             // Output ports are registered in the order they are created here. Only the electrode
             // raw, feedback event, gyroscope and accelerometer streams pass true as the final
             // constructor argument.
-            rawElectrodeStreamSettings = new SampledDataStreamSettings(EnStreamType.Analog4Mc,
-                EnStreamSpecificType.Analog4McElectrode,
+            rawElectrodeStreamSettings = new SampledDataStreamSettings(EnStreamType.Electrode,
+                EnStreamSpecificType.ElectrodeRaw,
                 "Electrode Raw Data", true)
             {InfoStream = new InfoStreamAnalog()};
             AddDataOutPort(rawElectrodeStreamSettings);
@@ -125,7 +103,7 @@ namespace AlnoTra.SysaLio
 
             // This is the only event stream. It uses InfoStreamEvent, while every sampled stream
             // uses InfoStreamAnalog.
-            feedbackEventStreamSettings = new StreamSettings(EnStreamType.DigitalEvent,
+            feedbackEventStreamSettings = new StreamSettings(EnStreamType.Event,
                 EnStreamSpecificType.DigitalEventMe2100Feedback,
                 "Feedback Events", true)
                 { InfoStream = new InfoStreamEvent() {DataSubType = enEventSubType.Event} };
@@ -181,7 +159,7 @@ namespace AlnoTra.SysaLio
             timer = new System.Timers.Timer();
             timer.Enabled = false;
             timer.Interval = 2000d;
-            timer.Elapsed += TimerOnElapsed;
+            timer.Elapsed += CheckRfTimer;
 
             recentForNotResetDisplayElectrodeArrayLayoutSet = false;
             recentForNotResetDisplayElectrodeArrayLayout = null;
@@ -260,13 +238,13 @@ namespace AlnoTra.SysaLio
         /// <summary>
         /// Virtual virtual UI device id needed to configure the physical digital out device
         /// </summary>
-        public int VirtualVirtualDeviceOfDigitalOutMaster => digitalOutHandlerConvert.GetSharedMemoryInfo().VirtualVirtualDeviceOfDigitalOutMaster;
+        public int VirtualVirtualDeviceOfDigitalOutMaster => m_dacqDigitalOutControl.GetSharedMemoryInfo().VirtualVirtualDeviceOfDigitalOutMaster;
 
         /// <summary>
         /// Returns true if Graphene Offset Correction is activated
         /// and data is from MEA 2100 LP
         /// </summary>
-        public bool IsGrapheneTest => GlobalEnvironment is {GrapheneOffsetCorrection: true} && dataSource is {DeviceID: {Me2100Settings: not null}};
+        public bool IsGrapheneTest => GlobalEnvironment is {GrapheneOffsetCorrection: true} && m_DataSource is {DeviceID: {Me2100Settings: not null}};
 
         private void OnStgSidebandEvtDetectHandler(Branelor.DigitalEventTool.DigitalEventTool.DetectEventArgs obj)
         {
@@ -275,7 +253,7 @@ namespace AlnoTra.SysaLio
             // selected array among the sorted sideband group IDs, not the group ID itself; e.g.
             // group IDs {3, 1, 2} with array 2 selected gives index 1. If the selected array is
             // not among the group IDs, IndexOf yields -1.
-            if (dataSource.DeviceID.IsMe2100OrMea2100LpDevice() && !dataSource.Me2100Settings.IsMe2100MultiInstanceMode)
+            if (m_DataSource.DeviceID.IsMe2100OrMea2100LpDevice() && !m_DataSource.Me2100Settings.IsMe2100MultiInstanceMode)
             {
                 List<int> groupIds = ((InfoStreamAnalog) stimulusSidebandDataStreamSettings.InfoStream).Entities.GetGroupIDs();
                 // Sorting is required so the rank matches ascending group order; GetGroupIDs order
@@ -293,7 +271,7 @@ namespace AlnoTra.SysaLio
             // int, before being handed to the display view model.
             var stimulatorEvent = new DataEvent<int>(obj.DataEvent.EventID, obj.DataEvent.TimeStamp, obj.DataEvent.Duration,
                 obj.DataEvent.Last, Array.ConvertAll(obj.DataEvent.Info, info => (int) info));
-            viewModel.DaqDisplayViewModel.AddStimulatorEvent(arrayIndex, stimulatorEvent);
+            m_DataAcquisitionViewModel.DaqDisplayViewModel.AddStimulatorEvent(arrayIndex, stimulatorEvent);
         }
     }
 }

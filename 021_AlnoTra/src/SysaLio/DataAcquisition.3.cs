@@ -14,39 +14,23 @@ using Branelor.DataStream;
 using JaldeVia;
 using Branelor.DeviceTools;
 using Branelor.DigitalEventTool;
-using Branelor.DisplayControls;
 using WelraTra;
 using Branelor.InstrumentBase;
 using Branelor.MeaConfigurations;
-using Branelor.PluginSDK;
-using Branelor.PluginSDK.DataStructures.Helpers;
-using Branelor.PluginSDK.DataStructures.Interfaces;
 using Branelor.Tools;
-using BranelorCore.SharedDataContracts;
 using AlnoTra;
 using AlnoTra.Common2100Stimulator;
 using AlnoTra.SysaLio;
 using AlnoTra.SysaLio.DaqConfiguration;
-using AlnoTra.MultiInstanceManager;
-using AlnoTra.MultiwellW2100MusicMode;
-using JaldeViaTools.SharedDataContracts;
 using GalteLio;
 using GalteLio.InstrumentManagement;
 using GalteLio.IPC;
-using BranelorInstrumentBase;
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Instruments;
 using NorneMex.Core.Instruments.Accessories;
-using NorneMex.Core.Instruments.Charts;
 using NorneMex.Core.Instruments.Contracts;
-using NorneMex.Core.Instruments.Dialogs;
-using NorneMex.Core.Messages;
-using NorneMex.Core.Messages.EventArgs;
-using NorneMex.Core.Messages.MessageTypes;
 using NorneMex.Core.Ports;
 using NorneMex.Core.Streams;
-using NorneMex.Tools;
-using NorneMex.Tools.ConfigFileHandling;
 using BranelorUserControls;
 using MessageBox = System.Windows.MessageBox;
 using UserControl = System.Windows.Controls.UserControl;
@@ -57,8 +41,8 @@ namespace AlnoTra.SysaLio
     {
         private void InitializeFeedbackSettings(InfoStreamAnalog infoStreamAnalog)
         {
-            se.Settings.SetInputStream(infoStreamAnalog);
-            se.Settings.SetOutputStreamDataSubType(enEventSubType.Virtual);
+            feedbackEventDetector.Settings.SetInputStream(infoStreamAnalog);
+            feedbackEventDetector.Settings.SetOutputStreamDataSubType(enEventSubType.Virtual);
 
             // Event IDs start at 1 and are numbered in pairs for each digital channel. Channel i
             // gets 2i+1 for On and 2i+2 for Off, so with 3 channels the IDs run from 1 to 6.
@@ -66,7 +50,7 @@ namespace AlnoTra.SysaLio
 
             // Old definitions are cleared first, so a smaller channel count leaves no stale events
             // behind. All events are tied to the first entity of the analog stream.
-            se.Settings.ClearEventDefinitions();
+            feedbackEventDetector.Settings.ClearEventDefinitions();
             var id = infoStreamAnalog.Entities.GetIDs().First();
             var analogChannel = infoStreamAnalog.Entities.GetItem(id);
 
@@ -77,34 +61,34 @@ namespace AlnoTra.SysaLio
                     EventID = ++eventID,
                     DigitalChannelID = analogChannel.ID,
                     Label = $"Feedback {i + 1} On",
-                    CombineMode = enCombineMode.And,
-                    BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.Unknown, 16))
+                    CombineMode = enCombineMode.AND,
+                    BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.Ignore, 16))
                     {
-                        [DataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.DigOut[i]] = enBitState.High
+                        [DataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.DigOut[i]] = enBitState.RisingEdge
                     }
                 };
 
-                se.Settings.SetEventDefinition(onEvent0);
+                feedbackEventDetector.Settings.SetEventDefinition(onEvent0);
 
                 var offEvent0 = new EventDefinition
                 {
                     EventID = ++eventID,
                     DigitalChannelID = analogChannel.ID,
                     Label = $"Feedback {i + 1} Off",
-                    CombineMode = enCombineMode.And,
-                    BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.Unknown, 16))
+                    CombineMode = enCombineMode.AND,
+                    BitStates = new List<enBitState>(Enumerable.Repeat(enBitState.Ignore, 16))
                     {
-                        [DataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.DigOut[i]] = enBitState.Low
+                        [DataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.DigOut[i]] = enBitState.FallingEdge
                     }
                 };
 
-                se.Settings.SetEventDefinition(offEvent0);
+                feedbackEventDetector.Settings.SetEventDefinition(offEvent0);
             }
         }
 
         private void HandleModels(StreamSettings streamSettings)
         {
-            var outDataPort = Ports.GetDataOutPort(EnStreamType.Events);
+            var outDataPort = Ports.GetDataOutPort(EnStreamType.Event);
             // The channel state map is copied rather than shared. A null map stays null.
             outDataPort.OutPortStreamSettings.ChannelStateMap = streamSettings.ChannelStateMap?.Copy();
             outDataPort.OutPortStreamSettings.MeaLayout = streamSettings.MeaLayout;
@@ -116,22 +100,22 @@ namespace AlnoTra.SysaLio
 
         private void PopulateDigitalEventsForTrigger()
         {
-            ((InfoStreamEvent) sy.InfoStream).Entities.Clear();
-            SetInfoStreamLabel(sy);
-            sy.InfoStream.Stream = sy.StreamID.Guid;
-            sy.InfoStream.SourceStream = Guid.Empty;
-            sy.InfoStream.StreamType = enStreamType.Event;
+            ((InfoStreamEvent) feedbackEventStreamSettings.InfoStream).Entities.Clear();
+            SetInfoStreamLabel(feedbackEventStreamSettings);
+            feedbackEventStreamSettings.InfoStream.Stream = feedbackEventStreamSettings.StreamID.Guid;
+            feedbackEventStreamSettings.InfoStream.SourceStream = Guid.Empty;
+            feedbackEventStreamSettings.InfoStream.StreamType = enStreamType.Event;
 
-            ((InfoStreamEvent) sy.InfoStream).DataSubType = enEventSubType.Virtual;
+            ((InfoStreamEvent) feedbackEventStreamSettings.InfoStream).DataSubType = enEventSubType.Virtual;
 
             // Builds one event info item per event definition, using the analog channel whose ID
             // matches the definition's DigitalChannelID. If no channel matches, an empty
             // InfoChannel is used.
-            foreach (var eventDefinition in se.Settings.GetEventDefinitions().Values)
+            foreach (var eventDefinition in feedbackEventDetector.Settings.GetEventDefinitions().Values)
             {
                 var channel = new InfoChannel();
 
-                foreach (var analogChannel in ((InfoStreamAnalog) sx.InfoStream).Entities.GetItems().Values)
+                foreach (var analogChannel in ((InfoStreamAnalog) feedbackStreamSettings.InfoStream).Entities.GetItems().Values)
                 {
                     if (analogChannel.ID == eventDefinition.DigitalChannelID)
                     {
@@ -152,13 +136,13 @@ namespace AlnoTra.SysaLio
                     RawDataType = enRawDataType.Int
                 };
 
-                ((InfoStreamEvent) sy.InfoStream).Entities.Add(eventInfoItem);
+                ((InfoStreamEvent) feedbackEventStreamSettings.InfoStream).Entities.Add(eventInfoItem);
             }
         }
 
         private void SendEventTimestamps(DigitalEventTool.DetectEventArgs obj)
         {
-            var outDataPort = Ports.GetDataOutPort(EnStreamType.Events);
+            var outDataPort = Ports.GetDataOutPort(EnStreamType.Event);
 
             // The event info values are narrowed to int to match the Int32 raw data type declared
             // for these events.
@@ -166,12 +150,12 @@ namespace AlnoTra.SysaLio
                                                obj.DataEvent.Duration, obj.DataEvent.Last,
                                                Array.ConvertAll(obj.DataEvent.Info, x => (int) x));
 
-            var eventTimestampsEventArgs = new EventTimestampsEventArgs(sy.StreamID, dataEvent);
+            var eventTimestampsEventArgs = new EventTimestampsEventArgs(feedbackEventStreamSettings.StreamID, dataEvent);
             outDataPort.SendEvtNewEventTimestamps(eventTimestampsEventArgs);
 
             // The same event is published twice, once as an event timestamp and once as a trigger
             // timestamp, so consumers of either kind receive it.
-            var triggerEventArgs = new TriggerTimestampsEventArgs(sy.StreamID, dataEvent);
+            var triggerEventArgs = new TriggerTimestampsEventArgs(feedbackEventStreamSettings.StreamID, dataEvent);
             outDataPort.SendEvtNewTriggerTimestamps(triggerEventArgs);
         }
 
@@ -187,23 +171,23 @@ namespace AlnoTra.SysaLio
             checkRfThread.Start();
         }
 
-        public (MeaLayout, int) GetCurrentMeaLayout() => (su.MeaLayout, su.SelectedArrayIndex);
+        public (MeaLayout, int) GetCurrentMeaLayout() => (rawElectrodeStreamSettings.MeaLayout, rawElectrodeStreamSettings.SelectedArrayIndex);
 
-        public void HandleShutdown() => ti?.SetRfTimer(false);
+        public void HandleShutdown() => m_DataAcquisitionViewModel?.SetRfTimer(false);
 
-        public void InitializeSharedMemoryInfos(SharedMemoryInfo[] sharedMemoryInfos) => tv = sharedMemoryInfos.ToList();
+        public void InitializeSharedMemoryInfos(SharedMemoryInfo[] sharedMemoryInfos) => m_sharedMemories = sharedMemoryInfos.ToList();
 
         public void DisplaySuspendLabel(bool suspended) => OnEvtDisplaySuspendLabel(suspended);
 
         public void DisplaySuspendTime(long suspendTime) => OnEvtDisplaySuspendTime(suspendTime);
 
-        public void HandleSampleRateChangeOnOtherInstances(SharedMemoryInfo[] sharedMemoryInfos) => tv = sharedMemoryInfos.ToList();
+        public void HandleSampleRateChangeOnOtherInstances(SharedMemoryInfo[] sharedMemoryInfos) => m_sharedMemories = sharedMemoryInfos.ToList();
 
-        public void HandleDataAcquisitionRunningChangeOnOtherInstances(SharedMemoryInfo[] sharedMemoryInfos) => tv = sharedMemoryInfos.ToList();
+        public void HandleDataAcquisitionRunningChangeOnOtherInstances(SharedMemoryInfo[] sharedMemoryInfos) => m_sharedMemories = sharedMemoryInfos.ToList();
 
         public void HandleW2100HeadstageSelectedChangedOnOtherInstances(SharedMemoryInfo[] sharedMemoryInfos)
         {
-            W2100ConfigCtrlViewModel w2100ConfigCtrlView = ti.DaqViewModel as W2100ConfigCtrlViewModel;
+            W2100ConfigCtrlViewModel w2100ConfigCtrlView = m_DataAcquisitionViewModel.DaqViewModel as W2100ConfigCtrlViewModel;
 
             // When the instrument window is closed there is no view to refresh.
             if (!Settings.IsInstrumentWindowOpen)
@@ -221,17 +205,17 @@ namespace AlnoTra.SysaLio
         /// <summary>
         /// A change of audio settings in another instance switches audio off in this one.
         /// </summary>
-        public void HandleW2100AudioSettingsChangedOnOtherInstances(SharedMemoryInfo[] sharedMemoryInfos) => ti.AudioSettingActive = false;
+        public void HandleW2100AudioSettingsChangedOnOtherInstances(SharedMemoryInfo[] sharedMemoryInfos) => m_DataAcquisitionViewModel.AudioSettingActive = false;
 
-        public long GetTickInMicroSec() => tg.Property.TickInMicroSec;
+        public long GetTickInMicroSec() => m_DataSource.Property.TickInMicroSec;
 
         private ResultTuple CheckSampleRateForDeviceID()
         {
             // The rate clash check applies only to USB ME and W2100 devices. Every other device
             // always gets an OK result here.
-            if (tg.DeviceID.IsUsbMeDevice() || tg.DeviceID.IsW2100Device())
+            if (m_DataSource.DeviceID.IsUsbMeDevice() || m_DataSource.DeviceID.IsW2100Device())
             {
-                for (var i = 0; i < tv.Count; i++)
+                for (var i = 0; i < m_sharedMemories.Count; i++)
                 {
                     // Skips this process's own slot in the shared memory list, so the instance is
                     // never compared against itself.
@@ -240,20 +224,20 @@ namespace AlnoTra.SysaLio
                         continue;
                     }
 
-                    var sharedMemoryInfo = tv[i];
+                    var sharedMemoryInfo = m_sharedMemories[i];
 
                     // Only another instance that is already acquiring on the same IFB counts as a
                     // clash. Stopped instances and other devices are ignored whatever their sample
                     // rate.
                     if (sharedMemoryInfo.IsDataAcquisitionStarted &&
-                        sharedMemoryInfo.DeviceInfoPartial.IsSameIFB(tg.DeviceID))
+                        sharedMemoryInfo.DeviceInfoPartial.IsSameIFB(m_DataSource.DeviceID))
                     {
                         // Any difference in rate blocks the start. For example, another instance
                         // running at 20000 Hz blocks a start at 10000 Hz.
-                        if (sharedMemoryInfo.SampleRate != tg.Property.SampleRateElectrodes)
+                        if (sharedMemoryInfo.SampleRate != m_DataSource.Property.SampleRateElectrodes)
                         {
                             var message = string.Format("The data acquisition device is running at a sample rate of {0} Hz in another instance of Multi Channel Experimenter.\n", sharedMemoryInfo.SampleRate)
-                                          + string.Format("Start of the data acquisition is not possible with {0} Hz", tg.Property.SampleRateElectrodes);
+                                          + string.Format("Start of the data acquisition is not possible with {0} Hz", m_DataSource.Property.SampleRateElectrodes);
 
                             return ResultTuple.CreateFailTuple(message);
                         }
@@ -264,7 +248,7 @@ namespace AlnoTra.SysaLio
             return ResultTuple.CreateOkTuple();
         }
 
-        public List<W2100StgInfo> GetW2100StgInfos() => tg.W2100Settings.GetW2100StgInfos();
+        public List<W2100StgInfo> GetW2100StgInfos() => m_DataSource.W2100Settings.GetW2100StgInfos();
 
         public void HandleBeforeStimulusDownload(bool fromSleepMode)
         {
@@ -276,14 +260,14 @@ namespace AlnoTra.SysaLio
                 // The RF status timer is switched off during the download. CheckRfStatus also
                 // checks to.Enabled and skips its UI update while it is off, so no status is
                 // pushed during the transfer.
-                to.Enabled = false;
+                timer.Enabled = false;
 
                 //It is needed to set the sample rate down for the file downloads over slow USB connections
-                ul = tg.GetSampleRate();
+                m_enabledMuxChannelFrequency = m_DataSource.GetSampleRate();
                 // Lowering the rate to 1000 Hz keeps the slow USB link free for the stimulus file
                 // transfer. The previous rate is saved in ul first so that
                 // HandleAfterStimulusDownload can restore it.
-                tg.SetSampleRate(1000, true);
+                m_DataSource.SetSampleRate(1000, true);
             }
         }
 
@@ -294,23 +278,23 @@ namespace AlnoTra.SysaLio
                 // Restores the rate saved before the download, then turns the status timer back
                 // on. The rate is restored first so the timer never runs while the device is still
                 // at 1000 Hz.
-                tg.SetSampleRate(ul, true);
-                to.Enabled = true;
+                m_DataSource.SetSampleRate(m_enabledMuxChannelFrequency, true);
+                timer.Enabled = true;
             }
         }
 
-        public List<W2100StgInfo> GetMe2100StgInfos() => tg.DeviceID.Me2100Settings.GetMe2100StgInfos();
+        public List<W2100StgInfo> GetMe2100StgInfos() => m_DataSource.DeviceID.Me2100Settings.GetMe2100StgInfos();
 
-        public bool IsW2100DataSource() => tg.DeviceID.IsW2100Device();
+        public bool IsW2100DataSource() => m_DataSource.DeviceID.IsW2100Device();
 
-        public DeviceID GetDeviceID() => tg.DeviceID;
+        public DeviceID GetDeviceID() => m_DataSource.DeviceID;
 
         private void CheckRfStatus()
         {
             Tuple<int, Color>[] statusColorTuples;
             string[] stgCharges;
 
-            if (tg.DeviceID.IsWirelessDevice())
+            if (m_DataSource.DeviceID.IsWirelessDevice())
             {
                 statusColorTuples = new Tuple<int, Color>[1];
                 stgCharges = new string[1];
@@ -320,7 +304,7 @@ namespace AlnoTra.SysaLio
                 // The status is still read from the device, but the UI is only updated while the
                 // timer is enabled. This keeps stale values from being written during a stimulus
                 // download.
-                if (!to.Enabled)
+                if (!timer.Enabled)
                 {
                     return;
                 }
@@ -329,8 +313,7 @@ namespace AlnoTra.SysaLio
                 // the status.
                 UI.Dispatcher.Invoke(() =>
                 {
-                    ti.DaqViewModel.RfStatus = statusColorTuples[0];
-                    ti.DaqViewModel.ConnectionStatus = stgCharges[0];
+                    m_DataAcquisitionViewModel.SetWpaRfConnectionStatusColorAndChargeString(statusColorTuples, stgCharges);
                 });
 
                 return;
@@ -338,30 +321,25 @@ namespace AlnoTra.SysaLio
 
             // The st flag suppresses the per-STG status poll for W2100. Non-wireless devices that
             // are not W2100 have no RF status to show.
-            if (!tg.DeviceID.IsW2100Device() || st)
+            if (!m_DataSource.DeviceID.IsW2100Device() || m_showMe2100ReferenceElectrodeSubtractionStatus)
             {
                 return;
             }
 
             CheckWpaConnectionStatusAndCharge(out statusColorTuples, out stgCharges);
 
-            if (to.Enabled)
+            if (timer.Enabled)
             {
                 UI.Dispatcher.Invoke(() =>
                 {
-                    ti.SetArrayVariableCount(statusColorTuples.Length);
-
-                    for (var i = 0; i < statusColorTuples.Length; i++)
-                    {
-                        ti.UpdateStgConnectionStatus(i, statusColorTuples[i].Item1, statusColorTuples[i].Item2, stgCharges[i]);
-                    }
+                    m_DataAcquisitionViewModel.SetWpaRfConnectionStatusColorAndChargeString(statusColorTuples, stgCharges);
                 });
             }
         }
 
         private Tuple<int, Color> CheckWpaConnectionRfStatus()
         {
-            if (tg.GetWpaRfConnectionStatus(out uint status).IsOK())
+            if (m_DataSource.GetWpaRfConnectionStatus(out uint status).IsOK())
             {
                 Color color;
 
@@ -403,7 +381,7 @@ namespace AlnoTra.SysaLio
 
         private void CheckWpaConnectionStatusAndCharge(out Tuple<int, System.Windows.Media.Color>[] statusColorTuple, out string[] chargeString)
         {
-            DeviceResult result = tg.GetW2100ConnectionStatusAndCharge(out DataSource.EnWpaConnectionState[] connectionStates, out chargeString);
+            DeviceResult result = m_DataSource.GetW2100ConnectionStatusAndCharge(out DataSource.EnWpaConnectionState[] connectionStates, out chargeString);
 
             // The output array has one entry per connection state returned by the device, so an
             // empty array leaves both outputs without status entries.
@@ -429,13 +407,13 @@ namespace AlnoTra.SysaLio
                     rfStatus = 333;
                 }
 
-                else if (connectionStates[i] == DataSource.EnWpaConnectionState.ConnectedToOtherWaferPas)
+                else if (connectionStates[i] == DataSource.EnWpaConnectionState.Standby)
                 {
                     statusColor = Colors.Yellow;
                     rfStatus = 111;
                 }
 
-                else if (connectionStates[i] == DataSource.EnWpaConnectionState.Connected)
+                else if (connectionStates[i] == DataSource.EnWpaConnectionState.Sampling)
                 {
                     statusColor = Colors.LawnGreen;
                     rfStatus = 222;
@@ -455,11 +433,11 @@ namespace AlnoTra.SysaLio
         {
             // When tn is set, the configuration is only reloaded if the device ID changed. The
             // current MEA layout is kept either way.
-            if (tn)
+            if (isConfigured)
             {
                 if (deviceIDChanged)
                 {
-                    var resultReloadConfiguration = tg.LoadConfiguration(DataAcquisitionSettings.PathToConfigFiles, DataAcquisitionSettings.PathToCustomLayouts);
+                    var resultReloadConfiguration = m_DataSource.LoadConfiguration(DataAcquisitionSettings.PathToConfigFiles, DataAcquisitionSettings.PathToCustomLayouts);
 
                     if (!resultReloadConfiguration.IsOK())
                     {
@@ -470,15 +448,15 @@ namespace AlnoTra.SysaLio
                 return ResultTuple.CreateOkTuple();
             }
 
-            var resultLoadConfiguration = tg.LoadConfiguration(DataAcquisitionSettings.PathToConfigFiles, DataAcquisitionSettings.PathToCustomLayouts);
+            var resultLoadConfiguration = m_DataSource.LoadConfiguration(DataAcquisitionSettings.PathToConfigFiles, DataAcquisitionSettings.PathToCustomLayouts);
 
             if (resultLoadConfiguration.IsOK())
             {
                 // The default MEA layout is applied only when HandlingSoloMultiInstance returns
                 // true. Otherwise the existing layout in su stays as it is.
-                if (HandlingSoloMultiInstance())
+                if (IsSampleRateAlwaysDependentFromMeaLayoutLibrary())
                 {
-                    su.MeaLayout = tg.MeaConfiguration.GetDefaultMeaLayout();
+                    rawElectrodeStreamSettings.MeaLayout = m_DataSource.MeaConfiguration.GetDefaultMeaLayout();
                 }
             }
 
@@ -493,172 +471,172 @@ namespace AlnoTra.SysaLio
 
         private void UpdateBranelorDisplayControls()
         {
-            su.ChannelStateMap = DataAcquisitionSettings.ElectrodeChannelStateMap;
+            rawElectrodeStreamSettings.ChannelStateMap = DataAcquisitionSettings.ElectrodeChannelStateMap;
 
             UpdateMeaLayout();
 
             // UpdateMeaLayout can leave the layout null. An 8-electrode linear dummy layout then
             // stands in for it, so the calls below always get a layout to work with.
-            if (su.MeaLayout == null)
+            if (rawElectrodeStreamSettings.MeaLayout == null)
             {
-                su.MeaLayout = MeaLayout.GetStandardDummyLinearLayout(setupRows: false, 8, 0, 8, "Wireless_Mock");
+                rawElectrodeStreamSettings.MeaLayout = MeaLayout.GetStandardDummyLinearLayout(valid: false, 8, 0, 8, "Wireless_Mock");
             }
 
-            ti.InitializeMultiwellLayout(false, su.MeaLayout, DataAcquisitionSettings.MultiwellLayoutSettings, DataAcquisitionSettings.GetRtFeedbackLayoutSettings(),
+            m_DataAcquisitionViewModel.InitializeMultiwellLayout(false, rawElectrodeStreamSettings.MeaLayout, DataAcquisitionSettings.MultiwellLayoutSettings, DataAcquisitionSettings.GetRtFeedbackLayoutSettings(),
                                          ButtonPanelViewModel.EnButtonPanelType.DataAcquisition);
 
             // Multi-linear multiwell layouts select the lowest array index among their electrodes.
             // This overrides whatever index was stored before.
-            if (su.MeaLayout.MultiWellInfo?.MultiLinearLayoutInfo != null)
+            if (rawElectrodeStreamSettings.MeaLayout.MultiWellInfo?.MultiLinearLayoutInfo != null)
             {
-                DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex = su.MeaLayout.electrodes.Min(e => e.ArrayIndex);
+                DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex = rawElectrodeStreamSettings.MeaLayout.electrodes.Min(e => e.ArrayIndex);
             }
 
             // The selected array index must be copied into su before the device-ID check and the
             // ADC display update, because both read su.
-            su.SelectedArrayIndex = DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex;
+            rawElectrodeStreamSettings.SelectedArrayIndex = DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex;
 
-            CheckDeviceIDChangeForApplyingDefaultLayout(deviceIDChanged: false);
+            LoadAndApplyMeaConfiguration(deviceIDChanged: false);
 
-            if (su.ChannelStateMap != null)
+            if (rawElectrodeStreamSettings.ChannelStateMap != null)
             {
-                UpdateAdcDisplayControl(su);
+                UpdateAdcDisplayControl(rawElectrodeStreamSettings);
             }
 
-            ti.SetSelectedArrayIndex(DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex);
+            m_DataAcquisitionViewModel.SetSelectedArrayIndex(DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex);
         }
 
         private void UpdateAdditionalAdcSettings()
         {
-            UpdateAdcDisplayControl(sx, tg.AdcChannelGroups.FeedbackChannelGroup);
-            UpdateAdcDisplayControl(tc, tg.AdcChannelGroups.StgChannelGroup);
-            UpdateAdcDisplayControl(td, tg.AdcChannelGroups.ScuStgChannelGroup);
-            UpdateAdcDisplayControl(te, tg.AdcChannelGroups.QualityChannelGroup);
-            UpdateAdcDisplayControl(ta, tg.AdcChannelGroups.GyroChannelGroup);
-            UpdateAdcDisplayControl(sz, tg.AdcChannelGroups.AccChannelGroup);
-            UpdateAdcDisplayControl(tb, tg.AdcChannelGroups.OptoStimChannelGroup);
-            UpdateAdcDisplayControl(tf, tg.AdcChannelGroups.PeltavikQualityChannelGroup);
+            UpdateAdcDisplayControl(feedbackStreamSettings, m_DataSource.AdcChannelGroups.FeedbackChannelGroup);
+            UpdateAdcDisplayControl(stimulusSidebandDataStreamSettings, m_DataSource.AdcChannelGroups.StgChannelGroup);
+            UpdateAdcDisplayControl(scuSidebandDataStreamSettings, m_DataSource.AdcChannelGroups.ScuStgChannelGroup);
+            UpdateAdcDisplayControl(qualitySidebandDataStreamSettings, m_DataSource.AdcChannelGroups.QualityChannelGroup);
+            UpdateAdcDisplayControl(gyroDataStreamSettings, m_DataSource.AdcChannelGroups.GyroChannelGroup);
+            UpdateAdcDisplayControl(acceleroDataStreamSettings, m_DataSource.AdcChannelGroups.AccChannelGroup);
+            UpdateAdcDisplayControl(opticalCurrentDataStreamSettings, m_DataSource.AdcChannelGroups.OptoStimChannelGroup);
+            UpdateAdcDisplayControl(peltavikQualityDataStreamSettings, m_DataSource.AdcChannelGroups.PeltavikQualityChannelGroup);
         }
 
         private void InitializeChannelStateMapsToDefaultChannels(bool isDeviceConnected)
         {
-            if (tn)
+            if (isConfigured)
             {
                 InitAdcDigitalInChannels();
 
-                sv.ChannelStateMap = DataAcquisitionSettings.AuxiliaryChannelStateMap;
+                analogStreamSettings.ChannelStateMap = DataAcquisitionSettings.AuxiliaryChannelStateMap;
 
-                UpdateAuxDisplayControl(DataAcquisitionSettings.AuxiliaryChannelStateMap, tg.AdcChannelGroups.AnalogChannelGroup);
+                UpdateAuxDisplayControl(DataAcquisitionSettings.AuxiliaryChannelStateMap, m_DataSource.AdcChannelGroups.AnalogChannelGroup);
 
                 List<int> digitalChannelIDs = new List<int>(DataAcquisitionSettings.DigitalChannelStateMap.ChannelIDs.Keys);
-                InitAdcDigitalOutChannels(digitalChannelIDs);
+                ResetDigitalLayout(digitalChannelIDs);
 
-                sw.ChannelStateMap = DataAcquisitionSettings.DigitalChannelStateMap;
+                digitalStreamSettings.ChannelStateMap = DataAcquisitionSettings.DigitalChannelStateMap;
             }
 
             else
             {
                 InitAdcDigitalInChannels();
 
-                if (!tg.DeviceID.IsMea21_256Device())
+                if (!m_DataSource.DeviceID.IsMea21_256Device())
                 {
                     InitAdcDigitalOutDefault();
                 }
 
-                List<int> digOutputChannelIDs = tg.AdcChannelGroups.DigitalChannelGroup.GetAvailableHardwareIDs();
-                InitAdcDigitalOutChannels(digOutputChannelIDs);
+                List<int> digOutputChannelIDs = m_DataSource.AdcChannelGroups.DigitalChannelGroup.GetAvailableHardwareIDs();
+                ResetDigitalLayout(digOutputChannelIDs);
 
-                InitDigitalChannelStateMap();
+                UpdateDigitalChannelStateMap();
             }
 
             // MEA21_256 devices get the default digital-out setup and the auxiliary display only
             // in the tn case.
-            if (!tg.DeviceID.IsMea21_256Device())
+            if (!m_DataSource.DeviceID.IsMea21_256Device())
             {
-                UpdateAdcDisplayControl(sv);
+                UpdateAdcDisplayControl(analogStreamSettings);
             }
 
-            else if (tn)
+            else if (isConfigured)
             {
                 InitAdcDigitalOutDefault();
-                UpdateAdcDisplayControl(sv);
+                UpdateAdcDisplayControl(analogStreamSettings);
             }
 
-            UpdateAdcDisplayControl(sw);
+            UpdateAdcDisplayControl(digitalStreamSettings);
 
             // The saved feedback map is used only when tn is set and no device is connected.
             // Otherwise the map is rebuilt from the device, and in both cases it is then updated
             // and saved back.
-            if (tn && !isDeviceConnected)
+            if (isConfigured && !isDeviceConnected)
             {
-                sx.ChannelStateMap = DataAcquisitionSettings.FeedbackChannelStateMap;
+                feedbackStreamSettings.ChannelStateMap = DataAcquisitionSettings.FeedbackChannelStateMap;
             }
 
             else
             {
-                tu.InitializeFeedbackChannelStateMap(sx);
+                m_dacqChannelStateMapHelper.SetFeedbackChannelStateMap(feedbackStreamSettings);
             }
 
-            tu.UpdateFeedbackChannelStateMap(sx, IsW2100MultiWellMode);
-            DataAcquisitionSettings.FeedbackChannelStateMap = sx.ChannelStateMap;
-            UpdateAdcDisplayControl(sx);
+            m_dacqChannelStateMapHelper.SetFeedbackLayout(feedbackStreamSettings, IsW2100MultiWellMode);
+            DataAcquisitionSettings.FeedbackChannelStateMap = feedbackStreamSettings.ChannelStateMap;
+            UpdateAdcDisplayControl(feedbackStreamSettings);
 
-            if (tn && !isDeviceConnected)
+            if (isConfigured && !isDeviceConnected)
             {
-                td.ChannelStateMap = DataAcquisitionSettings.ScuChannelStateMap;
+                scuSidebandDataStreamSettings.ChannelStateMap = DataAcquisitionSettings.ScuChannelStateMap;
             }
 
             // The SCU map is updated before it is initialized. This order is the reverse of the
             // feedback map.
-            tu.UpdateScuStgChannelStateMap(td, IsScuStimulatorMultiInstanceMode);
-            tu.InitializeScuStgChannelStateMap(td);
-            DataAcquisitionSettings.ScuChannelStateMap = td.ChannelStateMap;
-            UpdateAdcDisplayControl(td);
+            m_dacqChannelStateMapHelper.SetScuDataStreamLayout(scuSidebandDataStreamSettings, IsScuStimulatorMultiInstanceMode);
+            m_dacqChannelStateMapHelper.SetScuChannelStateMap(scuSidebandDataStreamSettings);
+            DataAcquisitionSettings.ScuChannelStateMap = scuSidebandDataStreamSettings.ChannelStateMap;
+            UpdateAdcDisplayControl(scuSidebandDataStreamSettings);
 
-            tu.UpdatePeltavikQualityChannelStateMap(tf);
-            tu.InitializePeltavikQualityChannelStateMap(tf);
+            m_dacqChannelStateMapHelper.SetPeltavikQualityLayout(peltavikQualityDataStreamSettings);
+            m_dacqChannelStateMapHelper.SetPeltavikQualityChannelStateMap(peltavikQualityDataStreamSettings);
 
-            DataAcquisitionSettings.PeltavikQualityChannelStateMap = tf.ChannelStateMap;
-            UpdateAdcDisplayControl(tf);
+            DataAcquisitionSettings.PeltavikQualityChannelStateMap = peltavikQualityDataStreamSettings.ChannelStateMap;
+            UpdateAdcDisplayControl(peltavikQualityDataStreamSettings);
         }
 
         private void UpdateAllChannelStateMapsForDisplayControls()
         {
-            tu.UpdateStgSidebandChannelStateMap(tc, su, IsW2100MultiWellMode);
+            m_dacqChannelStateMapHelper.SetSidebandLayout(stimulusSidebandDataStreamSettings, rawElectrodeStreamSettings, IsW2100MultiWellMode);
 
-            var numberOfArrays = su.MeaLayout.GetNumberOfArrays();
+            var numberOfArrays = rawElectrodeStreamSettings.MeaLayout.GetNumberOfArrays();
             // The sideband map must be sized to the number of arrays in the current layout, so
             // su.MeaLayout must already be set.
-            tu.InitializeStgSidebandChannelStateMap(tc, numberOfArrays);
+            m_dacqChannelStateMapHelper.SetSidebandChannelStateMap(stimulusSidebandDataStreamSettings, numberOfArrays);
 
-            DataAcquisitionSettings.StgSidebandChannelStateMap = tc.ChannelStateMap;
-            UpdateAdcDisplayControl(tc);
+            DataAcquisitionSettings.StgSidebandChannelStateMap = stimulusSidebandDataStreamSettings.ChannelStateMap;
+            UpdateAdcDisplayControl(stimulusSidebandDataStreamSettings);
             // Initialize event tool since its channel state map have changed since last run
-            M2100StimulatorBase.SetupDigitalEventTool(sd, tc.MeaLayout, (InfoStreamAnalog) tc.InfoStream, false);
+            M2100StimulatorBase.SetupDigitalEventTool(stgSidebandEventDetector, stimulusSidebandDataStreamSettings.MeaLayout, (InfoStreamAnalog) stimulusSidebandDataStreamSettings.InfoStream, false);
 
-            tu.UpdateQualitySidebandChannelStateMap(te);
-            tu.InitializeQualitySidebandChannelStateMap(te);
-            DataAcquisitionSettings.QualitySidebandChannelStateMap = te.ChannelStateMap;
-            UpdateAdcDisplayControl(te);
+            m_dacqChannelStateMapHelper.SetW2100QualityLayout(qualitySidebandDataStreamSettings);
+            m_dacqChannelStateMapHelper.SetQualityChannelStateMap(qualitySidebandDataStreamSettings);
+            DataAcquisitionSettings.QualitySidebandChannelStateMap = qualitySidebandDataStreamSettings.ChannelStateMap;
+            UpdateAdcDisplayControl(qualitySidebandDataStreamSettings);
 
-            tu.UpdateGyroChannelStateMap(ta);
-            ta.PhysicalUnitInfoHandler = tg.UpsampledPhysicalUnitFactorsGyro;
-            tu.InitializeGyroChannelStateMap(ta);
-            DataAcquisitionSettings.GyroChannelStateMap = ta.ChannelStateMap;
-            UpdateAdcDisplayControl(ta);
+            m_dacqChannelStateMapHelper.SetW2100GyroLayout(gyroDataStreamSettings);
+            gyroDataStreamSettings.PhysicalUnitInfoHandler = m_DataSource.UpsampledPhysicalUnitFactorsGyro;
+            m_dacqChannelStateMapHelper.SetGyroChannelStateMap(gyroDataStreamSettings);
+            DataAcquisitionSettings.GyroChannelStateMap = gyroDataStreamSettings.ChannelStateMap;
+            UpdateAdcDisplayControl(gyroDataStreamSettings);
 
-            tu.UpdateAccChannelStateMap(sz);
-            sz.PhysicalUnitInfoHandler = tg.UpsampledPhysicalUnitFactorsAcc;
-            tu.InitializeAccChannelStateMap(sz);
-            DataAcquisitionSettings.AccChannelStateMap = sz.ChannelStateMap;
-            UpdateAdcDisplayControl(sz);
+            m_dacqChannelStateMapHelper.SetW2100AccLayout(acceleroDataStreamSettings);
+            acceleroDataStreamSettings.PhysicalUnitInfoHandler = m_DataSource.UpsampledPhysicalUnitFactorsAcc;
+            m_dacqChannelStateMapHelper.SetAccChannelStateMap(acceleroDataStreamSettings);
+            DataAcquisitionSettings.AccChannelStateMap = acceleroDataStreamSettings.ChannelStateMap;
+            UpdateAdcDisplayControl(acceleroDataStreamSettings);
 
-            tu.UpdateOptoStimChannelStateMap(tb);
-            tb.PhysicalUnitInfoHandler = tg.PhysicalUnitFactorsOptoStim;
-            tu.InitializeOptoStimChannelStateMap(tb);
+            m_dacqChannelStateMapHelper.SetW2100OptoStimLayout(opticalCurrentDataStreamSettings);
+            opticalCurrentDataStreamSettings.PhysicalUnitInfoHandler = m_DataSource.PhysicalUnitFactorsOptoStim;
+            m_dacqChannelStateMapHelper.SetOptoStimChannelStateMap(opticalCurrentDataStreamSettings);
 
-            DataAcquisitionSettings.OptoStimChannelStateMap = tb.ChannelStateMap;
-            UpdateAdcDisplayControl(tb);
+            DataAcquisitionSettings.OptoStimChannelStateMap = opticalCurrentDataStreamSettings.ChannelStateMap;
+            UpdateAdcDisplayControl(opticalCurrentDataStreamSettings);
         }
     }
 }

@@ -17,20 +17,20 @@ namespace AlnoTra.SysaLio
         #region DataAcquisition Class Overrides
 
         public Tools.ResultTuple Initialize(bool forceNewDevID,
-                                            DeviceID deviceID,
-                                            DeviceManager devManager,
-                                            string pathToConfigFiles,
-                                            string userConfigFilePath,
+                                            DeviceID deviceId,
+                                            DeviceManager deviceManager,
+                                            string configurationFilePath,
+                                            string userConfigFile,
                                             string customLayoutDir,
-                                            string ge2100CalibrationFilePath,
+                                            string pathToRackSettingFiles,
                                             string firmwarePath,
-                                            string simPath,
-                                            string simFile,
-                                            bool tradeFair,
-                                            bool isUsbMeLinearLayout,
-                                            bool isW2100MultiWell,
-                                            bool isMe2100MultiInstance,
-                                            bool isScuStimulatorMultiInstanceMode,
+                                            string replayerDataFilePath,
+                                            string simulationFilename,
+                                            bool tradeFairMode,
+                                            bool useLinearAmplifierLayoutSettings,
+                                            bool isSingleMultiWellMode,
+                                            bool isMe2100MultiInstanceMode,
+                                            bool scuStimulatorMultiMode,
                                             bool enableAccelerator,
                                             bool enableImpossibleMode,
                                             bool enableHighQuality)
@@ -39,41 +39,41 @@ namespace AlnoTra.SysaLio
             this.enableImpossibleMode = enableImpossibleMode;
             this.enableHighQuality = enableHighQuality;
 
-            this.isW2100MultiWell = isW2100MultiWell;
-            this.isMe2100MultiInstance = isMe2100MultiInstance;
-            this.IsScuStimulatorMultiInstanceMode = isScuStimulatorMultiInstanceMode;
+            this.isW2100MultiWell = isSingleMultiWellMode;
+            this.isMe2100MultiInstance = isMe2100MultiInstanceMode;
+            this.IsScuStimulatorMultiInstanceMode = scuStimulatorMultiMode;
 
-            DataAcquisitionSettings.PathToConfigFiles = pathToConfigFiles;
-			DataAcquisitionSettings.UserConfigFilePath = userConfigFilePath;
+            DataAcquisitionSettings.PathToConfigFiles = configurationFilePath;
+			DataAcquisitionSettings.UserConfigFilePath = userConfigFile;
 			DataAcquisitionSettings.FirmwareFilePath = firmwarePath;
 			DataAcquisitionSettings.PathToCustomLayouts = customLayoutDir;
-			DataAcquisitionSettings.GE2100CalibrationFilePath = ge2100CalibrationFilePath;
-			myTraceSwitch.Level = GlobalEnvironment.TraceLevel;
+			DataAcquisitionSettings.GE2100CalibrationFilePath = pathToRackSettingFiles;
+			_traceSwitch.Level = GlobalEnvironment.TraceLevel;
 
 			Tools.ResultTuple result;
 			var isOkToInitialize = true;
 
-			var forceNewDevIdLocal = CreateNewDataSourceOnInit(forceNewDevID, deviceID, ref isOkToInitialize);
+			var forceNewDevIdLocal = CreateNewDataSourceOnInit(forceNewDevID, deviceId, ref isOkToInitialize);
 
-			this.deviceManager = devManager;
+			this.m_ManagerInstance = deviceManager;
 			// Handlers are added on every call, so calling Initialize more than once subscribes
 			// them again.
-			this.deviceManager.EvtDeviceArrival += DeviceManager_EvtDeviceArrival;
-			this.deviceManager.EvtDeviceRemoval += DeviceManager_EvtDeviceRemoval;
+			this.m_ManagerInstance.EvtDeviceArrival += OnDeviceArrival;
+			this.m_ManagerInstance.EvtDeviceRemoval += OnDeviceRemoval;
 
-			this.isUsbMeLinearLayout = isUsbMeLinearLayout;
+			this.isUsbMeLinearLayout = useLinearAmplifierLayoutSettings;
 
-			dataAcquisitionViewModel = new DataAcquisitionViewModel(this, DataAcquisitionSettings, dataSource);
+			m_DataAcquisitionViewModel = new DataAcquisitionViewModel(this, DataAcquisitionSettings, m_DataSource);
 
-            DacqRtFeedback = new DacqRealtimeFeedback(dataAcquisitionViewModel, DataAcquisitionSettings, streamSettingsElectrode);
+            DacqRtFeedback = new DacqRealtimeFeedback(m_DataAcquisitionViewModel, DataAcquisitionSettings, rawElectrodeStreamSettings);
 
 			// dig out
-			digitalOutHelper = new DacqDigOutHelper(dataSource, isScuStimulatorMultiInstanceMode, GetBitInfos());
-            channelStateMapHelper = new DacqChannelStateMapHelper(dataSource);
+			m_dacqDigOutHelper = new DacqDigOutHelper(m_DataSource, scuStimulatorMultiMode, GetBitInfos());
+            m_dacqChannelStateMapHelper = new DacqChannelStateMapHelper(m_DataSource);
 
             ReadAndSetEarlyDataAcquirerSettings();
 
-			recordingTimer.Enabled = false;
+			timer.Enabled = false;
 
             PerformConfigServices();
 
@@ -88,16 +88,16 @@ namespace AlnoTra.SysaLio
 					return stateResult;
 				}
 
-                if (deviceID != null && deviceID.IsW2100Device())
+                if (deviceId != null && deviceId.IsW2100Device())
 				{
-					var sharedMemoryInfoList = sharedMemoryList;
+					var sharedMemoryInfoList = m_sharedMemories;
                     // Non-zero instances adopt the sample rate that the first instance published
                     // in shared memory, if it is non-zero, so all instances run at the same rate.
                     if (GlobalEnvironment.InstanceIndex != 0)    //slave
 					{
                         if (sharedMemoryInfoList[0].SampleRate != 0)
                         {
-                            dataSource.SetSampleRate(sharedMemoryInfoList[0].SampleRate, false);
+                            m_DataSource.SetSampleRate(sharedMemoryInfoList[0].SampleRate, false);
                         }
 					}
 				}
@@ -105,11 +105,11 @@ namespace AlnoTra.SysaLio
 				if(isOkToInitialize)
 				{
 					// ME2100 - always reset and apply state machine settings
-					result = ReconfigureIOBoxesAggregatedList(simPath, simFile, tradeFair, false);
+					result = ReconfigureIOBoxesAggregatedList(replayerDataFilePath, simulationFilename, tradeFairMode, false);
 				}
 				else
 				{
-					result = Tools.ResultTuple.CreateFailTuple("Headstage " + dataSource.DeviceID?.Me2100Settings.SelectedMultiInstanceSerialNumber + " not present");
+					result = Tools.ResultTuple.CreateFailTuple("Headstage " + m_DataSource.DeviceID?.Me2100Settings.SelectedMultiInstanceSerialNumber + " not present");
 				}
 			}
 			catch(FileNotFoundException ex)
@@ -126,28 +126,28 @@ namespace AlnoTra.SysaLio
 		{
 			// Subscribes to the data source's events every time it runs, so calling it repeatedly
 			// on the same data source multiplies the handlers.
-			dataSource.EvtDataLoss += DataSource_EvtDataLoss;
-			dataSource.EvtDeviceError += DataSource_DeviceError;
-			dataSource.EvtDataSegmentTick += dataSource_EvtDataSegmentTick;
-			dataSource.EvtElectrodeChannelDataI += DataSource_EvtElectrodeChannelDataI;
-			dataSource.EvtAuxiliaryChannelDataI += DataSource_EvtAuxiliaryChannelDataI;
-			dataSource.EvtDigitalChannelDataI += DataSource_EvtDigitalChannelDataI;
-			dataSource.EvtFeedbackChannelDataI += DataSource_EvtFeedbackChannelDataI;
-			dataSource.EvtStgStatusChannelDataI += DataSource_EvtStgStatusChannelDataI;
-			dataSource.EvtScuStatusChannelDataI += DataSource_EvtScuStatusChannelDataI;
-			dataSource.EvtQualityChannelDataI += DataSource_EvtQualityChannelDataI;
-            dataSource.EvtAccChannelDataI += DataSource_EvtAccChannelDataI;
-            dataSource.EvtGyroChannelDataI += DataSource_EvtGyroChannelDataI;
-            dataSource.EvtOptoStimCurrentChannelDataI += DataSource_EvtOptoStimCurrentChannelDataI;
-            dataSource.EvtPeltavikQualityChannelDataI += DataSource_EvtPeltavikQualityChannelDataI;
+			m_DataSource.EvtDataLoss += OnDataLoss;
+			m_DataSource.EvtDeviceError += OnDeviceError;
+			m_DataSource.EvtDataSegmentTick += OnSegmentTick;
+			m_DataSource.EvtElectrodeChannelDataI += MeaAnalogSettings_EvtAcquisition;
+			m_DataSource.EvtAuxiliaryChannelDataI += auxAnalogSettings_EvtAcquisition;
+			m_DataSource.EvtDigitalChannelDataI += DigitalEventSettings_EvtAcquisition;
+			m_DataSource.EvtFeedbackChannelDataI += MeaAnalogOverviewSettings_EvtAcquisition;
+			m_DataSource.EvtStgStatusChannelDataI += AuxAnalogOverviewSettings_EvtAcquisition;
+			m_DataSource.EvtScuStatusChannelDataI += ParentOnDataAcquired;
+			m_DataSource.EvtQualityChannelDataI += ParentOnContinuousData;
+            m_DataSource.EvtAccChannelDataI += ParentOnTriggerData;
+            m_DataSource.EvtGyroChannelDataI += ParentOnTriggerOutData;
+            m_DataSource.EvtOptoStimCurrentChannelDataI += ParentOnAnalogData;
+            m_DataSource.EvtPeltavikQualityChannelDataI += ParentOnAnalogTriggerData;
 
-            dataSource.EvtState += DataSource_EvtState;
-            dataSource.EvtMiniRecordingFinished += DataSource_EvtMiniRecordingFinished;
+            m_DataSource.EvtState += OnEvtMeasurementStateChanged;
+            m_DataSource.EvtMiniRecordingFinished += DataSource_EvtMiniRecordingFinished;
 		}
 
         private void DataSource_EvtMiniRecordingFinished()
         {
-            setDacqradioButtonsIdleEvt?.Invoke();
+            EvtMiniRecordingFinished?.Invoke();
         }
 
         private bool CreateNewDataSourceOnInit(bool forceNewDevID, DeviceID deviceID, ref bool isOkToInitialize)
@@ -159,15 +159,15 @@ namespace AlnoTra.SysaLio
 
             // A new DataSource is built when none exists yet or when one is forced. It returns
             // true only when forced, which drives StateChangeToIdle.
-            var forceNewDevIdLocal = (dataSource == null) || forceNewDevID;
+            var forceNewDevIdLocal = (m_DataSource == null) || forceNewDevID;
             if (forceNewDevIdLocal)
             {
-                dataSource = new DataSource(deviceID);
+                m_DataSource = new DataSource(deviceID);
                 DataAcquisitionSettings.UserDefinedName = deviceID.ProductName;
 
                 if (forceNewDevID)
                 {
-                    dataSource.Me2100Settings = deviceID.Me2100Settings;
+                    m_DataSource.Me2100Settings = deviceID.Me2100Settings;
                     return true;
                 }
 
@@ -176,9 +176,9 @@ namespace AlnoTra.SysaLio
 
             // The existing data source keeps its own USB info if it has any; it is filled from the
             // scan only when missing.
-            if (dataSource.DeviceID.DeviceUsbInfo == null)
+            if (m_DataSource.DeviceID.DeviceUsbInfo == null)
             {
-                dataSource.DeviceID.DeviceUsbInfo = deviceID.DeviceUsbInfo;
+                m_DataSource.DeviceID.DeviceUsbInfo = deviceID.DeviceUsbInfo;
             }
 
             if (deviceID.IsScuDevice())
@@ -197,7 +197,7 @@ namespace AlnoTra.SysaLio
             // Copies the user's channel selection from the current settings onto the freshly
             // scanned headstages, matched by key, then adopts the scanned settings. The loop runs
             // over the current selection's count, so a scanned list must be at least as long.
-            foreach (var headstage in dataSource.DeviceID.Me2100Settings.HeadstageSettings)
+            foreach (var headstage in m_DataSource.DeviceID.Me2100Settings.HeadstageSettings)
             {
                 if (scanDeviceID.Me2100Settings.HeadstageSettings.ContainsKey(headstage.Key))
                 {
@@ -208,7 +208,7 @@ namespace AlnoTra.SysaLio
                 }
             }
 
-            dataSource.DeviceID.Me2100Settings = scanDeviceID.Me2100Settings;
+            m_DataSource.DeviceID.Me2100Settings = scanDeviceID.Me2100Settings;
         }
 
         private bool IsHeadstageOptimized()
@@ -216,8 +216,8 @@ namespace AlnoTra.SysaLio
             bool isOptimized = false;
             // The headstage counts as optimized exactly when the electrode layout differs by array
             // type name from the device default.
-            if (dataSource.MeaConfiguration.GetDefaultMeaLayout().ArrayTypeName !=
-                streamSettingsElectrode.MeaLayout.ArrayTypeName)
+            if (m_DataSource.MeaConfiguration.GetDefaultMeaLayout().ArrayTypeName !=
+                rawElectrodeStreamSettings.MeaLayout.ArrayTypeName)
             {
                 isOptimized = true;
             }
@@ -230,7 +230,7 @@ namespace AlnoTra.SysaLio
 
             // On USB-ME64, 128 and 256, the bio-analog stream is dropped only for the linear
             // layout. On USB-ME16, USB-ME32 and CI4600 VDI it is always dropped.
-            if (dataSource.DeviceID.IsUsbMe64Device() || dataSource.DeviceID.IsUsbMe128Device() || dataSource.DeviceID.IsUsbMe256Device())
+            if (m_DataSource.DeviceID.IsUsbMe64Device() || m_DataSource.DeviceID.IsUsbMe128Device() || m_DataSource.DeviceID.IsUsbMe256Device())
             {
                 if (isUsbMeLinearLayout)
                 {
@@ -240,13 +240,13 @@ namespace AlnoTra.SysaLio
                         RemoveDataOutPort(outPort);
                 }
             }
-            else if (dataSource.DeviceID.IsUsbMe16Device() || dataSource.DeviceID.IsUsbMe32Device())
+            else if (m_DataSource.DeviceID.IsUsbMe16Device() || m_DataSource.DeviceID.IsUsbMe32Device())
             {
                 var outPort = Ports.GetDataOutPort(EnStreamType.BioAnalogData);
                 if (outPort != null)
                     RemoveDataOutPort(outPort);
             }
-            else if (dataSource.DeviceID.IsCi4600VDIDevice())
+            else if (m_DataSource.DeviceID.IsCi4600VDIDevice())
             {
                 var outPort = Ports.GetDataOutPort(EnStreamType.BioAnalogData);
                 if (outPort != null)
@@ -254,23 +254,23 @@ namespace AlnoTra.SysaLio
             }
 
             ReconfigureFeedback();
-            if (!dataSource.DeviceID.IsRealtimeFeedbackAvailable())
+            if (!m_DataSource.DeviceID.IsRealtimeFeedbackAvailable())
             {
                 UncheckFeedbackBuffer();
             }
 
             // W2100 devices skip STG status, digital, auxiliary and SCU stream setup.
-            if (!dataSource.DeviceID.IsW2100Device())
+            if (!m_DataSource.DeviceID.IsW2100Device())
             {
                 ReconfigureStgStatus();
-                ReconfigureDigitalChannels();
-                ReconfigureAuxHardware();
+                UpdateDigitalChannelStateMap();
+                UpdateAuxiliaryChannelStateMap();
                 ReconfigureScuHardware();
             }
 
             // Digital-out and quality channels are configured only for devices outside the W2100,
             // MEA21 family and SCU.
-            if (!(dataSource.DeviceID.IsW2100Device() || dataSource.DeviceID.IsMea21Device() || dataSource.DeviceID.IsMea21LiteDevice() || dataSource.DeviceID.IsMea21_256Device() || dataSource.DeviceID.IsScuDevice()))
+            if (!(m_DataSource.DeviceID.IsW2100Device() || m_DataSource.DeviceID.IsMea21Device() || m_DataSource.DeviceID.IsMea21LiteDevice() || m_DataSource.DeviceID.IsMea21_256Device() || m_DataSource.DeviceID.IsScuDevice()))
             {
                 ReconfigureDigitalOutChannels();
                 ReconfigureQualityChannels();
@@ -281,14 +281,14 @@ namespace AlnoTra.SysaLio
         {
             var isOkToInitialize = true;
 
-            if (isMe2100MultiInstance && dataSource.DeviceID.IsScuDevice())
+            if (isMe2100MultiInstance && m_DataSource.DeviceID.IsScuDevice())
             {
                 bool selectedDeviceIsConnected = false;
-                foreach (var headstage in dataSource.DeviceID.Me2100Settings.HeadstageSettings)
+                foreach (var headstage in m_DataSource.DeviceID.Me2100Settings.HeadstageSettings)
                 {
                     // The selected headstage counts only if it is also connected. In that case
                     // every other headstage is marked disconnected and unselected.
-                    if (dataSource.DeviceID.Me2100Settings.SelectedMultiInstanceSerialNumber == headstage.Value.SerialNumber &&
+                    if (m_DataSource.DeviceID.Me2100Settings.SelectedMultiInstanceSerialNumber == headstage.Value.SerialNumber &&
                         headstage.Value.Connected)
                     {
                         selectedDeviceIsConnected = true;
@@ -298,9 +298,9 @@ namespace AlnoTra.SysaLio
 
                 if (selectedDeviceIsConnected)
                 {
-                    foreach (var headstage in dataSource.DeviceID.Me2100Settings.HeadstageSettings)
+                    foreach (var headstage in m_DataSource.DeviceID.Me2100Settings.HeadstageSettings)
                     {
-                        if (dataSource.DeviceID.Me2100Settings.SelectedMultiInstanceSerialNumber != headstage.Value.SerialNumber)
+                        if (m_DataSource.DeviceID.Me2100Settings.SelectedMultiInstanceSerialNumber != headstage.Value.SerialNumber)
                         {
                             headstage.Value.Connected = false;
                             headstage.Value.Selected = false;
@@ -310,7 +310,7 @@ namespace AlnoTra.SysaLio
                 else
                 {
                     bool headstageConnected = false;
-                    foreach (var headstage in dataSource.DeviceID.Me2100Settings.HeadstageSettings)
+                    foreach (var headstage in m_DataSource.DeviceID.Me2100Settings.HeadstageSettings)
                     {
                         if (headstage.Value.Connected)
                         {
@@ -325,13 +325,13 @@ namespace AlnoTra.SysaLio
                         // selection and the dictionary is reduced to that single entry. Clear
                         // happens during the enumeration, so the break right after Add is
                         // required.
-                        foreach (var headstage in dataSource.DeviceID.Me2100Settings.HeadstageSettings)
+                        foreach (var headstage in m_DataSource.DeviceID.Me2100Settings.HeadstageSettings)
                         {
                             if (headstage.Value.Connected)
                             {
-                                dataSource.DeviceID.Me2100Settings.SelectedMultiInstanceSerialNumber = headstage.Value.SerialNumber;
-                                dataSource.DeviceID.Me2100Settings.HeadstageSettings.Clear();
-                                dataSource.DeviceID.Me2100Settings.HeadstageSettings.Add(headstage.Key, headstage.Value);
+                                m_DataSource.DeviceID.Me2100Settings.SelectedMultiInstanceSerialNumber = headstage.Value.SerialNumber;
+                                m_DataSource.DeviceID.Me2100Settings.HeadstageSettings.Clear();
+                                m_DataSource.DeviceID.Me2100Settings.HeadstageSettings.Add(headstage.Key, headstage.Value);
                                 break;
                             }
                         }
@@ -356,16 +356,16 @@ namespace AlnoTra.SysaLio
                 // is still replaced on the non-linear path.
                 if (!isTradeFair)
                 {
-                    streamSettingsElectrode.MeaLayout = dataSource.MeaConfiguration.GetPredefinedMeaLayoutFromID("Linear64");
+                    rawElectrodeStreamSettings.MeaLayout = m_DataSource.MeaConfiguration.GetPredefinedMeaLayoutFromID("Linear64");
                 }
             }
             else
             {
                 if (!isTradeFair)
                 {
-                    streamSettingsElectrode.MeaLayout = dataSource.MeaConfiguration.GetDefaultLayoutLayout();
+                    rawElectrodeStreamSettings.MeaLayout = m_DataSource.MeaConfiguration.GetDefaultLayoutLayout();
                 }
-                streamSettingsMapping.MeaLayout = MeaLayout.GetStandardDummyLinearLayout(true, 4, 60, 8, "Aux");
+                analogStreamSettings.MeaLayout = MeaLayout.GetStandardDummyLinearLayout(true, 4, 60, 8, "Aux");
             }
         }
 
@@ -383,9 +383,9 @@ namespace AlnoTra.SysaLio
                 lastDigOutChannelMappings.Add(auxiliaryChannel.Key, Tuple.Create(auxiliaryChannel.Value.Item1, auxiliaryChannel.Value.Item2));
             }
 
-            streamSettingsMapping.DisplayMeaLayout = MeaLayout.GetAuxiliaryChannelsLinearLayout(lastDigOutChannelMappings);
+            analogStreamSettings.DisplayMeaLayout = MeaLayout.GetAuxiliaryChannelsLinearLayout(lastDigOutChannelMappings);
             Dictionary<int, Tuple<bool, string>> all = DataAcquisitionSettings.GetAllAuxiliaryHardwareIDs();
-            streamSettingsMapping.MeaLayout = MeaLayout.GetAuxiliaryChannelsLinearLayout(all);
+            analogStreamSettings.MeaLayout = MeaLayout.GetAuxiliaryChannelsLinearLayout(all);
         }
 
         private void SetPhysicalUnitInfos(SampledDataStreamSettings streamSettings)

@@ -4,47 +4,22 @@ using System.Collections.Generic;
 using System.Windows;
 using JaldeVia;
 using Branelor.DeviceTools;
-using Branelor.DeviceTools.CI4200;
-using Branelor.DeviceTools.CI4600;
-using Branelor.DeviceTools.HW3000;
-using Branelor.DeviceTools.MCR;
 using Branelor.Tools;
 using Branelor.DataStream;
-using GalteLio.IPC.Settings.Helper;
 using Branelor.MeaConfigurations;
-using Branelor.AudioOutputDriver;
-using SysaLio.Settings.FileDescription.Recording;
 using GalteLio;
-using GalteLio.Basistech;
-using GalteLio.Helpers;
 using GalteLio.InstrumentManagement;
 using GalteLio.IPC.DigitalOut;
 using GalteLio.Layout;
-using GalteLio.MEACP.StimulationProtocol.StimulationDecisionMaking;
 using GalteLio.Parameter;
-using GalteLio.Streams;
-using BranelorInstrumentBase.Icons;
-using BranelorInstrumentBase.RoutedEvents;
-using NorneMex.Core.DataInterfaces.Layout;
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Instruments.Contracts;
-using NorneMex.Core.IoC;
 using NorneMex.Core.Ports;
 using NorneMex.Core.Streams;
 using BranelorUserControls;
-using BranelorUserControls.ButtonPanelViewModel;
-using BranelorRealtimeFiltering.FilterInterfaces;
-using GalteLio.RawDataFileInfo;
-using AlnoTra.SysaLio.ViewModel;
-using AlnoTra.SysaLio.ViewModel.Common;
-using BranelorRefImplFilerPlugins.RawDataTools.RawDataFiler;
 using BranelorDisplayControls.Common;
 using WelraTra.Helper;
-using SysaLio.Settings.FileDescription.Extensions;
-using AlnoTra.SysaLio.Settings;
-using AlnoTra.SysaLio.ViewModel.DigitalOut;
 using AlnoTra.SysaLio.DigitalOut;
-using AlnoTra.SysaLio.ViewModel.Recording.Event.Reduction;
 using AlnoTra.SysaLio.DaqConfiguration;
 namespace AlnoTra.SysaLio
 {
@@ -55,7 +30,7 @@ namespace AlnoTra.SysaLio
 			// The handler is copied once, so a subscriber leaving mid-call cannot cause a null
 			// invoke. If there are no subscribers, the method returns before suspend mode is
 			// evaluated.
-			Action<DaqStatusChangedEventArgs> action = evtDaqStatusChanged;
+			Action<DaqStatusChangedEventArgs> action = EvtStatusChanged;
 			if (action == null)
 			{
 				return;
@@ -66,17 +41,17 @@ namespace AlnoTra.SysaLio
 			// In suspend mode, the Initial and Completed states carry the acquisition duration,
 			// and the service states carry the sleep duration. Every other state, or suspend mode
 			// off, sends false and -1.
-			if (dataSource.W2100Settings.SuspendModeEnabled)
+			if (m_DataSource.W2100Settings.SuspendModeEnabled)
 			{
 				if (e.State == JaldeVia.DataSource.EnState.Initial || e.State == JaldeVia.DataSource.EnState.Completed)
 				{
 					flag = true;
-					num = dataSource.W2100Settings.SuspendModeAcqDuration;
+					num = m_DataSource.W2100Settings.SuspendModeAcqDuration;
 				}
 				else if (e.State == JaldeVia.DataSource.EnState.ServiceListening || e.State == JaldeVia.DataSource.EnState.Service)
 				{
 					flag = true;
-					num = dataSource.W2100Settings.SuspendModeSleepDuration;
+					num = m_DataSource.W2100Settings.SuspendModeSleepDuration;
 				}
 			}
 			EnDaqStatus arg;
@@ -99,7 +74,7 @@ namespace AlnoTra.SysaLio
 					action3(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.ServiceListening, flag, num));
 					action3(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.Stopped, flag, num));
 					break;
-				case JaldeVia.DataSource.EnState.Running:
+				case JaldeVia.DataSource.EnState.Started:
 					action3(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.Measuring, flag, num));
 					break;
 				case JaldeVia.DataSource.EnState.Completed:
@@ -124,7 +99,7 @@ namespace AlnoTra.SysaLio
 							case JaldeVia.DataSource.EnReasonForStop.DataDelayed:
 								arg = EnDaqStatus.Failed;
 								break;
-							case JaldeVia.DataSource.EnReasonForStop.ErrorAtStart:
+							case JaldeVia.DataSource.EnReasonForStop.FailedStart:
 								arg = EnDaqStatus.Failed;
 								break;
 							case JaldeVia.DataSource.EnReasonForStop.UsbMeTemperatureProtection:
@@ -147,18 +122,18 @@ namespace AlnoTra.SysaLio
 		{
 			tempPath = simPath;
 			tempFile = simFile;
-			fromDownload = tradeFair;
+			isTradeFair = tradeFair;
 			ResultTuple resultTuple;
 			try
 			{
 				// The second value decides the failure path. When it is true, the device was found
 				// but could not start, so a disabled layout is shown instead of the error layout.
-				var (deviceResult, flag) = dataSource.Initialize(DataAcquisitionSettings.IsRtFeedbackOn(), isMiniHeadWithChannelTest);
+				var (deviceResult, flag) = m_DataSource.Initialize(DataAcquisitionSettings.IsRtFeedbackOn(), isMiniHeadWithChannelTest);
 				if (deviceResult.IsOK())
 				{
 					// Wireless devices do not keep the digital data out port, so it is removed
 					// before the modules are set up.
-					if (dataSource.DeviceID.IsWirelessDevice())
+					if (m_DataSource.DeviceID.IsWirelessDevice())
 					{
 						DataOutPort dataOutPort = Ports.GetDataOutPort(EnStreamType.Digital);
 						if (dataOutPort != null)
@@ -171,47 +146,47 @@ namespace AlnoTra.SysaLio
 					InitializeSpikeDetectionTimingList();
 					SetDeviceIsConnectedState();
 					resultTuple = ActivateMeaLayoutDependentModules(fromArrival);
-					if (dataSource.DeviceID.IsRealtimeFeedbackAvailable())
+					if (m_DataSource.DeviceID.IsRealtimeFeedbackAvailable())
 					{
-						daqViewModel.DaqDisplayViewModel.CopySpikeThresholdsToOverview();
+						m_DataAcquisitionViewModel.DaqDisplayViewModel.CopySpikeThresholdsToOverview();
 					}
 					// The sample rate event is raised after the layout modules are activated, so
 					// the new layout's streams receive the rate.
-					OnEvtSampleRateChanged(new SampleRateChangedEventArgs(dataSource.Property.SampleRateElectrodes, dataSource.Property.TickInMicroSec));
+					OnEvtSampleRateChanged(new SampleRateChangedEventArgs(m_DataSource.Property.SampleRateElectrodes, m_DataSource.Property.TickInMicroSec));
 					ShowInstrument(isMiniHeadWithChannelTest);
 				}
 				else
 				{
 					resultTuple = ResultTuple.CreateFailTuple(deviceResult.Message);
-					daqViewModel.IsDataAcquisitionConnected = false;
-					if (dataSource.DeviceID.IsRealtimeFeedbackAvailable())
+					m_DataAcquisitionViewModel.IsDataAcquisitionConnected = false;
+					if (m_DataSource.DeviceID.IsRealtimeFeedbackAvailable())
 					{
-						daqViewModel.InitializeRealtimeFeedbackViewModel();
+						m_DataAcquisitionViewModel.InitializeRealtimeFeedbackViewModel();
 					}
 					if (!flag)
 					{
-						if (openInConfigMode)
+						if (isConfigured)
 						{
-							UpdateGlobalInstrumentControls();
+							UpdateBranelorDisplayControls();
 							SetErrorLayout(setAsOpenedLayout: false);
 						}
 					}
 					else
 					{
 						InitializeEventTableParameter();
-						SetDisableLayout(dataSource.DeviceID.IsW2100Device());
+						SetDisableLayout(m_DataSource.DeviceID.IsW2100Device());
 					}
 					ShowInstrument(isMiniHeadWithChannelTest);
 				}
 			}
 			catch (Exception ex)
 			{
-				daqViewModel.IsDataAcquisitionConnected = false;
+				m_DataAcquisitionViewModel.IsDataAcquisitionConnected = false;
 				resultTuple = ResultTuple.CreateFailTuple(ex.Message);
 			}
 			// Digital out is set up even when initialization failed or threw, except for MEA21_256
 			// devices, whose digital out is set up elsewhere.
-			if (!dataSource.DeviceID.IsMea21_256Device())
+			if (!m_DataSource.DeviceID.IsMea21_256Device())
 			{
 				InitializeDigitalOutViewModelAndStimConfiguration();
 			}
@@ -220,29 +195,29 @@ namespace AlnoTra.SysaLio
 
 		private void SetDeviceIsConnectedState()
 		{
-			if (!dataSource.DeviceID.IsWirelessDevice())
+			if (!m_DataSource.DeviceID.IsWirelessDevice())
 			{
-				if (dataSource.DeviceID.IsW2100Device())
+				if (m_DataSource.DeviceID.IsW2100Device())
 				{
-					daqViewModel.IsDataAcquisitionConnected = true;
+					m_DataAcquisitionViewModel.IsDataAcquisitionConnected = true;
 				}
 				else
 				{
-					daqViewModel.IsDataAcquisitionConnected = dataSource.DeviceID.IsHeadstageConnected();
+					m_DataAcquisitionViewModel.IsDataAcquisitionConnected = m_DataSource.DeviceID.IsHeadstageConnected();
 				}
 			}
 			else
 			{
-				daqViewModel.IsDataAcquisitionConnected = true;
+				m_DataAcquisitionViewModel.IsDataAcquisitionConnected = true;
 			}
 		}
 
 		private bool IsSampleRateAlwaysDependentFromMeaLayoutLibrary()
 		{
 			// Returns true for the listed families and for CI4600 VDI, and false for all others.
-			if (!dataSource.DeviceID.IsMcCardDevice() && !dataSource.DeviceID.IsUsbMeDevice() && !dataSource.DeviceID.IsMea1060Device() && !dataSource.DeviceID.IsMea21Device() && !dataSource.DeviceID.IsMea21LiteDevice() && !dataSource.DeviceID.IsPeltavikDevice() && !dataSource.DeviceID.IsWirelessDevice())
+			if (!m_DataSource.DeviceID.IsMcCardDevice() && !m_DataSource.DeviceID.IsUsbMeDevice() && !m_DataSource.DeviceID.IsMea1060Device() && !m_DataSource.DeviceID.IsMea21Device() && !m_DataSource.DeviceID.IsMea21LiteDevice() && !m_DataSource.DeviceID.IsPeltavikDevice() && !m_DataSource.DeviceID.IsWirelessDevice())
 			{
-				return dataSource.DeviceID.IsCi4600VDIDevice();
+				return m_DataSource.DeviceID.IsCi4600VDIDevice();
 			}
 			return true;
 		}
@@ -255,46 +230,46 @@ namespace AlnoTra.SysaLio
 			DisableGlobalInstrumentControls();
 			SetErrorLayout(setAsOpenedLayout: true);
 			ResultTuple result = ResultTuple.CreateOkTuple();
-			if (dataSource.DeviceID.IsWirelessDevice())
+			if (m_DataSource.DeviceID.IsWirelessDevice())
 			{
-				if (openInConfigMode)
+				if (isConfigured)
 				{
-					UpdateGlobalInstrumentControls();
+					UpdateBranelorDisplayControls();
 				}
 				else
 				{
 					SetElectrodeSampleRate();
 				}
-				ActivateGlobalTrigger();
+				MeasureWpaHeadstageLayout();
 				SetElectrodeSampleRateForW2100AndMcRackDevice();
-				SetAdcs(electrodeStreamSettings.ChannelStateMap, dataSource.AdcChannelGroups.ElectrodeChannelGroup);
+				ChangeAdcChannelGroup(rawElectrodeStreamSettings.ChannelStateMap, m_DataSource.AdcChannelGroups.ElectrodeChannelGroup);
 				// Replace must come before AddOrRemove in every branch, so streams are rebuilt
 				// before channels are added or removed.
 				SetDataSource(EnStreamSettingsChangedAction.Replace);
 				SetDataSource(EnStreamSettingsChangedAction.AddOrRemove);
 			}
-			else if (dataSource.DeviceID.IsW2100Device())
+			else if (m_DataSource.DeviceID.IsW2100Device())
 			{
 				IChannelLayoutDescription channelLayoutDescription = ChannelDisplayLayoutDescriptionFactory.GetFromElectrodeArrayLayout(analogStreamSettings.DisplayMeaLayout.GetDisplayElectrodeArrayLayout(0));
-				CreateDisplayLayout(daqViewModel.DaqDisplayViewModel, channelLayoutDescription);
-				InitializeW2100Stimulator();
+				UpdateAnalogDisplayLayout(m_DataAcquisitionViewModel.DaqDisplayViewModel, channelLayoutDescription);
+				InitializeW2100McRackDevice();
 				InitializeRealtimeFeedbackViewModel();
 				SetDataSource(EnStreamSettingsChangedAction.Replace);
 				SetDataSource(EnStreamSettingsChangedAction.AddOrRemove);
 			}
-			else if (dataSource.DeviceID.IsScuDevice())
+			else if (m_DataSource.DeviceID.IsScuDevice())
 			{
-				if (!openInConfigMode)
+				if (!isConfigured)
 				{
 					int num = 0;
 					// In multi-instance mode, the first valid headstage matching the selected
 					// serial number wins. Otherwise the last valid headstage wins. With no valid
 					// headstage, the count stays 0 for the default layout.
-					foreach (KeyValuePair<string, Me2100HeadstageSetting> headstageSetting in dataSource.DeviceID.Me2100Settings.HeadstageSettings)
+					foreach (KeyValuePair<string, Me2100HeadstageSetting> headstageSetting in m_DataSource.DeviceID.Me2100Settings.HeadstageSettings)
 					{
-						if (dataSource.DeviceID.Me2100Settings.IsMe2100MultiInstanceMode)
+						if (m_DataSource.DeviceID.Me2100Settings.IsMe2100MultiInstanceMode)
 						{
-							if (Me2100HeadstageSetting.IsValidMe2100HeadstageSerialNumber(headstageSetting.Value.SerialNumber) && headstageSetting.Value.SerialNumber == dataSource.DeviceID.Me2100Settings.SelectedMultiInstanceSerialNumber)
+							if (Me2100HeadstageSetting.IsValidMe2100HeadstageSerialNumber(headstageSetting.Value.SerialNumber) && headstageSetting.Value.SerialNumber == m_DataSource.DeviceID.Me2100Settings.SelectedMultiInstanceSerialNumber)
 							{
 								num = headstageSetting.Value.NumberOfElectrodeChannels;
 								break;
@@ -305,145 +280,145 @@ namespace AlnoTra.SysaLio
 							num = headstageSetting.Value.NumberOfElectrodeChannels;
 						}
 					}
-					if (electrodeStreamSettings.MeaLayout == null)
+					if (rawElectrodeStreamSettings.MeaLayout == null)
 					{
-						electrodeStreamSettings.MeaLayout = dataSource.MeaConfiguration.GetDefaultMeaLayout(dataSource.DeviceID.PropDeviceConfig.AdapterType, num);
+						rawElectrodeStreamSettings.MeaLayout = m_DataSource.MeaConfiguration.GetDefaultMeaLayout(m_DataSource.DeviceID.PropDeviceConfig.AdapterType, num);
 					}
-					DataAcquisitionSettings.SelectedMeaID = new MeaIdentifier(electrodeStreamSettings.MeaLayout.MeaID, electrodeStreamSettings.MeaLayout.MeaName);
+					DataAcquisitionSettings.SelectedMeaID = new MeaIdentifier(rawElectrodeStreamSettings.MeaLayout.MeaID, rawElectrodeStreamSettings.MeaLayout.MeaName);
 				}
-				result = SetW2100ElectrodeStreamSettings();
-				if (!IsCommunicationAvailable())
+				result = InitializeMe2100VirtualDevice();
+				if (!HasHsAndAudioHasMaxThreeSelectedChannelsLinesEtc())
 				{
-					daqViewModel.SetDaqOverviewDisplayViewModel(null);
+					m_DataAcquisitionViewModel.SetDaqOverviewDisplayViewModel(null);
 				}
 				SetElectrodeSampleRateForW2100AndMcRackDevice();
 				InitializeRealtimeFeedbackViewModel();
 				SetDataSource(EnStreamSettingsChangedAction.Replace);
 				SetDataSource(EnStreamSettingsChangedAction.AddOrRemove);
 			}
-			else if (dataSource.DeviceID.IsMea21_256Device())
+			else if (m_DataSource.DeviceID.IsMea21_256Device())
 			{
-				if (openInConfigMode)
+				if (isConfigured)
 				{
-					UpdateGlobalInstrumentControls();
+					UpdateBranelorDisplayControls();
 				}
 				GetRecordingLayoutConfiguration(out var meaID);
 				// The layout is also applied in config mode when the device has just arrived, so a
 				// layout picked from the hardware replaces the configured one.
-				if (!openInConfigMode || fromArrival)
+				if (!isConfigured || fromArrival)
 				{
-					if (electrodeStreamSettings.MeaLayout == null)
+					if (rawElectrodeStreamSettings.MeaLayout == null)
 					{
 						// An existing layout is kept. The hardware derived ID only fills an empty
 						// one.
-						electrodeStreamSettings.MeaLayout = dataSource.MeaConfiguration.GetPredefinedMeaLayoutFromID(meaID.MeaID);
+						rawElectrodeStreamSettings.MeaLayout = m_DataSource.MeaConfiguration.GetPredefinedMeaLayoutFromID(meaID.MeaID);
 					}
-					(daqViewModel.DaqViewModel as MeaConfigCtrlViewModel).SetSelectedMeaID(meaID);
+					(m_DataAcquisitionViewModel.DaqViewModel as MeaConfigCtrlViewModel).SetSelectedMeaID(meaID);
 				}
 				SetElectrodeSampleRateForW2100AndMcRackDevice();
 				InitializeRealtimeFeedbackViewModel();
 				SetDataSource(EnStreamSettingsChangedAction.Replace);
 				SetDataSource(EnStreamSettingsChangedAction.AddOrRemove);
 			}
-			else if (dataSource.DeviceID.IsCi4600VDIDevice())
+			else if (m_DataSource.DeviceID.IsCi4600VDIDevice())
 			{
-				if (openInConfigMode)
+				if (isConfigured)
 				{
-					UpdateGlobalInstrumentControls();
+					UpdateBranelorDisplayControls();
 				}
 				else
 				{
 					SetElectrodeSampleRate();
 				}
-				SetSimpleHeadstage();
+				InitializeCi4600VDIDevice();
 				SetElectrodeSampleRateForW2100AndMcRackDevice();
-				SetAdcs(electrodeStreamSettings.ChannelStateMap, dataSource.AdcChannelGroups.ElectrodeChannelGroup);
+				ChangeAdcChannelGroup(rawElectrodeStreamSettings.ChannelStateMap, m_DataSource.AdcChannelGroups.ElectrodeChannelGroup);
 				SetDataSource(EnStreamSettingsChangedAction.Replace);
 				SetDataSource(EnStreamSettingsChangedAction.AddOrRemove);
 			}
-			else if (dataSource.DeviceID.IsMcCardDevice())
+			else if (m_DataSource.DeviceID.IsMcCardDevice())
 			{
-				if (openInConfigMode)
+				if (isConfigured)
 				{
-					UpdateGlobalInstrumentControls();
+					UpdateBranelorDisplayControls();
 				}
 				else
 				{
 					SetElectrodeSampleRate();
 				}
 				SetElectrodeSampleRateForW2100AndMcRackDevice();
-				SetAdcs(electrodeStreamSettings.ChannelStateMap, dataSource.AdcChannelGroups.ElectrodeChannelGroup);
+				ChangeAdcChannelGroup(rawElectrodeStreamSettings.ChannelStateMap, m_DataSource.AdcChannelGroups.ElectrodeChannelGroup);
 				SetDataSource(EnStreamSettingsChangedAction.Replace);
 				SetDataSource(EnStreamSettingsChangedAction.AddOrRemove);
 			}
-			else if (dataSource.DeviceID.IsUsbMeDevice())
+			else if (m_DataSource.DeviceID.IsUsbMeDevice())
 			{
 				bool isDual = false;
-				if (dataSource.DeviceID.IsUsbMe64Device() || dataSource.DeviceID.IsUsbMe128Device() || dataSource.DeviceID.IsUsbMe256Device())
+				if (m_DataSource.DeviceID.IsUsbMe64Device() || m_DataSource.DeviceID.IsUsbMe128Device() || m_DataSource.DeviceID.IsUsbMe256Device())
 				{
 					InitializeMe64Resources(isMiniHeadWithChannelTest);
-					if (openInConfigMode)
+					if (isConfigured)
 					{
 						// Dual mode is only checked for ME64, ME128 and ME256 in config mode. When
 						// it has changed, audio is reconfigured without writing settings before
 						// the audio channels are rebuilt.
-						isDual = IsDualModeChanged();
+						isDual = IsHeadstageOptimized();
 					}
 				}
-				if (openInConfigMode)
+				if (isConfigured)
 				{
-					UpdateGlobalInstrumentControls();
+					UpdateBranelorDisplayControls();
 					if (isDual)
 					{
 						ConfigureAud(null, writeSettings: false);
 					}
-					daqViewModel.InitializeAndAddAudioChannels();
-					InitializeAudioDisplayViewModel();
+					m_DataAcquisitionViewModel.InitializeAndAddAudioChannels();
+					InitAuxAudioSettings();
 				}
 				else
 				{
 					SetElectrodeSampleRate();
 				}
 				SetElectrodeSampleRateForW2100AndMcRackDevice();
-				SetAdcs(electrodeStreamSettings.ChannelStateMap, dataSource.AdcChannelGroups.ElectrodeChannelGroup);
+				ChangeAdcChannelGroup(rawElectrodeStreamSettings.ChannelStateMap, m_DataSource.AdcChannelGroups.ElectrodeChannelGroup);
 				SetDataSource(EnStreamSettingsChangedAction.Replace);
 				SetDataSource(EnStreamSettingsChangedAction.AddOrRemove);
 			}
-			else if (dataSource.DeviceID.IsMea1060Device())
+			else if (m_DataSource.DeviceID.IsMea1060Device())
 			{
-				if (openInConfigMode)
+				if (isConfigured)
 				{
-					UpdateGlobalInstrumentControls();
+					UpdateBranelorDisplayControls();
 				}
 				else
 				{
 					SetElectrodeSampleRate();
 				}
 				SetElectrodeSampleRateForW2100AndMcRackDevice();
-				SetAdcs(electrodeStreamSettings.ChannelStateMap, dataSource.AdcChannelGroups.ElectrodeChannelGroup);
+				ChangeAdcChannelGroup(rawElectrodeStreamSettings.ChannelStateMap, m_DataSource.AdcChannelGroups.ElectrodeChannelGroup);
 				SetDataSource(EnStreamSettingsChangedAction.Replace);
 				SetDataSource(EnStreamSettingsChangedAction.AddOrRemove);
 			}
-			else if (dataSource.DeviceID.IsMea21Device() || dataSource.DeviceID.IsMea21LiteDevice() || dataSource.DeviceID.IsPeltavikDevice())
+			else if (m_DataSource.DeviceID.IsMea21Device() || m_DataSource.DeviceID.IsMea21LiteDevice() || m_DataSource.DeviceID.IsPeltavikDevice())
 			{
-				if (openInConfigMode)
+				if (isConfigured)
 				{
-					UpdateGlobalInstrumentControls();
-					OnEvtMeaLayoutChanged(new MeaLayoutChangedEventArgs(dataSource.DeviceID, electrodeStreamSettings.MeaLayout, 0));
+					UpdateBranelorDisplayControls();
+					OnEvtMeaLayoutChanged(new MeaLayoutChangedEventArgs(m_DataSource.DeviceID, rawElectrodeStreamSettings.MeaLayout, 0));
 				}
 				else
 				{
 					SetElectrodeSampleRate();
 				}
 				SetElectrodeSampleRateForW2100AndMcRackDevice();
-				SetAdcs(electrodeStreamSettings.ChannelStateMap, dataSource.AdcChannelGroups.ElectrodeChannelGroup);
+				ChangeAdcChannelGroup(rawElectrodeStreamSettings.ChannelStateMap, m_DataSource.AdcChannelGroups.ElectrodeChannelGroup);
 				InitializeRealtimeFeedbackViewModel();
 				SetDataSource(EnStreamSettingsChangedAction.Replace);
 				SetDataSource(EnStreamSettingsChangedAction.AddOrRemove);
 			}
 			else
 			{
-				daqViewModel.InitializeMultiwellLayout(isMultiwellReplay: false, electrodeStreamSettings.MeaLayout, DataAcquisitionSettings.MultiwellLayoutSettings, DataAcquisitionSettings.GetRtFeedbackLayoutSettings(), EnButtonPanelType.MultiPlate);
+				m_DataAcquisitionViewModel.InitializeMultiwellLayout(initButtonStates: false, rawElectrodeStreamSettings.MeaLayout, DataAcquisitionSettings.MultiwellLayoutSettings, DataAcquisitionSettings.GetRtFeedbackLayoutSettings(), ButtonPanelViewModel.EnButtonPanelType.MultiPlate);
 				ReconfigureAudioWithTimeMarkerIfNecessary(writeSettings: false);
 			}
 			return result;
@@ -452,15 +427,15 @@ namespace AlnoTra.SysaLio
 		private void InitializeDigitalOutViewModelAndStimConfiguration()
 		{
 			// Devices without digital out return here, leaving dOHandler unchanged.
-			bool flag = DigitalOutSettings.IsDigOutAvailable(dataSource.DeviceID.ProductID);
+			bool flag = DigitalOutSettings.IsDigOutAvailable(m_DataSource.DeviceID.ProductID);
 			if (!flag)
 			{
 				return;
 			}
-			bool flag2 = dataSource.DeviceID.IsMea21_256Device();
+			bool flag2 = m_DataSource.DeviceID.IsMea21_256Device();
 			if (flag2)
 			{
-				JaldeVia.DataSource.EnStimulationLayoutConfiguration stimulationLayoutConfiguration = dataSource.GetStimulationLayoutConfiguration();
+				JaldeVia.DataSource.EnStimulationLayoutConfiguration stimulationLayoutConfiguration = m_DataSource.GetStimulationLayoutConfiguration();
 				// When the device reports a different stimulation layout than the one the settings
 				// were saved with, the saved bit and stimulus infos are thrown away. With empty
 				// lists, InitInfos below rebuilds them for the new layout, because it runs only
@@ -476,13 +451,13 @@ namespace AlnoTra.SysaLio
 			{
 				// Devices other than MEA21_256 always get the default layout. That way a later
 				// MEA21_256 session sees a mismatch and resets its infos.
-				DataAcquisitionSettings.DigitalOutSettings.SetStimulationLayoutConfigurationForMea21_256(JaldeVia.DataSource.EnStimulationLayoutConfiguration.SelectValidDefault);
+				DataAcquisitionSettings.DigitalOutSettings.SetStimulationLayoutConfigurationForMea21_256(JaldeVia.DataSource.EnStimulationLayoutConfiguration.Unknown);
 			}
 			if (DataAcquisitionSettings.DigitalOutSettings.BitInfos.Count == 0)
 			{
-				DataAcquisitionSettings.DigitalOutSettings.InitInfos(dataSource.DeviceID);
+				DataAcquisitionSettings.DigitalOutSettings.InitInfos(m_DataSource.DeviceID);
 			}
-			if (dataSource.DeviceID.IsMe2100OrMea2100LpMultiInstance())
+			if (m_DataSource.DeviceID.IsMe2100OrMea2100LpMultiInstance())
 			{
 				foreach (BitInfo bitInfo in DataAcquisitionSettings.DigitalOutSettings.BitInfos)
 				{
@@ -490,45 +465,45 @@ namespace AlnoTra.SysaLio
 					// mode is brought into line with the current mode. The order of the two checks
 					// does not matter, because each one only matches the instruments the other
 					// leaves alone.
-					if (IsScuStimulatorMultiInstanceMode && (bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.W2107_01 || bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.W2107_02 || bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.W2107_03 || bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.W2107_04))
+					if (IsScuStimulatorMultiInstanceMode && (bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.Stimulator9 || bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.Stimulator10 || bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.Stimulator11 || bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.Stimulator12))
 					{
-						bitInfo.DigitalOutInstrument = EnDigitalOutInstrument.ScuStimulator;
+						bitInfo.DigitalOutInstrument = EnDigitalOutInstrument.ScuStimulatorMultiInstanceMode;
 					}
-					if (!IsScuStimulatorMultiInstanceMode && bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.ScuStimulator)
+					if (!IsScuStimulatorMultiInstanceMode && bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.ScuStimulatorMultiInstanceMode)
 					{
 						// Outside SCU stimulator multi-instance mode, a bit owned by the SCU
 						// stimulator is spread back over the four W2107 stimulators by its virtual
 						// device index modulo 4. For example, virtual device 6 maps to W2107_01 +
 						// 2, which is W2107_03. This relies on W2107_01 to W2107_04 being
 						// consecutive enum values.
-						bitInfo.DigitalOutInstrument = EnDigitalOutInstrument.W2107_01 + bitInfo.VirtualVirtualDevice % 4;
+						bitInfo.DigitalOutInstrument = EnDigitalOutInstrument.Stimulator9 + bitInfo.VirtualVirtualDevice % 4;
 					}
 				}
 			}
-			int virtualVirtualDevice = dataSource.DeviceID.GetVirtualVirtualDevice();
+			int virtualVirtualDevice = m_DataSource.DeviceID.GetVirtualVirtualDevice();
 			// The handler from an earlier activation is unsubscribed before it is replaced.
 			// Otherwise it would keep raising shared memory changes into this instance, and the
 			// bit infos would be overwritten twice.
-			if (dOHandler != null)
+			if (m_dacqDigitalOutControl != null)
 			{
-				dOHandler.EvtSharedMemoryChanged -= OnEvtSharedMemoryForDigitalOutChanged;
+				m_dacqDigitalOutControl.EvtSharedMemoryChanged -= OnEvtSharedMemoryForDigitalOutChanged;
 			}
-			dOHandler = new DigitalOutHandler();
-			dOHandler.EvtSharedMemoryChanged += OnEvtSharedMemoryForDigitalOutChanged;
+			m_dacqDigitalOutControl = new DigitalOutHandler();
+			m_dacqDigitalOutControl.EvtSharedMemoryChanged += OnEvtSharedMemoryForDigitalOutChanged;
 			// MaxInstanceCount sizes the shared region across instances. This instance's virtual
 			// device tells the handler which slot belongs to it.
-			dOHandler.Init(base.GlobalEnvironment.MaxInstanceCount, virtualVirtualDevice, DataAcquisitionSettings.DigitalOutSettings.BitInfos);
+			m_dacqDigitalOutControl.Init(base.GlobalEnvironment.MaxInstanceCount, virtualVirtualDevice, DataAcquisitionSettings.DigitalOutSettings.BitInfos);
 			// Only the instance whose virtual device is the digital out master in shared memory
 			// configures the hardware and publishes. Every other instance takes the master's bit
 			// list as it stands, so all running instances share one digital out setup.
-			if (virtualVirtualDevice != dOHandler.GetSharedMemoryInfo().VirtualVirtualDeviceOfDigitalOutMaster)
+			if (virtualVirtualDevice != m_dacqDigitalOutControl.GetSharedMemoryInfo().VirtualVirtualDeviceOfDigitalOutMaster)
 			{
-				DataAcquisitionSettings.DigitalOutSettings.BitInfos = dOHandler.GetSharedMemoryInfo().BitInfos;
+				DataAcquisitionSettings.DigitalOutSettings.BitInfos = m_dacqDigitalOutControl.GetSharedMemoryInfo().BitInfos;
 			}
 			else
 			{
 				ConfigureDigitalOuts(fromDownload: false);
-				PublishDigitalOutConfiguration();
+				UpdateDigitalOutSelection();
 			}
 			DownloadStimulusInfos(fromDownload: false);
 			UpdateDigitalOutViewModelFromDaqSettings();
@@ -536,12 +511,12 @@ namespace AlnoTra.SysaLio
 
 		private void InitializeRealtimeFeedbackViewModel()
 		{
-			if (!dataSource.DeviceID.IsRealtimeFeedbackAvailable())
+			if (!m_DataSource.DeviceID.IsRealtimeFeedbackAvailable())
 			{
 				return;
 			}
 			CreateRealtimeFeedbackViewModelMultiStream((InfoStreamAnalog)digitalStreamSettings.InfoStream);
-			InitializeRealtimeFeedbackFilterViewModel();
+			InitializeDataAcquisitionSettings();
 			BindRtFeedbackStreamAndFillLayoutSettings(digitalStreamSettings);
 		}
 
@@ -550,15 +525,15 @@ namespace AlnoTra.SysaLio
 			// If no adapter case matches for SixWell or NineWell, meaID stays at its default
 			// value.
 			meaID = new MeaIdentifier();
-			if (openInConfigMode)
+			if (isConfigured)
 			{
-				Branelor.MeaConfigurations.MeaLayout meaLayout = electrodeStreamSettings.MeaLayout;
+				Branelor.MeaConfigurations.MeaLayout meaLayout = rawElectrodeStreamSettings.MeaLayout;
 				meaID = new MeaIdentifier(meaLayout.MeaID, meaLayout.MeaName);
 				return;
 			}
-			JaldeVia.DataSource.EnStimulationLayoutConfiguration stimulationLayoutConfiguration = dataSource.GetStimulationLayoutConfiguration();
-			Branelor.DeviceTools.DeviceID.EnAdapterType adapterType = dataSource.DeviceID.PropDeviceConfig.AdapterType;
-			if (stimulationLayoutConfiguration == JaldeVia.DataSource.EnStimulationLayoutConfiguration.Mea256)
+			JaldeVia.DataSource.EnStimulationLayoutConfiguration stimulationLayoutConfiguration = m_DataSource.GetStimulationLayoutConfiguration();
+			Branelor.DeviceTools.DeviceID.EnAdapterType adapterType = m_DataSource.DeviceID.PropDeviceConfig.AdapterType;
+			if (stimulationLayoutConfiguration == JaldeVia.DataSource.EnStimulationLayoutConfiguration.SingleWell)
 			{
 				if (adapterType == Branelor.DeviceTools.DeviceID.EnAdapterType.Mea256)
 				{
@@ -636,7 +611,7 @@ namespace AlnoTra.SysaLio
 		private void OnEvtSharedMemoryForDigitalOutChanged(SharedMemoryForDigtialOutEventArgs sharedMemoryForDigitalOutEventArgs)
 		{
 			DigitalOutSettings digitalOutSettings = DataAcquisitionSettings.DigitalOutSettings;
-			List<BitInfo> bitInfos = dOHandler.GetSharedMemoryInfo().BitInfos;
+			List<BitInfo> bitInfos = m_dacqDigitalOutControl.GetSharedMemoryInfo().BitInfos;
 			digitalOutSettings.BitInfos = bitInfos;
 			DownloadStimulusInfos(fromDownload: false);
 			UpdateDigitalOutViewModelFromDaqSettings();
@@ -649,7 +624,7 @@ namespace AlnoTra.SysaLio
 			// this path.
 			if (isUiThreadRequired)
 			{
-				base.UI.Dispatcher.BeginInvoke(new Action(UpdateDigitalOutViewModelConfigMode));
+				base.UI.Dispatcher.BeginInvoke(new Action(UpdateDigitalOutViewModelMasterMode));
 				return;
 			}
 			UpdateDigitalOutViewModelMasterMode();
@@ -658,33 +633,33 @@ namespace AlnoTra.SysaLio
 
 		private void UpdateDigitalOutViewModelMasterMode()
 		{
-			int virtualVirtualDeviceOfDigitalOutMaster = dOHandler.GetSharedMemoryInfo().VirtualVirtualDeviceOfDigitalOutMaster;
-			daqViewModel.DigitalOutViewModel.DigitalOutSelectViewModel.CreateVMs(virtualVirtualDeviceOfDigitalOutMaster);
-			daqViewModel.DigitalOutViewModel.DigitalOutGeneratorViewModel.CreateVMs();
+			int virtualVirtualDeviceOfDigitalOutMaster = m_dacqDigitalOutControl.GetSharedMemoryInfo().VirtualVirtualDeviceOfDigitalOutMaster;
+			m_DataAcquisitionViewModel.DigitalOutViewModel.DigitalOutSelectViewModel.CreateVMs(virtualVirtualDeviceOfDigitalOutMaster);
+			m_DataAcquisitionViewModel.DigitalOutViewModel.DigitalOutGeneratorViewModel.CreateVMs();
 		}
 
 		public void UpdateInstrumentsFromDigitalOutSelection()
 		{
-			this.evtNewBitInfosForDigitalOut?.Invoke(DataAcquisitionSettings.DigitalOutSettings.BitInfos);
+			this.EvtUpdateInstrumentFromDigitalOutSelection?.Invoke(DataAcquisitionSettings.DigitalOutSettings.BitInfos);
 		}
 
 		public string GetIfbIOVoltage()
 		{
-			if (dataSource != null)
+			if (m_DataSource != null)
 			{
-				return dataSource.GetIfbIOVoltage();
+				return m_DataSource.GetIfbIOVoltage();
 			}
 			return "N/A";
 		}
 
 		public void ConfigureDigitalOuts(bool fromDownload)
 		{
-			dacqDigOutHelper.ConfigureDigitalOuts(fromDownload);
+			m_dacqDigOutHelper.ConfigureDigitalOuts(fromDownload);
 		}
 
 		public void DownloadStimulusInfos(bool fromDownload)
 		{
-			int virtualVirtualDevice = dataSource.DeviceID.GetVirtualVirtualDevice();
+			int virtualVirtualDevice = m_DataSource.DeviceID.GetVirtualVirtualDevice();
 			for (int i = 0; i < DataAcquisitionSettings.DigitalOutSettings.BitInfos.Count; i++)
 			{
 				BitInfo bitInfo = DataAcquisitionSettings.DigitalOutSettings.BitInfos[i];
@@ -693,9 +668,9 @@ namespace AlnoTra.SysaLio
 				StimulusInfo stimulusInfo = DataAcquisitionSettings.DigitalOutSettings.StimulusInfos[i];
 				// Only bits that target the MEA21_256 stimulator of this instance's own virtual
 				// device are downloaded. Bits owned by other instances are skipped.
-				if (bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.Mea21_256 && bitInfo.VirtualVirtualDevice == virtualVirtualDevice)
+				if (bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.DigitalOutStimulator && bitInfo.VirtualVirtualDevice == virtualVirtualDevice)
 				{
-					DeviceResult deviceResult = dacqDigOutHelper.CheckAppropriateDigBitOrStimInfoIsInvalid_(bitInfo, stimulusInfo);
+					DeviceResult deviceResult = m_dacqDigOutHelper.SetDigitalOutStartAndStopTriggerAndRepeat(bitInfo, stimulusInfo);
 					if (!deviceResult.IsOK())
 					{
 						// An invalid bit or stimulus pairing is always reported, and all later
@@ -703,7 +678,7 @@ namespace AlnoTra.SysaLio
 						MessageBox.Show(deviceResult.Message);
 						break;
 					}
-					deviceResult = DownloadStimulusInfos_(bitInfo, stimulusInfo);
+					deviceResult = DownloadDigitalOutStimulatorData(bitInfo, stimulusInfo);
 					if (!deviceResult.IsOK())
 					{
 						// A failed download during startup or a shared memory update ends the loop

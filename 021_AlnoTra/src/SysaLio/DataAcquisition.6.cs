@@ -6,36 +6,23 @@ using System.Windows.Interop;
 using System.Windows;
 using JaldeVia;
 using Branelor.DeviceTools;
-using Branelor.DeviceTools.Devices;
-using Branelor.DeviceTools.Wearable;
 using Branelor.MeaConfigurations;
 using Branelor.Tools;
 using AlnoTra.SysaLio.DaqConfiguration;
-using AlnoTra.SysaLio.Forms;
-using AlnoTra.SysaLio.UserControls;
-using AlnoTra.SysaLio.ViewModels;
 using BranelorDisplayControls.Common;
 using WelraTra.Helper;
 using GalteLio.InstrumentManagement;
 using GalteLio.IPC.DigitalOut;
 using GalteLio.Layout;
 using GalteLio.Parameter;
-using GalteLio.Streams;
-using BranelorInstrumentBase;
-using NorneMex.Core.Extensibility;
-using NorneMex.Core.Extensions;
 using NorneMex.Core.Instruments.Accessories;
 using NorneMex.Core.Instruments.Contracts;
-using NorneMex.Core.Items;
-using NorneMex.Core.IPC.Clients;
 using NorneMex.Core.Ports;
 using NorneMex.Core.Streams;
-using NorneMex.Core.WpfTools;
 using YAXLib;
 using Cursors = System.Windows.Input.Cursors;
 using MeaLayout = Branelor.MeaConfigurations.MeaLayout;
 using MessageBoxButton = System.Windows.MessageBoxButton;
-using Size = GalteLio.Layout.Size;
 using MeaIdentifier = GalteLio.Layout.MeaIdentifier;
 
 namespace AlnoTra.SysaLio
@@ -61,7 +48,7 @@ namespace AlnoTra.SysaLio
             {
                 // Every group that starts on this line triggers the marker, but only one marker
                 // pair is written even if several groups start here.
-                var startingGroups = stimulusInfo.Groups.Where(x => x.FirstLineIndex == i).ToList();
+                var startingGroups = stimulusInfo.Groups.Where(x => x.Begin == i).ToList();
 
                 if (startingGroups.Any())
                 {
@@ -103,7 +90,7 @@ namespace AlnoTra.SysaLio
 
                 // Only the first group ending on this line is used for the closing repeat count. A
                 // group whose Repeat is null closes with a count of 1.
-                var endingGroups = stimulusInfo.Groups.Where(x => x.LastLineIndex == i).ToList();
+                var endingGroups = stimulusInfo.Groups.Where(x => x.End == i).ToList();
 
                 if (endingGroups.Any())
                 {
@@ -114,7 +101,7 @@ namespace AlnoTra.SysaLio
 
             // The arrays are sent for the selected bit only. An empty line list produces two empty
             // arrays.
-            return tg.DownloadDigitalOutStimulatorData(bitInfo.Bit, values.ToArray(), times.ToArray());
+            return m_DataSource.DownloadDigitalOutStimulatorData(bitInfo.Bit, values.ToArray(), times.ToArray());
         }
 
         /// <summary>
@@ -124,21 +111,21 @@ namespace AlnoTra.SysaLio
         public void DigitalOutStimulatorStartStop(BitInfo bitInfo, bool start)
         {
             DeviceResult result;
-            switch (tg.DeviceID)
+            switch (m_DataSource.DeviceID)
             {
                 // Both the Mea21 and Mea21 Lite families share the same call; the 256 variant is
                 // tested separately in the next case.
                 case var x when x.IsMea21Device() || x.IsMea21LiteDevice():
-                    result = tg.SetMea2100DigitalOutStimulatorStartStop(bitInfo.Bit, start);
+                    result = m_DataSource.SetMea2100DigitalOutStimulatorStartStop(bitInfo.Bit, start);
                     break;
                 case var x when x.IsMea21_256Device():
-                    result = tg.SetMea2100_256_DigitalOutStimulatorStartStop(bitInfo.Bit, start);
+                    result = m_DataSource.SetMea2100_256_DigitalOutStimulatorStartStop(bitInfo.Bit, start);
                     break;
                 case var x when x.IsScuDevice():
-                    result = tg.SetMe2100DigitalOutStimulatorStartStop(bitInfo.Bit, start);
+                    result = m_DataSource.SetMe2100DigitalOutStimulatorStartStop(bitInfo.Bit, start);
                     break;
                 case var x when x.IsW2100Device():
-                    result = tg.SetW2100DigitalOutStimulatorStartStop(bitInfo.Bit, start);
+                    result = m_DataSource.SetW2100DigitalOutStimulatorStartStop(bitInfo.Bit, start);
                     break;
                 default:
                     result = DeviceResult.CreateFailResult("DigitalOutStimulatorStartStop doesn't support this device.");
@@ -213,13 +200,13 @@ namespace AlnoTra.SysaLio
         /// </summary>
         private void InitializeDataAcquisitionSettings()
         {
-            var isRealtimeFeedbackAvailable = tg.DeviceID.IsRealtimeFeedbackAvailable();
+            var isRealtimeFeedbackAvailable = m_DataSource.DeviceID.IsRealtimeFeedbackAvailable();
             if (isRealtimeFeedbackAvailable)
             {
                 DataAcquisitionSettings.RealtimeFeedbackSettings.Initialize(
-                    ((StreamSettings) su).MeaLayout,
-                    ((StreamSettings) su).ChannelStateMap);
-                ti.RealtimeFeedbackViewModel.MeaLayout = ((StreamSettings) su).MeaLayout;
+                    ((StreamSettings) rawElectrodeStreamSettings).MeaLayout,
+                    ((StreamSettings) rawElectrodeStreamSettings).ChannelStateMap);
+                m_DataAcquisitionViewModel.RealtimeFeedbackViewModel.MeaLayout = ((StreamSettings) rawElectrodeStreamSettings).MeaLayout;
             }
         }
 
@@ -229,22 +216,22 @@ namespace AlnoTra.SysaLio
         /// </summary>
         private ResultTuple MeasureWpaHeadstageLayout()
         {
-            var scanResult = tg.ScanForWpaHeadstages();
+            var scanResult = m_DataSource.ScanForWpaHeadstages();
 
             // Check for errors
             if (!scanResult.IsOK())
             {
-                ti.InitEmptyHeadstageItems();
+                m_DataAcquisitionViewModel.InitEmptyHeadstageItems();
                 // Here to.Enabled takes the value of tr, not a fixed value.
-                to.Enabled = tr;
+                timer.Enabled = m_hideStreams;
 
                 return ResultTuple.CreateFailTuple(scanResult.Message);
             }
 
-            ti.OnWpaScanHeadstagesExecuted(null);
+            m_DataAcquisitionViewModel.OnWpaScanHeadstagesExecuted(null);
 
             if (DataAcquisitionSettings.IsInstrumentWindowOpen)
-                to.Enabled = true;
+                timer.Enabled = true;
             return ResultTuple.CreateOkTuple();
         }
 
@@ -258,18 +245,18 @@ namespace AlnoTra.SysaLio
         {
             var deviceResult = ResultTuple.CreateOkTuple();
 
-            if (!tg.DeviceID.IsScuDevice()) return deviceResult;
+            if (!m_DataSource.DeviceID.IsScuDevice()) return deviceResult;
 
             // The selected MEA comes from su's layout, but the display layout is built from sv's
             // DisplayMeaLayout, display index 0.
-            DataAcquisitionSettings.SelectedMeaID = new MeaIdentifier(((StreamSettings) su).MeaLayout.MeaID, ((StreamSettings) su).MeaLayout.MeaName);
-            IChannelLayoutDescription channelLayoutDescription = ChannelDisplayLayoutDescriptionFactory.GetFromElectrodeArrayLayout(((StreamSettings) sv).DisplayMeaLayout.GetDisplayElectrodeArrayLayout(0));
+            DataAcquisitionSettings.SelectedMeaID = new MeaIdentifier(((StreamSettings) rawElectrodeStreamSettings).MeaLayout.MeaID, ((StreamSettings) rawElectrodeStreamSettings).MeaLayout.MeaName);
+            IChannelLayoutDescription channelLayoutDescription = ChannelDisplayLayoutDescriptionFactory.GetFromElectrodeArrayLayout(((StreamSettings) analogStreamSettings).DisplayMeaLayout.GetDisplayElectrodeArrayLayout(0));
 
-            InitDisplayLayout(ti.DaqDisplayViewModel, channelLayoutDescription);
+            UpdateAnalogDisplayLayout(m_DataAcquisitionViewModel.DaqDisplayViewModel, channelLayoutDescription);
 
             // Default headstage layouts are created only when tn is false and none exist yet, so
             // existing selections are kept.
-            if (!tn && DataAcquisitionSettings.SelectedMeaLayoutsForHeadstages == null)
+            if (!isConfigured && DataAcquisitionSettings.SelectedMeaLayoutsForHeadstages == null)
             {
                 var meaLayout = new MeaLayoutsForHeadstages()
                 {
@@ -284,25 +271,25 @@ namespace AlnoTra.SysaLio
             }
 
             // The scan result does not stop initialisation; it only changes the returned tuple.
-            var re = ti.ScanMe2100Headstages(true, tn, uk);
+            var re = m_DataAcquisitionViewModel.ScanMe2100Headstages(true, isConfigured, isMe2100MultiInstance);
             if (!re.IsOK()) deviceResult = ResultTuple.CreateFailTuple(re.Message);
 
-            var range = tg.GetScuDacRange();
-            ti.SetW2100DacRange(range);
+            var range = m_DataSource.GetScuDacRange();
+            m_DataAcquisitionViewModel.SetW2100DacRange(range);
 
-            ti.InitAnalogOutAdcRangeInfos(tg.Property.VoltageRangeMinInMicroVoltElectrodeGroup,
-                tg.Property.VoltageRangeMaxInMicroVoltElectrodeGroup);
+            m_DataAcquisitionViewModel.InitAnalogOutAdcRangeInfos(m_DataSource.Property.VoltageRangeMinInMicroVoltElectrodeGroup,
+                m_DataSource.Property.VoltageRangeMaxInMicroVoltElectrodeGroup);
 
-            var scuRange = tg.GetScuAnalogOutAdcRange();
-            ti.SetScuAnalogOutAdcRange(scuRange);
-            ti.UpdateScuAnalogOutEnabled();
+            var scuRange = m_DataSource.GetScuAnalogOutAdcRange();
+            m_DataAcquisitionViewModel.SetScuAnalogOutAdcRange(scuRange);
+            m_DataAcquisitionViewModel.UpdateScuAnalogOutEnabled();
 
             // Hardware calibration parameters are pushed only for GE2100 devices.
-            switch (tg.DeviceID)
+            switch (m_DataSource.DeviceID)
             {
                 case var x when x.IsGe2100Device():
                     var ge2100CalibSettings = GetGe2100CalibSettings();
-                    tg.SetGe2100HwCalibrationParams(ge2100CalibSettings);
+                    m_DataSource.SetGe2100HwCalibrationParams(ge2100CalibSettings);
                     break;
             }
 
@@ -314,9 +301,9 @@ namespace AlnoTra.SysaLio
         /// </summary>
         private GE2100CalibSettings GetGe2100CalibSettings()
         {
-            var result = new GE2100CalibSettings(tg.DeviceID.Me2100Settings);
-            var resistorValues = tg.GetGe2100ResistorSettings();
-            foreach (var kvp in tg.DeviceID.Me2100Settings.HeadstageSettings)
+            var result = new GE2100CalibSettings(m_DataSource.DeviceID.Me2100Settings);
+            var resistorValues = m_DataSource.GetGe2100ResistorSettings();
+            foreach (var kvp in m_DataSource.DeviceID.Me2100Settings.HeadstageSettings)
             {
                 if (!resistorValues.ContainsKey(kvp.Key))
                     continue;
@@ -335,7 +322,7 @@ namespace AlnoTra.SysaLio
         /// </summary>
         private (int vds, int vgs) GetCalibValues(string hsSerial, int connectorIndex)
         {
-            (int calibConnectorIndex, GE2100CalibValues me21Calib) = tg.GE2100CalibSettings.Ge2100Calib[hsSerial];
+            (int calibConnectorIndex, GE2100CalibValues me21Calib) = m_DataSource.GE2100CalibSettings.Ge2100Calib[hsSerial];
 
             if (calibConnectorIndex != connectorIndex)
                 return (100000, -100000);
@@ -355,7 +342,7 @@ namespace AlnoTra.SysaLio
         /// </summary>
         private ResultTuple InitializeW2100McRackDevice()
         {
-            if (!tn)
+            if (!isConfigured)
             {
                 DataAcquisitionSettings.SelectedMeaLayoutsForHeadstages = new MeaLayoutsForHeadstages
                 {
@@ -367,34 +354,34 @@ namespace AlnoTra.SysaLio
                 };
             }
 
-            var hsLayoutResult = ti.ScanW2100Headstages(true, tn);
+            var hsLayoutResult = m_DataAcquisitionViewModel.ScanW2100Headstages(true, isConfigured);
 
             // A failed scan always disables to. A successful scan sets it to tr only while the
             // window is open; otherwise to is left unchanged.
             if (hsLayoutResult.IsOK())
             {
                 if (DataAcquisitionSettings.IsInstrumentWindowOpen)
-                    to.Enabled = tr;
+                    timer.Enabled = m_hideStreams;
             }
             else
-                to.Enabled = false;
+                timer.Enabled = false;
 
-            if (tg.DeviceID.IsW2100ReceiverAnalogOut()) // W2100_V1X & W2100_V2X
+            if (m_DataSource.DeviceID.IsW2100ReceiverAnalogOut()) // W2100_V1X & W2100_V2X
             {
-                var rangeMax = tg.GetW2100DacRange();
-                ti.SetW2100DacRange(rangeMax);
+                var rangeMax = m_DataSource.GetW2100DacRange();
+                m_DataAcquisitionViewModel.SetW2100DacRange(rangeMax);
             }
 
             // If the headstage mode query fails, visibility falls back to the multi-well mode flag
             // alone, ignoring whether such a headstage is mounted.
-            var getHeadstageModeResult = tg.GetW2100HeadstageMode(out bool anyMultiWellHsMounted);
+            var getHeadstageModeResult = m_DataSource.GetW2100HeadstageMode(out bool anyMultiWellHsMounted);
             if (getHeadstageModeResult.IsOK())
             {
-                ti.DaqViewModel.IsW2100SelectDisplayHeadstageVisible =
+                m_DataAcquisitionViewModel.DaqViewModel.IsW2100SelectDisplayHeadstageVisible =
                     IsW2100MultiWellMode && anyMultiWellHsMounted;
             }
             else
-                ti.DaqViewModel.IsW2100SelectDisplayHeadstageVisible =
+                m_DataAcquisitionViewModel.DaqViewModel.IsW2100SelectDisplayHeadstageVisible =
                     IsW2100MultiWellMode;
 
             return hsLayoutResult.IsOK()
@@ -412,18 +399,18 @@ namespace AlnoTra.SysaLio
         /// </summary>
         private ResultTuple InitializeCi4600VDIDevice()
         {
-            var dataAcquisitionModule = tg;
+            var dataAcquisitionModule = m_DataSource;
 
             bool clearParameters = false;
-            var localTraceSwitch = tp;
+            var localTraceSwitch = _traceSwitch;
 
             dataAcquisitionModule.InitializeCi4600VDIParameters(clearParameters, localTraceSwitch);
 
-            var ci4600VDIModuleViewModel = (Ci4600VDIConfigCtrlViewModel)ti.DaqViewModel;
-            ci4600VDIModuleViewModel.InitializeParameters(tg.Ci4600VDI);
+            var ci4600VDIModuleViewModel = (Ci4600VDIConfigCtrlViewModel)m_DataAcquisitionViewModel.DaqViewModel;
+            ci4600VDIModuleViewModel.InitializeParameters(m_DataSource.Ci4600VDI);
             ci4600VDIModuleViewModel.SetHardwareDefaultValues();
             // A fixed sample rate of 31250 is applied after the hardware defaults are set.
-            tg.SetSampleRate(31250, true);
+            m_DataSource.SetSampleRate(31250, true);
 
             return ResultTuple.CreateOkTuple();
         }
@@ -438,8 +425,8 @@ namespace AlnoTra.SysaLio
         /// </summary>
         private void UpdateW2100Firmware(bool checkOnly = false)
         {
-            ss = true;
-            var updateResult = tg.FirmwareUpdate(DataAcquisitionSettings.FirmwareFilePath, checkOnly);
+            m_modeToggleAnimationRunning = true;
+            var updateResult = m_DataSource.FirmwareUpdate(DataAcquisitionSettings.FirmwareFilePath, checkOnly);
             if (!updateResult.IsOK())
             {
                 // In check-only mode, a non-OK result is reported as "an update is available", not
@@ -451,7 +438,7 @@ namespace AlnoTra.SysaLio
                     MessageBox.Show("Firmware update failed: " + updateResult.Message);
             }
 
-            ss = false;
+            m_modeToggleAnimationRunning = false;
         }
 
         private void ResetStreamSettings()
@@ -460,29 +447,29 @@ namespace AlnoTra.SysaLio
             // across resets.
             if (DataAcquisitionSettings.AuxiliaryChannelsSettings == null)
                 DataAcquisitionSettings.AuxiliaryChannelsSettings = new AuxiliaryChannelsSettings(
-                    tg.AdcChannelGroups.AnalogChannelGroup, tg.PhysicalUnitFactorsAuxiliary);
+                    m_DataSource.AdcChannelGroups.AnalogChannelGroup, m_DataSource.PhysicalUnitFactorsAuxiliary);
         }
 
         private void ResetPhysicalUnits()
         {
-            su.PhysicalUnitInfoHandler = tg.PhysicalUnitFactorsElectrodes;
-            sv.PhysicalUnitInfoHandler = tg.PhysicalUnitFactorsAuxiliary;
-            sw.PhysicalUnitInfoHandler = tg.PhysicalUnitFactorsDigital;
-            sx.PhysicalUnitInfoHandler = tg.PhysicalUnitFactorsDigital;
-            tc.PhysicalUnitInfoHandler = tg.PhysicalUnitFactorsDigital;
-            td.PhysicalUnitInfoHandler = tg.PhysicalUnitFactorsDigital;
-            te.PhysicalUnitInfoHandler = tg.PhysicalUnitFactorsDigital;
+            rawElectrodeStreamSettings.PhysicalUnitInfoHandler = m_DataSource.PhysicalUnitFactorsElectrodes;
+            analogStreamSettings.PhysicalUnitInfoHandler = m_DataSource.PhysicalUnitFactorsAuxiliary;
+            digitalStreamSettings.PhysicalUnitInfoHandler = m_DataSource.PhysicalUnitFactorsDigital;
+            feedbackStreamSettings.PhysicalUnitInfoHandler = m_DataSource.PhysicalUnitFactorsDigital;
+            stimulusSidebandDataStreamSettings.PhysicalUnitInfoHandler = m_DataSource.PhysicalUnitFactorsDigital;
+            scuSidebandDataStreamSettings.PhysicalUnitInfoHandler = m_DataSource.PhysicalUnitFactorsDigital;
+            qualitySidebandDataStreamSettings.PhysicalUnitInfoHandler = m_DataSource.PhysicalUnitFactorsDigital;
             // The gyro and acceleration streams use upsampled factors. The digital-type streams
             // all share the same digital factors.
-            ta.PhysicalUnitInfoHandler = tg.UpsampledPhysicalUnitFactorsGyro;
-            sz.PhysicalUnitInfoHandler = tg.UpsampledPhysicalUnitFactorsAcc;
-            tb.PhysicalUnitInfoHandler = tg.PhysicalUnitFactorsOptoStim;
-            tf.PhysicalUnitInfoHandler = tg.PhysicalUnitFactorsDigital;
+            gyroDataStreamSettings.PhysicalUnitInfoHandler = m_DataSource.UpsampledPhysicalUnitFactorsGyro;
+            acceleroDataStreamSettings.PhysicalUnitInfoHandler = m_DataSource.UpsampledPhysicalUnitFactorsAcc;
+            opticalCurrentDataStreamSettings.PhysicalUnitInfoHandler = m_DataSource.PhysicalUnitFactorsOptoStim;
+            peltavikQualityDataStreamSettings.PhysicalUnitInfoHandler = m_DataSource.PhysicalUnitFactorsDigital;
         }
 
         private void ResetDigitalLayout(List<Int32> availableDigitalHardwareIDs)
         {
-            ((StreamSettings) sw).MeaLayout =
+            ((StreamSettings) digitalStreamSettings).MeaLayout =
                 MeaLayout.GetStandardValidLinearLayout(availableDigitalHardwareIDs, "Digital", "Single", 8);
         }
 
@@ -492,25 +479,25 @@ namespace AlnoTra.SysaLio
         /// </summary>
         private void ResetDeviceId()
         {
-            ((StreamSettings) su).DeviceID = new DeviceID(tg.DeviceID);
-            ((StreamSettings) sv).DeviceID = new DeviceID(tg.DeviceID);
-            ((StreamSettings) sw).DeviceID = new DeviceID(tg.DeviceID);
-            ((StreamSettings) sx).DeviceID = new DeviceID(tg.DeviceID);
-            ((StreamSettings) tc).DeviceID = new DeviceID(tg.DeviceID);
-            ((StreamSettings) td).DeviceID = new DeviceID(tg.DeviceID);
-            ((StreamSettings) te).DeviceID = new DeviceID(tg.DeviceID);
-            ((StreamSettings) ta).DeviceID = new DeviceID(tg.DeviceID);
-            ((StreamSettings) sz).DeviceID = new DeviceID(tg.DeviceID);
-            ((StreamSettings) tb).DeviceID = new DeviceID(tg.DeviceID);
-            ((StreamSettings) tf).DeviceID = new DeviceID(tg.DeviceID);
+            ((StreamSettings) rawElectrodeStreamSettings).DeviceID = new DeviceID(m_DataSource.DeviceID);
+            ((StreamSettings) analogStreamSettings).DeviceID = new DeviceID(m_DataSource.DeviceID);
+            ((StreamSettings) digitalStreamSettings).DeviceID = new DeviceID(m_DataSource.DeviceID);
+            ((StreamSettings) feedbackStreamSettings).DeviceID = new DeviceID(m_DataSource.DeviceID);
+            ((StreamSettings) stimulusSidebandDataStreamSettings).DeviceID = new DeviceID(m_DataSource.DeviceID);
+            ((StreamSettings) scuSidebandDataStreamSettings).DeviceID = new DeviceID(m_DataSource.DeviceID);
+            ((StreamSettings) qualitySidebandDataStreamSettings).DeviceID = new DeviceID(m_DataSource.DeviceID);
+            ((StreamSettings) gyroDataStreamSettings).DeviceID = new DeviceID(m_DataSource.DeviceID);
+            ((StreamSettings) acceleroDataStreamSettings).DeviceID = new DeviceID(m_DataSource.DeviceID);
+            ((StreamSettings) opticalCurrentDataStreamSettings).DeviceID = new DeviceID(m_DataSource.DeviceID);
+            ((StreamSettings) peltavikQualityDataStreamSettings).DeviceID = new DeviceID(m_DataSource.DeviceID);
         }
 
         #endregion
 
         internal void UpdateDigitalOutSelection()
         {
-            var deviceType = tg.DeviceID.GetVirtualVirtualDevice();
-            sf.NotifyDigitalOutSelectionChanged(deviceType,
+            var deviceType = m_DataSource.DeviceID.GetVirtualVirtualDevice();
+            m_dacqDigitalOutControl.NotifyDigitalOutSelectionChanged(deviceType,
                 DataAcquisitionSettings.DigitalOutSettings.BitInfos);
         }
 
@@ -521,7 +508,7 @@ namespace AlnoTra.SysaLio
         /// </summary>
         private void ResetPhysicalDevice()
         {
-            UpdateW2100Firmware(tg.DeviceID.IsW2100Device());
+            UpdateW2100Firmware(m_DataSource.DeviceID.IsW2100Device());
 
             ResetStreamSettings();
 
@@ -532,18 +519,18 @@ namespace AlnoTra.SysaLio
 
         private void ResetViewModelSettings()
         {
-            if (tg.DeviceID.IsRealtimeFeedbackAvailable())
+            if (m_DataSource.DeviceID.IsRealtimeFeedbackAvailable())
             {
-                ti.InitializeRealtimeFeedbackViewModel();
+                m_DataAcquisitionViewModel.InitializeRealtimeFeedbackViewModel();
 
-                ti.SetRealtimeFeedbackManualThresholdLimits(
-                    su.PhysicalUnitInfoHandler.VoltageRangeMinimumInMicroVolt,
-                    su.PhysicalUnitInfoHandler.VoltageRangeMaximumInMicroVolt);
+                m_DataAcquisitionViewModel.SetRealtimeFeedbackManualThresholdLimits(
+                    rawElectrodeStreamSettings.PhysicalUnitInfoHandler.VoltageRangeMinimumInMicroVolt,
+                    rawElectrodeStreamSettings.PhysicalUnitInfoHandler.VoltageRangeMaximumInMicroVolt);
             }
 
-            ti.SetAnalogChannelsSettings(DataAcquisitionSettings.AuxiliaryChannelsSettings);
+            m_DataAcquisitionViewModel.SetAnalogChannelsSettings(DataAcquisitionSettings.AuxiliaryChannelsSettings);
 
-            ti.UserDefinedGain = tg.GetUserDefinedGainForElectrodes(false);
+            m_DataAcquisitionViewModel.UserDefinedGain = m_DataSource.GetUserDefinedGainForElectrodes(false);
         }
 
         #region Notify instrumanet

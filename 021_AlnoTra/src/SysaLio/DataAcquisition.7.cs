@@ -11,15 +11,10 @@ using Branelor.MeaConfigurations;
 using AlnoTra.Common2100Stimulator;
 using GalteLio.InstrumentManagement;
 using NorneMex.Core.ExtensionDefinitions;
-using NorneMex.Core.Instruments.Constants;
 using NorneMex.Core.Instruments.Contracts;
 using NorneMex.Core.Ports;
-using NorneMex.Core.Services;
 using NorneMex.Core.Streams;
-using MeaConfigurations;
 using JaldeVia;
-using JaldeVia.DataStreaming;
-using Branelor.Dispatcher;
 using Branelor.Tools;
 using BranelorUserControls;
 
@@ -31,18 +26,18 @@ namespace AlnoTra.SysaLio
 
         private void OnDeviceArrival(DeviceID deviceID)
         {
-            if (tg != null && tg.DeviceID.Equals(deviceID))
+            if (m_DataSource != null && m_DataSource.DeviceID.Equals(deviceID))
             {
                 // While ss is set, arrival and removal of the current device are ignored
                 // completely.
-                if (ss)
+                if (m_modeToggleAnimationRunning)
                 {
                     return;
                 }
 
                 if (deviceID.IsScuDevice())
                 {
-                    if (deviceID.Me2100Settings != null && tg.DeviceID != null && tg.DeviceID.Me2100Settings != null)
+                    if (deviceID.Me2100Settings != null && m_DataSource.DeviceID != null && m_DataSource.DeviceID.Me2100Settings != null)
                     {
                         UpdateMe2100Settings(deviceID);
                     }
@@ -51,32 +46,32 @@ namespace AlnoTra.SysaLio
                 // Sample rates, device settings and IO voltage are only refreshed when the data
                 // source initializes; the connection flag and stream settings below are updated
                 // either way.
-                if (InitializeDataSource(sp, sq, sr, true).IsOK())
+                if (InitializeDataSource(tempPath, tempFile, isTradeFair, true).IsOK())
                 {
-                    ti.InitSampleRates(tg.Property.SampleRates);
-                    UpdateDeviceSettings();
-                    ti.SetDigitalIOVoltageString(GetIfbIOVoltage());
+                    m_DataAcquisitionViewModel.InitSampleRates(m_DataSource.Property.SampleRates);
+                    UpdateAdditionalAdcSettings();
+                    m_DataAcquisitionViewModel.SetDigitalIOVoltageString(GetIfbIOVoltage());
                 }
 
                 // Wireless and W2100 devices count as connected on arrival; other devices count
                 // only when a headstage is connected.
-                if (tg.DeviceID.IsWirelessDevice() || tg.DeviceID.IsW2100Device())
+                if (m_DataSource.DeviceID.IsWirelessDevice() || m_DataSource.DeviceID.IsW2100Device())
                 {
-                    ti.IsDataAcquisitionConnected = true;
+                    m_DataAcquisitionViewModel.IsDataAcquisitionConnected = true;
                 }
                 else
                 {
-                    ti.IsDataAcquisitionConnected = tg.DeviceID.IsHeadstageConnected();
+                    m_DataAcquisitionViewModel.IsDataAcquisitionConnected = m_DataSource.DeviceID.IsHeadstageConnected();
                 }
 
                 OnStreamSettingsChanged(EnStreamSettingsChangedAction.DeviceChanged);
-                M2100StimulatorBase.SetupDigitalEventTool(sd, tc.MeaLayout, (InfoStreamAnalog)tc.InfoStream, false);
+                M2100StimulatorBase.SetupDigitalEventTool(stgSidebandEventDetector, stimulusSidebandDataStreamSettings.MeaLayout, (InfoStreamAnalog)stimulusSidebandDataStreamSettings.InfoStream, false);
             }
         }
 
         private void UpdateMe2100Settings(DeviceID deviceID)
         {
-            DeviceResult deviceResult = tg.ScanForMe2100Headstages(tn, tg.DeviceID.IsScuMultiInstance());
+            DeviceResult deviceResult = m_DataSource.ScanForMe2100Headstages(isConfigured, m_DataSource.DeviceID.IsScuMultiInstance());
 
             // Becomes true when any headstage serial number from the arriving device also appears
             // in the cached settings.
@@ -84,7 +79,7 @@ namespace AlnoTra.SysaLio
             foreach (KeyValuePair<string, Me2100HeadstageSetting> idHeadstageSetting in deviceID.Me2100Settings.HeadstageSettings)
             {
                 bool keyFound = false;
-                foreach (KeyValuePair<string, Me2100HeadstageSetting> cachedHeadstageSetting in tg.Me2100Settings.HeadstageSettings)
+                foreach (KeyValuePair<string, Me2100HeadstageSetting> cachedHeadstageSetting in m_DataSource.Me2100Settings.HeadstageSettings)
                 {
                     if (idHeadstageSetting.Key == cachedHeadstageSetting.Key)
                     {
@@ -102,21 +97,21 @@ namespace AlnoTra.SysaLio
             // selection is cleared.
             if (!hasKeysInCommon)
             {
-                tg.Me2100Settings.SelectedMultiInstanceSerialNumber = string.Empty;
+                m_DataSource.Me2100Settings.SelectedMultiInstanceSerialNumber = string.Empty;
             }
             else
             {
                 // With shared headstages a selection that no longer exists falls back to the first
                 // cached key; an empty dictionary leaves it unchanged.
-                if (tg.Me2100Settings.HeadstageSettings.Count > 0 && !tg.Me2100Settings.HeadstageSettings.ContainsKey(tg.Me2100Settings.SelectedMultiInstanceSerialNumber))
+                if (m_DataSource.Me2100Settings.HeadstageSettings.Count > 0 && !m_DataSource.Me2100Settings.HeadstageSettings.ContainsKey(m_DataSource.Me2100Settings.SelectedMultiInstanceSerialNumber))
                 {
-                    tg.Me2100Settings.SelectedMultiInstanceSerialNumber = tg.Me2100Settings.HeadstageSettings.Keys.First();
+                    m_DataSource.Me2100Settings.SelectedMultiInstanceSerialNumber = m_DataSource.Me2100Settings.HeadstageSettings.Keys.First();
                 }
 
             }
             // Stored as a copy so later edits to the cached settings do not alter the device ID's
             // settings.
-            tg.DeviceID.Me2100Settings = tg.Me2100Settings.Copy();
+            m_DataSource.DeviceID.Me2100Settings = m_DataSource.Me2100Settings.Copy();
 
         }
 
@@ -124,21 +119,21 @@ namespace AlnoTra.SysaLio
         {
             // Removal matches without the virtual device part, so a removal notice for a virtual
             // variant still disconnects this instance.
-            if (tg != null && tg.DeviceID.EqualsWithoutVirtualDevice(deviceID))
+            if (m_DataSource != null && m_DataSource.DeviceID.EqualsWithoutVirtualDevice(deviceID))
             {
-                if (ss)
+                if (m_modeToggleAnimationRunning)
                 {
                     return;
                 }
 
-                ti.IsDataAcquisitionConnected = false;
+                m_DataAcquisitionViewModel.IsDataAcquisitionConnected = false;
 
-                to.Enabled = false;
+                timer.Enabled = false;
 
-                if (tg.DeviceID.IsRealtimeFeedbackAvailable())
+                if (m_DataSource.DeviceID.IsRealtimeFeedbackAvailable())
                 {
-                    ti.RealtimeFeedbackViewModel.RealtimeFeedbackOn = false;
-                    ti.RealtimeFeedbackViewModel.FeedbackFirmwareUploadSucceeded = false;
+                    m_DataAcquisitionViewModel.RealtimeFeedbackViewModel.RealtimeFeedbackOn = false;
+                    m_DataAcquisitionViewModel.RealtimeFeedbackViewModel.FeedbackFirmwareUploadSucceeded = false;
                 }
             }
         }
@@ -151,33 +146,33 @@ namespace AlnoTra.SysaLio
         private void OnSegmentTick(JaldeVia.DataSource.SegmentTickEventArgs obj)
         {
             long num = obj.Tick / 1000000;
-            long laut = tl + 1;
+            long laut = m_nextDataToConsume + 1;
             // At most one segment is counted per call, so a jump of several segments is caught up
             // over the following ticks.
             if (num > laut)
             {
-                tl++;
-                tm = obj.Tick;
+                m_nextDataToConsume++;
+                m_lastBlockCounter = obj.Tick;
 
-                OnEvtDataSegmentTick(tl);
+                OnEvtDataSegmentTick(m_nextDataToConsume);
             }
         }
 
         private void UpdateElectrodeChannelStateMap(string serialNumber, bool headstageLayoutChange)
         {
             ChannelStateMap channelStateMap = new ChannelStateMap();
-            bool isW2100Device = tg.DeviceID.IsW2100Device();
+            bool isW2100Device = m_DataSource.DeviceID.IsW2100Device();
 
             if (isW2100Device)
             {
-                foreach (KeyValuePair<string, WpaSetting> idWaspSetting in tg.W2100Settings.Settings)
+                foreach (KeyValuePair<string, WpaSetting> idWaspSetting in m_DataSource.W2100Settings.Settings)
                 {
                     KeyValuePair<string, WpaSetting> setting = idWaspSetting;
                     if (!setting.Value.W2100Selected)
                     {
                         continue;
                     }
-                    List<int> list = tg.W2100Settings.MultiHeadstageMode ? su.MeaLayout.GetW2100MultiwellHardwareIDsForSerialNumber(setting.Key) : su.MeaLayout.GetElectrodeHardwareIDs();
+                    List<int> list = m_DataSource.W2100Settings.MultiHeadstageMode ? rawElectrodeStreamSettings.MeaLayout.GetW2100MultiwellHardwareIDsForSerialNumber(setting.Key) : rawElectrodeStreamSettings.MeaLayout.GetElectrodeHardwareIDs();
 
                     // Each W2100 time slot owns a block of 32 hardware IDs, so slot 2 starts at ID
                     // 64 and its channel index 5 maps to ID 69.
@@ -200,7 +195,7 @@ namespace AlnoTra.SysaLio
                         {
                             continue;
                         }
-                        MeaElectrode.EnElectrodeType electrodeType = su.MeaLayout.GetElectrodeFromHardwareID(channelHardwareID).ElectrodeType;
+                        MeaElectrode.EnElectrodeType electrodeType = rawElectrodeStreamSettings.MeaLayout.GetElectrodeFromHardwareID(channelHardwareID).ElectrodeType;
                         // Only regular, guard and MeaSense electrodes stay visible; every other
                         // electrode type is kept in the map as NotVisible, so it is disabled at
                         // the ADC group.
@@ -215,9 +210,9 @@ namespace AlnoTra.SysaLio
                     }
                 }
             }
-            else if (tg.DeviceID.IsScuDevice())
+            else if (m_DataSource.DeviceID.IsScuDevice())
             {
-                foreach (KeyValuePair<string, Me2100HeadstageSetting> deviceHeadstageSetting in tg.Me2100Settings.HeadstageSettings)
+                foreach (KeyValuePair<string, Me2100HeadstageSetting> deviceHeadstageSetting in m_DataSource.Me2100Settings.HeadstageSettings)
                 {
                     if (!deviceHeadstageSetting.Value.Selected)
                     {
@@ -227,14 +222,14 @@ namespace AlnoTra.SysaLio
                     // The multi-instance check picks the opposite source to the W2100 branch:
                     // single-instance SCU uses the per-serial-number IDs, multi-instance uses the
                     // full electrode list.
-                    List<int> electrodeHardwareIds = !tg.DeviceID.IsScuMultiInstance() ? su.MeaLayout.GetW2100MultiwellHardwareIDsForSerialNumber(deviceHeadstageSetting.Key) : su.MeaLayout.GetElectrodeHardwareIDs();
+                    List<int> electrodeHardwareIds = !m_DataSource.DeviceID.IsScuMultiInstance() ? rawElectrodeStreamSettings.MeaLayout.GetW2100MultiwellHardwareIDsForSerialNumber(deviceHeadstageSetting.Key) : rawElectrodeStreamSettings.MeaLayout.GetElectrodeHardwareIDs();
 
                     // Calculate Offset of channelHardwareIDs in case of ME2100
                     // Scu-MultiInstance-HWs physical channels are already arranged so no calculation is needed
                     int offsetOfMe2100ScuChannels;
-                    if (!tg.DeviceID.IsScuMultiInstance())
+                    if (!m_DataSource.DeviceID.IsScuMultiInstance())
                     {
-                        offsetOfMe2100ScuChannels = GetOffsetOfMe2100ScuChannels(tg.Me2100Settings.HeadstageSettings, deviceHeadstageSetting.Value.HeadstageConnectorIndex);
+                        offsetOfMe2100ScuChannels = GetOffsetOfMe2100ScuChannels(m_DataSource.Me2100Settings.HeadstageSettings, deviceHeadstageSetting.Value.HeadstageConnectorIndex);
                     }
                     else
                     {
@@ -256,7 +251,7 @@ namespace AlnoTra.SysaLio
                             continue;
                         }
 
-                        MeaElectrode.EnElectrodeType electrodeType = su.MeaLayout.GetElectrodeFromHardwareID(hardwareIdOfChannel).ElectrodeType;
+                        MeaElectrode.EnElectrodeType electrodeType = rawElectrodeStreamSettings.MeaLayout.GetElectrodeFromHardwareID(hardwareIdOfChannel).ElectrodeType;
                         if (electrodeType == MeaElectrode.EnElectrodeType.RegularElectrode
                             || electrodeType == MeaElectrode.EnElectrodeType.Guard
                             || electrodeType == MeaElectrode.EnElectrodeType.MeaSense)
@@ -278,9 +273,9 @@ namespace AlnoTra.SysaLio
             {
                 // Devices without per-headstage selection enable every visible electrode type
                 // unconditionally; no stored ChannelSelection is consulted.
-                foreach (int electrodeId in su.MeaLayout.GetElectrodeHardwareIDs())
+                foreach (int electrodeId in rawElectrodeStreamSettings.MeaLayout.GetElectrodeHardwareIDs())
                 {
-                    MeaElectrode.EnElectrodeType electrodeType = su.MeaLayout.GetElectrodeFromHardwareID(electrodeId).ElectrodeType;
+                    MeaElectrode.EnElectrodeType electrodeType = rawElectrodeStreamSettings.MeaLayout.GetElectrodeFromHardwareID(electrodeId).ElectrodeType;
                     if (electrodeType == MeaElectrode.EnElectrodeType.RegularElectrode
                         || electrodeType == MeaElectrode.EnElectrodeType.Guard
                         || electrodeType == MeaElectrode.EnElectrodeType.MeaSense)
@@ -296,13 +291,13 @@ namespace AlnoTra.SysaLio
 
             // The ADC group must be updated before the map is published, so that the stream
             // settings pushed by UpdateStreamSettings match the enabled hardware channels.
-            ChangeAdcChannelGroup(channelStateMap, tg.AdcChannelGroups.ElectrodeChannelGroup);
+            ChangeAdcChannelGroup(channelStateMap, m_DataSource.AdcChannelGroups.ElectrodeChannelGroup);
 
-            su.ChannelStateMap = channelStateMap;
+            rawElectrodeStreamSettings.ChannelStateMap = channelStateMap;
 
-            DataAcquisitionSettings.ElectrodeChannelStateMap = su.ChannelStateMap;
+            DataAcquisitionSettings.ElectrodeChannelStateMap = rawElectrodeStreamSettings.ChannelStateMap;
 
-            UpdateStreamSettings(su);
+            UpdateStreamSettings(rawElectrodeStreamSettings);
         }
 
         /// <summary>
@@ -357,10 +352,10 @@ namespace AlnoTra.SysaLio
 
         private void UpdateAuxiliaryChannelStateMap()
         {
-            List<int> sourceElectrodeIds = sv.MeaLayout.GetElectrodeHardwareIDs();
+            List<int> sourceElectrodeIds = analogStreamSettings.MeaLayout.GetElectrodeHardwareIDs();
 
-            sv.ChannelStateMap = new ChannelStateMap();
-            foreach (var id in tg.AdcChannelGroups.AnalogChannelGroup.GetAvailableHardwareIDs())
+            analogStreamSettings.ChannelStateMap = new ChannelStateMap();
+            foreach (var id in m_DataSource.AdcChannelGroups.AnalogChannelGroup.GetAvailableHardwareIDs())
             {
                 if (sourceElectrodeIds.Contains(id))
                 {
@@ -370,15 +365,15 @@ namespace AlnoTra.SysaLio
                     bool enabled = channelConfig.Enabled;
                     // Disabled auxiliary channels are stored as NotVisible, not VisibleDisabled,
                     // unlike electrode channels.
-                    sv.ChannelStateMap.Add(id, enabled ? ChannelStateMap.EnChannelState.VisibleEnabled : ChannelStateMap.EnChannelState.NotVisible);
-                    tg.AdcChannelGroups.AnalogChannelGroup.EnableChannel(id, enabled);
+                    analogStreamSettings.ChannelStateMap.Add(id, enabled ? ChannelStateMap.EnChannelState.VisibleEnabled : ChannelStateMap.EnChannelState.NotVisible);
+                    m_DataSource.AdcChannelGroups.AnalogChannelGroup.EnableChannel(id, enabled);
                 }
                 else
                 {
-                    tg.AdcChannelGroups.AnalogChannelGroup.EnableChannel(id, false);
+                    m_DataSource.AdcChannelGroups.AnalogChannelGroup.EnableChannel(id, false);
                 }
             }
-            DataAcquisitionSettings.AuxiliaryChannelStateMap = sv.ChannelStateMap;
+            DataAcquisitionSettings.AuxiliaryChannelStateMap = analogStreamSettings.ChannelStateMap;
         }
 
         /// <summary>
@@ -386,13 +381,13 @@ namespace AlnoTra.SysaLio
         /// </summary>
         private void UpdateDigitalChannelStateMap()
         {
-            sw.ChannelStateMap = new ChannelStateMap();
-            foreach (var id in tg.AdcChannelGroups.DigitalChannelGroup.GetAvailableHardwareIDs())
+            digitalStreamSettings.ChannelStateMap = new ChannelStateMap();
+            foreach (var id in m_DataSource.AdcChannelGroups.DigitalChannelGroup.GetAvailableHardwareIDs())
             {
-                sw.ChannelStateMap.Add(id, ChannelStateMap.EnChannelState.VisibleEnabled);
-                tg.AdcChannelGroups.DigitalChannelGroup.EnableChannel(id, true);
+                digitalStreamSettings.ChannelStateMap.Add(id, ChannelStateMap.EnChannelState.VisibleEnabled);
+                m_DataSource.AdcChannelGroups.DigitalChannelGroup.EnableChannel(id, true);
             }
-            DataAcquisitionSettings.DigitalChannelStateMap = sw.ChannelStateMap;
+            DataAcquisitionSettings.DigitalChannelStateMap = digitalStreamSettings.ChannelStateMap;
         }
 
         /// <summary>
@@ -427,44 +422,44 @@ namespace AlnoTra.SysaLio
         {
             List<int> selectedChannels = new List<int>();
 
-            foreach (var id in tg.AdcChannelGroups.ElectrodeChannelGroup.GetAvailableHardwareIDs())
+            foreach (var id in m_DataSource.AdcChannelGroups.ElectrodeChannelGroup.GetAvailableHardwareIDs())
             {
-                if (!tg.AdcChannelGroups.ElectrodeChannelGroup.IsChannelEnabled(id))
+                if (!m_DataSource.AdcChannelGroups.ElectrodeChannelGroup.IsChannelEnabled(id))
                 {
                     continue;
                 }
                 selectedChannels.Add(id);
             }
 
-            foreach (var id in tg.AdcChannelGroups.AnalogChannelGroup.GetAvailableHardwareIDs())
+            foreach (var id in m_DataSource.AdcChannelGroups.AnalogChannelGroup.GetAvailableHardwareIDs())
             {
-                if (tg.AdcChannelGroups.AnalogChannelGroup.IsChannelEnabled(id))
+                if (m_DataSource.AdcChannelGroups.AnalogChannelGroup.IsChannelEnabled(id))
                 {
                     selectedChannels.Add(id);
                 }
             }
 
-            foreach (var id in tg.AdcChannelGroups.DigitalChannelGroup.GetAvailableHardwareIDs())
+            foreach (var id in m_DataSource.AdcChannelGroups.DigitalChannelGroup.GetAvailableHardwareIDs())
             {
                 selectedChannels.Add(id);
             }
 
-            foreach (var id in tg.AdcChannelGroups.GyroChannelGroup.GetAvailableHardwareIDs())
+            foreach (var id in m_DataSource.AdcChannelGroups.GyroChannelGroup.GetAvailableHardwareIDs())
             {
                 selectedChannels.Add(id);
             }
 
-            foreach (var id in tg.AdcChannelGroups.AccChannelGroup.GetAvailableHardwareIDs())
+            foreach (var id in m_DataSource.AdcChannelGroups.AccChannelGroup.GetAvailableHardwareIDs())
             {
                 selectedChannels.Add(id);
             }
 
-            foreach (var id in tg.AdcChannelGroups.OptoStimChannelGroup.GetAvailableHardwareIDs())
+            foreach (var id in m_DataSource.AdcChannelGroups.OptoStimChannelGroup.GetAvailableHardwareIDs())
             {
                 selectedChannels.Add(id);
             }
 
-            tg.SetChannels(selectedChannels);
+            m_DataSource.SetChannels(selectedChannels);
         }
 
         #endregion Private Methods
@@ -473,9 +468,9 @@ namespace AlnoTra.SysaLio
 
         public int GetNumberOfConnectedWpaHeadstages()
         {
-            if (tg != null)
+            if (m_DataSource != null)
             {
-               return tg.WpaSettings.GetNumberofConnectedHeadstages();
+               return m_DataSource.WpaSettings.GetNumberofConnectedHeadstages();
             }
 
             return 0;
@@ -483,9 +478,9 @@ namespace AlnoTra.SysaLio
 
         public int GetNumberOfSelectedW2100Headstages()
         {
-            if (tg != null)
+            if (m_DataSource != null)
             {
-                return tg.GetNumberOfSelectedW2100Headstages();
+                return m_DataSource.GetNumberOfSelectedW2100Headstages();
             }
 
             return 0;
@@ -493,9 +488,9 @@ namespace AlnoTra.SysaLio
 
         public int GetNumberOfSelectedMe2100Headstages()
         {
-            if (tg != null)
+            if (m_DataSource != null)
             {
-                return tg.GetNumberOfSelectedMe2100Headstages();
+                return m_DataSource.GetNumberOfSelectedMe2100Headstages();
             }
 
             return 0;
@@ -506,42 +501,42 @@ namespace AlnoTra.SysaLio
 
         public ResultTuple StartDataAcquisition()
         {
-            ResultTuple resultTuple = CheckPreconditions();
+            ResultTuple resultTuple = CheckSampleRateForDeviceID();
             if (resultTuple.IsOK())
             {
                 // Initializing is reported before the device starts, so listeners see it even if
                 // Start fails.
-                uo?.Invoke(new DaqStatusChangedEventArgs(0L, EnDaqStatus.Initializing));
+                EvtStatusChanged?.Invoke(new DaqStatusChangedEventArgs(0L, EnDaqStatus.Initializing));
 
-                ti.DaqOverviewDisplayViewModel?.ClearElectrodeData();
+                m_DataAcquisitionViewModel.DaqOverviewDisplayViewModel?.ClearElectrodeData();
 
-                DeviceResult result = tg.Start(DataAcquisitionSettings.IsRtFeedbackOn());
+                DeviceResult result = m_DataSource.Start(DataAcquisitionSettings.IsRtFeedbackOn());
 
                 if (result.IsOK())
                 {
-                    if (tg.DeviceID.IsWirelessDevice() || tg.DeviceID.IsW2100Device())
+                    if (m_DataSource.DeviceID.IsWirelessDevice() || m_DataSource.DeviceID.IsW2100Device())
                     {
                         if (DataAcquisitionSettings.IsInstrumentWindowOpen)
                         {
-                            to.Enabled = true;
+                            timer.Enabled = true;
                         }
                     }
 
-                    // When any selected W2100 headstage is an HS9, sg is reset to one (false,
+                    // When any selected W2100 headstage stimulates with current, the low current flags are reset to one (false,
                     // false) pair per possible time slot.
-                    if (tg.DeviceID.IsW2100Device() && tg.W2100Settings.GetSelectedW2100HeadstageSettings().Any(settingsValue => settingsValue.W2100HeadstageType.HeadstageModelNumber == ConstantsLib.W2100HeadstageModelNumber.HS9))
+                    if (m_DataSource.DeviceID.IsW2100Device() && m_DataSource.W2100Settings.GetSelectedW2100HeadstageSettings().Any(settingsValue => settingsValue.W2100HeadstageType == Branelor.Usb.HeadStageIDType.HeadstageTypeEnum.CURRENT_STIMULATION_HS))
                     {
-                        sg = Enumerable.Repeat(Tuple.Create(false, false), tg.MaxTimeSlotNrForW2100MultiHeadstageMode).ToList();
+                        m_certainTimePoint = Enumerable.Repeat(Tuple.Create(false, false), m_DataSource.MaxTimeSlotNrForW2100MultiHeadstageMode).ToList();
                     }
 
                 }
                 else
                 {
-                    to.Enabled = false;
+                    timer.Enabled = false;
                 }
 
                 // The running flag follows the Start result, so a failed start leaves it false.
-                ti.IsDataAcquisitionRunning = result.IsOK();
+                m_DataAcquisitionViewModel.IsDataAcquisitionRunning = result.IsOK();
 
                 return new ResultTuple(result.IsOK(), result.Message);
             }
@@ -554,41 +549,41 @@ namespace AlnoTra.SysaLio
             Trace.WriteLine("Stopping branelorDataSource");
 
             // Finalizing carries tm, the tick of the last counted segment.
-            uo?.Invoke(new DaqStatusChangedEventArgs(tm, EnDaqStatus.Finalizing));
+            EvtStatusChanged?.Invoke(new DaqStatusChangedEventArgs(m_lastBlockCounter, EnDaqStatus.Finalizing));
 
-            tg.SyncStop(DataSource.EnReasonForStop.ByHost);
+            m_DataSource.SyncStop(DataSource.EnReasonForStop.DacqStopped);
 
             // Every data out port is told the acquisition was cancelled after the synchronous stop
             // returns.
             foreach (DataOutPort port in Ports.GetDataOutPorts())
             {
-                port.SendEvtDataAcquisitionCanceled(DataOutPort.EnCancelReason.OtherReason);
+                port.SendEvtDataAcquisitionCanceled(DataOutPort.EnCancelReason.ManualStop);
             }
 
             if (IsW2100DataSource())
             {
-                ImpedanceStateMachine(tz, ua, true);
+                CalculateRatio(m_vidiomWarningTimestampsElectrophy, m_vidiomErrorTimestampsElectrophy, true);
             }
         }
 
         public bool IsConnected()
         {
-            return tg != null && tg.IsConnected();
+            return m_DataSource != null && m_DataSource.IsConnected();
         }
 
         public void HandleRemove()
         {
             // Unsubscribing stops device events from reaching this instance after removal.
-            if (th != null)
+            if (m_ManagerInstance != null)
             {
-                th.EvtDeviceArrival -= OnDeviceArrival;
-                th.EvtDeviceRemoval -= OnDeviceRemoval;
+                m_ManagerInstance.EvtDeviceArrival -= OnDeviceArrival;
+                m_ManagerInstance.EvtDeviceRemoval -= OnDeviceRemoval;
             }
         }
 
         public override string GetInstrumentXmlString()
         {
-            return tg.GetXmlString();
+            return m_DataSource.GetXmlString();
         }
 
         public override ResultTuple SetSettingsFromXmlString(string xmlSettingsNodeString, string pathToConfigFiles, string pathToCustomLayouts)
@@ -598,7 +593,7 @@ namespace AlnoTra.SysaLio
             {
                 // tn is set before any later step, so it stays set even if loading the
                 // configuration fails afterwards.
-                tn = true;
+                isConfigured = true;
 
                 // This is an edge case when a project gets loaded which was saved with a HS9 to a system with a HS27
                 if (DataAcquisitionSettings.RealtimeFeedbackSettings != null && (DataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.LowpassCutoffFrequency < DataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.LowpassFilterCutoffFrequencies.Min()))
@@ -617,19 +612,19 @@ namespace AlnoTra.SysaLio
                 // might not be contained in the zip and can not be set when yaxml serializer deserializes it
                 UserDefinedInstrumentName = DataAcquisitionSettings.UserDefinedName;
 
-                if (tg.LoadConfiguration(pathToConfigFiles, pathToCustomLayouts).IsOK())
+                if (m_DataSource.LoadConfiguration(pathToConfigFiles, pathToCustomLayouts).IsOK())
                 {
                     // A connected device decides the layout logic; the saved MEA ID "Me2100" is
                     // only used when no device ID is known.
                     bool newLogic = DataAcquisitionSettings.SelectedMeaID.MeaID == "Me2100";
-                    if (tg.DeviceID != null)
+                    if (m_DataSource.DeviceID != null)
                     {
-                        newLogic = tg.DeviceID.IsScuDevice();
+                        newLogic = m_DataSource.DeviceID.IsScuDevice();
                     }
 
                     if (DataAcquisitionSettings.SelectedMeaID.MeaID == "Wireless")
                     {
-                        su.MeaLayout = GetMeaLayout(DataAcquisitionSettings.ElectrodeChannelStateMap);
+                        rawElectrodeStreamSettings.MeaLayout = SetLayoutWireless(DataAcquisitionSettings.ElectrodeChannelStateMap);
                         DataAcquisitionSettings.MultiwellLayoutSettings = new MultiwellLayoutSettings();
                     }
                     else if (newLogic)
@@ -645,19 +640,19 @@ namespace AlnoTra.SysaLio
 
                         // Combines the predefined layouts of the selected headstages in dictionary
                         // order, using the offsets from CreateChannelStateMap.
-                        var meaLayout = tg.MeaConfiguration.CombinePredefined(mlli, false, hsIds, "ME21Combi",
+                        var meaLayout = m_DataSource.MeaConfiguration.CombinePredefined(mlli, false, hsIds, "ME21Combi",
                                 "ME21Combi");
-                        su.MeaLayout = meaLayout;
+                        rawElectrodeStreamSettings.MeaLayout = meaLayout;
                     }
                     else
                     {
-                        su.MeaLayout = tg.MeaConfiguration.GetPredefinedMeaLayoutFromID(DataAcquisitionSettings.SelectedMeaID.MeaID);
+                        rawElectrodeStreamSettings.MeaLayout = m_DataSource.MeaConfiguration.GetPredefinedMeaLayoutFromID(DataAcquisitionSettings.SelectedMeaID.MeaID);
                     }
 
-                    if (ti != null)
+                    if (m_DataAcquisitionViewModel != null)
                     {
-                        ti.UserDefinedInstrumentName = DataAcquisitionSettings.UserDefinedName;
-                        ti.InitializeMultiwellLayout(false, su.MeaLayout, DataAcquisitionSettings.MultiwellLayoutSettings, DataAcquisitionSettings.GetRtFeedbackLayoutSettings(), ButtonPanelViewModel.EnButtonPanelType.ProgressBar);
+                        m_DataAcquisitionViewModel.UserDefinedInstrumentName = DataAcquisitionSettings.UserDefinedName;
+                        m_DataAcquisitionViewModel.InitializeMultiwellLayout(false, rawElectrodeStreamSettings.MeaLayout, DataAcquisitionSettings.MultiwellLayoutSettings, DataAcquisitionSettings.GetRtFeedbackLayoutSettings(), ButtonPanelViewModel.EnButtonPanelType.ProgressBar);
                     }
                 }
                 else
@@ -685,14 +680,14 @@ namespace AlnoTra.SysaLio
                 {
                     // The serial number must exist in the device's ME2100 settings, or this
                     // indexer throws.
-                    int hsConnectorIndex = tg.DeviceID.Me2100Settings.HeadstageSettings[kvp.Key].HeadstageConnectorIndex;
+                    int hsConnectorIndex = m_DataSource.DeviceID.Me2100Settings.HeadstageSettings[kvp.Key].HeadstageConnectorIndex;
                     if (numOfChannels > 0)
                     {
                         Branelor.MeaConfigurations.HeadstageChannelLayoutInfo hcli = new Branelor.MeaConfigurations.HeadstageChannelLayoutInfo(kvp.Key, numOfChannels, hsConnectorIndex);
                         // The offset comes from the cached settings and the layout info's
                         // connector index, while hsConnectorIndex comes from the device ID
                         // settings; both are expected to agree.
-                        int offsetMe2100ScuChannels = GetOffsetOfMe2100ScuChannels(tg.Me2100Settings.HeadstageSettings, kvp.Value.HeadstageConnectorIndex);
+                        int offsetMe2100ScuChannels = GetOffsetOfMe2100ScuChannels(m_DataSource.Me2100Settings.HeadstageSettings, kvp.Value.HeadstageConnectorIndex);
 
                         for (int channelInHsIndex = 0; channelInHsIndex < numOfChannels; channelInHsIndex++)
                         {

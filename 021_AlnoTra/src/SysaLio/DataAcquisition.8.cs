@@ -1,41 +1,20 @@
-using BRANELOR.Framework.Authorization;
 
 using Branelor.MeaConfigurations;
 
-using BranelorCore.Common.RoleServices;
 
-using AlnoTra.Common;
-using AlnoTra.Common.Properties;
-using AlnoTra.SysaLio.DataStreamHandling;
 
-using SysaLio;
 
-using SysaLio.RealtimeFeedback;
-using SysaLioTools;
 
 using JaldeVia;
 
-using JaldeViaTools.DataAcquisition;
-using BranelorDigitalEventTool;
 
 using BranelorDisplayControls.DaqOverviewDisplay;
-using BranelorDisplayControls.DaqOverviewDisplay.AudioChannelDisplay;
-using BranelorDisplayControls.DaqOverviewDisplay.AuxChannelDisplay;
-using BranelorDisplayControls.DaqOverviewDisplay.DaqOverviewDisplayEnums;
-using BranelorDisplayControls.DaqOverviewDisplay.DigitalEventChannelDisplay;
 
-using BranelorDispatcher;
-using GalteLio.Authorization;
 using GalteLio.InstrumentManagement;
-using GalteLio.InstrumentManagement.Parameters;
 using NorneMex.Core.Instruments.Contracts;
-using NorneMex.Core.Instruments.ViewModel;
 using NorneMex.Core.Ports;
 using NorneMex.Core.Streams;
-using BranelorStimulationTool;
-using BranelorUserControls.ButtonPanelItem;
 
-using BranelorVideoSync;
 
 using System;
 using System.Collections.Generic;
@@ -82,7 +61,7 @@ namespace AlnoTra.SysaLio
 
             // calculate offset of headtsages, need 32 bit for default Headstage
             MultiLinearLayoutInfo.CreateLayoutInfoFromHeadstageInfo(layoutForHeadstages,
-                ref multiLinearLayoutInfoHwIDsWithOffset, 32);
+                out multiLinearLayoutInfoHwIDsWithOffset, 32);
 
             // The layout is built from the offsets computed above, so it must come after the
             // offset step.
@@ -108,21 +87,21 @@ namespace AlnoTra.SysaLio
 
         protected override void HandleUserDefinedInstrumentNameChanged()
         {
-            m_DaqViewModel.UserDefinedInstrumentName = UserDefinedInstrumentName;
+            m_DataAcquisitionViewModel.UserDefinedInstrumentName = UserDefinedInstrumentName;
         }
 
         public void SetSelectedScuHeadstageLayout(Branelor.MeaConfigurations.HeadstageChannelLayoutInfoList channelLayout, string serialNumber)
         {
-            var daqViewModel = m_DaqViewModel.DaqViewModel as AlnoTra.SysaLio.DaqConfiguration.Me2100ConfigCtrlViewModel;
+            var daqViewModel = m_DataAcquisitionViewModel.DaqViewModel as AlnoTra.SysaLio.DaqConfiguration.Me2100ConfigCtrlViewModel;
             if (m_DataSource.DeviceID.IsScuMultiInstance())
             {
                 // SCU multi-instance uses a single predefined array per headstage. The array is
                 // renamed to the serial number so the displays can tell the instances apart.
                 var meaIdentifier = DataAcquisitionSettings.GetSelectedMeaIDForCurrentSelectedHeadstage(serialNumber);
                 // Get MeaArray for the SelectedMeaID
-                m_ModeSettings.MeaLayout = m_DataSource.MeaConfiguration.GetPredefinedMeaLayoutFromID(meaIdentifier.MeaID);
-                m_ModeSettings.MeaLayout.MultiWellInfo.MultiwellArrayInfo.ElectrodeArrayInfos[0].ArrayName = serialNumber;
-                DataAcquisitionSettings.SelectedMeaID = new GalteLio.Layout.MeaIdentifier(m_ModeSettings.MeaLayout.MeaID, m_ModeSettings.MeaLayout.MeaName);
+                rawElectrodeStreamSettings.MeaLayout = m_DataSource.MeaConfiguration.GetPredefinedMeaLayoutFromID(meaIdentifier.MeaID);
+                rawElectrodeStreamSettings.MeaLayout.MultiWellInfo.MultiwellArrayInfo.ElectrodeArrayInfos[0].ArrayName = serialNumber;
+                DataAcquisitionSettings.SelectedMeaID = new GalteLio.Layout.MeaIdentifier(rawElectrodeStreamSettings.MeaLayout.MeaID, rawElectrodeStreamSettings.MeaLayout.MeaName);
             }
             else
             {
@@ -151,17 +130,17 @@ namespace AlnoTra.SysaLio
                     "ME21Combi");
                 layoutEx.IsW2100Multiwell = true;
 
-                m_ModeSettings.MeaLayout = layoutEx;
+                rawElectrodeStreamSettings.MeaLayout = layoutEx;
             }
 
             // The layout and view models must be updated before the loop below, which resolves
             // hardware IDs against the new layout.
             UpdateLayoutAndViewModels(serialNumber, false, true);
-            foreach (var channelID in m_ModeSettings.ChannelStateMap.ChannelIDs)
+            foreach (var channelID in rawElectrodeStreamSettings.ChannelStateMap.ChannelIDs)
             {
                 var elemState = channelID.Value;
-                var array = m_ModeSettings.MeaLayout.GetArrayFromHardwareID(channelID.Key);
-                var electrodeID = m_ModeSettings.MeaLayout.GetElectrodeFromHardwareID(channelID.Key).ID;
+                var array = rawElectrodeStreamSettings.MeaLayout.GetArrayFromHardwareID(channelID.Key);
+                var electrodeID = rawElectrodeStreamSettings.MeaLayout.GetElectrodeFromHardwareID(channelID.Key).ID;
 
                 // The button state is written for every channel, in every array. The panel refresh
                 // below then touches only the channels of the selected array.
@@ -173,9 +152,9 @@ namespace AlnoTra.SysaLio
 
         public void SetSelectedMeaDeviceMeaLayout(GalteLio.Layout.MeaIdentifier meaID)
         {
-            var daqViewModel = m_DaqViewModel.DaqViewModel as AlnoTra.SysaLio.DaqConfiguration.MeaConfigCtrlViewModel;
+            var daqViewModel = m_DataAcquisitionViewModel.DaqViewModel as AlnoTra.SysaLio.DaqConfiguration.MeaConfigCtrlViewModel;
             // Get MeaArray for the SelectedMeaID
-            m_ModeSettings.MeaLayout = m_DataSource.MeaConfiguration.GetPredefinedMeaLayoutFromID(meaID.MeaID);
+            rawElectrodeStreamSettings.MeaLayout = m_DataSource.MeaConfiguration.GetPredefinedMeaLayoutFromID(meaID.MeaID);
             UpdateLayoutAndViewModels(null, false, true);
 
             UpdateMultiwellButtonPanelViewModelButtonState(daqViewModel);
@@ -183,7 +162,7 @@ namespace AlnoTra.SysaLio
 
         public void SetSelectedW2100HeadstageLayoutSingle(string serialNumber, bool fromScan, bool headstageLayoutChange)
         {
-            var daqViewModel = m_DaqViewModel.DaqViewModel as AlnoTra.SysaLio.DaqConfiguration.W2100ConfigCtrlViewModel;
+            var daqViewModel = m_DataAcquisitionViewModel.DaqViewModel as AlnoTra.SysaLio.DaqConfiguration.W2100ConfigCtrlViewModel;
 
             // A scan takes the MEA stored for this headstage. Otherwise the currently selected MEA
             // ID is kept.
@@ -192,11 +171,11 @@ namespace AlnoTra.SysaLio
                 : DataAcquisitionSettings.SelectedMeaID;
 
             // Get MeaArray for the SelectedMeaID
-            m_ModeSettings.MeaLayout = m_DataSource.MeaConfiguration.GetPredefinedMeaLayoutFromID(meaIdentifier.MeaID);
-            m_ModeSettings.MeaLayout.MultiWellInfo.MultiwellArrayInfo.ElectrodeArrayInfos[0].ArrayName = serialNumber;
+            rawElectrodeStreamSettings.MeaLayout = m_DataSource.MeaConfiguration.GetPredefinedMeaLayoutFromID(meaIdentifier.MeaID);
+            rawElectrodeStreamSettings.MeaLayout.MultiWellInfo.MultiwellArrayInfo.ElectrodeArrayInfos[0].ArrayName = serialNumber;
             // The selected ID is rebuilt from the loaded layout so that its MEA name matches the
             // layout actually in use.
-            DataAcquisitionSettings.SelectedMeaID = new GalteLio.Layout.MeaIdentifier(m_ModeSettings.MeaLayout.MeaID, m_ModeSettings.MeaLayout.MeaName);
+            DataAcquisitionSettings.SelectedMeaID = new GalteLio.Layout.MeaIdentifier(rawElectrodeStreamSettings.MeaLayout.MeaID, rawElectrodeStreamSettings.MeaLayout.MeaName);
 
             //1. ApplyLayout for singlewell changes
             UpdateLayoutAndViewModels(serialNumber, fromScan, headstageLayoutChange);
@@ -210,7 +189,7 @@ namespace AlnoTra.SysaLio
 
         public void SetSelectedW2100HeadstageLayoutMulti(Branelor.MeaConfigurations.HeadstageChannelLayoutInfoList channelLayout, string serialNumber, bool fromScan, bool headstageLayoutChange)
         {
-            var daqViewModel = m_DaqViewModel.DaqViewModel as AlnoTra.SysaLio.DaqConfiguration.W2100ConfigCtrlViewModel;
+            var daqViewModel = m_DataAcquisitionViewModel.DaqViewModel as AlnoTra.SysaLio.DaqConfiguration.W2100ConfigCtrlViewModel;
             var currentSelectedID = DataAcquisitionSettings.SelectedMeaID;
             Branelor.MeaConfigurations.MultiLinearLayoutInfo multiLinearLayout = null;
             // Each headstage gets a 32-channel slot, the same width used in SetLayoutWireless.
@@ -237,17 +216,17 @@ namespace AlnoTra.SysaLio
                 meaLayoutName, "Linear");
             layoutEx.IsW2100Multiwell = m_DualHeadstage;
 
-            m_ModeSettings.MeaLayout = layoutEx;
+            rawElectrodeStreamSettings.MeaLayout = layoutEx;
 
             // Initialize MultiWellLayout for the SelectedMeaID
-            m_DaqViewModel.DaqOverviewDisplayViewModel.SetLayout(m_DataSource.DeviceID, m_ModeSettings.MeaLayout, 0);
+            m_DataAcquisitionViewModel.DaqOverviewDisplayViewModel.SetLayout(m_DataSource.DeviceID, rawElectrodeStreamSettings.MeaLayout, 0);
 
             // Button states are reset only when a display reset is pending. Otherwise the existing
             // states stay in place for the new layout.
             if (m_ResetDisplay)
             {
                 DataAcquisitionSettings.MultiwellLayoutSettings
-                    .InitButtonStates(m_ModeSettings.MeaLayout);
+                    .InitButtonStates(rawElectrodeStreamSettings.MeaLayout);
             }
 
             if (fromScan)
@@ -280,16 +259,16 @@ namespace AlnoTra.SysaLio
 
         private void UpdateMultiwellButtonPanelViewModelButtonState(DaqViewModel viewModel)
         {
-            foreach (var channelID in m_ModeSettings.ChannelStateMap.ChannelIDs)
+            foreach (var channelID in rawElectrodeStreamSettings.ChannelStateMap.ChannelIDs)
             {
                 var elemState = channelID.Value;
 
-                var arrayIndex = m_ModeSettings.MeaLayout.GetArrayFromHardwareID(channelID.Key);
+                var arrayIndex = rawElectrodeStreamSettings.MeaLayout.GetArrayFromHardwareID(channelID.Key);
                 // Only channels of the currently selected array are shown on the button panel, so
                 // the others are skipped.
                 if (arrayIndex != DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex)
                     continue;
-                var electrodeID = m_ModeSettings.MeaLayout.GetElectrodeFromHardwareID(channelID.Key).ID;
+                var electrodeID = rawElectrodeStreamSettings.MeaLayout.GetElectrodeFromHardwareID(channelID.Key).ID;
 
                 DataAcquisitionSettings.MultiwellLayoutSettings.SetMeaButtonState(arrayIndex, electrodeID, elemState);
 
@@ -387,7 +366,7 @@ namespace AlnoTra.SysaLio
             if (doReInit)
             {
                 InitializeInAmpBoardConnected(EnStreamSettingsChangedAction.LayoutChanged | EnStreamSettingsChangedAction.ReInitializationNecessary);
-                InitializeAuxValues();
+                ReconfigureStreamSettingsMapping();
             }
 
 
@@ -395,17 +374,17 @@ namespace AlnoTra.SysaLio
             // It must therefore be re-applied to the device after every layout change.
             if (m_DataSource.DeviceID.IsMea21_256Device())
             {
-                m_DataSource.SetStimulationLayoutConfiguration(m_ModeSettings.MeaLayout.GetNumberOfArrays());
-                UpdateStimulationDataStreamSettings();
+                m_DataSource.SetStimulationLayoutConfiguration(rawElectrodeStreamSettings.MeaLayout.GetNumberOfArrays());
+                UpdateAllChannelStateMapsForDisplayControls();
                 SetStimLayoutForAllUnits(m_ModeSettingsOld);
-                ApplyStimulationSettingsToDevice();
+                SetSelectedChannels();
             }
 
 
             if (fromScan || headstageLayoutChange)
             {
-                m_ModeSettings.SelectedArrayIndex = DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex;
-                UpdateArrayIndexButtonPanelFromArray(serialNumber, headstageLayoutChange);
+                rawElectrodeStreamSettings.SelectedArrayIndex = DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex;
+                UpdateElectrodeChannelStateMap(serialNumber, headstageLayoutChange);
                 UpdateArrayIndexViewModelsFromArray();
             }
 
@@ -413,8 +392,8 @@ namespace AlnoTra.SysaLio
             // number picks its own array instead.
             if (!m_DataSource.DeviceID.IsScuDevice())
             {
-                m_ModeSettings.SelectedArrayIndex = DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex;
-                m_DaqViewModel.SelectedArrayIndex = DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex;
+                rawElectrodeStreamSettings.SelectedArrayIndex = DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex;
+                m_DataAcquisitionViewModel.SelectedArrayIndex = DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex;
             }
             else if (serialNumber == null)
             {
@@ -425,11 +404,11 @@ namespace AlnoTra.SysaLio
 
             // The multiwell layout must be initialised before the headstage is set and the
             // displays are applied, because both read the layout and the selected array index.
-            m_DaqViewModel.InitializeMultiwellLayout(true, m_ModeSettings.MeaLayout, DataAcquisitionSettings.MultiwellLayoutSettings, DataAcquisitionSettings.GetRtFeedbackLayoutSettings(), BranelorUserControls.ButtonPanelViewModel.EnButtonPanelType.MeaButtonBoard);
+            m_DataAcquisitionViewModel.InitializeMultiwellLayout(true, rawElectrodeStreamSettings.MeaLayout, DataAcquisitionSettings.MultiwellLayoutSettings, DataAcquisitionSettings.GetRtFeedbackLayoutSettings(), BranelorUserControls.ButtonPanelViewModel.EnButtonPanelType.MeaButtonBoard);
 
             //set headstage
             if (m_DataSource.DeviceID.IsScuDevice())
-                SetMultiwellLayoutAndHeadstage();
+                SetDisplayLayoutFromScu();
 
       
             ApplyDisplayLayout(false);
@@ -458,12 +437,12 @@ namespace AlnoTra.SysaLio
                 // Audio channels are added only for headstage index 0.
                 if (m_DataSource.DeviceID.GetHeadstageIndexOrVirtualDevice() == 0) // Only audio channels on the "Focus" headstage.
                 {
-                    m_DaqViewModel.InitializeAndAddAudioChannels();
+                    m_DataAcquisitionViewModel.InitializeAndAddAudioChannels();
                     UpdateAudioDataSettingsUI();
                 }
             }
 
-            OnEvtMeaLayoutChanged(new GalteLio.InstrumentManagement.MeaLayoutChangedEventArgs(m_DataSource.DeviceID, m_ModeSettings.MeaLayout, m_DaqViewModel.SelectedArrayIndex));
+            OnEvtMeaLayoutChanged(new GalteLio.InstrumentManagement.MeaLayoutChangedEventArgs(m_DataSource.DeviceID, rawElectrodeStreamSettings.MeaLayout, m_DataAcquisitionViewModel.SelectedArrayIndex));
             // Behavioral data and the photo-tag settings depend on the layout having been applied
             // first, so they come last.
             if (fromScan || headstageLayoutChange)
@@ -482,17 +461,17 @@ namespace AlnoTra.SysaLio
             {
                 // The multi-instance case returns early. Unlike the branch below, it does not
                 // write the index back to the multiwell or realtime feedback settings.
-                m_DaqViewModel.SelectedArrayIndex = 0;
+                m_DataAcquisitionViewModel.SelectedArrayIndex = 0;
                 return;
             }
             else
             {
-                m_ModeSettings.SelectedArrayIndex = DataAcquisitionSettings.GetConnectorIndexOfFirstFoundSelectedMeaLayout();
-                m_DaqViewModel.SetSelectedArrayIndex(m_ModeSettings.SelectedArrayIndex, false);
+                rawElectrodeStreamSettings.SelectedArrayIndex = DataAcquisitionSettings.GetConnectorIndexOfFirstFoundSelectedMeaLayout();
+                m_DataAcquisitionViewModel.ArrayIndex(rawElectrodeStreamSettings.SelectedArrayIndex, false);
             }
-            DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex = m_ModeSettings.SelectedArrayIndex;
+            DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex = rawElectrodeStreamSettings.SelectedArrayIndex;
             //update rt feedback layout settings
-            DataAcquisitionSettings.GetRtFeedbackLayoutSettings()[0].SelectedArrayIndex = m_ModeSettings.SelectedArrayIndex  ;
+            DataAcquisitionSettings.GetRtFeedbackLayoutSettings()[0].SelectedArrayIndex = rawElectrodeStreamSettings.SelectedArrayIndex  ;
         }
 
         /// <summary>
@@ -500,8 +479,8 @@ namespace AlnoTra.SysaLio
         /// </summary>
         private void SetDisplayLayout(bool headstageLayoutChange)
         {
-            var meaConfigurationName = GetMeaConfigurationName();
-            var arrayName = m_ModeSettings.MeaLayout.GetArrayNameFromArrayIndex(m_DaqViewModel.SelectedArrayIndex);
+            var meaConfigurationName = GetArrayName();
+            var arrayName = rawElectrodeStreamSettings.MeaLayout.GetArrayNameFromArrayIndex(m_DataAcquisitionViewModel.SelectedArrayIndex);
 
             // A multi-instance SCU names its display after the MEA configuration rather than after
             // the array.
@@ -512,33 +491,33 @@ namespace AlnoTra.SysaLio
             // devices refresh it every time.
             if (!m_DataSource.DeviceID.IsScuDevice() || headstageLayoutChange)
             {
-                UpdateDisplayLayoutTo(m_ModeSettings.MeaLayout.GetDisplayElectrodeArrayLayout(m_DaqViewModel.SelectedArrayIndex), meaConfigurationName, arrayName);
+                UpdateDisplayLayoutTo(rawElectrodeStreamSettings.MeaLayout.GetDisplayElectrodeArrayLayout(m_DataAcquisitionViewModel.SelectedArrayIndex), meaConfigurationName, arrayName);
 
                 // An overview layout with no electrodes is not passed on.
-                if (m_ModeSettings.MeaLayout.GetNumberOfAllElectrodes() > 0)
-                    m_DaqViewModel.DaqOverviewDisplayViewModel?.SetLayout(m_DataSource.DeviceID, m_ModeSettings.MeaLayout, m_DaqViewModel.SelectedArrayIndex);
+                if (rawElectrodeStreamSettings.MeaLayout.GetNumberOfAllElectrodes() > 0)
+                    m_DataAcquisitionViewModel.DaqOverviewDisplayViewModel?.SetLayout(m_DataSource.DeviceID, rawElectrodeStreamSettings.MeaLayout, m_DataAcquisitionViewModel.SelectedArrayIndex);
             }
         }
 
         private void SetDisplayLayoutFromScu()
         {
-            var meaArrayDisplayBoardUniqueName = GetMeaConfigurationName();
-            var arrayName = m_ModeSettings.MeaLayout.GetArrayNameFromArrayIndex(m_DaqViewModel.SelectedArrayIndex);
+            var meaArrayDisplayBoardUniqueName = GetArrayName();
+            var arrayName = rawElectrodeStreamSettings.MeaLayout.GetArrayNameFromArrayIndex(m_DataAcquisitionViewModel.SelectedArrayIndex);
 
             // Non-SCU devices and multi-instance SCUs always show array 0 and reset the selection
             // to it. SCU devices fall through to a name built from the MEA and the array.
             if (!m_DataSource.DeviceID.IsScuDevice() || m_DataSource.DeviceID.IsScuMultiInstance())
             {
-                UpdateDisplayLayoutTo(m_ModeSettings.MeaLayout.GetDisplayElectrodeArrayLayout(0), meaArrayDisplayBoardUniqueName, arrayName);
-                m_DaqViewModel.SelectedArrayIndex = 0;
+                UpdateDisplayLayoutTo(rawElectrodeStreamSettings.MeaLayout.GetDisplayElectrodeArrayLayout(0), meaArrayDisplayBoardUniqueName, arrayName);
+                m_DataAcquisitionViewModel.SelectedArrayIndex = 0;
                 return;
             }
 
-            string otherName = m_ModeSettings.MeaLayout.MeaName + " " + m_ModeSettings.MeaLayout.GetArrayNameFromArrayIndex(m_DaqViewModel.SelectedArrayIndex);
-            UpdateDisplayLayoutTo(m_ModeSettings.MeaLayout.GetDisplayElectrodeArrayLayout(m_DaqViewModel.SelectedArrayIndex), otherName, arrayName);
+            string otherName = rawElectrodeStreamSettings.MeaLayout.MeaName + " " + rawElectrodeStreamSettings.MeaLayout.GetArrayNameFromArrayIndex(m_DataAcquisitionViewModel.SelectedArrayIndex);
+            UpdateDisplayLayoutTo(rawElectrodeStreamSettings.MeaLayout.GetDisplayElectrodeArrayLayout(m_DataAcquisitionViewModel.SelectedArrayIndex), otherName, arrayName);
 
-            if (m_ModeSettings.MeaLayout.GetNumberOfAllElectrodes() > 0)
-                m_DaqViewModel.DaqOverviewDisplayViewModel?.SetLayout(m_DataSource.DeviceID, m_ModeSettings.MeaLayout, m_DaqViewModel.SelectedArrayIndex);
+            if (rawElectrodeStreamSettings.MeaLayout.GetNumberOfAllElectrodes() > 0)
+                m_DataAcquisitionViewModel.DaqOverviewDisplayViewModel?.SetLayout(m_DataSource.DeviceID, rawElectrodeStreamSettings.MeaLayout, m_DataAcquisitionViewModel.SelectedArrayIndex);
         }
 
         private void ResetRealtimeFeedback()
@@ -548,15 +527,15 @@ namespace AlnoTra.SysaLio
 
             // Feedback is stopped and switched off on every layout change, because its channel
             // statistics refer to the old layout.
-            m_ChannelStatDict.Clear();
-            m_DaqViewModel.UpdateIsRealtimeFeedbackTabVisible();
+            electrodeStatistics.Clear();
+            m_DataAcquisitionViewModel.UpdateIsRealtimeFeedbackTabVisible();
             StopFeedbackIfAvailable();
             DataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.RealtimeFeedbackOn = false;
-            m_DaqViewModel.RealtimeFeedbackViewModel.RealtimeFeedbackOnChanged();
+            m_DataAcquisitionViewModel.RealtimeFeedbackViewModel.RealtimeFeedbackOnChanged();
 
             // A single array selection is made only outside multi-headstage mode.
-            if (!m_DataSource.W2100Settings.MultiHeadstageMode && m_DaqViewModel.RealtimeFeedbackViewModel != null)
-                m_DaqViewModel.RealtimeFeedbackViewModel.SetSelectedItem(DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex);
+            if (!m_DataSource.W2100Settings.MultiHeadstageMode && m_DataAcquisitionViewModel.RealtimeFeedbackViewModel != null)
+                m_DataAcquisitionViewModel.RealtimeFeedbackViewModel.SetSelectedItem(DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex);
         }
     }
 }

@@ -31,20 +31,20 @@ namespace AlnoTra.SysaLio {
         private void DoLayout()
         {
             string arrayName;
-            if (tg.DeviceID.IsScuMultiInstance())
-                arrayName = su.MeaLayout.MultiWellInfo.MultiwellArrayInfo.ElectrodeArrayInfos[0].ArrayName;
+            if (m_DataSource.DeviceID.IsScuMultiInstance())
+                arrayName = rawElectrodeStreamSettings.MeaLayout.MultiWellInfo.MultiwellArrayInfo.ElectrodeArrayInfos[0].ArrayName;
             else
-                arrayName = su.MeaLayout.GetArrayNameFromArrayIndex(su.SelectedArrayIndex);
+                arrayName = rawElectrodeStreamSettings.MeaLayout.GetArrayNameFromArrayIndex(rawElectrodeStreamSettings.SelectedArrayIndex);
 
             MeaLayoutInfo meaLayout;
             if (DataAcquisitionSettings.SelectedMeaLayoutsForHeadstages.MeaLayoutInfos.TryGetValue(arrayName, out meaLayout))
             {
-                int refElectrodeIdForMe2100 = Me2100ReferenceElectrodeHelper.GetHwIDFromMe2100ReferenceElectrodeSwitchPosition(su.SelectedArrayIndex, meaLayout.Me2100ReferenceElectrodeSwitchPosition, su.MeaLayout);
+                int refElectrodeIdForMe2100 = Me2100ReferenceElectrodeHelper.GetHwIDFromMe2100ReferenceElectrodeSwitchPosition(rawElectrodeStreamSettings.SelectedArrayIndex, meaLayout.Me2100ReferenceElectrodeSwitchPosition, rawElectrodeStreamSettings.MeaLayout);
                 // -1 means the stored switch position gave no hardware ID, so the reference
                 // electrodes stay unchanged.
                 if (refElectrodeIdForMe2100 != -1)
                 {
-                    SetMeaReferenceElectrodes(meaLayout.Me2100ReferenceElectrodeMode, true, refElectrodeIdForMe2100);
+                    UpdateLayoutAndChannelSelectionForMe2100ReferenceElectrode(meaLayout.Me2100ReferenceElectrodeMode, true, refElectrodeIdForMe2100);
                 }
             }
         }
@@ -61,7 +61,7 @@ namespace AlnoTra.SysaLio {
         /// </summary>
         public void UpdateDisplayLayoutTo(Branelor.MeaConfigurations.DisplayElectrodeArrayLayout displayLayout, string arrayName, string hsSerial)
         {
-            this.tq = displayLayout;
+            this.m_DisplayElectrodeArrayLayout = displayLayout;
 
             IChannelLayoutDescription channelLayoutDescription = ChannelDisplayLayoutDescriptionFactory.GetFromElectrodeArrayLayout(displayLayout);
 
@@ -69,11 +69,11 @@ namespace AlnoTra.SysaLio {
             int? newElectrodeID = null;
             // The old layout description must be read before InitializeElectrodeDisplayLayout
             // replaces it.
-            if (channelLayoutDescription != null && (ti.DaqDisplayViewModel as OverviewZoomDisplayViewModel).FocusedChannel.HasValue)
+            if (channelLayoutDescription != null && (m_DataAcquisitionViewModel.DaqDisplayViewModel as OverviewZoomDisplayViewModel).FocusedChannel.HasValue)
             {
-                int oldElectrodeID = (ti.DaqDisplayViewModel as OverviewZoomDisplayViewModel).FocusedChannel.Value;
+                int oldElectrodeID = (m_DataAcquisitionViewModel.DaqDisplayViewModel as OverviewZoomDisplayViewModel).FocusedChannel.Value;
                 newElectrodeID = OverviewZoomDisplayViewModel.GetNewChannelForOldSlotOrValidChannel(
-                                                (ti.DaqDisplayViewModel as OverviewZoomDisplayViewModel).ChannelLayoutDescription,
+                                                (m_DataAcquisitionViewModel.DaqDisplayViewModel as OverviewZoomDisplayViewModel).ChannelLayoutDescription,
                                                 oldElectrodeID,
                                                 channelLayoutDescription);
             }
@@ -83,16 +83,16 @@ namespace AlnoTra.SysaLio {
                 InitializeElectrodeDisplayLayout(channelLayoutDescription, hsSerial);
 
                 if (newElectrodeID.HasValue)
-                    (ti.DaqDisplayViewModel as OverviewZoomDisplayViewModel).FocusedChannel = newElectrodeID.Value;
+                    (m_DataAcquisitionViewModel.DaqDisplayViewModel as OverviewZoomDisplayViewModel).FocusedChannel = newElectrodeID.Value;
                 else
-                    (ti.DaqDisplayViewModel as OverviewZoomDisplayViewModel).ResetFocusedChannel();
+                    (m_DataAcquisitionViewModel.DaqDisplayViewModel as OverviewZoomDisplayViewModel).ResetFocusedChannel();
             }
             else
             {
-                (ti.DaqDisplayViewModel as OverviewZoomDisplayViewModel).ResetFocusedChannel();
+                (m_DataAcquisitionViewModel.DaqDisplayViewModel as OverviewZoomDisplayViewModel).ResetFocusedChannel();
             }
             // Opto-stimulation channel state refers to the old layout and is always cleared.
-            ti.DaqDisplayViewModel.OptoStimCurrentChannelViewModel.Clear();
+            m_DataAcquisitionViewModel.DaqDisplayViewModel.OptoStimCurrentChannelViewModel.Clear();
         }
 
 
@@ -104,28 +104,28 @@ namespace AlnoTra.SysaLio {
         /// </summary>
         protected override FrameworkElement LoadUI()
         {
-            if (ti == null)
+            if (m_DataAcquisitionViewModel == null)
                 return null;
 
-            ty = new SysaLioUI();
+            m_acquisitionUIControl = new SysaLioUI();
 
             // Clearing the context first forces bindings to refresh even if the same view model is
             // assigned again.
-            ty.DataContext = null;
-            ty.DataContext = ti;
+            m_acquisitionUIControl.DataContext = null;
+            m_acquisitionUIControl.DataContext = m_DataAcquisitionViewModel;
 
-            var experimentSourceMeaConfiguration = tg.MeaConfiguration;
+            var experimentSourceMeaConfiguration = m_DataSource.MeaConfiguration;
             var layoutUsage = DataSourceMeaConfiguration.EnLayoutUsage.DisplayLayoutInRepository;
             if (experimentSourceMeaConfiguration != null)
             {
                 // USB-ME devices choose between linear and layout MEA IDs. Other devices may widen
                 // or narrow the layout usage in test mode or for the listed vendor.
-                if (tg.DeviceID.IsUsbMe64Device() || tg.DeviceID.IsUsbMe128Device() || tg.DeviceID.IsUsbMe256Device())
+                if (m_DataSource.DeviceID.IsUsbMe64Device() || m_DataSource.DeviceID.IsUsbMe128Device() || m_DataSource.DeviceID.IsUsbMe256Device())
                 {
-                    if (tw)
-                        ti.InitMeaIDs(tg.MeaConfiguration.GetAvailableLinearMeaIDs(layoutUsage));
+                    if (m_personImplantCheckRunning)
+                        m_DataAcquisitionViewModel.InitMeaIDs(m_DataSource.MeaConfiguration.GetAvailableLinearMeaIDs(layoutUsage));
                     else
-                        ti.InitMeaIDs(tg.MeaConfiguration.GetAvailableLayoutMeaIDs(layoutUsage));
+                        m_DataAcquisitionViewModel.InitMeaIDs(m_DataSource.MeaConfiguration.GetAvailableLayoutMeaIDs(layoutUsage));
                 }
                 else
                 {
@@ -133,63 +133,63 @@ namespace AlnoTra.SysaLio {
                         layoutUsage = DataSourceMeaConfiguration.EnLayoutUsage.AllLayoutsFromFiles;
                     else if (GlobalEnvironment.ThirdPartyVendor.GetVendorList().Contains("NMI"))
                         layoutUsage = DataSourceMeaConfiguration.EnLayoutUsage.DisplayLayoutOnly;
-                    ti.InitMeaIDs(tg.MeaConfiguration.GetAvailableMeaIDs(layoutUsage));
+                    m_DataAcquisitionViewModel.InitMeaIDs(m_DataSource.MeaConfiguration.GetAvailableMeaIDs(layoutUsage));
                 }
             }
-            ty.Display.DataContext = ti.DaqDisplayViewModel;
-            ti.DaqDisplayViewModel.DaqDisplayView = ty.Display;
+            m_acquisitionUIControl.Display.DataContext = m_DataAcquisitionViewModel.DaqDisplayViewModel;
+            m_DataAcquisitionViewModel.DaqDisplayViewModel.DaqDisplayView = m_acquisitionUIControl.Display;
 
 
-            ty.InitDataContext(tg.DeviceID, ty.MeaConfigCtrl.Mea6WellArraySelector, ty.MeaConfigCtrl.Mea9WellArraySelector,
-                ty.MeaConfigCtrl.Mea24WellArraySelector);
+            m_acquisitionUIControl.InitDataContext(m_DataSource.DeviceID, m_acquisitionUIControl.MeaConfigCtrl.Mea6WellArraySelector, m_acquisitionUIControl.MeaConfigCtrl.Mea9WellArraySelector,
+                m_acquisitionUIControl.MeaConfigCtrl.Mea24WellArraySelector);
             
-            if (tj)
+            if (m_hardwareAvailable)
             {
-                ti.InitSampleRates(tg.Property.SampleRates);
+                m_DataAcquisitionViewModel.InitSampleRates(m_DataSource.Property.SampleRates);
             
-                if (tg.DeviceID.IsIfb2() || tg.DeviceID.IsUsb3Ifb())
-                    ti.SetDigitalIOVoltageString(GetIfbIOVoltage());
+                if (m_DataSource.DeviceID.IsIfb2() || m_DataSource.DeviceID.IsUsb3Ifb())
+                    m_DataAcquisitionViewModel.SetDigitalIOVoltageString(GetIfbIOVoltage());
                 else
-                    ti.SetDigitalIOVoltageString("3.3 V)");
+                    m_DataAcquisitionViewModel.SetDigitalIOVoltageString("3.3 V)");
             }
 
-            if (su.MeaLayout != null)
+            if (rawElectrodeStreamSettings.MeaLayout != null)
             {
                 IChannelLayoutDescription channelLayoutDescription =
                     ChannelDisplayLayoutDescriptionFactory.GetFromElectrodeArrayLayout(
-                        su.MeaLayout.GetDisplayElectrodeArrayLayout(su.SelectedArrayIndex));
+                        rawElectrodeStreamSettings.MeaLayout.GetDisplayElectrodeArrayLayout(rawElectrodeStreamSettings.SelectedArrayIndex));
 
                 if (channelLayoutDescription != null)
                 {
                     // SCU devices skip this step; their electrode layout is set elsewhere.
-                    if (!tg.DeviceID.IsScuDevice())
+                    if (!m_DataSource.DeviceID.IsScuDevice())
                     {
-                        string arrayName = su.MeaLayout.GetArrayNameFromArrayIndex(su.SelectedArrayIndex);
+                        string arrayName = rawElectrodeStreamSettings.MeaLayout.GetArrayNameFromArrayIndex(rawElectrodeStreamSettings.SelectedArrayIndex);
                         InitializeElectrodeDisplayLayout(channelLayoutDescription, arrayName);
                     }
                 }
                 //Set also the mea array index to the MeaConfigCtrlViewModel
-                if (tn)
+                if (isConfigured)
                 {
-                    MeaConfigCtrlViewModel meaConfigCtrlVm = ti.DaqViewModel as MeaConfigCtrlViewModel;
+                    MeaConfigCtrlViewModel meaConfigCtrlVm = m_DataAcquisitionViewModel.DaqViewModel as MeaConfigCtrlViewModel;
                     if (meaConfigCtrlVm != null)
                     {
-                        meaConfigCtrlVm.SelectedArrayIndex = su.SelectedArrayIndex;
+                        meaConfigCtrlVm.SelectedArrayIndex = rawElectrodeStreamSettings.SelectedArrayIndex;
                     }
                 }
             }
 
-            if (sv.DisplayMeaLayout != null)
+            if (analogStreamSettings.DisplayMeaLayout != null)
             {
                 IChannelLayoutDescription channelLayoutDescription =
                     ChannelDisplayLayoutDescriptionFactory.GetFromElectrodeArrayLayout(
-                        sv.DisplayMeaLayout.GetDisplayElectrodeArrayLayout(0));
-                UpdateAnalogDisplayLayout(ti.DaqDisplayViewModel, channelLayoutDescription);
+                        analogStreamSettings.DisplayMeaLayout.GetDisplayElectrodeArrayLayout(0));
+                UpdateAnalogDisplayLayout(m_DataAcquisitionViewModel.DaqDisplayViewModel, channelLayoutDescription);
             }
 
-            tr = true;
+            m_hideStreams = true;
 
-            return ty;
+            return m_acquisitionUIControl;
         }
 
         /// <summary>
@@ -198,25 +198,25 @@ namespace AlnoTra.SysaLio {
         /// </summary>
         private string GetArrayName()
         {
-            int arrayCount = su.MeaLayout.GetNumberOfArrays();
+            int arrayCount = rawElectrodeStreamSettings.MeaLayout.GetNumberOfArrays();
 
             if (arrayCount > 1)
             {                
                 // There are more than one configured arrays
-                return su.MeaLayout.MeaName + " " + su.MeaLayout.GetArrayNameFromArrayIndex(su.SelectedArrayIndex);
+                return rawElectrodeStreamSettings.MeaLayout.MeaName + " " + rawElectrodeStreamSettings.MeaLayout.GetArrayNameFromArrayIndex(rawElectrodeStreamSettings.SelectedArrayIndex);
             }
             
-            if (tg.DeviceID != null)
+            if (m_DataSource.DeviceID != null)
             {
-                if (tg.DeviceID.IsScuMultiInstance())
+                if (m_DataSource.DeviceID.IsScuMultiInstance())
                 {
-                    if (tg.DeviceID.Me2100Settings != null)
+                    if (m_DataSource.DeviceID.Me2100Settings != null)
                     {
-                        return tg.DeviceID.Me2100Settings.SelectedMultiInstanceSerialNumber;
+                        return m_DataSource.DeviceID.Me2100Settings.SelectedMultiInstanceSerialNumber;
                     }
                 }
             }
-            return su.MeaLayout.MeaName;
+            return rawElectrodeStreamSettings.MeaLayout.MeaName;
         }
 
         #region Audio Channels
@@ -226,23 +226,23 @@ namespace AlnoTra.SysaLio {
         /// </summary>
         private void InitAuxAudioSettings()
         {
-            int headstageIndex = tg.DeviceID.GetHeadstageIndexOrVirtualDevice();
+            int headstageIndex = m_DataSource.DeviceID.GetHeadstageIndexOrVirtualDevice();
             if (headstageIndex == 0)
             {
-                if (tg.DeviceID.IsMea21Device() || tg.DeviceID.IsMea21LiteDevice() || tg.DeviceID.IsMea21_256Device() || tg.DeviceID.IsUsbMeDevice() || tg.DeviceID.IsScuDevice())
+                if (m_DataSource.DeviceID.IsMea21Device() || m_DataSource.DeviceID.IsMea21LiteDevice() || m_DataSource.DeviceID.IsMea21_256Device() || m_DataSource.DeviceID.IsUsbMeDevice() || m_DataSource.DeviceID.IsScuDevice())
                 {
-                    ti.InitializeVolume();
-                    ti.InitializeAndAddAudioChannels();
-                    ti.Stereo = true;
+                    m_DataAcquisitionViewModel.InitializeVolume();
+                    m_DataAcquisitionViewModel.InitializeAndAddAudioChannels();
+                    m_DataAcquisitionViewModel.Stereo = true;
                 }
-                else if (IsW2100DataSource() && tg.DeviceID.GetHeadstageIndexOrVirtualDevice() == 0)
+                else if (IsW2100DataSource() && m_DataSource.DeviceID.GetHeadstageIndexOrVirtualDevice() == 0)
                 {
                     //hide audio channels
-                    ti.InitializeVolume();
-                    ti.Stereo = false;
-                    if (ty != null)
+                    m_DataAcquisitionViewModel.InitializeVolume();
+                    m_DataAcquisitionViewModel.Stereo = false;
+                    if (m_acquisitionUIControl != null)
                     {
-                        ty.SetRightChannelVisibility(false);
+                        m_acquisitionUIControl.SetRightChannelVisibility(false);
                     }
                 }
             }
@@ -257,13 +257,13 @@ namespace AlnoTra.SysaLio {
         /// </summary>
         protected override void DoOpenUI()
         {
-            if (tg != null && tg.DeviceID != null)
+            if (m_DataSource != null && m_DataSource.DeviceID != null)
             {
-                if ((tg.DeviceID.IsWirelessDevice() || tg.DeviceID.IsW2100Device()) && ti.IsDataAcquisitionConnected)
+                if ((m_DataSource.DeviceID.IsWirelessDevice() || m_DataSource.DeviceID.IsW2100Device()) && m_DataAcquisitionViewModel.IsDataAcquisitionConnected)
                 {
-                    if (tg.DeviceID.IsHeadstageConnected() == true)
+                    if (m_DataSource.DeviceID.IsHeadstageConnected() == true)
                     {
-                        to.Enabled = true;
+                        timer.Enabled = true;
                     }
                 }
             }
@@ -271,18 +271,18 @@ namespace AlnoTra.SysaLio {
 
         protected override void DoHandleRemove()
         {
-            if (to != null)
+            if (timer != null)
             {
-                to.Enabled = false;
+                timer.Enabled = false;
             }
             
             // Only these device types used the shared memory instance, so only they close it and
             // unsubscribe.
-            if (tg.DeviceID.IsMea21Device() || tg.DeviceID.IsMea21LiteDevice() || tg.DeviceID.IsMea21_256Device() || tg.DeviceID.IsW2100Device())
+            if (m_DataSource.DeviceID.IsMea21Device() || m_DataSource.DeviceID.IsMea21LiteDevice() || m_DataSource.DeviceID.IsMea21_256Device() || m_DataSource.DeviceID.IsW2100Device())
             {
-                sf?.CloseDownInstance();
-                if (sf != null)
-                    sf.EvtSharedMemoryChanged -= Whs_EvtSharedMemoryChanged;
+                m_dacqDigitalOutControl?.CloseDownInstance();
+                if (m_dacqDigitalOutControl != null)
+                    m_dacqDigitalOutControl.EvtSharedMemoryChanged -= OnEvtSharedMemoryForDigitalOutChanged;
             }
 
             StopFeedbackIfAvailable();
@@ -297,7 +297,7 @@ namespace AlnoTra.SysaLio {
         /// </summary>       
         public override void ThemeChanged(Theme oldTheme, Theme newTheme)
         {
-            ti.ThemeChanged(oldTheme, newTheme);
+            m_DataAcquisitionViewModel.ThemeChanged(oldTheme, newTheme);
         }
 
         #endregion
@@ -306,21 +306,21 @@ namespace AlnoTra.SysaLio {
 
         private void DoMeaConfigCtrlTopologyDisplayLayoutSelection(bool initButtonStates)
         {
-            ButtonPanelSettings buttonPanelSetting = new ButtonPanelSettings(su.MeaLayout, su.SelectedArrayIndex, su.MeaLayout.IsSingleWellFromMultiWell);
+            ButtonPanelSettings buttonPanelSetting = new ButtonPanelSettings(rawElectrodeStreamSettings.MeaLayout, rawElectrodeStreamSettings.SelectedArrayIndex, rawElectrodeStreamSettings.MeaLayout.IsSingleWellFromMultiWell);
 
             // A single well taken from a multiwell layout is always shown at index 0 of the
             // display array; otherwise the selected array index is used directly.
             if (buttonPanelSetting.IsSingleWellFromMultiwell)
                 buttonPanelSetting.MultiwellArrayIndexInDisplayArray = 0; //multiwell array always at the index 0 of the display array!
             else
-                buttonPanelSetting.MultiwellArrayIndexInDisplayArray = su.SelectedArrayIndex;
+                buttonPanelSetting.MultiwellArrayIndexInDisplayArray = rawElectrodeStreamSettings.SelectedArrayIndex;
 
-            ti.SetMultiwellButtonPanelStates(initButtonStates, su.MeaLayout, DataAcquisitionSettings.MultiwellLayoutSettings, DataAcquisitionSettings.GetRtFeedbackLayoutSettings(),
+            m_DataAcquisitionViewModel.SetMultiwellButtonPanelStates(initButtonStates, rawElectrodeStreamSettings.MeaLayout, DataAcquisitionSettings.MultiwellLayoutSettings, DataAcquisitionSettings.GetRtFeedbackLayoutSettings(),
                                                             buttonPanelSetting.MultiwellArrayIndexInDisplayArray);
 
-            ti.MeaLayoutTitle = su.MeaLayout.GetArrayNameFromArrayIndex(su.SelectedArrayIndex);
+            m_DataAcquisitionViewModel.MeaLayoutTitle = rawElectrodeStreamSettings.MeaLayout.GetArrayNameFromArrayIndex(rawElectrodeStreamSettings.SelectedArrayIndex);
 
-            buttonPanelSetting.MultiwellArrayIndexForSingleArrayOfMultiwellMea = su.MeaLayout.ArrayIndexOfSingleWellFromMultiWell;
+            buttonPanelSetting.MultiwellArrayIndexForSingleArrayOfMultiwellMea = rawElectrodeStreamSettings.MeaLayout.ArrayIndexOfSingleWellFromMultiWell;
 
             // Get the button panel electrode states
 
@@ -330,7 +330,7 @@ namespace AlnoTra.SysaLio {
             // button panel unchanged.
             if (buttonPanelElectrodeIDStates != null)
             {
-                ti.InitializeMultiwellButtonPanelViewModel(buttonPanelSetting, buttonPanelElectrodeIDStates, ButtonPanelViewModel.EnButtonPanelType.Recording);
+                m_DataAcquisitionViewModel.InitializeMultiwellButtonPanelViewModel(buttonPanelSetting, buttonPanelElectrodeIDStates, ButtonPanelViewModel.EnButtonPanelType.Recording);
 
             }
         }
@@ -342,7 +342,7 @@ namespace AlnoTra.SysaLio {
         /// </summary>
         protected override void UiWindowClosing()
         {
-            to.Enabled = false;
+            timer.Enabled = false;
         }
         #endregion
 
@@ -357,14 +357,14 @@ namespace AlnoTra.SysaLio {
             if (channelLayoutDescription == null)
                 return;
 
-            if (sv.PhysicalUnitInfoHandler == null)
+            if (analogStreamSettings.PhysicalUnitInfoHandler == null)
             {
                 daqDisplayVM.AnalogDisplayViewModel.AuxSampleRate = 10000;
                 daqDisplayVM.AnalogDisplayViewModel.AuxAdcStepFactor = 1;
                 return;
             }
-            daqDisplayVM.AnalogDisplayViewModel.AuxSampleRate = sv.PhysicalUnitInfoHandler.GetSampleRate();
-            daqDisplayVM.AnalogDisplayViewModel.AuxAdcStepFactor = sv.PhysicalUnitInfoHandler.GetConversionFactor() / 1000000;
+            daqDisplayVM.AnalogDisplayViewModel.AuxSampleRate = analogStreamSettings.PhysicalUnitInfoHandler.GetSampleRate();
+            daqDisplayVM.AnalogDisplayViewModel.AuxAdcStepFactor = analogStreamSettings.PhysicalUnitInfoHandler.GetConversionFactor() / 1000000;
         }
 
         /// <summary>
@@ -373,22 +373,22 @@ namespace AlnoTra.SysaLio {
         /// </summary>
         private void InitializeElectrodeDisplayLayout(IChannelLayoutDescription channelLayoutDescription, string hsSerial)
         {
-            ti.DaqDisplayViewModel.SetChannelLayout(channelLayoutDescription, sa, sb, sc);
+            m_DataAcquisitionViewModel.DaqDisplayViewModel.SetChannelLayout(channelLayoutDescription, m_TestImpedance, m_TestImpedanceDetail, m_TestImpedanceWithSpecificTimePoint);
 
-            if (su.PhysicalUnitInfoHandler == null) return;
+            if (rawElectrodeStreamSettings.PhysicalUnitInfoHandler == null) return;
 
-            (ti.DaqDisplayViewModel as OverviewZoomDisplayViewModel).ElectrodeSampleRate = su.PhysicalUnitInfoHandler.GetSampleRate();
-            if (su.ChannelStateMap != null)
+            (m_DataAcquisitionViewModel.DaqDisplayViewModel as OverviewZoomDisplayViewModel).ElectrodeSampleRate = rawElectrodeStreamSettings.PhysicalUnitInfoHandler.GetSampleRate();
+            if (rawElectrodeStreamSettings.ChannelStateMap != null)
             {
-                (ti.DaqDisplayViewModel as OverviewZoomDisplayViewModel).GainValues = new ElectrodeGains();
+                (m_DataAcquisitionViewModel.DaqDisplayViewModel as OverviewZoomDisplayViewModel).GainValues = new ElectrodeGains();
                 // Calibration is stored only for active channels, scaled the same way as the step
                 // factor and keeping the raw offset.
-                foreach (KeyValuePair<int, ChannelStateMap.EnChannelState> channel in su.ChannelStateMap.ChannelIDs)
+                foreach (KeyValuePair<int, ChannelStateMap.EnChannelState> channel in rawElectrodeStreamSettings.ChannelStateMap.ChannelIDs)
                 {
                     if (channel.Value == ChannelStateMap.EnChannelState.Active)
                     {
-                        var infoStreamAnalog = su.InfoStream as InfoStreamAnalog;
-                        (ti.DaqDisplayViewModel as OverviewZoomDisplayViewModel).GainValues.CalibrationData[channel.Key] = new ChannelCalibrationData(
+                        var infoStreamAnalog = rawElectrodeStreamSettings.InfoStream as InfoStreamAnalog;
+                        (m_DataAcquisitionViewModel.DaqDisplayViewModel as OverviewZoomDisplayViewModel).GainValues.CalibrationData[channel.Key] = new ChannelCalibrationData(
                             infoStreamAnalog.Entities[channel.Key].ConversionFactor 
                             / 1000000, infoStreamAnalog.Entities[channel.Key].Offset);
                     }
@@ -399,19 +399,19 @@ namespace AlnoTra.SysaLio {
                 if (IsGrapheneTest)
                 {
                     InitializeGe2100ChannelOffsets(hsSerial);
-                    ti.DisableGe2100OffsetCorrection();
-                    su.Ge2100OffsetCorrection = false;
+                    m_DataAcquisitionViewModel.DisableGe2100OffsetCorrection();
+                    rawElectrodeStreamSettings.Ge2100OffsetCorrection = false;
                 }
 
                 // The overview display shares the same gains instance rather than holding its own.
-                if (ti.DaqOverviewDisplayViewModel != null)
+                if (m_DataAcquisitionViewModel.DaqOverviewDisplayViewModel != null)
                 {
-                    ti.DaqOverviewDisplayViewModel.GainValues = (ti.DaqDisplayViewModel as OverviewZoomDisplayViewModel).GainValues;
+                    m_DataAcquisitionViewModel.DaqOverviewDisplayViewModel.GainValues = (m_DataAcquisitionViewModel.DaqDisplayViewModel as OverviewZoomDisplayViewModel).GainValues;
                 }                    
             }
 
             UpdateMeaDisplayLayout();
-            SetAuxiliaryAnalogLayout(ti.DaqDisplayViewModel);
+            SetAuxiliaryAnalogLayout(m_DataAcquisitionViewModel.DaqDisplayViewModel);
         }
 
         /// <summary>
@@ -420,14 +420,14 @@ namespace AlnoTra.SysaLio {
         /// </summary>
         private void InitializeGe2100ChannelOffsets(string hsSerial)
         {
-            tg.GetGE2100Params();
-            GE2100CalibValues graphene_sbk_values = tg.GE2100CalibSettings.Ge2100Calib[hsSerial].Item2;
+            m_DataSource.GetGE2100Params();
+            GE2100CalibValues graphene_sbk_values = m_DataSource.GE2100CalibSettings.Ge2100Calib[hsSerial].Item2;
             var vgs = graphene_sbk_values.Vgs;
             var vds = graphene_sbk_values.Vds;
             var resistance = graphene_sbk_values.Resistance;
             double fgOffset = 0;
 
-            (ti.DaqDisplayViewModel as OverviewZoomDisplayViewModel).GainValues.GrapheneHeadstageData = new GrapheneHeadstageData(vgs, vds, fgOffset, resistance);
+            (m_DataAcquisitionViewModel.DaqDisplayViewModel as OverviewZoomDisplayViewModel).GainValues.GrapheneHeadstageData = new GrapheneHeadstageData(vgs, vds, fgOffset, resistance);
         }
 
         /// <summary>
@@ -436,16 +436,16 @@ namespace AlnoTra.SysaLio {
         /// </summary>
         private void UpdateMeaDisplayLayout()
         {
-            PhysicalUnitInfoHandler puiMea = su.PhysicalUnitInfoHandler;
+            PhysicalUnitInfoHandler puiMea = rawElectrodeStreamSettings.PhysicalUnitInfoHandler;
             if (puiMea != null)
             {
-                ti.SetMeaSampleRate(su.PhysicalUnitInfoHandler.GetSampleRate());
-                ti.SetMeaAdcStepFactor(su.PhysicalUnitInfoHandler.GetConversionFactor() / 1000000);
+                m_DataAcquisitionViewModel.SetElectrodeSampleRate(rawElectrodeStreamSettings.PhysicalUnitInfoHandler.GetSampleRate());
+                m_DataAcquisitionViewModel.SetElectrodeADUnit_Factor(rawElectrodeStreamSettings.PhysicalUnitInfoHandler.GetConversionFactor() / 1000000);
             }
             else
             {
-                ti.SetMeaSampleRate(10000);
-                ti.SetMeaAdcStepFactor(1);
+                m_DataAcquisitionViewModel.SetElectrodeSampleRate(10000);
+                m_DataAcquisitionViewModel.SetElectrodeADUnit_Factor(1);
             }
         }
 
@@ -457,12 +457,12 @@ namespace AlnoTra.SysaLio {
         {
             Dictionary<int, Tuple<bool, string>> analogChannels = new Dictionary<int, Tuple<bool, string>>();
 
-            if (sv != null && sv.MeaLayout != null)
+            if (analogStreamSettings != null && analogStreamSettings.MeaLayout != null)
             {
-                foreach (MeaElectrode electorde in sv.MeaLayout.electrodes)
+                foreach (MeaElectrode electorde in analogStreamSettings.MeaLayout.electrodes)
                 {
                     // Throws if an electrode hardware ID is missing from the channel state map.
-                    if (sv.ChannelStateMap.ChannelIDs[electorde.HardwareID] == ChannelStateMap.EnChannelState.Active)
+                    if (analogStreamSettings.ChannelStateMap.ChannelIDs[electorde.HardwareID] == ChannelStateMap.EnChannelState.Active)
                     {
                         analogChannels.Add(electorde.HardwareID, Tuple.Create(true, electorde.Name));
                     }
@@ -489,7 +489,7 @@ namespace AlnoTra.SysaLio {
         private void MeaAnalogSettings_EvtAcquisition(object sender, JaldeVia.DataSource.DataIEventArgs arg)
         {
             //continue in Dispatcher!
-            Handle_EvtAcquisition(su.StreamID, su.PhysicalUnitInfoHandler, arg);
+            Handle_EvtAcquisition(rawElectrodeStreamSettings.StreamID, rawElectrodeStreamSettings.PhysicalUnitInfoHandler, arg);
         }
 
 
@@ -497,12 +497,12 @@ namespace AlnoTra.SysaLio {
 
         public void StartAnalogDataOffsetCorrection()
         {
-            lock (uf)
+            lock (auxOffsetCorrectionLock)
             {
                 // The flag is set and the old baseline cleared in one locked step, so the next
                 // auxiliary packet computes a fresh baseline.
-                ue = true;
-                ud.Clear();
+                isAuxOffsetCorrectionActive = true;
+                auxOffsetAverages.Clear();
             }
             DataAcquisitionSettings.AuxiliaryChannelsSettings.SetOffsetCorrectionOnOfAll(true);
         }
@@ -511,31 +511,31 @@ namespace AlnoTra.SysaLio {
         {
             // The flag is cleared before taking the lock, so a packet already being handled may
             // still be corrected with the old baseline.
-            ue = false;
+            isAuxOffsetCorrectionActive = false;
             DataAcquisitionSettings.AuxiliaryChannelsSettings.SetOffsetCorrectionOnOfAll(false);
-            lock (uf)
+            lock (auxOffsetCorrectionLock)
             {
-                ud.Clear();
+                auxOffsetAverages.Clear();
             }
         }
 
 
         public void StartElectrodeDataOffsetCorrection()
         {
-            lock (ui)
+            lock (electrodeOffsetCorrectionLock)
             {
-                uh = true;
-                ug.Clear();
+                isElectrodeOffsetCorrectionActive = true;
+                electrodeOffsetAverages.Clear();
             }
         }
 
         public void ResetElectrodeDataOffsetCorrection()
         {
             // The flag is cleared outside the lock, matching the auxiliary reset order.
-            uh = false;
-            lock (ui)
+            isElectrodeOffsetCorrectionActive = false;
+            lock (electrodeOffsetCorrectionLock)
             {
-                ug.Clear();
+                electrodeOffsetAverages.Clear();
             }
         }
         #endregion GE2100 offset corretion
@@ -546,22 +546,22 @@ namespace AlnoTra.SysaLio {
         /// </summary>
         private void auxAnalogSettings_EvtAcquisition(object sender, JaldeVia.DataSource.DataIEventArgs arg)
         {
-            lock (uf)
+            lock (auxOffsetCorrectionLock)
             {
                 CalculateOffsetCorrectionTemperature(
-                    ue,
+                    isAuxOffsetCorrectionActive,
                     arg.DataPacket,
-                    ud,
+                    auxOffsetAverages,
                     DataAcquisitionSettings.AuxiliaryChannelsSettings.SetOffsetValue
                 );
                 OffsetCorrectTemperature(
-                    ue,
-                    ud,
-                    sv.PhysicalUnitInfoHandler.NumberOfAdcBits,
+                    isAuxOffsetCorrectionActive,
+                    auxOffsetAverages,
+                    analogStreamSettings.PhysicalUnitInfoHandler.NumberOfAdcBits,
                     arg.DataPacket);
             }
             //continue in Dispatcher!
-            Handle_EvtAcquisition(sv.StreamID, sv.PhysicalUnitInfoHandler, arg);
+            Handle_EvtAcquisition(analogStreamSettings.StreamID, analogStreamSettings.PhysicalUnitInfoHandler, arg);
         }
 
         /// <summary>
@@ -628,17 +628,17 @@ namespace AlnoTra.SysaLio {
 
         private void DigitalEventSettings_EvtAcquisition(object sender, JaldeVia.DataSource.DataIEventArgs arg)
         {
-            Handle_EvtAcquisition(sw.StreamID, sw.PhysicalUnitInfoHandler, arg);
+            Handle_EvtAcquisition(digitalStreamSettings.StreamID, digitalStreamSettings.PhysicalUnitInfoHandler, arg);
         }
 
         private void MeaAnalogOverviewSettings_EvtAcquisition(object sender, JaldeVia.DataSource.DataIEventArgs arg)
         {
-            Handle_EvtAcquisition(sx.StreamID, sx.PhysicalUnitInfoHandler, arg);
+            Handle_EvtAcquisition(feedbackStreamSettings.StreamID, feedbackStreamSettings.PhysicalUnitInfoHandler, arg);
         }
 
         private void AuxAnalogOverviewSettings_EvtAcquisition(object sender, JaldeVia.DataSource.DataIEventArgs arg)
         {
-            Handle_EvtAcquisition(tc.StreamID, tc.PhysicalUnitInfoHandler, arg);
+            Handle_EvtAcquisition(stimulusSidebandDataStreamSettings.StreamID, stimulusSidebandDataStreamSettings.PhysicalUnitInfoHandler, arg);
         }
     }
 }

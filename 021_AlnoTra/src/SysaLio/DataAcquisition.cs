@@ -7,43 +7,14 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Forms;
 using JaldeVia;
-using JaldeVia.Exceptions;
-using JaldeVia.Interface;
-using Branelor.DevUsbNetNative.Interface;
-using Branelor.DevUsbNetNative.Wrapper;
 using Branelor.DeviceTools;
 using Branelor.DigitalEventTool;
-using Branelor.MappedMemory;
-using Branelor.Mc2Ipc;
 using Branelor.MeaConfigurations;
-using Branelor.MeaConfigurations.Helpers;
-using Branelor.Standard.DataDisplay.LayoutHelper;
-using Branelor.Standard.DataOutput.Compression;
-using Branelor.Standard.DataOutput.Constants;
 using Branelor.StimulationTool;
 using Branelor.Tools;
-using AlnoTra.Common.Const;
-using AlnoTra.ExtendedAnalog;
-using AlnoTra.BranelorUpEsSwitcher;
-using AlnoTra.SenseImpDynGroundControl;
-using SysaLio;
-using SysaLio.HardwareADCBoard;
-using SysaLio.HardwareADCBoard.Exceptions;
-using SysaLio.HardwareADCBoard.Helpers;
-using SysaLio.HardwareADCBoard.ProtocolParser;
-using SysaLio.Model;
-using SysaLio.Model.Const;
-using SysaLio.Recording;
-using BranelorDataFilters.Filters.Implementations;
-using BranelorDataFilters.SpinalCord;
-using BranelorDataStream;
 using JaldeVia;
 using GalteLio;
 using GalteLio.InstrumentManagement;
-using GalteLio.InstrumentManagement.GeneratedLayouts.DataAcquisition;
-using GalteLio.InstrumentManagement.GeneratedLayouts.DataAcquisition.ImpedanceMeasurement;
-using GalteLio.InstrumentManagement.Recording;
-using GalteLio.InstrumentManagement.Recording.Trigger;
 using GalteLio.IPC;
 using GalteLio.IPC.DigitalOut;
 using GalteLio.Numerics;
@@ -51,8 +22,13 @@ using GalteLio.Parameter;
 using NorneMex.Core.ExtensionDefinitions;
 using NorneMex.Core.Instruments.Contracts;
 using NorneMex.Core.Streams;
-using BranelorVideoControlSync;
 using BranelorWpfSignalStrength;
+using NorneMex.Core.Ports;
+using NorneMex.Core.Instruments.Accessories;
+using Branelor.DataStream;
+using AlnoTra.SysaLio.DaqConfiguration;
+using AlnoTra.SysaLio.DigitalOut;
+using BranelorDisplayControls.Common;
 
 namespace AlnoTra.SysaLio
 {
@@ -94,8 +70,8 @@ namespace AlnoTra.SysaLio
         private bool m_TestImpedance;
         private bool m_TestImpedanceDetail = false;
         private bool m_TestImpedanceWithSpecificTimePoint = false;		
-        private readonly DigitalEventTool m_pauseEventsDigitalOut;
-        private readonly DigitalEventTool m_impTestEventsDigitalOut;
+        private readonly DigitalEventTool stgSidebandEventDetector;
+        private readonly DigitalEventTool feedbackEventDetector;
         private DigitalOutHandler m_dacqDigitalOutControl;
         /// <summary>
         /// Each entry pairs two flags; the shown code gives no meaning to either position, so check
@@ -109,7 +85,7 @@ namespace AlnoTra.SysaLio
         private const int DataLossCheckFrameThreshold = 261;
         /// <summary>
         /// Upper bound of frames the SU sends for block counter based loss detection, as described
-        /// on m_beatsCounterCheck.
+        /// on electrodeStatistics.
         /// </summary>
         private const int MaxBeatFrames = 2000;
         /// <summary>
@@ -127,7 +103,7 @@ namespace AlnoTra.SysaLio
         /// the SU sends data up to 2000 frames in total (16 groundings, 32 s to detect).
         /// Every tick is 16ms in time.
         /// </summary>
-        private Dictionary<int, DescriptiveStatistics> m_beatsCounterCheck;
+        private Dictionary<int, DescriptiveStatistics> electrodeStatistics;
 
         /// <summary>
         /// Start with a loss detection period even though nearly no data is incoming.
@@ -138,23 +114,23 @@ namespace AlnoTra.SysaLio
         /// counter value of zero still counts as received.
         /// </summary>
         private long? m_firstBlockCounter;        
-        private string m_acquisitionKind;
-        private string m_recordingKind;
-        private bool m_dataLossWarningShown;
+        private string tempPath;
+        private string tempFile;
+        private bool isTradeFair;
         private bool m_modeToggleAnimationRunning;
         private bool m_showMe2100ReferenceElectrodeSubtractionStatus;
-        private readonly SampledDataStreamSettings m_protocolSettingsElectroPhy;
-        private readonly SampledDataStreamSettings m_protocolSettingsExtendedAnalog;
-        private readonly SampledDataStreamSettings m_protocolSettingsAlternative;		        
-        private readonly SampledDataStreamSettings m_protocolSettingsCommon;
-        private readonly StreamSettings m_protocolSettingsTopo;
-        private readonly SampledDataStreamSettings m_protocolSettingsExtendedAnalogSu;        
-        private readonly SampledDataStreamSettings m_protocolSettingsExtendedAnalogHlbEaAdc;        
-        private readonly SampledDataStreamSettings m_protocolSettingsExtendedAnalogHlbEaAdcAux;
-        private readonly SampledDataStreamSettings m_protocolSettingsGenericCommon;
-        private readonly SampledDataStreamSettings m_protocolSettingsGenericAnalog;
-        private readonly SampledDataStreamSettings m_protocolSettingsGenericAdc;
-        private readonly SampledDataStreamSettings m_protocolSettingsGenericAux;
+        private readonly SampledDataStreamSettings rawElectrodeStreamSettings;
+        private readonly SampledDataStreamSettings analogStreamSettings;
+        private readonly SampledDataStreamSettings digitalStreamSettings;		        
+        private readonly SampledDataStreamSettings feedbackStreamSettings;
+        private readonly StreamSettings feedbackEventStreamSettings;
+        private readonly SampledDataStreamSettings acceleroDataStreamSettings;        
+        private readonly SampledDataStreamSettings gyroDataStreamSettings;        
+        private readonly SampledDataStreamSettings opticalCurrentDataStreamSettings;
+        private readonly SampledDataStreamSettings stimulusSidebandDataStreamSettings;
+        private readonly SampledDataStreamSettings scuSidebandDataStreamSettings;
+        private readonly SampledDataStreamSettings qualitySidebandDataStreamSettings;
+        private readonly SampledDataStreamSettings peltavikQualityDataStreamSettings;
         private DataSource m_DataSource;
 		private DeviceManager m_ManagerInstance;
         private DataAcquisitionViewModel m_DataAcquisitionViewModel;
@@ -174,13 +150,13 @@ namespace AlnoTra.SysaLio
         /// indicates lost blocks.
         /// </summary>
         private long m_lastBlockCounter;
-        private bool m_experimentClosing;
+        private bool isConfigured;
         /// <summary>
         /// Readonly: the timer instance is created once and kept for the lifetime of the
         /// instrument, only its state changes.
         /// </summary>
-        private readonly System.Timers.Timer m_closeCounterTimer;
-        private TraceSwitch m_sourceDataAvailableFrameCounterDebugTrace;
+        private readonly System.Timers.Timer timer;
+        private TraceSwitch _traceSwitch;
         private DisplayElectrodeArrayLayout m_DisplayElectrodeArrayLayout;
         private bool m_hideStreams;
         private DacqDigOutHelper m_dacqDigOutHelper;      
@@ -201,16 +177,40 @@ namespace AlnoTra.SysaLio
         private SortedDictionary<int, long> m_vidiomErrorTimestampsElectrophy;
         private SortedDictionary<int, long> m_vidiomWarningTimestampsExtendedAnalog;
         private SortedDictionary<int, long> m_vidiomErrorTimestampsExtendedAnalog;
-        private bool m_initialSuspendedValue;
-        private bool m_sampleBlockReceived;
+        private bool isAuxOffsetCorrectionActive;
+        private bool isElectrodeOffsetCorrectionActive;
         /// <summary>
         /// Null until the number of enabled mux channels is known; treat null as not yet determined
         /// rather than zero channels.
         /// </summary>
         private int? m_enabledMuxChannels;
-        private bool m_enabledMuxChannelsInitial;
+        private bool isMe2100MultiInstance;
         private decimal m_enabledMuxChannelFrequency;
         private bool m_multiInstanceDaqScuMode; // => one instance of DaqScu: one digital mux state map for all devices and electrophy channels. when less than three DaqScu are available, we are in single instance mode
+        private bool isW2100MultiWellMode;
+        private bool isW2100MultiWell;
+        private bool isUsbMeLinearLayout;
+        private bool enableAccelerator;
+        private bool enableImpossibleMode;
+        private bool enableHighQuality;
+        private bool isDeviceAvailableOnStart;
+        private bool isMiniHeadWithChannelTest;
+        private bool isExpTimerRunning;
+        private bool isUiThreadRequired;
+        private bool lockElectrodeStatisticsChanged;
+        private bool recentForNotResetDisplayElectrodeArrayLayoutSet;
+        private DisplayElectrodeArrayLayout recentForNotResetDisplayElectrodeArrayLayout;
+        private bool m_DualHeadstage;
+        private bool m_ResetDisplay;
+        private SampledDataStreamSettings m_ModeSettingsOld;
+        /// <summary>
+        /// Baseline per channel for the GE2100 offset correction of the auxiliary and electrode
+        /// data, each guarded by its lock.
+        /// </summary>
+        private readonly Dictionary<int, int> auxOffsetAverages = new Dictionary<int, int>();
+        private readonly object auxOffsetCorrectionLock = new object();
+        private readonly Dictionary<int, int> electrodeOffsetAverages = new Dictionary<int, int>();
+        private readonly object electrodeOffsetCorrectionLock = new object();
         #endregion fields
 
         #region Events
@@ -355,6 +355,533 @@ namespace AlnoTra.SysaLio
             private set { m_multiInstanceDaqScuMode = value; }
         }
         #endregion property methods                
+
+        #region Acquisition setup
+
+        /// <summary>
+        /// Brings the data source to its idle state for the device: chooses its data source and
+        /// bus, resets the streams' device and units, and loads the MEA configuration.
+        /// </summary>
+        private ResultTuple StateChangeToIdle(bool deviceIDChanged)
+        {
+            if (m_DataSource == null)
+            {
+                return ResultTuple.CreateFailTuple("No data acquisition device");
+            }
+
+            SetDataSource();
+            ResetDeviceId();
+            ResetStreamSettings();
+            ResetPhysicalUnits();
+            return LoadAndApplyMeaConfiguration(deviceIDChanged);
+        }
+
+        /// <summary>
+        /// Configures the streams of the device's parts (feedback, stimulator sidebands, digital,
+        /// auxiliary and SCU channels) and then opens the device and its layout.
+        /// </summary>
+        private ResultTuple ReconfigureIOBoxesAggregatedList(string simPath, string simFile, bool tradeFair, bool fromArrival)
+        {
+            isTradeFair = tradeFair;
+            ReconfigureVersions(isUsbMeLinearLayout);
+            return ActivateMeaLayoutIndependentModules(simPath, simFile, tradeFair, fromArrival);
+        }
+
+        /// <summary>
+        /// Opens the data source again, e.g. after its device arrived.
+        /// </summary>
+        private ResultTuple InitializeDataSource(string simPath, string simFile, bool tradeFair, bool fromArrival)
+        {
+            var result = StateChangeToIdle(false);
+            return result.IsOK() ? ReconfigureIOBoxesAggregatedList(simPath, simFile, tradeFair, fromArrival) : result;
+        }
+
+        /// <summary>
+        /// Applies the settings that were loaded before the device is opened: the channel state
+        /// maps of the electrodes, auxiliary and digital channels.
+        /// </summary>
+        private void ReadAndSetEarlyDataAcquirerSettings()
+        {
+            if (!isConfigured)
+            {
+                return;
+            }
+
+            rawElectrodeStreamSettings.ChannelStateMap = DataAcquisitionSettings.ElectrodeChannelStateMap;
+            analogStreamSettings.ChannelStateMap = DataAcquisitionSettings.AuxiliaryChannelStateMap;
+            digitalStreamSettings.ChannelStateMap = DataAcquisitionSettings.DigitalChannelStateMap;
+        }
+
+        private void ReconfigureFeedback()
+        {
+            m_dacqChannelStateMapHelper.SetFeedbackChannelStateMap(feedbackStreamSettings);
+        }
+
+        /// <summary>
+        /// Without realtime feedback no feedback data is recorded.
+        /// </summary>
+        private void UncheckFeedbackBuffer()
+        {
+            feedbackStreamSettings.ChannelStateMap = new ChannelStateMap();
+            DataAcquisitionSettings.FeedbackChannelStateMap = feedbackStreamSettings.ChannelStateMap;
+        }
+
+        private void ReconfigureStgStatus()
+        {
+            m_dacqChannelStateMapHelper.SetSidebandChannelStateMap(stimulusSidebandDataStreamSettings,
+                rawElectrodeStreamSettings.MeaLayout?.GetNumberOfArrays() ?? 1);
+        }
+
+        private void ReconfigureScuHardware()
+        {
+            m_dacqChannelStateMapHelper.SetScuChannelStateMap(scuSidebandDataStreamSettings);
+        }
+
+        private void ReconfigureQualityChannels()
+        {
+            m_dacqChannelStateMapHelper.SetQualityChannelStateMap(qualitySidebandDataStreamSettings);
+        }
+
+        /// <summary>
+        /// The digital outputs of the device: the bits of the digital out settings.
+        /// </summary>
+        private void ReconfigureDigitalOutChannels()
+        {
+            if (DigitalOutSettings.IsDigOutAvailable(m_DataSource.DeviceID.ProductID) && DataAcquisitionSettings.DigitalOutSettings.BitInfos.Count == 0)
+            {
+                DataAcquisitionSettings.DigitalOutSettings.InitInfos(m_DataSource.DeviceID);
+            }
+        }
+
+        private void InitAdcDigitalInChannels()
+        {
+            InitializeChannelStateMap(digitalStreamSettings, m_DataSource.AdcChannelGroups.DigitalChannelGroup);
+        }
+
+        private void InitAdcDigitalOutDefault()
+        {
+            ReconfigureDigitalOutChannels();
+        }
+
+        private void InitPeltavikChannels()
+        {
+            m_dacqChannelStateMapHelper.SetPeltavikQualityChannelStateMap(peltavikQualityDataStreamSettings);
+        }
+
+        private void InitializeScuChannels()
+        {
+            m_dacqChannelStateMapHelper.SetScuChannelStateMap(scuSidebandDataStreamSettings);
+        }
+
+        private void InitializeMe64Resources(bool isMiniHeadWithChannelTest)
+        {
+            ReconfigureLayout(isUsbMeLinearLayout || isMiniHeadWithChannelTest);
+        }
+
+        /// <summary>
+        /// Takes the layout of the device: the one built from the headstages of a wireless device,
+        /// else the device's default layout if none is set.
+        /// </summary>
+        private void UpdateMeaLayout()
+        {
+            if (m_DataSource.DeviceID.IsWirelessDevice() && rawElectrodeStreamSettings.ChannelStateMap != null)
+            {
+                rawElectrodeStreamSettings.MeaLayout = SetLayoutWireless(rawElectrodeStreamSettings.ChannelStateMap);
+            }
+            else if (rawElectrodeStreamSettings.MeaLayout == null)
+            {
+                rawElectrodeStreamSettings.MeaLayout = m_DataSource.MeaConfiguration.GetDefaultMeaLayout();
+            }
+        }
+
+        /// <summary>
+        /// Sets the sample rate the settings hold, else the device's own, and updates the streams.
+        /// </summary>
+        private void SetElectrodeSampleRate()
+        {
+            decimal sampleRate = m_DataSource.GetSampleRate();
+            if (sampleRate <= 0 && m_DataSource.Property.SampleRates?.Count > 0)
+            {
+                m_DataSource.SetSampleRate(m_DataSource.Property.SampleRates[0], true);
+            }
+
+            UpdateSampleRate();
+        }
+
+        /// <summary>
+        /// Offers the device's sample rates and shows the one it runs at.
+        /// </summary>
+        private void SetElectrodeSampleRateForW2100AndMcRackDevice()
+        {
+            m_DataAcquisitionViewModel.InitSampleRates(m_DataSource.Property.SampleRates ?? new List<decimal>());
+            UpdateSampleRate();
+        }
+
+        /// <summary>
+        /// Takes the data source's streams into the data out ports: the device and units of each
+        /// stream, the channels of the electrode and auxiliary streams, and then tells the ports.
+        /// </summary>
+        private void SetDataSource(EnStreamSettingsChangedAction action)
+        {
+            ResetDeviceId();
+            ResetPhysicalUnits();
+            if (rawElectrodeStreamSettings.ChannelStateMap == null)
+            {
+                UpdateElectrodeChannelStateMap(null, false);
+            }
+
+            ConfigureInfoStream(rawElectrodeStreamSettings);
+            if (analogStreamSettings.ChannelStateMap != null && analogStreamSettings.MeaLayout != null)
+            {
+                ConfigureInfoStream(analogStreamSettings);
+            }
+
+            SetSelectedChannels();
+            NotifyStreamSettingsChanged(action);
+        }
+
+        private void InitializeInAmpBoardConnected(EnStreamSettingsChangedAction action)
+        {
+            ResetPhysicalUnits();
+            ConfigureInfoStream(rawElectrodeStreamSettings);
+            NotifyPortAboutStreamSettingsChanged(rawElectrodeStreamSettings, action);
+        }
+
+        private void SetStimLayoutForAllUnits(SampledDataStreamSettings streamSettings)
+        {
+            if (streamSettings?.MeaLayout != null)
+            {
+                stimulusSidebandDataStreamSettings.MeaLayout = streamSettings.MeaLayout;
+            }
+        }
+
+        private void UpdateScuDigitalOutRoutingAndInstruments()
+        {
+            ConfigureDigitalOuts(fromDownload: false);
+            PublishDigitalOutConfiguration();
+        }
+
+        private void PublishDigitalOutConfiguration()
+        {
+            UpdateDigitalOutSelection();
+        }
+
+        private void UpdateGe2100ParamsInAllMeaLayouts(string hs)
+        {
+            GE2100CalibSettings calibSettings = GetGe2100CalibSettings();
+            m_DataSource.SetGe2100HwCalibrationParams(calibSettings);
+            ApplySettings(EnStreamSettingsChangedAction.ConversionFactorAndOffsetsChanged);
+        }
+
+        #endregion Acquisition setup
+
+        #region Streams and ports
+
+        /// <summary>
+        /// Tells the data out port of <paramref name="streamSettings"/> that its settings changed.
+        /// </summary>
+        private void NotifyPortAboutStreamSettingsChanged(StreamSettings streamSettings, EnStreamSettingsChangedAction action)
+        {
+            NotifyPortAboutSampeldDataStreamSettingsChanged(streamSettings.StreamID.StreamType, streamSettings.StreamID.SpecificType, action);
+        }
+
+        /// <summary>
+        /// Tells every data out port of the instrument that its settings changed.
+        /// </summary>
+        private void NotifyStreamSettingsChanged(EnStreamSettingsChangedAction action)
+        {
+            foreach (StreamSettings streamSettings in new StreamSettings[] { rawElectrodeStreamSettings, analogStreamSettings, digitalStreamSettings, feedbackStreamSettings,
+                         feedbackEventStreamSettings, gyroDataStreamSettings, acceleroDataStreamSettings, opticalCurrentDataStreamSettings, qualitySidebandDataStreamSettings,
+                         stimulusSidebandDataStreamSettings, scuSidebandDataStreamSettings, peltavikQualityDataStreamSettings })
+            {
+                NotifyPortAboutStreamSettingsChanged(streamSettings, action);
+            }
+        }
+
+        /// <summary>
+        /// The device of the streams changed: the streams take its ID and units, and the ports
+        /// are told.
+        /// </summary>
+        private void OnStreamSettingsChanged(EnStreamSettingsChangedAction action)
+        {
+            ResetDeviceId();
+            ResetPhysicalUnits();
+            if (rawElectrodeStreamSettings.ChannelStateMap != null && rawElectrodeStreamSettings.MeaLayout != null)
+            {
+                ConfigureInfoStream(rawElectrodeStreamSettings);
+            }
+
+            NotifyStreamSettingsChanged(action);
+        }
+
+        /// <summary>
+        /// Takes the channels of the stream's state map into its info stream and tells its port.
+        /// </summary>
+        private void UpdateStreamSettings(SampledDataStreamSettings streamSettings)
+        {
+            ConfigureInfoStream(streamSettings);
+            NotifyPortAboutStreamSettingsChanged(streamSettings, EnStreamSettingsChangedAction.ChannelSelectionChanged);
+        }
+
+        private void ApplySettings(EnStreamSettingsChangedAction action)
+        {
+            ConfigureInfoStream(rawElectrodeStreamSettings);
+            NotifyStreamSettingsChanged(action);
+        }
+
+        private void ApplyLayout(EnStreamSettingsChangedAction action)
+        {
+            ConfigureInfoStream(rawElectrodeStreamSettings);
+            NotifyPortAboutStreamSettingsChanged(rawElectrodeStreamSettings, action);
+        }
+
+        /// <summary>
+        /// The packets of the devices here carry their samples and stream only; there is no
+        /// further information to add.
+        /// </summary>
+        private void AddExtendedInformationToDataPacketEventArgs(DataPacketEventArgs dataPacketEventArgs)
+        {
+        }
+
+        /// <summary>
+        /// Shows the channels of the state map of a stream and enables them at the device, the
+        /// given ADC group, or else the group the stream belongs to.
+        /// </summary>
+        private void UpdateAdcDisplayControl(SampledDataStreamSettings streamSettings, AdcChannelGroup adcChannelGroup = null)
+        {
+            if (adcChannelGroup != null)
+            {
+                if (streamSettings.ChannelStateMap == null)
+                {
+                    InitializeChannelStateMap(streamSettings, adcChannelGroup);
+                }
+                else
+                {
+                    ChangeAdcChannelGroup(streamSettings.ChannelStateMap, adcChannelGroup);
+                }
+            }
+
+            if (streamSettings.ChannelStateMap != null && streamSettings.MeaLayout != null)
+            {
+                ConfigureInfoStream(streamSettings);
+            }
+        }
+
+        private void UpdateAuxDisplayControl(ChannelStateMap channelStateMap, AdcChannelGroup adcChannelGroup)
+        {
+            ChangeAdcChannelGroup(channelStateMap, adcChannelGroup);
+            analogStreamSettings.ChannelStateMap = channelStateMap;
+        }
+
+        #endregion Streams and ports
+
+        #region Display and view models
+
+        /// <summary>
+        /// Disables the instrument's controls until the device's layout is active.
+        /// </summary>
+        private void DisableGlobalInstrumentControls()
+        {
+            if (m_DataAcquisitionViewModel.MultiwellLayoutViewModel != null)
+            {
+                m_DataAcquisitionViewModel.MultiwellLayoutViewModel.IsArrayLayoutEnabled = false;
+            }
+        }
+
+        /// <summary>
+        /// Shows the layout that tells that the device could not be opened.
+        /// </summary>
+        private void SetErrorLayout(bool setAsOpenedLayout)
+        {
+            if (setAsOpenedLayout || rawElectrodeStreamSettings.MeaLayout == null)
+            {
+                rawElectrodeStreamSettings.MeaLayout = MeaLayout.GetStandardDummyLinearLayout(false, 8, 0, 8, "Error");
+            }
+
+            m_DataAcquisitionViewModel.MeaLayoutTitle = "No device";
+        }
+
+        /// <summary>
+        /// Shows the layout of a device that is found but cannot acquire (e.g. no headstage).
+        /// </summary>
+        private void SetDisableLayout(bool isW2100)
+        {
+            if (isW2100)
+            {
+                m_DataAcquisitionViewModel.InitEmptyHeadstageItems();
+            }
+
+            if (m_DataAcquisitionViewModel.MultiwellLayoutViewModel != null)
+            {
+                m_DataAcquisitionViewModel.MultiwellLayoutViewModel.IsArrayLayoutEnabled = false;
+            }
+        }
+
+        /// <summary>
+        /// Shows the instrument's layout and controls for the opened device.
+        /// </summary>
+        private void ShowInstrument(bool isMiniHeadWithChannelTest)
+        {
+            if (m_DataAcquisitionViewModel.MultiwellLayoutViewModel != null)
+            {
+                m_DataAcquisitionViewModel.MultiwellLayoutViewModel.IsArrayLayoutEnabled = m_DataAcquisitionViewModel.IsDataAcquisitionConnected && !isMiniHeadWithChannelTest;
+            }
+
+            if (rawElectrodeStreamSettings.MeaLayout != null)
+            {
+                m_DataAcquisitionViewModel.MeaLayoutTitle = GetArrayName();
+            }
+        }
+
+        private void ApplyDisplayLayout(bool resetDisplay)
+        {
+            if (resetDisplay)
+            {
+                ResetDisplay();
+            }
+
+            InitializeElectrodeDisplayLayout(ChannelDisplayLayoutDescriptionFactory.GetFromElectrodeArrayLayout(
+                rawElectrodeStreamSettings.MeaLayout.GetDisplayElectrodeArrayLayout(m_DataAcquisitionViewModel.SelectedArrayIndex)), null);
+        }
+
+        private void UpdateArrayIndexViewModelsFromArray()
+        {
+            m_DataAcquisitionViewModel.SetSelectedArrayIndex(rawElectrodeStreamSettings.SelectedArrayIndex);
+        }
+
+        private void UpdateElectrodeArraySelection()
+        {
+            DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex = rawElectrodeStreamSettings.SelectedArrayIndex;
+            m_DataAcquisitionViewModel.SetSelectedArrayIndex(rawElectrodeStreamSettings.SelectedArrayIndex);
+        }
+
+        /// <summary>
+        /// Shows the selection of the electrodes of the layout in the button panel.
+        /// </summary>
+        private void UpdateElectrodeHighlights(bool initButtonStates)
+        {
+            DoMeaConfigCtrlTopologyDisplayLayoutSelection(initButtonStates);
+        }
+
+        /// <summary>
+        /// Ground electrodes are not recorded.
+        /// </summary>
+        private void UpdateGroundElectrodes()
+        {
+            foreach (MeaElectrode electrode in rawElectrodeStreamSettings.MeaLayout.electrodes)
+            {
+                if (electrode.ElectrodeType == MeaElectrode.EnElectrodeType.Ground && rawElectrodeStreamSettings.ChannelStateMap.ChannelIDs.ContainsKey(electrode.HardwareID))
+                {
+                    rawElectrodeStreamSettings.ChannelStateMap.ChannelIDs[electrode.HardwareID] = ChannelStateMap.EnChannelState.NotVisible;
+                    m_DataSource.AdcChannelGroups.ElectrodeChannelGroup.EnableChannel(electrode.HardwareID, false);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The regions of interest of the layout, the channels given, are selected (none given
+        /// keeps the selection).
+        /// </summary>
+        private void LoadRegionsOfInterest(List<int> hardwareIDs, bool notify)
+        {
+            if (hardwareIDs != null)
+            {
+                UpdateChannelsSelected(hardwareIDs.Select(hardwareID => (hardwareID, true)).ToList(), false);
+            }
+
+            if (notify)
+            {
+                NotifyPortAboutStreamSettingsChanged(rawElectrodeStreamSettings, EnStreamSettingsChangedAction.RoiChanged);
+            }
+        }
+
+        private void InitializeEventTableParameter()
+        {
+            if (m_DataSource.DeviceID.IsRealtimeFeedbackAvailable() && feedbackStreamSettings.InfoStream is InfoStreamAnalog infoStreamAnalog && infoStreamAnalog.Entities.Count > 0)
+            {
+                InitializeFeedbackSettings(infoStreamAnalog);
+                PopulateDigitalEventsForTrigger();
+            }
+        }
+
+        private void InitializeRecordingControlSettingsViewModel()
+        {
+            m_DataAcquisitionViewModel.DacqDeviceName = m_DataSource.DeviceID.ProductName;
+        }
+
+        private void InitializeSpikeDetectionTimingList()
+        {
+            electrodeStatistics.Clear();
+        }
+
+        /// <summary>
+        /// The checks of the device's external programs run where the host has them; here there is
+        /// none, so nothing is to be checked.
+        /// </summary>
+        private void CheckLabViewRegistryEntry()
+        {
+        }
+
+        #endregion Display and view models
+
+        #region Audio
+
+        /// <summary>
+        /// Sends the audio channels the view model shows to the device.
+        /// </summary>
+        private void ConfigureAud(W2100AudioSource audioSource, bool writeSettings)
+        {
+            var left = m_DataAcquisitionViewModel.SelectedLeftChannelItem;
+            var right = m_DataAcquisitionViewModel.SelectedRightChannelItem;
+            if (left == null || right == null)
+            {
+                return;
+            }
+
+            SetAudioChannels(left.ElectrodeID, (int)m_DataAcquisitionViewModel.VolumeLeft, right.ElectrodeID, (int)m_DataAcquisitionViewModel.VolumeRight);
+            if (writeSettings)
+            {
+                AudioSettingsActivated();
+            }
+        }
+
+        private void ReconfigureAudioWithTimeMarkerIfNecessary(bool writeSettings)
+        {
+            if (m_DataAcquisitionViewModel.AudioSettingActive)
+            {
+                ConfigureAud(null, writeSettings);
+            }
+        }
+
+        private void UpdateAudioDataSettingsUI()
+        {
+            InitAuxAudioSettings();
+        }
+
+        #endregion Audio
+
+        #region Realtime feedback
+
+        private void CreateRealtimeFeedbackViewModelMultiStream(InfoStreamAnalog infoStreamAnalog)
+        {
+            m_DataAcquisitionViewModel.InitializeRealtimeFeedbackViewModel();
+        }
+
+        /// <summary>
+        /// The feedback events are taken from the digital stream's channels.
+        /// </summary>
+        private void BindRtFeedbackStreamAndFillLayoutSettings(SampledDataStreamSettings streamSettings)
+        {
+            if (streamSettings.InfoStream is InfoStreamAnalog infoStreamAnalog && infoStreamAnalog.Entities.Count > 0)
+            {
+                InitializeFeedbackSettings(infoStreamAnalog);
+            }
+
+            DataAcquisitionSettings.RealtimeFeedbackSettings.CheckedInitialization(rawElectrodeStreamSettings.MeaLayout,
+                DataAcquisitionSettings.ElectrodeChannelStateMap, rawElectrodeStreamSettings.ChannelStateMap);
+        }
+
+        #endregion Realtime feedback
     }
     #endregion Class DataAcquisition
 }

@@ -1380,7 +1380,7 @@ namespace AlnoTra.SysaLio
 			{
 				m_dataAcquisition.ConfigureDigitalOuts(true);
 				this.m_dataAcquisition.UpdateInstrumentsFromDigitalOutSelection();
-				this.m_dataAcquisition.UpdateDigitalOutHardwareSettings();
+				this.m_dataAcquisition.UpdateDigitalOutSelection();
 			}
 
 			this.m_dataAcquisition.DownloadStimulusInfos(true);
@@ -1428,7 +1428,7 @@ namespace AlnoTra.SysaLio
 			{
 				if (on)
 				{
-					var communication = this.m_dataAcquisition.DacqRtFeedback.DownloadFeedbackParameters(m_dataSource);
+					var communication = this.m_dataAcquisition.DacqRtFeedback.SetRealtimeFeedbackLogics(m_dataSource);
 					// A failed parameter download is shown to the user, but RealtimeFeedbackOn is
 					// still set to true.
 					if (!communication.IsOK())
@@ -1455,7 +1455,7 @@ namespace AlnoTra.SysaLio
 		/// </summary>
 		private void ActivateRealtimeFeedbackViewModel_EvtDownloadRealtimeFeedbackParameters()
 		{
-			var communication = this.m_dataAcquisition.DacqRtFeedback.DownloadFeedbackParameters(m_dataSource);
+			var communication = this.m_dataAcquisition.DacqRtFeedback.SetRealtimeFeedbackLogics(m_dataSource);
 			if (!communication.IsOK())
 			{
 				MessageBox.Show(communication.Message);
@@ -1485,7 +1485,7 @@ namespace AlnoTra.SysaLio
 		/// </summary>
 		private void RealtimeFeedbackViewModel_EvtApplyAbsoluteThreshold()
 		{
-			this.m_dataAcquisition.DacqRtFeedback.ApplyAbsoluteThreshold(RealtimeFeedbackViewModel.RisingManualThreshold, RealtimeFeedbackViewModel.FallingManualThreshold);
+			this.m_dataAcquisition.DacqRtFeedback.SetManualThresholds(RealtimeFeedbackViewModel.RisingManualThreshold, RealtimeFeedbackViewModel.FallingManualThreshold);
 		}
 
 		/// <summary>
@@ -1698,11 +1698,11 @@ namespace AlnoTra.SysaLio
 			_volumeRight = 63;
 
 			W2100DacRangeInfos = new List<W2100DacRangeInfo>();
-			var info = new W2100DacRangeInfo(DataSource.EnAnalogOutDacRange.UpTo5uV);
+			var info = new W2100DacRangeInfo(DataSource.EnAnalogOutDacRange.PlusMinus2Comma5Volts);
 			W2100DacRangeInfos.Add(info);
-			info = new W2100DacRangeInfo(DataSource.EnAnalogOutDacRange.UpTo50uV);
+			info = new W2100DacRangeInfo(DataSource.EnAnalogOutDacRange.PlusMinus5Volts);
 			W2100DacRangeInfos.Add(info);
-			info = new W2100DacRangeInfo(DataSource.EnAnalogOutDacRange.UpTo500uV);
+			info = new W2100DacRangeInfo(DataSource.EnAnalogOutDacRange.PlusMinus10Volts);
 			W2100DacRangeInfos.Add(info);
 		}
 
@@ -2004,7 +2004,7 @@ namespace AlnoTra.SysaLio
 					m_dataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackDetectionSettings.RisingThresholdValue[m_daqDisplayViewModel.FocusedChannel.Value] = threshold;
 					if (m_dataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.RealtimeFeedbackOn)
 					{
-						var communication = this.m_dataAcquisition.DacqRtFeedback.DownloadFeedbackParameters(m_dataSource);
+						var communication = this.m_dataAcquisition.DacqRtFeedback.SetRealtimeFeedbackLogics(m_dataSource);
 						if (!communication.IsOK())
 						{
 							MessageBox.Show(communication.Message);
@@ -2033,7 +2033,7 @@ namespace AlnoTra.SysaLio
 					m_dataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackDetectionSettings.FallingThresholdValue[m_daqDisplayViewModel.FocusedChannel.Value] = threshold;
 					if (m_dataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.RealtimeFeedbackOn)
 					{
-						var communication = this.m_dataAcquisition.DacqRtFeedback.DownloadFeedbackParameters(m_dataSource);
+						var communication = this.m_dataAcquisition.DacqRtFeedback.SetRealtimeFeedbackLogics(m_dataSource);
 						if (!communication.IsOK())
 						{
 							MessageBox.Show(communication.Message);
@@ -2166,7 +2166,7 @@ namespace AlnoTra.SysaLio
 
 				// Only the fields that were edited are copied back into the existing
 				// configurations, so the settings object and its other fields are kept.
-				foreach (var single in acvm.AuxChannelSettings.AuxiliaryChannelConfigurations)
+				foreach (var single in acvm.GetChannelSettingsFromViewModel().AuxiliaryChannelConfigurations)
 				{
 					m_auxiliaryChannelsSettings.AuxiliaryChannelConfigurations[single.Key].Enabled = single.Value.Enabled;
 					m_auxiliaryChannelsSettings.AuxiliaryChannelConfigurations[single.Key].Name = single.Value.Name;
@@ -2195,7 +2195,7 @@ namespace AlnoTra.SysaLio
 		/// <param name="isDeserialized"></param>
 		public DeviceResult ScanW2100Headstages(bool fromInitDevice, bool isDeserialized)
 		{
-			return (this.DaqViewModel as W2100ConfigCtrlViewModel).ScanHeadstages(fromInitDevice, isDeserialized);
+			return (this.DaqViewModel as W2100ConfigCtrlViewModel).HandleCmdScanHeadstages(fromInitDevice, isDeserialized);
 		}
 
 		/// <summary>
@@ -2271,7 +2271,7 @@ namespace AlnoTra.SysaLio
 
 			if (this.DaqViewModel is W2100ConfigCtrlViewModel w2100ConfigCtrlVm)
 			{
-				w2100ConfigCtrlVm.SetW2100RfConnectionStatusColorAndChargeString(statusColor, chargeString);
+				w2100ConfigCtrlVm.PaintButtonPanelBorder(statusColor, chargeString);
 			}
 		}
 
@@ -2695,7 +2695,7 @@ namespace AlnoTra.SysaLio
 			{
 				if (this.DaqViewModel is W2100ConfigCtrlViewModel viewModel)
 				{
-					viewModel.VideoSyncViewModel.RemoteVideoSync = remote;
+					viewModel.VideoSyncViewModel.SetRemoteVideoSyncCommunicator(remote);
 				}
 			}
 		}

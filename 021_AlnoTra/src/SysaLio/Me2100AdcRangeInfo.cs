@@ -1,6 +1,6 @@
 namespace AlnoTra.SysaLio
 {
-	using JaldeVia.DataSource;
+	using static JaldeVia.DataSource;
 	using WpfTools.MVVM;
 
 	/// <summary>
@@ -29,39 +29,39 @@ namespace AlnoTra.SysaLio
 				string adcRangeName = "";
 				switch (this.AdcRange)
 				{
-					case EnAnalogOutAdcRange.Range2mV:
+					case EnAnalogOutAdcRange.Bit0To15:
 						adcRangeName = this.DisplayAdcRange(8);
 						break;
 
-					case EnAnalogOutAdcRange.Range4mV:
+					case EnAnalogOutAdcRange.Bit1To16:
 						adcRangeName = this.DisplayAdcRange(7);
 						break;
 
-					case EnAnalogOutAdcRange.Range8mV:
+					case EnAnalogOutAdcRange.Bit2To17:
 						adcRangeName = this.DisplayAdcRange(6);
 						break;
 
-					case EnAnalogOutAdcRange.Range16mV:
+					case EnAnalogOutAdcRange.Bit3To18:
 						adcRangeName = this.DisplayAdcRange(5);
 						break;
 
-					case EnAnalogOutAdcRange.Range32mV:
+					case EnAnalogOutAdcRange.Bit4To19:
 						adcRangeName = this.DisplayAdcRange(4);
 						break;
 
-					case EnAnalogOutAdcRange.Range64mV:
+					case EnAnalogOutAdcRange.Bit5To20:
 						adcRangeName = this.DisplayAdcRange(3);
 						break;
 
-					case EnAnalogOutAdcRange.Range128mV:
+					case EnAnalogOutAdcRange.Bit6To21:
 						adcRangeName = this.DisplayAdcRange(2);
 						break;
 
-					case EnAnalogOutAdcRange.Range256mV:
+					case EnAnalogOutAdcRange.Bit7To22:
 						adcRangeName = this.DisplayAdcRange(1);
 						break;
 
-					case EnAnalogOutAdcRange.Range512mV:
+					case EnAnalogOutAdcRange.Bit8To23:
 						adcRangeName = this.DisplayAdcRange(0);
 						break;
 				}

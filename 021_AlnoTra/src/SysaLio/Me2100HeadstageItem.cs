@@ -1,7 +1,7 @@
 // [ description : class definition for Me2100Headstage item ]
 namespace AlnoTra.SysaLio
 {
-	using JaldeVia.DataSource;
+	using static JaldeVia.DataSource;
 	using System;
 	using System.Windows.Media;
 	using WpfTools.MVVM;

@@ -1,5 +1,5 @@
 using System;
-using JaldeVia.DataSource;
+using static JaldeVia.DataSource;
 
 namespace AlnoTra.SysaLio
 {
@@ -22,11 +22,11 @@ namespace AlnoTra.SysaLio
             {
                 switch (DacRange)
                 {
-                    case EnAnalogOutDacRange.MinusPlus2_5V:
+                    case EnAnalogOutDacRange.PlusMinus2Comma5Volts:
                         return "± 2.5 V";
-                    case EnAnalogOutDacRange.MinusPlus5V:
+                    case EnAnalogOutDacRange.PlusMinus5Volts:
                         return "± 5 V";
-                    case EnAnalogOutDacRange.MinusPlus10V:
+                    case EnAnalogOutDacRange.PlusMinus10Volts:
                         return "± 10 V";
                     default:
                         // Any range without a label here throws when its name is read, so new enum

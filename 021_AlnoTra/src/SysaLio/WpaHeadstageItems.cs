@@ -3,10 +3,10 @@ using System.Collections.ObjectModel;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using JaldeVia.DataSource;
+using static JaldeVia.DataSource;
 using Branelor.DeviceTools;
-using BranelorUserControls.LedStateControl;
 using WpfTools.MVVM;
+using BranelorUserControls.LedStateControl;
 
 namespace AlnoTra.SysaLio
 {
@@ -63,19 +63,19 @@ namespace AlnoTra.SysaLio
 
             WpaHeadstageItem headstageItem = null;
             headstageItem = new WpaHeadstageItem("W8Test", "A", "0001", 8, 0, false, "W8Headstage.png", true,
-                true, EnWpaLedState.BlueSolid, EnWpaLedState.RedBlink, EnW2100StimulationType.WithoutCurrentStim, false, false);
+                true, EnWpaLedState.On, EnWpaLedState.Blinking, EnW2100StimulationType.WithoutCurrentStim, false, false);
             dummyHsItems.HsItems.Add(headstageItem);
 
             headstageItem = new WpaHeadstageItem("W8Test", "B", "0002", 8, 1, false, "W8Headstage.png", false, 
-                false, EnWpaLedState.BlueOff, EnWpaLedState.BlueOff, EnW2100StimulationType.WithoutCurrentStim, false, false);
+                false, EnWpaLedState.Off, EnWpaLedState.Off, EnW2100StimulationType.WithoutCurrentStim, false, false);
             dummyHsItems.HsItems.Add(headstageItem);
 
             headstageItem = new WpaHeadstageItem("W8Test", "C", "0003", 8, 2, false, "W8Headstage.png", false, 
-                false, EnWpaLedState.BlueSolid, EnWpaLedState.BlueOff, EnW2100StimulationType.WithoutCurrentStim, false, false);
+                false, EnWpaLedState.On, EnWpaLedState.Off, EnW2100StimulationType.WithoutCurrentStim, false, false);
             dummyHsItems.HsItems.Add(headstageItem);
 
             headstageItem = new WpaHeadstageItem("W8Test", "D", "0004", 8, 3, false, "W8Headstage.png", false, 
-                false, EnWpaLedState.BlueOff, EnWpaLedState.BlueOff, EnW2100StimulationType.WithoutCurrentStim, false, false);
+                false, EnWpaLedState.Off, EnWpaLedState.Off, EnW2100StimulationType.WithoutCurrentStim, false, false);
             dummyHsItems.HsItems.Add(headstageItem);
 
             return dummyHsItems;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using JaldeVia;
-using JaldeVia.DataSource;
+using static JaldeVia.DataSource;
 
 namespace AlnoTra.SysaLio
 {
@@ -56,8 +56,8 @@ namespace AlnoTra.SysaLio
 
             foreach (var wpaLedStateTemp in enumValsTemp)
             {
-                if ((EnWpaLedState)wpaLedStateTemp != EnWpaLedState.BlueOff &&
-                    (EnWpaLedState)wpaLedStateTemp != EnWpaLedState.Undefined)
+                if ((EnWpaLedState)wpaLedStateTemp != EnWpaLedState.Unknown &&
+                    (EnWpaLedState)wpaLedStateTemp != EnWpaLedState.Invalid)
                 {
                     WpaLedStateInfo wpaLedStateItem = new WpaLedStateInfo((EnWpaLedState)wpaLedStateTemp);
                     WpaLedStateInfos.Add(wpaLedStateItem);

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using JaldeVia;
-using JaldeVia.DataSource;
+using static JaldeVia.DataSource;
 
 namespace AlnoTra.SysaLio
 {
@@ -33,16 +33,16 @@ namespace AlnoTra.SysaLio
 
                 switch (OutputPower)
                 {
-                    case EnWpaRfOutputPower.High1:
+                    case EnWpaRfOutputPower.Zero:
                         volumeValue = 4;
                         break;
-                    case EnWpaRfOutputPower.Medium2:
+                    case EnWpaRfOutputPower.Minus6:
                         volumeValue = 3;
                         break;
-                    case EnWpaRfOutputPower.Medium1:
+                    case EnWpaRfOutputPower.Minus12:
                         volumeValue = 2;
                         break;
-                    case EnWpaRfOutputPower.Low1:
+                    case EnWpaRfOutputPower.Minus18:
                         volumeValue = 1;
                         break;
                 }

@@ -9,5 +9,12 @@ namespace BranelorDisplayControls.DaqDisplay
     /// </summary>
     public class DaqDisplay : UserControl
     {
+        /// <summary>
+        /// Draws the display anew, e.g. after the theme changed.
+        /// </summary>
+        public void CompleteRedraw()
+        {
+            InvalidateVisual();
+        }
     }
 }

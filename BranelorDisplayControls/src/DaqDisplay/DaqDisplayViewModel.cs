@@ -184,13 +184,25 @@ namespace BranelorDisplayControls.DaqDisplay
             OnChanged(nameof(IsW2100StimulatorAdded));
         }
 
-        public void ThresholdDetectionStatusChanged(bool on, bool rising, bool falling, decimal risingValue, decimal fallingValue)
+        /// <summary>
+        /// Whether and on which slope spike thresholds are detected, with the thresholds of the
+        /// channels; the zoom shows those of the focused channel.
+        /// </summary>
+        public void ThresholdDetectionStatusChanged(bool on, bool rising, bool falling, Dictionary<int, decimal> risingValues, Dictionary<int, decimal> fallingValues)
         {
             IsThresholdDetectionOn = on;
             IsRisingThresholdDetection = rising;
             IsFallingThresholdDetection = falling;
-            risingSpikeThreshold = risingValue;
-            fallingSpikeThreshold = fallingValue;
+            if (FocusedChannel.HasValue && risingValues != null && risingValues.TryGetValue(FocusedChannel.Value, out decimal risingOfFocused))
+            {
+                risingSpikeThreshold = risingOfFocused;
+            }
+
+            if (FocusedChannel.HasValue && fallingValues != null && fallingValues.TryGetValue(FocusedChannel.Value, out decimal fallingOfFocused))
+            {
+                fallingSpikeThreshold = fallingOfFocused;
+            }
+
             OnChanged(nameof(RisingSpikeThreshold));
             OnChanged(nameof(FallingSpikeThreshold));
         }
@@ -228,15 +240,15 @@ namespace BranelorDisplayControls.DaqDisplay
                 return;
             }
 
-            if (arraySpikeThresholds.RisingThresholdValue.TryGetValue(FocusedChannel.Value, out decimal rising))
+            if (arraySpikeThresholds.RisingThresholdValue.TryGetValue(FocusedChannel.Value, out decimal risingOfFocused))
             {
-                risingSpikeThreshold = rising;
+                risingSpikeThreshold = risingOfFocused;
                 OnChanged(nameof(RisingSpikeThreshold));
             }
 
-            if (arraySpikeThresholds.FallingThresholdValue.TryGetValue(FocusedChannel.Value, out decimal falling))
+            if (arraySpikeThresholds.FallingThresholdValue.TryGetValue(FocusedChannel.Value, out decimal fallingOfFocused))
             {
-                fallingSpikeThreshold = falling;
+                fallingSpikeThreshold = fallingOfFocused;
                 OnChanged(nameof(FallingSpikeThreshold));
             }
         }

@@ -83,7 +83,7 @@ namespace NorneMex.Core.Instruments.Contracts
 
         public void SetID(IBranelorExtensionMetadata metadata, int instance)
         {
-            ID = new InstrumentIdentifier(metadata.UniqueName, new Guid(metadata.Guid), instance);
+            ID = new InstrumentIdentifier(metadata, instance);
         }
 
         public void SetID(InstrumentIdentifier id)

@@ -83,6 +83,18 @@ namespace GalteLio.IPC.DigitalOut
             }
         }
 
+        /// <summary>
+        /// Leaves the shared setup: stops listening to the other instances and releases the
+        /// shared memory.
+        /// </summary>
+        public void CloseDownInstance()
+        {
+            stopEvent.Set();
+            accessor?.Dispose();
+            memory?.Dispose();
+            memoryLock?.Dispose();
+        }
+
         private void Listen()
         {
             var handles = new WaitHandle[] { stopEvent, changedEvent };

@@ -1,7 +1,6 @@
 using BranelorDisplayControls.DaqDisplay;
 using BranelorDisplayControls.SpikeDetectorOnlineDisplay;
 
-using NorneMex.Core.Applications.ToolViews.Grid.Settings;
 using BranelorUserControls;
 
 using System.Collections.ObjectModel;

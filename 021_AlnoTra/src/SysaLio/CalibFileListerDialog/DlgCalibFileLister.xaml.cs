@@ -1,4 +1,3 @@
-using AlnoTra.CustomUserControls;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

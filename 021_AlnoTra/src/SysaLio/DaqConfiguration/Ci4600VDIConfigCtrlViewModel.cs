@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
-using BranelorManagedCore;
-using BranelorManagedCore.DeviceMessages;
 using BranelorUserControls;
 using WpfTools.MVVM;
 using JaldeVia;

@@ -1,13 +1,10 @@
 using JaldeVia;
 using Branelor.DeviceTools;
 using Branelor.MeaConfigurations;
-using JaldeViaTools.MeaConfiguration;
 using GalteLio.InstrumentManagement;
 using GalteLio.Layout;
 using NorneMex.Core.Instruments.Contracts;
-using BranelorTools.Settings;
 using BranelorUserControls;
-using BranelorVideoControlSync;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -532,7 +529,7 @@ namespace AlnoTra.SysaLio.DaqConfiguration
             {
                 branelorDataSource.Me2100Settings.SuspendModeEnabled = value;
                 branelorDataSource.DeviceID.Me2100Settings.SuspendModeEnabled = value;
-                dataAcquisition.SwitchExperimentTimer(EnExperimentTimer.Suspend, value);
+                dataAcquisition.SendEvtExperimentTimerChanged(EnExperimentTimer.Combined, value);
             }
         }
 
@@ -862,7 +859,7 @@ namespace AlnoTra.SysaLio.DaqConfiguration
                     }
                     for (int i = 0; i < numberOfChannels; i++)
                     {
-                        HeadstageElectrodeInfo item = new HeadstageElectrodeInfo(num + i, branelorDataSource.Me2100Settings.HeadstageSettings[hsItem.SerialNumber].HeadstageConnectorIndex);
+                        HeadstageElectrodeInfo item = new HeadstageElectrodeInfo(num + i, branelorDataSource.Me2100Settings.HeadstageSettings[hsItem.SerialNumber].HeadstageConnectorIndex, MeaElectrode.EnElectrodeType.Normal);
                         headstageChannelLayoutInfo.HeadstageElectrodeInfos.Add(item);
                     }
                     headstageChannelLayoutInfoList.AddHeadstageChannelLayoutInfo(headstageChannelLayoutInfo);

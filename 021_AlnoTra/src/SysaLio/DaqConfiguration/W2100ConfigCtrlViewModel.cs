@@ -11,24 +11,19 @@ using JaldeVia;
 using Branelor.DeviceTools;
 using Branelor.MeaConfigurations;
 using Branelor.Tools;
-using GalteLio.Instruments;
 using GalteLio.InstrumentManagement;
 using GalteLio.Layout;
 using BranelorUserControls;
 using WpfTools.MVVM;
 using DataSource = JaldeVia.DataSource;
 using MeaIdentifier = GalteLio.Layout.MeaIdentifier;
-using MeaNamedReferenceEventArgs = GalteLio.InstrumentManagement.MeaNamedReferenceEventArgs;
-using MultiStgReferenceEventArgs = Branelor.DeviceTools.MultiStgReferenceEventArgs;
 using W2100HeadstageChangedEventArgs = GalteLio.InstrumentManagement.W2100HeadstageChangedEventArgs;
-using W16EEWSettings = Branelor.DeviceTools.W16EEWSettings;
 using System.Collections.Concurrent;
-using BranelorCore;
-using Branelor.DeviceTools.DataStream;
 using AlnoTra.SysaLio.W2100VideoSync;
 using Path = System.Windows.Shapes.Path;
 using System.Windows.Media;
 using MessageBox = System.Windows.MessageBox;
+using Branelor.DataStream;
 
 namespace AlnoTra.SysaLio.DaqConfiguration
 {
@@ -92,7 +87,7 @@ namespace AlnoTra.SysaLio.DaqConfiguration
             set
             {
                 branelorDataSource.W2100Settings.SuspendModeEnabled = value;
-                dataAcquisition.SetExperimentTimer(EnExperimentTimer.Suspension, value);
+                dataAcquisition.SendEvtExperimentTimerChanged(EnExperimentTimer.Combined, value);
             }
         }
 
@@ -1238,6 +1233,58 @@ namespace AlnoTra.SysaLio.DaqConfiguration
         protected void OnEvtSelectedMeaChanged(SelectedMeaEventArgs obj)
         {
             EvtSelectedMeaChanged?.Invoke(obj);
+        }
+
+        /// <summary>
+        /// Takes the selection of the headstages again, e.g. after another instance changed it.
+        /// </summary>
+        public void RestoreHeadstage()
+        {
+            RefreshSelectedSelectedHeadstage(true);
+        }
+
+        /// <summary>
+        /// The newest data of the headstages' overview: the analog thresholds, the sidebands of
+        /// the stimulator channels, the auxiliary thresholds and the stimulation (quality) data.
+        /// </summary>
+        public RawDataPacket<int> ThresholdOverview { get; private set; }
+
+        public RawDataPacket<int> Channel1StimulatorSideBandOverview { get; private set; }
+
+        public RawDataPacket<int> Channel2StimulatorSideBandOverview { get; private set; }
+
+        public RawDataPacket<int> ThresholdAux { get; private set; }
+
+        public RawDataPacket<uint> StimulationOverview { get; private set; }
+
+        public void AddThresholdOverview(RawDataPacket<int> packet)
+        {
+            ThresholdOverview = packet;
+            OnChanged(nameof(ThresholdOverview));
+        }
+
+        public void AddChannel1StimulatorSideBandOverview(RawDataPacket<int> packet)
+        {
+            Channel1StimulatorSideBandOverview = packet;
+            OnChanged(nameof(Channel1StimulatorSideBandOverview));
+        }
+
+        public void AddChannel2StimulatorSideBandOverview(RawDataPacket<int> packet)
+        {
+            Channel2StimulatorSideBandOverview = packet;
+            OnChanged(nameof(Channel2StimulatorSideBandOverview));
+        }
+
+        public void AddThresholdAux(RawDataPacket<int> packet)
+        {
+            ThresholdAux = packet;
+            OnChanged(nameof(ThresholdAux));
+        }
+
+        public void AddStimulationOverview(RawDataPacket<uint> packet)
+        {
+            StimulationOverview = packet;
+            OnChanged(nameof(StimulationOverview));
         }
     }
 }

@@ -169,7 +169,7 @@ namespace AlnoTra.SysaLio.DaqConfiguration
                 if (branelorDataSource == null)
                 {
                     // Placeholder item for the designer only.
-                    return new WpaHeadstageItem("test", "A", "1234", 0, 0, false, GetWpaIconFileName(dummyProduct), true, true, EnWpaLedState.Off, EnWpaLedState.Blue, EnW2100StimulationType.None, false, false);
+                    return new WpaHeadstageItem("test", "A", "1234", 0, 0, false, GetWpaIconFileName(dummyProduct), true, true, EnWpaLedState.Off, EnWpaLedState.On, EnW2100StimulationType.None, false, false);
                 }
                 if (branelorDataSource.DeviceID.IsWirelessDevice() == false)
                 {
@@ -271,21 +271,21 @@ namespace AlnoTra.SysaLio.DaqConfiguration
             {
                 if (branelorDataSource == null)
                 {
-                    _selectedRfPower = EnWpaRfOutputPower._12dBm;
-                    return new WpaOutputPowerInfo(EnWpaRfOutputPower._12dBm);
+                    _selectedRfPower = EnWpaRfOutputPower.Zero;
+                    return new WpaOutputPowerInfo(EnWpaRfOutputPower.Zero);
                 }
 
                 if (branelorDataSource.DeviceID.IsWirelessDevice() == false)
                 {
-                    _selectedRfPower = EnWpaRfOutputPower._12dBm;
-                    return new WpaOutputPowerInfo(EnWpaRfOutputPower._12dBm);
+                    _selectedRfPower = EnWpaRfOutputPower.Zero;
+                    return new WpaOutputPowerInfo(EnWpaRfOutputPower.Zero);
                 }
 
                 // Cached so ChangeSelectedWpaRfPowerValue can step from the current device value.
                 _selectedRfPower = branelorDataSource.WpaSettings.GetRfOutputPower();
                 
                 // Falls back to 12 dBm when the device power is not in the list.
-                WpaOutputPowerInfo outputPi = new WpaOutputPowerInfo(EnWpaRfOutputPower._12dBm);
+                WpaOutputPowerInfo outputPi = new WpaOutputPowerInfo(EnWpaRfOutputPower.Zero);
                 foreach (WpaOutputPowerInfo opi in _availableWpaRfOutputPowerValues.PowerValues)
                 {
                     if (opi.OutputPower == _selectedRfPower)
@@ -616,20 +616,20 @@ namespace AlnoTra.SysaLio.DaqConfiguration
                 // Click cycle: 12 -> 5 -> 0 -> -5 -> 12 dBm; any other value restarts at 12 dBm.
                 switch (_selectedRfPower)
                 {
-                    case EnWpaRfOutputPower._12dBm:
-                        newOutputPower = EnWpaRfOutputPower._5dBm;
+                    case EnWpaRfOutputPower.Zero:
+                        newOutputPower = EnWpaRfOutputPower.Minus6;
                         break;
-                    case EnWpaRfOutputPower._5dBm:
-                        newOutputPower = EnWpaRfOutputPower._0dBm;
+                    case EnWpaRfOutputPower.Minus6:
+                        newOutputPower = EnWpaRfOutputPower.Minus12;
                         break;
-                    case EnWpaRfOutputPower._0dBm:
-                        newOutputPower = EnWpaRfOutputPower._m5dBm;
+                    case EnWpaRfOutputPower.Minus12:
+                        newOutputPower = EnWpaRfOutputPower.Minus18;
                         break;
-                    case EnWpaRfOutputPower._m5dBm:
-                        newOutputPower = EnWpaRfOutputPower._12dBm;
+                    case EnWpaRfOutputPower.Minus18:
+                        newOutputPower = EnWpaRfOutputPower.Zero;
                         break;
                     default:
-                        newOutputPower = EnWpaRfOutputPower._12dBm;
+                        newOutputPower = EnWpaRfOutputPower.Zero;
                         break;
                 }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JaldeVia.DataSource;
+using static JaldeVia.DataSource;
 using Branelor.DeviceTools;
 using GalteLio.Parameter;
 using WpfTools.MVVM;
@@ -58,7 +58,7 @@ namespace AlnoTra.SysaLio.DigitalOut
                 // offer is reset to Unknown so the instrument getter can still look it up.
                 if (!DigitalOutSettings.GetAvailableDigitalOutInstruments(_deviceID, _bitInfo.VirtualVirtualDevice, _stimulationLayoutConfigurationForMea21_256, _isScuStimulatorMultiInstanceMode).ContainsKey(_bitInfo.DigitalOutInstrument))
                 {
-                    _bitInfo.DigitalOutInstrument = EnDigitalOutInstrument.Unknown;
+                    _bitInfo.DigitalOutInstrument = EnDigitalOutInstrument.Zero;
                 }
 
                 // Instrument list, selection and visibility all depend on VirtualVirtualDevice, so

@@ -1,9 +1,6 @@
 using Branelor.DeviceTools;
 using BranelorDisplayControls.DigitalOutGeneratorDisplay;
 using GalteLio.Parameter;
-using Syncfusion.UI.Xaml.Grid;
-using Syncfusion.UI.Xaml.Grid.Helpers;
-using Syncfusion.UI.Xaml.ScrollAxis;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +9,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using WpfTools.MVVM;
+using Syncfusion.UI.Xaml.Grid;
+using Syncfusion.UI.Xaml.Grid.Helpers;
+using Syncfusion.UI.Xaml.ScrollAxis;
 
 namespace AlnoTra.SysaLio.DigitalOut
 {

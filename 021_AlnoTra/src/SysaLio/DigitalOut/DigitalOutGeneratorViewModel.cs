@@ -78,7 +78,7 @@ namespace AlnoTra.SysaLio.DigitalOut
 
         public bool IsAnyBitSelectedForDigitalOut
         {
-            get { return _digitalOutSettings.BitInfos.Any(bitInfo => bitInfo.VirtualVirtualDevice == _virtualVirtualDevice && bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.Stim); }
+            get { return _digitalOutSettings.BitInfos.Any(bitInfo => bitInfo.VirtualVirtualDevice == _virtualVirtualDevice && bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.DigitalOutStimulator); }
         }
 
         public bool IsNoBitSelectedForDigitalOut

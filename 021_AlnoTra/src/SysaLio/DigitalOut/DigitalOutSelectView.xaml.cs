@@ -1,9 +1,8 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using JaldeVia.DataSource;
+using static JaldeVia.DataSource;
 using Branelor.DeviceTools;
-using NorneMex.ConfigurationSystem.DataMemberTools;
 using GalteLio.Parameter;
 using WpfTools;
 using WpfTools.MVVM;

@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JaldeVia.DataSource;
+using static JaldeVia.DataSource;
 using Branelor.DeviceTools;
 using Branelor.Tools;
-using AlnoTra.SysaLio.DataDiagram;
 using BranelorDisplayControls.DigitalOutGeneratorDisplay;
 using GalteLio.Parameter;
 using NorneMex.Core.Instruments.Accessories;
@@ -16,126 +15,126 @@ namespace AlnoTra.SysaLio.DigitalOut
     public class DigitalOutSettings : NorneMex.Core.Instruments.Accessories.Settings
     {
         private const int NumOfBits = 16;
-        public const EnDigitalOutInstrument DefaultDigitalOutInstrument = EnDigitalOutInstrument.None;
+        public const EnDigitalOutInstrument DefaultDigitalOutInstrument = EnDigitalOutInstrument.Zero;
 
         private readonly static SortedDictionary<EnDigitalOutInstrument, string> AvailableDigitalOutInstrumentsMea21 = new SortedDictionary<EnDigitalOutInstrument, string>
         {
-            { EnDigitalOutInstrument.None, "None" },
-            { EnDigitalOutInstrument.DigitalOutGenerator, "Digital Out Generator" },
-            { EnDigitalOutInstrument.HsStimulator1, "Stimulator 1" },
-            { EnDigitalOutInstrument.HsStimulator2, "Stimulator 2" },
-            { EnDigitalOutInstrument.HsStimulator3, "Stimulator 3" },
-            { EnDigitalOutInstrument.HsStimulatorSsu, "RT Feedback" }
+            { EnDigitalOutInstrument.Zero, "None" },
+            { EnDigitalOutInstrument.DigitalOutStimulator, "Digital Out Generator" },
+            { EnDigitalOutInstrument.Stimulator1, "Stimulator 1" },
+            { EnDigitalOutInstrument.Stimulator2, "Stimulator 2" },
+            { EnDigitalOutInstrument.Stimulator3, "Stimulator 3" },
+            { EnDigitalOutInstrument.RtFeedback, "RT Feedback" }
         };
 
         private readonly static SortedDictionary<EnDigitalOutInstrument, string> AvailableDigitalOutInstrumentsW2100 = new SortedDictionary<EnDigitalOutInstrument, string>
         {
-            { EnDigitalOutInstrument.None, "None" },
-            { EnDigitalOutInstrument.DigitalOutGenerator, "Digital Out Generator" },
-            { EnDigitalOutInstrument.HsStimulatorSsu, "RT Feedback" },
-            { EnDigitalOutInstrument.HsStimulatorVideoSync, "Video Sync" }
+            { EnDigitalOutInstrument.Zero, "None" },
+            { EnDigitalOutInstrument.DigitalOutStimulator, "Digital Out Generator" },
+            { EnDigitalOutInstrument.RtFeedback, "RT Feedback" },
+            { EnDigitalOutInstrument.VideoSync, "Video Sync" }
         };
 
         private readonly static SortedDictionary<EnDigitalOutInstrument, string> AvailableDigitalOutInstrumentsMea21_256_Layout1_2Wells = new SortedDictionary<EnDigitalOutInstrument, string>
         {
-            { EnDigitalOutInstrument.None, "None" },
-            { EnDigitalOutInstrument.DigitalOutGenerator, "Digital Out Generator" },
-            { EnDigitalOutInstrument.HsStimulator1, "Stimulator 1" },
-            { EnDigitalOutInstrument.HsStimulator2, "Stimulator 2" },
-            { EnDigitalOutInstrument.HsStimulatorSsu, "RT Feedback" }
+            { EnDigitalOutInstrument.Zero, "None" },
+            { EnDigitalOutInstrument.DigitalOutStimulator, "Digital Out Generator" },
+            { EnDigitalOutInstrument.Stimulator1, "Stimulator 1" },
+            { EnDigitalOutInstrument.Stimulator2, "Stimulator 2" },
+            { EnDigitalOutInstrument.RtFeedback, "RT Feedback" }
         };
 
         private readonly static SortedDictionary<EnDigitalOutInstrument, string> AvailableDigitalOutInstrumentsMea21_256_Layout3_6Wells = new SortedDictionary<EnDigitalOutInstrument, string>
         {
-            { EnDigitalOutInstrument.None, "None" },
-            { EnDigitalOutInstrument.DigitalOutGenerator, "Digital Out Generator" },
-            { EnDigitalOutInstrument.HsStimulatorSsu, "RT Feedback" }
+            { EnDigitalOutInstrument.Zero, "None" },
+            { EnDigitalOutInstrument.DigitalOutStimulator, "Digital Out Generator" },
+            { EnDigitalOutInstrument.RtFeedback, "RT Feedback" }
         };
 
         private readonly static SortedDictionary<EnDigitalOutInstrument, string> AvailableDigitalOutInstrumentsMea21_256_Layout4_4_Hilbert = new SortedDictionary<EnDigitalOutInstrument, string>
         {
-            { EnDigitalOutInstrument.None, "None" },
-            { EnDigitalOutInstrument.DigitalOutGenerator, "Digital Out Generator" },
-            { EnDigitalOutInstrument.HsStimulatorSsu, "RT Feedback" }
+            { EnDigitalOutInstrument.Zero, "None" },
+            { EnDigitalOutInstrument.DigitalOutStimulator, "Digital Out Generator" },
+            { EnDigitalOutInstrument.RtFeedback, "RT Feedback" }
         };
 
         private readonly static SortedDictionary<EnDigitalOutInstrument, string> AvailableDigitalOutInstrumentsScu = new SortedDictionary<EnDigitalOutInstrument, string>
         {
-            { EnDigitalOutInstrument.None, "None" },
-            { EnDigitalOutInstrument.DigitalOutGenerator, "Digital Out Generator" },
-            { EnDigitalOutInstrument.HsStimulator1, "HS1 Stimulator 1" },
-            { EnDigitalOutInstrument.HsStimulator2, "HS1 Stimulator 2" },
-            { EnDigitalOutInstrument.Hs2Stimulator1, "HS2 Stimulator 1" },
-            { EnDigitalOutInstrument.Hs2Stimulator2, "HS2 Stimulator 2" },
-            { EnDigitalOutInstrument.Hs3Stimulator1, "HS3 Stimulator 1" },
-            { EnDigitalOutInstrument.Hs3Stimulator2, "HS3 Stimulator 2" },
-            { EnDigitalOutInstrument.Hs4Stimulator1, "HS4 Stimulator 1" },
-            { EnDigitalOutInstrument.Hs4Stimulator2, "HS4 Stimulator 2" },
-            { EnDigitalOutInstrument.W5aStimulator1, "SCU Stimulator 1" },
-            { EnDigitalOutInstrument.W5aStimulator2, "SCU Stimulator 2" },
-            { EnDigitalOutInstrument.W6aStimulator1, "SCU Stimulator 3" },
-            { EnDigitalOutInstrument.W6aStimulator2, "SCU Stimulator 4" },
-            { EnDigitalOutInstrument.HsStimulatorSsu, "RT Feedback" }
+            { EnDigitalOutInstrument.Zero, "None" },
+            { EnDigitalOutInstrument.DigitalOutStimulator, "Digital Out Generator" },
+            { EnDigitalOutInstrument.Stimulator1, "HS1 Stimulator 1" },
+            { EnDigitalOutInstrument.Stimulator2, "HS1 Stimulator 2" },
+            { EnDigitalOutInstrument.Stimulator3, "HS2 Stimulator 1" },
+            { EnDigitalOutInstrument.Stimulator4, "HS2 Stimulator 2" },
+            { EnDigitalOutInstrument.Stimulator5, "HS3 Stimulator 1" },
+            { EnDigitalOutInstrument.Stimulator6, "HS3 Stimulator 2" },
+            { EnDigitalOutInstrument.Stimulator7, "HS4 Stimulator 1" },
+            { EnDigitalOutInstrument.Stimulator8, "HS4 Stimulator 2" },
+            { EnDigitalOutInstrument.Stimulator9, "SCU Stimulator 1" },
+            { EnDigitalOutInstrument.Stimulator10, "SCU Stimulator 2" },
+            { EnDigitalOutInstrument.Stimulator11, "SCU Stimulator 3" },
+            { EnDigitalOutInstrument.Stimulator12, "SCU Stimulator 4" },
+            { EnDigitalOutInstrument.RtFeedback, "RT Feedback" }
         };
 
         private readonly static SortedDictionary<EnDigitalOutInstrument, string> AvailableDigitalOutInstrumentsScuHs = new SortedDictionary<EnDigitalOutInstrument, string>
         {
-            { EnDigitalOutInstrument.None, "None" },
-            { EnDigitalOutInstrument.DigitalOutGenerator, "Digital Out Generator" },
-            { EnDigitalOutInstrument.W5aStimulator1, "SCU Stimulator 1" },
-            { EnDigitalOutInstrument.W5aStimulator2, "SCU Stimulator 2" },
-            { EnDigitalOutInstrument.W6aStimulator1, "SCU Stimulator 3" },
-            { EnDigitalOutInstrument.W6aStimulator2, "SCU Stimulator 4" },
-            { EnDigitalOutInstrument.HsStimulatorSsu, "RT Feedback" }
+            { EnDigitalOutInstrument.Zero, "None" },
+            { EnDigitalOutInstrument.DigitalOutStimulator, "Digital Out Generator" },
+            { EnDigitalOutInstrument.Stimulator9, "SCU Stimulator 1" },
+            { EnDigitalOutInstrument.Stimulator10, "SCU Stimulator 2" },
+            { EnDigitalOutInstrument.Stimulator11, "SCU Stimulator 3" },
+            { EnDigitalOutInstrument.Stimulator12, "SCU Stimulator 4" },
+            { EnDigitalOutInstrument.RtFeedback, "RT Feedback" }
         };
 
         private readonly static SortedDictionary<EnDigitalOutInstrument, string> AvailableDigitalOutInstrumentsScuMultiInstanceHS = new SortedDictionary<EnDigitalOutInstrument, string>
         {
-            { EnDigitalOutInstrument.None, "None" },
-            { EnDigitalOutInstrument.DigitalOutGenerator, "Digital Out Generator" },
-            { EnDigitalOutInstrument.HsStimulator1, "Stimulator 1" },
-            { EnDigitalOutInstrument.HsStimulator2, "Stimulator 2" },
-            { EnDigitalOutInstrument.HsStimulatorCommon, "SCU Stimulator" },
-            { EnDigitalOutInstrument.HsStimulatorSsu, "RT Feedback" }
+            { EnDigitalOutInstrument.Zero, "None" },
+            { EnDigitalOutInstrument.DigitalOutStimulator, "Digital Out Generator" },
+            { EnDigitalOutInstrument.Stimulator1, "Stimulator 1" },
+            { EnDigitalOutInstrument.Stimulator2, "Stimulator 2" },
+            { EnDigitalOutInstrument.ScuStimulatorMultiInstanceMode, "SCU Stimulator" },
+            { EnDigitalOutInstrument.RtFeedback, "RT Feedback" }
         };
 
         private readonly static SortedDictionary<EnDigitalOutInstrument, string> AvailableDigitalOutInstrumentsScuMultiInstanceMCC = new SortedDictionary<EnDigitalOutInstrument, string>
         {
-            { EnDigitalOutInstrument.None, "None" },
-            { EnDigitalOutInstrument.DigitalOutGenerator, "Digital Out Generator" },
-            { EnDigitalOutInstrument.HsStimulatorCommon, "SCU Stimulator" },
-            { EnDigitalOutInstrument.HsStimulatorSsu, "RT Feedback" }
+            { EnDigitalOutInstrument.Zero, "None" },
+            { EnDigitalOutInstrument.DigitalOutStimulator, "Digital Out Generator" },
+            { EnDigitalOutInstrument.ScuStimulatorMultiInstanceMode, "SCU Stimulator" },
+            { EnDigitalOutInstrument.RtFeedback, "RT Feedback" }
         };
 
         private readonly static SortedDictionary<EnDigitalOutInstrument, string> AvailableDigitalOutInstrumentsScuMultiInstanceHSSeparate = new SortedDictionary<EnDigitalOutInstrument, string>
         {
-            { EnDigitalOutInstrument.None, "None" },
-            { EnDigitalOutInstrument.DigitalOutGenerator, "Digital Out Generator" },
-            { EnDigitalOutInstrument.HsStimulator1, "Stimulator 1" },
-            { EnDigitalOutInstrument.HsStimulator2, "Stimulator 2" },
-            { EnDigitalOutInstrument.W5aStimulator1, "SCU Stimulator 1" },
-            { EnDigitalOutInstrument.W5aStimulator2, "SCU Stimulator 2" },
-            { EnDigitalOutInstrument.W6aStimulator1, "SCU Stimulator 3" },
-            { EnDigitalOutInstrument.W6aStimulator2, "SCU Stimulator 4" },
-            { EnDigitalOutInstrument.HsStimulatorSsu, "RT Feedback" }
+            { EnDigitalOutInstrument.Zero, "None" },
+            { EnDigitalOutInstrument.DigitalOutStimulator, "Digital Out Generator" },
+            { EnDigitalOutInstrument.Stimulator1, "Stimulator 1" },
+            { EnDigitalOutInstrument.Stimulator2, "Stimulator 2" },
+            { EnDigitalOutInstrument.Stimulator9, "SCU Stimulator 1" },
+            { EnDigitalOutInstrument.Stimulator10, "SCU Stimulator 2" },
+            { EnDigitalOutInstrument.Stimulator11, "SCU Stimulator 3" },
+            { EnDigitalOutInstrument.Stimulator12, "SCU Stimulator 4" },
+            { EnDigitalOutInstrument.RtFeedback, "RT Feedback" }
         };
 
         private readonly static SortedDictionary<EnDigitalOutInstrument, string> AvailableDigitalOutInstrumentsScuMultiInstanceMCCSeparate = new SortedDictionary<EnDigitalOutInstrument, string>
         {
-            { EnDigitalOutInstrument.None, "None" },
-            { EnDigitalOutInstrument.DigitalOutGenerator, "Digital Out Generator" },
-            { EnDigitalOutInstrument.W5aStimulator1, "SCU Stimulator 1" },
-            { EnDigitalOutInstrument.W5aStimulator2, "SCU Stimulator 2" },
-            { EnDigitalOutInstrument.W6aStimulator1, "SCU Stimulator 3" },
-            { EnDigitalOutInstrument.W6aStimulator2, "SCU Stimulator 4" },
-            { EnDigitalOutInstrument.HsStimulatorSsu, "RT Feedback" }
+            { EnDigitalOutInstrument.Zero, "None" },
+            { EnDigitalOutInstrument.DigitalOutStimulator, "Digital Out Generator" },
+            { EnDigitalOutInstrument.Stimulator9, "SCU Stimulator 1" },
+            { EnDigitalOutInstrument.Stimulator10, "SCU Stimulator 2" },
+            { EnDigitalOutInstrument.Stimulator11, "SCU Stimulator 3" },
+            { EnDigitalOutInstrument.Stimulator12, "SCU Stimulator 4" },
+            { EnDigitalOutInstrument.RtFeedback, "RT Feedback" }
         };
 
         private readonly static SortedDictionary<EnDigitalOutInstrument, string> AvailableDigitalOutInstrumentsPeltavik = new SortedDictionary<EnDigitalOutInstrument, string>
         {
-            { EnDigitalOutInstrument.None, "None" },
-            { EnDigitalOutInstrument.DigitalOutGenerator, "Digital Out Generator" },
-            { EnDigitalOutInstrument.HsStimulatorSsu, "RT Feedback" }
+            { EnDigitalOutInstrument.Zero, "None" },
+            { EnDigitalOutInstrument.DigitalOutStimulator, "Digital Out Generator" },
+            { EnDigitalOutInstrument.RtFeedback, "RT Feedback" }
         };
 
         public static bool IsDigOutAvailable(ushort productID)
@@ -170,7 +169,7 @@ namespace AlnoTra.SysaLio.DigitalOut
             BitInfos = new List<BitInfo>();
             StimulusInfos = new List<StimulusInfo>();
             DigitalOutGeneratorDisplaySettings = new DigitalOutGeneratorDisplaySettings();
-            StimulationLayoutConfigurationForMea21_256 = EnStimulationLayoutConfiguration.Normal; // the first layout is default
+            StimulationLayoutConfigurationForMea21_256 = EnStimulationLayoutConfiguration.Unknown; // the first layout is default
         }
 
         public EnOutputMode OutputMode { get; set; }
@@ -205,20 +204,20 @@ namespace AlnoTra.SysaLio.DigitalOut
                 {
                     // Four bits per group: bits 0-3 go to group 0 and bits 12-15 to group 3. That
                     // gives four groups, matching the four virtual devices listed for this device.
-                    BitInfos.Add(new BitInfo(i, i / 4, EnDigitalOutInstrument.None));
+                    BitInfos.Add(new BitInfo(i, i / 4, EnDigitalOutInstrument.Zero));
                 }
                 else if (deviceID.IsMea21LiteDevice())
                 {
                     // Eight bits per group, so bits 0-7 form group 0 and bits 8-15 form group 1.
-                    BitInfos.Add(new BitInfo(i, i / 8, EnDigitalOutInstrument.None));
+                    BitInfos.Add(new BitInfo(i, i / 8, EnDigitalOutInstrument.Zero));
                 }
                 else if (deviceID.IsPeltavikDevice())
                 {
-                    BitInfos.Add(new BitInfo(i, i / 8, EnDigitalOutInstrument.None));
+                    BitInfos.Add(new BitInfo(i, i / 8, EnDigitalOutInstrument.Zero));
                 }
                 else if (deviceID.IsW2100Device() || deviceID.IsMea21_256Device())
                 {
-                    BitInfos.Add(new BitInfo(i, i / 8, EnDigitalOutInstrument.None));
+                    BitInfos.Add(new BitInfo(i, i / 8, EnDigitalOutInstrument.Zero));
                 }
                 else if (deviceID.IsScuDevice())
                 {
@@ -227,11 +226,11 @@ namespace AlnoTra.SysaLio.DigitalOut
                         // Two bits per group: bit 5 goes to group 2 and bit 15 to group 7. That
                         // gives eight groups, matching the eight multi-instance entries from
                         // GetAvailableVirtualVirtualDevices.
-                        BitInfos.Add(new BitInfo(i, i / 2, EnDigitalOutInstrument.None));
+                        BitInfos.Add(new BitInfo(i, i / 2, EnDigitalOutInstrument.Zero));
                     }
                     else
                     {
-                        BitInfos.Add(new BitInfo(i, i / 8, EnDigitalOutInstrument.None));
+                        BitInfos.Add(new BitInfo(i, i / 8, EnDigitalOutInstrument.Zero));
                     }
                 }
                 // A stimulus entry is appended for every bit on every device, even when no branch
@@ -242,7 +241,7 @@ namespace AlnoTra.SysaLio.DigitalOut
                     DigitalOutPulseLines = new List<DigitalOutPulseLine> { new DigitalOutPulseLine(), new DigitalOutPulseLine() },
                     Groups = new List<GroupInfo>(),
                     GlobalRepeat = false,
-                    StartTrigger = EnStartStopTrigger.StartAcquisition,
+                    StartTrigger = EnStartStopTrigger.Dacq,
                 });
             }
         }
@@ -364,19 +363,19 @@ namespace AlnoTra.SysaLio.DigitalOut
                 // Only the three listed layouts set a table. For any other value, including the
                 // Normal default set in the constructor, the empty dictionary from the top of the
                 // method is returned.
-                if (stimulationLayoutConfiguration == EnStimulationLayoutConfiguration.Layout1_2Wells)
+                if (stimulationLayoutConfiguration == EnStimulationLayoutConfiguration.SingleWell)
                 {
                     availableInstruments = new SortedDictionary<EnDigitalOutInstrument, string>
                         (AvailableDigitalOutInstrumentsMea21_256_Layout1_2Wells);
                 }
-                else if (stimulationLayoutConfiguration == EnStimulationLayoutConfiguration.Layout2_6Wells)
+                else if (stimulationLayoutConfiguration == EnStimulationLayoutConfiguration.SixWell)
                 {
                     // Layout2_6Wells maps to the table whose name says Layout3_6Wells; the pairing
                     // is by this branch, not by the names.
                     availableInstruments = new SortedDictionary<EnDigitalOutInstrument, string>
                        (AvailableDigitalOutInstrumentsMea21_256_Layout3_6Wells);
                 }
-                else if (stimulationLayoutConfiguration == EnStimulationLayoutConfiguration.Layout3_Hilbert)
+                else if (stimulationLayoutConfiguration == EnStimulationLayoutConfiguration.NineWell)
                 {
                     availableInstruments = new SortedDictionary<EnDigitalOutInstrument, string>
                        (AvailableDigitalOutInstrumentsMea21_256_Layout4_4_Hilbert);
@@ -434,14 +433,14 @@ namespace AlnoTra.SysaLio.DigitalOut
             //We dont support this feature with this device
             if ((deviceID.IsMea21Device() || deviceID.IsMea21LiteDevice()) && deviceID.BcdDevice < 0x0300)
             {
-                availableInstruments.Remove(EnDigitalOutInstrument.DigitalOutGenerator);
+                availableInstruments.Remove(EnDigitalOutInstrument.DigitalOutStimulator);
             }
 
             // This runs for every supported device after the table is chosen, so RT Feedback
             // disappears from any table when the device reports no real-time feedback.
             if (!deviceID.IsRealtimeFeedbackAvailable())
             {
-                availableInstruments.Remove(EnDigitalOutInstrument.HsStimulatorSsu);
+                availableInstruments.Remove(EnDigitalOutInstrument.RtFeedback);
             }
 
             return availableInstruments;
@@ -450,17 +449,17 @@ namespace AlnoTra.SysaLio.DigitalOut
         public static List<Tuple<EnStartStopTrigger, string>> GetAvailableStartSources(EnOutputMode outputMode, DeviceID deviceID)
         {
             // The order of this list is the order the caller receives; the entries are not sorted.
-            List<EnStartStopTrigger> availableStartSources = new List<EnStartStopTrigger> { EnStartStopTrigger.None, EnStartStopTrigger.StartAcquisition, EnStartStopTrigger.StopTrigger,
-                                                                                            EnStartStopTrigger.In0,EnStartStopTrigger.In1,EnStartStopTrigger.In2,EnStartStopTrigger.In3,
-                                                                                            EnStartStopTrigger.In4,EnStartStopTrigger.In5,EnStartStopTrigger.In6,EnStartStopTrigger.In7,
-                                                                                            EnStartStopTrigger.In8,EnStartStopTrigger.In9,EnStartStopTrigger.In10,EnStartStopTrigger.In11,
-                                                                                            EnStartStopTrigger.In12,EnStartStopTrigger.In13,EnStartStopTrigger.SOut30      
+            List<EnStartStopTrigger> availableStartSources = new List<EnStartStopTrigger> { EnStartStopTrigger.Manual, EnStartStopTrigger.Dacq, EnStartStopTrigger.DigIn15,
+                                                                                            EnStartStopTrigger.DigIn1,EnStartStopTrigger.DigIn2,EnStartStopTrigger.DigIn3,EnStartStopTrigger.DigIn4,
+                                                                                            EnStartStopTrigger.DigIn5,EnStartStopTrigger.DigIn6,EnStartStopTrigger.DigIn7,EnStartStopTrigger.DigIn8,
+                                                                                            EnStartStopTrigger.DigIn9,EnStartStopTrigger.DigIn10,EnStartStopTrigger.DigIn11,EnStartStopTrigger.DigIn12,
+                                                                                            EnStartStopTrigger.DigIn13,EnStartStopTrigger.DigIn14,EnStartStopTrigger.DigIn16      
             };
             if (deviceID.IsMea21Device())
             {
                 // The Mea21 device is the only one to get this extra source, and it is appended
                 // after SOut30 at the end.
-                availableStartSources.Add(EnStartStopTrigger.SOut15);
+                availableStartSources.Add(EnStartStopTrigger.RealtimeFeedback);
             }
 
             // Descriptions are read through the output mode's GetEnumDescription, so the display

@@ -81,15 +81,15 @@ namespace AlnoTra.SysaLio.DigitalOut
             {
                 switch (OutputMode)
                 {
-                    case EnOutputMode.Digitalout:
+                    case EnOutputMode.Ifb:
                         if (IsIfbBit)
                         {
-                            if (m_bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.TCPIP)
+                            if (m_bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.DigitalOutStimulator)
                                 return m_bitInfo.VirtualVirtualDevice == VirtualVirtualDevice;
                         }
                         break;
-                    case EnOutputMode.Io:
-                        if (m_bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.TCPIP)
+                    case EnOutputMode.IoBox:
+                        if (m_bitInfo.DigitalOutInstrument == EnDigitalOutInstrument.DigitalOutStimulator)
                             return m_bitInfo.VirtualVirtualDevice == VirtualVirtualDevice;
                         break;
                 }

@@ -1,13 +1,8 @@
 using System;
 using System.Xml.Serialization;
 using Branelor.DeviceTools;
-using AlnoTra.BranelorInfo;
-using BranelorManagedCore;
-using BranelorManagedCore.DeviceMessages;
-using BranelorManagedCore.RecordingSettings;
 using GalteLio.Parameter;
 using WpfTools.MVVM;
-using WpfTools.UserTools;
 using YAXLib;
 
 namespace AlnoTra.SysaLio.DigitalOut

@@ -9,7 +9,7 @@ namespace AlnoTra.SysaLio.DigitalOut
         /// <summary>
         /// Falls back to the enum member name when it has no ExtraDescriptionAttribute.
         /// </summary>
-        public static string GetEnumDescription(EnOutputMode outputMode, Enum value)
+        public static string GetEnumDescription(this EnOutputMode outputMode, Enum value)
         {
             var fi = value.GetType().GetField(value.ToString());
             ExtraDescriptionAttribute[] attributes = (ExtraDescriptionAttribute[])fi.GetCustomAttributes(typeof(ExtraDescriptionAttribute), false);
@@ -18,7 +18,7 @@ namespace AlnoTra.SysaLio.DigitalOut
 
             switch (outputMode)
             {
-                case EnOutputMode.Digitalout:
+                case EnOutputMode.Ifb:
                     return attributes[0].Description;
                 default:
                     return attributes[0].ExtraDescription;

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Xml;
 using System.Xml.Linq;
 using Branelor.MeaConfigurations;
-using BranelorTools;
 using BranelorUserControls;
 using BranelorUserControls.DisplayLayoutControl;
 using WpfTools.MVVM;

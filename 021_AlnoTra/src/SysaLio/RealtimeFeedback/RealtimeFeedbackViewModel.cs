@@ -1,4 +1,3 @@
-using Branelor.Core;
 using Branelor.DeviceTools;
 using Branelor.MeaConfigurations;
 using Branelor.Tools;

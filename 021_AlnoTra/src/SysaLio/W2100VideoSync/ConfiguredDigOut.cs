@@ -33,7 +33,7 @@ namespace AlnoTra.SysaLio.W2100VideoSync
           {
             // The previous output goes back to the shared pool so other items can pick it, and is
             // kept as LastSelectedDigOut.
-            _availableDigOuts.AddIfNotContained(_selectedDigOut);
+            _availableDigOuts.AddSortedElement(_selectedDigOut);
             LastSelectedDigOut = _selectedDigOut;
           }
           _selectedDigOut = value;
@@ -62,7 +62,7 @@ namespace AlnoTra.SysaLio.W2100VideoSync
       // CollectionChanged.
       _selectableItems = new ObservableCollection<DigOut>(_availableDigOuts);
       // The current output is not in the free pool, so it is added to make it selectable.
-      SelectableDigOuts.AddIfNotContained(SelectedDigOut);
+      SelectableDigOuts.AddSortedElement(SelectedDigOut);
     }
 
     private void OnAvailableDigOutsChanged(object sender, NotifyCollectionChangedEventArgs e)

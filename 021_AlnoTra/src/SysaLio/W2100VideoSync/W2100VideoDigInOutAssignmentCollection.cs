@@ -124,9 +124,9 @@ namespace AlnoTra.SysaLio.W2100VideoSync
 
       // Sorting puts back channel order, since the pools lose order as channels are removed from
       // them.
-      _availableDigIns.Sort();
+      _availableDigIns.SortCollection();
 
-      _availableDigOuts.Sort();
+      _availableDigOuts.SortCollection();
     }
 
     public void AddDigOut(DigOut digOut)
@@ -174,7 +174,7 @@ namespace AlnoTra.SysaLio.W2100VideoSync
           {
             item.RemoveDigOut(digOut);
           }
-          AvailableDigOuts.AddIfNotContained(digOut);
+          AvailableDigOuts.AddSortedElement(digOut);
 
           EvtDigOutSelectionChanged?.Invoke(this,
                                             new DigOutSelectionChangedEventArgs(digOut,
@@ -240,7 +240,7 @@ namespace AlnoTra.SysaLio.W2100VideoSync
           }
         }
 
-        AvailableDigIns.AddIfNotContained(digIn);
+        AvailableDigIns.AddSortedElement(digIn);
 
         EvtDigInSelectionChanged?.Invoke(this,
                                          new DigInSelectionChangedEventArgs(digIn, enDigInOutModification.Removed));
@@ -331,7 +331,7 @@ namespace AlnoTra.SysaLio.W2100VideoSync
       _digOutDictionary.Remove(oldDigOut.ChannelIndex);
 
       AvailableDigOuts.Remove(newDigOut);
-      AvailableDigOuts.AddIfNotContained(oldDigOut);
+      AvailableDigOuts.AddSortedElement(oldDigOut);
     }
 
     public void ReassignDigIn(DigIn oldDigIn, DigIn newDigIn)
@@ -354,7 +354,7 @@ namespace AlnoTra.SysaLio.W2100VideoSync
       }
 
       AvailableDigIns.Remove(newDigIn);
-      AvailableDigIns.AddIfNotContained(oldDigIn);
+      AvailableDigIns.AddSortedElement(oldDigIn);
       // A row whose dig in is null also takes newDigIn.
       digInToDigOutAssignment = FindDigInToDigOutAssignment(null);
       if (digInToDigOutAssignment != null)

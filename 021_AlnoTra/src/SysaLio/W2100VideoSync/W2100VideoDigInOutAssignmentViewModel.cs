@@ -61,7 +61,7 @@ namespace AlnoTra.SysaLio.W2100VideoSync
         private void OnEvtDigOutSelectionChanged(object sender, W2100VideoDigInOutAssignmentCollection.DigOutSelectionChangedEventArgs e)
         {
             // Every modification other than Add is treated as a removal.
-            if (e.Modification == W2100VideoDigInOutAssignmentCollection.DigOutSelectionChangedEventArgs.Modifications.Add)
+            if (e.Modification == W2100VideoDigInOutAssignmentCollection.enDigInOutModification.Added)
             {
                 AddConfiguredDigOut(e.DigOut);
             }

@@ -226,7 +226,7 @@ namespace AlnoTra.SysaLio.W2100VideoSync
 
             // Only a disabled client is started, on a worker thread so the connection attempt does
             // not block the UI.
-            if (_remote.State == RemoteVideoSync.enState.Disabled)
+            if (_remote.State == RemoteVideoSync.enState.Disconnected)
             {
                 Task.Run(RemoteClientStart);
             }
@@ -236,8 +236,8 @@ namespace AlnoTra.SysaLio.W2100VideoSync
         {
             // An available remote link also switches remote control on; any other state switches
             // it off and so allows local editing again.
-            IsRemoteSyncAvailable = (e.State == RemoteVideoSync.enState.Available);
-            EnableRemoteVideoSync = (e.State == RemoteVideoSync.enState.Available);
+            IsRemoteSyncAvailable = (e.State == RemoteVideoSync.enState.Connected);
+            EnableRemoteVideoSync = (e.State == RemoteVideoSync.enState.Connected);
         }
 
         private void OnRemoteSetSyncEnabled(object sender, VideoCommunicator.SyncEnabledEventArgs e)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using BranelorDataStream.Digital;
 using NorneMex.Core.Instruments.Accessories;
 using NorneMex.Utilities;
 using YAXLib;

@@ -11,8 +11,6 @@ namespace Branelor.Usb
         private readonly OnChannelDataNet onChannelData;
         private DataModeEnumNet dataMode = DataModeEnumNet.MCDAQLib_DATAMODE_16BIT;
         private volatile bool acquiring;
-        private readonly Dictionary<(DigitalTargetEnumNet, int), (object Source, int Offset)> digitalSources =
-            new Dictionary<(DigitalTargetEnumNet, int), (object Source, int Offset)>();
 
         public CBranelorUsbDacqNet(OnChannelDataNet onChannelData, OnErrorNet onError)
         {
@@ -69,19 +67,28 @@ namespace Branelor.Usb
 
         public void SetDigitalSource<T>(DigitalTargetEnumNet target, int channel, DigitalSource<T> source, int offset)
         {
-            CheckConnected();
-            digitalSources[(target, channel)] = (source, offset);
+            CheckConnected().DigitalSources[(target, channel)] = (source, offset);
         }
 
         public void GetDigitalSource<T>(DigitalTargetEnumNet target, int channel, out DigitalSource<T> source, out int offset)
         {
-            CheckConnected();
-            digitalSources.TryGetValue((target, channel), out (object Source, int Offset) set);
+            CheckConnected().DigitalSources.TryGetValue((target, channel), out (object Source, int Offset) set);
             source = set.Source as DigitalSource<T> ?? new DigitalSource<T>(default(T));
             offset = set.Offset;
         }
 
-        public void SetDigitalOutGlobalRepeat(int channel, bool globalRepeat) => CheckConnected();
+        public void SetDigitalOutGlobalRepeat(int channel, bool globalRepeat)
+        {
+            CheckConnected().DigitalOutGlobalRepeat[channel] = globalRepeat;
+        }
+
+        /// <summary>
+        /// Keeps the pulse pattern downloaded to the digital out stimulator of a digital output.
+        /// </summary>
+        public void SetDigitalOutStimulatorData(int channel, int[] values, ulong[] durations)
+        {
+            CheckConnected().DigitalOutData[channel] = ((int[])values.Clone(), (ulong[])durations.Clone());
+        }
 
         public override void Disconnect()
         {

@@ -24,6 +24,9 @@ namespace Branelor.Usb
             FirmwareVersion = string.Empty;
             Samples = new int[0][];
             ChannelData = new Dictionary<(uint Channel, STG_DestinationEnumNet Target), (int[] Amplitude, ulong[] Duration)>();
+            DigitalOutData = new Dictionary<int, (int[] Value, ulong[] Duration)>();
+            DigitalSources = new Dictionary<(DigitalTargetEnumNet Target, int Channel), (object Source, int Offset)>();
+            DigitalOutGlobalRepeat = new Dictionary<int, bool>();
         }
 
         public ushort VendorId { get; }
@@ -73,6 +76,23 @@ namespace Branelor.Usb
         /// destination.
         /// </summary>
         public Dictionary<(uint Channel, STG_DestinationEnumNet Target), (int[] Amplitude, ulong[] Duration)> ChannelData { get; }
+
+        /// <summary>
+        /// Pulse patterns downloaded to the digital out stimulators, by digital output.
+        /// </summary>
+        public Dictionary<int, (int[] Value, ulong[] Duration)> DigitalOutData { get; }
+
+        /// <summary>
+        /// The sources set for the digital targets (digital outputs and their start and stop
+        /// triggers), by target and channel: a DigitalSource of the device family's source enum
+        /// and the bit offset.
+        /// </summary>
+        public Dictionary<(DigitalTargetEnumNet Target, int Channel), (object Source, int Offset)> DigitalSources { get; }
+
+        /// <summary>
+        /// Whether the digital out stimulator of a digital output repeats its pattern, by output.
+        /// </summary>
+        public Dictionary<int, bool> DigitalOutGlobalRepeat { get; }
 
         internal bool W2100MultiHeadstageMode { get; set; }
 

@@ -43,6 +43,26 @@ namespace Branelor.Usb
         PositiveEdgeD1,
         Timer,
         Software,
-        BothEdgesD1
+        BothEdgesD1,
+        // Sources the data acquisition drives digital outputs with.
+        CustomCL_0_UWired,
+        CustomDig_0_UWired,
+        CustomDig_1_UWired,
+        DigitalIn1,
+        DigitalIn10,
+        DigitalIn11,
+        DigitalIn12,
+        DigitalIn13,
+        DigitalIn14,
+        DigitalIn15,
+        DigitalIn16,
+        DigitalIn2,
+        DigitalIn3,
+        DigitalIn4,
+        DigitalIn5,
+        DigitalIn6,
+        DigitalIn7,
+        DigitalIn8,
+        DigitalIn9
     }
 }

@@ -47,6 +47,27 @@ namespace Branelor.Usb
         External,
         TRG_SOURCE_NONE,
         TRG_SOURCE_FEEDBACK,
-        TRG_SOURCE_DIO
+        TRG_SOURCE_DIO,
+        // Sources the data acquisition drives digital outputs with.
+        BRANELORCombinedTrigger69_36,
+        CustomCL_0_UWired,
+        CustomDig_0_UWired,
+        CustomDig_1_UWired,
+        DigitalIn1,
+        DigitalIn10,
+        DigitalIn11,
+        DigitalIn12,
+        DigitalIn13,
+        DigitalIn14,
+        DigitalIn15,
+        DigitalIn16,
+        DigitalIn2,
+        DigitalIn3,
+        DigitalIn4,
+        DigitalIn5,
+        DigitalIn6,
+        DigitalIn7,
+        DigitalIn8,
+        DigitalIn9
     }
 }

@@ -58,6 +58,17 @@ namespace NorneMex.Core.Streams
             return StreamSettings.GetMeaLayout(AllSettings);
         }
 
+        /// <summary>
+        /// The name of the raw data file the recorder wrote beside the settings file: the one file
+        /// of the recording, or the file of the named array when each array has its own. The
+        /// recorder puts suffix after the extension when a file of that name existed already.
+        /// </summary>
+        public string GetDataFileName(string baseFileName, string arrayName, string suffix)
+        {
+            string name = RecorderDataFileSettings.AllInOneFile || string.IsNullOrEmpty(arrayName) ? baseFileName : baseFileName + "_" + arrayName;
+            return name + "." + SampledDataFileExtension + suffix;
+        }
+
         public string ToXmlString()
         {
             return YaxSerialization.ToXmlString(this);

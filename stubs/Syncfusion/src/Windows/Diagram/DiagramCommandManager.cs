@@ -7,5 +7,7 @@ namespace Syncfusion.Windows.Diagram
     public static class DiagramCommandManager
     {
         public static readonly RoutedUICommand Delete = new RoutedUICommand("Delete", "Delete", typeof(DiagramCommandManager));
+
+        public static readonly RoutedUICommand FitToPage = new RoutedUICommand("Fit to page", "FitToPage", typeof(DiagramCommandManager));
     }
 }

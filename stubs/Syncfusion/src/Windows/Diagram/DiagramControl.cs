@@ -1,5 +1,5 @@
 // Stand-in for Syncfusion's DiagramControl (Syncfusion.Windows.Diagram, WPF diagram), a renderer
-// that no registry serves: a plain control that keeps its model and view.
+// that no registry serves: a plain control that keeps its model, view and symbol palette.
 using System.Windows.Controls;
 
 namespace Syncfusion.Windows.Diagram
@@ -9,5 +9,7 @@ namespace Syncfusion.Windows.Diagram
         public DiagramModel Model { get; set; } = new DiagramModel();
 
         public DiagramView View { get; set; }
+
+        public SymbolPalette SymbolPalette { get; set; } = new SymbolPalette();
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for Syncfusion's DiagramView (Syncfusion.Windows.Diagram, WPF diagram), a renderer that
 // no registry serves: a plain control that keeps its page and settings and offers the events the
 // program handles. Save writes a picture of the page.
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
@@ -40,6 +41,11 @@ namespace Syncfusion.Windows.Diagram
         public bool EnableConnection { get; set; }
 
         public bool EnableDrawingTools { get; set; }
+
+        /// <summary>
+        /// The nodes and connectors the user has selected.
+        /// </summary>
+        public ObservableCollection<object> SelectionList { get; } = new ObservableCollection<object>();
 
         public event NodeDroppedEventHandler NodeDrop;
 

@@ -13,5 +13,9 @@ namespace SciChart.Charting.Model.DataSeries
         void Append(TX x, TY y);
 
         void Append(IEnumerable<TX> x, IEnumerable<TY> y);
+
+        void Append(TX x, params TY[] yValues);
+
+        void Append(IEnumerable<TX> x, params IEnumerable<TY>[] yValues);
     }
 }

@@ -24,6 +24,19 @@ namespace SciChart.Charting.Model.DataSeries
                 YValues.Add(value);
         }
 
+        /// <summary>
+        /// An x/y series has one y value a point: the first of those given.
+        /// </summary>
+        public void Append(TX x, params TY[] yValues)
+        {
+            Append(x, yValues[0]);
+        }
+
+        public void Append(IEnumerable<TX> x, params IEnumerable<TY>[] yValues)
+        {
+            Append(x, yValues[0]);
+        }
+
         public void Clear()
         {
             XValues.Clear();

@@ -30,6 +30,11 @@ namespace Syncfusion.Windows.Tools.Controls
 
         public ObservableCollection<FrameworkElement> Children { get; } = new ObservableCollection<FrameworkElement>();
 
+        /// <summary>
+        /// Raised before a window changes its dock state, for instance when the user closes it.
+        /// </summary>
+        public event DockStateChangingEventHandler DockStateChanging;
+
         public static void SetDockAbility(DependencyObject element, DockAbility value) => element.SetValue(DockAbilityProperty, value);
 
         public static void SetTargetNameInDockedMode(DependencyObject element, string value) => element.SetValue(TargetNameInDockedModeProperty, value);

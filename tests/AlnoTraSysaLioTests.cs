@@ -1,0 +1,337 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using AlnoTra.SysaLio;
+using AlnoTra.SysaLio.DigitalOut;
+using AlnoTra.SysaLio.RealtimeFeedback;
+using AlnoTra.SysaLio.W2100VideoSync;
+using Branelor.DeviceTools;
+using Branelor.MeaConfigurations;
+using Branelor.Usb;
+using GalteLio.Parameter;
+using GalteLio.PluginManagement;
+using JaldeVia;
+using NorneMex.Core.ExtensionDefinitions;
+using NorneMex.Core.Streams;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The data acquisition instrument shows WPF controls, so Mono does not load it: its jobs are
+    /// run through the classes it hands them to (the digital out helper on the data source of a
+    /// device plugged into the USB stand-in, its settings, the realtime feedback settings and the
+    /// video sync assignment). The USB stand-in is shared by all tests.
+    /// </summary>
+    [Collection("InstrumentFactory")]
+    public class AlnoTraSysaLioTests
+    {
+        private const ushort VendorId = 0x1E26;
+        private const ushort Mea2100ProductId = 0xC541;
+
+        private static NamedDevice Mea2100()
+        {
+            return new NamedDevice(VendorId, Mea2100ProductId, "0001-A")
+            {
+                DeviceName = "MEA2100",
+                BcdDevice = 0x0300,
+                AdapterType = AdapterTypeEnumNet.Usb4ChMe60,
+                AnalogChannels = 68,
+                DigitalChannels = 5
+            };
+        }
+
+        /// <summary>
+        /// The device as the data acquisition plug-in lists it, supporting the MEA2100.
+        /// </summary>
+        private static DeviceID ListedDevice()
+        {
+            var plugin = new BranelorExtensionMetadataAttribute
+            {
+                UniqueName = "DataAcquisition",
+                DeviceCategory = ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.DataAcquisition),
+                SupportedDevices = "[(0x1E26, 0xC541)]"
+            };
+            InstrumentFactory.GetAllInstrumentDescriptionsWhere = (predicate, onlyValid) => Tuple.Create(
+                new List<Tuple<string, IBranelorExtensionMetadata>>(),
+                new List<IBranelorExtensionMetadata> { plugin }.Where(m => predicate(m)).ToList());
+            var manager = new DeviceManager(null);
+            Assert.True(manager.LoadAvailableDataSources(0, false, string.Empty, false, false).IsOK());
+            return manager.AvailableDataSourceIDs.Single().Item1;
+        }
+
+        /// <summary>
+        /// The data source of the listed device, set up on the bus the instrument chooses.
+        /// </summary>
+        private static DataSource ConnectedDataSource()
+        {
+            var dataSource = new DataSource(ListedDevice());
+            dataSource.Property.DeviceDataSourceBus = EnDataSourceBus.DataSourceUSBCallbackMultiSequential;
+            Assert.True(dataSource.Initialize(true, false).state.IsOK());
+            return dataSource;
+        }
+
+        private static (MEA2100DigitalSourceEnumNet Source, int Offset) Source(NamedDevice device, DigitalTargetEnumNet target, int channel)
+        {
+            var set = device.DigitalSources[(target, channel)];
+            return (((DigitalSource<MEA2100DigitalSourceEnumNet>)set.Source).Source, set.Offset);
+        }
+
+        [Fact]
+        public void DigitalOutsOfAnMea2100AreDrivenByTheSourcesChosenInTheSettings()
+        {
+            NamedDevice device = Mea2100();
+            NamedDevices.Add(device);
+            try
+            {
+                DataSource dataSource = ConnectedDataSource();
+                var settings = new DigitalOutSettings();
+                settings.InitInfos(dataSource.DeviceID);
+                settings.BitInfos[0].DigitalOutInstrument = EnDigitalOutInstrument.DigitalOutStimulator;
+                // Bit 5 belongs to the second instance (bits 4 to 7).
+                settings.BitInfos[5].DigitalOutInstrument = EnDigitalOutInstrument.Stimulator2;
+                settings.BitInfos[8].DigitalOutInstrument = EnDigitalOutInstrument.RtFeedback;
+
+                new DacqDigOutHelper(dataSource, false, settings.BitInfos).ConfigureDigitalOuts(false);
+
+                const DigitalTargetEnumNet digitalOut = DigitalTargetEnumNet.BranelorUsbDigitalTargetDigitalOutChannel;
+                Assert.Equal(16, device.DigitalSources.Count);
+                Assert.Equal((MEA2100DigitalSourceEnumNet.CustomDig_0_UWired, 0), Source(device, digitalOut, 0));
+                Assert.Equal((MEA2100DigitalSourceEnumNet.CustomCL_0_UWired, 0), Source(device, digitalOut, 1));
+                Assert.Equal((MEA2100DigitalSourceEnumNet.DigOutStimulator05_DigOut03, StimulatorMEA2100.SideBandBitForSyncChannel), Source(device, digitalOut, 5));
+                Assert.Equal((MEA2100DigitalSourceEnumNet.BRANELORCombinedTrigger69_36, 0), Source(device, digitalOut, 8));
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
+        }
+
+        [Fact]
+        public void DigitalOutGeneratorIsStartedByTheChosenTriggerAndRepeats()
+        {
+            NamedDevice device = Mea2100();
+            NamedDevices.Add(device);
+            try
+            {
+                DataSource dataSource = ConnectedDataSource();
+                var helper = new DacqDigOutHelper(dataSource, false, new List<BitInfo>());
+
+                DeviceResult byDigitalIn = helper.SetDigitalOutStartAndStopTriggerAndRepeat(
+                    new BitInfo(3, 0, EnDigitalOutInstrument.DigitalOutStimulator),
+                    new StimulusInfo { StartTrigger = EnStartStopTrigger.DigIn3, GlobalRepeat = true });
+                DeviceResult byAcquisition = helper.SetDigitalOutStartAndStopTriggerAndRepeat(
+                    new BitInfo(4, 1, EnDigitalOutInstrument.DigitalOutStimulator),
+                    new StimulusInfo { StartTrigger = EnStartStopTrigger.Dacq, GlobalRepeat = false });
+
+                Assert.True(byDigitalIn.IsOK() && byAcquisition.IsOK());
+                // One source starts and stops the pattern; the acquisition trigger takes the
+                // instance's own sideband.
+                Assert.Equal((MEA2100DigitalSourceEnumNet.DigitalIn3, 0), Source(device, DigitalTargetEnumNet.BranelorUsbDigitalTargetDigtalOutStartChannel, 3));
+                Assert.Equal((MEA2100DigitalSourceEnumNet.CustomCL_0_UWired, 0), Source(device, DigitalTargetEnumNet.BranelorUsbDigitalTargetDigtalOutStopChannel, 3));
+                int instance = dataSource.DeviceID.GetVirtualVirtualDevice();
+                Assert.Equal((MEA2100DigitalSourceEnumNet.CustomDig_1_UWired, instance), Source(device, DigitalTargetEnumNet.BranelorUsbDigitalTargetDigtalOutStartChannel, 4));
+                Assert.Equal((MEA2100DigitalSourceEnumNet.CustomDig_1_UWired, instance), Source(device, DigitalTargetEnumNet.BranelorUsbDigitalTargetDigtalOutStopChannel, 4));
+                Assert.Equal(new Dictionary<int, bool> { { 3, true }, { 4, false } }, device.DigitalOutGlobalRepeat);
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
+        }
+
+        [Fact]
+        public void ConfiguringDigitalOutsStopsAtAnOutputTheDeviceCannotDrive()
+        {
+            NamedDevice device = Mea2100();
+            NamedDevices.Add(device);
+            try
+            {
+                DataSource dataSource = ConnectedDataSource();
+                // Only the W2100 has a video sync.
+                var bitInfos = new List<BitInfo>
+                {
+                    new BitInfo(0, 0, EnDigitalOutInstrument.Zero),
+                    new BitInfo(1, 0, EnDigitalOutInstrument.VideoSync),
+                    new BitInfo(2, 0, EnDigitalOutInstrument.DigitalOutStimulator)
+                };
+
+                new DacqDigOutHelper(dataSource, false, bitInfos).ConfigureDigitalOuts(false);
+
+                Assert.Equal(new[] { 0 }, device.DigitalSources.Keys.Select(k => k.Channel));
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
+        }
+
+        [Fact]
+        public void DigitalOutGeneratorIsOfferedFromMea2100Firmware300On()
+        {
+            NamedDevice device = Mea2100();
+            NamedDevices.Add(device);
+            DeviceID deviceID;
+            try
+            {
+                deviceID = ListedDevice();
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
+
+            var current = DigitalOutSettings.GetAvailableDigitalOutInstruments(deviceID, 0, DataSource.EnStimulationLayoutConfiguration.Unknown, false);
+            deviceID.BcdDevice = 0x0299;
+            var older = DigitalOutSettings.GetAvailableDigitalOutInstruments(deviceID, 0, DataSource.EnStimulationLayoutConfiguration.Unknown, false);
+
+            Assert.Equal(
+                new List<EnDigitalOutInstrument> { EnDigitalOutInstrument.Zero, EnDigitalOutInstrument.DigitalOutStimulator, EnDigitalOutInstrument.Stimulator1, EnDigitalOutInstrument.Stimulator2, EnDigitalOutInstrument.Stimulator3, EnDigitalOutInstrument.RtFeedback },
+                current.Keys.ToList());
+            Assert.DoesNotContain(EnDigitalOutInstrument.DigitalOutStimulator, older.Keys);
+            Assert.Equal(current.Count - 1, older.Count);
+        }
+
+        /// <summary>
+        /// Saves the settings as the experiment file holds them: inside the instrument's
+        /// "Settings" element.
+        /// </summary>
+        private static string Saved(DataAcquisitionSettings settings)
+        {
+            return new XElement("Settings", XElement.Parse(settings.GetXmlString())).ToString();
+        }
+
+        [Fact]
+        public void SettingsAreSavedAndLoaded()
+        {
+            var settings = new DataAcquisitionSettings { UserDefinedName = "Rig 2" };
+            settings.SelectedMeaID.MeaID = "60MEA200/30iR";
+            settings.SelectedMeaID.MeaName = "60MEA";
+            settings.SelectedMeaLayoutsForHeadstages = new MeaLayoutsForHeadstages();
+            settings.SelectedMeaLayoutsForHeadstages.SetDefaultLayout(settings.SelectedMeaID);
+            settings.SelectedMeaLayoutsForHeadstages.AddDefault("0001-A", 0, 60);
+            settings.DigitalOutSettings.BitInfos.Add(new BitInfo(2, 0, EnDigitalOutInstrument.Stimulator2));
+            settings.DigitalOutSettings.StimulusInfos.Add(new StimulusInfo { StartTrigger = EnStartStopTrigger.DigIn3, GlobalRepeat = true });
+            settings.VideoSyncSettings.IsEnabled = true;
+            settings.VideoSyncSettings.FrameRate = 25;
+            settings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.TimeWindow = 80;
+
+            var loaded = new DataAcquisitionSettings();
+            var result = loaded.SettingsXmlHandler.LoadFromXmlString(Saved(settings));
+
+            Assert.True(result.IsOK(), result.Message);
+            Assert.Equal(3, loaded.VersionDeserialized);
+            Assert.Equal(("Rig 2", "60MEA200/30iR", "60MEA"), (loaded.UserDefinedName, loaded.SelectedMeaID.MeaID, loaded.SelectedMeaID.MeaName));
+            Assert.Equal(("60MEA200/30iR", 60), (loaded.SelectedMeaLayoutsForHeadstages.MeaLayoutInfos["0001-A"].Mea.MeaID, loaded.SelectedMeaLayoutsForHeadstages.MeaLayoutInfos["0001-A"].NumberOfElectrodeChannels));
+            BitInfo bit = loaded.DigitalOutSettings.BitInfos.Single();
+            Assert.Equal((2, EnDigitalOutInstrument.Stimulator2), (bit.Bit, bit.DigitalOutInstrument));
+            StimulusInfo stimulus = loaded.DigitalOutSettings.StimulusInfos.Single();
+            Assert.Equal((EnStartStopTrigger.DigIn3, true), (stimulus.StartTrigger, stimulus.GlobalRepeat));
+            Assert.Equal((true, 25), (loaded.VideoSyncSettings.IsEnabled, loaded.VideoSyncSettings.FrameRate));
+            Assert.Equal(80, loaded.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.TimeWindow);
+        }
+
+        [Fact]
+        public void SettingsOfVersion1GiveEveryHeadstageTheSavedMea()
+        {
+            var settings = new DataAcquisitionSettings();
+            settings.SelectedMeaID.MeaID = "120MEA200/30iR";
+            settings.SelectedMeaID.MeaName = "120MEA";
+            XElement saved = XElement.Parse(Saved(settings));
+            saved.Elements().Single().Element("Version").Value = "1";
+
+            var loaded = new DataAcquisitionSettings();
+            Assert.True(loaded.SettingsXmlHandler.LoadFromXmlString(saved.ToString()).IsOK());
+            loaded.SelectedMeaLayoutsForHeadstages.AddDefault("0002-B", 1, 120);
+
+            Assert.Equal(1, loaded.VersionDeserialized);
+            Assert.Equal("120MEA200/30iR", loaded.SelectedMeaLayoutsForHeadstages.MeaLayoutInfos["0002-B"].Mea.MeaID);
+        }
+
+        [Fact]
+        public void BrokenSettingsAreRefusedAndTheCurrentOnesKept()
+        {
+            var settings = new DataAcquisitionSettings { UserDefinedName = "Current" };
+            settings.VideoSyncSettings.FrameRate = 40;
+
+            var result = settings.SettingsXmlHandler.LoadFromXmlString("<Settings><Unknown><Version>x</Version></Unknown></Settings>");
+
+            Assert.False(result.IsOK());
+            Assert.Equal(("Current", 40), (settings.UserDefinedName, settings.VideoSyncSettings.FrameRate));
+        }
+
+        [Fact]
+        public void RealtimeFeedbackSettingsAreKeptForTheSameChannelsAndRebuiltForOthers()
+        {
+            MeaLayout layout = MeaLayout.GetStandardLinearLayout(new Dictionary<int, string> { { 10, "A" }, { 11, "B" }, { 12, "C" } }, "Test", 3);
+            var channels = new ChannelStateMap();
+            channels.GenerateMapFromHwIDs(new List<int> { 10, 11, 12 }, new List<int> { 10, 11, 12 });
+            var otherChannels = new ChannelStateMap();
+            otherChannels.GenerateMapFromHwIDs(new List<int> { 10, 11 }, new List<int> { 10, 11 });
+            var settings = new RealtimeFeedbackSettings();
+            settings.Initialize(layout, channels);
+            settings.RealtimeFeedbackDetectionSettings.RisingThresholdValue[11] = 42m;
+            settings.RealtimeFeedbackLogicSettings.ChannelStateMap[0].SetAllChannelsSelected(true);
+
+            settings.CheckedInitialization(layout, channels, channels);
+            Assert.Equal(42m, settings.RealtimeFeedbackDetectionSettings.RisingThresholdValue[11]);
+            Assert.Equal(new List<int> { 10, 11, 12 }, settings.RealtimeFeedbackLogicSettings.ChannelStateMap[0].GetSelectedChannelIDs());
+
+            settings.CheckedInitialization(layout, otherChannels, otherChannels);
+            Assert.Empty(settings.RealtimeFeedbackDetectionSettings.RisingThresholdValue);
+            Assert.Equal(new[] { 10, 11 }, settings.RealtimeFeedbackLogicSettings.ChannelStateMap.Single().ChannelIDs.Keys);
+            Assert.Empty(settings.RealtimeFeedbackLogicSettings.ChannelStateMap.Single().GetSelectedChannelIDs());
+        }
+
+        [Fact]
+        public void VideoSyncAssignmentOfDigitalOutsToCameraInputsIsKeptAndRestored()
+        {
+            DigIn[] digIns = W2100DigIO.DigInChannels;
+            DigOut[] digOuts = W2100DigIO.DigOutChannels;
+            var assignment = new W2100VideoSyncSettings().DigOutAssignment;
+            // By default the first input drives the first output, of two inputs and four outputs.
+            Assert.Equal(new[] { 0, 1 }, assignment.VideoDigInOutAssignments.Select(a => a.DigIn.ChannelIndex));
+            Assert.Same(digIns[0], assignment.GetAssignedDigIn(digOuts[0]));
+            Assert.Same(W2100DigIO.UndefinedDigIn, assignment.GetAssignedDigIn(digOuts[1]));
+
+            assignment.AddDigIn(digIns[5]);
+            assignment.AddDigOut(digOuts[9]);
+            assignment.AssignDigInAndDigOut(digIns[5], digOuts[9]);
+            assignment.AssignDigInAndDigOut(digIns[1], digOuts[2]);
+            Dictionary<DigOut, DigIn> saved = assignment.GetDigOutToDigInAssignment();
+
+            var restored = new W2100VideoDigInOutAssignmentCollection();
+            restored.InitializeFromAssignment(saved);
+
+            Assert.Equal(16, saved.Count);
+            Assert.Equal(new[] { 0, 1, 5 }, restored.VideoDigInOutAssignments.Select(a => a.DigIn.ChannelIndex).OrderBy(i => i));
+            Assert.Same(digIns[5], restored.GetAssignedDigIn(digOuts[9]));
+            Assert.Same(digIns[1], restored.GetAssignedDigIn(digOuts[2]));
+            Assert.Same(digIns[0], restored.GetAssignedDigIn(digOuts[0]));
+            Assert.DoesNotContain(digIns[5], restored.AvailableDigIns);
+            Assert.DoesNotContain(digOuts[9], restored.AvailableDigOuts);
+        }
+
+        [Fact]
+        public void VideoSyncOutputsOfARemovedInputAreUnassignedAndOneInputStays()
+        {
+            DigIn[] digIns = W2100DigIO.DigInChannels;
+            DigOut[] digOuts = W2100DigIO.DigOutChannels;
+            var assignment = new W2100VideoDigInOutAssignmentCollection();
+            var removed = new List<int>();
+            assignment.EvtDigInSelectionChanged += (sender, e) => removed.Add(e.DigIn.ChannelIndex);
+
+            assignment.RemoveDigIn(digIns[0]);
+            Assert.Same(W2100DigIO.UndefinedDigIn, assignment.GetAssignedDigIn(digOuts[0]));
+            Assert.Contains(digIns[0], assignment.AvailableDigIns);
+
+            assignment.RemoveDigIn(digIns[1]);
+            Assert.Equal(new[] { 1 }, assignment.VideoDigInOutAssignments.Select(a => a.DigIn.ChannelIndex));
+            Assert.Equal(new[] { 0 }, removed);
+
+            Assert.Throws<ArgumentException>(() => assignment.AssignDigInAndDigOut(digIns[0], digOuts[0]));
+            Assert.Throws<ArgumentException>(() => assignment.AssignDigInAndDigOut(digIns[1], digOuts[12]));
+        }
+    }
+}

@@ -1,0 +1,341 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml;
+using AlnoTra.Common2100Stimulator;
+using AlnoTra.DraneDor;
+using AlnoTra.FenriDex;
+using AlnoTra.PellaRa;
+using Branelor.DataStream;
+using Branelor.DeviceTools;
+using Branelor.Dispatcher;
+using Branelor.RawDataFileIO;
+using Branelor.StimulationTool;
+using Branelor.Usb;
+using GalteLio.PluginManagement;
+using JaldeVia;
+using NorneMex.Core.ExtensionDefinitions;
+using Xunit;
+using YAXLib;
+
+namespace Tests
+{
+    /// <summary>
+    /// The tests that share the instrument factory and the device stand-in. They run alone: the
+    /// stimulation tool is a Windows Forms control, which Mono can't build on two threads at once.
+    /// </summary>
+    [CollectionDefinition("InstrumentFactory", DisableParallelization = true)]
+    public class InstrumentFactoryCollection
+    {
+    }
+
+    /// <summary>
+    /// The instruments of the plug-in show WPF controls, so Mono loads none of them: the jobs are
+    /// run through the classes they hand their work to. Devices are plugged into the USB stand-in,
+    /// which all tests share.
+    /// </summary>
+    [Collection("InstrumentFactory")]
+    public class AlnoTraTests : IDisposable
+    {
+        private const ushort VendorId = 0x1E26;
+        private static readonly Guid ElectrodeStream = new Guid("5d1c8d7e-2b3a-4c55-9e61-0a0a0a0a0b01");
+
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "alnotra-" + Guid.NewGuid().ToString("N"));
+
+        public AlnoTraTests()
+        {
+            Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Directory.Delete(_dir, true);
+        }
+
+        /// <summary>
+        /// Writes electrode data the way the recorder does: chunks of 4 samples at 10 kHz of the
+        /// channels 3 and 4, channel 4 holding the negated values of channel 3.
+        /// </summary>
+        private string WriteRecording(string magic, int chunks)
+        {
+            string file = Path.Combine(_dir, "run.msrd");
+            var writer = new Writer { Magic = magic };
+            writer.Open(file);
+            writer.WriteFileHdr(new FileHeader { Guid = Guid.NewGuid(), ProgramName = "Tests", ProgramVersion = "1.0" });
+            var hdr = new RecordingHeader { RecordingID = 0, TimeStamp = 0, Label = "run" };
+            hdr.AddAnalogStream(ElectrodeStream, Guid.Empty, enAnalogSubType.Electrode, "Electrode Raw Data");
+            foreach (var id in new[] { 3, 4 })
+                hdr.AddAnalogStreamChannel(ElectrodeStream, new InfoChannel { ID = id, Label = "E" + id, RawDataType = enRawDataType.Int, Tick = 100, ConversionFactor = 59605, Unit = new Unit(enUnit.V, -12) });
+            writer.WriteRecordingHdr(hdr);
+            for (int chunk = 0; chunk < chunks; chunk++)
+            {
+                int[] samples = Enumerable.Range(chunk * 4 + 1, 4).ToArray();
+                writer.WriteAnalog(ElectrodeStream, 3, chunk * 400, samples, 4);
+                writer.WriteAnalog(ElectrodeStream, 4, chunk * 400, samples.Select(s => -s).ToArray(), 4);
+            }
+
+            writer.FinishRecording(chunks * 400);
+            writer.Close();
+            return file;
+        }
+
+        private static List<(Guid StreamGuid, List<int> ChannelIDs)> Channel3()
+        {
+            return new List<(Guid StreamGuid, List<int> ChannelIDs)> { (ElectrodeStream, new List<int> { 3 }) };
+        }
+
+        [Fact]
+        public void ReplayerSendsTheRecordedPacketsOfTheChosenChannelsAndStopsAtTheEnd()
+        {
+            var dispatcher = new Dispatcher { FileMagic = "MULTI_CHANNEL_SUITE" };
+            dispatcher.FileOpen(WriteRecording("MULTI_CHANNEL_SUITE", 2));
+            var packets = new List<RawDataPacket<int>>();
+            var stopped = new ManualResetEventSlim();
+            dispatcher.EvtRawDataInt32 += (stream, packet) => { Assert.Equal(ElectrodeStream, stream); packets.Add(packet); };
+            dispatcher.EvtState += (sender, e) => { if (e.State == DispatcherBase.enState.EnStop) stopped.Set(); };
+
+            Assert.True(dispatcher.IsFileOpen);
+            dispatcher.Replay(0, Channel3());
+
+            Assert.True(stopped.Wait(10000));
+            Assert.Equal(new[] { (0L, 400L), (400L, 800L) }, packets.Select(p => (p.From, p.To)));
+            Assert.All(packets, p => Assert.Equal(new[] { 3 }, p.Data.Keys));
+            Assert.Equal(Enumerable.Range(1, 8), packets.SelectMany(p => p.Data[3].Data));
+        }
+
+        [Fact]
+        public void ReplayUntilStopRunsTheFileAgainWithTheTimeGoingOnUntilStopped()
+        {
+            var dispatcher = new Dispatcher { FileMagic = "MULTI_CHANNEL_SUITE", ReplayUntilStop = true, IncrementTimeAfterEachLoop = true };
+            dispatcher.FileOpen(WriteRecording("MULTI_CHANNEL_SUITE", 1));
+            var froms = new List<long>();
+            var threePasses = new CountdownEvent(3);
+            bool stopReported = false;
+            dispatcher.EvtRawDataInt32 += (stream, packet) => { froms.Add(packet.From); if (threePasses.CurrentCount > 0) threePasses.Signal(); };
+            dispatcher.EvtState += (sender, e) => stopReported = true;
+
+            dispatcher.Replay(0, Channel3());
+            Assert.True(threePasses.Wait(10000));
+            dispatcher.Stop();
+
+            Assert.Equal(new long[] { 0, 400, 800 }, froms.Take(3));
+            Assert.False(stopReported);
+        }
+
+        [Fact]
+        public void ReplayerLeavesAFileOfAnotherProgramClosedAndReplaysNothing()
+        {
+            var dispatcher = new Dispatcher { FileMagic = "MULTI_CHANNEL_SUITE" };
+            dispatcher.FileOpen(WriteRecording("RAW_DATA", 1));
+            int packets = 0;
+            dispatcher.EvtRawDataInt32 += (stream, packet) => packets++;
+
+            dispatcher.Replay(0, Channel3());
+            dispatcher.Stop();
+
+            Assert.False(dispatcher.IsFileOpen);
+            Assert.Equal(0, packets);
+            Assert.Throws<ExcFileIO>(() => dispatcher.FileOpen(Path.Combine(_dir, "missing.msrd")));
+        }
+
+        /// <summary>
+        /// The stimulator instrument's part past its window: it holds the stimulation tool and the
+        /// device and joins them as the instruments do when they are initialized.
+        /// </summary>
+        private sealed class ToolStimulator : M2100StimulatorBase
+        {
+            public ToolStimulator(DeviceID deviceID)
+            {
+                stg2100 = new StimulatorMEA2100(false, deviceID, false, false, Stimulator.NumberOfME2100StimulatorsPerHeadstage);
+                Assert.True(stg2100.Initialize(false).IsOK());
+                stimulationTool = new StimulationTool(new ConfigStimulationTool { DownloadAndStart = true }, null);
+                enableRecordingOnStimulator2100EvtSelection = new List<int>();
+                deselectedElectrodeIDs = new List<int>();
+                SubscribeToStimulationToolEvents();
+                SubscribeToStgEvents(stg2100);
+            }
+
+            public StimulationTool Tool => stimulationTool;
+
+            public override void EnableUserInput(bool enable)
+            {
+            }
+
+            protected override void StimulationTool_EvtStimulusSelection(StimulationTool.StimulusSelectionEventArgs obj)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Plugs in a device the plug-in supports and returns its ID as the device manager lists
+        /// it; the caller unplugs it.
+        /// </summary>
+        private static DeviceID Plug(NamedDevice device, string uniqueName)
+        {
+            var plugin = new BranelorExtensionMetadataAttribute
+            {
+                UniqueName = uniqueName,
+                DeviceCategory = ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.DataAcquisition),
+                SupportedDevices = $"[(0x1E26, 0x{device.ProductId:X4})]"
+            };
+            InstrumentFactory.GetAllInstrumentDescriptionsWhere = (predicate, onlyValid) => Tuple.Create(
+                new List<Tuple<string, IBranelorExtensionMetadata>>(),
+                new List<IBranelorExtensionMetadata> { plugin }.Where(m => predicate(m)).ToList());
+            NamedDevices.Add(device);
+            var manager = new DeviceManager(null);
+            Assert.True(manager.LoadAvailableDataSources(0, false, string.Empty, false, false).IsOK());
+            return manager.AvailableDataSourceIDs.Single().Item1;
+        }
+
+        [Fact]
+        public void StimulusDefinedInTheStimulatorsToolIsDownloadedToTheMea2100AndStarted()
+        {
+            var device = new NamedDevice(VendorId, 0xC541, "0002-A") { DeviceName = "MEA2100", AdapterType = AdapterTypeEnumNet.Usb4ChMe60, AnalogChannels = 68, DigitalChannels = 5 };
+            try
+            {
+                DeviceID deviceID = Plug(device, "Stimulator");
+                deviceID.PropDeviceConfig.AdapterType = DeviceID.EnAdapterType.MEACardType;
+                var stimulator = new ToolStimulator(deviceID);
+
+                stimulator.Tool.SetStimulator(2, 20, 2000000, 571);
+                var pulse = (PrimitiveBiPhasicPulse)stimulator.Tool.Settings.Stimulators[2].AddPrimitive(0, enPrimitiveType.BiPhasicPulse)[0];
+                pulse.AmplitudePulse1 = -1000;
+                pulse.AmplitudePulse2 = 1000;
+                stimulator.Tool.Settings.Stimulators[2].UpdateStimulus();
+
+                Assert.True(stimulator.StartAllStimulators().IsOK());
+
+                var sent = device.ChannelData[(1u, STG_DestinationEnumNet.CSTG2XX_DD_VOLTAGE)];
+                Assert.Equal(new[] { -1000, 1000 }, sent.Amplitude);
+                Assert.Equal(new ulong[] { 200, 200 }, sent.Duration);
+                // Every stimulator that starts manually is started, the two without a stimulus too.
+                Assert.Equal(0b111u, device.StartedTriggers);
+                Assert.False(stimulator.Tool.GetDownloadState(2));
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
+        }
+
+        [Fact]
+        public void W2100NeuroStimulusIsDownloadedToTheChipOfTheSelectedHeadstage()
+        {
+            var device = new NamedDevice(VendorId, 0xC588, "0003") { DeviceName = "W2100", AnalogChannels = 32, DigitalChannels = 1 };
+            try
+            {
+                var stg = new StimulatorW2100(Plug(device, "W2100Stimulator"));
+                Assert.True(stg.Initialize().IsOK());
+                var neuro = new NeuroStimulatorProperty();
+                neuro.Pattern[0].Repeat = 2;
+
+                stg.SelectHeadstage(1);
+                stg.StimulusData = new[] { neuro.GenerateStimulus(0), null };
+                Assert.True(stg.Download(false, StimulatorW2100.EnStgDestination.Neuro).IsOK());
+
+                // A biphasic 200 µs pulse of 100 µA, 10 ms and then 10 s of rest, in a loop run
+                // twice: opened by an empty step and closed by one holding the count.
+                var sent = device.ChannelData[(2u, STG_DestinationEnumNet.TO_CHIP)];
+                Assert.Equal(new[] { 0, -100000, 100000, 0, 0, 2 }, sent.Amplitude);
+                Assert.Equal(new ulong[] { 0, 200, 200, 10000, 10000000, 0 }, sent.Duration);
+                Assert.False(device.ChannelData.ContainsKey((3u, STG_DestinationEnumNet.TO_CHIP)));
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
+        }
+
+        [Fact]
+        public void StimulatorSettingsKeepTheStimuliAndModesButNotTheListMode()
+        {
+            var tool = new StimulationTool(new ConfigStimulationTool());
+            for (int id = 1; id <= 3; id++)
+                tool.SetStimulator(id, 20, 2000000, 571);
+            tool.Settings.Stimulators[1].OutputMode = enOutputMode.Current;
+            tool.SetArtefactSuppression(SettingsStimulator.enArtefactSuppression.Blanking);
+            tool.Settings.Stimulators[1].AddPrimitive(0, enPrimitiveType.Sinus);
+            tool.Settings.ListModeEnabled = true;
+            var saved = new StimulatorSettings { SettingsStimulationTool = tool.Settings, UserDefinedName = "Stim A", IsListModeActive = true };
+
+            var loadedTool = new StimulationTool(new ConfigStimulationTool());
+            var loaded = new StimulatorSettings { SettingsStimulationTool = loadedTool.Settings };
+            Assert.True(loaded.LoadFromXmlString("<Settings>" + saved.GetXmlString() + "</Settings>").IsOK());
+
+            Assert.Equal("Stim A", loaded.UserDefinedName);
+            Assert.Equal(M2100StimulatorSettings.enStgMode.Current, loaded.StgMode);
+            Assert.True(loaded.Blanking);
+            Assert.False(loaded.DedicatedStimulationElectrodes);
+            Assert.Equal(enPrimitiveType.Sinus, loadedTool.Settings.Stimulators[1].GetPrimitive(0).PrimitiveType);
+            Assert.False(loaded.IsListModeActive);
+            Assert.False(loadedTool.Settings.ListModeEnabled);
+            Assert.False(StimulatorSettings.FromXmlString("<StimulatorSettings><Blanking>maybe</Blanking></StimulatorSettings>", out var broken).IsOK());
+            Assert.Null(broken);
+        }
+
+        [Fact]
+        public void ScuStimulatorSettingsKeepTheInstanceModeAndTheStimuli()
+        {
+            var tool = new StimulationTool(new ConfigStimulationTool());
+            tool.SetStimulator(9, 20, 2000000, 571);
+            var saved = new ME2100ScuStimulatorSettings { SettingsStimulationTool = tool.Settings, ScuStimulatorMode = 2, IsScuStimulatorMultiInstance = true, UserDefinedName = "SCU" };
+
+            var loaded = new ME2100ScuStimulatorSettings { SettingsStimulationTool = new StimulationTool(new ConfigStimulationTool()).Settings };
+            Assert.True(loaded.LoadFromXmlString("<Settings>" + saved.GetXmlString() + "</Settings>").IsOK());
+
+            Assert.Equal((2, true, "SCU"), (loaded.ScuStimulatorMode, loaded.IsScuStimulatorMultiInstance, loaded.UserDefinedName));
+            Assert.Contains(9, loaded.SettingsStimulationTool.Stimulators.Keys);
+        }
+
+        [Fact]
+        public void W2100StimulusFileKeepsThePatternAndTheTriggers()
+        {
+            var neuro = new NeuroStimulatorProperty();
+            neuro.Pattern[1].AmplitudePulse = 42000;
+            neuro.Pattern[1].SetPulseForm(enPulseForm.MonophasicPos);
+            neuro.StartTrigger[0].SetTriggerFromString("Dig In Bit 5");
+            string file = Path.Combine(_dir, "stimulus.nsf");
+            using (XmlWriter writer = XmlWriter.Create(file))
+            {
+                new YAXSerializer(typeof(NeuroStimulatorProperty)).Serialize(neuro, writer);
+            }
+
+            NeuroStimulatorProperty read;
+            using (XmlReader reader = XmlReader.Create(file))
+            {
+                read = (NeuroStimulatorProperty)new YAXSerializer(typeof(NeuroStimulatorProperty)).Deserialize(reader);
+            }
+
+            Assert.Equal(42000, read.Pattern[1].AmplitudePulse);
+            Assert.Equal(enPulseForm.MonophasicPos, read.Pattern[1].GetPulseForm());
+            Assert.Equal("Dig In Bit 5", read.StartTrigger[0].GetSelectedTriggerAS());
+            Assert.Equal(StimulatorW2100.enTrigger.DigIn, read.StartTrigger[0].TriggerType);
+        }
+
+        [Fact]
+        public void TriggerLabelsNameTheSourceAndAnUnknownLabelMeansManual()
+        {
+            var trigger = new Trigger();
+            Assert.Equal(new[] { "Manual", "Feedback", "Dig In Bit 0" }, trigger.GetAvailableTriggerAS(true).Take(3));
+            Assert.Equal(17, trigger.GetAvailableTriggerAS(false).Count);
+
+            trigger.SetTriggerFromString("Feedback");
+            Assert.Equal((StimulatorW2100.enTrigger.Feedback, "Feedback"), (trigger.TriggerType, trigger.GetSelectedTriggerAS()));
+            trigger.SetTriggerFromString("anything else");
+            Assert.Equal(StimulatorW2100.enTrigger.Manual, trigger.TriggerType);
+            Assert.Equal(StimulatorW2100.enEdge.Falling, trigger.ToggleTriggerEdge());
+        }
+
+        [Fact]
+        public void NaturalSortComparerOrdersNumbersByValue()
+        {
+            var names = new List<string> { "Stim 10", "Stim2", "Stim 1", "A" };
+            names.Sort(new NaturalSortComparer<string>());
+            Assert.Equal(new[] { "A", "Stim 1", "Stim2", "Stim 10" }, names);
+        }
+    }
+}

@@ -1,0 +1,205 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Branelor.DeviceTools;
+using ExperimenterMain;
+using ExperimenterMain.DlgChangeW2100HeadstageMode;
+using ExperimenterMain.OptionsDialog;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The program's start-up options and settings, through the classes the main window hands them
+    /// to. The user's ini files go to a folder of the test's own; the common ini (below
+    /// CommonApplicationData) and its folder are put back as they were.
+    /// </summary>
+    public class ExperimenterMainTests : IDisposable
+    {
+        private const string CommonIniName = "Multi Channel Experimenter Global.ini";
+        private readonly string configHome = Path.Combine(Path.GetTempPath(), "experimenter-" + Guid.NewGuid().ToString("N"));
+        private readonly string previousConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        private readonly string commonFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Branelor");
+        private readonly bool commonFolderExisted;
+        private readonly string commonIni;
+        private readonly string commonIniBefore;
+
+        public ExperimenterMainTests()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configHome);
+            commonFolderExisted = Directory.Exists(commonFolder);
+            commonIni = Path.Combine(commonFolder, "Multi Channel Experimenter", CommonIniName);
+            commonIniBefore = File.Exists(commonIni) ? File.ReadAllText(commonIni) : null;
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previousConfigHome);
+            if (commonIniBefore != null)
+            {
+                File.WriteAllText(commonIni, commonIniBefore);
+            }
+            else if (!commonFolderExisted && Directory.Exists(commonFolder))
+            {
+                Directory.Delete(commonFolder, true);
+            }
+            else if (File.Exists(commonIni))
+            {
+                File.Delete(commonIni);
+            }
+
+            if (Directory.Exists(configHome))
+            {
+                Directory.Delete(configHome, true);
+            }
+        }
+
+        [Fact]
+        public void CommandLineGivesTheStartOptions()
+        {
+            // The program passes its whole command line, the program file first.
+            var options = new CommandLineOptions(new[] { "ExperimenterMain.exe", "-d", "-exp", "setup.mse", "-daq", "W2100", "-s", "rec.msrd", "-i", "r", "-p", "3", "-acc" });
+
+            Assert.True(options.IsDebugMode);
+            Assert.Equal("setup.mse", options.ExperimentSetupOption.Value);
+            Assert.Equal("W2100", options.GetDaqPlugin());
+            Assert.Equal("rec.msrd", options.GetSimulationFile());
+            Assert.True(options.IsReplayOnly());
+            Assert.Equal(TraceLevel.Info, CommandLineOptions.GetTraceLevel(options.PluginTraceLevelOption));
+            Assert.True(options.EnableAccelerator);
+            Assert.False(options.IsTestMode);
+        }
+
+        [Fact]
+        public void CommandLineOptionsThatAreMissingOrOutOfRange()
+        {
+            var none = new CommandLineOptions(new string[0]);
+            Assert.Null(none.GetDaqPlugin());
+            Assert.Equal(string.Empty, none.GetSimulationFile());
+            Assert.False(none.IsReplayOnly());
+            Assert.Equal(TraceLevel.Off, CommandLineOptions.GetTraceLevel(none.TraceLevelOption));
+
+            // A trace level beyond Verbose is Error; only a lower-case r in -i means replay only.
+            var odd = new CommandLineOptions(new[] { "-l", "7", "-i", "R" });
+            Assert.Equal(TraceLevel.Error, CommandLineOptions.GetTraceLevel(odd.TraceLevelOption));
+            Assert.False(odd.IsReplayOnly());
+            Assert.True(new CommandLineOptions(new[] { "-i", "xr" }).IsReplayOnly());
+        }
+
+        [Fact]
+        public void SettingsAreSavedAndLoadedAgain()
+        {
+            var settings = new ApplicationSettings();
+            settings.SetInstanceIndex(1);
+            settings.WindowWidth = 1234;
+            settings.WindowLeft = 56;
+            settings.GuiTheme = "Red Light";
+            settings.PathToRackFiles = Path.Combine(configHome, "racks");
+            settings.KnownVideoSyncServerHostnames.Add("videohost");
+            settings.LastVideoSyncServerHostname = "videohost";
+            settings.SaveGuiToIni();
+            settings.SavePathsToIni();
+            settings.SaveKnownVideoHostsToIni();
+
+            var loaded = new ApplicationSettings();
+            loaded.SetInstanceIndex(1);
+            Assert.Equal(1234, loaded.WindowWidth);
+            Assert.Equal(56, loaded.WindowLeft);
+            Assert.Equal("Red Light", loaded.GuiTheme);
+            Assert.Equal(Path.Combine(configHome, "racks"), loaded.PathToRackFiles);
+            Assert.Equal(new[] { "videohost" }, loaded.KnownVideoSyncServerHostnames);
+            Assert.Equal("videohost", loaded.LastVideoSyncServerHostname);
+        }
+
+        [Fact]
+        public void WindowPlaceIsKeptForEachInstance()
+        {
+            var settings = new ApplicationSettings();
+            settings.SetInstanceIndex(1);
+            settings.WindowWidth = 1234;
+            settings.GuiTheme = "Red Light";
+            settings.SaveGuiToIni();
+
+            var other = new ApplicationSettings();
+            other.SetInstanceIndex(2);
+            Assert.Equal(900, other.WindowWidth);
+            Assert.Equal("Red Light", other.GuiTheme);
+        }
+
+        [Fact]
+        public void ScuStimulatorModeFollowsTheMultiInstanceMode()
+        {
+            var settings = new ApplicationSettings { IsMe2100MultiInstanceMode = true, ScuStimulatorMode = EnScuStimulatorMode.SingleInstance };
+            settings.SaveCommonOptionsToIni();
+            var multi = new ApplicationSettings();
+            Assert.Equal(EnScuStimulatorMode.MultiInstance, multi.ScuStimulatorMode);
+            Assert.True(multi.IsScuStimulatorMultiInstanceMode);
+
+            new ApplicationSettings { IsMe2100MultiInstanceMode = false, ScuStimulatorMode = EnScuStimulatorMode.MultiInstance }.SaveCommonOptionsToIni();
+            Assert.Equal(EnScuStimulatorMode.SingleInstance, new ApplicationSettings().ScuStimulatorMode);
+
+            new ApplicationSettings { IsMe2100MultiInstanceMode = false, ScuStimulatorMode = EnScuStimulatorMode.FirstInstance }.SaveCommonOptionsToIni();
+            Assert.True(new ApplicationSettings().IsScuStimulatorFirstInstanceMode);
+        }
+
+        [Fact]
+        public void UsbMeLayoutIsKeptForEachDevice()
+        {
+            var device = new DeviceID { VendorID = 0x1A2B, ProductID = 0x10, SerialNumber = "42" };
+            var otherDevice = new DeviceID { VendorID = 0x1A2B, ProductID = 0x10, SerialNumber = "43" };
+            var settings = new ApplicationSettings();
+            Assert.True(settings.IsUsbMeLinearLayout(device));
+
+            settings.SetUsbMeLinearLayout(device, false);
+
+            var loaded = new ApplicationSettings();
+            Assert.False(loaded.IsUsbMeLinearLayout(device));
+            Assert.True(loaded.IsUsbMeLinearLayout(otherDevice));
+        }
+
+        [Fact]
+        public void SpecialApplicationIniChoosesTheEdition()
+        {
+            string specialIni = Path.Combine(ApplicationSettings.ConfigurationFilePath, "SpecialApplication.ini");
+            Directory.CreateDirectory(ApplicationSettings.ConfigurationFilePath);
+            try
+            {
+                File.WriteAllText(specialIni, "[SpecialApplication]\nApplication=Edu\n");
+                Assert.Equal("Multi Channel Experimenter Edu", new ApplicationSettings().ProgramName);
+
+                File.WriteAllText(specialIni, "[SpecialApplication]\nApplication=Deluxe\n");
+                Assert.Throws<ArgumentException>(() => new ApplicationSettings());
+            }
+            finally
+            {
+                File.Delete(specialIni);
+            }
+        }
+
+        [Fact]
+        public void GlobalOptionsStoreAnScuModeOnlyInMultiInstanceMode()
+        {
+            var options = new DlgGlobalOptionsViewModel(false, EnScuStimulatorMode.SingleInstance, false);
+
+            // Chosen in single instance mode, the SCU mode is only remembered.
+            options.IsScuFirstInstanceMode = true;
+            Assert.Equal(EnScuStimulatorMode.SingleInstance, options.EffectiveScuStimulatorMode);
+
+            options.IsMultiInstanceMode = true;
+            Assert.Equal(EnScuStimulatorMode.FirstInstance, options.EffectiveScuStimulatorMode);
+
+            options.IsSingleInstanceMode = true;
+            Assert.Equal(EnScuStimulatorMode.SingleInstance, options.EffectiveScuStimulatorMode);
+        }
+
+        [Fact]
+        public void W2100MultiWellModeNeedsMultiHeadstageMode()
+        {
+            var mode = new DlgChangeW2100HeadstageModeViewModel(true, true);
+
+            mode.IsMultiHeadstageMode = false;
+
+            Assert.False(mode.IsMultiWellMode);
+        }
+    }
+}
