@@ -159,6 +159,10 @@ namespace Tests
             DataOutPort eventPort = otherType.Ports.GetDataOutPort(EnStreamType.Event);
             Assert.False(new TestInstrument().InPort.CanConnectToOutPort(eventPort).IsOK());
 
+            // The diagram links ports by stream type: a filtered electrode stream finds the raw in port.
+            var raw = new TestInstrument();
+            Assert.Same(raw.InPort, raw.Ports.GetDataInPort(EnStreamType.Electrode, EnStreamSpecificType.eFilteredAnalog));
+
             // A recorder's continuous in port takes streams of every type and is found under each.
             var recorder = new TestInstrument();
             recorder.Ports.AddContinuousDataInPort(recorder, EnPortMultiplicity.Multi, new List<StreamSettings> { new StreamSettings(EnStreamType.stAnalog, EnStreamSpecificType.saRawDataAnalog, "Raw") });

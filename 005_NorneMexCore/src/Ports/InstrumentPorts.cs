@@ -92,13 +92,14 @@ namespace NorneMex.Core.Ports
         }
 
         /// <summary>
-        /// The in port of the stream type and specific type; else the first in port that takes every
-        /// stream type; null if there is none.
+        /// The in port of the stream type and specific type; else, as the diagram links ports by
+        /// stream type alone, the first in port of the stream type; else the first in port that
+        /// takes every stream type; null if there is none.
         /// </summary>
         public DataInPort GetDataInPort(EnStreamType enStreamType, EnStreamSpecificType enStreamSpecificType)
         {
             return dataInPorts.FirstOrDefault(p => p.ID.StreamType == enStreamType && p.ID.StreamSpecificType == enStreamSpecificType)
-                ?? GetInPortForAllTypes();
+                ?? GetDataInPort(enStreamType);
         }
 
         public TriggerInPort GetTriggerInPort()

@@ -85,7 +85,6 @@ namespace NorneMex.Core.Streams
         SidebandStimulus,
         SidebandStimulusScu,
         SignalQualityIndicator,
-        SignalRaw,
         SingleValueStimulator,
         SpikeCutouts,
         SpikeData,

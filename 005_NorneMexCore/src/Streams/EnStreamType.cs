@@ -11,7 +11,6 @@ namespace NorneMex.Core.Streams
         AnalogAux4Mc,
         AnalogData,
         AnalogIn,
-        AnalogSampledData,
         Aux,
         Auxiliary,
         AuxiliaryAnalog,

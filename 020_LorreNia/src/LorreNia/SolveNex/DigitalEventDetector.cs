@@ -70,8 +70,8 @@ namespace LorreNia.SolveNex
             DigitalEventDetectorSettings.InitializeBitMaskSettings(MaxNumberOfBitMaskButton);
 
             var inSettings = new SampledDataStreamSettings(
-                EnStreamType.AnalogSampledData,
-                EnStreamSpecificType.SignalRaw,
+                EnStreamType.DigitalAux4Mc,
+                EnStreamSpecificType.DigitalAux4Mc,
                 StringResources.AnalogSampledDataName);
 
             AddDataInPort(inSettings);
@@ -429,7 +429,7 @@ namespace LorreNia.SolveNex
         {
             // This assumes the stream is already on the in-port. An empty match would throw at
             // index 0.
-            var inSampledStreamSettings = Ports.GetDataInPort(EnStreamType.AnalogSampledData, EnStreamSpecificType.SignalRaw).InPortStreamSettings.FindAll(s => s.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
+            var inSampledStreamSettings = Ports.GetDataInPort(EnStreamType.DigitalAux4Mc, EnStreamSpecificType.DigitalAux4Mc).InPortStreamSettings.FindAll(s => s.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
             ((SampledDataStreamSettings)inSampledStreamSettings[0]).PhysicalUnitInfoHandler =
                 ((SampledDataStreamSettings)args.StreamSettings).PhysicalUnitInfoHandler;
             inSampledStreamSettings[0].SelectedArrayIndex = args.StreamSettings.SelectedArrayIndex;
@@ -497,7 +497,7 @@ namespace LorreNia.SolveNex
 
         private void HandleInPortStreamSettingsChanged(StreamSettingsChangedEventArgs s)
         {
-            var inport = Ports.GetDataInPort(EnStreamType.AnalogSampledData, EnStreamSpecificType.SignalRaw).InPortStreamSettings.FindAll(c => c.StreamID.Guid.Equals(s.StreamSettings.StreamID.Guid));
+            var inport = Ports.GetDataInPort(EnStreamType.DigitalAux4Mc, EnStreamSpecificType.DigitalAux4Mc).InPortStreamSettings.FindAll(c => c.StreamID.Guid.Equals(s.StreamSettings.StreamID.Guid));
             var channelStateMap = s.StreamSettings.ChannelStateMap;
 
             if (channelStateMap == null)
@@ -542,7 +542,7 @@ namespace LorreNia.SolveNex
 
         private StreamSettings GetInPortStreamSettings()
         {
-            var inport = Ports.GetDataInPort(EnStreamType.AnalogSampledData, EnStreamSpecificType.SignalRaw);
+            var inport = Ports.GetDataInPort(EnStreamType.DigitalAux4Mc, EnStreamSpecificType.DigitalAux4Mc);
             StreamSettings inSettings;
             if (inport.InPortStreamSettings.Count > 0)
                 inSettings = inport.InPortStreamSettings[0];
