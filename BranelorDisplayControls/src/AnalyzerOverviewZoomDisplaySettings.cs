@@ -1,3 +1,5 @@
+using ExampleUserControls.Utilities;
+
 namespace BranelorDisplayControls
 {
     /// <summary>
@@ -8,7 +10,7 @@ namespace BranelorDisplayControls
         public AnalyzerOverviewZoomDisplaySettings()
         {
             TimeRangeInterval = new TimeRangeInterval { ActualValueInMicroSeconds = 1000000 };
-            VoltageResolutionInterval = new VoltageResolutionInterval { ActualValueInMicroVolt = 100 };
+            VoltageResolutionInterval = new VoltageResolutionInterval();
         }
 
         public TimeRangeInterval TimeRangeInterval { get; set; }
