@@ -15,22 +15,22 @@ namespace NorneMex.Core.Streams
             Selected,
             Deselected,
             Unselected,
-            Active,
-            Used,
-            Valid,
             REC,
             OFF,
             Reference,
-            Snippets,
             Disabled,
             Unavailable,
             NotAvailable,
             NotVisible,
-            VisibleEnabled,
             VisibleDisabled,
-            csSelected,
-            eSelected,
             eUnused,
+
+            // The channel is on: the sources set it under one name, the readers ask under another.
+            Active = Selected,
+            Valid = Selected,
+            Snippets = Selected,
+            VisibleEnabled = Selected,
+            csSelected = Selected,
         }
 
         public ChannelStateMap()
