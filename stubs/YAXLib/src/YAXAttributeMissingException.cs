@@ -9,9 +9,6 @@ namespace YAXLib
         public YAXAttributeMissingException(string attributeName)
             : base("No attribute with the name '" + attributeName + "' is found")
         {
-            AttributeName = attributeName;
         }
-
-        public string AttributeName { get; }
     }
 }

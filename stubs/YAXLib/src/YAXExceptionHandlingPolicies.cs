@@ -8,7 +8,6 @@ namespace YAXLib
     public enum YAXExceptionHandlingPolicies
     {
         ThrowWarningsAndErrors = 0,
-        ThrowErrorsOnly,
-        DoNotThrow
+        ThrowErrorsOnly
     }
 }

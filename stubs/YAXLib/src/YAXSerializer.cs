@@ -187,7 +187,6 @@ namespace YAXLib
                 case string text:
                     return text;
                 case DateTime _:
-                case DateTimeOffset _:
                     return ((IFormattable)value).ToString(format ?? "O", CultureInfo.InvariantCulture);
                 case double _:
                 case float _:
@@ -263,11 +262,6 @@ namespace YAXLib
                 }
                 catch (Exception e) when (e is FormatException || e is OverflowException || e is ArgumentException || e is InvalidCastException)
                 {
-                    if (this.exceptionPolicy == YAXExceptionHandlingPolicies.DoNotThrow)
-                    {
-                        continue;
-                    }
-
                     throw new YAXException("The value of '" + name + "' cannot be read: " + e.Message, e);
                 }
 
@@ -282,8 +276,7 @@ namespace YAXLib
             var errorIfMissed = member.GetCustomAttribute<YAXErrorIfMissedAttribute>(true);
             YAXExceptionTypes treatAs = errorIfMissed?.TreatAs ?? YAXExceptionTypes.Error;
             bool mustThrow = treatAs == YAXExceptionTypes.Error
-                ? this.exceptionPolicy != YAXExceptionHandlingPolicies.DoNotThrow
-                : treatAs == YAXExceptionTypes.Warning && this.exceptionPolicy == YAXExceptionHandlingPolicies.ThrowWarningsAndErrors;
+                || (treatAs == YAXExceptionTypes.Warning && this.exceptionPolicy == YAXExceptionHandlingPolicies.ThrowWarningsAndErrors);
             if (mustThrow)
             {
                 if (isAttribute)
@@ -303,17 +296,6 @@ namespace YAXLib
         private object ReadCollection(XElement element, Type collectionType, Type itemType)
         {
             var items = element.Elements().Select(e => ReadValue(e, itemType, null)).ToList();
-            if (collectionType.IsArray)
-            {
-                Array array = Array.CreateInstance(itemType, items.Count);
-                for (int i = 0; i < items.Count; i++)
-                {
-                    array.SetValue(items[i], i);
-                }
-
-                return array;
-            }
-
             object collection = CreateInstance(collectionType);
             MethodInfo add = collection.GetType().GetMethod("Add", new[] { itemType });
             foreach (object item in items)
@@ -344,11 +326,6 @@ namespace YAXLib
                 bool hasValue = TryReadPart(pairElement, valueName, valueType, out object value);
                 if (!hasKey || !hasValue)
                 {
-                    if (this.exceptionPolicy == YAXExceptionHandlingPolicies.DoNotThrow)
-                    {
-                        continue;
-                    }
-
                     throw new YAXElementMissingException(hasKey ? valueName : keyName);
                 }
 
@@ -401,16 +378,6 @@ namespace YAXLib
                 return DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
             }
 
-            if (type == typeof(DateTimeOffset))
-            {
-                return DateTimeOffset.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
-            }
-
-            if (type == typeof(TimeSpan))
-            {
-                return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
-            }
-
             if (type == typeof(Guid))
             {
                 return new Guid(text);
@@ -456,18 +423,6 @@ namespace YAXLib
 
         private static object CreateInstance(Type type)
         {
-            if (type.IsInterface && type.IsGenericType)
-            {
-                Type definition = type.GetGenericTypeDefinition();
-                Type[] arguments = type.GetGenericArguments();
-                if (definition == typeof(IDictionary<,>) || definition == typeof(IReadOnlyDictionary<,>))
-                {
-                    return Activator.CreateInstance(typeof(Dictionary<,>).MakeGenericType(arguments));
-                }
-
-                return Activator.CreateInstance(typeof(List<>).MakeGenericType(arguments));
-            }
-
             if (type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
             {
                 return Activator.CreateInstance(type, true);
@@ -488,7 +443,7 @@ namespace YAXLib
         {
             Type type = Nullable.GetUnderlyingType(valueType) ?? valueType;
             if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) ||
-                type == typeof(DateTime) || type == typeof(DateTimeOffset) || type == typeof(TimeSpan) || type == typeof(Guid))
+                type == typeof(DateTime) || type == typeof(Guid))
             {
                 return true;
             }
@@ -519,11 +474,6 @@ namespace YAXLib
                 return null;
             }
 
-            if (type.IsArray)
-            {
-                return type.GetElementType();
-            }
-
             Type enumerable = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>)
                 ? type
                 : type.GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>));
@@ -532,7 +482,7 @@ namespace YAXLib
                 return enumerable.GetGenericArguments()[0];
             }
 
-            return typeof(IList).IsAssignableFrom(type) ? typeof(object) : null;
+            return null;
         }
 
         /// <summary>
@@ -583,11 +533,6 @@ namespace YAXLib
             if (serializeAs != null)
             {
                 return serializeAs;
-            }
-
-            if (type.IsArray)
-            {
-                return "ArrayOf" + ItemName(type.GetElementType());
             }
 
             if (type.IsGenericType)

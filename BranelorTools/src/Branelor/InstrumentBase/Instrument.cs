@@ -6,7 +6,7 @@ namespace Branelor.InstrumentBase
 {
     /// <summary>
     /// Base of a tool's worker: it is handed raw data packets through DoWork. Start initializes
-    /// it and marks it running, Break stops it; both report the change through EvtState.
+    /// it, Break stops it; both report the change through EvtState.
     /// </summary>
     public abstract class Instrument<T> where T : struct
     {
@@ -14,25 +14,17 @@ namespace Branelor.InstrumentBase
         {
             ID = id;
             Name = name;
-            Asynchron = asynchron;
         }
 
         public int ID { get; }
 
         public string Name { get; }
 
-        public bool Asynchron { get; }
-
-        public bool Running { get; private set; }
-
-        public bool DataQueueLimit { get; private set; }
-
-        public long DataQueueSize { get; private set; }
-
+        /// <summary>
+        /// Takes the tool's queue limit; the worker is handed its packets directly and keeps no queue.
+        /// </summary>
         public void SetDataQueueLimit(bool enable, long maxItems)
         {
-            DataQueueLimit = enable;
-            DataQueueSize = maxItems;
         }
 
         /// <summary>
@@ -47,13 +39,11 @@ namespace Branelor.InstrumentBase
         public void Start()
         {
             Initialize();
-            Running = true;
             EvtState?.Invoke(this, new StateEventArgs(true));
         }
 
         public void Break()
         {
-            Running = false;
             EvtState?.Invoke(this, new StateEventArgs(false));
         }
 
