@@ -1,7 +1,8 @@
 // Stand-in for the device library's stimulators of the W2100 headstages (the device side, not
 // rebuilt). Downloaded stimulus data reach the device (NamedDevice.ChannelData, channel 2 * time
-// slot + stimulator); while polling, starting and stopping is reported through PollStatusEvent,
-// two bits per stimulator.
+// slot + stimulator); the stimulators of the selected time slot start only where a headstage with
+// stimulators is selected in it, and run until stopped; while polling, starting and stopping is
+// reported through PollStatusEvent, two bits per stimulator.
 namespace Branelor.Usb
 {
     public class CW2100_StimulatorFunctionNet
@@ -74,7 +75,11 @@ namespace Branelor.Usb
         public void SendStart(uint triggerMap)
         {
             NamedDevice named = device.CheckConnected();
-            named.StartedTriggers |= triggerMap << (2 * timeSlot);
+            if (named.W2100HeadstageInSlot(timeSlot)?.IdType.NumberOfStimulationChannels > 0)
+            {
+                named.StartedTriggers |= triggerMap << (2 * timeSlot);
+            }
+
             Poll(named);
         }
 

@@ -72,7 +72,7 @@ namespace Branelor.Usb
             checksum = 0;
             int first = FirstFrame;
             return queues[queue](device).ToDictionary(key => key.Key,
-                key => Enumerable.Range(first, numFrames).Select(frame => convert(device.Sample(key.Value, frame))).ToArray());
+                key => Enumerable.Range(first, numFrames).Select(frame => convert(device.DeliveredSample(key.Value, frame))).ToArray());
         }
     }
 }

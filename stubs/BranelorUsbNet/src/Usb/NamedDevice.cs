@@ -121,5 +121,56 @@ namespace Branelor.Usb
 
             return frames;
         }
+
+        // The W2100 receiver and its wireless headstages: the receiver's first 4 x 42 channels
+        // are those of the headstages, 42 per time slot (32 electrodes and 10 side channels).
+        internal const ushort W2100ProductId = 0xC588;
+        internal const int W2100ChannelsPerTimeSlot = 42;
+        internal const int W2100ElectrodesPerTimeSlot = 32;
+        internal const int W2100TimeSlots = 4;
+
+        /// <summary>
+        /// The wireless headstages a W2100 receiver finds; a headstage's entry is its place here.
+        /// </summary>
+        public List<W2100Headstage> W2100Headstages { get; } = new List<W2100Headstage>();
+
+        /// <summary>
+        /// Gives a W2100 receiver a headstage of 32 electrodes: its ID, type, serial number and the
+        /// time slot it is selected in (-1: found, not selected). The stimulating types have two
+        /// stimulators. A headstage in a time slot above 0 puts the receiver in multi-headstage
+        /// mode.
+        /// </summary>
+        public W2100Headstage AddW2100Headstage(int id, HeadStageIDType.HeadstageTypeEnum type, string serialNumber, int timeSlot)
+        {
+            bool stimulating = type == HeadStageIDType.HeadstageTypeEnum.VOLTAGE_STIMULATION_HS
+                || type == HeadStageIDType.HeadstageTypeEnum.CURRENT_STIMULATION_HS
+                || type == HeadStageIDType.HeadstageTypeEnum.OPTO_WITH_CURRENT_HS;
+            var headstage = new W2100Headstage(new HeadStageIDType
+            {
+                ID = id,
+                HeadstageType = type,
+                SN = serialNumber,
+                Entry = (uint)W2100Headstages.Count,
+                NumberOfAnalogChannels = W2100ElectrodesPerTimeSlot,
+                NumberOfStimulationChannels = stimulating ? 2 : 0,
+                HasOptoCurrentMessurement = type == HeadStageIDType.HeadstageTypeEnum.OPTO_WITH_CURRENT_HS
+            }, timeSlot);
+            W2100Headstages.Add(headstage);
+            W2100MultiHeadstageMode |= timeSlot > 0;
+            return headstage;
+        }
+
+        internal W2100Headstage W2100HeadstageInSlot(int timeSlot) => timeSlot < 0 ? null : W2100Headstages.Find(h => h.TimeSlot == timeSlot);
+
+        /// <summary>
+        /// The sample a channel delivers: on a W2100 receiver the channels of a time slot carry
+        /// their samples only while a headstage selected in it samples, and zeros otherwise.
+        /// </summary>
+        internal int DeliveredSample(int channel, int frame)
+        {
+            bool silent = ProductId == W2100ProductId && channel < W2100TimeSlots * W2100ChannelsPerTimeSlot
+                && W2100HeadstageInSlot(channel / W2100ChannelsPerTimeSlot)?.IsSampling != true;
+            return silent ? 0 : Sample(channel, frame);
+        }
     }
 }
