@@ -22,7 +22,8 @@ namespace Tests
         private const ushort Mea2100ProductId = 0xC541;
 
         /// <summary>
-        /// The data acquisition plug-in as the program loads it, supporting the MEA2100.
+        /// The data acquisition plug-in as the program loads it, supporting the MEA2100 and the
+        /// W2100.
         /// </summary>
         private static void LoadDataAcquisitionPlugin()
         {
@@ -30,7 +31,7 @@ namespace Tests
             {
                 UniqueName = "DataAcquisition",
                 DeviceCategory = ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.DataAcquisition),
-                SupportedDevices = "[(0x1E26, 0xC541)]"
+                SupportedDevices = "[(0x1E26, 0xC541); (0x1E26, 0xC588)]"
             };
             InstrumentFactory.GetAllInstrumentDescriptionsWhere = (predicate, onlyValid) => Tuple.Create(
                 new List<Tuple<string, IBranelorExtensionMetadata>>(),
@@ -195,6 +196,120 @@ namespace Tests
                 Assert.Equal(new ulong[] { 0, 100, 200, 0 }, sent.Duration);
                 Assert.Equal(0b010u, device.StartedTriggers);
                 Assert.Equal(StimulatorMEA2100.enState.Running, states.Last().States[2].TaskStates[StimulatorMEA2100.enTask.Stimulate]);
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
+        }
+
+        /// <summary>
+        /// A W2100 receiver (4 x 42 headstage channels, 8 analog inputs, digital in and feedback)
+        /// with an opto stimulation headstage in time slot 0 and a recording headstage in time
+        /// slot 1.
+        /// </summary>
+        private static NamedDevice W2100(int frames)
+        {
+            var device = new NamedDevice(VendorId, 0xC588, "0003")
+            {
+                DeviceName = "W2100",
+                AnalogChannels = 176,
+                DigitalChannels = 2,
+                Samples = Enumerable.Range(0, 178).Select(channel => Enumerable.Range(0, frames).Select(frame => channel * 100000 + frame).ToArray()).ToArray()
+            };
+            device.AddW2100Headstage(7, HeadStageIDType.HeadstageTypeEnum.OPTO_WITH_CURRENT_HS, "W2100-HS32-0007", 0);
+            device.AddW2100Headstage(9, HeadStageIDType.HeadstageTypeEnum.HeadstageType_EA1X32_Poly2_Standard, "W2100-HS32-0009", 1);
+            return device;
+        }
+
+        [Fact]
+        public void DataSourceOfAW2100ListsItsHeadstagesAndDeliversTheirChannels()
+        {
+            // Two blocks of a tenth of a second at the default 10 kHz.
+            NamedDevice device = W2100(2000);
+            NamedDevices.Add(device);
+            try
+            {
+                var dataSource = new DataSource(ListedDevice());
+                dataSource.Property.DeviceDataSourceBus = EnDataSourceBus.DataSourceUSBCallbackMultiSequential;
+                Assert.True(dataSource.Initialize(true, false).state.IsOK());
+                Assert.True(dataSource.ScanForW2100Headstages().IsOK());
+
+                // Both headstages are listed, selected in the time slots they answer in.
+                Assert.Equal(new[] { ("W2100-HS32-0007", 0, EnW2100StimulationType.Opto), ("W2100-HS32-0009", 1, EnW2100StimulationType.None) },
+                    dataSource.W2100Settings.GetSelectedW2100HeadstageSettings().Select(s => (s.SerialNumber, s.W2100TimeSlotNumber, s.GetW2100HeadstageType())));
+                List<int> electrodes = dataSource.AdcChannelGroups.ElectrodeChannelGroup.GetAvailableHardwareIDs();
+                Assert.Equal(128, electrodes.Count);
+
+                var received = new Dictionary<int, List<int>>();
+                var twoBlocks = new CountdownEvent(2);
+                dataSource.EvtElectrodeChannelDataI += (sender, e) =>
+                {
+                    foreach (var chunk in e.DataPacket.Data)
+                    {
+                        if (!received.ContainsKey(chunk.Key))
+                        {
+                            received[chunk.Key] = new List<int>();
+                        }
+
+                        received[chunk.Key].AddRange(chunk.Value.Data);
+                    }
+
+                    if (twoBlocks.CurrentCount > 0)
+                    {
+                        twoBlocks.Signal();
+                    }
+                };
+                dataSource.SetChannels(electrodes);
+
+                Assert.True(dataSource.Start(true).IsOK());
+                Assert.True(twoBlocks.Wait(10000));
+                dataSource.SyncStop(DataSource.EnReasonForStop.DacqStopped);
+
+                // The 32 electrodes of time slot 0 are the receiver's channels 0-31, those of
+                // time slot 1 its channels 42-73; the empty time slots 2 and 3 send zeros.
+                Assert.All(Enumerable.Range(0, 32), e => Assert.Equal(device.Samples[e], received[e]));
+                Assert.All(Enumerable.Range(0, 32), e => Assert.Equal(device.Samples[42 + e], received[32 + e]));
+                Assert.All(Enumerable.Range(64, 64), e => Assert.All(received[e], sample => Assert.Equal(0, sample)));
+                Assert.False(device.W2100Headstages.Any(h => h.SamplingActive));
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
+        }
+
+        [Fact]
+        public void W2100StimulatorRunsOnTheHeadstageWithStimulatorsUntilItIsStopped()
+        {
+            NamedDevice device = W2100(0);
+            NamedDevices.Add(device);
+            try
+            {
+                var stimulator = new StimulatorW2100(ListedDevice());
+                var states = new List<StimulatorW2100.HeadstageStateEventArgs>();
+                stimulator.EvtHeadstageState += states.Add;
+                Assert.True(stimulator.Initialize().IsOK());
+
+                // A light pulse of 1 ms on the first stimulator of the opto headstage in time
+                // slot 0.
+                stimulator.SelectHeadstage(0);
+                stimulator.StimulusData = new[] { Tuple.Create(new List<long> { 1000000, 0 }, new List<int> { 5000, 0 }), null };
+                Assert.True(stimulator.Download(false, StimulatorW2100.EnStgDestination.Opto).IsOK());
+                Assert.True(device.ChannelData.ContainsKey((0u, STG_DestinationEnumNet.TO_OPTO)));
+                stimulator.Start(1);
+
+                // The main window shows the stimulator on while a channel of a headstage runs.
+                Assert.Equal((true, false), (states.Last().HS1.Channel1Running, states.Last().HS1.Channel2Running));
+
+                // The recording headstage in time slot 1 has no stimulator to start.
+                stimulator.SelectHeadstage(1);
+                stimulator.Start(1);
+                Assert.Equal((true, false), (states.Last().HS1.Channel1Running, states.Last().HS2.Channel1Running));
+
+                stimulator.SelectHeadstage(0);
+                stimulator.Stop(1);
+                Assert.False(states.Last().HS1.Channel1Running);
             }
             finally
             {
