@@ -337,5 +337,139 @@ namespace Tests
             names.Sort(new NaturalSortComparer<string>());
             Assert.Equal(new[] { "A", "Stim 1", "Stim2", "Stim 10" }, names);
         }
+
+        /// <summary>
+        /// Each <c>{Binding X}</c> of the plug-in's views names a public property of the view model
+        /// that the code makes its DataContext (WPF drops a wrong name silently); the channel rows of
+        /// the analog channels dialog bind to their row type.
+        /// </summary>
+        [Theory]
+        [InlineData("021_AlnoTra/src/SysaLio/SysaLioUI.xaml", "AlnoTra.SysaLio.DataAcquisitionViewModel, AlnoTra", null)]
+        [InlineData("021_AlnoTra/src/SysaLio/DaqConfiguration/Me2100ConfigCtrl.xaml", "AlnoTra.SysaLio.DaqConfiguration.Me2100ConfigCtrlViewModel, AlnoTra", null)]
+        [InlineData("021_AlnoTra/src/SysaLio/DaqConfiguration/W2100ConfigCtrl.xaml", "AlnoTra.SysaLio.DaqConfiguration.W2100ConfigCtrlViewModel, AlnoTra", null)]
+        [InlineData("021_AlnoTra/src/SysaLio/DaqConfiguration/MeaConfigCtrl.xaml", "AlnoTra.SysaLio.DaqConfiguration.MeaConfigCtrlViewModel, AlnoTra", null)]
+        [InlineData("021_AlnoTra/src/SysaLio/RealtimeFeedback/RealtimeFeedbackControl.xaml", "AlnoTra.SysaLio.RealtimeFeedback.RealtimeFeedbackViewModel, AlnoTra", null)]
+        [InlineData("021_AlnoTra/src/SysaLio/DigitalOut/DigitalOutSelect.xaml", "AlnoTra.SysaLio.DigitalOut.DigitalOutSelectViewModel, AlnoTra", null)]
+        [InlineData("021_AlnoTra/src/SysaLio/DisplayLayout/DlgSaveDisplayLayoutAs.xaml", "AlnoTra.SysaLio.DisplayLayout.DlgSaveDisplayLayoutAsViewModel, AlnoTra", null)]
+        [InlineData("021_AlnoTra/src/SysaLio/DisplayLayout/DlgDisplayLayout.xaml", "AlnoTra.SysaLio.DisplayLayout.DlgDisplayLayoutViewModel, AlnoTra", null)]
+        [InlineData("021_AlnoTra/src/SysaLio/DlgAnalogChannels.xaml", "AlnoTra.SysaLio.AnalogChannelsViewModel, AlnoTra", "AlnoTra.SysaLio.AnalogChannelConfigInfo, AlnoTra")]
+        [InlineData("021_AlnoTra/src/SysaLio/DlgDisplayHardwareSettings.xaml", "AlnoTra.SysaLio.HardwareInfoDialog.DisplayHardwareSettingsViewModel, AlnoTra", null)]
+        [InlineData("021_AlnoTra/src/CommonInstruments/CommonRecorder/BranelorRecorderUI.xaml", "CommonInstruments.CommonRecorder.RecorderViewModel, CommonInstruments", null)]
+        [InlineData("021_AlnoTra/src/DraneDor/NeuroStimulatorCtrl.xaml", "AlnoTra.DraneDor.NeuroStimulatorCtrlViewModel, AlnoTra", null)]
+        [InlineData("021_AlnoTra/src/DraneDor/W2100StimulatorUI.xaml", "AlnoTra.DraneDor.W2100StimulatorViewModel, AlnoTra", null)]
+        [InlineData("021_AlnoTra/src/FenriDex/ME2100ScuStimulatorUI.xaml", "AlnoTra.FenriDex.ME2100ScuStimulatorViewModel, AlnoTra", null)]
+        [InlineData("021_AlnoTra/src/PellaRa/StimulatorUI.xaml", "AlnoTra.PellaRa.StimulatorViewModel, AlnoTra", null)]
+        [InlineData("021_AlnoTra/src/NorteTec/ReplayerUI.xaml", "AlnoTra.NorteTec.ReplayerViewModel, AlnoTra", null)]
+        public void ViewBindingsNamePublicMembersOfTheirViewModels(string xaml, string viewModel, string itemType)
+        {
+            AssertBindingsNameMembers(xaml, viewModel, itemType);
+        }
+
+        private static readonly Lazy<string> RepositoryRoot = new Lazy<string>(() =>
+        {
+            var dir = new DirectoryInfo(Path.GetDirectoryName(new Uri(typeof(AlnoTraTests).Assembly.CodeBase).LocalPath));
+            while (!File.Exists(Path.Combine(dir.FullName, "Program.sln")))
+                dir = dir.Parent;
+            return dir.FullName;
+        });
+
+        private static readonly Lazy<List<string>> SourceFiles = new Lazy<List<string>>(() =>
+            Directory.EnumerateFiles(RepositoryRoot.Value, "*.cs", SearchOption.AllDirectories)
+                .Where(f => !f.Contains("/obj/") && !f.Contains("/bin/")).Select(File.ReadAllText).ToList());
+
+        /// <summary>
+        /// Asserts that the first segment of each binding path in <paramref name="xaml"/> (a path from
+        /// the repository root) names a public property of <paramref name="viewModel"/>
+        /// ("Namespace.Type, Assembly"), and inside a DataTemplate one of <paramref name="itemType"/>
+        /// (not checked when null). Bindings with an ElementName, RelativeSource or Source, and those
+        /// below an element whose DataContext is bound, are skipped. A type that Mono can't reflect
+        /// over (it uses WPF) is checked against the public property declarations in the source of
+        /// its class and its base classes.
+        /// </summary>
+        internal static void AssertBindingsNameMembers(string xaml, string viewModel, string itemType = null)
+        {
+            int count = 0;
+            foreach (System.Xml.Linq.XElement element in System.Xml.Linq.XDocument.Load(Path.Combine(RepositoryRoot.Value, xaml)).Descendants())
+            {
+                string type = element.Ancestors().Any(a => a.Name.LocalName.EndsWith("DataTemplate")) ? itemType : viewModel;
+                if (type == null || element.Ancestors().Any(a => (string)a.Attribute("DataContext") is string d && d.StartsWith("{Binding")))
+                    continue;
+                foreach (System.Xml.Linq.XAttribute attribute in element.Attributes())
+                {
+                    string name = BindingPathHead(attribute.Value);
+                    if (name == null)
+                        continue;
+                    count++;
+                    Assert.True(HasPublicProperty(type, name), $"{xaml}: {attribute.Name.LocalName}=\"{attribute.Value}\" names no public member of {type}");
+                }
+            }
+
+            Assert.True(count > 0, xaml + " binds nothing");
+        }
+
+        /// <summary>The first segment of a binding's path; null for no binding, or one to another source.</summary>
+        private static string BindingPathHead(string value)
+        {
+            if (!value.StartsWith("{Binding") || !value.EndsWith("}"))
+                return null;
+            var parts = new List<string>();
+            int depth = 0, start = 8;
+            for (int i = start; i < value.Length - 1; i++)
+            {
+                depth += value[i] == '{' ? 1 : value[i] == '}' ? -1 : 0;
+                if (value[i] == ',' && depth == 0)
+                {
+                    parts.Add(value.Substring(start, i - start).Trim());
+                    start = i + 1;
+                }
+            }
+
+            parts.Add(value.Substring(start, value.Length - 1 - start).Trim());
+            string path = null;
+            foreach (string part in parts)
+            {
+                int eq = part.IndexOf('=');
+                string key = eq < 0 ? "Path" : part.Substring(0, eq).Trim();
+                if (key == "ElementName" || key == "RelativeSource" || key == "Source")
+                    return null;
+                if (key == "Path")
+                    path = eq < 0 ? part : part.Substring(eq + 1).Trim();
+            }
+
+            string head = path?.Split('.', '[')[0];
+            return string.IsNullOrEmpty(head) || head.StartsWith("(") ? null : head;
+        }
+
+        private static bool HasPublicProperty(string typeName, string name)
+        {
+            try
+            {
+                return Type.GetType(typeName, true).GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance).Any(p => p.Name == name);
+            }
+            catch (Exception)
+            {
+                string type = typeName.Split(',')[0];
+                return DeclaresPublicProperty(type.Substring(type.LastIndexOfAny(new[] { '.', '+' }) + 1), name);
+            }
+        }
+
+        private static bool DeclaresPublicProperty(string className, string name)
+        {
+            foreach (string text in SourceFiles.Value)
+            {
+                foreach (System.Text.RegularExpressions.Match match in System.Text.RegularExpressions.Regex.Matches(text, $@"\bclass\s+{className}\b(\s*:\s*([\w.]+))?[^{{]*{{"))
+                {
+                    int end = match.Index + match.Length;
+                    for (int depth = 1; depth > 0 && end < text.Length; end++)
+                        depth += text[end] == '{' ? 1 : text[end] == '}' ? -1 : 0;
+                    string body = text.Substring(match.Index, end - match.Index);
+                    if (System.Text.RegularExpressions.Regex.IsMatch(body, $@"\bpublic\b[^;{{}}()=]*\s{name}\s*({{|=>)")
+                        || (match.Groups[2].Success && DeclaresPublicProperty(match.Groups[2].Value.Split('.').Last(), name)))
+                        return true;
+                }
+            }
+
+            return false;
+        }
     }
 }
