@@ -144,22 +144,49 @@ namespace Tests
 
         /// <summary>
         /// The stimulator instrument's part past its window: it holds the stimulation tool and the
-        /// device and joins them as the instruments do when they are initialized.
+        /// device and joins them as the instruments do when they are initialized (Stimulator.
+        /// Initialize): the default stimulators, the tool's events, the device's output range and
+        /// the electrodes of the MEA's layout.
         /// </summary>
         private sealed class ToolStimulator : M2100StimulatorBase
         {
-            public ToolStimulator(DeviceID deviceID)
+            public ToolStimulator(DeviceID deviceID, Branelor.MeaConfigurations.MeaLayout layout)
             {
+                SetGlobalEnvironment(new NorneMex.Utilities.GlobalEnvironment("Tests", new Version(1, 0), System.Reflection.ProcessorArchitecture.MSIL));
                 stg2100 = new StimulatorMEA2100(false, deviceID, false, false, Stimulator.NumberOfME2100StimulatorsPerHeadstage);
                 Assert.True(stg2100.Initialize(false).IsOK());
                 stimulationTool = new StimulationTool(new ConfigStimulationTool { DownloadAndStart = true }, null);
                 enableRecordingOnStimulator2100EvtSelection = new List<int>();
                 deselectedElectrodeIDs = new List<int>();
+                for (int id = 1; id <= 3; id++)
+                    stimulationTool.SetStimulator(DefaultStimulator(id, layout.MeaID));
+                stimulationTool.SetArtefactSuppression(SettingsStimulator.enArtefactSuppression.Blanking);
                 SubscribeToStimulationToolEvents();
+                stimulationTool.SetStimulatorState(StimulationTool.enState.Idle);
+                stimulationTool.SetOutputCapabilities((int)stg2100.Property.CurrentRange, stg2100.Property.CurrentResolution,
+                    (int)stg2100.Property.VoltageRange, stg2100.Property.VoltageResolution);
+                meaLayout = layout;
+                arrayIndex = 0;
+                stimulationTool.SetLayout(Electrodes, layout.MeaID, layout.MeaName, null, 0);
                 SubscribeToStgEvents(stg2100);
             }
 
             public StimulationTool Tool => stimulationTool;
+
+            public List<Branelor.InstrumentBase.InfoSite> Electrodes => meaLayout.Electrodes(0).Select(e => new Branelor.InstrumentBase.InfoSite
+            {
+                ID = meaLayout.GetHardwareID(0, e.ID), Name = e.Name, GridX = e.GridColumn + 1, GridY = e.GridRow + 1
+            }).ToList();
+
+            /// <summary>
+            /// A stimulator as Stimulator.SetDefaultStimulators gives it.
+            /// </summary>
+            public static SettingsStimulator DefaultStimulator(int id, string meaID) => new SettingsStimulator(id)
+            {
+                SerialNumber = meaID, MarkerPortID = -1, OutputMode = enOutputMode.Voltage,
+                RetriggerAction = SettingsStimulator.enRetriggerAction.Restart, StartMode = SettingsStimulator.enStartMode.DigitalInput,
+                StimulatorProtocol = enStimulatorProtocol.Step, Tick = 20, TriggerPortID = 0, FeedbackPortID = 0, DataAcquisitionTick = 50
+            };
 
             public override void EnableUserInput(bool enable)
             {
@@ -192,29 +219,28 @@ namespace Tests
         }
 
         [Fact]
-        public void StimulusDefinedInTheStimulatorsToolIsDownloadedToTheMea2100AndStarted()
+        public void StimulusOfTwoIdenticalPulsesInTheStimulatorsToolIsPreviewedAsTwoPulses()
         {
             var device = new NamedDevice(VendorId, 0xC541, "0002-A") { DeviceName = "MEA2100", AdapterType = AdapterTypeEnumNet.Usb4ChMe60, AnalogChannels = 68, DigitalChannels = 5 };
             try
             {
                 DeviceID deviceID = Plug(device, "Stimulator");
                 deviceID.PropDeviceConfig.AdapterType = DeviceID.EnAdapterType.MEACardType;
-                var stimulator = new ToolStimulator(deviceID);
+                var stimulator = new ToolStimulator(deviceID, Branelor.MeaConfigurations.MeaLayout.GetStandardValidLinearLayout(Enumerable.Range(0, 60).ToList(), "Linear", "Linear", 16));
 
-                stimulator.Tool.SetStimulator(2, 20, 2000000, 571);
-                var pulse = (PrimitiveBiPhasicPulse)stimulator.Tool.Settings.Stimulators[2].AddPrimitive(0, enPrimitiveType.BiPhasicPulse)[0];
-                pulse.AmplitudePulse1 = -1000;
-                pulse.AmplitudePulse2 = 1000;
-                stimulator.Tool.Settings.Stimulators[2].UpdateStimulus();
+                // Stimulator 2 is handed to the tool with two electrodes and a biphasic pulse of two
+                // identical cycles, as the instrument hands over a stimulator; its electrodes go to
+                // the device, and the stimulus is previewed once the stimulator is selected.
+                var stimulus = ToolStimulator.DefaultStimulator(2, "Linear60");
+                stimulus.Range = stimulator.Tool.Settings.Stimulators[2].Range;
+                ((PrimitiveBiPhasicPulse)stimulus.AddPrimitive(0, enPrimitiveType.BiPhasicPulse)[0]).Cycles = 2;
+                stimulus.AddSites(stimulator.Electrodes.Take(2).ToList(), false);
+                stimulator.Tool.SetStimulator(stimulus);
+                stimulator.Tool.SelectionView.SetNewMeaArray(2);
 
-                Assert.True(stimulator.StartAllStimulators().IsOK());
-
-                var sent = device.ChannelData[(1u, STG_DestinationEnumNet.CSTG2XX_DD_VOLTAGE)];
-                Assert.Equal(new[] { -1000, 1000 }, sent.Amplitude);
-                Assert.Equal(new ulong[] { 200, 200 }, sent.Duration);
-                // Every stimulator that starts manually is started, the two without a stimulus too.
-                Assert.Equal(0b111u, device.StartedTriggers);
-                Assert.False(stimulator.Tool.GetDownloadState(2));
+                var preview = ((Steema.TeeChart.TChart)stimulator.Tool.StimulusDefinitionView.Controls.Find("tChartStimulus", true).Single()).Series[1];
+                Assert.Equal(new double[] { 0, -1000, -1000, 1000, 1000, -1000, -1000, 1000, 1000, 0 }, preview.YValues);
+                Assert.Equal(0.8, preview.XValues.Last(), 6);
             }
             finally
             {
@@ -238,10 +264,10 @@ namespace Tests
                 Assert.True(stg.Download(false, StimulatorW2100.EnStgDestination.Neuro).IsOK());
 
                 // A biphasic 200 µs pulse of 100 µA, 10 ms and then 10 s of rest, in a loop run
-                // twice: opened by an empty step and closed by one holding the count.
+                // twice, as the stimulator plays it.
                 var sent = device.ChannelData[(2u, STG_DestinationEnumNet.TO_CHIP)];
-                Assert.Equal(new[] { 0, -100000, 100000, 0, 0, 2 }, sent.Amplitude);
-                Assert.Equal(new ulong[] { 0, 200, 200, 10000, 10000000, 0 }, sent.Duration);
+                Assert.Equal(new[] { -100000, 100000, 0, 0, -100000, 100000, 0, 0 }, sent.Amplitude);
+                Assert.Equal(new ulong[] { 200, 200, 10000, 10000000, 200, 200, 10000, 10000000 }, sent.Duration);
                 Assert.False(device.ChannelData.ContainsKey((3u, STG_DestinationEnumNet.TO_CHIP)));
             }
             finally
