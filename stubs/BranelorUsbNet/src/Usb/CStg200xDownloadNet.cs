@@ -1,7 +1,8 @@
 // Stand-in for the device library's stimulator of an MEA2100 device (the device side, not
 // rebuilt). Downloaded stimulus and sideband data reach the device (NamedDevice.ChannelData);
-// starting and stopping triggers is reported through the status handler. Electrode and trigger
-// settings are taken and not kept.
+// starting and stopping triggers is reported through the status handler. Trigger sources and
+// retrigger modes are kept per trigger (NamedDevice); electrode and other trigger settings are
+// taken and not kept.
 namespace Branelor.Usb
 {
     using System;
@@ -59,13 +60,14 @@ namespace Branelor.Usb
 
         public TriggerSourceEnumNet GetTriggerSource(uint trigger)
         {
-            CheckConnected();
-            return default(TriggerSourceEnumNet);
+            CheckConnected().TriggerSources.TryGetValue(trigger, out TriggerSourceEnumNet source);
+            return source;
         }
 
-        public void SetTriggerSource(uint trigger, TriggerSourceEnumNet source) => CheckConnected();
+        public void SetTriggerSource(uint trigger, TriggerSourceEnumNet source) => CheckConnected().TriggerSources[trigger] = source;
 
-        public void SetupRetriggerMode(sbyte trigger, RetriggerActionEnumNet action, RetriggerActionEnumNet listModeAction) => CheckConnected();
+        public void SetupRetriggerMode(sbyte trigger, RetriggerActionEnumNet action, RetriggerActionEnumNet listModeAction) =>
+            CheckConnected().RetriggerModes[(uint)trigger] = (action, listModeAction);
 
         public void SetCurrentMode(uint channel) => CheckConnected();
 

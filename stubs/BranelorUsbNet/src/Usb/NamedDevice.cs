@@ -94,6 +94,15 @@ namespace Branelor.Usb
         /// </summary>
         public Dictionary<int, bool> DigitalOutGlobalRepeat { get; }
 
+        /// <summary>
+        /// The trigger source and the retrigger modes (outside and in list mode) set for each
+        /// stimulator trigger, by trigger.
+        /// </summary>
+        public Dictionary<uint, TriggerSourceEnumNet> TriggerSources { get; } = new Dictionary<uint, TriggerSourceEnumNet>();
+
+        public Dictionary<uint, (RetriggerActionEnumNet Action, RetriggerActionEnumNet ListModeAction)> RetriggerModes { get; } =
+            new Dictionary<uint, (RetriggerActionEnumNet Action, RetriggerActionEnumNet ListModeAction)>();
+
         internal bool W2100MultiHeadstageMode { get; set; }
 
         internal StimulationLayoutConfigurationEnumNet StimulationLayout { get; set; }
