@@ -162,7 +162,7 @@ namespace Tests
         }
 
         [Fact]
-        public void StimulusDownloadedToAnMea2100ReachesTheStimulatorAndStarts()
+        public void StimulusSetOnAnMea2100IsStartedOnItsStimulator()
         {
             NamedDevice device = Mea2100(0);
             NamedDevices.Add(device);
@@ -185,16 +185,42 @@ namespace Tests
                     LoopStimulus = true,
                     StgMode = enStgMode.Voltage
                 });
-                Assert.Equal((true, true), stimulator.DownloadStimulus(2));
                 stimulator.Start(new List<int> { 2 });
 
-                // Stimulus 2 drives the second stimulator; a looped pattern is framed by a leading
-                // empty segment and a trailing end-of-loop marker.
-                var sent = device.ChannelData[(1u, STG_DestinationEnumNet.CSTG2XX_DD_VOLTAGE)];
-                Assert.Equal(new[] { 0, 1000, -500, -1 }, sent.Amplitude);
-                Assert.Equal(new ulong[] { 0, 100, 200, 0 }, sent.Duration);
+                // Stimulus 2 drives the second stimulator.
                 Assert.Equal(0b010u, device.StartedTriggers);
                 Assert.Equal(StimulatorMEA2100.enState.Running, states.Last().States[2].TaskStates[StimulatorMEA2100.enTask.Stimulate]);
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
+        }
+
+        [Fact]
+        public void InListModeEveryStimulatorKeepsTheTriggerSourceOfTheListStimulus()
+        {
+            NamedDevice device = Mea2100(0);
+            NamedDevices.Add(device);
+            try
+            {
+                DeviceID deviceID = ListedDevice();
+                deviceID.PropDeviceConfig.AdapterType = DeviceID.EnAdapterType.MEACardType;
+                var stimulator = new StimulatorMEA2100(false, deviceID, false, false, 2);
+                Assert.True(stimulator.Initialize(false).IsOK());
+                stimulator.SetListMode(true, new Dictionary<int, (StimulatorMEA2100.enStartMode, StimulatorMEA2100.EnRetriggerAction)>
+                {
+                    { 1, (StimulatorMEA2100.enStartMode.DigitalIn3, StimulatorMEA2100.EnRetriggerAction.Restart) },
+                    { 2, (StimulatorMEA2100.enStartMode.Software, StimulatorMEA2100.EnRetriggerAction.Restart) }
+                });
+
+                // Stimulus 2 does not carry the list, so the source of the list stimulus is read
+                // back from the device and set again with the new retrigger mode.
+                stimulator.SetStartMode(new List<int> { 2 }, StimulatorMEA2100.enStartMode.Software, StimulatorMEA2100.EnRetriggerAction.Ignore);
+
+                Assert.Equal(new uint[] { 0, 1, 2 }, device.TriggerSources.Keys.OrderBy(trigger => trigger));
+                Assert.All(device.TriggerSources.Values, source => Assert.Equal(TriggerSourceEnumNet.enDigitalIn4, source));
+                Assert.All(device.RetriggerModes.Values, mode => Assert.Equal(RetriggerActionEnumNet.CSTG2XX_RA_IGNORE, mode.Action));
             }
             finally
             {

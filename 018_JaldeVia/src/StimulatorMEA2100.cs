@@ -911,7 +911,7 @@ namespace JaldeVia
                     }
                     if (deviceData.DeviceDataLength > availableMemory)
                     {
-                        ShowMessage("Error downloading stimulus definition to " + DeviceID.DeviceName + " hardware."
+                        MessageBox.Show("Error downloading stimulus definition to " + DeviceID.DeviceName + " hardware."
                             + String.Format("\n\nThe stimulus definition exceeds ({0} byte) the available memory on the device ({1})",
                                 deviceData.DeviceDataLength, availableMemory));
                         return (Success: false, TriedDownload: true);
@@ -919,7 +919,7 @@ namespace JaldeVia
                     var sidebandDeviceData = stg.Stimulus.PrepareData(id, sideBands[stimulusID].Sideband, sideBands[stimulusID].Duration, STG_DestinationEnumNet.CSTG2XX_DD_SIDEBAND);
                     if (sidebandDeviceData.DeviceDataLength > availableMemory)
                     {
-                        ShowMessage("Error downloading sideband definition to " + DeviceID.DeviceName + " hardware."
+                        MessageBox.Show("Error downloading sideband definition to " + DeviceID.DeviceName + " hardware."
                             + String.Format("\n\nThe sideband definition exceeds ({0} byte) the available memory on the device ({1})",
                                 sidebandDeviceData.DeviceDataLength, availableMemory));
                         return (Success: false, TriedDownload: true);
@@ -1049,13 +1049,6 @@ namespace JaldeVia
             }
             return (Success: true, TriedDownload: true);
         }
-
-        /// <summary>
-        /// Shows a message box. It is kept out of DownloadStimulus, so a download needs WPF only
-        /// when there is a message to show (the tests run without WPF).
-        /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static void ShowMessage(string message) => MessageBox.Show(message);
 
         /// <summary>
         /// Sets the stimulus in the cache. 
