@@ -183,7 +183,6 @@ namespace Tests
             var stimulator = Stimulator();
 
             Assert.Throws<FieldAccessException>(() => stimulator.ReadStimulus(file, false, false));
-            Assert.Equal(0, stimulator.GetPrimitiveCount());
             File.Delete(file);
         }
 

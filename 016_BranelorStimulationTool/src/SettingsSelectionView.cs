@@ -139,8 +139,8 @@ namespace Branelor.StimulationTool
         /// </summary>
         public SettingsSelectionView()
         {   
-            // The grid is shown as a background style without a border and fills the available
-            // space by default.
+            // The grid is shown as grid lines without a border and fills the available space by
+            // default.
             GridVisible = true;
             GridStyle = enStyle.GridLines;
 
