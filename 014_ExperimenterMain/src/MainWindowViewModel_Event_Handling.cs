@@ -224,10 +224,12 @@ namespace ExperimenterMain
 
                 TimeSinceRecorderStarted = $"{ hours:D2}:{ minutes:D2}:{ seconds:D2}";
                 // Free space is read on every tick while recording; below 1024 MB (1 GiB) the
-                // recorder is stopped and an error is shown.
-                freeMegaBytesAvailable = Branelor.Tools.DiskFreeSpace.GetAvailableFreeBytes(recorderDataFilePath) / (1024 * 1024);
+                // recorder is stopped and an error is shown. A value that cannot be read (negative)
+                // shows no figure (0) and stops nothing.
+                long freeBytesAvailable = Branelor.Tools.DiskFreeSpace.GetAvailableFreeBytes(recorderDataFilePath);
+                freeMegaBytesAvailable = Math.Max(0, freeBytesAvailable / (1024 * 1024));
 
-                if (freeMegaBytesAvailable < 1024)
+                if (freeBytesAvailable >= 0 && freeMegaBytesAvailable < 1024)
                 {
                     SwitchRecorderOnOffCommandExecute(null);
                     RecorderErrorMessage = "Recorder stopped due to low disk space";

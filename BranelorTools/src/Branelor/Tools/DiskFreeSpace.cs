@@ -43,12 +43,13 @@ namespace Branelor.Tools
         }
 
         /// <summary>
-        /// Free bytes available to the caller on the drive that holds <paramref name="directoryName"/>, 0 if unknown.
+        /// Free bytes available to the caller on the drive that holds <paramref name="directoryName"/>.
+        /// When they cannot be read, a negative value that stays negative when the callers scale it
+        /// to megabytes or gigabytes (long.MinValue).
         /// </summary>
         public static long GetAvailableFreeBytes(string directoryName)
         {
-            GetDiskFreeSpaceEx(directoryName, out long freeBytesAvailable, out _, out _);
-            return freeBytesAvailable;
+            return GetDiskFreeSpaceEx(directoryName, out long freeBytesAvailable, out _, out _) ? freeBytesAvailable : long.MinValue;
         }
     }
 }
