@@ -203,3 +203,102 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using Branelor.Tools;
+    using GalteLio.InstrumentManagement;
+    using NorneMex.Core.ExtensionDefinitions;
+    using NorneMex.Core.Instruments.Contracts;
+    using NorneMex.Core.Ports;
+    using NorneMex.Core.Streams;
+    using Xunit;
+
+    /// <summary>
+    /// The main window's predefined racks, built through InstrumentControl as the window builds
+    /// them, with instruments whose ports carry the streams the program's instruments carry (the
+    /// plug-ins' own instruments need WPF); and the free disk space its recorder checks.
+    /// </summary>
+    public class ExperimenterMainRackTests
+    {
+        private static Tuple<IBranelorExtensionMetadata, IMultichannelSuiteInstrument> Instrument(string uniqueName, Action<GalteLioTestInstrument> addPorts)
+        {
+            var instrument = new GalteLioTestInstrument();
+            addPorts(instrument);
+            var metadata = new BranelorExtensionMetadataAttribute { UniqueName = uniqueName, DisplayName = uniqueName, Guid = Guid.NewGuid().ToString(), DeviceCategory = "None", VersionMajor = 1 };
+            return Tuple.Create((IBranelorExtensionMetadata)metadata, (IMultichannelSuiteInstrument)instrument);
+        }
+
+        private static void Out(GalteLioTestInstrument instrument, EnStreamType type, EnStreamSpecificType specificType)
+        {
+            instrument.Ports.AddDataOutPort(instrument, EnPortMultiplicity.Unlimited, new StreamSettings(type, specificType, specificType.ToString()));
+        }
+
+        [Fact]
+        public void SpikeDetectionRackConnectsItsInstruments()
+        {
+            var daq = Instrument("DataAcquisition", i =>
+            {
+                Out(i, EnStreamType.Electrode, EnStreamSpecificType.ElectrodeRaw);
+                Out(i, EnStreamType.AnalogAux4Mc, EnStreamSpecificType.AnalogAux4Mc);
+                Out(i, EnStreamType.DigitalAux4Mc, EnStreamSpecificType.DigitalAux4Mc);
+                Out(i, EnStreamType.Event, EnStreamSpecificType.DigitalEventMe2100Feedback);
+            });
+            var filter = Instrument("FilterInstrument", i =>
+            {
+                i.Ports.AddDataInPort(i, EnPortMultiplicity.Single, new StreamSettings(EnStreamType.Electrode, EnStreamSpecificType.eAnalog, "Raw Data"));
+                Out(i, EnStreamType.Electrode, EnStreamSpecificType.eFilteredAnalog);
+            });
+            var spikeDetector = Instrument("SpikeDetector", i =>
+            {
+                Out(i, EnStreamType.Segment, EnStreamSpecificType.Segment);
+                i.Ports.AddDataInPort(i, EnPortMultiplicity.Single, new StreamSettings(EnStreamType.Electrode, EnStreamSpecificType.Raw, "Raw Data"));
+                Out(i, EnStreamType.TimeStamp, EnStreamSpecificType.TimeStamp);
+            });
+            var recorder = Instrument("Recorder", i => i.Ports.AddContinuousDataInPort(i, EnPortMultiplicity.RequiredWritableSingle,
+                new List<StreamSettings> { new StreamSettings(EnStreamType.Electrode, EnStreamSpecificType.ElectrodeRaw, "Raw Data") }));
+            var control = new InstrumentControl();
+            foreach (var instrument in new[] { daq, filter, spikeDetector, recorder })
+            {
+                Assert.True(control.AddInstrument(instrument, false, null).IsOK());
+            }
+
+            // The connections of the spike detection rack (MainWindowViewModel.OpenSpikeSorterExperiment).
+            var rack = new[]
+            {
+                (daq, EnStreamType.Electrode, EnStreamSpecificType.ElectrodeRaw, recorder),
+                (daq, EnStreamType.Electrode, EnStreamSpecificType.ElectrodeRaw, filter),
+                (filter, EnStreamType.Electrode, EnStreamSpecificType.eFilteredAnalog, spikeDetector),
+                (spikeDetector, EnStreamType.Segment, EnStreamSpecificType.Segment, recorder),
+                (spikeDetector, EnStreamType.TimeStamp, EnStreamSpecificType.TimeStamp, recorder),
+            };
+            foreach (var (from, type, specificType, to) in rack)
+            {
+                ResultTuple result = control.ConnectDataProcessingInstruments(from.Item2, type, specificType, to.Item2, null, out _);
+                Assert.True(result.IsOK(), result.Message);
+                // The diagram then draws the connection between these two ports.
+                Assert.NotNull(from.Item2.Ports.GetDataOutPort(type));
+                Assert.NotNull(to.Item2.Ports.GetDataInPort(type));
+            }
+
+            Assert.Equal(5, control.GetNumberOfConnections());
+            Assert.Equal(3, recorder.Item2.Ports.GetDataInPorts().OfType<ContinuousDataInPort>().Single().NumberOfConnections);
+            // A stream that no instrument sends is refused.
+            Assert.False(control.ConnectDataProcessingInstruments(daq.Item2, EnStreamType.AnalogData, EnStreamSpecificType.AnalogData, recorder.Item2, null, out _).IsOK());
+        }
+
+        [Fact]
+        public void FreeSpaceThatCannotBeReadIsNegative()
+        {
+            long unreadable = DiskFreeSpace.GetAvailableFreeBytes("no\0path");
+
+            // The callers scale it to megabytes or gigabytes and take a negative value as no value.
+            Assert.True(unreadable / 1024 / 1024 / 1024 < 0);
+            Assert.True(DiskFreeSpace.GetAvailableFreeBytes(Path.GetTempPath()) >= 0);
+        }
+    }
+}

@@ -423,16 +423,16 @@ namespace ExperimenterMain
 
 
             this.InitializeConnection(dataAcqInstrument, recorderInstrument,    
-                EnStreamType.AnalogData, 
-                EnStreamSpecificType.AnalogData);
+                EnStreamType.Electrode, 
+                EnStreamSpecificType.ElectrodeRaw);
             
             this.InitializeConnection(dataAcqInstrument, recorderInstrument, 
-                EnStreamType.DigitalData,
-                EnStreamSpecificType.DigitalData);
+                EnStreamType.DigitalAux4Mc,
+                EnStreamSpecificType.DigitalAux4Mc);
 
             this.InitializeConnection(dataAcqInstrument, recorderInstrument, 
-                EnStreamType.TimestampDataElectric, 
-                EnStreamSpecificType.TimestampElectric);
+                EnStreamType.Event, 
+                EnStreamSpecificType.DigitalEventMe2100Feedback);
         }
 
         /// <summary>
@@ -452,8 +452,8 @@ namespace ExperimenterMain
             Tuple<IBranelorExtensionMetadata, IMultichannelSuiteInstrument> digDetInst = this.CreateInstrumentFromPaletteItem("DigitalEventDetector");
 
             this.InitializeConnection(dataAcqInstrument, digDetInst, 
-                EnStreamType.TimestampDataElectric,
-                EnStreamSpecificType.TimestampElectric);
+                EnStreamType.DigitalAux4Mc,
+                EnStreamSpecificType.DigitalAux4Mc);
         }
 
         /// <summary>
@@ -479,26 +479,26 @@ namespace ExperimenterMain
 
             // Analog
             this.InitializeConnection(dataAcqInstrument, recorderInstrument, 
-                EnStreamType.AnalogData, 
-                EnStreamSpecificType.AnalogData);
+                EnStreamType.Electrode, 
+                EnStreamSpecificType.ElectrodeRaw);
             this.InitializeConnection(dataAcqInstrument, filterInst, 
-                EnStreamType.AnalogData,
-                EnStreamSpecificType.AnalogData);
-            // The filter to spike detector link carries analog data with the RealTimeAnalogData
-            // specific type, not plain AnalogData.
+                EnStreamType.Electrode,
+                EnStreamSpecificType.ElectrodeRaw);
+            // The filter to spike detector link carries the filtered electrode data, not the
+            // raw data.
             this.InitializeConnection(filterInst, spikeDetectInst, 
-                EnStreamType.AnalogData, 
-                EnStreamSpecificType.RealTimeAnalogData);
+                EnStreamType.Electrode, 
+                EnStreamSpecificType.eFilteredAnalog);
 
-            // Spike
+            // Spike cutouts
             this.InitializeConnection(spikeDetectInst, recorderInstrument,
-                EnStreamType.SpikeData,
-                EnStreamSpecificType.SpikeData);
+                EnStreamType.Segment,
+                EnStreamSpecificType.Segment);
 
-            // Burst
+            // Spike timestamps
             this.InitializeConnection(spikeDetectInst, recorderInstrument, 
-                EnStreamType.BurstData, 
-                EnStreamSpecificType.BurstData);
+                EnStreamType.TimeStamp, 
+                EnStreamSpecificType.TimeStamp);
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace NorneMex.Core.Ports
         /// <summary>One connection at most.</summary>
         Single,
 
-        /// <summary>One connection at most, which the instrument needs to work.</summary>
+        /// <summary>Needed for the instrument to work; any number of connections, as the recorder writes every stream it is given.</summary>
         RequiredWritableSingle,
 
         /// <summary>Any number of connections.</summary>

@@ -37,8 +37,7 @@ namespace NorneMex.Core.Ports
                 return ResultTuple.CreateFailTuple("The input port does not take streams of type " + outPort.ID.StreamType);
             }
 
-            if ((PortMultiplicity == EnPortMultiplicity.Single || PortMultiplicity == EnPortMultiplicity.RequiredWritableSingle)
-                && NumberOfConnections > 0)
+            if (PortMultiplicity == EnPortMultiplicity.Single && NumberOfConnections > 0)
             {
                 return ResultTuple.CreateFailTuple("Only one connection to this input port is allowed");
             }
