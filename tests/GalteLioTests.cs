@@ -323,6 +323,7 @@ namespace Tests
             Assert.NotSame(processor.Item2, loadedProcessor.Item2);
             Assert.Equal(processor.Item2.ID, loadedProcessor.Item2.ID);
             Assert.Equal("Filter A", loadedProcessor.Item2.Settings.UserDefinedName);
+            Assert.Equal("1.0.0", loadedProcessor.Item2.ID.GetStandardVersionString());
             Connection connection = loaded.LoadedConnections.Single();
             Assert.Equal(source.Item2.ID, connection.OutInstrument);
             Assert.Equal(processor.Item2.ID, connection.InInstrument);

@@ -302,15 +302,16 @@ namespace GalteLio.Persistance
         if (r.IsOK())
         {
           // The ID is set on success and on failure, so failed instruments in the result still say
-          // who they are.
-          tuple.Item2.SetID(info.InstrumentID);
+          // who they are. It is made from the plug-in's metadata, so it carries the plug-in's
+          // version, with the saved instance number.
+          tuple.Item2.SetID(tuple.Item1, info.InstrumentID.Instance);
           // Only instruments whose settings load successfully are registered with the instance
           // manager.
           InstanceManager.AddInstance(info.InstrumentID.Guid, info.InstrumentID.Instance);
         }
         else
         {
-          tuple.Item2.SetID(info.InstrumentID);
+          tuple.Item2.SetID(tuple.Item1, info.InstrumentID.Instance);
           result.AddFailedInstrument(r.Message, tuple);
           return;
         }
