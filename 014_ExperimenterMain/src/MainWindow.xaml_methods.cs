@@ -511,7 +511,7 @@ namespace ExperimenterMain
             {
                 // A device still used in the diagram keeps its node, but the node is shown
                 // disabled.
-                this.diagramNodeHandler.UpdateDacqAndHsConnectionStateAfterAssistantSetup(deviceId, true, false);
+                this.diagramNodeHandler.UpdateDacqAndHsConnectionStateAfterAssistantSetup(deviceId, false, false);
             }
             else
             {

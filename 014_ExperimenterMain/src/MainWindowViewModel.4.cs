@@ -546,10 +546,12 @@ namespace ExperimenterMain
 
         /// <summary>
         /// Initialises the data acquisition for the device and lets it sync with a video server.
+        /// With enableChildSymbol (a connected device of the same product stands in for the saved
+        /// one) the acquisition is initialised anew for that device instead of the saved one.
         /// </summary>
         private ResultTuple LoadDacqSettings(DataAcquisition dataAcquisition, DeviceID deviceID, bool enableChildSymbol)
         {
-            ResultTuple result = this.AddDaq(dataAcquisition, deviceID, false);
+            ResultTuple result = this.AddDaq(dataAcquisition, deviceID, enableChildSymbol);
             this.HandleDataAcquisitionCreated(dataAcquisition);
             return result;
         }

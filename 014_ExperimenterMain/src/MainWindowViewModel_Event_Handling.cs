@@ -522,6 +522,23 @@ namespace ExperimenterMain
             OnChanged("IsUsbDevice");
         }
 
+        /// <summary>
+        /// The data acquisition device of a loaded experiment setup is now used by this instance:
+        /// the other program instances are told that it is no longer enabled for them, as
+        /// RemoveInstrument tells them that it is enabled again.
+        /// </summary>
+        private void SetEnabledOfLoadedInstruments()
+        {
+            foreach (var instrument in instrumentControl.GetInstruments())
+            {
+                if (instrument.Item1.DeviceCategory == NorneMex.Core.ExtensionDefinitions.ExtensionEnumerations.GetDeviceCategoryString(NorneMex.Core.ExtensionDefinitions.ExtensionEnumerations.DeviceCategory.DataAcquisition)
+                    && instrument.Item2 is GalteLio.InstrumentManagement.IDevice device && device.GetDeviceID() != null)
+                {
+                    programInstanceHandler.NotifyDeviceEnabledChange(InstanceIndex, device.GetDeviceID(), false);
+                }
+            }
+        }
+
         private void ClearExperimentDiagram()
         {
             foreach (CommonGui.InstrumentNodeContentBase content in diagramNodeHandler.GetInstrumentContents())
@@ -630,6 +647,7 @@ namespace ExperimenterMain
                     instrumentControl.AddInstrument(loadedInstrument, true, null);
                 }
             }
+            SetEnabledOfLoadedInstruments();
 
             foreach (var loadedConnection in loadedExperimentSetup.LoadedConnections)
             {
