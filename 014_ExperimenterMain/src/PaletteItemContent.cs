@@ -21,6 +21,12 @@ namespace ExperimenterMain
         private bool isDataSourceUsedAsNode;
         private bool mouseEntered;
         private string serialNumberOfHeadstage;
+        private bool hasError;
+        private string errorText;
+        private string serialNumber;
+        private string headstage;
+        private string headstageType;
+        private string meaIndex;
 
 
         public PaletteItemContent()
@@ -61,17 +67,89 @@ namespace ExperimenterMain
         /// </summary>
         public string MetadataDeviceCategory => this.instrumentMetadata.DeviceCategory;
 
-        public bool HasError { get; set; }
+        public bool HasError
+        {
+            get
+            {
+                return this.hasError;
+            }
 
-        public string ErrorText { get; set; }
+            set
+            {
+                this.hasError = value;
+                this.OnChanged("HasError");
+            }
+        }
 
-        public string SerialNumber { get; set; }
+        public string ErrorText
+        {
+            get
+            {
+                return this.errorText;
+            }
 
-        public string Headstage { get; set; }
+            set
+            {
+                this.errorText = value;
+                this.OnChanged("ErrorText");
+            }
+        }
 
-        public string HeadstageType { get; set; }
+        public string SerialNumber
+        {
+            get
+            {
+                return this.serialNumber;
+            }
 
-        public string MeaIndex { get; set; }
+            set
+            {
+                this.serialNumber = value;
+                this.OnChanged("SerialNumber");
+            }
+        }
+
+        public string Headstage
+        {
+            get
+            {
+                return this.headstage;
+            }
+
+            set
+            {
+                this.headstage = value;
+                this.OnChanged("Headstage");
+            }
+        }
+
+        public string HeadstageType
+        {
+            get
+            {
+                return this.headstageType;
+            }
+
+            set
+            {
+                this.headstageType = value;
+                this.OnChanged("HeadstageType");
+            }
+        }
+
+        public string MeaIndex
+        {
+            get
+            {
+                return this.meaIndex;
+            }
+
+            set
+            {
+                this.meaIndex = value;
+                this.OnChanged("MeaIndex");
+            }
+        }
 
         public bool IsDacqConnected
         {
