@@ -224,10 +224,12 @@ namespace ExperimenterMain
 
                 TimeSinceRecorderStarted = $"{ hours:D2}:{ minutes:D2}:{ seconds:D2}";
                 // Free space is read on every tick while recording; below 1024 MB (1 GiB) the
-                // recorder is stopped and an error is shown.
-                freeMegaBytesAvailable = Branelor.Tools.DiskFreeSpace.GetAvailableFreeBytes(recorderDataFilePath) / (1024 * 1024);
+                // recorder is stopped and an error is shown. A value that cannot be read (negative)
+                // shows no figure (0) and stops nothing.
+                long freeBytesAvailable = Branelor.Tools.DiskFreeSpace.GetAvailableFreeBytes(recorderDataFilePath);
+                freeMegaBytesAvailable = Math.Max(0, freeBytesAvailable / (1024 * 1024));
 
-                if (freeMegaBytesAvailable < 1024)
+                if (freeBytesAvailable >= 0 && freeMegaBytesAvailable < 1024)
                 {
                     SwitchRecorderOnOffCommandExecute(null);
                     RecorderErrorMessage = "Recorder stopped due to low disk space";
@@ -520,6 +522,23 @@ namespace ExperimenterMain
             OnChanged("IsUsbDevice");
         }
 
+        /// <summary>
+        /// The data acquisition device of a loaded experiment setup is now used by this instance:
+        /// the other program instances are told that it is no longer enabled for them, as
+        /// RemoveInstrument tells them that it is enabled again.
+        /// </summary>
+        private void SetEnabledOfLoadedInstruments()
+        {
+            foreach (var instrument in instrumentControl.GetInstruments())
+            {
+                if (instrument.Item1.DeviceCategory == NorneMex.Core.ExtensionDefinitions.ExtensionEnumerations.GetDeviceCategoryString(NorneMex.Core.ExtensionDefinitions.ExtensionEnumerations.DeviceCategory.DataAcquisition)
+                    && instrument.Item2 is GalteLio.InstrumentManagement.IDevice device && device.GetDeviceID() != null)
+                {
+                    programInstanceHandler.NotifyDeviceEnabledChange(InstanceIndex, device.GetDeviceID(), false);
+                }
+            }
+        }
+
         private void ClearExperimentDiagram()
         {
             foreach (CommonGui.InstrumentNodeContentBase content in diagramNodeHandler.GetInstrumentContents())
@@ -628,6 +647,7 @@ namespace ExperimenterMain
                     instrumentControl.AddInstrument(loadedInstrument, true, null);
                 }
             }
+            SetEnabledOfLoadedInstruments();
 
             foreach (var loadedConnection in loadedExperimentSetup.LoadedConnections)
             {
