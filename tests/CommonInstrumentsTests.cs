@@ -329,5 +329,13 @@ namespace Tests
             Assert.Equal(3, readComplex.ChannelDomain.Count);
             Assert.Equal(1, ((SimpleReferenceSettings)read.CrossChannelOperationSettingsPerArray["Other"]).ReferenceChannel.ID);
         }
+
+        /// <summary>Each binding of the instruments' dialogs names a public member of its view model.</summary>
+        [Theory]
+        [InlineData("003_CommonInstruments/src/CommonRecorder/TriggerConfigurationDialog/DlgTriggerConfiguration.xaml", "CommonInstruments.CommonRecorder.TriggerConfigurationDialog.DlgTriggerConfigurationViewModel, CommonInstruments", null)]
+        public void DialogBindingsNamePublicMembersOfTheirViewModels(string xaml, string viewModel, string itemType)
+        {
+            AlnoTraTests.AssertBindingsNameMembers(xaml, viewModel, itemType);
+        }
     }
 }
