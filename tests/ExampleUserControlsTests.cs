@@ -84,5 +84,17 @@ namespace Tests
             Assert.Equal("2 h", interval.ActualDescription);
             Assert.False(interval.HasSuccessor);
         }
+
+        /// <summary>
+        /// Each binding of the data analyzer's display names a public member of its view model; the
+        /// overview's tiles bind to the parameter display view model.
+        /// </summary>
+        [Theory]
+        [InlineData("010_ExampleUserControls/src/DataAnalyzerDisplay/DataAnalyzerDisplay.xaml", "ExampleUserControls.DataAnalyzerDisplay.DataAnalyzerDisplayViewModel, ExampleUserControls", null)]
+        [InlineData("010_ExampleUserControls/src/DataAnalyzerDisplay/DataAnalyzerOverviewDisplay.xaml", "ExampleUserControls.DataAnalyzerDisplay.DataAnalyzerOverviewDisplayViewModel, ExampleUserControls", "ExampleUserControls.DataAnalyzerDisplay.DataAnalyzerParameterDisplayViewModel, ExampleUserControls")]
+        public void DisplayBindingsNamePublicMembersOfTheirViewModels(string xaml, string viewModel, string itemType)
+        {
+            AlnoTraTests.AssertBindingsNameMembers(xaml, viewModel, itemType);
+        }
     }
 }
