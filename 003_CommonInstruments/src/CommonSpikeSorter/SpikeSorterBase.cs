@@ -514,6 +514,7 @@ namespace CommonInstruments.CommonSpikeSorter
                 case EnStreamSettingsChangedAction.ChannelStateChanged:
                     SetControlsDependingOnInfoStream(args);
                     break;
+                case EnStreamSettingsChangedAction.ConnectionAdded:
                 case EnStreamSettingsChangedAction.AddOrRestoreStream:
                     CopyChannelStateMapFromInStreamSettingsChangedEventArgs(args);
                     SetAndCopyInfoStream(args);
@@ -560,6 +561,7 @@ namespace CommonInstruments.CommonSpikeSorter
                     SetSampleRateAndConversionFactor(args);
                     progressHandler.UpdateDoesNotSendProgress(args.StreamSettings.StreamID, args.StreamSettings.DoesNotSendProgress);
                     break;
+                case EnStreamSettingsChangedAction.ConnectionRemoved:
                 case EnStreamSettingsChangedAction.Remove:
                     progressHandler.RemoveStream(args.StreamSettings.StreamID);
                     break;
