@@ -441,6 +441,7 @@ namespace DataAnalyzer
                 case EnStreamSettingsChangedAction.LayoutChanged:
                 case EnStreamSettingsChangedAction.UserDataChanged:
                     break;
+                case EnStreamSettingsChangedAction.ConnectionAdded:
                 case EnStreamSettingsChangedAction.All:
                     // Assumes the in-port already holds a stream with this GUID; otherwise
                     // indexing [0] throws.
