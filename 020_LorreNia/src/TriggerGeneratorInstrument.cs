@@ -85,7 +85,7 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
         progressHandler.TimerTriggerModeChanged += ProgressHandler_TimerTriggerModeChanged;
         progressHandler.ManualLabelChanged += ProgressHandler_ManualEventCountChanged;
 
-        StreamSettings trackingStreamSettings = new SampledDataStreamSettings(EnStreamType.SampledData, EnStreamSpecificType.SD_AsciiRaw, OutputData.OutputPortName1, false);
+        StreamSettings trackingStreamSettings = new SampledDataStreamSettings(EnStreamType.Electrode, EnStreamSpecificType.ElectrodeRaw, OutputData.OutputPortName1, false);
         AddDataInPort(trackingStreamSettings);
 
         outPortStreamSettings = new StreamSettings(EnStreamType.Event, EnStreamSpecificType.Any, OutputData.OutputPortName2, true);
@@ -568,7 +568,7 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
         StreamSettingsChangedEventArgs args = streamChangedArgs;
         // This assumes an in-port stream with a matching GUID already exists. If the list were
         // empty, indexing [0] would throw.
-        var trackingStreamSettings = Ports.GetDataInPort(EnStreamType.SampledData).InPortStreamSettings.FindAll(p => p.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
+        var trackingStreamSettings = Ports.GetDataInPort(EnStreamType.Electrode).InPortStreamSettings.FindAll(p => p.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
         if (args.StreamSettings.ChannelStateMap == null)
         {
             trackingStreamSettings[0].ChannelStateMap = null;
@@ -610,7 +610,7 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
 
     protected void CopyStreamInfoToInPort(StreamSettingsChangedEventArgs args)
     {
-        var trackingStreamSettings = Ports.GetDataInPort(EnStreamType.SampledData).InPortStreamSettings.FindAll(p => p.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
+        var trackingStreamSettings = Ports.GetDataInPort(EnStreamType.Electrode).InPortStreamSettings.FindAll(p => p.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
         ((SampledDataStreamSettings)trackingStreamSettings[0]).PhysicalUnitInfoHandler = ((SampledDataStreamSettings)args.StreamSettings).PhysicalUnitInfoHandler;
         trackingStreamSettings[0].SelectedArrayIndex = args.StreamSettings.SelectedArrayIndex;
         trackingStreamSettings[0].InfoStream = args.StreamSettings.InfoStream.Copy();
@@ -618,7 +618,7 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
 
     private StreamSettings GetSampledDataStreamSettings()
     {
-        DataInPort sourcePort = Ports.GetDataInPort(EnStreamType.SampledData);
+        DataInPort sourcePort = Ports.GetDataInPort(EnStreamType.Electrode);
         // Only the first in-port stream is used. If none is connected, the result is null, and
         // callers treat that as "nothing to do".
         StreamSettings trackingStreamSettings = sourcePort.InPortStreamSettings.Count > 0
