@@ -795,7 +795,7 @@ namespace LorreNia.SolveNex
             _dataOutSettings.InfoStream.Stream = _dataOutSettings.StreamID.Guid;
 
             _dataOutSettings.InfoStream.SourceStream = inSettings.StreamID.Guid;
-            _dataOutSettings.InfoStream.StreamType = enStreamType.Analog;
+            _dataOutSettings.InfoStream.StreamType = enStreamType.Event;
             ((InfoStreamEvent)_dataOutSettings.InfoStream).DataSubType = enEventSubType.Event;
 
             // Progress is turned off when no channel is selected, so consumers do not wait on this
