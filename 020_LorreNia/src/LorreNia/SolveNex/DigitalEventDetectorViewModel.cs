@@ -416,7 +416,8 @@ namespace LorreNia.SolveNex
 
 	    private void OnCmdDetectionModeButton(object obj)
 	    {
-           
+	        // The radio buttons hand the mode as its EnDetectionType value or name.
+	        DetectionType = (DigitalEventDetectorSettings.EnDetectionType)Enum.Parse(typeof(DigitalEventDetectorSettings.EnDetectionType), obj.ToString());
 	    }
 
 	    private bool CanExecuteCmdDetectionModeButton(object arg)
