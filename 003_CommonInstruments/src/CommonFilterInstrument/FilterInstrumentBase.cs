@@ -2,6 +2,7 @@ using Branelor.DataStream;
 using Branelor.DeviceTools;
 using Branelor.DspFilterNet;
 using Branelor.MeaConfigurations;
+using Branelor.Tools;
 using NorneMex.Core.Instruments.Accessories;
 using NorneMex.Core.Instruments.Contracts;
 using NorneMex.Core.Ports;
@@ -520,7 +521,7 @@ namespace CommonInstruments.CommonFilterInstrument
             settingsChangeArgs.SourcePort.SendEvtStreamSettingsChanged(settingsChangeArgs);
         }
 
-        protected void SetDspFilter()
+        protected ResultTuple SetDspFilter()
         {
             // Filters are rebuilt from scratch, so any state a filter carried from earlier packets
             // is lost. Every selected channel gets its own filter, built for the array that
@@ -535,20 +536,31 @@ namespace CommonInstruments.CommonFilterInstrument
                     // Each array can have its own filter parameters, and the sample rate comes
                     // from the input stream's unit handler. Unselected channels are stored as
                     // null, and GetFilteredData skips them.
-                    dspDataFilters[channelState.Key] = FilterSetup(inPortStreamSettings.PhysicalUnitInfoHandler.GetSampleRate(), GetFilterParameter(arrayIndex));
+                    // A cut-off at or above half the sample rate, or order 0, makes no filter: the
+                    // start fails with the reason.
+                    try
+                    {
+                        dspDataFilters[channelState.Key] = FilterSetup(inPortStreamSettings.PhysicalUnitInfoHandler.GetSampleRate(), GetFilterParameter(arrayIndex));
+                    }
+                    catch (ArgumentException e)
+                    {
+                        return ResultTuple.CreateFailTuple(e.Message);
+                    }
                 }
                 else
                 {
                     dspDataFilters[channelState.Key] = null;
                 }
             }
+
+            return ResultTuple.CreateOkTuple();
         }
 
         private FilterNet FilterSetup(decimal samplingRate, LorreNia.MineRix.FilterParameter filterSettings)
         {
             ParamsNet args = new ParamsNet { SampleRate = samplingRate };
-            // An IIR filter takes only its resonance frequency. Order, ripple and bandwidth are
-            // set only for the other families, and ripple applies only to Chebyshev types.
+            // A notch takes only its resonance frequency. Order, ripple and bandwidth are set
+            // only for the other families, and ripple applies only to Chebyshev type I.
             if (filterSettings.FilterFamilyType == FamilyType.Notch)
             {
                 args.Frequency = filterSettings.ResonanceFrequency;

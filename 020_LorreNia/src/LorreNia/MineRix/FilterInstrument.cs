@@ -233,10 +233,8 @@ namespace LorreNia.MineRix
             ((FilterInstrumentViewModel)filterInstrumentViewModel).IsDataAcquisitionRunning = true;
 
             // Start reuses the resume path so the DSP filter is set and the display is cleared
-            // before the first packet arrives.
-            DoResumeDataProcessing(0);
-
-            return ResultTuple.CreateOkTuple();
+            // before the first packet arrives; a filter that cannot be made fails the start.
+            return DoResumeDataProcessing(0);
         }
 
         /// <summary>
@@ -279,7 +277,11 @@ namespace LorreNia.MineRix
                 return ResultTuple.CreateOkTuple();
             }
 
-            SetDspFilter();
+            ResultTuple filterResult = SetDspFilter();
+            if (!filterResult.IsOK())
+            {
+                return filterResult;
+            }
 
             if (Settings.IsInstrumentWindowOpen)
             {
