@@ -318,7 +318,7 @@ namespace LorreNia.SelraNor
                     continue;
                 }
                 crossChannelOperationsPerArray.Add(serialNumber, CrossChannelOperationTypeFactory.GetCrossChannelOperationType(CrossChannelInstrumentSettings.CrossChannelOperationSettingsPerArray[serialNumber]));
-                // An operation of type None without a reference channel gets a default reference:
+                // A simple reference without a reference channel gets a default reference:
                 // the electrode whose ID is 0. If several match, the last one in hardware-ID order
                 // wins. If none match, the settings stay without a reference.
                 if (crossChannelOperationsPerArray[serialNumber].Type == CrossChannelOperationTypeEnum.SimpleReference && ((SimpleReferenceSettings)crossChannelOperationsPerArray[serialNumber].Settings).ReferenceChannel == null)

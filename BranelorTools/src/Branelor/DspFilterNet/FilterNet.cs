@@ -43,14 +43,5 @@ namespace Branelor.DspFilterNet
                 data[n] = (int)Math.Round(Math.Max(int.MinValue, Math.Min(int.MaxValue, x)));
             }
         }
-
-        public void Reset()
-        {
-            foreach (var z in state)
-            {
-                z[0] = 0;
-                z[1] = 0;
-            }
-        }
     }
 }
