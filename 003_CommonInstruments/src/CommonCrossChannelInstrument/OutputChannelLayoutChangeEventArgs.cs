@@ -3,16 +3,16 @@ using WelraTra.Helper;
 
 namespace CommonInstruments.CommonCrossChannelInstrument
 {
-    /// <summary>
-    /// The channel layout of an operation's output after a change.
-    /// </summary>
-    public class OutputChannelLayoutChangeEventArgs : EventArgs
-    {
-        public OutputChannelLayoutChangeEventArgs(IChannelLayoutDescription layout)
-        {
-            Layout = layout;
-        }
+	/// <summary>
+	/// The channel layout of an operation's output after a change.
+	/// </summary>
+	public class OutputChannelLayoutChangeEventArgs : EventArgs
+	{
+		public OutputChannelLayoutChangeEventArgs(IChannelLayoutDescription layout)
+		{
+			Layout = layout;
+		}
 
-        public IChannelLayoutDescription Layout { get; }
-    }
+		public IChannelLayoutDescription Layout { get; }
+	}
 }
