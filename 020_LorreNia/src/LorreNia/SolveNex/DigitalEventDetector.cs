@@ -809,8 +809,8 @@ namespace LorreNia.SolveNex
 
             int count = 0;
 
-            // Event entities are built only when a layout exists: one per selected channel, with
-            // consecutive IDs starting at 0.
+            // The event entity is built only when a layout exists, with ID 0, for the first selected
+            // channel: the one that GetBitMask and GetAnd read.
             if (inSettings.MeaLayout != null)
             {
                 foreach (var channelId in inSettings.ChannelStateMap.ChannelIDs)
@@ -830,14 +830,16 @@ namespace LorreNia.SolveNex
                             ch.Label = _viewModel.EventLabel;
                         }
 
-                        var ch2 = new InfoChannel();
-                        ch2.Copy(((InfoStreamAnalog)inSettings.InfoStream).Entities.GetItem(channelId.Key));
+                        // A stream without channel info (the acquisition's digital stream) names
+                        // the channel by its ID alone.
+                        var ch2 = ((InfoStreamAnalog)inSettings.InfoStream).Entities.GetItem(channelId.Key)?.Copy() ?? new InfoChannel { ID = channelId.Key };
                         ch.SourceChannels[channelId.Key] = ch2;
                         ch.GroupID = ch2.GroupID;
                         ch.RawDataType = enRawDataType.Int;
 
                         ((InfoStreamEvent)_dataOutSettings.InfoStream).Entities.Add(ch);
                         count++;
+                        break;
                     }
                 }
             }
