@@ -329,5 +329,33 @@ namespace Tests
             Assert.Equal(3, readComplex.ChannelDomain.Count);
             Assert.Equal(1, ((SimpleReferenceSettings)read.CrossChannelOperationSettingsPerArray["Other"]).ReferenceChannel.ID);
         }
+
+        // The spike sorter: its instrument class and its base (SpikeSorterBase) override members of
+        // the instrument base beside its WPF LoadUI, so Mono does not load them. Its sorting is run
+        // here as the base sets it up at the start, from the sorter's default settings.
+
+        [Fact]
+        public void SpikeSorterWithItsDefaultSettingsSortsTwoSpikeShapesIntoTwoUnits()
+        {
+            var settings = new CommonInstruments.CommonSpikeSorter.SpikeSorterSettings();
+            Assert.Equal(CommonInstruments.CommonSpikeSorter.FeatureSpaceType.Svd, settings.FeatureSpace);
+            Assert.Equal(CommonInstruments.CommonSpikeSorter.ClusterAlgorithmType.GMeans, settings.ClusterAlgorithm);
+            var sorter = new ChannelSpikeSorter(new SvdFeatureSpace(), new GMeans(settings.GMeansAlpha)) { MostDiscriminantSubspaceDimension = settings.SvdNumberOfMostDescribingDimensions };
+            var random = new Random(2);
+            int[] Shape(int depth) => Enumerable.Range(0, 30).Select(i => (int)(-depth * Math.Exp(-(i - 10) * (i - 10) / 8.0) + random.Next(-5, 6))).ToArray();
+
+            // The sorter sorts once it holds its 50 template spikes.
+            for (int i = 0; i < 50; i++)
+            {
+                sorter.AddSpike(new Spike { Cutout = Shape(i % 2 == 0 ? 100 : 300), Timestamp = i });
+            }
+
+            var units = sorter.Sort(settings.MaximalNumberOfUnits).ToLookup(s => s.Timestamp % 2, s => s.UnitID);
+
+            Assert.Single(units[0].Distinct());
+            Assert.Single(units[1].Distinct());
+            Assert.NotEqual(units[0].First(), units[1].First());
+            Assert.Equal(units[1].First(), sorter.GetUnit(new Spike { Cutout = Shape(300) }));
+        }
     }
 }
