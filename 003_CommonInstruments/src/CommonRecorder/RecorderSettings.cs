@@ -94,16 +94,26 @@ namespace CommonInstruments.CommonRecorder
 
         /// <summary>
         /// The file name from the prefix, the base name and the suffix, e.g.
-        /// "2024-05-01T10-30-00_Recording"; the running number is added when the file is made.
+        /// "2024-05-01T10-30-00_Recording". AppendNumber numbers every file, the first one too, with
+        /// the first number whose settings file is not yet in the data folder ("Recording_0001",
+        /// "Recording_0002", ...); without it a number is added only when the file is made and its
+        /// name is taken.
         /// </summary>
         public void CreateActualFileName()
         {
-            string prefix = NamePart(Prefix);
-            string suffix = NamePart(Suffix);
-            ActualFileName = (prefix.Length > 0 ? prefix + "_" : string.Empty) + BaseFileName + (suffix.Length > 0 ? "_" + suffix : string.Empty);
+            int number = 0;
+            do
+            {
+                number++;
+                string prefix = NamePart(Prefix, number);
+                string suffix = NamePart(Suffix, number);
+                ActualFileName = (prefix.Length > 0 ? prefix + "_" : string.Empty) + BaseFileName + (suffix.Length > 0 ? "_" + suffix : string.Empty);
+            }
+            while ((Prefix == EnFilenamePrefixSuffix.AppendNumber || Suffix == EnFilenamePrefixSuffix.AppendNumber)
+                   && File.Exists(Path.Combine(PathToDataFiles, ActualFileName + "." + SettingsFileExtension)));
         }
 
-        private static string NamePart(EnFilenamePrefixSuffix part)
+        private static string NamePart(EnFilenamePrefixSuffix part, int number)
         {
             switch (part)
             {
@@ -111,6 +121,8 @@ namespace CommonInstruments.CommonRecorder
                     return System.DateTime.Now.ToString("yyyy-MM-dd");
                 case EnFilenamePrefixSuffix.DateTime:
                     return System.DateTime.Now.ToString("yyyy-MM-ddTHH-mm-ss");
+                case EnFilenamePrefixSuffix.AppendNumber:
+                    return number.ToString("0000");
                 default:
                     return string.Empty;
             }
