@@ -349,7 +349,8 @@ namespace AlnoTra.NorteTec
             _replayerViewModel.DateTimeStop = _globalStreamSettings.RecorderDataFileSettings.DateTimeRecorderStop.ToString(CultureInfo.InvariantCulture);
             _replayerViewModel.SwVersion = _globalStreamSettings.RecorderDataFileSettings.SwVersion;
 
-            // A new dispatcher is created for each file opened.
+            // A new dispatcher is created for each file opened; the one before closes its file.
+            _dispatcher?.FileClose();
             _dispatcher = new Dispatcher
             {
                 FileMagic = "MULTI_CHANNEL_SUITE",
@@ -374,7 +375,13 @@ namespace AlnoTra.NorteTec
             }
             else
             {
-                _dispatcher.FileOpen(dataFileInfo);
+                // A missing or foreign data file leaves the dispatcher closed, and the reason is shown.
+                ResultTuple openResult = _dispatcher.FileOpen(dataFileInfo);
+                if (!openResult.IsOK())
+                {
+                    MessageBox.Show("Warning: The replayer cannot open the data file.\n" + openResult.Message);
+                    return;
+                }
             }
 
             _replayerViewModel.ProductName = _globalStreamSettings.RecorderDataFileSettings.DeviceID.ProductName;

@@ -7,6 +7,7 @@ using System.Threading;
 using Branelor.DataInterface;
 using Branelor.DataStream;
 using Branelor.RawDataFileIO;
+using Branelor.Tools;
 
 namespace Branelor.Dispatcher
 {
@@ -48,22 +49,47 @@ namespace Branelor.Dispatcher
         public event Action<Guid, RawDataPacket<int>> EvtRawDataInt32;
 
         /// <summary>
-        /// Opens a raw data file; a file with another identifier than FileMagic stays closed.
+        /// Opens a raw data file and closes the one open before. A missing file, a file that is no
+        /// raw data file and one with another identifier than FileMagic stay closed; the result
+        /// tells why.
         /// </summary>
-        public void FileOpen(string fileName)
+        public ResultTuple FileOpen(string fileName)
         {
-            Stop();
+            FileClose();
             var fileReader = new Reader();
-            fileReader.FileOpen(fileName);
+            try
+            {
+                fileReader.FileOpen(fileName);
+            }
+            catch (ExcFileIO e)
+            {
+                return ResultTuple.CreateFailTuple(e.Message);
+            }
+
             if (!string.IsNullOrEmpty(FileMagic) && fileReader.FileHdr.Magic != FileMagic)
             {
                 fileReader.FileClose();
-                IsFileOpen = false;
-                return;
+                return ResultTuple.CreateFailTuple("File: " + fileName + " is no " + FileMagic + " file.");
             }
 
             reader = fileReader;
             IsFileOpen = true;
+            return ResultTuple.CreateOkTuple();
+        }
+
+        /// <summary>
+        /// Stops the replay and closes the open raw data file.
+        /// </summary>
+        public void FileClose()
+        {
+            Stop();
+            if (reader is Reader fileReader)
+            {
+                fileReader.FileClose();
+            }
+
+            reader = null;
+            IsFileOpen = false;
         }
 
         /// <summary>
@@ -71,7 +97,7 @@ namespace Branelor.Dispatcher
         /// </summary>
         public void FileOpenMcd(string fileName, string pathToConfigFiles)
         {
-            Stop();
+            FileClose();
             var mcdFileHandler = new McdFileHandler(pathToConfigFiles);
             var info = new ExperimentFileInfo { FileDirectory = Path.GetDirectoryName(fileName), FileName = Path.GetFileName(fileName) };
             IsFileOpen = mcdFileHandler.OpenMcdFile(info, false, out _).IsOK();
@@ -87,6 +113,7 @@ namespace Branelor.Dispatcher
             Stop();
             if (!IsFileOpen)
             {
+                OnEvtState(enState.EnStop);
                 return;
             }
 
