@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Branelor.DataInterface;
 using Branelor.MeaConfigurations;
 using Branelor.Tools;
@@ -74,10 +75,28 @@ namespace NorneMex.Core.Streams
             return YaxSerialization.ToXmlString(this);
         }
 
-        /// <param name="configFilePath">The folder of the MEA layout files.</param>
+        /// <summary>
+        /// Reads the settings from XML. The XML holds no channel routing of the layouts: each layout
+        /// of the streams and of the data file information gets it back from its electrodes.
+        /// </summary>
         public static ResultTuple FromXmlString(string xmlString, out StreamSettingsPersistent settings, string configFilePath)
         {
-            return YaxSerialization.FromXmlString(xmlString, out settings, YAXExceptionHandlingPolicies.ThrowErrorsOnly);
+            ResultTuple result = YaxSerialization.FromXmlString(xmlString, out settings, YAXExceptionHandlingPolicies.ThrowErrorsOnly);
+            if (settings != null)
+            {
+                DataFileInfo info = settings.RecorderDataFileSettings;
+                var layouts = settings.AllSettings.SelectMany(s => new[] { s.MeaLayout, s.DisplayMeaLayout }).Concat(new[]
+                {
+                    info.GetMeaLayoutElectrode(), info.GetMeaLayoutAnalog(), info.GetMeaLayoutDigital(), info.MeaLayoutSideband, info.MeaLayoutQuality,
+                    info.MeaLayoutPeltavikQuality, info.ElectrodeLayout, info.AllElectrodesLayout, info.SpikeStreamLayout
+                });
+                foreach (MeaLayout layout in layouts.Where(l => l?.MultiWellInfo != null))
+                {
+                    layout.MultiWellInfo.RecreateChannelRoutingFromElectrodes(layout.electrodes);
+                }
+            }
+
+            return result;
         }
     }
 }
