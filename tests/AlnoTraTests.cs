@@ -127,19 +127,29 @@ namespace Tests
         }
 
         [Fact]
-        public void ReplayerLeavesAFileOfAnotherProgramClosedAndReplaysNothing()
+        public void ReplayerLeavesAMissingFileOrAFileOfAnotherProgramClosedAndStopsAtOnce()
         {
             var dispatcher = new Dispatcher { FileMagic = "MULTI_CHANNEL_SUITE" };
-            dispatcher.FileOpen(WriteRecording("RAW_DATA", 1));
+            Assert.True(dispatcher.FileOpen(WriteRecording("MULTI_CHANNEL_SUITE", 1)).IsOK());
             int packets = 0;
+            int stops = 0;
             dispatcher.EvtRawDataInt32 += (stream, packet) => packets++;
+            dispatcher.EvtState += (sender, e) => stops++;
+
+            // Opening another file closes the one before, so the recording can be written anew.
+            var missing = dispatcher.FileOpen(Path.Combine(_dir, "missing.msrd"));
+            Assert.False(missing.IsOK());
+            Assert.Contains("missing.msrd", missing.Message);
+            Assert.False(dispatcher.IsFileOpen);
+
+            var foreign = dispatcher.FileOpen(WriteRecording("RAW_DATA", 1));
+            Assert.False(foreign.IsOK());
+            Assert.Contains("MULTI_CHANNEL_SUITE", foreign.Message);
+            Assert.False(dispatcher.IsFileOpen);
 
             dispatcher.Replay(0, Channel3());
-            dispatcher.Stop();
-
-            Assert.False(dispatcher.IsFileOpen);
+            Assert.Equal(1, stops);
             Assert.Equal(0, packets);
-            Assert.Throws<ExcFileIO>(() => dispatcher.FileOpen(Path.Combine(_dir, "missing.msrd")));
         }
 
         /// <summary>

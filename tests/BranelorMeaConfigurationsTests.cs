@@ -5,6 +5,8 @@ using System.Linq;
 using System.Xml.Linq;
 using Branelor.DeviceTools;
 using Branelor.MeaConfigurations;
+using Branelor.Tools;
+using NorneMex.Core.Streams;
 using Xunit;
 
 namespace Tests
@@ -96,12 +98,27 @@ namespace Tests
             return DataSourceMeaConfiguration.GetDynamicWirelessLayout(true, "Wireless", "Wireless_MultiHeadstage", multiLinear, true);
         }
 
+        /// <summary>
+        /// Stores the layout in the stream settings of a recording, as the recorder writes them
+        /// beside the data file, and reads the XML back as the replayer does.
+        /// </summary>
+        private static ResultTuple ReadBackFromStreamSettings(MeaLayout layout, Action<XElement> edit, out MeaLayout readLayout)
+        {
+            var settings = new StreamSettingsPersistent();
+            settings.AllSettings.Add(new SampledDataStreamSettings(EnStreamType.Electrode, EnStreamSpecificType.ElectrodeRaw, "Electrode Raw Data") { MeaLayout = layout });
+            XElement xml = XElement.Parse(settings.ToXmlString());
+            edit(xml);
+            ResultTuple result = StreamSettingsPersistent.FromXmlString(xml.ToString(), out StreamSettingsPersistent read, null);
+            readLayout = read?.AllSettings.Single().MeaLayout;
+            return result;
+        }
+
         [Fact]
-        public void LayoutSavedAsXmlLoadsBackWithItsElectrodesAndRouting()
+        public void LayoutStoredInStreamSettingsReadsBackWithItsElectrodesAndRouting()
         {
             MeaLayout original = TwoHeadstageLayout();
 
-            var result = MeaLayout.FromXmlString(original.GetXmlString(), out MeaLayout loaded);
+            var result = ReadBackFromStreamSettings(original, xml => { }, out MeaLayout loaded);
 
             Assert.True(result.IsOK(), result.Message);
             Assert.Equal(original.MeaID, loaded.MeaID);
@@ -110,7 +127,10 @@ namespace Tests
             Assert.Equal(2, loaded.GetNumberOfArrays());
             Assert.Equal(new[] { "HS-1", "HS-2" }, loaded.GetSerialNumbers());
             Assert.Equal(new List<int> { 32 }, loaded.GetHardwareIDsForArray(1));
+            Assert.Equal(1, loaded.GetArrayFromHardwareID(32));
+            Assert.Equal("B_1", loaded.GetElectrodeFromHardwareID(32).Name);
             Assert.Equal(0, loaded.GetHardwareIDWithoutOffset(32));
+            Assert.Equal(32, loaded.GetDisplayElectrodeArrayLayout(1).GetHwIDFromRowColumn(0, 0));
             Assert.Equal(MeaElectrode.EnElectrodeType.Stimulation, loaded.GetMultiLinearLayoutInfo().GetElectrodeTypeFromHardwareID(1));
             Assert.Equal(
                 original.electrodes.Select(e => (e.ID, e.Name, e.HardwareID, e.ArrayIndex, e.GridRow, e.GridColumn, e.ElectrodeType, e.HardwareIDOffset)),
@@ -118,20 +138,20 @@ namespace Tests
         }
 
         [Fact]
-        public void MissingElementsFailTheLoadOrTakeTheirDefaultAsTheirAttributesSay()
+        public void MissingElementsOfAStoredLayoutFailTheReadOrTakeTheirDefaultAsTheirAttributesSay()
         {
-            XElement xml = XElement.Parse(TwoHeadstageLayout().GetXmlString());
-            xml.Descendants("EnElectrodeType").Remove();
-
-            Assert.True(MeaLayout.FromXmlString(xml.ToString(), out MeaLayout withoutTypes).IsOK());
+            Assert.True(ReadBackFromStreamSettings(TwoHeadstageLayout(), xml => xml.Descendants("EnElectrodeType").Remove(), out MeaLayout withoutTypes).IsOK());
             Assert.Equal(MeaElectrode.EnElectrodeType.Recording, withoutTypes.GetMultiLinearLayoutInfo().GetElectrodeTypeFromHardwareID(32));
 
-            xml.Element("MultiWellInfo").Remove();
-            var result = MeaLayout.FromXmlString(xml.ToString(), out MeaLayout withoutWells);
+            // A missing MultiWellInfo is a warning, which reading stream settings lets pass.
+            Assert.True(ReadBackFromStreamSettings(TwoHeadstageLayout(), xml => xml.Descendants("MultiWellInfo").Remove(), out MeaLayout withoutWells).IsOK());
+            Assert.False(withoutWells.HasValidMultiWellInfo);
+
+            var result = ReadBackFromStreamSettings(TwoHeadstageLayout(), xml => xml.Descendants("Electrodes").Remove(), out MeaLayout withoutElectrodes);
 
             Assert.False(result.IsOK());
-            Assert.Contains("MultiWellInfo", result.Message);
-            Assert.Null(withoutWells);
+            Assert.Contains("Electrodes", result.Message);
+            Assert.Null(withoutElectrodes);
         }
 
         [Fact]

@@ -19,7 +19,7 @@ namespace Tests
         public BranelorRawDataFileIOTests()
         {
             Directory.CreateDirectory(_dir);
-            _file = Path.Combine(_dir, "recording.mwd");
+            _file = Path.Combine(_dir, "recording.msrd");
         }
 
         public void Dispose()
@@ -111,7 +111,7 @@ namespace Tests
 
             WriteRecording(_file, Guid.NewGuid());
             var bytes = File.ReadAllBytes(_file);
-            var cut = Path.Combine(_dir, "cut.mwd");
+            var cut = Path.Combine(_dir, "cut.msrd");
             File.WriteAllBytes(cut, bytes.Take(bytes.Length / 2).ToArray());
             reader = new Reader();
             Assert.Throws<ExcFileIO>(() => reader.FileOpen(cut));

@@ -330,4 +330,38 @@ namespace Tests
             Assert.Equal(1, ((SimpleReferenceSettings)read.CrossChannelOperationSettingsPerArray["Other"]).ReferenceChannel.ID);
         }
     }
+
+    /// <summary>
+    /// The file names of the recorder. RecorderBase itself overrides a member of a class that
+    /// names WPF types, which Mono does not load, so the names are made by its RecorderSettings.
+    /// </summary>
+    public class CommonRecorderTests : IDisposable
+    {
+        private readonly string _dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "recorder-" + Guid.NewGuid().ToString("N"));
+
+        public CommonRecorderTests()
+        {
+            System.IO.Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            System.IO.Directory.Delete(_dir, true);
+        }
+
+        [Fact]
+        public void AppendNumberNumbersEveryRecordingFromTheFirstOnPastThoseInTheDataFolder()
+        {
+            var settings = new RecorderSettings { BaseFileName = "Run", PathToDataFiles = _dir, Suffix = EnFilenamePrefixSuffix.AppendNumber };
+
+            Assert.Equal(System.IO.Path.Combine(_dir, "Run_0001"), settings.CreateActualFileNameWithPath());
+            System.IO.File.WriteAllText(System.IO.Path.Combine(_dir, "Run_0001.msrs"), string.Empty);
+            Assert.Equal(System.IO.Path.Combine(_dir, "Run_0002"), settings.CreateActualFileNameWithPath());
+
+            settings.Suffix = EnFilenamePrefixSuffix.Date;
+            settings.Prefix = EnFilenamePrefixSuffix.AppendNumber;
+            settings.CreateActualFileName();
+            Assert.Equal("0001_Run_" + DateTime.Now.ToString("yyyy-MM-dd"), settings.ActualFileName);
+        }
+    }
 }
