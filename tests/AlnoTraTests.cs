@@ -381,7 +381,8 @@ namespace Tests
         /// Asserts that the first segment of each binding path in <paramref name="xaml"/> (a path from
         /// the repository root) names a public property of <paramref name="viewModel"/>
         /// ("Namespace.Type, Assembly"), and inside a DataTemplate one of <paramref name="itemType"/>
-        /// (not checked when null). Bindings with an ElementName, RelativeSource or Source, and those
+        /// (not checked when null; a view with templates of several types lists them separated by ';').
+        /// Bindings with an ElementName, RelativeSource or Source, and those
         /// below an element whose DataContext is bound, are skipped. A type that Mono can't reflect
         /// over (it uses WPF) is checked against the public property declarations in the source of
         /// its class and its base classes.
@@ -400,7 +401,7 @@ namespace Tests
                     if (name == null)
                         continue;
                     count++;
-                    Assert.True(HasPublicProperty(type, name), $"{xaml}: {attribute.Name.LocalName}=\"{attribute.Value}\" names no public member of {type}");
+                    Assert.True(type.Split(';').Any(t => HasPublicProperty(t, name)), $"{xaml}: {attribute.Name.LocalName}=\"{attribute.Value}\" names no public member of {type}");
                 }
             }
 
