@@ -20,6 +20,10 @@ using NorneMex.Core.ExtensionDefinitions;
 using Xunit;
 using YAXLib;
 
+// Windows Forms under Mono is not safe for controls made on several threads at once (the stimulation
+// tool's views), so the test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>
