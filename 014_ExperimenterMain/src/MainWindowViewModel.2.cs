@@ -656,6 +656,7 @@ namespace ExperimenterMain
 
             //lambda expression to check of seleted theme is different from current - update the state of CmdApply
             dlgVm.IsSelectedThemeDifferentFromCurrent = theme => CurrentTheme != theme;
+            dlgVm.ApplyThemeAction = theme => ApplyThemeByUserChoice(theme, dlgVm.SelectedTheme.ThemeString);
 
             //attach viewmodel
             dlg.DataContext = dlgVm;
