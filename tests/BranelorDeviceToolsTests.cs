@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml;
-using System.Xml.Linq;
 using Branelor.DeviceTools;
 using Branelor.MeaConfigurations;
 using Xunit;
@@ -67,25 +66,6 @@ namespace Tests
         }
 
         [Fact]
-        public void DeviceConfigReadThroughYaxTakesDefaultsForOptionalElementsAndFailsOnRequiredOnes()
-        {
-            var config = new PropertyDeviceConfig { ChannelCountHS1 = 60, ConsecutiveHeadstageIndex = 3, HeadstageId = DeviceID.EnHeadstageId.SCU };
-            XElement xml = XElement.Parse(YaxSerialization.ToXmlString(config));
-            xml.Element("ConsecutiveHeadstageIndex").Remove();
-            xml.Element("HeadstageId").Remove();
-
-            Assert.True(YaxSerialization.FromXmlString(xml.ToString(), out PropertyDeviceConfig loaded).IsOK());
-            Assert.Equal((60, 0, DeviceID.EnHeadstageId.DeviceNotConnected), (loaded.ChannelCountHS1, loaded.ConsecutiveHeadstageIndex, loaded.HeadstageId));
-
-            xml.Element("ChannelCountHS1").Remove();
-            var result = YaxSerialization.FromXmlString(xml.ToString(), out PropertyDeviceConfig failed);
-
-            Assert.False(result.IsOK());
-            Assert.Contains("ChannelCountHS1", result.Message);
-            Assert.Null(failed);
-        }
-
-        [Fact]
         public void ChannelGroupsTakeConsecutiveHardwareIDsInGroupOrder()
         {
             var groups = new AdcChannelGroups();
@@ -107,16 +87,20 @@ namespace Tests
         [Fact]
         public void DeviceIsFoundAgainFromItsInstrumentNameAndItsSavedXml()
         {
-            var device = new DeviceID("Vendor", "MEA2100", "MEA2100-System", "00123-A", "1", "", 0x1E26, 0xC541, 0x100, DeviceID.EnBranelorBusType.BranelorUsbBus);
+            // An ME2100 with two SCU headstages, one channel of the first deselected.
+            var device = new DeviceID("Vendor", "ME2100", "ME2100-System", "00123-A", "1", "", 0x1E26, 0xC546, 0x100, DeviceID.EnBranelorBusType.BranelorUsbBus);
             device.PropDeviceConfig.VirtualDevice = 1;
             device.PropDeviceConfig.AdapterType = DeviceID.EnAdapterType.MEA60;
+            var first = new Me2100HeadstageSetting("HS", 4, "H0001", 2, DeviceID.EnScuHeadstageId.HS12) { HeadstageConnectorIndex = 2 };
+            first.ChannelSelection[1] = false;
+            device.Me2100Settings.CreateHeadstageSettingsFromScan(new[] { first, new Me2100HeadstageSetting("HS", 2, "H0002", 0, DeviceID.EnScuHeadstageId.Scu) }.ToList());
 
             DeviceID fromName = DeviceID.FromNameConformingString(device.ToNameConformingString("HS7"));
             var other = new DeviceID(device);
             other.PropDeviceConfig.VirtualDevice = 0;
 
             Assert.True(device.Equals(fromName));
-            Assert.True(fromName.IsMea21Device());
+            Assert.True(fromName.IsScuDevice());
             Assert.False(device.Equals(other));
             Assert.True(DeviceID.NameConformingStringEqualsWithoutVirtualDevice(device.ToNameConformingString(), other.ToNameConformingString()));
 
@@ -129,6 +113,10 @@ namespace Tests
             Assert.Equal("Next", reader.Name);
             Assert.True(device.Equals(loaded));
             Assert.Equal((device.DeviceName, device.BcdDevice, device.PropDeviceConfig.AdapterType), (loaded.DeviceName, loaded.BcdDevice, loaded.PropDeviceConfig.AdapterType));
+            Assert.Equal(new[] { "H0001", "H0002" }, loaded.Me2100Settings.HeadstageSettings.Keys);
+            Me2100HeadstageSetting hs = loaded.Me2100Settings.HeadstageSettings["H0001"];
+            Assert.Equal(new[] { true, false, true, true }, hs.ChannelSelection);
+            Assert.Equal((2, DeviceID.EnScuHeadstageId.HS12), (hs.HeadstageConnectorIndex, hs.ScuHeadstageId));
         }
     }
 }

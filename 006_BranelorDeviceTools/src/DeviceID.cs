@@ -2,6 +2,7 @@ namespace Branelor.DeviceTools
 {
     using System;
     using System.Globalization;
+    using System.IO;
     using System.Linq;
     using System.Xml;
     using System.Xml.Linq;
@@ -639,7 +640,7 @@ namespace Branelor.DeviceTools
             if (scu != null)
             {
                 this.Me2100Settings = new Me2100ScuSettings(this.DeviceName);
-                using (XmlReader scuReader = scu.CreateReader())
+                using (XmlReader scuReader = XmlReader.Create(new StringReader(scu.ToString())))
                 {
                     this.Me2100Settings.Read(scuReader);
                 }
