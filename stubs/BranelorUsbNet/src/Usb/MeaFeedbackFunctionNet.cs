@@ -1,6 +1,8 @@
 // Stand-in for the device library's realtime feedback functions of an MEA device (the device side,
-// not rebuilt): the stand-in device has no feedback processor; settings are taken and not kept,
-// and the sample timer query answers that no feedback firmware runs.
+// not rebuilt): the stand-in device has no feedback processor. Switching the feedback on starts
+// its sample timer, which the device keeps (NamedDevice.FeedbackTimerRunning) and the sample timer
+// query reads back, answering that no feedback firmware runs; other settings are taken and not
+// kept.
 namespace Branelor.Usb
 {
     public class MeaFeedbackFunctionNet
@@ -14,16 +16,19 @@ namespace Branelor.Usb
 
         public uint FeedbackGetSampleTimerCount(out uint count, out uint period, out bool running)
         {
-            device.CheckConnected();
+            running = device.CheckConnected().FeedbackTimerRunning;
             count = 0;
             period = 0;
-            running = false;
             return 1;
         }
 
         public void FeedbackSetAnalogSource(AnalogSourceEnumNet source, uint numberOfChannels, uint firstChannel) => device.CheckConnected();
 
-        public void FeedbackSetFeedback(byte on, ushort digitalOutMask, ushort digitalInMask) => device.CheckConnected();
+        /// <summary>
+        /// On is 1 (enable) or 2 (zero enable); 0 and 3 disable.
+        /// </summary>
+        public void FeedbackSetFeedback(byte on, ushort digitalOutMask, ushort digitalInMask) =>
+            device.CheckConnected().FeedbackTimerRunning = on == 1 || on == 2;
 
         public void FeedbackSetIIRFilterParameter(byte filter, int length, double[] parameters) => device.CheckConnected();
 

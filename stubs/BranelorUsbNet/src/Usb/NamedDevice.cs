@@ -101,6 +101,14 @@ namespace Branelor.Usb
         internal Dictionary<uint, (int Vds, int Vgs)> GrapheneVoltages { get; } = new Dictionary<uint, (int Vds, int Vgs)>();
 
         /// <summary>
+        /// Mode and port of each W2100 pulse generator, and whether the realtime feedback's sample
+        /// timer runs.
+        /// </summary>
+        internal Dictionary<int, (PulseGenerator_Mode_EnumNet Mode, int Port)> PulseGeneratorModes { get; } = new Dictionary<int, (PulseGenerator_Mode_EnumNet, int)>();
+
+        internal bool FeedbackTimerRunning { get; set; }
+
+        /// <summary>
         /// Trigger mask of the last start request.
         /// </summary>
         public uint StartedTriggers { get; internal set; }

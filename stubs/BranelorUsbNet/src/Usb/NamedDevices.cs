@@ -1,7 +1,8 @@
 // Stand-in for the USB bus that the device library enumerates (the device side, not rebuilt). It
 // shows no device unless a test plugs one in with Add, or the BRANELOR_USB_DEVICES setting (an
 // environment variable) does, e.g. "1E26:C541:0001-A;1E26:C546:0002" (vendor and product ID in
-// hex, serial number).
+// hex, serial number); an entry that does not parse is skipped. A device of the setting reports
+// the channels of its product.
 namespace Branelor.Usb
 {
     using System;
@@ -13,13 +14,35 @@ namespace Branelor.Usb
     {
         private static readonly List<NamedDevice> Devices = new List<NamedDevice>();
 
+        // The channels a device of each product reports: its adapter, its ADC channels (electrodes
+        // and the 8 analog inputs) and its digital words (digital in, feedback and sidebands). The
+        // SCU devices (ME2100, MEA2100-Lp, GE2100) have no headstages here, so no electrodes.
+        private static readonly Dictionary<ushort, (AdapterTypeEnumNet Adapter, int Analog, int Digital)> ProductChannels =
+            new Dictionary<ushort, (AdapterTypeEnumNet, int, int)>
+            {
+                { 0xC541, (AdapterTypeEnumNet.Usb4ChMe60, 68, 5) },
+                { 0xC543, (AdapterTypeEnumNet.Usb4ChMe60, 68, 4) },
+                { 0xC546, (AdapterTypeEnumNet.NoHeadstage, 8, 14) },
+                { 0xC548, (AdapterTypeEnumNet.NoHeadstage, 8, 14) },
+                { 0xC54E, (AdapterTypeEnumNet.NoHeadstage, 8, 14) }
+            };
+
         static NamedDevices()
         {
             string setting = Environment.GetEnvironmentVariable("BRANELOR_USB_DEVICES") ?? string.Empty;
             foreach (string[] parts in setting.Split(';').Select(d => d.Split(':')).Where(p => p.Length == 3))
             {
-                Devices.Add(new NamedDevice(ushort.Parse(parts[0], NumberStyles.HexNumber),
-                    ushort.Parse(parts[1], NumberStyles.HexNumber), parts[2]));
+                if (ushort.TryParse(parts[0], NumberStyles.HexNumber, CultureInfo.InvariantCulture, out ushort vendorId)
+                    && ushort.TryParse(parts[1], NumberStyles.HexNumber, CultureInfo.InvariantCulture, out ushort productId))
+                {
+                    var device = new NamedDevice(vendorId, productId, parts[2]);
+                    if (ProductChannels.TryGetValue(productId, out var channels))
+                    {
+                        (device.AdapterType, device.AnalogChannels, device.DigitalChannels) = channels;
+                    }
+
+                    Devices.Add(device);
+                }
             }
         }
 
