@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using AlnoTra.SysaLio;
 using AlnoTra.SysaLio.DigitalOut;
@@ -43,16 +44,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// The device as the data acquisition plug-in lists it, supporting the MEA2100.
+        /// The device as the data acquisition plug-in lists it, with the devices its metadata names.
         /// </summary>
         private static DeviceID ListedDevice()
         {
-            var plugin = new BranelorExtensionMetadataAttribute
-            {
-                UniqueName = "DataAcquisition",
-                DeviceCategory = ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.DataAcquisition),
-                SupportedDevices = "[(0x1E26, 0xC541)]"
-            };
+            // Mono reads the acquisition's metadata, though it does not load the class itself.
+            var plugin = (BranelorExtensionMetadataAttribute)typeof(DataAcquisitionSettings).Assembly.GetType("AlnoTra.SysaLio.DataAcquisition")
+                .GetCustomAttributes(typeof(BranelorExtensionMetadataAttribute), false).Single();
             InstrumentFactory.GetAllInstrumentDescriptionsWhere = (predicate, onlyValid) => Tuple.Create(
                 new List<Tuple<string, IBranelorExtensionMetadata>>(),
                 new List<IBranelorExtensionMetadata> { plugin }.Where(m => predicate(m)).ToList());
@@ -76,6 +74,68 @@ namespace Tests
         {
             var set = device.DigitalSources[(target, channel)];
             return (((DigitalSource<MEA2100DigitalSourceEnumNet>)set.Source).Source, set.Offset);
+        }
+
+        /// <summary>
+        /// The streams the acquisition takes from its data source and sends on, each through the out
+        /// port of its stream: electrodes, analog inputs, digital inputs, realtime feedback and
+        /// stimulator sideband. Mono does not load the acquisition, so the packets are read where it
+        /// takes them.
+        /// </summary>
+        [Fact]
+        public void EveryStreamTheAcquisitionSendsOnCarriesTheDevicesSamplesInOrder()
+        {
+            NamedDevice device = Mea2100();
+            // A tenth of a second at the default 10 kHz, twice.
+            device.Samples = Enumerable.Range(0, 73).Select(channel => Enumerable.Range(0, 2000).Select(frame => channel * 100000 + frame).ToArray()).ToArray();
+            NamedDevices.Add(device);
+            try
+            {
+                DataSource dataSource = ConnectedDataSource();
+                var received = new Dictionary<int, List<int>>();
+                var streams = new Dictionary<string, HashSet<int>>();
+                var twoBlocks = new CountdownEvent(2);
+                Action<object, DataSource.DataIEventArgs> Collect(string stream) => (sender, e) =>
+                {
+                    lock (received)
+                    {
+                        foreach (var chunk in e.DataPacket.Data)
+                        {
+                            (received.ContainsKey(chunk.Key) ? received[chunk.Key] : received[chunk.Key] = new List<int>()).AddRange(chunk.Value.Data);
+                            (streams.ContainsKey(stream) ? streams[stream] : streams[stream] = new HashSet<int>()).Add(chunk.Key);
+                        }
+
+                        // The sideband comes last in each block.
+                        if (stream == "Sideband" && twoBlocks.CurrentCount > 0)
+                        {
+                            twoBlocks.Signal();
+                        }
+                    }
+                };
+                dataSource.EvtElectrodeChannelDataI += Collect("Electrode");
+                dataSource.EvtAuxiliaryChannelDataI += Collect("Analog");
+                dataSource.EvtDigitalChannelDataI += Collect("Digital");
+                dataSource.EvtFeedbackChannelDataI += Collect("Feedback");
+                dataSource.EvtStgStatusChannelDataI += Collect("Sideband");
+                // Two electrodes and the first analog input enabled, as a fresh acquisition does.
+                dataSource.SetChannels(new List<int> { 3, 59, 60, 68 });
+
+                Assert.True(dataSource.Start(true).IsOK());
+                Assert.True(twoBlocks.Wait(10000));
+                dataSource.SyncStop(DataSource.EnReasonForStop.DacqStopped);
+
+                lock (received)
+                {
+                    Assert.Equal(
+                        new Dictionary<string, int[]> { { "Electrode", new[] { 3, 59 } }, { "Analog", new[] { 60 } }, { "Digital", new[] { 68 } }, { "Feedback", new[] { 69 } }, { "Sideband", new[] { 70, 71, 72 } } },
+                        streams.ToDictionary(stream => stream.Key, stream => stream.Value.OrderBy(channel => channel).ToArray()));
+                    Assert.All(received, channel => Assert.Equal(device.Samples[channel.Key], channel.Value));
+                }
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
         }
 
         [Fact]

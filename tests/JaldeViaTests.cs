@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using AlnoTra.SysaLio;
 using Branelor.DeviceTools;
 using Branelor.Usb;
 using GalteLio.PluginManagement;
@@ -22,16 +23,13 @@ namespace Tests
         private const ushort Mea2100ProductId = 0xC541;
 
         /// <summary>
-        /// The data acquisition plug-in as the program loads it, supporting the MEA2100.
+        /// The data acquisition plug-in as the program loads it, with the devices its metadata names.
         /// </summary>
         private static void LoadDataAcquisitionPlugin()
         {
-            var plugin = new BranelorExtensionMetadataAttribute
-            {
-                UniqueName = "DataAcquisition",
-                DeviceCategory = ExtensionEnumerations.GetDeviceCategoryString(ExtensionEnumerations.DeviceCategory.DataAcquisition),
-                SupportedDevices = "[(0x1E26, 0xC541)]"
-            };
+            // Mono reads the acquisition's metadata, though it does not load the class itself.
+            var plugin = (BranelorExtensionMetadataAttribute)typeof(DataAcquisitionSettings).Assembly.GetType("AlnoTra.SysaLio.DataAcquisition")
+                .GetCustomAttributes(typeof(BranelorExtensionMetadataAttribute), false).Single();
             InstrumentFactory.GetAllInstrumentDescriptionsWhere = (predicate, onlyValid) => Tuple.Create(
                 new List<Tuple<string, IBranelorExtensionMetadata>>(),
                 new List<IBranelorExtensionMetadata> { plugin }.Where(m => predicate(m)).ToList());
@@ -195,6 +193,41 @@ namespace Tests
                 Assert.Equal(new ulong[] { 0, 100, 200, 0 }, sent.Duration);
                 Assert.Equal(0b010u, device.StartedTriggers);
                 Assert.Equal(StimulatorMEA2100.enState.Running, states.Last().States[2].TaskStates[StimulatorMEA2100.enTask.Stimulate]);
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
+        }
+
+        /// <summary>
+        /// An ME2100 data source saved with the SCU headstages of its scan, as the experiment setup
+        /// keeps the acquisition's device, reads them back.
+        /// </summary>
+        [Fact]
+        public void SavedMe2100DataSourceReadsBackItsScuHeadstages()
+        {
+            NamedDevice device = new NamedDevice(VendorId, 0xC546, "0007-A") { DeviceName = "ME2100", AnalogChannels = 8, DigitalChannels = 14 };
+            NamedDevices.Add(device);
+            try
+            {
+                var saved = new DataSource(ListedDevice());
+                saved.Property.DeviceDataSourceBus = EnDataSourceBus.DataSourceUSBCallbackMultiSequential;
+                Assert.True(saved.Initialize(true, false).state.IsOK());
+                var first = new Me2100HeadstageSetting("HS", 3, "H0001", 2, DeviceID.EnScuHeadstageId.HS12) { HeadstageConnectorIndex = 1 };
+                first.ChannelSelection[2] = false;
+                saved.DeviceID.Me2100Settings.CreateHeadstageSettingsFromScan(new List<Me2100HeadstageSetting> { first, new Me2100HeadstageSetting("HS", 2, "H0002", 0, DeviceID.EnScuHeadstageId.Scu) });
+                saved.Me2100Settings = saved.DeviceID.Me2100Settings;
+
+                var loaded = new DataSource();
+                loaded.FromXmlString(saved.GetXmlString());
+
+                foreach (Me2100ScuSettings settings in new[] { loaded.Me2100Settings, loaded.DeviceID.Me2100Settings })
+                {
+                    Assert.Equal(new[] { "H0001", "H0002" }, settings.HeadstageSettings.Keys);
+                    Assert.Equal(new[] { true, true, false }, settings.HeadstageSettings["H0001"].ChannelSelection);
+                    Assert.Equal((1, DeviceID.EnScuHeadstageId.HS12), (settings.HeadstageSettings["H0001"].HeadstageConnectorIndex, settings.HeadstageSettings["H0001"].ScuHeadstageId));
+                }
             }
             finally
             {

@@ -264,6 +264,7 @@ namespace AlnoTra.SysaLio
                    whs.EnableSidebandOnMToChannel2);
 
                 DataPacketEventArgs dataPacketEventArgs = (DataPacketEventArgs)dataEventArgs;
+                SendDataAvailableToOutputPort(dataPacketEventArgs);
 
                 if (dataEventArgs.StreamID.Equals(rawElectrodeStreamSettings.StreamID))
                 {
@@ -490,9 +491,19 @@ namespace AlnoTra.SysaLio
                     }
                 }
 
-                // Event data is turned from int to uint, handed to se, and framed by the
-                // first-data and progress events on the sy port. The early return skips the low
-                // current check for this stream.
+                // The stimulator events are detected in the sideband stream's data, turned from int
+                // to uint as for the feedback detector below.
+                if (dataEventArgs.StreamID.Equals(stimulusSidebandDataStreamSettings.StreamID))
+                {
+                    stgSidebandEventDetector.Work(new RawDataPacket<uint>(dataPacketEventArgs.DataPacket.From, dataPacketEventArgs.DataPacket.To,
+                        dataPacketEventArgs.DataPacket.Data.ToDictionary(item => item.Key, item => new DataChunk<uint>(item.Value.ID, item.Value.TimeStamp, item.Value.Last,
+                            Array.ConvertAll(item.Value.Data, x => (uint)x)))));
+                }
+
+                // Event data is turned from int to uint, handed to feedbackEventDetector, and
+                // framed by the first-data and progress events on the port of
+                // feedbackEventStreamSettings. The early return skips the low current check for
+                // this stream.
                 if (dataEventArgs.StreamID.Equals(feedbackStreamSettings.StreamID))
                 {
                     DataOutPort port = Ports.GetDataOutPort(feedbackEventStreamSettings.StreamID.StreamType);

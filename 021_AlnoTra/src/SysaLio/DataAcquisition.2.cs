@@ -98,7 +98,7 @@ namespace AlnoTra.SysaLio
             feedbackStreamSettings = new SampledDataStreamSettings(EnStreamType.DigitalAux4Mc,
                 EnStreamSpecificType.DigitalAux4McMe2100Feedback,
                 "Feedback Data", false)
-            {InfoStream = new InfoStreamAnalog()};
+            {InfoStream = new InfoStreamAnalog { DataSubType = enAnalogSubType.Digital }};
             AddDataOutPort(feedbackStreamSettings);
 
             // This is the only event stream. It uses InfoStreamEvent, while every sampled stream
@@ -136,7 +136,7 @@ namespace AlnoTra.SysaLio
             stimulusSidebandDataStreamSettings = new SampledDataStreamSettings(EnStreamType.DigitalAux4Mc,
                 EnStreamSpecificType.SidebandStimulus,
                 "Stimulator Sideband Data", false)
-            {InfoStream = new InfoStreamAnalog()};
+            {InfoStream = new InfoStreamAnalog { DataSubType = enAnalogSubType.Digital }};
             AddDataOutPort(stimulusSidebandDataStreamSettings);
 
             scuSidebandDataStreamSettings = new SampledDataStreamSettings(EnStreamType.DigitalAux4Mc,

@@ -131,6 +131,7 @@ namespace AlnoTra.SysaLio
 				var (deviceResult, flag) = m_DataSource.Initialize(DataAcquisitionSettings.IsRtFeedbackOn(), isMiniHeadWithChannelTest);
 				if (deviceResult.IsOK())
 				{
+					ReconfigureDeviceStreams();
 					// Wireless devices do not keep the digital data out port, so it is removed
 					// before the modules are set up.
 					if (m_DataSource.DeviceID.IsWirelessDevice())

@@ -196,10 +196,10 @@ namespace AlnoTra.SysaLio
                             continue;
                         }
                         MeaElectrode.EnElectrodeType electrodeType = rawElectrodeStreamSettings.MeaLayout.GetElectrodeFromHardwareID(channelHardwareID).ElectrodeType;
-                        // Only regular, guard and MeaSense electrodes stay visible; every other
-                        // electrode type is kept in the map as NotVisible, so it is disabled at
-                        // the ADC group.
-                        if (electrodeType == MeaElectrode.EnElectrodeType.RegularElectrode || electrodeType == MeaElectrode.EnElectrodeType.Guard || electrodeType == MeaElectrode.EnElectrodeType.MeaSense)
+                        // Only recording electrodes (also those that stimulate or are a
+                        // reference) stay visible; every other electrode type is kept in the map
+                        // as NotVisible, so it is disabled at the ADC group.
+                        if (electrodeType == MeaElectrode.EnElectrodeType.Recording || electrodeType == MeaElectrode.EnElectrodeType.RecordingStimulation || electrodeType == MeaElectrode.EnElectrodeType.RecordingReference)
                         {
                             channelStateMap.Add(index + channelHardwareIDOffset, setting.Value.ChannelSelection[index] ? ChannelStateMap.EnChannelState.VisibleEnabled : ChannelStateMap.EnChannelState.VisibleDisabled);
                         }
@@ -252,9 +252,9 @@ namespace AlnoTra.SysaLio
                         }
 
                         MeaElectrode.EnElectrodeType electrodeType = rawElectrodeStreamSettings.MeaLayout.GetElectrodeFromHardwareID(hardwareIdOfChannel).ElectrodeType;
-                        if (electrodeType == MeaElectrode.EnElectrodeType.RegularElectrode
-                            || electrodeType == MeaElectrode.EnElectrodeType.Guard
-                            || electrodeType == MeaElectrode.EnElectrodeType.MeaSense)
+                        if (electrodeType == MeaElectrode.EnElectrodeType.Recording
+                            || electrodeType == MeaElectrode.EnElectrodeType.RecordingStimulation
+                            || electrodeType == MeaElectrode.EnElectrodeType.RecordingReference)
                         {
                             channelStateMap.Add(channelInHeadstageIndex + offsetOfMe2100ScuChannels,
                                 deviceHeadstageSetting.Value.ChannelSelection[channelInHeadstageIndex]
@@ -276,9 +276,9 @@ namespace AlnoTra.SysaLio
                 foreach (int electrodeId in rawElectrodeStreamSettings.MeaLayout.GetElectrodeHardwareIDs())
                 {
                     MeaElectrode.EnElectrodeType electrodeType = rawElectrodeStreamSettings.MeaLayout.GetElectrodeFromHardwareID(electrodeId).ElectrodeType;
-                    if (electrodeType == MeaElectrode.EnElectrodeType.RegularElectrode
-                        || electrodeType == MeaElectrode.EnElectrodeType.Guard
-                        || electrodeType == MeaElectrode.EnElectrodeType.MeaSense)
+                    if (electrodeType == MeaElectrode.EnElectrodeType.Recording
+                        || electrodeType == MeaElectrode.EnElectrodeType.RecordingStimulation
+                        || electrodeType == MeaElectrode.EnElectrodeType.RecordingReference)
                     {
                         channelStateMap.Add(electrodeId, ChannelStateMap.EnChannelState.VisibleEnabled);
                     }
@@ -691,7 +691,7 @@ namespace AlnoTra.SysaLio
 
                         for (int channelInHsIndex = 0; channelInHsIndex < numOfChannels; channelInHsIndex++)
                         {
-                            Branelor.MeaConfigurations.HeadstageElectrodeInfo hei = new Branelor.MeaConfigurations.HeadstageElectrodeInfo(channelInHsIndex + offsetMe2100ScuChannels, hsConnectorIndex, Branelor.MeaConfigurations.MeaElectrode.EnElectrodeType.RegularElectrode);
+                            Branelor.MeaConfigurations.HeadstageElectrodeInfo hei = new Branelor.MeaConfigurations.HeadstageElectrodeInfo(channelInHsIndex + offsetMe2100ScuChannels, hsConnectorIndex, Branelor.MeaConfigurations.MeaElectrode.EnElectrodeType.Recording);
                             hcli.HeadstageElectrodeInfos.Add(hei);
                         }
                         hclil.AddHeadstageChannelLayoutInfo(hcli);

@@ -87,7 +87,7 @@ namespace AlnoTra.SysaLio
 
         protected override void HandleUserDefinedInstrumentNameChanged()
         {
-            m_DataAcquisitionViewModel.UserDefinedInstrumentName = UserDefinedInstrumentName;
+            m_DataAcquisitionViewModel?.UserDefinedInstrumentName = UserDefinedInstrumentName;
         }
 
         public void SetSelectedScuHeadstageLayout(Branelor.MeaConfigurations.HeadstageChannelLayoutInfoList channelLayout, string serialNumber)

@@ -371,20 +371,32 @@ namespace AlnoTra.SysaLio
 
             SetDataSource();
             ResetDeviceId();
-            ResetStreamSettings();
             ResetPhysicalUnits();
             return LoadAndApplyMeaConfiguration(deviceIDChanged);
         }
 
         /// <summary>
-        /// Configures the streams of the device's parts (feedback, stimulator sidebands, digital,
-        /// auxiliary and SCU channels) and then opens the device and its layout.
+        /// Opens the device and its layout; the streams of the device's parts are configured as
+        /// soon as the device is open (ReconfigureDeviceStreams).
         /// </summary>
         private ResultTuple ReconfigureIOBoxesAggregatedList(string simPath, string simFile, bool tradeFair, bool fromArrival)
         {
             isTradeFair = tradeFair;
-            ReconfigureVersions(isUsbMeLinearLayout);
             return ActivateMeaLayoutIndependentModules(simPath, simFile, tradeFair, fromArrival);
+        }
+
+        /// <summary>
+        /// Configures the streams of the device's parts (feedback, stimulator sidebands, digital,
+        /// auxiliary and SCU channels) from the channel groups of the opened data source: the
+        /// auxiliary channels' settings and layout first, as the auxiliary channel map reads them.
+        /// </summary>
+        private void ReconfigureDeviceStreams()
+        {
+            ResetStreamSettings();
+            ReconfigureStreamSettingsMapping();
+            UpdateAdditionalAdcSettings();
+            ReconfigureVersions(isUsbMeLinearLayout);
+            InitializeChannelStateMapsToDefaultChannels(true);
         }
 
         /// <summary>
@@ -426,10 +438,21 @@ namespace AlnoTra.SysaLio
             DataAcquisitionSettings.FeedbackChannelStateMap = feedbackStreamSettings.ChannelStateMap;
         }
 
+        /// <summary>
+        /// The stimulator sideband's layout and channels, which the stimulator event detector is
+        /// set up from. The MEA2100-256 lays it out by the arrays of its electrode layout, when that
+        /// is applied (UpdateAllChannelStateMapsForDisplayControls).
+        /// </summary>
         private void ReconfigureStgStatus()
         {
+            if (!m_DataSource.DeviceID.IsMea21_256Device())
+            {
+                m_dacqChannelStateMapHelper.SetSidebandLayout(stimulusSidebandDataStreamSettings, rawElectrodeStreamSettings, IsW2100MultiWellMode);
+            }
+
             m_dacqChannelStateMapHelper.SetSidebandChannelStateMap(stimulusSidebandDataStreamSettings,
                 rawElectrodeStreamSettings.MeaLayout?.GetNumberOfArrays() ?? 1);
+            UpdateAdcDisplayControl(stimulusSidebandDataStreamSettings);
         }
 
         private void ReconfigureScuHardware()
@@ -525,7 +548,7 @@ namespace AlnoTra.SysaLio
         {
             ResetDeviceId();
             ResetPhysicalUnits();
-            if (rawElectrodeStreamSettings.ChannelStateMap == null)
+            if (rawElectrodeStreamSettings.ChannelStateMap == null || rawElectrodeStreamSettings.ChannelStateMap.ChannelIDs.Count == 0)
             {
                 UpdateElectrodeChannelStateMap(null, false);
             }
@@ -651,7 +674,7 @@ namespace AlnoTra.SysaLio
         {
             if (adcChannelGroup != null)
             {
-                if (streamSettings.ChannelStateMap == null)
+                if (streamSettings.ChannelStateMap == null || streamSettings.ChannelStateMap.ChannelIDs.Count == 0)
                 {
                     InitializeChannelStateMap(streamSettings, adcChannelGroup);
                 }
@@ -689,11 +712,13 @@ namespace AlnoTra.SysaLio
         }
 
         /// <summary>
-        /// Shows the layout that tells that the device could not be opened.
+        /// Shows that the device could not be opened. As the opened layout only the title tells
+        /// so, and the device's layout is kept for its branch to show; else a stream without a
+        /// layout gets the 8-channel error layout.
         /// </summary>
         private void SetErrorLayout(bool setAsOpenedLayout)
         {
-            if (setAsOpenedLayout || rawElectrodeStreamSettings.MeaLayout == null)
+            if (!setAsOpenedLayout && rawElectrodeStreamSettings.MeaLayout == null)
             {
                 rawElectrodeStreamSettings.MeaLayout = MeaLayout.GetStandardDummyLinearLayout(false, 8, 0, 8, "Error");
             }
@@ -868,13 +893,19 @@ namespace AlnoTra.SysaLio
         }
 
         /// <summary>
-        /// The feedback events are taken from the digital stream's channels.
+        /// The feedback events are taken from the digital stream's channels. The feedback settings
+        /// are checked against the electrode map, so a device without one gets its map first.
         /// </summary>
         private void BindRtFeedbackStreamAndFillLayoutSettings(SampledDataStreamSettings streamSettings)
         {
             if (streamSettings.InfoStream is InfoStreamAnalog infoStreamAnalog && infoStreamAnalog.Entities.Count > 0)
             {
                 InitializeFeedbackSettings(infoStreamAnalog);
+            }
+
+            if (rawElectrodeStreamSettings.ChannelStateMap == null || rawElectrodeStreamSettings.ChannelStateMap.ChannelIDs.Count == 0)
+            {
+                UpdateElectrodeChannelStateMap(null, false);
             }
 
             DataAcquisitionSettings.RealtimeFeedbackSettings.CheckedInitialization(rawElectrodeStreamSettings.MeaLayout,
