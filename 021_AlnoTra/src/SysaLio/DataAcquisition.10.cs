@@ -268,18 +268,19 @@ namespace AlnoTra.SysaLio
 
                 if (dataEventArgs.StreamID.Equals(rawElectrodeStreamSettings.StreamID))
                 {
-                    // While measuring has not yet got its reference time, old statistics in sm are
-                    // dropped so that only data from this run is used.
+                    // While measuring has not yet got its reference time, old statistics in
+                    // electrodeStatistics are dropped so that only data from this run is used.
                     if (m_firstBeatCheckAfterAcquisitionStart && !m_firstBlockCounter.HasValue)
                     {
                         electrodeStatistics.Clear();
                     }
 
                     // Statistics for the thresholds are gathered from the first electrode packet
-                    // until 500 ms after it, when From is in microseconds. After that, sn is
-                    // cleared and the absolute thresholds are computed once. Spike sorting
-                    // templates are sent only when feedback is on in that mode. Any failure is
-                    // logged and shown, but acquisition continues.
+                    // until 500 ms after it, when From is in microseconds. After that,
+                    // m_firstBeatCheckAfterAcquisitionStart is cleared and the absolute thresholds
+                    // are computed once. The realtime feedback logics are sent only when feedback
+                    // is on in threshold mode. Any failure is logged and shown, but acquisition
+                    // continues.
                     if (m_firstBeatCheckAfterAcquisitionStart && m_firstBlockCounter.HasValue)
                     {
                         long packetStartTime = dataPacketEventArgs.DataPacket.From;
@@ -303,8 +304,8 @@ namespace AlnoTra.SysaLio
                             }
                         }
                     }
-                    // This runs after the timeout check, so the packet that sets so is also the
-                    // first one counted by the statistics below.
+                    // This runs after the timeout check, so the packet that sets
+                    // m_firstBlockCounter is also the first one counted by the statistics below.
                     if (m_firstBeatCheckAfterAcquisitionStart && !m_firstBlockCounter.HasValue)
                     {
                         m_firstBlockCounter = dataPacketEventArgs.DataPacket.From;
@@ -323,9 +324,9 @@ namespace AlnoTra.SysaLio
                         OverviewZoomDisplayViewModel rm = (OverviewZoomDisplayViewModel)m_DataAcquisitionViewModel.DaqDisplayViewModel;
                         RawDataPacket<int> daqDisplayData;
 
-                        // When uh is set, a resampled copy is sent to the activity display and
-                        // used for gap filling under the ui lock. That same copy is then given to
-                        // the overview display.
+                        // When isElectrodeOffsetCorrectionActive is set, a copy is offset corrected
+                        // under electrodeOffsetCorrectionLock for the display. That same copy is
+                        // then given to the overview display.
                         if (isElectrodeOffsetCorrectionActive)
                         {
                             lock (electrodeOffsetCorrectionLock)
@@ -435,11 +436,11 @@ namespace AlnoTra.SysaLio
                     }
                     else if (GetDeviceID().IsW2100Device() && dataEventArgs.StreamID.Equals(qualitySidebandDataStreamSettings.StreamID))
                     {
-                        // Samples equal to 0 are counted as valid for each channel. ub and uc are
-                        // the counters for the current interval, and tz and ua are the running
-                        // totals, which are added to at the same time. The first time a channel
-                        // appears, all four dictionaries get an entry so that the += below cannot
-                        // throw.
+                        // Samples equal to 0 are counted as valid for each channel. The
+                        // ExtendedAnalog counters are for the current interval, and the Electrophy
+                        // ones are the running totals, which are added to at the same time. The
+                        // first time a channel appears, all four dictionaries get an entry so that
+                        // the += below cannot throw.
                         foreach (KeyValuePair<int, DataChunk<int>> dataChunk in dataPacketEventArgs.DataPacket.Data)
                         {
                             if (!m_vidiomWarningTimestampsExtendedAnalog.ContainsKey(dataChunk.Key))
@@ -461,9 +462,9 @@ namespace AlnoTra.SysaLio
 
                         // The ratio is reported once the total count of the first channel equals
                         // the electrode sample rate, which is one second of samples.
-                        // CalculateRatio then resets ub and uc. The check uses equality, so a
-                        // total that steps past the rate without matching it exactly never
-                        // triggers until the counters change.
+                        // CalculateRatio then resets the ExtendedAnalog counters. The check uses
+                        // equality, so a total that steps past the rate without matching it
+                        // exactly never triggers until the counters change.
                         KeyValuePair<int, long> sampleRate = m_vidiomErrorTimestampsExtendedAnalog.First();
                         if (sampleRate.Value == m_DataSource.Property.SampleRateElectrodes)
                         {
@@ -544,9 +545,10 @@ namespace AlnoTra.SysaLio
                 bool low1 = data.Any(b => b == ((int)EnStimDataLowAmplitude.Channel1));
                 bool low2 = data.Any(b => b == ((int)EnStimDataLowAmplitude.Channel2));
 
-                // sg keeps, for each headstage time slot, whether low current was already reported
-                // on channel 1 and channel 2. Only a new low state is added to the warning, so
-                // each channel warns at most once until sg is reset. Both channels are checked on
+                // m_certainTimePoint keeps, for each headstage time slot, whether low current was
+                // already reported on channel 1 and channel 2. Only a new low state is added to
+                // the warning, so each channel warns at most once until m_certainTimePoint is
+                // reset. Both channels are checked on
                 // their own, and the empty string marks a channel that is not part of this
                 // warning.
                 if ((low1 && !m_certainTimePoint[headstageTimeSlot].Item1) || (low2 && !m_certainTimePoint[headstageTimeSlot].Item2))
@@ -599,9 +601,9 @@ namespace AlnoTra.SysaLio
             for (int i = 0; i < itds.Length; i++)
             {
                 // The first sample of a packet is compared with the last sample of the previous
-                // packet, which is held in uj, so an edge that falls across a packet boundary is
-                // still found. uj is reset to null at start, so the first packet of a run has no
-                // predecessor.
+                // packet, which is held in m_enabledMuxChannels, so an edge that falls across a
+                // packet boundary is still found. m_enabledMuxChannels is reset to null at start,
+                // so the first packet of a run has no predecessor.
                 int? value1 = i > 0 ? itds[i - 1] : m_enabledMuxChannels;
 
                 int value2 = itds[i];

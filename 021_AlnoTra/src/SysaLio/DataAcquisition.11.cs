@@ -69,7 +69,8 @@ namespace AlnoTra.SysaLio
         public void SetSelectedElectrodeArray(int arrayIndex, int connectorIndex, bool fromArraySelector, bool buttonPanelAlreadyUpdated)
         {
             // The layout is updated with the new index before SelectedArrayIndex is stored, so
-            // code inside it that reads su.SelectedArrayIndex still sees the previous array.
+            // code inside it that reads rawElectrodeStreamSettings.SelectedArrayIndex still sees
+            // the previous array.
             UpdateMeaChangedDataAndLayout(arrayIndex);
             rawElectrodeStreamSettings.SelectedArrayIndex = arrayIndex;
             DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex = arrayIndex;

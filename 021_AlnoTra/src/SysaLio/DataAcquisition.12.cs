@@ -92,7 +92,7 @@ namespace AlnoTra.SysaLio
             HandleIntrinsicMeaLayoutChanges();
 
             // This passes 0 as the array index, whereas SynchronizeLayoutAndSettings passes
-            // ti.SelectedArrayIndex.
+            // m_DataAcquisitionViewModel.SelectedArrayIndex.
             GalteLio.InstrumentManagement.MeaLayoutChangedEventArgs meaLayoutChangedEventArgs = new GalteLio.InstrumentManagement.MeaLayoutChangedEventArgs(m_DataSource.DeviceID, rawElectrodeStreamSettings.MeaLayout, 0);
 
             this.OnEvtMeaLayoutChanged(meaLayoutChangedEventArgs);
@@ -157,8 +157,8 @@ namespace AlnoTra.SysaLio
                 }
             }
 
-            // This is copied after the loop, so the display gets the flag stored in su as well as
-            // the new calibration data.
+            // This is copied after the loop, so the display gets the flag stored in
+            // rawElectrodeStreamSettings as well as the new calibration data.
             m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.Ge2100OffsetCorrection = rawElectrodeStreamSettings.Ge2100OffsetCorrection;
 
             // This runs once after all channels are updated, not once per channel.

@@ -319,8 +319,9 @@ namespace AlnoTra.SysaLio
                 return;
             }
 
-            // The st flag suppresses the per-STG status poll for W2100. Non-wireless devices that
-            // are not W2100 have no RF status to show.
+            // The m_showMe2100ReferenceElectrodeSubtractionStatus flag suppresses the per-STG
+            // status poll for W2100. Non-wireless devices that are not W2100 have no RF status to
+            // show.
             if (!m_DataSource.DeviceID.IsW2100Device() || m_showMe2100ReferenceElectrodeSubtractionStatus)
             {
                 return;
@@ -431,8 +432,8 @@ namespace AlnoTra.SysaLio
 
         private ResultTuple LoadAndApplyMeaConfiguration(bool deviceIDChanged)
         {
-            // When tn is set, the configuration is only reloaded if the device ID changed. The
-            // current MEA layout is kept either way.
+            // When isConfigured is set, the configuration is only reloaded if the device ID
+            // changed. The current MEA layout is kept either way.
             if (isConfigured)
             {
                 if (deviceIDChanged)
@@ -452,8 +453,9 @@ namespace AlnoTra.SysaLio
 
             if (resultLoadConfiguration.IsOK())
             {
-                // The default MEA layout is applied only when HandlingSoloMultiInstance returns
-                // true. Otherwise the existing layout in su stays as it is.
+                // The default MEA layout is applied only when
+                // IsSampleRateAlwaysDependentFromMeaLayoutLibrary returns true. Otherwise the
+                // existing layout in rawElectrodeStreamSettings stays as it is.
                 if (IsSampleRateAlwaysDependentFromMeaLayoutLibrary())
                 {
                     rawElectrodeStreamSettings.MeaLayout = m_DataSource.MeaConfiguration.GetDefaultMeaLayout();
@@ -492,8 +494,8 @@ namespace AlnoTra.SysaLio
                 DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex = rawElectrodeStreamSettings.MeaLayout.electrodes.Min(e => e.ArrayIndex);
             }
 
-            // The selected array index must be copied into su before the device-ID check and the
-            // ADC display update, because both read su.
+            // The selected array index must be copied into rawElectrodeStreamSettings before the
+            // device-ID check and the ADC display update, because both read it.
             rawElectrodeStreamSettings.SelectedArrayIndex = DataAcquisitionSettings.MultiwellLayoutSettings.SelectedArrayIndex;
 
             LoadAndApplyMeaConfiguration(deviceIDChanged: false);
@@ -550,7 +552,7 @@ namespace AlnoTra.SysaLio
             }
 
             // MEA21_256 devices get the default digital-out setup and the auxiliary display only
-            // in the tn case.
+            // in the isConfigured case.
             if (!m_DataSource.DeviceID.IsMea21_256Device())
             {
                 UpdateAdcDisplayControl(analogStreamSettings);
@@ -564,9 +566,9 @@ namespace AlnoTra.SysaLio
 
             UpdateAdcDisplayControl(digitalStreamSettings);
 
-            // The saved feedback map is used only when tn is set and no device is connected.
-            // Otherwise the map is rebuilt from the device, and in both cases it is then updated
-            // and saved back.
+            // The saved feedback map is used only when isConfigured is set and no device is
+            // connected. Otherwise the map is rebuilt from the device, and in both cases it is
+            // then updated and saved back.
             if (isConfigured && !isDeviceConnected)
             {
                 feedbackStreamSettings.ChannelStateMap = DataAcquisitionSettings.FeedbackChannelStateMap;
@@ -606,7 +608,7 @@ namespace AlnoTra.SysaLio
 
             var numberOfArrays = rawElectrodeStreamSettings.MeaLayout.GetNumberOfArrays();
             // The sideband map must be sized to the number of arrays in the current layout, so
-            // su.MeaLayout must already be set.
+            // rawElectrodeStreamSettings.MeaLayout must already be set.
             m_dacqChannelStateMapHelper.SetSidebandChannelStateMap(stimulusSidebandDataStreamSettings, numberOfArrays);
 
             DataAcquisitionSettings.StgSidebandChannelStateMap = stimulusSidebandDataStreamSettings.ChannelStateMap;

@@ -196,7 +196,7 @@ namespace AlnoTra.SysaLio
 
         /// <summary>
         /// Runs only on devices with realtime feedback. The feedback settings and the view model
-        /// receive the same MeaLayout from su.
+        /// receive the same MeaLayout from rawElectrodeStreamSettings.
         /// </summary>
         private void InitializeDataAcquisitionSettings()
         {
@@ -247,15 +247,15 @@ namespace AlnoTra.SysaLio
 
             if (!m_DataSource.DeviceID.IsScuDevice()) return deviceResult;
 
-            // The selected MEA comes from su's layout, but the display layout is built from sv's
-            // DisplayMeaLayout, display index 0.
+            // The selected MEA comes from rawElectrodeStreamSettings' layout, but the display
+            // layout is built from analogStreamSettings' DisplayMeaLayout, display index 0.
             DataAcquisitionSettings.SelectedMeaID = new MeaIdentifier(((StreamSettings) rawElectrodeStreamSettings).MeaLayout.MeaID, ((StreamSettings) rawElectrodeStreamSettings).MeaLayout.MeaName);
             IChannelLayoutDescription channelLayoutDescription = ChannelDisplayLayoutDescriptionFactory.GetFromElectrodeArrayLayout(((StreamSettings) analogStreamSettings).DisplayMeaLayout.GetDisplayElectrodeArrayLayout(0));
 
             UpdateAnalogDisplayLayout(m_DataAcquisitionViewModel.DaqDisplayViewModel, channelLayoutDescription);
 
-            // Default headstage layouts are created only when tn is false and none exist yet, so
-            // existing selections are kept.
+            // Default headstage layouts are created only when isConfigured is false and none
+            // exist yet, so existing selections are kept.
             if (!isConfigured && DataAcquisitionSettings.SelectedMeaLayoutsForHeadstages == null)
             {
                 var meaLayout = new MeaLayoutsForHeadstages()
@@ -337,8 +337,8 @@ namespace AlnoTra.SysaLio
         #region W2100 MC_Rack Device
 
         /// <summary>
-        /// When tn is false, the headstage layouts are always replaced by a new default built from
-        /// the currently selected MEA.
+        /// When isConfigured is false, the headstage layouts are always replaced by a new default
+        /// built from the currently selected MEA.
         /// </summary>
         private ResultTuple InitializeW2100McRackDevice()
         {
@@ -420,8 +420,8 @@ namespace AlnoTra.SysaLio
         #region Initialize/Reset Device
 
         /// <summary>
-        /// ss stays true for the duration of the call. If FirmwareUpdate throws, it is never reset
-        /// to false.
+        /// m_modeToggleAnimationRunning stays true for the duration of the call. If FirmwareUpdate
+        /// throws, it is never reset to false.
         /// </summary>
         private void UpdateW2100Firmware(bool checkOnly = false)
         {
@@ -474,8 +474,8 @@ namespace AlnoTra.SysaLio
         }
 
         /// <summary>
-        /// Each stream gets its own DeviceID copy built from tg.DeviceID, rather than one shared
-        /// instance.
+        /// Each stream gets its own DeviceID copy built from m_DataSource.DeviceID, rather than one
+        /// shared instance.
         /// </summary>
         private void ResetDeviceId()
         {
@@ -503,8 +503,9 @@ namespace AlnoTra.SysaLio
 
         /// <summary>
         /// Order matters. Auxiliary settings must exist before ResetViewModelSettings passes them
-        /// to ti, and the physical units must be set before su's voltage range is read there. The
-        /// firmware call only checks on W2100 devices and performs a full update otherwise.
+        /// to m_DataAcquisitionViewModel, and the physical units must be set before
+        /// rawElectrodeStreamSettings' voltage range is read there. The firmware call only checks
+        /// on W2100 devices and performs a full update otherwise.
         /// </summary>
         private void ResetPhysicalDevice()
         {

@@ -28,8 +28,8 @@ namespace AlnoTra.SysaLio
         {
             if (m_DataSource != null && m_DataSource.DeviceID.Equals(deviceID))
             {
-                // While ss is set, arrival and removal of the current device are ignored
-                // completely.
+                // While m_modeToggleAnimationRunning is set, arrival and removal of the current
+                // device are ignored completely.
                 if (m_modeToggleAnimationRunning)
                 {
                     return;
@@ -139,9 +139,9 @@ namespace AlnoTra.SysaLio
         }
 
         /// <summary>
-        /// Tick is divided by 1,000,000 to get whole segments; tl advances by one only when the
-        /// tick is past the next segment, e.g. with tl = 3 a tick of 5,200,000 gives 5 &gt; 4 and
-        /// raises tl to 4.
+        /// Tick is divided by 1,000,000 to get whole segments; m_nextDataToConsume advances by one
+        /// only when the tick is past the next segment, e.g. with m_nextDataToConsume = 3 a tick of
+        /// 5,200,000 gives 5 &gt; 4 and raises m_nextDataToConsume to 4.
         /// </summary>
         private void OnSegmentTick(JaldeVia.DataSource.SegmentTickEventArgs obj)
         {
@@ -548,7 +548,7 @@ namespace AlnoTra.SysaLio
         {
             Trace.WriteLine("Stopping branelorDataSource");
 
-            // Finalizing carries tm, the tick of the last counted segment.
+            // Finalizing carries m_lastBlockCounter, the tick of the last counted segment.
             EvtStatusChanged?.Invoke(new DaqStatusChangedEventArgs(m_lastBlockCounter, EnDaqStatus.Finalizing));
 
             m_DataSource.SyncStop(DataSource.EnReasonForStop.DacqStopped);
@@ -591,7 +591,7 @@ namespace AlnoTra.SysaLio
             ResultTuple result = DataAcquisitionSettings.SettingsXmlHandler.LoadFromXmlString(xmlSettingsNodeString);
             if (result.IsOK())
             {
-                // tn is set before any later step, so it stays set even if loading the
+                // isConfigured is set before any later step, so it stays set even if loading the
                 // configuration fails afterwards.
                 isConfigured = true;
 

@@ -712,9 +712,9 @@ namespace AlnoTra.SysaLio
         }
 
         /// <summary>
-        /// Shows that the device could not be opened. As the opened layout only the title tells
-        /// so, and the device's layout is kept for its branch to show; else a stream without a
-        /// layout gets the 8-channel error layout.
+        /// Tells that the device could not be opened. Set as the opened layout, only the title
+        /// says so and the stream keeps the device's layout for its branch to show; otherwise a
+        /// stream without a layout gets the 8-channel error layout.
         /// </summary>
         private void SetErrorLayout(bool setAsOpenedLayout)
         {

@@ -259,8 +259,8 @@ namespace AlnoTra.SysaLio.DaqConfiguration
 
         public int SignalStrengthValue
         {
-            // Reads through the property getter, so without a wireless device this reports the 12
-            // dBm value.
+            // Reads through the property getter, so without a wireless device this reports the
+            // value of Zero.
             get { return SelectedWpaRfPowerValue.OutputPowerValue; }
         }
 
@@ -284,7 +284,7 @@ namespace AlnoTra.SysaLio.DaqConfiguration
                 // Cached so ChangeSelectedWpaRfPowerValue can step from the current device value.
                 _selectedRfPower = branelorDataSource.WpaSettings.GetRfOutputPower();
                 
-                // Falls back to 12 dBm when the device power is not in the list.
+                // Falls back to Zero when the device power is not in the list.
                 WpaOutputPowerInfo outputPi = new WpaOutputPowerInfo(EnWpaRfOutputPower.Zero);
                 foreach (WpaOutputPowerInfo opi in _availableWpaRfOutputPowerValues.PowerValues)
                 {
@@ -613,7 +613,8 @@ namespace AlnoTra.SysaLio.DaqConfiguration
 
             if (branelorDataSource != null)
             {
-                // Click cycle: 12 -> 5 -> 0 -> -5 -> 12 dBm; any other value restarts at 12 dBm.
+                // Click cycle: Zero -> Minus6 -> Minus12 -> Minus18 -> Zero; any other value
+                // restarts at Zero.
                 switch (_selectedRfPower)
                 {
                     case EnWpaRfOutputPower.Zero:
