@@ -28,8 +28,8 @@ namespace AlnoTra.SysaLio
         {
             if (m_DataSource != null && m_DataSource.DeviceID.Equals(deviceID))
             {
-                // While ss is set, arrival and removal of the current device are ignored
-                // completely.
+                // While m_modeToggleAnimationRunning is set, arrival and removal of the current
+                // device are ignored completely.
                 if (m_modeToggleAnimationRunning)
                 {
                     return;
@@ -139,9 +139,9 @@ namespace AlnoTra.SysaLio
         }
 
         /// <summary>
-        /// Tick is divided by 1,000,000 to get whole segments; tl advances by one only when the
-        /// tick is past the next segment, e.g. with tl = 3 a tick of 5,200,000 gives 5 &gt; 4 and
-        /// raises tl to 4.
+        /// Tick is divided by 1,000,000 to get whole segments; m_nextDataToConsume advances by one
+        /// only when the tick is past the next segment, e.g. with m_nextDataToConsume = 3 a tick of
+        /// 5,200,000 gives 5 &gt; 4 and raises m_nextDataToConsume to 4.
         /// </summary>
         private void OnSegmentTick(JaldeVia.DataSource.SegmentTickEventArgs obj)
         {
@@ -196,10 +196,10 @@ namespace AlnoTra.SysaLio
                             continue;
                         }
                         MeaElectrode.EnElectrodeType electrodeType = rawElectrodeStreamSettings.MeaLayout.GetElectrodeFromHardwareID(channelHardwareID).ElectrodeType;
-                        // Only regular, guard and MeaSense electrodes stay visible; every other
-                        // electrode type is kept in the map as NotVisible, so it is disabled at
-                        // the ADC group.
-                        if (electrodeType == MeaElectrode.EnElectrodeType.RegularElectrode || electrodeType == MeaElectrode.EnElectrodeType.Guard || electrodeType == MeaElectrode.EnElectrodeType.MeaSense)
+                        // Only recording electrodes (also those that stimulate or are a
+                        // reference) stay visible; every other electrode type is kept in the map
+                        // as NotVisible, so it is disabled at the ADC group.
+                        if (electrodeType == MeaElectrode.EnElectrodeType.Recording || electrodeType == MeaElectrode.EnElectrodeType.RecordingStimulation || electrodeType == MeaElectrode.EnElectrodeType.RecordingReference)
                         {
                             channelStateMap.Add(index + channelHardwareIDOffset, setting.Value.ChannelSelection[index] ? ChannelStateMap.EnChannelState.VisibleEnabled : ChannelStateMap.EnChannelState.VisibleDisabled);
                         }
@@ -252,9 +252,9 @@ namespace AlnoTra.SysaLio
                         }
 
                         MeaElectrode.EnElectrodeType electrodeType = rawElectrodeStreamSettings.MeaLayout.GetElectrodeFromHardwareID(hardwareIdOfChannel).ElectrodeType;
-                        if (electrodeType == MeaElectrode.EnElectrodeType.RegularElectrode
-                            || electrodeType == MeaElectrode.EnElectrodeType.Guard
-                            || electrodeType == MeaElectrode.EnElectrodeType.MeaSense)
+                        if (electrodeType == MeaElectrode.EnElectrodeType.Recording
+                            || electrodeType == MeaElectrode.EnElectrodeType.RecordingStimulation
+                            || electrodeType == MeaElectrode.EnElectrodeType.RecordingReference)
                         {
                             channelStateMap.Add(channelInHeadstageIndex + offsetOfMe2100ScuChannels,
                                 deviceHeadstageSetting.Value.ChannelSelection[channelInHeadstageIndex]
@@ -276,9 +276,9 @@ namespace AlnoTra.SysaLio
                 foreach (int electrodeId in rawElectrodeStreamSettings.MeaLayout.GetElectrodeHardwareIDs())
                 {
                     MeaElectrode.EnElectrodeType electrodeType = rawElectrodeStreamSettings.MeaLayout.GetElectrodeFromHardwareID(electrodeId).ElectrodeType;
-                    if (electrodeType == MeaElectrode.EnElectrodeType.RegularElectrode
-                        || electrodeType == MeaElectrode.EnElectrodeType.Guard
-                        || electrodeType == MeaElectrode.EnElectrodeType.MeaSense)
+                    if (electrodeType == MeaElectrode.EnElectrodeType.Recording
+                        || electrodeType == MeaElectrode.EnElectrodeType.RecordingStimulation
+                        || electrodeType == MeaElectrode.EnElectrodeType.RecordingReference)
                     {
                         channelStateMap.Add(electrodeId, ChannelStateMap.EnChannelState.VisibleEnabled);
                     }
@@ -548,7 +548,7 @@ namespace AlnoTra.SysaLio
         {
             Trace.WriteLine("Stopping branelorDataSource");
 
-            // Finalizing carries tm, the tick of the last counted segment.
+            // Finalizing carries m_lastBlockCounter, the tick of the last counted segment.
             EvtStatusChanged?.Invoke(new DaqStatusChangedEventArgs(m_lastBlockCounter, EnDaqStatus.Finalizing));
 
             m_DataSource.SyncStop(DataSource.EnReasonForStop.DacqStopped);
@@ -591,7 +591,7 @@ namespace AlnoTra.SysaLio
             ResultTuple result = DataAcquisitionSettings.SettingsXmlHandler.LoadFromXmlString(xmlSettingsNodeString);
             if (result.IsOK())
             {
-                // tn is set before any later step, so it stays set even if loading the
+                // isConfigured is set before any later step, so it stays set even if loading the
                 // configuration fails afterwards.
                 isConfigured = true;
 
@@ -691,7 +691,7 @@ namespace AlnoTra.SysaLio
 
                         for (int channelInHsIndex = 0; channelInHsIndex < numOfChannels; channelInHsIndex++)
                         {
-                            Branelor.MeaConfigurations.HeadstageElectrodeInfo hei = new Branelor.MeaConfigurations.HeadstageElectrodeInfo(channelInHsIndex + offsetMe2100ScuChannels, hsConnectorIndex, Branelor.MeaConfigurations.MeaElectrode.EnElectrodeType.RegularElectrode);
+                            Branelor.MeaConfigurations.HeadstageElectrodeInfo hei = new Branelor.MeaConfigurations.HeadstageElectrodeInfo(channelInHsIndex + offsetMe2100ScuChannels, hsConnectorIndex, Branelor.MeaConfigurations.MeaElectrode.EnElectrodeType.Recording);
                             hcli.HeadstageElectrodeInfos.Add(hei);
                         }
                         hclil.AddHeadstageChannelLayoutInfo(hcli);
