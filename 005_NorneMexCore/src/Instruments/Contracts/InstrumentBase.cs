@@ -203,14 +203,6 @@ namespace NorneMex.Core.Instruments.Contracts
             streamSettings.InfoStream.Label = ID.GetLabel() + userDefinedName + " " + streamSettings.StreamID.Name;
         }
 
-        /// <summary>
-        /// Creates the instrument's user interface; by default it has none.
-        /// </summary>
-        protected virtual FrameworkElement LoadUI()
-        {
-            return null;
-        }
-
         protected virtual void DoOpenUI()
         {
         }
@@ -225,6 +217,16 @@ namespace NorneMex.Core.Instruments.Contracts
 
         protected virtual void HandleUserDefinedInstrumentNameChanged()
         {
+        }
+
+        /// <summary>
+        /// Creates the instrument's user interface; by default it has none. Declared last, as it
+        /// names a WPF type: Mono reads the signatures of the virtual members declared before the
+        /// one a subclass overrides, so a subclass where WPF is missing still loads.
+        /// </summary>
+        protected virtual FrameworkElement LoadUI()
+        {
+            return null;
         }
     }
 }
