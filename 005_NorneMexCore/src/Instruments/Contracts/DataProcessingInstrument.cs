@@ -626,7 +626,8 @@ namespace NorneMex.Core.Instruments.Contracts
                     long highestTimeStamp = long.MinValue;
                     if (TriggerIntervalHandlers1 != null)
                         highestTimeStamp = TriggerIntervalHandlers1.Max(o => o.PreTrigger);
-                    if (TriggerIntervalHandlers2 != null)
+                    // A configuration whose trigger type gives no handler leaves its list empty.
+                    if (TriggerIntervalHandlers2?.Count > 0)
                         highestTimeStamp = Math.Max(highestTimeStamp, TriggerIntervalHandlers2.Max(o => o.PreTrigger));
 
                     long mpg = minimalProgress;
