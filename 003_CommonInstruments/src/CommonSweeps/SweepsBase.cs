@@ -481,6 +481,7 @@ namespace CommonInstruments.CommonSweeps
 
 			switch (changedAction)
 			{
+				case EnStreamSettingsChangedAction.ConnectionAdded:
 				case EnStreamSettingsChangedAction.Initialize:
 					this.deviceID = deviceID;
 					if (!this.inMeaLayoutChanged)
@@ -566,6 +567,7 @@ namespace CommonInstruments.CommonSweeps
 					}
 					this.progressHandler.UpdateDoesNotSendProgress(args.StreamSettings.StreamID, args.StreamSettings.DoesNotSendProgress);
 					break;
+				case EnStreamSettingsChangedAction.ConnectionRemoved:
 				case EnStreamSettingsChangedAction.Remove:
 					DataOutPort sweepsOutPort = Ports.GetDataOutPort(EnStreamType.Sweep);
 					// After removal, the sweep output drops its layout and channel map.
@@ -907,6 +909,7 @@ namespace CommonInstruments.CommonSweeps
 
 			switch (changedAction)
 			{
+				case EnStreamSettingsChangedAction.ConnectionAdded:
 				case EnStreamSettingsChangedAction.Initialize:
 					this.deviceID = deviceID;
 					if (!this.inMeaLayoutChanged && GetInPortStreamSettings() != null)
@@ -969,6 +972,7 @@ namespace CommonInstruments.CommonSweeps
 					}
 					this.progressHandler.UpdateDoesNotSendProgress(args.StreamSettings.StreamID, args.StreamSettings.DoesNotSendProgress);
 					break;
+				case EnStreamSettingsChangedAction.ConnectionRemoved:
 				case EnStreamSettingsChangedAction.Remove:
 					UpdateTriggerSetups();
 					this.progressHandler.RemoveStream(args.StreamSettings.StreamID);
