@@ -94,35 +94,49 @@ namespace Tests
         }
 
         [Fact]
-        public void NetworkBurstIsFoundWhenEnoughChannelsBurstTogether()
+        public void NetworkBurstIsFoundAtThePacketsProgressAfterItsChannelsFellSilent()
         {
-            var settings = new NetworkBurstDetectorSettings(true) { MinChannelsActive = 3, MinSimultaneousChannels = 2 };
-            var detector = new NetworkBurstDetector(0)
+            // Three channels in packets of 100 ms, a block only for a channel that spiked, as the spike
+            // detector sends them: channels 0 and 1 burst together at 1 s and then fall silent.
+            var settings = new BurstDetectorSettings(true);
+            var network = new NetworkBurstDetector(0)
             {
-                MinChannelsActive = settings.MinChannelsActive,
-                MinSimultaneousChannels = settings.MinSimultaneousChannels,
-                SpikeCountMode = settings.SpikeCountMode,
-                MaxSpikeBurstDecisionDelay = 100000,
+                MinChannelsActive = 2,
+                MinSimultaneousChannels = 2,
+                SpikeCountMode = NetworkBurstDetectorAlgorithm.enSpikeCountMode.TotalSpikeCount,
+                MaxSpikeBurstDecisionDelay = NetworkBurstDetectorSettings.GetMaxSpikeBurstDecisionDelay(settings),
             };
-            detector.SetNumberOfChannels(3);
+            network.SetNumberOfChannels(3);
             var found = new List<Burst>();
-            detector.EvtNetworkBurstDetected += (s, e) => found.Add(e.eventArgs.NetworkBurst);
-
-            for (int channel = 1; channel <= 3; channel++)
+            network.EvtNetworkBurstDetected += (s, e) => found.Add(e.eventArgs.NetworkBurst);
+            var detectors = Enumerable.Range(0, 3).Select(channel =>
             {
-                detector.AddTimeStamps(channel, Spikes(1000 + channel * 10, 1050, 1100 + channel * 10));
-                detector.CollectBurst(channel, new Burst(channel, (1000 + channel * 10) * 1000, (100 * 1000), 3));
+                var detector = Detector(new List<(BurstDetectorAlgorithm.BurstEventArgs burst, long interval)>());
+                detector.EvtBurstEnd += (s, e) => network.CollectBurst(channel, e.Item1.Burst);
+                return detector;
+            }).ToList();
+            var blocks = new Dictionary<long, (int channel, long[] milliseconds)[]>
+            {
+                { 300, new[] { (2, new long[] { 250 }) } },
+                { 1100, new[] { (0, new long[] { 1000, 1020, 1040, 1060 }), (1, new long[] { 1010, 1030, 1050, 1070 }) } },
+            };
+
+            for (long progress = 100; progress <= 1300; progress += 100)
+            {
+                foreach (var (channel, milliseconds) in blocks.TryGetValue(progress, out var packet) ? packet : new (int, long[])[0])
+                {
+                    detectors[channel].AddTimestamps(Spikes(milliseconds));
+                    network.AddTimeStamps(channel, Spikes(milliseconds));
+                }
+
+                BurstAnalyzerBase.AdvanceDetectors(progress * 1000, 100000, detectors, new[] { network });
             }
 
-            // A lone burst of one channel much later is no network burst.
-            detector.CollectBurst(1, new Burst(1, 5000000, 50000, 3));
-            detector.AnalyzeCollectedBursts();
-            detector.SetCurrentTimestamp(10000000, 100000);
-
-            var networkBurst = Assert.Single(found);
-            Assert.Equal(1010000, networkBurst.Timestamp);
-            Assert.Equal(120000, networkBurst.Duration);
-            Assert.Equal(9, networkBurst.SpikeCount);
+            // From the first to the last spike of the two bursts, all eight spikes of the array in it,
+            // their rate per channel of the array.
+            var burst = Assert.Single(found);
+            Assert.Equal((1000000L, 70000L, 8), (burst.Timestamp, burst.Duration, burst.SpikeCount));
+            Assert.Equal(8 / 0.07 / 3, burst.SpikeFrequency, 6);
         }
 
         [Fact]

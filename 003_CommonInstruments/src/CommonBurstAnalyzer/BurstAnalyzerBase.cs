@@ -33,6 +33,7 @@ namespace CommonInstruments.CommonBurstAnalyzer
         private string exportDataPath;
         private string exportFileNameBase;
         private bool isOnlineExportOpen;
+        private long lastProgress;
 
         protected BurstAnalyzerBase()
         {
@@ -50,16 +51,6 @@ namespace CommonInstruments.CommonBurstAnalyzer
             get => (BurstAnalyzerSettings)Settings;
             set => Settings = value;
         }
-
-        /// <summary>
-        /// The channel bursts found since the start, with the interval to the burst before.
-        /// </summary>
-        public List<BurstAnalyzerData> ChannelBursts { get; } = new List<BurstAnalyzerData>();
-
-        /// <summary>
-        /// The network bursts found since the start, the array index in Hwid.
-        /// </summary>
-        public List<BurstAnalyzerData> NetworkBursts { get; } = new List<BurstAnalyzerData>();
 
         public abstract BurstDetectorSettings GetDetectorSettings(int arrayIndex);
 
@@ -101,6 +92,15 @@ namespace CommonInstruments.CommonBurstAnalyzer
 
         public override void HandleInPortStreamSettingsChanged(StreamSettingsChangedEventArgs args, EnStreamSettingsChangedAction changedAction, out bool notifyOutPort, bool isFromDeserialize = false, DeviceID deviceID = null)
         {
+            if (changedAction == EnStreamSettingsChangedAction.ConnectionAdded)
+            {
+                progressHandler.AddStream(args.StreamSettings);
+            }
+            else if (changedAction == EnStreamSettingsChangedAction.ConnectionRemoved)
+            {
+                progressHandler.RemoveStream(args.StreamSettings.StreamID);
+            }
+
             var streamSettings = GetInPortStreamSettings();
             if (streamSettings?.MeaLayout != null)
             {
@@ -182,6 +182,22 @@ namespace CommonInstruments.CommonBurstAnalyzer
             return ResultTuple.CreateOkTuple();
         }
 
+        /// <summary>
+        /// Queues the progress behind the spikes sent before it, so that it is handled after them.
+        /// </summary>
+        protected override void HandleEvtProgress(ProgressEventArgs progressEventArgs)
+        {
+            if (IsAddToDataQueueAllowed && ContinuousWorkItems?.IsAddingCompleted == false)
+            {
+                ContinuousWorkItems.Add(new ProgressPacketEventArgs(progressEventArgs.StreamID, progressHandler.GetMinimalProgress()));
+            }
+        }
+
+        /// <summary>
+        /// A block of spikes (sent only for a channel that spiked) goes to its channel's detector;
+        /// the progress, sent once per packet, advances every channel's detector to it, after which
+        /// each array's network bursts are analysed once.
+        /// </summary>
         protected override void DoContinuousWork(DataEventArgs dataArgs)
         {
             if (dataArgs is StopPacketEventsArgs)
@@ -190,7 +206,23 @@ namespace CommonInstruments.CommonBurstAnalyzer
                 return;
             }
 
-            if (!(dataArgs is SpikeTimestampsEventArgs spikes) || IsDataAcquisitionCanceled)
+            if (IsDataAcquisitionCanceled)
+            {
+                return;
+            }
+
+            if (dataArgs is ProgressPacketEventArgs progress)
+            {
+                lock (detectorLock)
+                {
+                    AdvanceDetectors(progress.Progress, progress.Progress - lastProgress, burstDetectors.Values, networkBurstDetectors.Values);
+                    lastProgress = progress.Progress;
+                }
+
+                return;
+            }
+
+            if (!(dataArgs is SpikeTimestampsEventArgs spikes))
             {
                 return;
             }
@@ -205,13 +237,28 @@ namespace CommonInstruments.CommonBurstAnalyzer
                 }
 
                 detector.AddTimestamps(spikes.Timestamp.TimeStamps);
-                detector.SetCurrentTimestamp(spikes.Timestamp.To);
                 if (networkBurstDetectors.TryGetValue(layout.GetArrayFromHardwareID((int)hwid), out var networkDetector))
                 {
                     networkDetector.AddTimeStamps((int)hwid, spikes.Timestamp.TimeStamps);
-                    networkDetector.AnalyzeCollectedBursts();
-                    networkDetector.SetCurrentTimestamp(spikes.Timestamp.To, spikes.Timestamp.To - spikes.Timestamp.From);
                 }
+            }
+        }
+
+        /// <summary>
+        /// At the progress of a packet: advances every channel's detector to it, so that the burst of
+        /// a channel that fell silent ends in time, then analyses each array's network bursts once.
+        /// </summary>
+        public static void AdvanceDetectors(long progress, long packetDuration, IEnumerable<BurstDetector> detectors, IEnumerable<NetworkBurstDetector> networkDetectors)
+        {
+            foreach (var detector in detectors)
+            {
+                detector.SetCurrentTimestamp(progress);
+            }
+
+            foreach (var networkDetector in networkDetectors)
+            {
+                networkDetector.AnalyzeCollectedBursts();
+                networkDetector.SetCurrentTimestamp(progress, packetDuration);
             }
         }
 
@@ -223,8 +270,7 @@ namespace CommonInstruments.CommonBurstAnalyzer
         {
             burstDetectors.Clear();
             networkBurstDetectors.Clear();
-            ChannelBursts.Clear();
-            NetworkBursts.Clear();
+            lastProgress = 0;
             foreach (var pair in timeStampIdToHwId)
             {
                 int hwid = (int)pair.Value;
@@ -265,7 +311,6 @@ namespace CommonInstruments.CommonBurstAnalyzer
         private void OnBurstEnd(int hwid, int arrayIndex, Burst burst, long interBurstInterval)
         {
             var data = new BurstAnalyzerData(hwid, burst.Timestamp, burst.Duration, burst.SpikeCount, burst.SpikeFrequency, interBurstInterval);
-            ChannelBursts.Add(data);
             if (networkBurstDetectors.TryGetValue(arrayIndex, out var networkDetector))
             {
                 networkDetector.CollectBurst(hwid, burst);
@@ -286,7 +331,6 @@ namespace CommonInstruments.CommonBurstAnalyzer
         private void OnNetworkBurst(int arrayIndex, Burst burst, long interBurstInterval)
         {
             var data = new BurstAnalyzerData(arrayIndex, burst.Timestamp, burst.Duration, burst.SpikeCount, burst.SpikeFrequency, interBurstInterval);
-            NetworkBursts.Add(data);
             if (isOnlineExportOpen)
             {
                 onlineExport.AddBurstAnalyserData(true, GetInPortStreamSettings().MeaLayout, data);
