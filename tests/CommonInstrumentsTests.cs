@@ -192,6 +192,50 @@ namespace Tests
         }
 
         [Fact]
+        public void SpikeAnalyzerClosesTheBinsOfSilentChannelsAndAfterTheLastSpikeAtTheProgress()
+        {
+            // Bins of 200 ms, packets of 100 ms; a block only for a channel that spiked.
+            var analyzer = new Analyzer();
+            var bins = new Dictionary<int, List<SpikeAnalyzerData>>();
+            foreach (int id in new[] { 0, 1, 2 })
+            {
+                analyzer.AddAnalyzer(id);
+                bins[id] = new List<SpikeAnalyzerData>();
+            }
+
+            analyzer.SetSettings(new SpikeAnalyzerSettings { BinTime = 200000000 });
+            analyzer.Reset();
+            analyzer.SetStartTimeForFirstBin(0);
+            var stream = new StreamID(EnStreamType.TimeStamp, EnStreamSpecificType.TimeStamp, "Spikes", Guid.NewGuid());
+            var blocks = new Dictionary<long, (int id, long from, long[] milliseconds)[]>
+            {
+                { 100, new[] { (0, 0L, new long[] { 50 }) } },
+                { 200, new[] { (0, 100L, new long[] { 150 }), (1, 0L, new long[] { 120 }) } },
+                { 500, new[] { (0, 200L, new long[] { 450 }) } },
+            };
+
+            for (long progress = 100; progress <= 1000; progress += 100)
+            {
+                foreach (var (id, from, milliseconds) in blocks.TryGetValue(progress, out var packet) ? packet : new (int, long, long[])[0])
+                {
+                    analyzer.AnalyzeSpikes(new SpikeTimestampsEventArgs(stream, new DataTimeStamp(id, from * 1000, progress * 1000, false, Spikes(milliseconds))), out _, out var binEvent);
+                    bins[id].AddRange(binEvent.AnalyzerData);
+                }
+
+                foreach (var missing in analyzer.GetAnalyzerDataForMissingBins(progress * 1000))
+                {
+                    bins[missing.Key].AddRange(missing.Value.AnalyzerData);
+                }
+            }
+
+            Assert.All(bins.Values, b => Assert.Equal(new long[] { 200000, 400000, 600000, 800000, 1000000 }, b.Select(d => d.timestamp)));
+            Assert.Equal(new[] { 2.0, 0, 1, 0, 0 }, bins[0].Select(d => d.number));
+            Assert.Equal(new[] { 1.0, 0, 0, 0, 0 }, bins[1].Select(d => d.number));
+            Assert.Equal(new[] { 0.0, 0, 0, 0, 0 }, bins[2].Select(d => d.number));
+            Assert.Equal(10, bins[0][0].frequency, 6);
+        }
+
+        [Fact]
         public void ButterworthHighPassRemovesAnOffsetAndKeepsAFastSignal()
         {
             var parameters = new ParamsNet { SampleRate = SampleRate, Frequency = 300, Order = 2 };

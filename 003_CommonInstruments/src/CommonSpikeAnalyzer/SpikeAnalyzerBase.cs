@@ -86,6 +86,15 @@ namespace CommonInstruments.CommonSpikeAnalyzer
 
         public override void HandleInPortStreamSettingsChanged(StreamSettingsChangedEventArgs args, EnStreamSettingsChangedAction changedAction, out bool notifyOutPort, bool isFromDeserialize, DeviceID deviceID)
         {
+            if (changedAction == EnStreamSettingsChangedAction.ConnectionAdded)
+            {
+                progressHandler.AddStream(args.StreamSettings);
+            }
+            else if (changedAction == EnStreamSettingsChangedAction.ConnectionRemoved)
+            {
+                progressHandler.RemoveStream(args.StreamSettings.StreamID);
+            }
+
             var streamSettings = GetInPortStreamSettings();
             if (streamSettings?.MeaLayout != null)
             {
@@ -141,6 +150,7 @@ namespace CommonInstruments.CommonSpikeAnalyzer
 
         protected override ResultTuple DoStopDataProcessing(bool fromRecordingFinished)
         {
+            AddMissingBins(progressHandler.GetMinimalProgress());
             if (isOnlineExportOpen)
             {
                 onlineExport.AppendHistogram(GetInPortStreamSettings(), this, SpikeAnalyzerAsciiExporter.ExportHistograms);
@@ -162,11 +172,28 @@ namespace CommonInstruments.CommonSpikeAnalyzer
             return ResultTuple.CreateOkTuple();
         }
 
+        /// <summary>
+        /// Queues the progress behind the spikes sent before it, so that it is handled after them.
+        /// </summary>
+        protected override void HandleEvtProgress(ProgressEventArgs progressEventArgs)
+        {
+            if (IsAddToDataQueueAllowed && ContinuousWorkItems?.IsAddingCompleted == false)
+            {
+                ContinuousWorkItems.Add(new ProgressPacketEventArgs(progressEventArgs.StreamID, progressHandler.GetMinimalProgress()));
+            }
+        }
+
         protected override void DoContinuousWork(DataEventArgs dataArgs)
         {
             if (dataArgs is StopPacketEventsArgs)
             {
                 progressHandler.SetStreamFinished(dataArgs.StreamID);
+                return;
+            }
+
+            if (dataArgs is ProgressPacketEventArgs progress && !IsDataAcquisitionCanceled)
+            {
+                AddMissingBins(progress.Progress);
                 return;
             }
 
@@ -201,6 +228,34 @@ namespace CommonInstruments.CommonSpikeAnalyzer
                 spikeAnalyzerViewModel.SpikeAnalyzerBinDisplayViewModel.AddAnalyzerData(hwid, binEvent.AnalyzerData);
                 spikeAnalyzerViewModel.SpikeAnalyzerHistoDisplayViewModel.SetHistograms(GetHistogramsByHardwareID());
             });
+        }
+
+        /// <summary>
+        /// Closes the bins of every channel that end by <paramref name="progress"/>: those after a
+        /// channel's last spike and those of a channel that did not spike.
+        /// </summary>
+        private void AddMissingBins(long progress)
+        {
+            Dictionary<int, SpikeAnalyzerEvent> missingBins;
+            lock (resultLock)
+            {
+                missingBins = analyzer.GetAnalyzerDataForMissingBins(progress);
+                foreach (var bins in missingBins.Values)
+                {
+                    binResults[bins.ID].AddRange(bins.AnalyzerData);
+                }
+            }
+
+            foreach (var bins in missingBins.Values.Where(b => b.AnalyzerData.Count > 0))
+            {
+                if (isOnlineExportOpen)
+                {
+                    onlineExport.Append(timeStampIdToHwId, GetInPortStreamSettings().MeaLayout, new SpikeAnalyzerEvent(bins.ID, new List<SpikeAnalyzerData>()), bins);
+                }
+
+                int hwid = timeStampIdToHwId[bins.ID];
+                UIAction.BeginInvoke(() => spikeAnalyzerViewModel.SpikeAnalyzerBinDisplayViewModel.AddAnalyzerData(hwid, bins.AnalyzerData));
+            }
         }
 
         /// <summary>
