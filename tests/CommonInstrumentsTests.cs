@@ -17,6 +17,7 @@ using CommonInstruments.CommonSweepAnalyzer;
 using GalteLio.Persistance;
 using GalteLio.Parameter;
 using NorneMex.Core.Instruments.Accessories;
+using NorneMex.Core.Instruments.TriggerHandling;
 using NorneMex.Core.Streams;
 using Xunit;
 
@@ -140,19 +141,38 @@ namespace Tests
         }
 
         [Fact]
-        public void PsthCountsTheSpikesAroundEachTriggerPerBin()
+        public void PsthCountsEachTriggersSpikesOnceTheProgressHasPassedItsWindow()
         {
-            var histogram = new PsthHistogram(10, 20, PsthInstrumentBase.BinWidthInMicroSeconds);
+            // 10 ms before and 50 ms after triggers at 500 and 1200 ms; electrode 11 does not spike.
+            var handler = new SweepTriggerIntervalHandler(50, 10);
+            var histograms = new[] { 10, 11 }.ToDictionary(hw => hw, hw => new PsthHistogram(10, 50, PsthInstrumentBase.BinWidthInMicroSeconds));
+            var spikes = new Dictionary<int, long[]>
+            {
+                { 10, new long[] { 495, 505, 540, 560, 1190, 1210, 1249 }.Select(ms => ms * 1000).ToArray() },
+                { 11, new long[0] },
+            };
+            handler.AddTriggerEvent(500000, null);
+            handler.AddTriggerEvent(1200000, null);
+            var relative = new List<long>();
+            void Count(long progress)
+            {
+                foreach (var interval in handler.GetIntervalsUpTo(progress))
+                {
+                    relative.AddRange(histograms[10].AddTrigger(interval.TriggerStart, spikes[10]));
+                    Assert.Empty(histograms[11].AddTrigger(interval.TriggerStart, spikes[11]));
+                }
+            }
 
-            histogram.AddTrigger(new long[] { -10000, -9500, 0, 500, 19999, 20000, -10001 });
-            histogram.AddTrigger(new long[] { 0, 5000 });
-
-            Assert.Equal(30, histogram.Counts.Length);
-            Assert.Equal(2, histogram.Counts[0]);
-            Assert.Equal(3, histogram.Counts[10]);
-            Assert.Equal(1, histogram.Counts[15]);
-            Assert.Equal(1, histogram.Counts[29]);
-            Assert.Equal(7, histogram.Counts.Sum());
+            Count(0);
+            Assert.Empty(relative);
+            Count(1200000);
+            Assert.Equal(new long[] { -5000, 5000, 40000 }, relative);
+            Count(1500000);
+            Assert.Equal(new long[] { -5000, 5000, 40000, -10000, 10000, 49000 }, relative);
+            Assert.Equal(60, histograms[10].Counts.Length);
+            Assert.Equal(new[] { 0, 5, 15, 20, 50, 59 }, Enumerable.Range(0, 60).Where(bin => histograms[10].Counts[bin] == 1));
+            Assert.Equal(6, histograms[10].Counts.Sum());
+            Assert.Equal(0, histograms[11].Counts.Sum());
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace CommonInstruments.CommonPSTH
 {
@@ -22,12 +23,13 @@ namespace CommonInstruments.CommonPSTH
         public long[] Counts { get; }
 
         /// <summary>
-        /// Counts the spikes around a trigger; <paramref name="relativeSpikeTimes"/> are in µs
-        /// relative to the trigger, spikes outside the window are left out.
+        /// Counts the spikes in the window of the trigger at <paramref name="triggerTime"/> and
+        /// returns their times relative to it; all times in µs.
         /// </summary>
-        public void AddTrigger(IEnumerable<long> relativeSpikeTimes)
+        public List<long> AddTrigger(long triggerTime, IEnumerable<long> spikeTimes)
         {
-            foreach (long t in relativeSpikeTimes)
+            var relative = new List<long>();
+            foreach (long t in spikeTimes.Select(s => s - triggerTime))
             {
                 long offset = t + preTriggerInMicroSeconds;
                 if (offset < 0)
@@ -39,8 +41,11 @@ namespace CommonInstruments.CommonPSTH
                 if (bin < Counts.Length)
                 {
                     Counts[bin]++;
+                    relative.Add(t);
                 }
             }
+
+            return relative;
         }
     }
 }

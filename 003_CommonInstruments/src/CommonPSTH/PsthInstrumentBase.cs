@@ -33,16 +33,15 @@ namespace CommonInstruments.CommonPSTH
 
         private readonly object dataLock = new object();
         private readonly PsthAnalyzer psthAnalyzer = new PsthAnalyzer();
+        private readonly PsthAnalyzerOnlineAsciiExport onlineExport = new PsthAnalyzerOnlineAsciiExport();
         private readonly Dictionary<int, List<long>> spikes = new Dictionary<int, List<long>>();
-        private readonly Dictionary<int, long> progressPerTimestampID = new Dictionary<int, long>();
         private readonly Dictionary<int, List<PsthAnalyzerData>> analyzerResults = new Dictionary<int, List<PsthAnalyzerData>>();
         private Dictionary<int, PsthHistogram> histograms = new Dictionary<int, PsthHistogram>();
         private Dictionary<int, int> hwIdToTimestampId = new Dictionary<int, int>();
-        private TriggerStreamEntityInfo triggerEventInfo;
-        private long preTrigger = PsthInstrumentSettings.DefaultPreTrigger;
-        private long postTrigger = PsthInstrumentSettings.DefaultPostTrigger;
+        private int triggerNumber;
         private string exportDataPath;
         private string exportFileNameBase;
+        private bool isOnlineExportOpen;
 
         protected PsthInstrumentBase()
         {
@@ -54,6 +53,7 @@ namespace CommonInstruments.CommonPSTH
             AddTriggerInPort(new StreamSettings(EnStreamType.Event, EnStreamSpecificType.AnalogEvents, "Trigger", true), EnPortMultiplicity.Unlimited);
             psthInstrumentViewModel = new PsthInstrumentViewModel(this);
             psthInstrumentViewModel.EvtExportResults += args => ExportResults(args.Config);
+            psthInstrumentViewModel.UpdatePreAndPostTrigger(PreTrigger, PostTrigger);
         }
 
         public PsthInstrumentSettings PsthSettings
@@ -63,15 +63,19 @@ namespace CommonInstruments.CommonPSTH
         }
 
         /// <summary>
-        /// The number of triggers counted since the start.
+        /// The trigger configuration the settings keep the chosen trigger and the window in.
         /// </summary>
-        public int TriggerCount { get; private set; }
+        private TriggerConfiguration TriggerConfiguration => PsthSettings.TriggerSetupDictionary.Values.First().TriggerConfig1;
 
         /// <summary>
-        /// The spike counts per bin of each electrode since the start, by hardware ID; bin 0 begins
-        /// PreTrigger ms before the trigger.
+        /// The time counted before each trigger, in ms; one the settings do not offer falls back to
+        /// the default.
         /// </summary>
-        public IReadOnlyDictionary<int, long[]> Histograms => histograms.ToDictionary(h => h.Key, h => h.Value.Counts);
+        private long PreTrigger => PsthSettings.AvailablePreTrigger.Contains(TriggerConfiguration.PreTriggerTimeMilliSec)
+            ? TriggerConfiguration.PreTriggerTimeMilliSec : PsthInstrumentSettings.DefaultPreTrigger;
+
+        private long PostTrigger => PsthSettings.AvailablePostTrigger.Contains(TriggerConfiguration.PostTriggerTimeMilliSec)
+            ? TriggerConfiguration.PostTriggerTimeMilliSec : PsthInstrumentSettings.DefaultPostTrigger;
 
         protected abstract Dictionary<int, List<Roi>> GetRois(int arrayIndex);
 
@@ -96,7 +100,8 @@ namespace CommonInstruments.CommonPSTH
         /// </summary>
         public void SetTriggerEventInfo(TriggerStreamEntityInfo info)
         {
-            triggerEventInfo = info;
+            TriggerConfiguration.EventStreamIDStart = info?.StreamInfo?.TriggerStreamID;
+            TriggerConfiguration.EventEntityIDStart = info?.InfoEvent?.ID ?? -1;
         }
 
         /// <summary>
@@ -104,8 +109,8 @@ namespace CommonInstruments.CommonPSTH
         /// </summary>
         public void SetPreAndPostTrigger(long pre, long post)
         {
-            preTrigger = pre;
-            postTrigger = post;
+            TriggerConfiguration.PreTriggerTimeMilliSec = (int)pre;
+            TriggerConfiguration.PostTriggerTimeMilliSec = post;
         }
 
         public override ResultTuple SetSettingsFromXmlString(string xmlSettingsNodeString, string pathToConfigFiles, string pathToCustomLayouts)
@@ -115,6 +120,7 @@ namespace CommonInstruments.CommonPSTH
             {
                 PsthSettings = settings;
                 UserDefinedInstrumentName = settings.UserDefinedName;
+                psthInstrumentViewModel.UpdatePreAndPostTrigger(PreTrigger, PostTrigger);
             }
 
             return result;
@@ -127,7 +133,21 @@ namespace CommonInstruments.CommonPSTH
 
         public override void HandleInPortStreamSettingsChanged(StreamSettingsChangedEventArgs args, EnStreamSettingsChangedAction changedAction, out bool notifyOutPort, bool isFromDeserialize, DeviceID deviceID)
         {
+            if (changedAction == EnStreamSettingsChangedAction.ConnectionAdded)
+            {
+                progressHandler.AddStream(args.StreamSettings);
+            }
+            else if (changedAction == EnStreamSettingsChangedAction.ConnectionRemoved)
+            {
+                progressHandler.RemoveStream(args.StreamSettings.StreamID);
+            }
+
             var streamSettings = GetInPortStreamSettings();
+            if (streamSettings?.MeaLayout != null)
+            {
+                psthInstrumentViewModel.PsTsDisplayViewModel.Spikes.SetLayout(changedAction == EnStreamSettingsChangedAction.ConnectionAdded, streamSettings.SelectedArrayIndex, streamSettings.MeaLayout);
+            }
+
             if (streamSettings?.MeaLayout != null && PsthSettings.PsthAnalyzerSettings.RoiDictionary.Count > 0)
             {
                 psthInstrumentViewModel.SetLayout(changedAction == EnStreamSettingsChangedAction.ConnectionAdded, streamSettings, GetRois(streamSettings.SelectedArrayIndex));
@@ -137,16 +157,18 @@ namespace CommonInstruments.CommonPSTH
         }
 
         /// <summary>
-        /// Offers the events of the connected trigger stream, the first one chosen.
+        /// Offers the events of the connected trigger stream; the one the settings keep is chosen if
+        /// the stream has it, else the first.
         /// </summary>
         public override void HandleTriggerInPortStreamSettingsChanged(StreamSettingsChangedEventArgs args, EnStreamSettingsChangedAction changedAction, out bool notifyOutPorts, bool isFromDeserialize, DeviceID deviceID)
         {
             var triggerStream = Ports.GetTriggerInPort().InPortStreamSettings.FirstOrDefault();
             if (triggerStream?.InfoStream is InfoStreamEvent infoStream && infoStream.Entities.Count > 0)
             {
-                var first = infoStream.Entities.First();
+                var chosen = (triggerStream.StreamID.Equals(TriggerConfiguration.EventStreamIDStart) ? infoStream.Entities.FirstOrDefault(e => e.ID == TriggerConfiguration.EventEntityIDStart) : null)
+                    ?? infoStream.Entities.First();
                 var streamInfo = new TriggerStreamInfo(triggerStream.StreamID, args.SourcePort?.ID.ParentInstrument?.ID, infoStream);
-                psthInstrumentViewModel.InitTriggerStreamInfo(GetInPortStreamSettings()?.SelectedArrayIndex ?? 0, first.GroupID, first.ID, streamInfo, infoStream, deviceID);
+                psthInstrumentViewModel.InitTriggerStreamInfo(GetInPortStreamSettings()?.SelectedArrayIndex ?? 0, chosen.GroupID, chosen.ID, streamInfo, infoStream, deviceID);
                 SetTriggerEventInfo(psthInstrumentViewModel.SelectedTriggerStreamEntityInfo);
             }
             else
@@ -171,43 +193,56 @@ namespace CommonInstruments.CommonPSTH
             var setup = new TriggerSetup();
             setup.TriggerConfig1.TriggerType = EnTriggerType.SWEEP;
             setup.TriggerConfig1.TriggerMode = EnTriggerMode.Timer;
-            setup.TriggerConfig1.EventStreamIDStart = triggerEventInfo?.StreamID ?? triggerStream.StreamID;
-            setup.TriggerConfig1.EventEntityIDStart = triggerEventInfo?.InfoEvent?.ID ?? -1;
-            setup.TriggerConfig1.PreTriggerTimeMilliSec = (int)preTrigger;
-            setup.TriggerConfig1.PostTriggerTimeMilliSec = postTrigger;
+            setup.TriggerConfig1.EventStreamIDStart = TriggerConfiguration.EventStreamIDStart ?? triggerStream.StreamID;
+            setup.TriggerConfig1.EventEntityIDStart = TriggerConfiguration.EventEntityIDStart;
+            setup.TriggerConfig1.PreTriggerTimeMilliSec = (int)PreTrigger;
+            setup.TriggerConfig1.PostTriggerTimeMilliSec = PostTrigger;
             setup.AddContinuousStream(streamSettings.StreamID);
             triggerSetups = new List<TriggerSetup> { setup };
-            TriggerIntervalHandlers1 = new List<TriggerIntervalHandler> { new SweepTriggerIntervalHandler(postTrigger, preTrigger) };
+            TriggerIntervalHandlers1 = new List<TriggerIntervalHandler> { new SweepTriggerIntervalHandler(PostTrigger, PreTrigger) };
 
             lock (dataLock)
             {
                 hwIdToTimestampId = GetHwIdToTimestampId(streamSettings);
-                histograms = hwIdToTimestampId.Keys.ToDictionary(id => id, id => new PsthHistogram(preTrigger, postTrigger, BinWidthInMicroSeconds));
+                histograms = hwIdToTimestampId.Keys.ToDictionary(id => id, id => new PsthHistogram(PreTrigger, PostTrigger, BinWidthInMicroSeconds));
                 spikes.Clear();
-                progressPerTimestampID.Clear();
                 analyzerResults.Clear();
                 foreach (var pair in hwIdToTimestampId)
                 {
                     spikes[pair.Value] = new List<long>();
-                    progressPerTimestampID[pair.Value] = long.MinValue;
                     analyzerResults[pair.Key] = new List<PsthAnalyzerData>();
                 }
 
-                TriggerCount = 0;
+                triggerNumber = 0;
             }
 
             psthAnalyzer.SetSettings(PsthSettings.PsthAnalyzerSettings);
             UIAction.BeginInvoke(() =>
             {
                 psthInstrumentViewModel.InitTriggerCounter(1, 0);
+                psthInstrumentViewModel.PsTsDisplayViewModel.Spikes.ClearData();
                 psthInstrumentViewModel.PsthAnalyzerDisplayViewModel.ClearData();
             });
+            if (PsthSettings.PsthAnalyzerSettings.IsOnlineExportEnabled && exportDataPath != null)
+            {
+                onlineExport.OpenAnalyzerResultFiles(isOfflineInstrument, ID?.Instance ?? 0, UserDefinedInstrumentName, exportDataPath,
+                    string.IsNullOrEmpty(PsthSettings.PsthAnalyzerSettings.BaseFileName) ? exportFileNameBase : PsthSettings.PsthAnalyzerSettings.BaseFileName, streamSettings);
+                onlineExport.WriteParameterAndUnitLines(isOfflineInstrument, UserDefinedInstrumentName, streamSettings, PsthSettings);
+                isOnlineExportOpen = true;
+            }
+
             psthInstrumentViewModel.IsEnabled = false;
             return ResultTuple.CreateOkTuple();
         }
 
         protected override ResultTuple DoStopDataProcessing(bool fromRecordingFinished)
         {
+            if (isOnlineExportOpen)
+            {
+                onlineExport.Close(fromRecordingFinished);
+                isOnlineExportOpen = false;
+            }
+
             psthInstrumentViewModel.IsEnabled = true;
             return ResultTuple.CreateOkTuple();
         }
@@ -222,6 +257,21 @@ namespace CommonInstruments.CommonPSTH
             return ResultTuple.CreateOkTuple();
         }
 
+        /// <summary>
+        /// Queues the progress behind the spikes sent before it, so that it is handled after them.
+        /// </summary>
+        protected override void HandleEvtProgress(ProgressEventArgs progressEventArgs)
+        {
+            if (IsAddToDataQueueAllowed && ContinuousWorkItems?.IsAddingCompleted == false)
+            {
+                ContinuousWorkItems.Add(new ProgressPacketEventArgs(progressEventArgs.StreamID, progressHandler.GetMinimalProgress()));
+            }
+        }
+
+        /// <summary>
+        /// Keeps the spikes of each block; at the progress of the spike stream, counts each trigger
+        /// whose window it has passed. Nothing is counted while the stream has sent no progress.
+        /// </summary>
         protected override void DoContinuousWork(DataEventArgs dataArgs)
         {
             if (dataArgs is StopPacketEventsArgs)
@@ -230,7 +280,25 @@ namespace CommonInstruments.CommonPSTH
                 return;
             }
 
-            if (!(dataArgs is SpikeTimestampsEventArgs spikeArgs) || IsDataAcquisitionCanceled || TriggerIntervalHandlers1 == null)
+            if (IsDataAcquisitionCanceled || TriggerIntervalHandlers1 == null)
+            {
+                return;
+            }
+
+            if (dataArgs is SpikeTimestampsEventArgs spikeArgs)
+            {
+                lock (dataLock)
+                {
+                    if (spikes.TryGetValue(spikeArgs.Timestamp.TimeStampID, out var list))
+                    {
+                        list.AddRange(spikeArgs.Timestamp.TimeStamps.Select(t => t.Timestamp));
+                    }
+                }
+
+                return;
+            }
+
+            if (!(dataArgs is ProgressPacketEventArgs progress) || progress.Progress <= 0)
             {
                 return;
             }
@@ -238,22 +306,13 @@ namespace CommonInstruments.CommonPSTH
             List<WorkingInterval> intervals;
             lock (dataLock)
             {
-                int id = spikeArgs.Timestamp.TimeStampID;
-                if (!spikes.ContainsKey(id))
-                {
-                    return;
-                }
-
-                spikes[id].AddRange(spikeArgs.Timestamp.TimeStamps.Select(t => t.Timestamp));
-                progressPerTimestampID[id] = Math.Max(progressPerTimestampID[id], spikeArgs.Timestamp.To);
-                long progress = progressPerTimestampID.Values.Min();
-                intervals = TriggerIntervalHandlers1[0].GetIntervalsUpTo(progress);
+                intervals = TriggerIntervalHandlers1[0].GetIntervalsUpTo(progress.Progress);
                 foreach (var interval in intervals)
                 {
                     CountTrigger(interval);
                 }
 
-                long keepFrom = progress - (preTrigger + postTrigger) * 1000;
+                long keepFrom = progress.Progress - (PreTrigger + PostTrigger) * 1000;
                 foreach (var list in spikes.Values)
                 {
                     list.RemoveAll(t => t < keepFrom);
@@ -270,24 +329,37 @@ namespace CommonInstruments.CommonPSTH
                         psthInstrumentViewModel.IncrementTriggerCounter(0);
                     }
 
-                    psthInstrumentViewModel.PsthDisplayViewModel.SetHistograms(-preTrigger, BinWidthInMicroSeconds / 1000.0, copies);
+                    psthInstrumentViewModel.PsthDisplayViewModel.SetHistograms(copies);
                 });
             }
         }
 
         /// <summary>
-        /// Adds the spikes of the trigger's window to the histograms and analyses them.
+        /// Adds the spikes of the trigger's window to the histograms and the raster, and analyses
+        /// them.
         /// </summary>
         private void CountTrigger(WorkingInterval interval)
         {
-            TriggerCount++;
+            int number = ++triggerNumber;
             var spikesPerTimestampId = new Dictionary<int, TimeStamp[]>();
+            var raster = new Dictionary<int, List<long>>();
             foreach (var pair in hwIdToTimestampId)
             {
-                var relative = spikes[pair.Value].Where(t => t >= interval.CurrentStart && t < interval.CurrentStop).Select(t => t - interval.TriggerStart).ToList();
-                histograms[pair.Key].AddTrigger(relative);
+                var relative = histograms[pair.Key].AddTrigger(interval.TriggerStart, spikes[pair.Value]);
                 spikesPerTimestampId[pair.Value] = relative.Select(t => new TimeStamp(t, 0)).ToArray();
+                raster[pair.Key] = relative;
             }
+
+            UIAction.BeginInvoke(() =>
+            {
+                foreach (var channel in raster)
+                {
+                    foreach (long t in channel.Value)
+                    {
+                        psthInstrumentViewModel.PsTsDisplayViewModel.Spikes.AddPoint(channel.Key, 0, t / 1000.0, number);
+                    }
+                }
+            });
 
             var layout = GetInPortStreamSettings()?.MeaLayout;
             if (layout == null)
@@ -310,6 +382,11 @@ namespace CommonInstruments.CommonPSTH
                 {
                     analyzerResults[result.Key].Add(result.Value);
                     UIAction.BeginInvoke(() => psthInstrumentViewModel.PsthAnalyzerDisplayViewModel.AddAnalyzerData(result.Key, result.Value));
+                }
+
+                if (isOnlineExportOpen)
+                {
+                    onlineExport.Update(null, layout, results);
                 }
             }
         }

@@ -145,6 +145,10 @@ namespace CommonInstruments.CommonPSTH
             // If deserializing from string had worked - re-initialize the HeadstageOffsetDictionary, if it was set to null in the settings file
             if (result.IsOK() && settings.HeadstageOffsetDictionary == null)
                 settings.HeadstageOffsetDictionary = new Dictionary<string, int>();
+
+            // Files written without trigger setups get the default one, which keeps the window.
+            if (result.IsOK() && settings.TriggerSetupDictionary == null)
+                settings.SetDefaultTriggerSetup();
         
             // The caller should check result before relying on the loaded values.
             return result;

@@ -8,7 +8,7 @@ namespace BranelorDisplayControls.PsthDisplay
 {
     /// <summary>
     /// The PSTH display: per electrode of the shown array its histogram, the spike counts per bin
-    /// it is given, and its regions of interest.
+    /// it is given.
     /// </summary>
     public class PsthDisplayViewModel : ViewModelBase
     {
@@ -22,8 +22,6 @@ namespace BranelorDisplayControls.PsthDisplay
 
         public DisplayElectrodeArrayLayout Layout { get; private set; }
 
-        public Dictionary<int, List<Roi>> Rois { get; private set; }
-
         public ObservableCollection<int> Electrodes { get; }
 
         /// <summary>
@@ -31,18 +29,10 @@ namespace BranelorDisplayControls.PsthDisplay
         /// </summary>
         public Dictionary<int, long[]> Histograms { get; private set; }
 
-        /// <summary>
-        /// The start of the first bin, in ms relative to the trigger, and the width of a bin in ms.
-        /// </summary>
-        public double FirstBinStart { get; private set; }
-
-        public double BinWidth { get; private set; }
-
         public void SetLayout(int arrayIndex, DisplayElectrodeArrayLayout layout, Dictionary<int, List<Roi>> roiMap)
         {
             ArrayIndex = arrayIndex;
             Layout = layout;
-            Rois = roiMap;
             Electrodes.Clear();
             foreach (int hardwareID in layout.Electrodes.Keys)
             {
@@ -52,10 +42,8 @@ namespace BranelorDisplayControls.PsthDisplay
             OnChanged(nameof(Layout));
         }
 
-        public void SetHistograms(double firstBinStart, double binWidth, Dictionary<int, long[]> histograms)
+        public void SetHistograms(Dictionary<int, long[]> histograms)
         {
-            FirstBinStart = firstBinStart;
-            BinWidth = binWidth;
             Histograms = histograms;
             OnChanged(nameof(Histograms));
         }
