@@ -14,6 +14,7 @@ using CommonInstruments.CommonRecorder;
 using CommonInstruments.CommonSpikeAnalyzer;
 using CommonInstruments.CommonSpikeDetector;
 using CommonInstruments.CommonSweepAnalyzer;
+using CommonInstruments.CommonSweeps;
 using GalteLio.Persistance;
 using GalteLio.Parameter;
 using NorneMex.Core.Instruments.Accessories;
@@ -301,26 +302,58 @@ namespace Tests
             Assert.NotEqual(small[0], large[0]);
             Assert.Equal(large[0], sorter.GetUnit(new Spike { Cutout = Shape(300) }));
         }
-            [Fact]
-        public void SweepAnalyzerMeasuresEachRegionOfInterestAndThePairedPulseRatio()
+
+        [Fact]
+        public void SweepsAverageTheLastSweepsOfEachChannel()
         {
-            // 10 kHz, first sample 10 ms before the trigger; a negative pulse of -100 µV at 5 ms and
-            // one of -50 µV at 25 ms after it, each falling over 1 ms.
-            var samples = new double[500];
-            for (int i = 0; i < 10; i++)
+            // Five sweeps of 300 samples on two channels, averaged over the last five as SweepsBase
+            // averages each channel: channel 10 holds a pulse of -50 µV, channel 11 10 µV times the
+            // number of the sweep.
+            var averagers = new[] { 10, 11 }.ToDictionary(hw => hw, hw => new Averager(AverageType.AverageLastN, 5));
+            for (int sweep = 1; sweep <= 5; sweep++)
             {
-                samples[140 + i] = -10 * (i + 1);
-                samples[340 + i] = -5 * (i + 1);
+                Assert.False(averagers[10].IsCompleted);
+                var pulse = new int[300];
+                pulse[150] = -50;
+                averagers[10].AddItem(pulse);
+                averagers[11].AddItem(Enumerable.Repeat(10 * sweep, 300).ToArray());
             }
 
-            var rois = new List<Roi> { new Roi(0, 20000000), new Roi(20000000, 40000000) };
-            var events = SweepAnalyzerAlgorithm.AnalyzeSweep(4, 123, samples, -10000, 100, rois);
+            Assert.All(averagers.Values, a => Assert.True(a.IsCompleted));
+            Assert.Equal(5, averagers[11].GetNumberOfSamples());
+            long[] mean = averagers[11].GetMean();
+            Assert.All(mean, m => Assert.Equal(30, m));
+            Assert.All(averagers[11].GetStdDeviation(mean), s => Assert.Equal(15, s));
+            Assert.Equal(-50, averagers[10].GetMean()[150]);
+            Assert.Equal(0, averagers[10].GetStdDeviation(averagers[10].GetMean())[150]);
+
+            // A sixth sweep replaces the first.
+            averagers[11].AddItem(Enumerable.Repeat(60, 300).ToArray());
+            Assert.Equal(40, averagers[11].GetMean()[0]);
+        }
+
+        [Fact]
+        public void SweepAnalyzerMeasuresTheRegionsBeforeAndAfterTheTriggerAndThePairedPulseRatio()
+        {
+            // 10 kHz, the sweep beginning 10 ms before the trigger, as SweepsBase sets its PreInterval;
+            // a negative pulse of -100 µV 5 ms before the trigger and one of -50 µV 5 ms after it, each
+            // falling over 1 ms.
+            var samples = new double[300];
+            for (int i = 0; i < 10; i++)
+            {
+                samples[40 + i] = -10 * (i + 1);
+                samples[140 + i] = -5 * (i + 1);
+            }
+
+            var rois = new List<Roi> { new Roi(-10000000, 0), new Roi(0, 20000000) };
+            var events = SweepAnalyzerAlgorithm.AnalyzeSweep(4, 123, samples, 10, 100, rois);
 
             Assert.Equal(3, events.Count);
             Assert.Equal(-100, events[0].ParameterValues[EnSweepAnalyzerParameter.Minimum]);
-            Assert.Equal(4900, events[0].ParameterValues[EnSweepAnalyzerParameter.TimeMinimum]);
+            Assert.Equal(-5100, events[0].ParameterValues[EnSweepAnalyzerParameter.TimeMinimum]);
             Assert.Equal(100, events[0].ParameterValues[EnSweepAnalyzerParameter.PeakPeak]);
             Assert.Equal(-50, events[1].ParameterValues[EnSweepAnalyzerParameter.Minimum]);
+            Assert.Equal(4900, events[1].ParameterValues[EnSweepAnalyzerParameter.TimeMinimum]);
             Assert.Equal(-55, events[0].ParameterValues[EnSweepAnalyzerParameter.Area], 6);
             Assert.Equal(-100000, events[0].ParameterValues[EnSweepAnalyzerParameter.Slope1090], 0);
             Assert.Equal(500, events[2].ParameterValues[EnSweepAnalyzerParameter.PairedPulseMinimum], 6);
@@ -353,7 +386,8 @@ namespace Tests
             Assert.Equal(EnFilenamePrefixSuffix.Date, read.Suffix);
             Assert.NotNull(read.TriggerSetup);
         }
-            private static RawDataPacket<int> Packet(params (int id, int[] data)[] channels)
+
+        private static RawDataPacket<int> Packet(params (int id, int[] data)[] channels)
         {
             return new RawDataPacket<int>(0, 300, channels.ToDictionary(c => c.id, c => new DataChunk<int>(c.id, 0, false, c.data)));
         }

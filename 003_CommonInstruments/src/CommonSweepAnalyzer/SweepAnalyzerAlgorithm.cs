@@ -14,10 +14,12 @@ namespace CommonInstruments.CommonSweepAnalyzer
     {
         /// <summary>
         /// An event per region of interest of the sweep; with two regions, a third one with the
-        /// paired pulse ratios. Region bounds are in ns after the trigger.
+        /// paired pulse ratios. Region bounds are in ns after the trigger; the sweep begins
+        /// <paramref name="preTriggerInMilliSeconds"/> ms (its PreInterval) before the trigger.
         /// </summary>
-        public static List<SweepAnalyzerEvent> AnalyzeSweep(int hwid, long timestamp, double[] samples, double firstSampleTime, double sampleInterval, List<Roi> rois)
+        public static List<SweepAnalyzerEvent> AnalyzeSweep(int hwid, long timestamp, double[] samples, long preTriggerInMilliSeconds, double sampleInterval, List<Roi> rois)
         {
+            double firstSampleTime = -preTriggerInMilliSeconds * 1000.0;
             var events = rois.Select(roi => new SweepAnalyzerEvent(hwid, timestamp,
                 Analyze(samples, firstSampleTime, sampleInterval, roi.From / 1000.0, roi.To / 1000.0))).ToList();
             if (events.Count == 2)

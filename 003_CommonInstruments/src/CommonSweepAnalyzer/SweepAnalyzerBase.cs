@@ -38,6 +38,7 @@ namespace CommonInstruments.CommonSweepAnalyzer
                 InfoStream = new InfoStreamSegment()
             });
             sweepAnalyzerViewModel = new SweepAnalyzerViewModel(this);
+            sweepAnalyzerViewModel.EvtExportResults += ExportResults;
             sweepAnalyzerViewModel.EvtNumberOfRoisChanged += number =>
             {
                 SweepAnalyzerSettings.AddOrRemoveRois(number);
@@ -50,12 +51,6 @@ namespace CommonInstruments.CommonSweepAnalyzer
             get => (SweepAnalyzerSettings)Settings;
             set => Settings = value;
         }
-
-        /// <summary>
-        /// The results since the start: per hardware ID, per sweep, an event per region of interest
-        /// and, with two regions, one with the paired pulse ratios.
-        /// </summary>
-        public IReadOnlyDictionary<int, List<List<SweepAnalyzerEvent>>> Results => results;
 
         protected abstract Dictionary<int, List<Roi>> GetRois(int arrayIndex);
 
@@ -166,7 +161,6 @@ namespace CommonInstruments.CommonSweepAnalyzer
             var segment = segmentArgs.Segment;
             var info = (streamSettings.InfoStream as InfoStreamSegment)?.Entities.FirstOrDefault(e => e.ID == segment.SegmentID);
             double sampleInterval = 1e6 / (double)streamSettings.PhysicalUnitInfoHandler.GetSampleRate();
-            double firstSampleTime = -(info?.PreInterval ?? 0);
             foreach (var channel in segment.Segments)
             {
                 int arrayIndex = streamSettings.MeaLayout.GetArrayFromHardwareID(channel.Key);
@@ -177,7 +171,7 @@ namespace CommonInstruments.CommonSweepAnalyzer
                 }
 
                 double factor = info != null && info.SourceChannels.TryGetValue(channel.Key, out var source) ? source.ConversionFactor / 1e6 : 1;
-                var events = SweepAnalyzerAlgorithm.AnalyzeSweep(channel.Key, segment.TimeStamp, channel.Value.Select(v => v * factor).ToArray(), firstSampleTime, sampleInterval, channelRois);
+                var events = SweepAnalyzerAlgorithm.AnalyzeSweep(channel.Key, segment.TimeStamp, channel.Value.Select(v => v * factor).ToArray(), info?.PreInterval ?? 0, sampleInterval, channelRois);
                 lock (resultLock)
                 {
                     if (!results.TryGetValue(channel.Key, out var list))
@@ -195,14 +189,39 @@ namespace CommonInstruments.CommonSweepAnalyzer
                         new Dictionary<int, List<List<SweepAnalyzerEvent>>> { { channel.Key, new List<List<SweepAnalyzerEvent>> { events } } });
                 }
 
-                int hwid = channel.Key;
-                var sweep = channel.Value;
-                UIAction.BeginInvoke(() =>
-                {
-                    sweepAnalyzerViewModel.sweepAnalyzerDisplayViewModel.SetSweep(hwid, sweep);
-                    sweepAnalyzerViewModel.SweepAnalyzerParameterDisplayViewModel.AddSweepAnalyzerEvent(events[0]);
-                });
+                UIAction.BeginInvoke(() => sweepAnalyzerViewModel.SweepAnalyzerParameterDisplayViewModel.AddSweepAnalyzerEvent(events[0]));
             }
+        }
+
+        /// <summary>
+        /// Writes the results of every electrode, or of the chosen ones, a line per sweep, with the
+        /// exporter of the online export.
+        /// </summary>
+        private void ExportResults(SweepExportEventArgs args)
+        {
+            var streamSettings = GetInPortStreamSettings();
+            if (streamSettings?.MeaLayout == null)
+            {
+                return;
+            }
+
+            var exporter = new SweepAnalyzerOnlineAsciiExport();
+            exporter.OpenAnalyzerResultFiles(isOfflineInstrument, ID?.Instance ?? 0, UserDefinedInstrumentName, exportDataPath ?? Environment.GetFolderPath(Environment.SpecialFolder.Personal),
+                string.IsNullOrEmpty(SweepAnalyzerSettings.BaseFileName) ? exportFileNameBase ?? "SweepAnalyzer" : SweepAnalyzerSettings.BaseFileName, streamSettings);
+            exporter.WriteParameterAndUnitLines(isOfflineInstrument, UserDefinedInstrumentName, streamSettings, SweepAnalyzerSettings);
+            lock (resultLock)
+            {
+                foreach (var channel in results.Where(r => args.All || args.SelectedChannels.Any(c => c.Item1 == r.Key)))
+                {
+                    foreach (var events in channel.Value)
+                    {
+                        exporter.WriteSweepAnalyzerResultToFile(SweepAnalyzerSettings.NumberOfRois, streamSettings.MeaLayout,
+                            new Dictionary<int, List<List<SweepAnalyzerEvent>>> { { channel.Key, new List<List<SweepAnalyzerEvent>> { events } } });
+                    }
+                }
+            }
+
+            exporter.Close(false);
         }
     }
 }

@@ -6,8 +6,7 @@ using WpfTools.MVVM;
 namespace BranelorDisplayControls.SweepAnalyzerDisplay
 {
     /// <summary>
-    /// The sweep analyzer's sweep display: per electrode the last sweep it was given and the
-    /// regions of interest it is analysed in.
+    /// The sweep analyzer's sweep display: the electrodes of the shown array.
     /// </summary>
     public class SweepAnalyzerDisplayViewModel : ViewModelBase
     {
@@ -26,21 +25,10 @@ namespace BranelorDisplayControls.SweepAnalyzerDisplay
 
         public DisplayElectrodeArrayLayout Layout { get; private set; }
 
-        public Dictionary<int, List<Roi>> Rois { get; private set; }
-
-        public Dictionary<int, int[]> LastSweeps { get; } = new Dictionary<int, int[]>();
-
         public void SetLayout(DisplayElectrodeArrayLayout layout, Dictionary<int, List<Roi>> roiMap)
         {
             Layout = layout;
-            Rois = roiMap;
-            LastSweeps.Clear();
             OnChanged(nameof(Layout));
-        }
-
-        public void SetSweep(int hardwareID, int[] sweep)
-        {
-            LastSweeps[hardwareID] = sweep;
         }
     }
 }
