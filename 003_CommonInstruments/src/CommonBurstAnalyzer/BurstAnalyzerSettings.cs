@@ -32,8 +32,8 @@ namespace CommonInstruments.CommonBurstAnalyzer
             BurstAnalyzerParameterDisplaySettings = new BurstAnalyzerParameterDisplaySettings();
             NetworkBurstAnalyzerParameterDisplaySettings = new NetworkBurstAnalyzerParameterDisplaySettings();
 
-            // Mean firing rate is the only analyzer parameter selected by default; the list has a
-            // private setter, so callers change its contents, not the reference.
+            // The spike frequency in a burst is the only analyzer parameter selected by default;
+            // the list has a private setter, so callers change its contents, not the reference.
             AnalyzerParameters = new List<GalteLio.Parameter.EnBurstAnalyzerParameter> { GalteLio.Parameter.EnBurstAnalyzerParameter.Frequency };
         }
 

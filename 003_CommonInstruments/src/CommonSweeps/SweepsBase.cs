@@ -38,7 +38,7 @@ namespace CommonInstruments.CommonSweeps
 		private List<List<RawDataPacket<int>>> rawDataPackets;
 		/// <summary>
 		/// Keyed by hardware channel ID. It is null when averaging is off, so use it only under the
-		/// PerBurst/PerRecording cases.
+		/// SumUp/AverageLastN cases.
 		/// </summary>
 		protected Dictionary<int, Averager> averagerDictionary;
 		protected readonly SampledDataStreamSettings sweepStreamSettings;
@@ -359,7 +359,7 @@ namespace CommonInstruments.CommonSweeps
 					}
 				}
 				// Progress moves on the average port even when no average was sent. This covers
-				// NoAverage too, so consumers of the average stream are not left waiting.
+				// Disabled too, so consumers of the average stream are not left waiting.
 				Ports.GetDataOutPort(EnStreamType.AverageSweep).SendEvtProgress(new ProgressEventArgs(rawDataPacket.To, this.averageStreamSettings.StreamID));
 			}
 		}

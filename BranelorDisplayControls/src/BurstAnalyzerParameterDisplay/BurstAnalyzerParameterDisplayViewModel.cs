@@ -20,14 +20,11 @@ namespace BranelorDisplayControls.BurstAnalyzerParameterDisplay
         public BurstAnalyzerParameterDisplayViewModel(BurstAnalyzerParameterDisplaySettings displaySettings)
         {
             DisplaySettings = displaySettings;
-            ShownParameters = new List<EnBurstAnalyzerParameter>();
             BurstAnalyzerParameterOverviewDisplayViewModel = new ChannelDisplayViewModel(
                 Enum.GetValues(typeof(EnBurstAnalyzerParameter)).Cast<EnBurstAnalyzerParameter>().OrderBy(p => (int)p).Select(p => p.ToString()));
         }
 
         public BurstAnalyzerParameterDisplaySettings DisplaySettings { get; private set; }
-
-        public List<EnBurstAnalyzerParameter> ShownParameters { get; private set; }
 
         public ChannelDisplayViewModel BurstAnalyzerParameterOverviewDisplayViewModel { get; }
 
@@ -40,7 +37,6 @@ namespace BranelorDisplayControls.BurstAnalyzerParameterDisplay
         public void SetDisplaySettings(BurstAnalyzerParameterDisplaySettings displaySettings, List<EnBurstAnalyzerParameter> parameters)
         {
             DisplaySettings = displaySettings;
-            ShownParameters = parameters;
         }
 
         public void SetLayout(bool reinitialize, int arrayIndex, MeaLayout meaLayout)

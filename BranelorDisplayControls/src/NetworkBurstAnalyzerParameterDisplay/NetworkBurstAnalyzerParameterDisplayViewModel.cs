@@ -24,13 +24,10 @@ namespace BranelorDisplayControls.NetworkBurstAnalyzerParameterDisplay
         public NetworkBurstAnalyzerParameterDisplayViewModel(NetworkBurstAnalyzerParameterDisplaySettings displaySettings)
         {
             DisplaySettings = displaySettings;
-            ShownParameters = new List<EnBurstAnalyzerParameter>();
             NetworkBurstAnalyzerParameterZoomDisplayViewModelItems = new List<TraceViewModel>();
         }
 
         public NetworkBurstAnalyzerParameterDisplaySettings DisplaySettings { get; private set; }
-
-        public List<EnBurstAnalyzerParameter> ShownParameters { get; private set; }
 
         /// <summary>
         /// A trace per array, by array index.
@@ -42,7 +39,6 @@ namespace BranelorDisplayControls.NetworkBurstAnalyzerParameterDisplay
         public void SetDisplaySettings(NetworkBurstAnalyzerParameterDisplaySettings displaySettings, List<EnBurstAnalyzerParameter> parameters)
         {
             DisplaySettings = displaySettings;
-            ShownParameters = parameters;
         }
 
         public void SetLayout(bool reinitialize, int arrayIndex, MeaLayout meaLayout)

@@ -18,12 +18,9 @@ namespace BranelorDisplayControls.PsthDisplay
             : base(Enum.GetValues(typeof(EnPsthAnalyzerParameter)).Cast<EnPsthAnalyzerParameter>().OrderBy(p => (int)p).Select(p => p.ToString()))
         {
             DisplaySettings = displaySettings;
-            IsOnline = isOnline;
         }
 
         public PsthAnalyzerDisplaySettings DisplaySettings { get; }
-
-        public bool IsOnline { get; }
 
         public void AddAnalyzerData(int hardwareID, PsthAnalyzerData data)
         {

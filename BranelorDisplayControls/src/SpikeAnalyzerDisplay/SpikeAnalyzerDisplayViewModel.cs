@@ -21,22 +21,10 @@ namespace BranelorDisplayControls.SpikeAnalyzerDisplay
         public SpikeAnalyzerDisplayViewModel(List<EnAllSpikeAnalyzerParameter> parameters, SpikeAnalyzerDisplaySettings displaySettings, bool isSpikeDisplay)
             : base(AllParameters.Select(p => p.ToString()))
         {
-            Parameters = parameters;
             DisplaySettings = displaySettings;
-            IsSpikeDisplay = isSpikeDisplay;
         }
 
-        /// <summary>
-        /// The parameters the display shows.
-        /// </summary>
-        public List<EnAllSpikeAnalyzerParameter> Parameters { get; }
-
         public SpikeAnalyzerDisplaySettings DisplaySettings { get; }
-
-        /// <summary>
-        /// True for the display of single spikes, false for the display of bins.
-        /// </summary>
-        public bool IsSpikeDisplay { get; }
 
         public void AddAnalyzerData(int hardwareID, IEnumerable<SpikeAnalyzerData> data)
         {

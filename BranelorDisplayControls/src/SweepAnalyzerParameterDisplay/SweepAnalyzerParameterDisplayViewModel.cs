@@ -42,11 +42,6 @@ namespace BranelorDisplayControls.SweepAnalyzerParameterDisplay
         /// </summary>
         public event Action<Tuple<bool, DisplayIdent, string>> EvtChannelSelectedForExport;
 
-        public void SelectChannelForExport(bool selected, DisplayIdent channel, string name)
-        {
-            EvtChannelSelectedForExport?.Invoke(Tuple.Create(selected, channel, name));
-        }
-
         public void AddSweepAnalyzerEvent(SweepAnalyzerEvent analyzerEvent)
         {
             double x = analyzerEvent.Timestamp / 1e6;

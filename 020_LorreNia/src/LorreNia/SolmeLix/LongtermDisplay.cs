@@ -37,8 +37,8 @@ namespace LorreNia.SolmeLix
             // The display view model is handed the same settings object, so later edits to the
             // settings reach both views.
             LongtermDisplayViewModel.LongtermDisplayDisplayViewModel.SetDisplaySettings(LongtermDisplaySettings.LongtermDisplayDisplaySettings);
-            // Accepts only raw sampled analog input; the analog info stream is filled in when a
-            // source stream is connected.
+            // Accepts only raw electrode data; the analog info stream is filled in when a source
+            // stream is connected.
             StreamSettings streamSettings = new StreamSettings(EnStreamType.Electrode, EnStreamSpecificType.ElectrodeRaw, "e2f0f7ba-41d7-4c42-ba6e-510c6f969247", true)
             {
                 InfoStream = new InfoStreamAnalog()
