@@ -14,9 +14,11 @@ using CommonInstruments.CommonRecorder;
 using CommonInstruments.CommonSpikeAnalyzer;
 using CommonInstruments.CommonSpikeDetector;
 using CommonInstruments.CommonSweepAnalyzer;
+using CommonInstruments.CommonSweeps;
 using GalteLio.Persistance;
 using GalteLio.Parameter;
 using NorneMex.Core.Instruments.Accessories;
+using NorneMex.Core.Instruments.TriggerHandling;
 using NorneMex.Core.Streams;
 using Xunit;
 
@@ -94,51 +96,84 @@ namespace Tests
         }
 
         [Fact]
-        public void NetworkBurstIsFoundWhenEnoughChannelsBurstTogether()
+        public void NetworkBurstIsFoundAtThePacketsProgressAfterItsChannelsFellSilent()
         {
-            var settings = new NetworkBurstDetectorSettings(true) { MinChannelsActive = 3, MinSimultaneousChannels = 2 };
-            var detector = new NetworkBurstDetector(0)
+            // Three channels in packets of 100 ms, a block only for a channel that spiked, as the spike
+            // detector sends them: channels 0 and 1 burst together at 1 s and then fall silent.
+            var settings = new BurstDetectorSettings(true);
+            var network = new NetworkBurstDetector(0)
             {
-                MinChannelsActive = settings.MinChannelsActive,
-                MinSimultaneousChannels = settings.MinSimultaneousChannels,
-                SpikeCountMode = settings.SpikeCountMode,
-                MaxSpikeBurstDecisionDelay = 100000,
+                MinChannelsActive = 2,
+                MinSimultaneousChannels = 2,
+                SpikeCountMode = NetworkBurstDetectorAlgorithm.enSpikeCountMode.TotalSpikeCount,
+                MaxSpikeBurstDecisionDelay = NetworkBurstDetectorSettings.GetMaxSpikeBurstDecisionDelay(settings),
             };
-            detector.SetNumberOfChannels(3);
+            network.SetNumberOfChannels(3);
             var found = new List<Burst>();
-            detector.EvtNetworkBurstDetected += (s, e) => found.Add(e.eventArgs.NetworkBurst);
-
-            for (int channel = 1; channel <= 3; channel++)
+            network.EvtNetworkBurstDetected += (s, e) => found.Add(e.eventArgs.NetworkBurst);
+            var detectors = Enumerable.Range(0, 3).Select(channel =>
             {
-                detector.AddTimeStamps(channel, Spikes(1000 + channel * 10, 1050, 1100 + channel * 10));
-                detector.CollectBurst(channel, new Burst(channel, (1000 + channel * 10) * 1000, (100 * 1000), 3));
+                var detector = Detector(new List<(BurstDetectorAlgorithm.BurstEventArgs burst, long interval)>());
+                detector.EvtBurstEnd += (s, e) => network.CollectBurst(channel, e.Item1.Burst);
+                return detector;
+            }).ToList();
+            var blocks = new Dictionary<long, (int channel, long[] milliseconds)[]>
+            {
+                { 300, new[] { (2, new long[] { 250 }) } },
+                { 1100, new[] { (0, new long[] { 1000, 1020, 1040, 1060 }), (1, new long[] { 1010, 1030, 1050, 1070 }) } },
+            };
+
+            for (long progress = 100; progress <= 1300; progress += 100)
+            {
+                foreach (var (channel, milliseconds) in blocks.TryGetValue(progress, out var packet) ? packet : new (int, long[])[0])
+                {
+                    detectors[channel].AddTimestamps(Spikes(milliseconds));
+                    network.AddTimeStamps(channel, Spikes(milliseconds));
+                }
+
+                BurstAnalyzerBase.AdvanceDetectors(progress * 1000, 100000, detectors, new[] { network });
             }
 
-            // A lone burst of one channel much later is no network burst.
-            detector.CollectBurst(1, new Burst(1, 5000000, 50000, 3));
-            detector.AnalyzeCollectedBursts();
-            detector.SetCurrentTimestamp(10000000, 100000);
-
-            var networkBurst = Assert.Single(found);
-            Assert.Equal(1010000, networkBurst.Timestamp);
-            Assert.Equal(120000, networkBurst.Duration);
-            Assert.Equal(9, networkBurst.SpikeCount);
+            // From the first to the last spike of the two bursts, all eight spikes of the array in it,
+            // their rate per channel of the array.
+            var burst = Assert.Single(found);
+            Assert.Equal((1000000L, 70000L, 8), (burst.Timestamp, burst.Duration, burst.SpikeCount));
+            Assert.Equal(8 / 0.07 / 3, burst.SpikeFrequency, 6);
         }
 
         [Fact]
-        public void PsthCountsTheSpikesAroundEachTriggerPerBin()
+        public void PsthCountsEachTriggersSpikesOnceTheProgressHasPassedItsWindow()
         {
-            var histogram = new PsthHistogram(10, 20, PsthInstrumentBase.BinWidthInMicroSeconds);
+            // 10 ms before and 50 ms after triggers at 500 and 1200 ms; electrode 11 does not spike.
+            var handler = new SweepTriggerIntervalHandler(50, 10);
+            var histograms = new[] { 10, 11 }.ToDictionary(hw => hw, hw => new PsthHistogram(10, 50, PsthInstrumentBase.BinWidthInMicroSeconds));
+            var spikes = new Dictionary<int, long[]>
+            {
+                { 10, new long[] { 495, 505, 540, 560, 1190, 1210, 1249 }.Select(ms => ms * 1000).ToArray() },
+                { 11, new long[0] },
+            };
+            handler.AddTriggerEvent(500000, null);
+            handler.AddTriggerEvent(1200000, null);
+            var relative = new List<long>();
+            void Count(long progress)
+            {
+                foreach (var interval in handler.GetIntervalsUpTo(progress))
+                {
+                    relative.AddRange(histograms[10].AddTrigger(interval.TriggerStart, spikes[10]));
+                    Assert.Empty(histograms[11].AddTrigger(interval.TriggerStart, spikes[11]));
+                }
+            }
 
-            histogram.AddTrigger(new long[] { -10000, -9500, 0, 500, 19999, 20000, -10001 });
-            histogram.AddTrigger(new long[] { 0, 5000 });
-
-            Assert.Equal(30, histogram.Counts.Length);
-            Assert.Equal(2, histogram.Counts[0]);
-            Assert.Equal(3, histogram.Counts[10]);
-            Assert.Equal(1, histogram.Counts[15]);
-            Assert.Equal(1, histogram.Counts[29]);
-            Assert.Equal(7, histogram.Counts.Sum());
+            Count(0);
+            Assert.Empty(relative);
+            Count(1200000);
+            Assert.Equal(new long[] { -5000, 5000, 40000 }, relative);
+            Count(1500000);
+            Assert.Equal(new long[] { -5000, 5000, 40000, -10000, 10000, 49000 }, relative);
+            Assert.Equal(60, histograms[10].Counts.Length);
+            Assert.Equal(new[] { 0, 5, 15, 20, 50, 59 }, Enumerable.Range(0, 60).Where(bin => histograms[10].Counts[bin] == 1));
+            Assert.Equal(6, histograms[10].Counts.Sum());
+            Assert.Equal(0, histograms[11].Counts.Sum());
         }
 
         [Fact]
@@ -175,6 +210,50 @@ namespace Tests
             Assert.Equal(new long[] { 100000, 200000 }, bins.AnalyzerData.Select(d => d.timestamp));
             Assert.Equal(5, analyzer.GetTotalNumberOfSpikes(3));
             Assert.Equal(1, analyzer.GetHistogram(3)[2]);
+        }
+
+        [Fact]
+        public void SpikeAnalyzerClosesTheBinsOfSilentChannelsAndAfterTheLastSpikeAtTheProgress()
+        {
+            // Bins of 200 ms, packets of 100 ms; a block only for a channel that spiked.
+            var analyzer = new Analyzer();
+            var bins = new Dictionary<int, List<SpikeAnalyzerData>>();
+            foreach (int id in new[] { 0, 1, 2 })
+            {
+                analyzer.AddAnalyzer(id);
+                bins[id] = new List<SpikeAnalyzerData>();
+            }
+
+            analyzer.SetSettings(new SpikeAnalyzerSettings { BinTime = 200000000 });
+            analyzer.Reset();
+            analyzer.SetStartTimeForFirstBin(0);
+            var stream = new StreamID(EnStreamType.TimeStamp, EnStreamSpecificType.TimeStamp, "Spikes", Guid.NewGuid());
+            var blocks = new Dictionary<long, (int id, long from, long[] milliseconds)[]>
+            {
+                { 100, new[] { (0, 0L, new long[] { 50 }) } },
+                { 200, new[] { (0, 100L, new long[] { 150 }), (1, 0L, new long[] { 120 }) } },
+                { 500, new[] { (0, 200L, new long[] { 450 }) } },
+            };
+
+            for (long progress = 100; progress <= 1000; progress += 100)
+            {
+                foreach (var (id, from, milliseconds) in blocks.TryGetValue(progress, out var packet) ? packet : new (int, long, long[])[0])
+                {
+                    analyzer.AnalyzeSpikes(new SpikeTimestampsEventArgs(stream, new DataTimeStamp(id, from * 1000, progress * 1000, false, Spikes(milliseconds))), out _, out var binEvent);
+                    bins[id].AddRange(binEvent.AnalyzerData);
+                }
+
+                foreach (var missing in analyzer.GetAnalyzerDataForMissingBins(progress * 1000))
+                {
+                    bins[missing.Key].AddRange(missing.Value.AnalyzerData);
+                }
+            }
+
+            Assert.All(bins.Values, b => Assert.Equal(new long[] { 200000, 400000, 600000, 800000, 1000000 }, b.Select(d => d.timestamp)));
+            Assert.Equal(new[] { 2.0, 0, 1, 0, 0 }, bins[0].Select(d => d.number));
+            Assert.Equal(new[] { 1.0, 0, 0, 0, 0 }, bins[1].Select(d => d.number));
+            Assert.Equal(new[] { 0.0, 0, 0, 0, 0 }, bins[2].Select(d => d.number));
+            Assert.Equal(10, bins[0][0].frequency, 6);
         }
 
         [Fact]
@@ -223,26 +302,58 @@ namespace Tests
             Assert.NotEqual(small[0], large[0]);
             Assert.Equal(large[0], sorter.GetUnit(new Spike { Cutout = Shape(300) }));
         }
-            [Fact]
-        public void SweepAnalyzerMeasuresEachRegionOfInterestAndThePairedPulseRatio()
+
+        [Fact]
+        public void SweepsAverageTheLastSweepsOfEachChannel()
         {
-            // 10 kHz, first sample 10 ms before the trigger; a negative pulse of -100 µV at 5 ms and
-            // one of -50 µV at 25 ms after it, each falling over 1 ms.
-            var samples = new double[500];
-            for (int i = 0; i < 10; i++)
+            // Five sweeps of 300 samples on two channels, averaged over the last five as SweepsBase
+            // averages each channel: channel 10 holds a pulse of -50 µV, channel 11 10 µV times the
+            // number of the sweep.
+            var averagers = new[] { 10, 11 }.ToDictionary(hw => hw, hw => new Averager(AverageType.AverageLastN, 5));
+            for (int sweep = 1; sweep <= 5; sweep++)
             {
-                samples[140 + i] = -10 * (i + 1);
-                samples[340 + i] = -5 * (i + 1);
+                Assert.False(averagers[10].IsCompleted);
+                var pulse = new int[300];
+                pulse[150] = -50;
+                averagers[10].AddItem(pulse);
+                averagers[11].AddItem(Enumerable.Repeat(10 * sweep, 300).ToArray());
             }
 
-            var rois = new List<Roi> { new Roi(0, 20000000), new Roi(20000000, 40000000) };
-            var events = SweepAnalyzerAlgorithm.AnalyzeSweep(4, 123, samples, -10000, 100, rois);
+            Assert.All(averagers.Values, a => Assert.True(a.IsCompleted));
+            Assert.Equal(5, averagers[11].GetNumberOfSamples());
+            long[] mean = averagers[11].GetMean();
+            Assert.All(mean, m => Assert.Equal(30, m));
+            Assert.All(averagers[11].GetStdDeviation(mean), s => Assert.Equal(15, s));
+            Assert.Equal(-50, averagers[10].GetMean()[150]);
+            Assert.Equal(0, averagers[10].GetStdDeviation(averagers[10].GetMean())[150]);
+
+            // A sixth sweep replaces the first.
+            averagers[11].AddItem(Enumerable.Repeat(60, 300).ToArray());
+            Assert.Equal(40, averagers[11].GetMean()[0]);
+        }
+
+        [Fact]
+        public void SweepAnalyzerMeasuresTheRegionsBeforeAndAfterTheTriggerAndThePairedPulseRatio()
+        {
+            // 10 kHz, the sweep beginning 10 ms before the trigger, as SweepsBase sets its PreInterval;
+            // a negative pulse of -100 µV 5 ms before the trigger and one of -50 µV 5 ms after it, each
+            // falling over 1 ms.
+            var samples = new double[300];
+            for (int i = 0; i < 10; i++)
+            {
+                samples[40 + i] = -10 * (i + 1);
+                samples[140 + i] = -5 * (i + 1);
+            }
+
+            var rois = new List<Roi> { new Roi(-10000000, 0), new Roi(0, 20000000) };
+            var events = SweepAnalyzerAlgorithm.AnalyzeSweep(4, 123, samples, 10, 100, rois);
 
             Assert.Equal(3, events.Count);
             Assert.Equal(-100, events[0].ParameterValues[EnSweepAnalyzerParameter.Minimum]);
-            Assert.Equal(4900, events[0].ParameterValues[EnSweepAnalyzerParameter.TimeMinimum]);
+            Assert.Equal(-5100, events[0].ParameterValues[EnSweepAnalyzerParameter.TimeMinimum]);
             Assert.Equal(100, events[0].ParameterValues[EnSweepAnalyzerParameter.PeakPeak]);
             Assert.Equal(-50, events[1].ParameterValues[EnSweepAnalyzerParameter.Minimum]);
+            Assert.Equal(4900, events[1].ParameterValues[EnSweepAnalyzerParameter.TimeMinimum]);
             Assert.Equal(-55, events[0].ParameterValues[EnSweepAnalyzerParameter.Area], 6);
             Assert.Equal(-100000, events[0].ParameterValues[EnSweepAnalyzerParameter.Slope1090], 0);
             Assert.Equal(500, events[2].ParameterValues[EnSweepAnalyzerParameter.PairedPulseMinimum], 6);
@@ -275,7 +386,8 @@ namespace Tests
             Assert.Equal(EnFilenamePrefixSuffix.Date, read.Suffix);
             Assert.NotNull(read.TriggerSetup);
         }
-            private static RawDataPacket<int> Packet(params (int id, int[] data)[] channels)
+
+        private static RawDataPacket<int> Packet(params (int id, int[] data)[] channels)
         {
             return new RawDataPacket<int>(0, 300, channels.ToDictionary(c => c.id, c => new DataChunk<int>(c.id, 0, false, c.data)));
         }

@@ -38,7 +38,7 @@ namespace CommonInstruments.CommonSweeps
 		private List<List<RawDataPacket<int>>> rawDataPackets;
 		/// <summary>
 		/// Keyed by hardware channel ID. It is null when averaging is off, so use it only under the
-		/// PerBurst/PerRecording cases.
+		/// SumUp/AverageLastN cases.
 		/// </summary>
 		protected Dictionary<int, Averager> averagerDictionary;
 		protected readonly SampledDataStreamSettings sweepStreamSettings;
@@ -359,7 +359,7 @@ namespace CommonInstruments.CommonSweeps
 					}
 				}
 				// Progress moves on the average port even when no average was sent. This covers
-				// NoAverage too, so consumers of the average stream are not left waiting.
+				// Disabled too, so consumers of the average stream are not left waiting.
 				Ports.GetDataOutPort(EnStreamType.AverageSweep).SendEvtProgress(new ProgressEventArgs(rawDataPacket.To, this.averageStreamSettings.StreamID));
 			}
 		}
@@ -481,6 +481,7 @@ namespace CommonInstruments.CommonSweeps
 
 			switch (changedAction)
 			{
+				case EnStreamSettingsChangedAction.ConnectionAdded:
 				case EnStreamSettingsChangedAction.Initialize:
 					this.deviceID = deviceID;
 					if (!this.inMeaLayoutChanged)
@@ -566,6 +567,7 @@ namespace CommonInstruments.CommonSweeps
 					}
 					this.progressHandler.UpdateDoesNotSendProgress(args.StreamSettings.StreamID, args.StreamSettings.DoesNotSendProgress);
 					break;
+				case EnStreamSettingsChangedAction.ConnectionRemoved:
 				case EnStreamSettingsChangedAction.Remove:
 					DataOutPort sweepsOutPort = Ports.GetDataOutPort(EnStreamType.Sweep);
 					// After removal, the sweep output drops its layout and channel map.
@@ -907,6 +909,7 @@ namespace CommonInstruments.CommonSweeps
 
 			switch (changedAction)
 			{
+				case EnStreamSettingsChangedAction.ConnectionAdded:
 				case EnStreamSettingsChangedAction.Initialize:
 					this.deviceID = deviceID;
 					if (!this.inMeaLayoutChanged && GetInPortStreamSettings() != null)
@@ -969,6 +972,7 @@ namespace CommonInstruments.CommonSweeps
 					}
 					this.progressHandler.UpdateDoesNotSendProgress(args.StreamSettings.StreamID, args.StreamSettings.DoesNotSendProgress);
 					break;
+				case EnStreamSettingsChangedAction.ConnectionRemoved:
 				case EnStreamSettingsChangedAction.Remove:
 					UpdateTriggerSetups();
 					this.progressHandler.RemoveStream(args.StreamSettings.StreamID);
