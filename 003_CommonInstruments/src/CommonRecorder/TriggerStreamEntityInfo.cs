@@ -8,7 +8,7 @@ namespace CommonInstruments.CommonRecorder
 {
     public class TriggerStreamEntityInfo
     {
-        public StreamID StreamID { get; set; }
+        public StreamID StreamID => StreamInfo?.TriggerStreamID;
         public TriggerStreamInfo StreamInfo { get; set; }
         public InfoStreamEvent InfoTriggerStream { get; set; }
         public InfoEvent InfoEvent { get; set; }
