@@ -1,24 +1,34 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Branelor.DataStream;
+using Branelor.DeviceTools;
 using Branelor.DspFilterNet;
+using Branelor.MeaConfigurations;
 using Branelor.MathTools.Clustering;
 using Branelor.MathTools.FeatureSpace;
 using Branelor.NeuroTools;
 using Branelor.NeuroTools.Sorting;
+using Branelor.Tools;
 using CommonInstruments.CommonBurstAnalyzer;
 using CommonInstruments.CommonCrossChannelInstrument;
+using CommonInstruments.CommonFilterInstrument;
 using CommonInstruments.CommonPSTH;
 using CommonInstruments.CommonRecorder;
 using CommonInstruments.CommonSpikeAnalyzer;
 using CommonInstruments.CommonSpikeDetector;
+using CommonInstruments.CommonSpikeSorter;
 using CommonInstruments.CommonSweepAnalyzer;
 using CommonInstruments.CommonSweeps;
+using GalteLio;
 using GalteLio.Persistance;
 using GalteLio.Parameter;
+using LorreNia.MineRix;
 using NorneMex.Core.Instruments.Accessories;
+using NorneMex.Core.Instruments.Contracts;
 using NorneMex.Core.Instruments.TriggerHandling;
+using NorneMex.Core.Ports;
 using NorneMex.Core.Streams;
 using Xunit;
 
@@ -256,19 +266,111 @@ namespace Tests
             Assert.Equal(10, bins[0][0].frequency, 6);
         }
 
-        [Fact]
-        public void ButterworthHighPassRemovesAnOffsetAndKeepsAFastSignal()
+        /// <summary>
+        /// A stream of the electrodes 1, 2 and 3 at 10 kHz, of which 1 and 2 are selected.
+        /// </summary>
+        private static SampledDataStreamSettings Electrodes(EnStreamType type, EnStreamSpecificType specificType, InfoStreamBase info)
         {
-            var parameters = new ParamsNet { SampleRate = SampleRate, Frequency = 300, Order = 2 };
-            var filter = FilterFactoryNet.CreateFilter(FamilyType.Butterworth, FilterType.High_Pass, parameters);
-            var offset = Enumerable.Repeat(1000, 2000).ToArray();
-            filter.Process(offset);
-            Assert.InRange(offset.Last(), -1, 1);
+            var stream = new SampledDataStreamSettings(type, specificType, "Electrodes", true)
+            {
+                InfoStream = info,
+                MeaLayout = MeaLayout.GetStandardLinearLayout(new Dictionary<int, string> { { 1, "A" }, { 2, "B" }, { 3, "C" } }, "Test", 3),
+            };
+            stream.PhysicalUnitInfoHandler.SetSampleRate(SampleRate);
+            stream.ChannelStateMap.Add(1, ChannelStateMap.EnChannelState.Selected);
+            stream.ChannelStateMap.Add(2, ChannelStateMap.EnChannelState.Selected);
+            stream.ChannelStateMap.Add(3, ChannelStateMap.EnChannelState.Deselected);
+            return stream;
+        }
 
-            var fast = FilterFactoryNet.CreateFilter(FamilyType.Butterworth, FilterType.High_Pass, parameters);
-            var sine = Enumerable.Range(0, 2000).Select(i => (int)(1000 * Math.Sin(2 * Math.PI * 2000 * i / SampleRate))).ToArray();
-            fast.Process(sine);
-            Assert.InRange(sine.Skip(1000).Max(), 950, 1050);
+        /// <summary>
+        /// Links a source of the stream to the instrument as InstrumentControl links them: the in
+        /// port of the stream's type is asked, then connected, which hands the instrument
+        /// ConnectionAdded.
+        /// </summary>
+        private static void Connect(DataProcessingInstrument instrument, StreamSettings stream)
+        {
+            var source = new GalteLioTestInstrument();
+            source.Ports.AddDataOutPort(source, EnPortMultiplicity.Unlimited, stream);
+            DataOutPort outPort = source.Ports.GetDataOutPorts().Last();
+            DataInPort inPort = instrument.Ports.GetDataInPort(outPort.ID.StreamType, outPort.ID.StreamSpecificType);
+            Assert.True(inPort.CanConnectToOutPort(outPort).IsOK());
+            inPort.HandleConnectToOutPort(instrument, outPort, false, null);
+        }
+
+        /// <summary>
+        /// The filter as far as Mono loads it: FilterInstrument (020) overrides the WPF LoadUI, so
+        /// its base runs here with what FilterInstrument adds for a single array, its one set of
+        /// filter parameters and a start that sets up the filters (its resume's SetDspFilter).
+        /// </summary>
+        private class FilterOfOneArray : FilterInstrumentBase
+        {
+            public FilterOfOneArray()
+            {
+                InitializeStreams();
+                Settings = new FilterSettings();
+            }
+
+            public override FilterParameter GetFilterParameter(int arrayIndex) => FilterSettings.FilterParameters.First().Value;
+
+            public DataPacketEventArgs Filter(RawDataPacket<int> packet) => GetFilteredData(packet);
+
+            protected override void UpdateDisplayLayoutTo(DisplayElectrodeArrayLayout displayLayout)
+            {
+            }
+
+            protected override ResultTuple DoStartDataProcessing(StartDataProcessingEventArgs args) => SetDspFilter();
+
+            protected override ResultTuple DoStopDataProcessing(bool fromRecordingFinished) => ResultTuple.CreateOkTuple();
+
+            protected override ResultTuple DoSuspendDataProcessing() => ResultTuple.CreateOkTuple();
+
+            protected override ResultTuple DoResumeDataProcessing(long currentTimeStampInNanoSeconds) => ResultTuple.CreateOkTuple();
+
+            protected override void DoContinuousWork(DataEventArgs dataArgs)
+            {
+            }
+
+            public override void HandleInPortStreamSettingsChanged(StreamSettingsChangedEventArgs args, EnStreamSettingsChangedAction changedAction, out bool notifyOutPort, bool isFromDeserialize, DeviceID deviceID)
+            {
+                notifyOutPort = true;
+            }
+        }
+
+        [Fact]
+        public void FilterFiltersEachSelectedChannelOfAPacketAndLeavesOutTheOthers()
+        {
+            // Its default filter: a second-order Butterworth high-pass at 200 Hz.
+            var filter = new FilterOfOneArray();
+            Connect(filter, Electrodes(EnStreamType.Electrode, EnStreamSpecificType.ElectrodeRaw, new InfoStreamAnalog()));
+            Assert.True(filter.StartDataProcessing(false, null).IsOK());
+            int[] offset = Enumerable.Repeat(1000, 2000).ToArray();
+            int[] sine = Enumerable.Range(0, 2000).Select(i => (int)(1000 * Math.Sin(2 * Math.PI * 2000 * i / SampleRate))).ToArray();
+            var raw = new RawDataPacket<int>(0, 200000, new[] { (1, offset), (2, sine), (3, offset), (42, offset) }.ToDictionary(c => c.Item1, c => new DataChunk<int>(c.Item1, 0, false, c.Item2)));
+
+            var filtered = filter.Filter(raw);
+
+            Assert.Equal(filter.Ports.GetDataOutPort(EnStreamType.Electrode).OutPortStreamSettings.StreamID, filtered.StreamID);
+            Assert.Equal((0L, 200000L), (filtered.DataPacket.From, filtered.DataPacket.To));
+            Assert.Equal(new[] { 1, 2 }, filtered.DataPacket.Data.Keys.OrderBy(k => k));
+            Assert.InRange(filtered.DataPacket.Data[1].Data.Last(), -1, 1);
+            Assert.InRange(filtered.DataPacket.Data[2].Data.Skip(1000).Max(), 950, 1050);
+            // The raw packet stays as it came, for the other instruments it reaches.
+            Assert.All(raw.Data[1].Data, v => Assert.Equal(1000, v));
+        }
+
+        [Fact]
+        public void FilterWithACutoffAtNyquistFailsTheStartWithTheReason()
+        {
+            // The cut-off spinner's top value, 5000 Hz, is Nyquist at 10 kHz.
+            var filter = new FilterOfOneArray();
+            filter.FilterSettings.FilterParameters.First().Value.Frequency = 5000;
+            Connect(filter, Electrodes(EnStreamType.Electrode, EnStreamSpecificType.ElectrodeRaw, new InfoStreamAnalog()));
+
+            ResultTuple result = filter.StartDataProcessing(false, null);
+
+            Assert.False(result.IsOK());
+            Assert.Equal("The filter frequency must lie between 0 and half the sample rate", result.Message);
         }
 
         [Fact]
@@ -451,32 +553,173 @@ namespace Tests
             AlnoTraTests.AssertBindingsNameMembers(xaml, viewModel, itemType);
         }
 
-        // The spike sorter: its instrument class and its base (SpikeSorterBase) override members of
-        // the instrument base beside its WPF LoadUI, so Mono does not load them. Its sorting is run
-        // here as the base sets it up at the start, from the sorter's default settings.
-
-        [Fact]
-        public void SpikeSorterWithItsDefaultSettingsSortsTwoSpikeShapesIntoTwoUnits()
+        /// <summary>
+        /// The spike detector as far as Mono loads it: SpikeDetector (020) overrides the WPF
+        /// LoadUI, so its base runs here as SpikeDetector sets it up, with the detector settings
+        /// of its one array.
+        /// </summary>
+        private class SpikeDetectorOfOneArray : SpikeDetectorBase
         {
-            var settings = new CommonInstruments.CommonSpikeSorter.SpikeSorterSettings();
-            Assert.Equal(CommonInstruments.CommonSpikeSorter.FeatureSpaceType.Svd, settings.FeatureSpace);
-            Assert.Equal(CommonInstruments.CommonSpikeSorter.ClusterAlgorithmType.GMeans, settings.ClusterAlgorithm);
-            var sorter = new ChannelSpikeSorter(new SvdFeatureSpace(), new GMeans(settings.GMeansAlpha)) { MostDiscriminantSubspaceDimension = settings.SvdNumberOfMostDescribingDimensions };
-            var random = new Random(2);
-            int[] Shape(int depth) => Enumerable.Range(0, 30).Select(i => (int)(-depth * Math.Exp(-(i - 10) * (i - 10) / 8.0) + random.Next(-5, 6))).ToArray();
-
-            // The sorter sorts once it holds its 50 template spikes.
-            for (int i = 0; i < 50; i++)
+            public SpikeDetectorOfOneArray()
             {
-                sorter.AddSpike(new Spike { Cutout = Shape(i % 2 == 0 ? 100 : 300), Timestamp = i });
+                Settings = new SpikeDetectorSettings();
+                InitializeStreams();
+                // SpikeDetector's view model, which takes the detector by its WPF-bound type.
+                spikeDetectorViewModel = (SpikeDetectorViewModelBase)Activator.CreateInstance(typeof(LorreNia.SybeVik.ManualEventItem).Assembly.GetType("SpikeDetectorPanelViewModel", true));
+                typeof(SpikeDetectorViewModelBase).GetField("spikeDetector", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(spikeDetectorViewModel, this);
+                detectionDataStore = new DetectionDataStore();
+                rawDataPackets = new List<RawDataPacket<int>>();
+                mapChannelIdToTimestampId = new Dictionary<int, int>();
+                mapChannelIdToSegmentId = new Dictionary<int, int>();
             }
 
-            var units = sorter.Sort(settings.MaximalNumberOfUnits).ToLookup(s => s.Timestamp % 2, s => s.UnitID);
+            public DetectionDataStore Store => detectionDataStore;
+
+            public List<RawDataPacket<int>> Packets => rawDataPackets;
+
+            public void Measure(RawDataPacket<int> packet) => AddDataToStatisticalValEstimates(packet);
+
+            public Dictionary<int, List<long>> Detect(int index, ElectrodeGains gains, out Dictionary<int, List<int[]>> cutouts)
+            {
+                DetectSpikes(index, out var timestamps, out var spikeCutouts, gains);
+                cutouts = spikeCutouts.ToDictionary(c => c.Key, c => c.Value.Select(cutout => cutout.Data.ToArray()).ToList());
+                return timestamps;
+            }
+
+            public override SpikeDetectorParameter GetDetectorSettings(int arrayIndex) => SpikeDetectorSettings.DetectorSettings.Values.First();
+
+            public override void RemeasureStatisticalValues(bool forAllArrays)
+            {
+            }
+
+            protected override void UpdateDisplayLayoutTo(DisplayElectrodeArrayLayout displayLayout)
+            {
+            }
+
+            public override void RecalculateAndDrawSpikes()
+            {
+            }
+
+            public override void UpdateSpikeDetectorSettings()
+            {
+            }
+
+            protected override ResultTuple DoStartDataProcessing(StartDataProcessingEventArgs args) => ResultTuple.CreateOkTuple();
+
+            protected override ResultTuple DoStopDataProcessing(bool fromRecordingFinished) => ResultTuple.CreateOkTuple();
+
+            protected override ResultTuple DoSuspendDataProcessing() => ResultTuple.CreateOkTuple();
+
+            protected override ResultTuple DoResumeDataProcessing(long currentTimeStampInNanoSeconds) => ResultTuple.CreateOkTuple();
+
+            protected override void DoContinuousWork(DataEventArgs dataArgs)
+            {
+            }
+
+            public override void HandleInPortStreamSettingsChanged(StreamSettingsChangedEventArgs args, EnStreamSettingsChangedAction changedAction, out bool notifyOutPort, bool isFromDeserialize, DeviceID deviceID)
+            {
+                notifyOutPort = true;
+            }
+        }
+
+        [Fact]
+        public void SpikeDetectorFindsTheSpikesOfTheSelectedChannelsBeyondTheThresholdItSetsFromTheirNoise()
+        {
+            // Defaults: a falling threshold at 5 standard deviations of the noise, 3 ms dead time,
+            // cut-outs from 1 ms before to 2 ms after a spike; 10 kHz, 0.5 µV a step.
+            var detector = new SpikeDetectorOfOneArray();
+            Connect(detector, Electrodes(EnStreamType.Electrode, EnStreamSpecificType.ElectrodeRaw, new InfoStreamAnalog()));
+            var gains = new ElectrodeGains();
+            foreach (int id in new[] { 1, 2, 3 })
+            {
+                gains.CalibrationData[id] = new ChannelCalibrationData(0.5, 0);
+            }
+
+            RawDataPacket<int> Packet(long from, Func<int, int[]> data) => new RawDataPacket<int>(from, from + 10000, new[] { 1, 2, 3 }.ToDictionary(id => id, id => new DataChunk<int>(id, from, false, data(id))));
+            int[] Samples(int level, params (int frame, int value)[] dips)
+            {
+                int[] samples = Enumerable.Repeat(level, 100).ToArray();
+                foreach (var (frame, value) in dips)
+                {
+                    samples[frame] = value;
+                }
+
+                return samples;
+            }
+
+            // As SpikeDetector measures the noise (±20 steps: a threshold of -101 steps), then sets
+            // the thresholds, then takes each packet once the next has come.
+            detector.Measure(Packet(0, id => Enumerable.Range(0, 100).Select(i => i % 2 == 0 ? 20 : -20).ToArray()));
+            detector.CalcAbsoluteThresholdsFromStatistics(true, true, gains);
+            var first = Packet(0, id => id == 2 ? Samples(0, (50, -80), (95, -300)) : Samples(0, (30, -300), (55, -300), (70, -300)));
+            detector.Packets.AddRange(new[] { first, Packet(10000, id => Samples(id == 2 ? 7 : 0, (10, -300), (40, -300))) });
+            foreach (int id in first.Data.Keys)
+            {
+                detector.Store.nextDetectionTimeStamp[id] = 0;
+                detector.Store.lastMeasuredValue[id] = null;
+            }
+
+            var spikes = detector.Detect(0, gains, out var cutouts);
+            var next = detector.Detect(1, gains, out _);
+
+            // A spike within the dead time of the last is passed over, also across packets.
+            Assert.Equal(new long[] { 3000, 7000 }, spikes[1]);
+            Assert.Equal(new long[] { 9500 }, spikes[2]);
+            Assert.Empty(spikes[3]);
+            Assert.Equal(new long[] { 14000 }, next[2]);
+            Assert.All(cutouts[1], cutout => Assert.Equal(Samples(0, (10, -300)).Take(31), cutout));
+            // A spike near the end of a packet is cut out of it and the next.
+            int[] across = Assert.Single(cutouts[2]);
+            Assert.Equal(new[] { -300, 0, 7, -300, 7 }, new[] { across[10], across[14], across[15], across[25], across[30] });
+            Assert.Equal(31, across.Length);
+        }
+
+        /// <summary>
+        /// The spike sorter as far as Mono loads it: SpikeSorter (020) adds to its base only its
+        /// view, whose WPF type Mono does not load.
+        /// </summary>
+        private class SpikeSorterWithoutView : SpikeSorterBase
+        {
+        }
+
+        [Fact]
+        public void ConnectedSpikeSorterMapsEachSelectedChannelsCutoutsAndSortsTwoSpikeShapesIntoTwoUnits()
+        {
+            // The cut-outs as the spike detector sends them: a segment for each selected channel.
+            var stream = Electrodes(EnStreamType.Segment, EnStreamSpecificType.Segment, new InfoStreamSegment());
+            foreach (int id in new[] { 1, 2 })
+            {
+                ((InfoStreamSegment)stream.InfoStream).Entities.Add(new InfoSegment { ID = id - 1, SegmentType = enSegmentType.enSpike, PreInterval = 1000, PostInterval = 2000, SourceChannels = { [id] = new InfoChannel { ID = id, ConversionFactor = 500000 } } });
+            }
+
+            var sorter = new SpikeSorterWithoutView();
+            Connect(sorter, stream);
+
+            StreamSettings sorted = sorter.Ports.GetDataOutPort(EnStreamType.Segment).OutPortStreamSettings;
+            var segments = ((InfoStreamSegment)sorted.InfoStream).Entities.GetItems();
+            Assert.Equal(new[] { 1, 2 }, new[] { 0, 1 }.Select(id => segments[id].SourceChannels.Single().Key));
+            Assert.False(sorted.DoesNotSendProgress);
+
+            // The start sets up a sorter for each mapped segment with the default feature space,
+            // SVD. SortAndDisplayData hands each packet's results to the display through UIAction,
+            // which needs WPF, so segment 1's sorter is fed here as it feeds it: the first 50
+            // spikes are the templates that it sorts.
+            Assert.True(sorter.StartDataProcessing(false, null).IsOK());
+            var sorters = (Dictionary<int, ChannelSpikeSorter>)typeof(SpikeSorterBase).GetField("channelSpikeSorter", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sorter);
+            Assert.Equal(new[] { 0, 1 }, sorters.Keys.OrderBy(k => k));
+            var random = new Random(2);
+            int[] Shape(int depth) => Enumerable.Range(0, 31).Select(i => (int)(-depth * Math.Exp(-(i - 10) * (i - 10) / 8.0) + random.Next(-5, 6))).ToArray();
+            for (int i = 0; i < 50; i++)
+            {
+                sorters[1].AddSpike(new Spike { Cutout = Shape(i % 2 == 0 ? 100 : 300), Timestamp = i });
+            }
+
+            var units = sorters[1].Sort(((SpikeSorterSettings)sorter.Settings).MaximalNumberOfUnits).ToLookup(s => s.Timestamp % 2, s => s.UnitID);
 
             Assert.Single(units[0].Distinct());
             Assert.Single(units[1].Distinct());
             Assert.NotEqual(units[0].First(), units[1].First());
-            Assert.Equal(units[1].First(), sorter.GetUnit(new Spike { Cutout = Shape(300) }));
+            Assert.Equal(units[1].First(), sorters[1].GetUnit(new Spike { Cutout = Shape(300) }));
         }
     }
 

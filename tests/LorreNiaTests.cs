@@ -6,9 +6,7 @@ using Branelor.DataStream;
 using Branelor.MeaConfigurations;
 using Branelor.Tools;
 using BranelorDisplayControls.LongtermDisplayDisplay;
-using CommonInstruments.CommonSpikeDetector;
 using GalteLio;
-using GalteLio.Numerics;
 using GalteLio.PluginManagement;
 using LorreNia.SolmeLix;
 using LorreNia.SybeVik;
@@ -19,10 +17,10 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The LorreNia plug-in. Its instrument classes and their bases override members of the
-    /// instrument base beside its WPF LoadUI, which Mono cannot load: their metadata is read off
-    /// the classes, and their processing is tested through the first-commit classes they hand
-    /// their data to, as far as Mono loads those.
+    /// The LorreNia plug-in. Its instrument classes override the WPF LoadUI, which Mono cannot
+    /// load: their metadata is read off the classes, and their processing is tested through their
+    /// bases in 003 (CommonInstrumentsTests) and the first-commit classes they hand their data to,
+    /// as far as Mono loads those.
     /// </summary>
     public class LorreNiaTests
     {
@@ -66,25 +64,6 @@ namespace Tests
                 Assert.Contains(typeof(DataProcessingInstrument), Ancestors(i.type));
             });
             Assert.Equal(instruments.Count, instruments.Select(i => new Guid(i.metadata.Guid)).Distinct().Count());
-        }
-
-        // The spike detector: its base (SpikeDetectorBase, 003) overrides a member of the instrument
-        // base beside its WPF LoadUI, so Mono does not load it nor its DetectSpikes. For its
-        // threshold and slope modes it adds each selected channel's packets to the running
-        // statistics of its DetectionDataStore, which is run here as far as that.
-
-        [Fact]
-        public void SpikeDetectorStatisticsOfAChannelTakeInEverySampleOfItsPackets()
-        {
-            var estimates = new DetectionDataStore().statValEstimates;
-            estimates[12] = new DescriptiveStatistics();
-
-            estimates[12].Add(new[] { 1, 2, 3 });
-            estimates[12].Add(new int[0]);
-            estimates[12].Add(new[] { 5 });
-
-            Assert.Equal(2.75, estimates[12].Mean, 9);
-            Assert.Equal(Math.Sqrt(8.75 / 3), estimates[12].StandardDeviation, 9);
         }
 
         [Fact]
