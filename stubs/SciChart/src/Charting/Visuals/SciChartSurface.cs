@@ -1,6 +1,6 @@
 // Stand-in for SciChart's SciChartSurface (SciChart.Charting.Visuals), a chart renderer that no
-// registry serves: a plain control that keeps its axes and series. The runtime licence key is
-// accepted and nothing is checked.
+// registry serves: a plain control that keeps its axes and series and draws nothing. It holds no
+// licensing: the runtime licence key is registered as no licence, and no key counts as valid.
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using SciChart.Charting.Visuals.Axes;
