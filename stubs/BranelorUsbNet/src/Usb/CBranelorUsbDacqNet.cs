@@ -101,11 +101,11 @@ namespace Branelor.Usb
             switch (dataMode)
             {
                 case DataModeEnumNet.MCDAQLib_DATAMODE_32BIT_INT_EXTENDED_FLOAT_RESOLUTION:
-                    return device.AnalogChannels * 3 / 2;
+                    return device.FrameAnalogChannels * 3 / 2;
                 case DataModeEnumNet.MCDAQLib_DATAMODE_32BIT_INT_EXTENDED_INT_RESOLUTION:
-                    return device.AnalogChannels * 2;
+                    return device.FrameAnalogChannels * 2;
                 default:
-                    return device.AnalogChannels;
+                    return device.FrameAnalogChannels;
             }
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for the device library's functions of the signal collector unit (the device side, not
-// rebuilt): its four headstage connectors are empty and it has no analog output; settings are
-// taken and not kept.
+// rebuilt): its four headstage connectors hold the headstages it was given
+// (NamedDevice.ScuHeadstages), which have no stimulators, and it has no analog output; settings
+// are taken and not kept.
 namespace Branelor.Usb
 {
     public class CSCUFunctionNet
@@ -20,39 +21,44 @@ namespace Branelor.Usb
         }
 
         /// <summary>
-        /// Bit n marks connector n as populated: none is.
+        /// Bit n marks connector n as populated.
         /// </summary>
         public uint GetAvailableHeadstages()
         {
-            device.CheckConnected();
-            return 0;
+            uint available = 0;
+            device.CheckConnected().ScuHeadstages.ForEach(headstage => available |= 1u << (int)headstage.Connector);
+            return available;
         }
 
         public bool IsHeadstageAvailable(uint connector) => (GetAvailableHeadstages() & (1u << (int)connector)) != 0;
 
-        public string GetHeadstageSerialNumber(uint connector) => throw NoHeadstage(connector);
+        public string GetHeadstageSerialNumber(uint connector) => Headstage(connector).SerialNumber;
 
-        public SCU_HeadstageIdEnumNet GetHeadstageID(uint connector) => throw NoHeadstage(connector);
+        public SCU_HeadstageIdEnumNet GetHeadstageID(uint connector) => Headstage(connector).Id;
 
-        public uint GetHeadstageNumberOfAnalogChannels(uint connector) => throw NoHeadstage(connector);
+        public uint GetHeadstageNumberOfAnalogChannels(uint connector) => (uint)Headstage(connector).AnalogChannels;
 
-        public uint GetHeadstageNumberOfStimulationChannels(uint connector) => throw NoHeadstage(connector);
+        /// <summary>
+        /// The headstages have no stimulators and amplify by 1 (1000 permille) into the device's
+        /// ADC.
+        /// </summary>
+        public uint GetHeadstageNumberOfStimulationChannels(uint connector) => OfHeadstage(connector, 0);
 
-        public uint GetHeadstageGainInPermille(uint connector) => throw NoHeadstage(connector);
+        public uint GetHeadstageGainInPermille(uint connector) => OfHeadstage(connector, 1000);
 
-        public uint GetHeadstageAdcRangeInMicroVolt(uint connector) => throw NoHeadstage(connector);
+        public uint GetHeadstageAdcRangeInMicroVolt(uint connector) => OfHeadstage(connector, NamedDevice.RangeInMicroVolt);
 
-        public uint GetHeadstageAdcBits(uint connector) => throw NoHeadstage(connector);
+        public uint GetHeadstageAdcBits(uint connector) => OfHeadstage(connector, NamedDevice.AdcBits);
 
-        public uint GetHeadstageDacVoltageRangeInMilliVolt(uint connector) => throw NoHeadstage(connector);
+        public uint GetHeadstageDacVoltageRangeInMilliVolt(uint connector) => throw NoStimulator(connector);
 
-        public uint GetHeadstageDacVoltageResolutionInMicroVolt(uint connector) => throw NoHeadstage(connector);
+        public uint GetHeadstageDacVoltageResolutionInMicroVolt(uint connector) => throw NoStimulator(connector);
 
-        public uint GetHeadstageDacCurrentRangeInMicroAmpere(uint connector) => throw NoHeadstage(connector);
+        public uint GetHeadstageDacCurrentRangeInMicroAmpere(uint connector) => throw NoStimulator(connector);
 
-        public uint GetHeadstageDacCurrentResolutionInNanoAmpere(uint connector) => throw NoHeadstage(connector);
+        public uint GetHeadstageDacCurrentResolutionInNanoAmpere(uint connector) => throw NoStimulator(connector);
 
-        public uint GetHeadstageDacBits(uint connector) => throw NoHeadstage(connector);
+        public uint GetHeadstageDacBits(uint connector) => throw NoStimulator(connector);
 
         public bool HasHSPowerSwitch()
         {
@@ -110,10 +116,30 @@ namespace Branelor.Usb
 
         public uint GetAnalogOutChannels(uint outChannel) => throw NoAnalogOut();
 
-        private CUsbExceptionNet NoHeadstage(uint connector)
+        private (uint Connector, SCU_HeadstageIdEnumNet Id, string SerialNumber, int AnalogChannels) Headstage(uint connector)
         {
-            device.CheckConnected();
-            return new CUsbExceptionNet((uint)CUsbExceptionNumberEnumNet.CUSBE_DEVICE_NOT_FOUND, "No headstage on connector " + connector);
+            foreach (var headstage in device.CheckConnected().ScuHeadstages)
+            {
+                if (headstage.Connector == connector)
+                {
+                    return headstage;
+                }
+            }
+
+            throw new CUsbExceptionNet((uint)CUsbExceptionNumberEnumNet.CUSBE_DEVICE_NOT_FOUND, "No headstage on connector " + connector);
+        }
+
+        // A property all headstages share, asked of the one on the connector.
+        private uint OfHeadstage(uint connector, uint value)
+        {
+            Headstage(connector);
+            return value;
+        }
+
+        private CUsbExceptionNet NoStimulator(uint connector)
+        {
+            Headstage(connector);
+            return new CUsbExceptionNet((uint)CUsbExceptionNumberEnumNet.CUSBE_DEVICE_NOT_FOUND, "No stimulator on the headstage of connector " + connector);
         }
 
         private CUsbExceptionNet NoAnalogOut()

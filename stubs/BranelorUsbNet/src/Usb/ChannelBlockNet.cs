@@ -43,7 +43,7 @@ namespace Branelor.Usb
             queues.Add(device => Enumerable.Range(firstWord, numberOfWords).ToDictionary(word => word, word =>
             {
                 int analogWords = dacq.AnalogWords(device);
-                return word < analogWords ? word * device.AnalogChannels / Math.Max(analogWords, 1) : device.AnalogChannels + word - analogWords;
+                return word < analogWords ? word * device.FrameAnalogChannels / Math.Max(analogWords, 1) : device.FrameAnalogChannels + word - analogWords;
             }));
         }
 

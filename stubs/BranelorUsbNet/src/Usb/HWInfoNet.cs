@@ -15,7 +15,7 @@ namespace Branelor.Usb
 
         public uint GetNumberOfHWADCChannels(out int numberOfChannels)
         {
-            numberOfChannels = device.CheckConnected().AnalogChannels;
+            numberOfChannels = device.CheckConnected().FrameAnalogChannels;
             return 0;
         }
 

@@ -1,8 +1,10 @@
 // Stand-in for one device on the USB bus (the device side, not rebuilt): what it reports about
-// itself, the samples it was handed to deliver, and what was downloaded to it.
+// itself and the headstages it was given, the samples it was handed to deliver, and what was
+// downloaded to it.
 namespace Branelor.Usb
 {
     using System.Collections.Generic;
+    using System.Linq;
 
     public class NamedDevice
     {
@@ -56,7 +58,8 @@ namespace Branelor.Usb
         public AdapterTypeEnumNet AdapterType { get; set; } = AdapterTypeEnumNet.NoHeadstage;
 
         /// <summary>
-        /// Number of ADC channels (electrodes and analog inputs).
+        /// Number of ADC channels (electrodes and analog inputs), besides the electrodes of the
+        /// SCU headstages.
         /// </summary>
         public int AnalogChannels { get; set; }
 
@@ -66,8 +69,9 @@ namespace Branelor.Usb
         public int DigitalChannels { get; set; }
 
         /// <summary>
-        /// The samples the device delivers while acquiring, one array per channel: the analog
-        /// channels first, then the digital words. Missing channels deliver zeros.
+        /// The samples the device delivers while acquiring, one array per channel of the frame:
+        /// the analog channels first (FrameAnalogChannels), then the digital words. Missing
+        /// channels deliver zeros.
         /// </summary>
         public int[][] Samples { get; set; }
 
@@ -176,6 +180,24 @@ namespace Branelor.Usb
             W2100MultiHeadstageMode |= timeSlot > 0;
             return headstage;
         }
+
+        /// <summary>
+        /// The headstages on the connectors of a signal collector unit (ME2100, MEA2100-Lp,
+        /// GE2100): connector, ID, serial number and number of electrodes.
+        /// </summary>
+        public List<(uint Connector, SCU_HeadstageIdEnumNet Id, string SerialNumber, int AnalogChannels)> ScuHeadstages { get; } =
+            new List<(uint, SCU_HeadstageIdEnumNet, string, int)>();
+
+        /// <summary>
+        /// The connectors whose headstage's electrodes the program enabled.
+        /// </summary>
+        internal HashSet<uint> ScuConnectorsEnabled { get; } = new HashSet<uint>();
+
+        /// <summary>
+        /// The analog channels of a frame: on a signal collector unit the electrodes of the
+        /// headstages the program enabled come first, in connector order, then AnalogChannels.
+        /// </summary>
+        internal int FrameAnalogChannels => AnalogChannels + ScuHeadstages.Where(h => ScuConnectorsEnabled.Contains(h.Connector)).Sum(h => h.AnalogChannels);
 
         internal W2100Headstage W2100HeadstageInSlot(int timeSlot) => timeSlot < 0 ? null : W2100Headstages.Find(h => h.TimeSlot == timeSlot);
 

@@ -2,7 +2,7 @@
 // shows no device unless a test plugs one in with Add, or the BRANELOR_USB_DEVICES setting (an
 // environment variable) does, e.g. "1E26:C541:0001-A;1E26:C546:0002" (vendor and product ID in
 // hex, serial number); an entry that does not parse is skipped. A device of the setting reports
-// the channels of its product.
+// the channels of its product, and those of the headstages of its fourth field.
 namespace Branelor.Usb
 {
     using System;
@@ -16,7 +16,7 @@ namespace Branelor.Usb
 
         // The channels a device of each product reports: its adapter, its ADC channels (electrodes
         // and the 8 analog inputs; the W2100's 4 x 42 headstage channels and 8 analog inputs) and its
-        // digital words (digital in, feedback and sidebands). The SCU devices (ME2100, MEA2100-Lp, GE2100) have no headstages here, so no electrodes.
+        // digital words (digital in, feedback and sidebands). The SCU devices (ME2100, MEA2100-Lp, GE2100) have the electrodes of their headstages.
         private static readonly Dictionary<ushort, (AdapterTypeEnumNet Adapter, int Analog, int Digital)> ProductChannels =
             new Dictionary<ushort, (AdapterTypeEnumNet, int, int)>
             {
@@ -43,25 +43,31 @@ namespace Branelor.Usb
                     }
 
                     Devices.Add(device);
-                    AddW2100Headstages(device, parts.Skip(3));
+                    AddHeadstages(device, parts.Skip(3));
                 }
             }
         }
 
         /// <summary>
-        /// Gives a named W2100 the wireless headstages of the entry's fourth field, separated by
-        /// commas, each "ID/type/serial number/time slot" (the type by name or number, the time
-        /// slot -1 for a headstage that is found but not selected), e.g.
-        /// "1E26:C588:0003:1/OPTO_WITH_CURRENT_HS/HS-01/0,2/1/HS-02/1". A malformed headstage is
-        /// skipped.
+        /// Gives a named device the headstages of the entry's fourth field, separated by commas:
+        /// a W2100 its wireless headstages, each "ID/type/serial number/time slot" (the type by
+        /// name or number, the time slot -1 for a headstage that is found but not selected), e.g.
+        /// "1E26:C588:0003:1/OPTO_WITH_CURRENT_HS/HS-01/0,2/1/HS-02/1"; another device the
+        /// headstages on the connectors of its signal collector unit, each "connector/ID/serial
+        /// number/electrodes", e.g. "1E26:C546:0002-A:0/HEADST_ID_MEA2100_60_21/HS-03/60". A
+        /// malformed headstage is skipped.
         /// </summary>
-        private static void AddW2100Headstages(NamedDevice device, IEnumerable<string> field)
+        private static void AddHeadstages(NamedDevice device, IEnumerable<string> field)
         {
             foreach (string[] hs in field.SelectMany(f => f.Split(',')).Select(h => h.Split('/')).Where(h => h.Length == 4))
             {
-                if (int.TryParse(hs[0], out int id) && Enum.TryParse(hs[1], out HeadStageIDType.HeadstageTypeEnum type) && int.TryParse(hs[3], out int timeSlot))
+                if (device.ProductId == NamedDevice.W2100ProductId && int.TryParse(hs[0], out int id) && Enum.TryParse(hs[1], out HeadStageIDType.HeadstageTypeEnum type) && int.TryParse(hs[3], out int timeSlot))
                 {
                     device.AddW2100Headstage(id, type, hs[2], timeSlot);
+                }
+                else if (device.ProductId != NamedDevice.W2100ProductId && uint.TryParse(hs[0], out uint connector) && Enum.TryParse(hs[1], out SCU_HeadstageIdEnumNet scuId) && int.TryParse(hs[3], out int electrodes))
+                {
+                    device.ScuHeadstages.Add((connector, scuId, hs[2], electrodes));
                 }
             }
         }
