@@ -287,6 +287,9 @@ namespace AlnoTra.SysaLio
 					}
 					DataAcquisitionSettings.SelectedMeaID = new MeaIdentifier(rawElectrodeStreamSettings.MeaLayout.MeaID, rawElectrodeStreamSettings.MeaLayout.MeaName);
 				}
+				// The headstage scan selects an array, which the realtime feedback follows; its
+				// settings are set up again below for the layout of the scanned headstages.
+				InitializeRealtimeFeedbackViewModel();
 				result = InitializeMe2100VirtualDevice();
 				if (!HasHsAndAudioHasMaxThreeSelectedChannelsLinesEtc())
 				{

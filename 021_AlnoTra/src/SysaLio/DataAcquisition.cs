@@ -772,6 +772,7 @@ namespace AlnoTra.SysaLio
         private void UpdateArrayIndexViewModelsFromArray()
         {
             m_DataAcquisitionViewModel.SetSelectedArrayIndex(rawElectrodeStreamSettings.SelectedArrayIndex);
+            DoMeaConfigCtrlTopologyDisplayLayoutSelection(false);
         }
 
         private void UpdateElectrodeArraySelection()
