@@ -20,7 +20,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The data acquisition instrument shows WPF controls, so Mono does not load it: its jobs are
+    /// Mono does not create the data acquisition instrument (its field of its WPF view, SysaLioUI,
+    /// needs PresentationFramework, which Mono does not have): its jobs are
     /// run through the classes it hands them to (the digital out helper on the data source of a
     /// device plugged into the USB stand-in, its settings, the realtime feedback settings and the
     /// video sync assignment). The USB stand-in is shared by all tests.
@@ -130,6 +131,57 @@ namespace Tests
                         new Dictionary<string, int[]> { { "Electrode", new[] { 3, 59 } }, { "Analog", new[] { 60 } }, { "Digital", new[] { 68 } }, { "Feedback", new[] { 69 } }, { "Sideband", new[] { 70, 71, 72 } } },
                         streams.ToDictionary(stream => stream.Key, stream => stream.Value.OrderBy(channel => channel).ToArray()));
                     Assert.All(received, channel => Assert.Equal(device.Samples[channel.Key], channel.Value));
+                }
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
+        }
+
+        /// <summary>
+        /// An ME2100 lists the headstages it finds that fit it, and its data source has the device
+        /// deliver their electrodes, ahead of the analog inputs; a headstage of another device is
+        /// left out.
+        /// </summary>
+        [Fact]
+        public void Me2100DeliversTheElectrodesOfTheHeadstagesThatFitIt()
+        {
+            var device = new NamedDevice(VendorId, 0xC546, "0002-A") { DeviceName = "ME2100", AnalogChannels = 8, DigitalChannels = 14 };
+            device.ScuHeadstages.Add((0, SCU_HeadstageIdEnumNet.HEADST_ID_MEA2100_60_21, "HS-01", 60));
+            device.ScuHeadstages.Add((3, SCU_HeadstageIdEnumNet.HEADST_ID_MEA2100_10LP_21, "HS-09", 10));
+            device.Samples = Enumerable.Range(0, 82).Select(channel => Enumerable.Range(0, 1000).Select(frame => channel * 100000 + frame).ToArray()).ToArray();
+            NamedDevices.Add(device);
+            try
+            {
+                DataSource dataSource = ConnectedDataSource();
+                var received = new Dictionary<int, List<int>>();
+                var block = new ManualResetEventSlim();
+                Action<object, DataSource.DataIEventArgs> collect = (sender, e) =>
+                {
+                    lock (received)
+                    {
+                        foreach (var chunk in e.DataPacket.Data)
+                        {
+                            (received.ContainsKey(chunk.Key) ? received[chunk.Key] : received[chunk.Key] = new List<int>()).AddRange(chunk.Value.Data);
+                        }
+                    }
+                };
+                dataSource.EvtElectrodeChannelDataI += collect;
+                dataSource.EvtAuxiliaryChannelDataI += collect;
+                // The analog inputs come after the electrodes in each block.
+                dataSource.EvtAuxiliaryChannelDataI += (sender, e) => block.Set();
+                dataSource.SetChannels(Enumerable.Range(0, 61).ToList());
+
+                Assert.True(dataSource.Start(true).IsOK());
+                Assert.True(block.Wait(10000));
+                dataSource.SyncStop(DataSource.EnReasonForStop.DacqStopped);
+
+                Assert.Equal(new[] { "HS-01" }, dataSource.DeviceID.Me2100Settings.HeadstageSettings.Keys);
+                lock (received)
+                {
+                    Assert.Equal(Enumerable.Range(0, 61), received.Keys.OrderBy(channel => channel));
+                    Assert.All(received, channel => Assert.Equal(device.Samples[channel.Key].Take(channel.Value.Count), channel.Value));
                 }
             }
             finally
