@@ -46,6 +46,8 @@ namespace Branelor.MeaConfigurations
 
         private readonly Layouts layouts = new Layouts();
 
+        private DeviceID.EnAdapterType adapterType;
+
         /// <summary>
         /// Registers the generated linear layouts of the device and every readable layout file in
         /// <paramref name="configFilePath"/> (files that are no layout, such as routing files, are
@@ -53,12 +55,10 @@ namespace Branelor.MeaConfigurations
         /// </summary>
         public DeviceResult Load(DeviceID deviceID, string configFilePath)
         {
-            DeviceID.EnAdapterType adapterType = deviceID.PropDeviceConfig.AdapterType;
+            this.adapterType = deviceID.PropDeviceConfig.AdapterType;
             foreach (int numberOfChannels in GetChannelCounts(deviceID))
             {
-                MeaLayout linear = MeaLayout.GetStandardValidLinearLayout(Enumerable.Range(0, numberOfChannels).ToList(),
-                    ArrayTypeNameDefinitions.Linear, ArrayTypeNameDefinitions.Linear, LinearLayoutRows);
-                this.layouts.Add(linear, adapterType, string.Empty, numberOfChannels, EnLayoutUsage.Release);
+                AddLinearLayout(numberOfChannels);
             }
 
             foreach (string file in GetXmlFiles(configFilePath))
@@ -66,7 +66,7 @@ namespace Branelor.MeaConfigurations
                 MeaLayout layout = TryLoad(file);
                 if (layout != null && !layout.IsCustomLayout)
                 {
-                    this.layouts.Add(layout, adapterType, string.Empty, layout.GetNumberOfAllElectrodes(), EnLayoutUsage.Release);
+                    this.layouts.Add(layout, this.adapterType, string.Empty, layout.GetNumberOfAllElectrodes(), EnLayoutUsage.Release);
                 }
             }
 
@@ -111,8 +111,12 @@ namespace Branelor.MeaConfigurations
 
         public MeaLayout GetDefaultLayoutLayout() => this.layouts.GetDefaultLayoutLayout();
 
+        /// <summary>
+        /// The default layout for a headstage of that many channels; a headstage found after the
+        /// layouts were loaded (a W2100's wireless headstage) gets the linear layout of its count.
+        /// </summary>
         public MeaLayout GetDefaultLayoutForChannels(int numberOfChannels, bool isW14Plus2) =>
-            this.layouts.GetDefaultLayoutForChannels(numberOfChannels, isW14Plus2);
+            this.layouts.GetDefaultLayoutForChannels(numberOfChannels, isW14Plus2) ?? (isW14Plus2 ? null : AddLinearLayout(numberOfChannels));
 
         public MeaLayout GetPredefinedMeaLayoutFromID(string meaID) => this.layouts.GetPredefinedMeaLayoutFromID(meaID);
 
@@ -190,6 +194,14 @@ namespace Branelor.MeaConfigurations
             }
 
             return numberOfChannels;
+        }
+
+        private MeaLayout AddLinearLayout(int numberOfChannels)
+        {
+            MeaLayout linear = MeaLayout.GetStandardValidLinearLayout(Enumerable.Range(0, numberOfChannels).ToList(),
+                ArrayTypeNameDefinitions.Linear, ArrayTypeNameDefinitions.Linear, LinearLayoutRows);
+            this.layouts.Add(linear, this.adapterType, string.Empty, numberOfChannels, EnLayoutUsage.Release);
+            return linear;
         }
 
         private static IEnumerable<int> GetChannelCounts(DeviceID deviceID)
