@@ -58,7 +58,9 @@ namespace Branelor.MeaConfigurations
             RecordingStimulation = 4,
             RecordingReference = 5,
             Void = 6,
-            Normal = 7,
+            // The recording electrodes of the headstage layouts: the ME2100 and W2100 configurations
+            // set them under these names, the channel maps and selections read Recording or Normal.
+            Normal = Recording,
             Regular = 8,
             RegularElectrode = 9,
             StimulationOnly = 10,
@@ -69,7 +71,7 @@ namespace Branelor.MeaConfigurations
             NotUsed = 15,
             Preset = 16,
             Preset_RetSig = 17,
-            VipTiming = 18,
+            VipTiming = Recording,
             ADI = 19
         }
 
