@@ -259,14 +259,16 @@ namespace AlnoTra.SysaLio
                 UncheckFeedbackBuffer();
             }
 
-            // W2100 devices skip STG status, digital, auxiliary and SCU stream setup.
+            // W2100 devices skip STG status, digital and SCU stream setup; their auxiliary
+            // channels are read by every layout update of their headstages' scan.
             if (!m_DataSource.DeviceID.IsW2100Device())
             {
                 ReconfigureStgStatus();
                 UpdateDigitalChannelStateMap();
-                UpdateAuxiliaryChannelStateMap();
                 ReconfigureScuHardware();
             }
+
+            UpdateAuxiliaryChannelStateMap();
 
             // Digital-out and quality channels are configured only for devices outside the W2100,
             // MEA21 family and SCU.

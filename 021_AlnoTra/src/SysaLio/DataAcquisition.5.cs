@@ -253,6 +253,11 @@ namespace AlnoTra.SysaLio
 			{
 				IChannelLayoutDescription channelLayoutDescription = ChannelDisplayLayoutDescriptionFactory.GetFromElectrodeArrayLayout(analogStreamSettings.DisplayMeaLayout.GetDisplayElectrodeArrayLayout(0));
 				UpdateAnalogDisplayLayout(m_DataAcquisitionViewModel.DaqDisplayViewModel, channelLayoutDescription);
+				// The headstage scan selects an array, which the realtime feedback follows: its
+				// settings are set up first, for the error layout until the scan brings the
+				// headstages' layout, and again below for the layout of the scanned headstages.
+				SetErrorLayout(setAsOpenedLayout: false);
+				InitializeRealtimeFeedbackViewModel();
 				InitializeW2100McRackDevice();
 				InitializeRealtimeFeedbackViewModel();
 				SetDataSource(EnStreamSettingsChangedAction.Replace);
