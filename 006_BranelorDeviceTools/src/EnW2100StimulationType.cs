@@ -2,7 +2,8 @@ namespace Branelor.DeviceTools
 {
     /// <summary>
     /// What a stimulating headstage can do. None, the default, marks a slot without a stimulator;
-    /// the ST_ names are the device library's names for the same types.
+    /// the ST_ names are the device library's names for the same types. A voltage or current
+    /// stimulation headstage is an electrical (Neuro) stimulator, an LED one an Opto stimulator.
     /// </summary>
     public enum EnW2100StimulationType
     {
@@ -10,15 +11,15 @@ namespace Branelor.DeviceTools
         Neuro,
         Opto,
         Audio,
-        Voltage,
-        Current,
         CurrentStimulation,
         WithoutCurrentStim,
         Extended,
-        LedOnly,
-        NeuroOnly,
         AnimalCage,
         NoneConnected,
+        Voltage = Neuro,
+        Current = Neuro,
+        NeuroOnly = Neuro,
+        LedOnly = Opto,
         ST_NONE = None,
         ST_VOLT = Voltage,
         ST_CURRENT = Current,
