@@ -52,7 +52,7 @@ namespace Branelor.Usb
         /// Gives a named device the headstages of the entry's fourth field, separated by commas:
         /// a W2100 its wireless headstages, each "ID/type/serial number/time slot" (the type by
         /// name or number, the time slot -1 for a headstage that is found but not selected), e.g.
-        /// "1E26:C588:0003:1/OPTO_WITH_CURRENT_HS/HS-01/0,2/1/HS-02/1"; another device the
+        /// "1E26:C588:0003-A:1/OPTO_WITH_CURRENT_HS/HS-01/0,2/1/HS-02/1"; another device the
         /// headstages on the connectors of its signal collector unit, each "connector/ID/serial
         /// number/electrodes", e.g. "1E26:C546:0002-A:0/HEADST_ID_MEA2100_60_21/HS-03/60". A
         /// malformed headstage is skipped.
