@@ -230,6 +230,12 @@ namespace Tests
                 // Both headstages are listed, selected in the time slots they answer in.
                 Assert.Equal(new[] { ("W2100-HS32-0007", 0, EnW2100StimulationType.Opto), ("W2100-HS32-0009", 1, EnW2100StimulationType.None) },
                     dataSource.W2100Settings.GetSelectedW2100HeadstageSettings().Select(s => (s.SerialNumber, s.W2100TimeSlotNumber, s.GetW2100HeadstageType())));
+
+                // The W2100 configuration gives each headstage the default layout of its channel
+                // count, from the layouts loaded before the scan.
+                Assert.True(dataSource.LoadConfiguration(null, null).IsOK());
+                Assert.All(dataSource.W2100Settings.GetSelectedW2100HeadstageSettings(),
+                    s => Assert.Equal(32, dataSource.MeaConfiguration.GetDefaultLayoutForChannels(s.NumberOfChannels, false).GetNumberOfAllElectrodes()));
                 List<int> electrodes = dataSource.AdcChannelGroups.ElectrodeChannelGroup.GetAvailableHardwareIDs();
                 Assert.Equal(128, electrodes.Count);
 
@@ -269,6 +275,17 @@ namespace Tests
             {
                 NamedDevices.Remove(device);
             }
+        }
+
+        /// <summary>
+        /// The W2100 stimulator keeps electrical (Neuro) and light (Opto) stimulators: a voltage
+        /// or current stimulation headstage is an electrical one.
+        /// </summary>
+        [Fact]
+        public void VoltageAndCurrentStimulationHeadstagesAreElectricalStimulators()
+        {
+            Assert.All(new[] { HeadStageIDType.HeadstageTypeEnum.VOLTAGE_STIMULATION_HS, HeadStageIDType.HeadstageTypeEnum.CURRENT_STIMULATION_HS },
+                type => Assert.Equal(EnW2100StimulationType.Neuro, W2100Settings.TranslateStimulationHeadstageType(type)));
         }
 
         [Fact]
