@@ -23,6 +23,40 @@ namespace Tests
         private const ushort Mea2100ProductId = 0xC541;
 
         /// <summary>
+        /// Starts the data source on the electrodes, keeps each electrode's samples of its first two
+        /// blocks and stops it.
+        /// </summary>
+        private static Dictionary<int, List<int>> ReceiveTwoBlocks(DataSource dataSource, List<int> electrodes)
+        {
+            var received = new Dictionary<int, List<int>>();
+            var twoBlocks = new CountdownEvent(2);
+            dataSource.EvtElectrodeChannelDataI += (sender, e) =>
+            {
+                foreach (var chunk in e.DataPacket.Data)
+                {
+                    if (!received.ContainsKey(chunk.Key))
+                    {
+                        received[chunk.Key] = new List<int>();
+                    }
+
+                    received[chunk.Key].AddRange(chunk.Value.Data);
+                }
+
+                if (twoBlocks.CurrentCount > 0)
+                {
+                    twoBlocks.Signal();
+                }
+            };
+            dataSource.SetChannels(electrodes);
+
+            Assert.True(dataSource.Start(true).IsOK());
+            Assert.True(twoBlocks.Wait(10000));
+            dataSource.SyncStop(DataSource.EnReasonForStop.DacqStopped);
+
+            return received;
+        }
+
+        /// <summary>
         /// The data acquisition plug-in as the program loads it, with the devices its metadata names.
         /// </summary>
         private static void LoadDataAcquisitionPlugin()
@@ -102,30 +136,7 @@ namespace Tests
                 List<int> electrodes = dataSource.AdcChannelGroups.ElectrodeChannelGroup.GetAvailableHardwareIDs();
                 Assert.Equal(60, electrodes.Count);
 
-                var received = new Dictionary<int, List<int>>();
-                var twoBlocks = new CountdownEvent(2);
-                dataSource.EvtElectrodeChannelDataI += (sender, e) =>
-                {
-                    foreach (var chunk in e.DataPacket.Data)
-                    {
-                        if (!received.ContainsKey(chunk.Key))
-                        {
-                            received[chunk.Key] = new List<int>();
-                        }
-
-                        received[chunk.Key].AddRange(chunk.Value.Data);
-                    }
-
-                    if (twoBlocks.CurrentCount > 0)
-                    {
-                        twoBlocks.Signal();
-                    }
-                };
-                dataSource.SetChannels(electrodes);
-
-                Assert.True(dataSource.Start(true).IsOK());
-                Assert.True(twoBlocks.Wait(10000));
-                dataSource.SyncStop(DataSource.EnReasonForStop.DacqStopped);
+                Dictionary<int, List<int>> received = ReceiveTwoBlocks(dataSource, electrodes);
 
                 Assert.Equal(electrodes, received.Keys.OrderBy(k => k).ToList());
                 Assert.All(electrodes, channel => Assert.Equal(device.Samples[channel], received[channel]));
@@ -239,30 +250,7 @@ namespace Tests
                 List<int> electrodes = dataSource.AdcChannelGroups.ElectrodeChannelGroup.GetAvailableHardwareIDs();
                 Assert.Equal(128, electrodes.Count);
 
-                var received = new Dictionary<int, List<int>>();
-                var twoBlocks = new CountdownEvent(2);
-                dataSource.EvtElectrodeChannelDataI += (sender, e) =>
-                {
-                    foreach (var chunk in e.DataPacket.Data)
-                    {
-                        if (!received.ContainsKey(chunk.Key))
-                        {
-                            received[chunk.Key] = new List<int>();
-                        }
-
-                        received[chunk.Key].AddRange(chunk.Value.Data);
-                    }
-
-                    if (twoBlocks.CurrentCount > 0)
-                    {
-                        twoBlocks.Signal();
-                    }
-                };
-                dataSource.SetChannels(electrodes);
-
-                Assert.True(dataSource.Start(true).IsOK());
-                Assert.True(twoBlocks.Wait(10000));
-                dataSource.SyncStop(DataSource.EnReasonForStop.DacqStopped);
+                Dictionary<int, List<int>> received = ReceiveTwoBlocks(dataSource, electrodes);
 
                 // The 32 electrodes of time slot 0 are the receiver's channels 0-31, those of
                 // time slot 1 its channels 42-73; the empty time slots 2 and 3 send zeros.
