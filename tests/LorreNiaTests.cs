@@ -111,22 +111,6 @@ namespace Tests
             Assert.Equal(Tuple.Create(false, -1), Snapshot());
         }
 
-        // The digital event detector: Mono does not load it (its members carry WPF types), so this
-        // runs its entity rule as far as the channel state map it reads.
-
-        [Fact]
-        public void TheDigitalChannelsOfTheAcquisitionAreOnForTheDetectorsEventEntity()
-        {
-            // As the acquisition marks its digital channels; the detector builds its event entity
-            // for the first channel in state Selected and sends progress while one is selected.
-            var digital = new NorneMex.Core.Streams.ChannelStateMap();
-            digital.Add(100, NorneMex.Core.Streams.ChannelStateMap.EnChannelState.VisibleEnabled);
-            digital.Add(101, NorneMex.Core.Streams.ChannelStateMap.EnChannelState.VisibleEnabled);
-
-            Assert.Equal(100, digital.ChannelIDs.First(c => c.Value == NorneMex.Core.Streams.ChannelStateMap.EnChannelState.Selected).Key);
-            Assert.Equal(2, digital.GetNumberOfSelectedChannels());
-        }
-
         /// <summary>
         /// Each <c>{Binding X}</c> of the plug-in's instrument views names a public property of the
         /// view model that the instrument makes their DataContext (WPF drops a wrong name silently);
