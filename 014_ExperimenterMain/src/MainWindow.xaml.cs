@@ -460,7 +460,7 @@ namespace ExperimenterMain
                 // The wait cursor is reset only in the catch; on success it stays set here, and
                 // clearing it is left to later code.
                 System.Windows.Input.Mouse.OverrideCursor = Cursors.Wait;
-                this.GetViewModel().CreateInstrumentFromPaletteItem(content.UniqueName);
+                this.GetViewModel().CreateInstrumentFromPaletteItem(content.NameWithDeviceID);
             }
             catch
             {
