@@ -325,10 +325,10 @@ namespace ExampleUserControls.DataAnalyzerDisplay
             // that many entries.
             for (int j = 0; j < voltageDataTimestamps.Count; j++)
             {
-                // The raw timestamp is divided by 1,000,000 using integer division, so fractions
-                // are truncated. The same value is used as X for all three series and for the
+                // The raw timestamp in microseconds is divided by 1,000,000 into seconds, keeping
+                // the fraction. The same value is used as X for all three series and for the
                 // extreme times.
-                long timeInMS = voltageDataTimestamps[j] / 1000000;
+                double timeInMS = voltageDataTimestamps[j] / 1000000.0;
 
                 this.MinValues.Append((double)timeInMS, values.minValues[j]);
 
