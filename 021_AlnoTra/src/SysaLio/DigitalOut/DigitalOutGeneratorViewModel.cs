@@ -112,7 +112,7 @@ namespace AlnoTra.SysaLio.DigitalOut
             {
                 BitInfo bitInfo = _digitalOutSettings.BitInfos[i];
                 StimulusInfo stimulusInfo = _digitalOutSettings.StimulusInfos[i];
-                var viewModel = new DigitalOutStimulusViewModel(_virtualVirtualDevice, _digitalOutSettings.OutputMode, bitInfo, stimulusInfo, _deviceID);
+                var viewModel = new DigitalOutStimulusViewModel(_virtualVirtualDevice, _digitalOutSettings.OutputMode, bitInfo, stimulusInfo, _deviceID) { DataGridTag = i };
                 viewModel.EvtDigitalOutStimulatorStartStop += OnDigitalOutStimulatorStartStop;
                 DigitalOutStimulusViewModels.Add(viewModel);
             }

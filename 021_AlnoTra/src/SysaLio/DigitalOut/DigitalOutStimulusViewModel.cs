@@ -65,6 +65,18 @@ namespace AlnoTra.SysaLio.DigitalOut
         }
 
         /// <summary>
+        /// The index of the stimulus in the settings' stimulus list; the generator's grid keeps it
+        /// as its Tag.
+        /// </summary>
+        public int DataGridTag { get; set; }
+
+        /// <summary>
+        /// The rows of the generator's grid: the stimulus's own pulse lines, so edits reach the
+        /// stimulus that is downloaded.
+        /// </summary>
+        public List<DigitalOutPulseLine> Items { get { return StimulusInfo.DigitalOutPulseLines; } }
+
+        /// <summary>
         /// Bits 0 to 3 count as IFB bits; bit 2, for example, shows as IFB connector 3.
         /// </summary>
         public bool IsIfbBit { get { return m_bitInfo.Bit < 4; } }
