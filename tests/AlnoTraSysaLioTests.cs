@@ -306,6 +306,45 @@ namespace Tests
         }
 
         /// <summary>
+        /// The generator's grid of a bit edits that bit's stimulus: its rows are the stimulus's pulse
+        /// lines and its tag the stimulus's index, under which the grid keeps repeat groups and the
+        /// preview draws; the edit enables the download.
+        /// </summary>
+        [Fact]
+        public void DigitalOutGeneratorGridEditsThePulseLinesOfItsBit()
+        {
+            NamedDevice device = Mea2100();
+            NamedDevices.Add(device);
+            DeviceID deviceID;
+            try
+            {
+                deviceID = ListedDevice();
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
+
+            var settings = new DigitalOutSettings();
+            settings.InitInfos(deviceID);
+            settings.BitInfos[2].DigitalOutInstrument = EnDigitalOutInstrument.DigitalOutStimulator;
+            var generator = new DigitalOutGeneratorViewModel(settings, 0, deviceID);
+            generator.CreateVMs();
+
+            DigitalOutStimulusViewModel grid = generator.DigitalOutStimulusViewModels[2];
+            grid.Items[1].DigitalOutPulses[0].ValueString = "1";
+            grid.Items[1].DigitalOutPulses[0].DurationString = "2";
+            grid.Items[1].RowRepeatString = "3";
+            generator.GetStimulusInfos()[grid.DataGridTag].Groups.Add(new GroupInfo(0, 1, 2));
+            generator.DigitalOutGeneratorDisplayViewModel.CreateVM(grid.DataGridTag);
+
+            // A 2 ms pulse, three times in its row, the group of rows twice: high until 12 ms.
+            Assert.Equal(12000.0, generator.DigitalOutGeneratorDisplayViewModel.Traces.Single().RenderableSeriesViewModels[0].DataSeries.XValues.Last());
+            Assert.Same(settings.StimulusInfos[2].DigitalOutPulseLines, grid.Items);
+            Assert.True(generator.Download.CanExecute(null));
+        }
+
+        /// <summary>
         /// Saves the settings as the experiment file holds them: inside the instrument's
         /// "Settings" element.
         /// </summary>

@@ -390,6 +390,7 @@ namespace Tests
         [InlineData("021_AlnoTra/src/SysaLio/DaqConfiguration/MeaConfigCtrl.xaml", "AlnoTra.SysaLio.DaqConfiguration.MeaConfigCtrlViewModel, AlnoTra", null)]
         [InlineData("021_AlnoTra/src/SysaLio/RealtimeFeedback/RealtimeFeedbackControl.xaml", "AlnoTra.SysaLio.RealtimeFeedback.RealtimeFeedbackViewModel, AlnoTra", null)]
         [InlineData("021_AlnoTra/src/SysaLio/DigitalOut/DigitalOutSelect.xaml", "AlnoTra.SysaLio.DigitalOut.DigitalOutSelectViewModel, AlnoTra", null)]
+        [InlineData("021_AlnoTra/src/SysaLio/DigitalOut/DigitalOutGenerator.xaml", "AlnoTra.SysaLio.DigitalOut.DigitalOutGeneratorViewModel, AlnoTra", "AlnoTra.SysaLio.DigitalOut.DigitalOutStimulusViewModel, AlnoTra")]
         [InlineData("021_AlnoTra/src/SysaLio/DisplayLayout/DlgSaveDisplayLayoutAs.xaml", "AlnoTra.SysaLio.DisplayLayout.DlgSaveDisplayLayoutAsViewModel, AlnoTra", null)]
         [InlineData("021_AlnoTra/src/SysaLio/DisplayLayout/DlgDisplayLayout.xaml", "AlnoTra.SysaLio.DisplayLayout.DlgDisplayLayoutViewModel, AlnoTra", null)]
         [InlineData("021_AlnoTra/src/SysaLio/DlgAnalogChannels.xaml", "AlnoTra.SysaLio.AnalogChannelsViewModel, AlnoTra", "AlnoTra.SysaLio.AnalogChannelConfigInfo, AlnoTra")]
