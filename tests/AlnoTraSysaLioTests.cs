@@ -279,20 +279,27 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void DigitalOutGeneratorIsOfferedFromMea2100Firmware300On()
+        /// <summary>
+        /// The MEA2100 as the data acquisition plug-in lists it, unplugged again afterwards.
+        /// </summary>
+        private static DeviceID ListedMea2100()
         {
             NamedDevice device = Mea2100();
             NamedDevices.Add(device);
-            DeviceID deviceID;
             try
             {
-                deviceID = ListedDevice();
+                return ListedDevice();
             }
             finally
             {
                 NamedDevices.Remove(device);
             }
+        }
+
+        [Fact]
+        public void DigitalOutGeneratorIsOfferedFromMea2100Firmware300On()
+        {
+            DeviceID deviceID = ListedMea2100();
 
             var current = DigitalOutSettings.GetAvailableDigitalOutInstruments(deviceID, 0, DataSource.EnStimulationLayoutConfiguration.Unknown, false);
             deviceID.BcdDevice = 0x0299;
@@ -313,17 +320,7 @@ namespace Tests
         [Fact]
         public void DigitalOutGeneratorGridEditsThePulseLinesOfItsBit()
         {
-            NamedDevice device = Mea2100();
-            NamedDevices.Add(device);
-            DeviceID deviceID;
-            try
-            {
-                deviceID = ListedDevice();
-            }
-            finally
-            {
-                NamedDevices.Remove(device);
-            }
+            DeviceID deviceID = ListedMea2100();
 
             var settings = new DigitalOutSettings();
             settings.InitInfos(deviceID);
