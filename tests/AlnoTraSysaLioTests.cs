@@ -279,20 +279,27 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void DigitalOutGeneratorIsOfferedFromMea2100Firmware300On()
+        /// <summary>
+        /// The MEA2100 as the data acquisition plug-in lists it, unplugged again afterwards.
+        /// </summary>
+        private static DeviceID ListedMea2100()
         {
             NamedDevice device = Mea2100();
             NamedDevices.Add(device);
-            DeviceID deviceID;
             try
             {
-                deviceID = ListedDevice();
+                return ListedDevice();
             }
             finally
             {
                 NamedDevices.Remove(device);
             }
+        }
+
+        [Fact]
+        public void DigitalOutGeneratorIsOfferedFromMea2100Firmware300On()
+        {
+            DeviceID deviceID = ListedMea2100();
 
             var current = DigitalOutSettings.GetAvailableDigitalOutInstruments(deviceID, 0, DataSource.EnStimulationLayoutConfiguration.Unknown, false);
             deviceID.BcdDevice = 0x0299;
@@ -303,6 +310,35 @@ namespace Tests
                 current.Keys.ToList());
             Assert.DoesNotContain(EnDigitalOutInstrument.DigitalOutStimulator, older.Keys);
             Assert.Equal(current.Count - 1, older.Count);
+        }
+
+        /// <summary>
+        /// The generator's grid of a bit edits that bit's stimulus: its rows are the stimulus's pulse
+        /// lines and its tag the stimulus's index, under which the grid keeps repeat groups and the
+        /// preview draws; the edit enables the download.
+        /// </summary>
+        [Fact]
+        public void DigitalOutGeneratorGridEditsThePulseLinesOfItsBit()
+        {
+            DeviceID deviceID = ListedMea2100();
+
+            var settings = new DigitalOutSettings();
+            settings.InitInfos(deviceID);
+            settings.BitInfos[2].DigitalOutInstrument = EnDigitalOutInstrument.DigitalOutStimulator;
+            var generator = new DigitalOutGeneratorViewModel(settings, 0, deviceID);
+            generator.CreateVMs();
+
+            DigitalOutStimulusViewModel grid = generator.DigitalOutStimulusViewModels[2];
+            grid.Items[1].DigitalOutPulses[0].ValueString = "1";
+            grid.Items[1].DigitalOutPulses[0].DurationString = "2";
+            grid.Items[1].RowRepeatString = "3";
+            generator.GetStimulusInfos()[grid.DataGridTag].Groups.Add(new GroupInfo(0, 1, 2));
+            generator.DigitalOutGeneratorDisplayViewModel.CreateVM(grid.DataGridTag);
+
+            // A 2 ms pulse, three times in its row, the group of rows twice: high until 12 ms.
+            Assert.Equal(12000.0, generator.DigitalOutGeneratorDisplayViewModel.Traces.Single().RenderableSeriesViewModels[0].DataSeries.XValues.Last());
+            Assert.Same(settings.StimulusInfos[2].DigitalOutPulseLines, grid.Items);
+            Assert.True(generator.Download.CanExecute(null));
         }
 
         /// <summary>
