@@ -2586,6 +2586,7 @@ namespace CommonInstruments.CommonRecorder
 
             switch (changedAction)
             {
+                case EnStreamSettingsChangedAction.ConnectionAdded:
                 case EnStreamSettingsChangedAction.Add:
                 {
                     var existingSettings = Ports.GetDataInPort(streamID.StreamType).InPortStreamSettings.FindAll(s => s.StreamID.Guid.Equals(streamID.Guid));
@@ -2747,6 +2748,7 @@ namespace CommonInstruments.CommonRecorder
                     break;
                 }
 
+                case EnStreamSettingsChangedAction.ConnectionRemoved:
                 case EnStreamSettingsChangedAction.Remove:
                 {
                     triggerSetups.First().RemoveStream(streamID);
