@@ -1185,6 +1185,8 @@ namespace GalteLio.InstrumentManagement
                     tmpDevID = devID;
                 }
                 outPort.OutPortStreamSettings.DeviceID = tmpDevID;
+                // The stream carries the instrument that sends it, which the trigger choices name.
+                outPort.OutPortStreamSettings.StreamID.SetSourceInstrument(outInstrument.ID);
                 connections.AddConnection(outInstrument, outPort, inInstrument, inPort, connectionHidden);
                 inPort.HandleConnectToOutPort(inInstrument, outPort, false, tmpDevID);
 
