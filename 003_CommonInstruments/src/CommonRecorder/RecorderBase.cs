@@ -1915,6 +1915,15 @@ namespace CommonInstruments.CommonRecorder
 
             if (allInOneFile)
             {
+                // As in per-array files, an event goes to the file only where its header holds its
+                // event entity.
+                if ((currentRecordingHdr[0] == null) ||
+                    !currentRecordingHdr[0].EventStreams.TryGetValue(data.StreamID.Guid, out InfoStreamEvent item) ||
+                    !item.Entities.Contains(data.Event.EventID))
+                {
+                    return;
+                }
+
                 rdwriter[0].WriteEvent<int>(data.StreamID.Guid, data.Event.EventID, NormalizeRecordedTimeStamp(data.Event.TimeStamp), data.Event.Duration, arrayOfInfo, 4);
 
                 if (data.Event.TimeStamp > timeStampStop[0])
