@@ -117,8 +117,7 @@ namespace Tests
         private static int[] Samples(int id, long from) => Enumerable.Range(0, 10).Select(i => id * 1000 + (int)from / 100 + i).ToArray();
 
         /// <summary>
-        /// Records two packets of 1 ms of the stream into one file as RecorderBase does (RecorderBase
-        /// itself overrides a member of a class that names WPF types, which Mono does not load): the
+        /// Writes two packets of 1 ms of the stream into one file in the form RecorderBase writes: the
         /// header takes the channels of the layout that the channel map holds as csSelected, every
         /// channel of a packet is written with the sample size of its header entry, and the settings
         /// file beside the data file holds the stream settings. Returns the base name.
@@ -157,7 +156,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TheRecorderRecordsEveryChannelTheAcquisitionsChannelMapSelects()
+        public void TheWriterAndReaderOfARecordingAndItsSettingsFileKeepTheSelectedChannelsAndTheirSamples()
         {
             SampledDataStreamSettings stream = ElectrodeStream();
             Record(stream);
