@@ -489,6 +489,57 @@ namespace Tests
             Assert.NotNull(read.TriggerSetup);
         }
 
+        /// <summary>
+        /// The recorder as far as Mono loads it: Recorder (021) adds to its base only its WPF view
+        /// and the name of its original file.
+        /// </summary>
+        private class RecorderWithoutView : RecorderBase
+        {
+            public RecorderTriggerSetupViewModel Triggers => recorderViewModel.TriggerSetupViewModel;
+
+            public override void SetOriginalFileName(string originalFileName) => throw new NotSupportedException();
+
+            protected override void SetOriginalFileNameInExperimentElement(System.Xml.Linq.XElement experimentElement)
+            {
+            }
+        }
+
+        private static Tuple<NorneMex.Core.ExtensionDefinitions.IBranelorExtensionMetadata, IMultichannelSuiteInstrument> Listed(string uniqueName, IMultichannelSuiteInstrument instrument)
+        {
+            var metadata = new NorneMex.Core.ExtensionDefinitions.BranelorExtensionMetadataAttribute { UniqueName = uniqueName, DisplayName = uniqueName, Guid = Guid.NewGuid().ToString(), DeviceCategory = "None" };
+            return Tuple.Create((NorneMex.Core.ExtensionDefinitions.IBranelorExtensionMetadata)metadata, instrument);
+        }
+
+        [Fact]
+        public void LinkedRecorderTakesTheStreamsAsInputAndOffersTheEventsNamedAfterTheirInstrumentUntilUnlinked()
+        {
+            // An acquisition's electrodes and its feedback events, linked as InstrumentControl links them.
+            var events = new StreamSettings(EnStreamType.Event, EnStreamSpecificType.DigitalEventMe2100Feedback, "Feedback Events")
+            {
+                InfoStream = new InfoStreamEvent { Entities = { new InfoEvent { ID = 1, Label = "Feedback 1 On", RawDataType = enRawDataType.Int } } },
+            };
+            var source = new GalteLioTestDataSource();
+            source.Ports.AddDataOutPort(source, EnPortMultiplicity.Unlimited, Electrodes(EnStreamType.Electrode, EnStreamSpecificType.ElectrodeRaw, new InfoStreamAnalog()));
+            source.Ports.AddDataOutPort(source, EnPortMultiplicity.Unlimited, events);
+            var recorder = new RecorderWithoutView();
+            recorder.SetGlobalEnvironment(new NorneMex.Utilities.GlobalEnvironment("Tests", new Version(1, 0), ProcessorArchitecture.MSIL));
+            Assert.True(recorder.Initialize(System.IO.Path.GetTempPath(), "1.0", System.IO.Path.GetTempPath(), 10, false).IsOK());
+            bool? hasValidInput = null;
+            recorder.EvtRecorderInputChanged += e => hasValidInput = e.HasValidInput;
+            var control = new GalteLio.InstrumentManagement.InstrumentControl();
+            Assert.True(control.AddInstrument(Listed("TestSource", source), false, null).IsOK());
+            Assert.True(control.AddInstrument(Listed("Recorder", recorder), false, null).IsOK());
+
+            Assert.True(control.ConnectDataProcessingInstruments(source, EnStreamType.Electrode, EnStreamSpecificType.ElectrodeRaw, recorder, null, out _).IsOK());
+            Assert.True(hasValidInput);
+            Assert.True(control.ConnectDataProcessingInstruments(source, EnStreamType.Event, EnStreamSpecificType.DigitalEventMe2100Feedback, recorder, null, out _).IsOK());
+            // The trigger choice names the event stream with the instance of the instrument sending it.
+            Assert.Equal("Feedback Events (1)", Assert.Single(recorder.Triggers.TriggerStreamEntityInfos.Infos).DisplayName);
+
+            Assert.True(control.DisconnectInstruments(control.GetConnections().Single(c => c.OutPortID.StreamType == EnStreamType.Event)).IsOK());
+            Assert.Empty(recorder.Triggers.TriggerStreamEntityInfos.Infos);
+        }
+
         private static RawDataPacket<int> Packet(params (int id, int[] data)[] channels)
         {
             return new RawDataPacket<int>(0, 300, channels.ToDictionary(c => c.id, c => new DataChunk<int>(c.id, 0, false, c.data)));
@@ -724,8 +775,7 @@ namespace Tests
     }
 
     /// <summary>
-    /// The file names of the recorder. RecorderBase itself overrides a member of a class that
-    /// names WPF types, which Mono does not load, so the names are made by its RecorderSettings.
+    /// The file names of the recorder, made by its RecorderSettings.
     /// </summary>
     public class CommonRecorderTests : IDisposable
     {
