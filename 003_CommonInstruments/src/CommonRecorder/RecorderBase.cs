@@ -1915,6 +1915,15 @@ namespace CommonInstruments.CommonRecorder
 
             if (allInOneFile)
             {
+                // As in per-array files, an event goes to the file only where its header holds its
+                // event entity.
+                if ((currentRecordingHdr[0] == null) ||
+                    !currentRecordingHdr[0].EventStreams.TryGetValue(data.StreamID.Guid, out InfoStreamEvent item) ||
+                    !item.Entities.Contains(data.Event.EventID))
+                {
+                    return;
+                }
+
                 rdwriter[0].WriteEvent<int>(data.StreamID.Guid, data.Event.EventID, NormalizeRecordedTimeStamp(data.Event.TimeStamp), data.Event.Duration, arrayOfInfo, 4);
 
                 if (data.Event.TimeStamp > timeStampStop[0])
@@ -2586,6 +2595,7 @@ namespace CommonInstruments.CommonRecorder
 
             switch (changedAction)
             {
+                case EnStreamSettingsChangedAction.ConnectionAdded:
                 case EnStreamSettingsChangedAction.Add:
                 {
                     var existingSettings = Ports.GetDataInPort(streamID.StreamType).InPortStreamSettings.FindAll(s => s.StreamID.Guid.Equals(streamID.Guid));
@@ -2747,6 +2757,7 @@ namespace CommonInstruments.CommonRecorder
                     break;
                 }
 
+                case EnStreamSettingsChangedAction.ConnectionRemoved:
                 case EnStreamSettingsChangedAction.Remove:
                 {
                     triggerSetups.First().RemoveStream(streamID);
