@@ -510,6 +510,8 @@ namespace AlnoTra.SysaLio
 
                 m_DataAcquisitionViewModel.DaqOverviewDisplayViewModel?.ClearElectrodeData();
 
+                // The device is asked for the channels that are enabled now.
+                SetSelectedChannels();
                 DeviceResult result = m_DataSource.Start(DataAcquisitionSettings.IsRtFeedbackOn());
 
                 if (result.IsOK())
