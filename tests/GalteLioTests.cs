@@ -365,5 +365,35 @@ namespace Tests
             Assert.False(secondIntoSingle.IsOK());
             Assert.Equal(2, control.GetNumberOfConnections());
         }
+
+        /// <summary>
+        /// The hidden clock links that AddInstrument makes from the acquisition name a stream no
+        /// instrument holds a port of: each joins the in port the other instrument holds with the out
+        /// port of its stream, and fails without a throw where the two hold none.
+        /// </summary>
+        [Fact]
+        public void HiddenLinksJoinThePortsTheInstrumentsHoldOrFail()
+        {
+            var control = new InstrumentControl();
+            var source = New("TestSource", GalteLioPluginFixture.SourceGuid);
+            var stimulator = New("TestProcessor", GalteLioPluginFixture.ProcessorGuid);
+            var withoutOutPort = New("TestProcessor", GalteLioPluginFixture.ProcessorGuid);
+            foreach (var instrument in new[] { source, stimulator, withoutOutPort })
+            {
+                control.AddInstrument(instrument, false, null);
+            }
+            withoutOutPort.Item2.Ports.RemoveDataOutPort(withoutOutPort.Item2.Ports.GetDataOutPort(EnStreamType.Analog));
+
+            ResultTuple joined = control.ConnectDataProcessingInstruments(source.Item2, EnStreamType.TimedTrigger, EnStreamSpecificType.StatusMea2100ClockAnaOnly, stimulator.Item2, null, out bool hidden);
+            ResultTuple none = control.ConnectDataProcessingInstruments(withoutOutPort.Item2, EnStreamType.TimedTrigger, EnStreamSpecificType.StatusMea2100ClockDigOnly, source.Item2, null, out _);
+
+            Assert.True(joined.IsOK(), joined.Message);
+            Assert.True(hidden);
+            Connection link = control.GetConnections().Single();
+            Assert.True(link.IsHidden);
+            Assert.Equal((EnStreamType.Analog, EnStreamSpecificType.ElectrodeRaw), (link.OutPortID.StreamType, link.OutPortID.StreamSpecificType));
+            Assert.Equal(1, stimulator.Item2.Ports.GetDataInPort(EnStreamType.Analog).NumberOfConnections);
+            Assert.False(none.IsOK());
+        }
     }
 }

@@ -1079,6 +1079,18 @@ namespace GalteLio.InstrumentManagement
                 || tmpStreamSpecificType == EnStreamSpecificType.StatusMea2100ClockDigOnly
                 || tmpStreamSpecificType == EnStreamSpecificType.StatusMea2100ClockAnaOnly)
                 || tmpStreamSpecificType == EnStreamSpecificType.TriggerTimedPeltaVikUsbAnalogRaw);
+            // A hidden link joins the in port the in instrument holds with the out port of the same
+            // stream (a stimulator takes the acquisition's sideband); where neither holds one, it fails.
+            if (connectionIsHidden && inPort == null)
+            {
+                inPort = tmpInInstrument.Ports.GetDataInPorts().FirstOrDefault(p => tmpOutInstrument.Ports.GetDataOutPort(p.ID.StreamType, p.ID.StreamSpecificType) != null);
+                outPort = inPort == null ? null : tmpOutInstrument.Ports.GetDataOutPort(inPort.ID.StreamType, inPort.ID.StreamSpecificType);
+                if (inPort == null)
+                {
+                    return ResultTuple.CreateFailTuple("Direction of connection not allowed");
+                }
+            }
+
             return CreateTriggerConnection(tmpOutInstrument, outPort, tmpInInstrument, inPort, devID, connectionIsHidden);
         }
 
