@@ -906,6 +906,7 @@ namespace AlnoTra.DraneDor
         {
             switch (changedAction)
             {
+                case EnStreamSettingsChangedAction.ConnectionAdded:
                 case EnStreamSettingsChangedAction.Connected:
                     StreamSettingsChangedEventArgs newArg = streamSettingsChangedEventArgs;
                     CheckChannelStateMapHasChanged(newArg);
