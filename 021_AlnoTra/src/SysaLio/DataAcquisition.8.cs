@@ -379,6 +379,12 @@ namespace AlnoTra.SysaLio
                 SetStimLayoutForAllUnits(m_ModeSettingsOld);
                 SetSelectedChannels();
             }
+            else if (m_DataSource.DeviceID.IsW2100Device())
+            {
+                // A W2100 lays out its sideband, quality, motion and opto streams for the
+                // headstages selected now.
+                UpdateAllChannelStateMapsForDisplayControls();
+            }
 
 
             if (fromScan || headstageLayoutChange)
