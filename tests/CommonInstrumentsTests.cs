@@ -497,6 +497,8 @@ namespace Tests
         {
             public RecorderTriggerSetupViewModel Triggers => recorderViewModel.TriggerSetupViewModel;
 
+            public TriggerSetup Setup => triggerSetups.First();
+
             public override void SetOriginalFileName(string originalFileName) => throw new NotSupportedException();
 
             protected override void SetOriginalFileNameInExperimentElement(System.Xml.Linq.XElement experimentElement)
@@ -535,6 +537,8 @@ namespace Tests
             Assert.True(control.ConnectDataProcessingInstruments(source, EnStreamType.Event, EnStreamSpecificType.DigitalEventMe2100Feedback, recorder, null, out _).IsOK());
             // The trigger choice names the event stream with the instance of the instrument sending it.
             Assert.Equal("Feedback Events (1)", Assert.Single(recorder.Triggers.TriggerStreamEntityInfos.Infos).DisplayName);
+            // The event shown as chosen is the one the trigger setup holds.
+            Assert.Equal(1, recorder.Setup.StartTriggerConfiguration.EventEntityIDStart);
 
             Assert.True(control.DisconnectInstruments(control.GetConnections().Single(c => c.OutPortID.StreamType == EnStreamType.Event)).IsOK());
             Assert.Empty(recorder.Triggers.TriggerStreamEntityInfos.Infos);

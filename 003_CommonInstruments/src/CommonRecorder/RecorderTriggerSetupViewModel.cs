@@ -72,7 +72,7 @@ namespace CommonInstruments.CommonRecorder
 
         /// <summary>
         /// Offers the events of the available trigger streams; with <paramref name="selectFirst"/>,
-        /// an event not chosen yet becomes the first one.
+        /// an event not chosen yet becomes the first one, in the view and in the trigger setup.
         /// </summary>
         public void AddStreamInfo(TriggerStreamInfoList availableTriggerStreams, TriggerStreamEntityInfos entityInfos, bool selectFirst)
         {
@@ -80,10 +80,8 @@ namespace CommonInstruments.CommonRecorder
             UpdateTriggerStreamEntityInfos(entityInfos);
             if (selectFirst && entityInfos.Infos.Count > 0)
             {
-                selectedStartTriggerStreamEntityInfo = selectedStartTriggerStreamEntityInfo ?? entityInfos.Infos[0];
-                selectedStopTriggerStreamEntityInfo = selectedStopTriggerStreamEntityInfo ?? entityInfos.Infos[0];
-                OnChanged(nameof(SelectedStartTriggerStreamEntityInfo));
-                OnChanged(nameof(SelectedStopTriggerStreamEntityInfo));
+                SelectedStartTriggerStreamEntityInfo = selectedStartTriggerStreamEntityInfo ?? entityInfos.Infos[0];
+                SelectedStopTriggerStreamEntityInfo = selectedStopTriggerStreamEntityInfo ?? entityInfos.Infos[0];
             }
         }
 
