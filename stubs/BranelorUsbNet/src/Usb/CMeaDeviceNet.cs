@@ -1,5 +1,6 @@
 // Stand-in for the device library's MEA data acquisition device (the device side, not rebuilt).
-// Settings are taken and not kept; queries answer with the stand-in device's properties.
+// Settings are taken and not kept; queries answer with the stand-in device's properties, and its
+// interface reports the SCU when the device was given SCU headstages, else an unknown headstage.
 namespace Branelor.Usb
 {
     public class CMeaDeviceNet : CBranelorUsbDacqNet
@@ -31,8 +32,7 @@ namespace Branelor.Usb
 
         public HeadstageIdEnumNet GetHeadstageID(uint connector)
         {
-            CheckConnected();
-            return default(HeadstageIdEnumNet);
+            return CheckConnected().ScuHeadstages.Count > 0 ? HeadstageIdEnumNet.SCU : default(HeadstageIdEnumNet);
         }
 
         public int GetDeviceSpeed()

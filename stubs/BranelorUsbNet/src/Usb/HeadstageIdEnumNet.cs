@@ -4,5 +4,6 @@ namespace Branelor.Usb
 {
     public enum HeadstageIdEnumNet
     {
+        SCU = 2
     }
 }
