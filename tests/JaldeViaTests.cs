@@ -122,6 +122,26 @@ namespace Tests
             Assert.Equal("0001-A", removed.Single().SerialNumber);
         }
 
+        /// <summary>
+        /// An ME2100 with headstages is listed with the SCU on its interface, which the palette asks
+        /// for before it offers an SCU device.
+        /// </summary>
+        [Fact]
+        public void Me2100WithHeadstagesIsListedWithItsScu()
+        {
+            NamedDevice device = new NamedDevice(VendorId, 0xC546, "0002-A") { DeviceName = "ME2100", AnalogChannels = 8, DigitalChannels = 14 };
+            device.ScuHeadstages.Add((0, SCU_HeadstageIdEnumNet.HEADST_ID_MEA2100_60_21, "HS-03", 60));
+            NamedDevices.Add(device);
+            try
+            {
+                Assert.Equal(DeviceID.EnHeadstageId.SCU, ListedDevice().PropDeviceConfig.HeadstageId);
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
+        }
+
         [Fact]
         public void DataSourceOfAnMea2100DeliversTheSamplesHandedToTheDevice()
         {
