@@ -110,7 +110,8 @@ namespace BranelorUserControls
                 {
                     ElectrodeID = electrode?.ID ?? hardwareID,
                     MultiwellArrayIndex = settings.IsSingleWellFromMultiwell ? settings.MultiwellArrayIndexForSingleArrayOfMultiwellMea : arrayIndex,
-                    ArrayIndex = arrayIndex
+                    ArrayIndex = arrayIndex,
+                    SerialNumber = layout.GetSerialNumberForHWID(hardwareID)
                 };
                 Buttons.Add(button);
             }

@@ -93,6 +93,8 @@ namespace BranelorUserControls
                         states[hardwareID] = button;
                     }
 
+                    button.SerialNumber = layout.GetSerialNumberForHWID(hardwareID);
+
                     panel.Buttons.Add(button);
                 }
 
@@ -147,7 +149,7 @@ namespace BranelorUserControls
 
         private void OnPanelButtonClicked(ButtonPanelItem button)
         {
-            EvtChannelButtonChanged?.Invoke(new ButtonChangedEventArgs(button.HardwareID, button.ButtonState));
+            EvtChannelButtonChanged?.Invoke(new ButtonChangedEventArgs(button.HardwareID, Layout.GetHardwareIDWithoutOffset(button.HardwareID), button.SerialNumber, button.ButtonState));
         }
 
         public void InitNotSetLayout(ButtonPanelViewModel.EnButtonPanelType panelType)
