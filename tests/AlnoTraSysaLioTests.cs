@@ -481,5 +481,48 @@ namespace Tests
             Assert.Throws<ArgumentException>(() => assignment.AssignDigInAndDigOut(digIns[0], digOuts[0]));
             Assert.Throws<ArgumentException>(() => assignment.AssignDigInAndDigOut(digIns[1], digOuts[12]));
         }
+
+        /// <summary>
+        /// The acquisition's handlers of headstage devices (ME2100, W2100) are not loaded by Mono;
+        /// this one keeps what the acquisition's view model hands them.
+        /// </summary>
+        private class HeadstageDaqViewModel : DaqViewModel
+        {
+            public HeadstageDaqViewModel(MeaLayout layout)
+                : base(null, null, new DataAcquisitionSettings(), layout)
+            {
+                InitMultiwellButtonPanelVM();
+            }
+
+            public BranelorUserControls.ButtonChangedEventArgs Handled { get; private set; }
+
+            protected override void HandleChannelSelection(BranelorUserControls.ButtonChangedEventArgs changedEventArgs, int multiwellArrayIndex) => Handled = changedEventArgs;
+
+            protected override void HandleSelectionOfManyChannels(List<BranelorUserControls.ButtonChangedEventArgs> changedButtons)
+            {
+            }
+        }
+
+        /// <summary>
+        /// A click on the button of an electrode of the second headstage, in the panel the
+        /// acquisition fills with that headstage's array, names that headstage and the electrode's
+        /// ID within it.
+        /// </summary>
+        [Fact]
+        public void PanelButtonClickNamesTheHeadstageOfTheElectrode()
+        {
+            var multiLinear = new MultiLinearLayoutInfo();
+            multiLinear.Add("HS-01", Enumerable.Range(0, 2).Select(i => new MultiLinearLayoutInfo.MultiLinearChannel(i, 0, "A" + i, MeaElectrode.EnElectrodeType.Recording)).ToList());
+            multiLinear.Add("HS-02", Enumerable.Range(32, 2).Select(i => new MultiLinearLayoutInfo.MultiLinearChannel(i, 32, "B" + i, MeaElectrode.EnElectrodeType.Recording)).ToList());
+            MeaLayout layout = DataSourceMeaConfiguration.GetDynamicWirelessLayout(true, "Wireless", "Wireless_MultiHeadstage", multiLinear, true);
+            var viewModel = new HeadstageDaqViewModel(layout);
+            var panel = viewModel.MultiwellButtonPanelViewModel;
+            panel.Initialize(new System.Windows.Size(), new BranelorUserControls.ButtonPanelSettings(layout, 1, false), new Dictionary<int, BranelorUserControls.MeaButtonStateInfo>(),
+                BranelorUserControls.ButtonPanelViewModel.EnButtonPanelType.Selector, false, false);
+
+            panel.ClickButton(panel.Buttons.Single(b => b.HardwareID == 33), BranelorUserControls.ButtonPanelItem.EnMeaButtonState.NotSelected);
+
+            Assert.Equal(("HS-02", 33, 1), (viewModel.Handled.SerialNumber, viewModel.Handled.HardwareID, viewModel.Handled.HardwareIDWithoutOffset));
+        }
     }
 }
