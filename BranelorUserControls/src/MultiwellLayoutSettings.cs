@@ -12,11 +12,6 @@ namespace BranelorUserControls
     /// </summary>
     public class MultiwellLayoutSettings
     {
-        public MultiwellLayoutSettings()
-        {
-            MeaButtonStates = new Dictionary<int, ButtonPanelItem>();
-        }
-
         public string MeaID { get; set; }
 
         public int SelecteArrayRow { get; set; }
@@ -27,11 +22,14 @@ namespace BranelorUserControls
 
         public string Title { get; set; }
 
+        /// <summary>
+        /// Null while no states are kept, which tells the acquisition to make them.
+        /// </summary>
         public Dictionary<int, ButtonPanelItem> MeaButtonStates { get; set; }
 
         public Dictionary<int, ButtonPanelItem> GetMeaButtonStates()
         {
-            return MeaButtonStates;
+            return MeaButtonStates ?? (MeaButtonStates = new Dictionary<int, ButtonPanelItem>());
         }
 
         /// <summary>
@@ -67,7 +65,7 @@ namespace BranelorUserControls
         /// </summary>
         public void SetMeaButtonState(int arrayIndex, int electrodeID, ButtonPanelItem.EnMeaButtonState buttonState)
         {
-            foreach (ButtonPanelItem button in MeaButtonStates.Values.Where(b => b.MultiwellArrayIndex == arrayIndex && b.ElectrodeID == electrodeID))
+            foreach (ButtonPanelItem button in GetMeaButtonStates().Values.Where(b => b.MultiwellArrayIndex == arrayIndex && b.ElectrodeID == electrodeID))
             {
                 button.ButtonState = buttonState;
             }
@@ -91,7 +89,7 @@ namespace BranelorUserControls
         {
             try
             {
-                return MeaButtonStates.Values.Where(b => b.MultiwellArrayIndex == arrayIndex)
+                return GetMeaButtonStates().Values.Where(b => b.MultiwellArrayIndex == arrayIndex)
                     .ToDictionary(b => b.ElectrodeID, b => new MeaButtonStateInfo(b.ElectrodeID, b.ButtonState));
             }
             catch (ArgumentException)
