@@ -506,7 +506,8 @@ namespace Tests
         /// <summary>
         /// A click on the button of an electrode of the second headstage, in the panel the
         /// acquisition fills with that headstage's array, names that headstage and the electrode's
-        /// ID within it.
+        /// ID within it; with a single headstage, whose layout's array the acquisition names after
+        /// it, it names that headstage.
         /// </summary>
         [Fact]
         public void PanelButtonClickNamesTheHeadstageOfTheElectrode()
@@ -515,14 +516,23 @@ namespace Tests
             multiLinear.Add("HS-01", Enumerable.Range(0, 2).Select(i => new MultiLinearLayoutInfo.MultiLinearChannel(i, 0, "A" + i, MeaElectrode.EnElectrodeType.Recording)).ToList());
             multiLinear.Add("HS-02", Enumerable.Range(32, 2).Select(i => new MultiLinearLayoutInfo.MultiLinearChannel(i, 32, "B" + i, MeaElectrode.EnElectrodeType.Recording)).ToList());
             MeaLayout layout = DataSourceMeaConfiguration.GetDynamicWirelessLayout(true, "Wireless", "Wireless_MultiHeadstage", multiLinear, true);
+            Assert.Equal(("HS-02", 33, 1), ClickPanelButton(layout, 1, 33));
+
+            MeaLayout single = MeaLayout.GetStandardValidLinearLayout(Enumerable.Range(0, 2).ToList(), "Linear", "Linear", 2);
+            single.MultiWellInfo.MultiwellArrayInfo.ElectrodeArrayInfos[0].ArrayName = "HS-03";
+            Assert.Equal(("HS-03", 1, 1), ClickPanelButton(single, 0, 1));
+        }
+
+        private static (string, int, int) ClickPanelButton(MeaLayout layout, int arrayIndex, int hardwareID)
+        {
             var viewModel = new HeadstageDaqViewModel(layout);
             var panel = viewModel.MultiwellButtonPanelViewModel;
-            panel.Initialize(new System.Windows.Size(), new BranelorUserControls.ButtonPanelSettings(layout, 1, false), new Dictionary<int, BranelorUserControls.MeaButtonStateInfo>(),
+            panel.Initialize(new System.Windows.Size(), new BranelorUserControls.ButtonPanelSettings(layout, arrayIndex, false), new Dictionary<int, BranelorUserControls.MeaButtonStateInfo>(),
                 BranelorUserControls.ButtonPanelViewModel.EnButtonPanelType.Selector, false, false);
 
-            panel.ClickButton(panel.Buttons.Single(b => b.HardwareID == 33), BranelorUserControls.ButtonPanelItem.EnMeaButtonState.NotSelected);
+            panel.ClickButton(panel.Buttons.Single(b => b.HardwareID == hardwareID), BranelorUserControls.ButtonPanelItem.EnMeaButtonState.NotSelected);
 
-            Assert.Equal(("HS-02", 33, 1), (viewModel.Handled.SerialNumber, viewModel.Handled.HardwareID, viewModel.Handled.HardwareIDWithoutOffset));
+            return (viewModel.Handled.SerialNumber, viewModel.Handled.HardwareID, viewModel.Handled.HardwareIDWithoutOffset);
         }
     }
 }

@@ -111,7 +111,8 @@ namespace BranelorUserControls
                     ElectrodeID = electrode?.ID ?? hardwareID,
                     MultiwellArrayIndex = settings.IsSingleWellFromMultiwell ? settings.MultiwellArrayIndexForSingleArrayOfMultiwellMea : arrayIndex,
                     ArrayIndex = arrayIndex,
-                    SerialNumber = layout.GetSerialNumberForHWID(hardwareID)
+                    // A layout of one headstage carries its serial number as the name of its array.
+                    SerialNumber = layout.GetSerialNumberForHWID(hardwareID) is string serial && serial.Length > 0 ? serial : layout.GetMultiwellArrayNameFromArrayIndex(arrayIndex)
                 };
                 Buttons.Add(button);
             }
