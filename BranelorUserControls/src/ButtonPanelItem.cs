@@ -9,18 +9,21 @@ namespace BranelorUserControls
     public class ButtonPanelItem : ViewModelBase
     {
         /// <summary>
-        /// The state of an electrode button.
+        /// The state of an electrode button. The acquisition casts the state of an electrode's
+        /// channel (<c>ChannelStateMap.EnChannelState</c>) to it, so the values line up: None,
+        /// Default, Selected, Deselected, Reference and Disabled are Unused, Enabled, Selected,
+        /// NotSelected, Pressed and Unselectable.
         /// </summary>
         public enum EnMeaButtonState
         {
-            NotSelected,
-            Selected,
-            Enabled,
-            Unselectable,
             Unused,
-            StimActive,
+            Enabled,
+            Selected,
+            NotSelected,
+            StimActive = 5,
             SelectedBlack,
-            Pressed
+            Pressed,
+            Unselectable
         }
 
         private EnMeaButtonState buttonState;

@@ -22,7 +22,6 @@ namespace NorneMex.Core.Streams
             Unavailable,
             NotAvailable,
             NotVisible,
-            VisibleDisabled,
             eUnused,
 
             // The channel is on: the sources set it under one name, the readers ask under another.
@@ -31,6 +30,9 @@ namespace NorneMex.Core.Streams
             Snippets = Selected,
             VisibleEnabled = Selected,
             csSelected = Selected,
+
+            // The channel is off: a headstage's deselected channel is set under this name.
+            VisibleDisabled = Deselected,
         }
 
         public ChannelStateMap()
