@@ -265,6 +265,27 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void DataSourceOfAW2100FindsTheLinearLayoutThatASavedSetupNamesForAHeadstage()
+        {
+            NamedDevice device = W2100(1);
+            NamedDevices.Add(device);
+            try
+            {
+                // Started afresh: the layouts are loaded, and no headstage has asked for its default yet.
+                var dataSource = new DataSource(ListedDevice());
+                dataSource.Property.DeviceDataSourceBus = EnDataSourceBus.DataSourceUSBCallbackMultiSequential;
+                Assert.True(dataSource.Initialize(true, false).state.IsOK());
+                Assert.True(dataSource.LoadConfiguration(null, null).IsOK());
+
+                Assert.Equal(32, dataSource.MeaConfiguration.GetPredefinedMeaLayoutFromID("Linear32").GetNumberOfAllElectrodes());
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
+        }
+
         /// <summary>
         /// The W2100 stimulator keeps electrical (Neuro) and light (Opto) stimulators: a voltage
         /// or current stimulation headstage is an electrical one.

@@ -118,7 +118,13 @@ namespace Branelor.MeaConfigurations
         public MeaLayout GetDefaultLayoutForChannels(int numberOfChannels, bool isW14Plus2) =>
             this.layouts.GetDefaultLayoutForChannels(numberOfChannels, isW14Plus2) ?? (isW14Plus2 ? null : AddLinearLayout(numberOfChannels));
 
-        public MeaLayout GetPredefinedMeaLayoutFromID(string meaID) => this.layouts.GetPredefinedMeaLayoutFromID(meaID);
+        /// <summary>
+        /// The layout of that ID; a linear layout ("Linear" and its channel count) that was made on
+        /// demand, as for a W2100's headstage, is made again when a saved setup names it.
+        /// </summary>
+        public MeaLayout GetPredefinedMeaLayoutFromID(string meaID) =>
+            this.layouts.GetPredefinedMeaLayoutFromID(meaID) ?? (meaID?.StartsWith(ArrayTypeNameDefinitions.Linear) == true &&
+                int.TryParse(meaID.Substring(ArrayTypeNameDefinitions.Linear.Length), out int numberOfChannels) ? AddLinearLayout(numberOfChannels) : null);
 
         public List<(string meaID, string meaName, string iconFile, int numArrays)> GetAvailableMeaIDs(EnLayoutUsage layoutUsage) =>
             this.layouts.GetAvailableMeaIDs(layoutUsage);
