@@ -544,6 +544,50 @@ namespace Tests
             Assert.Empty(recorder.Triggers.TriggerStreamEntityInfos.Infos);
         }
 
+        [Fact]
+        public void RecorderLinkRestoredFromASavedSetupFindsTheSavedStreamOfTheInstrumentSendingIt()
+        {
+            // The acquisition's electrodes linked to the recorder, and the setup saved.
+            var (control, source, recorder) = RecorderDiagram(null, null);
+            Assert.True(control.ConnectDataProcessingInstruments(source.Item2, EnStreamType.Electrode, EnStreamSpecificType.ElectrodeRaw, recorder.Item2, null, out _).IsOK());
+            var connection = control.GetConnections().Single();
+
+            // Loaded into a new diagram: its instruments keep their saved IDs, the recorder its settings.
+            var (loadedControl, loadedSource, loadedRecorder) = RecorderDiagram(source, recorder);
+            loadedControl.AddConnection(connection);
+            Assert.True(loadedControl.ConnectDataProcessingInstrumentsFromConnection(connection).IsOK());
+
+            // The stream is the saved one, of the same instrument: it is recorded once.
+            var stream = Assert.Single(((RecorderWithoutView)loadedRecorder.Item2).Setup.GetAllStreamIDs()).StreamID;
+            Assert.Equal(loadedSource.Item2.ID, stream.SourceInstrumentID);
+        }
+
+        private static (GalteLio.InstrumentManagement.InstrumentControl, Tuple<NorneMex.Core.ExtensionDefinitions.IBranelorExtensionMetadata, IMultichannelSuiteInstrument> source,
+            Tuple<NorneMex.Core.ExtensionDefinitions.IBranelorExtensionMetadata, IMultichannelSuiteInstrument> recorder) RecorderDiagram(
+            Tuple<NorneMex.Core.ExtensionDefinitions.IBranelorExtensionMetadata, IMultichannelSuiteInstrument> savedSource,
+            Tuple<NorneMex.Core.ExtensionDefinitions.IBranelorExtensionMetadata, IMultichannelSuiteInstrument> savedRecorder)
+        {
+            bool load = savedSource != null;
+            var source = new GalteLioTestDataSource();
+            source.Ports.AddDataOutPort(source, EnPortMultiplicity.Unlimited, Electrodes(EnStreamType.Electrode, EnStreamSpecificType.ElectrodeRaw, new InfoStreamAnalog()));
+            var recorder = new RecorderWithoutView();
+            if (load)
+            {
+                Assert.True(recorder.SetSettingsFromXmlString(savedRecorder.Item2.Settings.GetXmlString(), null, null).IsOK());
+                source.SetID(savedSource.Item1, savedSource.Item2.ID.Instance);
+                recorder.SetID(savedRecorder.Item1, savedRecorder.Item2.ID.Instance);
+            }
+
+            recorder.SetGlobalEnvironment(new NorneMex.Utilities.GlobalEnvironment("Tests", new Version(1, 0), ProcessorArchitecture.MSIL));
+            Assert.True(recorder.Initialize(System.IO.Path.GetTempPath(), "1.0", System.IO.Path.GetTempPath(), 10, false).IsOK());
+            var control = new GalteLio.InstrumentManagement.InstrumentControl();
+            var listedSource = Tuple.Create(savedSource?.Item1 ?? Listed("TestSource", source).Item1, (IMultichannelSuiteInstrument)source);
+            var listedRecorder = Tuple.Create(savedRecorder?.Item1 ?? Listed("Recorder", recorder).Item1, (IMultichannelSuiteInstrument)recorder);
+            Assert.True(control.AddInstrument(listedSource, load, null).IsOK());
+            Assert.True(control.AddInstrument(listedRecorder, load, null).IsOK());
+            return (control, listedSource, listedRecorder);
+        }
+
         private static RawDataPacket<int> Packet(params (int id, int[] data)[] channels)
         {
             return new RawDataPacket<int>(0, 300, channels.ToDictionary(c => c.id, c => new DataChunk<int>(c.id, 0, false, c.data)));

@@ -1259,6 +1259,7 @@ namespace GalteLio.InstrumentManagement
                         {
                             // A link restored from a file is registered with the ports only, and
                             // is not added to the connection list here.
+                            outPort.OutPortStreamSettings.StreamID.SetSourceInstrument(outInstrument.ID);
                             inPort.HandleConnectToOutPort(inInstrument, outPort, true, GetOTPStreamSpecificDeviceID());
                         }
                         return result;
