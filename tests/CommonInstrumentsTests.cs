@@ -557,9 +557,10 @@ namespace Tests
             loadedControl.AddConnection(connection);
             Assert.True(loadedControl.ConnectDataProcessingInstrumentsFromConnection(connection).IsOK());
 
-            // The stream is the saved one, of the same instrument: it is recorded once.
-            var stream = Assert.Single(((RecorderWithoutView)loadedRecorder.Item2).Setup.GetAllStreamIDs()).StreamID;
-            Assert.Equal(loadedSource.Item2.ID, stream.SourceInstrumentID);
+            // The saved stream, of the same instrument, is the one linked now: it is recorded, once.
+            TriggerSetup setup = ((RecorderWithoutView)loadedRecorder.Item2).Setup;
+            Assert.Equal(loadedSource.Item2.ID, Assert.Single(setup.GetAllStreamIDs()).StreamID.SourceInstrumentID);
+            Assert.True(setup.IsContinuousStream(loadedSource.Item2.Ports.GetDataOutPort(EnStreamType.Electrode).OutPortStreamSettings.StreamID));
         }
 
         private static (GalteLio.InstrumentManagement.InstrumentControl, Tuple<NorneMex.Core.ExtensionDefinitions.IBranelorExtensionMetadata, IMultichannelSuiteInstrument> source,

@@ -2651,9 +2651,10 @@ namespace CommonInstruments.CommonRecorder
                     if (isFromDeserialize)
                     {
                         // When loading saved settings, duplicate configurations for the same
-                        // stream are reduced to the first one. A stream with no configuration gets
-                        // a new continuous entry.
+                        // stream are reduced to the first one, which takes the stream as it is
+                        // linked now. A stream with no configuration gets a new continuous entry.
                         var configurations = triggerSetups.First().TriggerStreamConfigurationCollection.TriggerStreamConfigurations.FindAll(c => IsSameStream(c.StreamID, streamID));
+                        configurations.FirstOrDefault()?.StreamID = streamID;
                         for (int i = 1; i < configurations.Count; i++)
                         {
                             triggerSetups.First().TriggerStreamConfigurationCollection.TriggerStreamConfigurations.Remove(configurations[i]);
