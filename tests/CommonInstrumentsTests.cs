@@ -563,7 +563,7 @@ namespace Tests
             Assert.True(setup.IsContinuousStream(loadedSource.Item2.Ports.GetDataOutPort(EnStreamType.Electrode).OutPortStreamSettings.StreamID));
         }
 
-        private static (GalteLio.InstrumentManagement.InstrumentControl, Tuple<NorneMex.Core.ExtensionDefinitions.IBranelorExtensionMetadata, IMultichannelSuiteInstrument> source,
+        private static (GalteLio.InstrumentManagement.InstrumentControl control, Tuple<NorneMex.Core.ExtensionDefinitions.IBranelorExtensionMetadata, IMultichannelSuiteInstrument> source,
             Tuple<NorneMex.Core.ExtensionDefinitions.IBranelorExtensionMetadata, IMultichannelSuiteInstrument> recorder) RecorderDiagram(
             Tuple<NorneMex.Core.ExtensionDefinitions.IBranelorExtensionMetadata, IMultichannelSuiteInstrument> savedSource,
             Tuple<NorneMex.Core.ExtensionDefinitions.IBranelorExtensionMetadata, IMultichannelSuiteInstrument> savedRecorder)
