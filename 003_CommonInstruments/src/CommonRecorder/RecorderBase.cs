@@ -2654,7 +2654,8 @@ namespace CommonInstruments.CommonRecorder
                         // stream are reduced to the first one, which takes the stream as it is
                         // linked now. A stream with no configuration gets a new continuous entry.
                         var configurations = triggerSetups.First().TriggerStreamConfigurationCollection.TriggerStreamConfigurations.FindAll(c => IsSameStream(c.StreamID, streamID));
-                        configurations.FirstOrDefault()?.StreamID = streamID;
+                        if (configurations.Count > 0)
+                            configurations[0].StreamID = streamID;
                         for (int i = 1; i < configurations.Count; i++)
                         {
                             triggerSetups.First().TriggerStreamConfigurationCollection.TriggerStreamConfigurations.Remove(configurations[i]);
