@@ -227,14 +227,13 @@ namespace CommonGui
 
             // oldNode is only set by a drag start. A fresh connector drawn from a palette port
             // skips the disconnect part.
-            if (this.oldNode != null)
+            if (this.oldNode != null && this.oldPort.Tag is PortID oldPortId)
             {
                 DataProcessingInstrument firstInstrument = null;
                 DataProcessingInstrument secondInstrument = null;
                 PortID firstPortId = null;
                 PortID secondPortId = null;
                 InstrumentNodeContentBase oldContent = (InstrumentNodeContentBase)this.oldNode.Content;
-                PortID oldPortId = (PortID)this.oldPort.Tag;
 
                 // Cleared right away so a later drag-end without a matching drag-start cannot undo
                 // the same link again.
@@ -287,6 +286,7 @@ namespace CommonGui
                             if (tailPort.PortType == PortType.OutPort || tailPort.StreamType != oldPortId.StreamType)
                             {
                                 secondPortId = oldPortId;
+                                secondInstrument = oldProcessingInstrument;
                             }
                             else
                             {
