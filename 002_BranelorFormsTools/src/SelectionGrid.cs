@@ -217,12 +217,12 @@ namespace Branelor.FormsTools
     /// <param name="style">Style.</param>
     public void CreateGrid(Size elementSize, enStyle style)
     {
-      // Builds every (column, row) pair from 0 up to Columns - 1 and Rows - 1, each with an empty
+      // Builds every (column, row) pair from 1 up to Columns and Rows, each with an empty
       // label.
       var gridElements = new List<Tuple<Point, string>>();
-      for (var cols = 0; cols < this.Columns; cols++)
+      for (var cols = 1; cols <= this.Columns; cols++)
       {
-        for (var rows = 0; rows < this.Rows; rows++)
+        for (var rows = 1; rows <= this.Rows; rows++)
         {
           gridElements.Add(
             new Tuple<Point, string>(new Point(cols, rows), string.Empty));
@@ -354,7 +354,7 @@ namespace Branelor.FormsTools
     /// <param name="e">A <see cref="EventArgs"/> that contains the event data.</param>
     protected override void OnSizeChanged(EventArgs e)
     {
-      if (this.AutoSizeElements is true)
+      if (this.AutoSizeElements is true && this.Columns > 0 && this.Rows > 0)
       {
         // Integer division picks the largest square cell that fits both ways: 300 x 200 pixels
         // with 10 columns and 5 rows gives min(30, 40) = 30. Columns and Rows must be above zero
@@ -364,18 +364,52 @@ namespace Branelor.FormsTools
 
         foreach (var visibleElement in this.visibleElements)
         {
-          // Visible elements are placed at (X - 1) times the cell size, with no border gap and no
-          // 1-pixel shift. Placeholders keep the rectangles they got in Create.
-          var xPosX = (visibleElement.Key.X - 1) * this.ElementSize.Width;
-          var xPosY = (visibleElement.Key.Y - 1) * this.ElementSize.Height;
+          // Visible elements and placeholders are placed with the same rules as in Create.
+          visibleElement.Value.Rectangle = this.GetElementRectangle(visibleElement.Key, visibleElement.Value.Type);
+        }
 
-          visibleElement.Value.Rectangle = new Rectangle(xPosX, xPosY, this.ElementSize.Width, this.ElementSize.Height);
+        foreach (var placeHolderElement in this.placeHolderElements)
+        {
+          placeHolderElement.Value.Rectangle = this.GetElementRectangle(placeHolderElement.Key, placeHolderElement.Value.Type);
         }
 
         this.Invalidate();
       }
 
       base.OnSizeChanged(e);
+    }
+
+    /// <summary>
+    /// Computes the rectangle of an element from its key and type, as Create places it.
+    /// </summary>
+    /// <returns>The element rectangle.</returns>
+    /// <param name="key">Element key.</param>
+    /// <param name="type">Element type.</param>
+    private Rectangle GetElementRectangle(Point key, enType type)
+    {
+      int xPos, yPos;
+      if (type == enType.RowElement)
+      {
+        xPos = 0;
+        yPos = this.InteractiveBorderGap + (key.Y * this.ElementSize.Width);
+      }
+      else if (type == enType.ColumnElement)
+      {
+        xPos = this.InteractiveBorderGap + (key.X * this.ElementSize.Width);
+        yPos = 0;
+      }
+      else if (this.InteractiveBorder)
+      {
+        xPos = 1 + this.InteractiveBorderGap + (key.X * this.ElementSize.Width);
+        yPos = 1 + this.InteractiveBorderGap + (key.Y * this.ElementSize.Height);
+      }
+      else
+      {
+        xPos = 1 + ((key.X - 1) * this.ElementSize.Width);
+        yPos = 1 + ((key.Y - 1) * this.ElementSize.Height);
+      }
+
+      return new Rectangle(xPos, yPos, this.ElementSize.Width, this.ElementSize.Height);
     }
 
     /// <summary>
