@@ -186,8 +186,11 @@ namespace CommonInstruments.CommonBurstAnalyzer
 				}
 				start++;
 			}
-			// Math.Max clamps a -1 from FindIndex, meaning no spike after x, to 0 and does not
-			// treat it as an empty range.
+			// A -1 from FindIndex means no spike after x and is passed on as an empty range.
+			if (start < 0)
+			{
+				return -1;
+			}
 			start = Math.Max(0, start);
 
 			return start;
