@@ -127,14 +127,17 @@ namespace CommonInstruments.CommonBurstAnalyzer
 
         public void WriteBurstAnalyserData(MeaLayout meaLayout)
         {
-            if (this.mapArrayIndexToStreamWriter != null)
+            lock (this.testLock)
             {
-                foreach (var arrayIndex in this.dictionaryBurstAnalyzerData.Keys)
+                if (this.mapArrayIndexToStreamWriter != null)
                 {
-                    if (this.mapArrayIndexToStreamWriter.TryGetValue(arrayIndex, out var streamWriter))
+                    foreach (var arrayIndex in this.dictionaryBurstAnalyzerData.Keys)
                     {
-                        var lines = this.GetBurstAnalyzerData(arrayIndex, meaLayout);
-                        streamWriter.Write(lines.ToString());
+                        if (this.mapArrayIndexToStreamWriter.TryGetValue(arrayIndex, out var streamWriter))
+                        {
+                            var lines = this.GetBurstAnalyzerData(arrayIndex, meaLayout);
+                            streamWriter.Write(lines.ToString());
+                        }
                     }
                 }
             }
@@ -149,12 +152,14 @@ namespace CommonInstruments.CommonBurstAnalyzer
                 return;
             }
 
-            // Unlike the other writers this indexes the writer map directly, so an array without a
-            // writer throws KeyNotFoundException.
+            // Arrays without an open writer are skipped.
             for (var arrayIndex = 0; arrayIndex < streamSettings.MeaLayout.GetNumberOfArrays(); arrayIndex++)
             {
                 var electrodes = ElectrodeHelper.GetSelectedMeaElectrodesForArray(streamSettings.ChannelStateMap, streamSettings.MeaLayout, arrayIndex);
-                var burstWriter = this.mapArrayIndexToStreamWriter[arrayIndex];
+                if (!this.mapArrayIndexToStreamWriter.TryGetValue(arrayIndex, out var burstWriter))
+                {
+                    continue;
+                }
                 var builder = new StringBuilder();
                 var aggregatedBurstExportConfig = new AggregatedBurstExportConfig();
                 BurstAsciiExporter.ExportBursts(electrodes, builder, aggregatedBurstExportConfig, biDictionary, burstDetectorOnlineProviders);
