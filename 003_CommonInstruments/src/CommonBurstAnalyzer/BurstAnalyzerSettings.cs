@@ -104,8 +104,8 @@ namespace CommonInstruments.CommonBurstAnalyzer
         #region methods
 
         /// <summary>
-        /// Replaces both dictionaries, so any network entries already loaded are lost when the
-        /// repair in FromXmlString runs.
+        /// Replaces both dictionaries; the repair in FromXmlString puts back any network entries
+        /// already loaded.
         /// </summary>
         private void SetDefaultDetectorSettings()
         {
@@ -137,7 +137,12 @@ namespace CommonInstruments.CommonBurstAnalyzer
             var result = YaxSerialization.FromXmlString(xmlSettingsNodeString, out settings, YAXExceptionHandlingPolicies.ThrowWarningsAndErrors);
             // The IsOK check comes first, so settings is never dereferenced after a failed parse.
             if (result.IsOK() && settings.DetectorSettings == null)
+            {
+                var loadedNetworkSettings = settings.NetworkBurstDetectorSettings;
                 settings.SetDefaultDetectorSettings();
+                if (loadedNetworkSettings != null)
+                    settings.NetworkBurstDetectorSettings = loadedNetworkSettings;
+            }
 
             return result;
         }
