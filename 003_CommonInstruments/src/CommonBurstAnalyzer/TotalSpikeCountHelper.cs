@@ -156,7 +156,7 @@ namespace CommonInstruments.CommonBurstAnalyzer
 				}
 				else
 				{
-					var extra = spikeCache.Count(e => e >= spikeEndCount.TimeStamp && e < to);
+					var extra = spikeCache.Count(e => e > spikeEndCount.TimeStamp && e <= to);
 					return (int)(spikeEndCount.SpikeCount + extra - fromCount.SpikeCount + 1);
 				}
 			}
