@@ -77,8 +77,8 @@ namespace CommonInstruments.CommonCrossChannelInstrument
 			set
 			{
 				// Indices at or past the end are ignored, and so is reselecting the current index;
-				// a negative value is not rejected here.
-				if (value < CrossChannelOperationVMs.Count && selectedCrossChannelOperationIndex != value)
+				// a negative value is ignored as well.
+				if (value >= 0 && value < CrossChannelOperationVMs.Count && selectedCrossChannelOperationIndex != value)
 				{
 					// Unsubscribe from the old view model first, so only the selected operation
 					// can raise layout changes.
