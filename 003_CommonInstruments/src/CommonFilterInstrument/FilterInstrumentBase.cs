@@ -133,7 +133,7 @@ namespace CommonInstruments.CommonFilterInstrument
                             // kept.
                             filterInstrumentViewModel.MultiwellLayoutViewModel.InitializeLayout(!doesInPortStreamSettingsChannelStateMapMatchesEarlierOne, inPortLayout, FilterSettings.MultiwellLayoutSettings, EnButtonPanelType.Single, EnMeaButtonState.NotSelected);
 
-                            if (doesInPortStreamSettingsChannelStateMapMatchesEarlierOne)
+                            if (doesInPortStreamSettingsChannelStateMapMatchesEarlierOne && FilterSettings.ChannelStateMap != null)
                             {
                                 // When the saved map still matches, it is pushed back to the input
                                 // stream so the restored selection wins. Otherwise the input map
@@ -181,7 +181,7 @@ namespace CommonInstruments.CommonFilterInstrument
                         {
                             filterInstrumentViewModel.MultiwellLayoutViewModel.InitializeLayout(!doesInPortStreamSettingsChannelStateMapMatchesEarlierOne, arrayLayout, FilterSettings.MultiwellLayoutSettings, EnButtonPanelType.Single, EnMeaButtonState.NotSelected);
 
-                            if (doesInPortStreamSettingsChannelStateMapMatchesEarlierOne)
+                            if (doesInPortStreamSettingsChannelStateMapMatchesEarlierOne && FilterSettings.ChannelStateMap != null)
                             {
                                 sampledDataStreamSettings.ChannelStateMap = FilterSettings.ChannelStateMap;
                             }
@@ -309,7 +309,7 @@ namespace CommonInstruments.CommonFilterInstrument
                 // in the view model. The cast drops any fractional part of the frequency.
                 int outputSampleRate = (int)GetFilterParameter(filterInstrumentViewModel.SelectedArray).Frequency * 2;
                 // The 1000 Hz floor skips the divisor search. A 20000 Hz input then gives a factor
-                // of 20, while an input below 1000 Hz gives a factor of 0.
+                // of 20, while an input below 1000 Hz gives a factor of 1.
                 if (outputSampleRate < 1000) //downsampling output is not displayed if the instrument called displayer's line cache length is less than 10 seconds
                 {
                     outputSampleRate = 1000;
@@ -333,8 +333,8 @@ namespace CommonInstruments.CommonFilterInstrument
                 // Integer division truncates. With a 20000 Hz input and a high-pass at 300 Hz, the
                 // search starts at 600 and stops at 625, the first rate that divides 20000 evenly,
                 // so the factor is 32. When the search runs past the input rate, the factor
-                // becomes 0.
-                downSampleFactor = (int)inputSampleRate / outputSampleRate;
+                // is held at 1.
+                downSampleFactor = Math.Max(1, (int)inputSampleRate / outputSampleRate);
                 return;
             }
 
@@ -376,7 +376,7 @@ namespace CommonInstruments.CommonFilterInstrument
                 {
                     // Keeps samples 0, f, 2f and so on within each chunk, starting fresh at index
                     // 0 in every chunk. With f = 4, a 10-sample chunk keeps indices 0, 4 and 8, so
-                    // 3 samples. A factor of 0 throws on the modulo.
+                    // 3 samples.
                     int remainder = i % downSampleFactor;
 
                     if (remainder == 0)
