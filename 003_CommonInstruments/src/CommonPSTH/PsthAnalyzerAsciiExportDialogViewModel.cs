@@ -13,6 +13,7 @@ namespace CommonInstruments.CommonPSTH
     {
         private readonly MultiwellLayoutSettings multiwellLayoutSettings;
         private int arrayIndex;
+        private bool singleWellFromMultiWell;
         private MeaLayout layout;
         private ChannelStateMap stateMap;
         private EnAsciiFormat asciiFormat;
@@ -110,6 +111,7 @@ namespace CommonInstruments.CommonPSTH
             multiwellLayoutSettings.Title = title;
             // Keeps only the selected array's part of the layout; the index must be valid for
             // meaLayout.
+            singleWellFromMultiWell = meaLayout.GetNumberOfArrays() != 1;
             layout = MeaLayout.GetMeaLayoutForArray(arrayIndex, meaLayout);
             stateMap = channelStateMap;
 
@@ -125,9 +127,9 @@ namespace CommonInstruments.CommonPSTH
         {
             if (MultiwellLayout != null && multiwellLayoutSettings != null && layout != null)
             {
-                // A layout with more than one array is marked as a single well taken from a
-                // multiwell plate.
-                layout.IsSingleWellFromMultiWell = layout.GetNumberOfArrays() != 1;
+                // A layout taken from a source layout with more than one array is marked as a
+                // single well taken from a multiwell plate.
+                layout.IsSingleWellFromMultiWell = singleWellFromMultiWell;
 
                 // Resets every button to the selected state, so each refresh discards earlier
                 // choices.

@@ -17,6 +17,7 @@ namespace CommonInstruments.CommonSpikeAnalyzer
     {
         private readonly MultiwellLayoutSettings multiwellLayoutSettings;
         private int arrayIndex;
+        private bool singleWellFromMultiWell;
         private MeaLayout layout;
         private ChannelStateMap stateMap;
         private EnAsciiFormat asciiFormat;
@@ -154,6 +155,7 @@ namespace CommonInstruments.CommonSpikeAnalyzer
                 this.multiwellLayoutSettings.Title = title;
                 // Without settings the layout stays null, HasLayout reports false and
                 // RefreshLayout builds nothing.
+                singleWellFromMultiWell = meaLayout.GetNumberOfArrays() != 1;
                 layout = MeaLayout.GetMeaLayoutForArray(arrayIndex, meaLayout);
             }
             stateMap = channelStateMap;
@@ -173,8 +175,8 @@ namespace CommonInstruments.CommonSpikeAnalyzer
                 if (this.multiwellLayoutSettings != null && this.layout != null)
                 {
                     // Marks the reduced layout as a single well taken from a multiwell plate
-                    // whenever it does not report exactly one array.
-                    this.layout.IsSingleWellFromMultiWell = this.layout.GetNumberOfArrays() != 1;
+                    // whenever its source layout does not hold exactly one array.
+                    this.layout.IsSingleWellFromMultiWell = this.singleWellFromMultiWell;
                     // Every button starts Selected, so by default all electrodes of the array are
                     // exported and Export is enabled at once.
                     this.multiwellLayoutSettings.InitButtonStates(layout, stateMap, ButtonPanelItem.EnMeaButtonState.Selected);
