@@ -170,7 +170,7 @@ namespace CommonInstruments.CommonPSTH {
             }
             List<string> lines = new List<string>();
             builder.Append("Name\t");
-            builder.Append("t\t");
+            builder.Append("t");
             var line1 = "";
             var list1 = new List<string>() { line1 };
             foreach (EnPsthAnalyzerParameter parameter in Enum.GetValues(typeof(EnPsthAnalyzerParameter))) {
@@ -181,9 +181,11 @@ namespace CommonInstruments.CommonPSTH {
             lines.Add(string.Join("\t", list1));
 
             var unitLine = "[s]";
-            var units = new List<string> { unitLine };
+            var units = new List<string> { string.Empty, unitLine };
             foreach (EnPsthAnalyzerParameter parameter in Enum.GetValues(typeof(EnPsthAnalyzerParameter))) {
-                units.Add("[" + parameter.GetDescription().UnitForExport + "]");
+                if (settings.IsParameterEnabled(parameter)) {
+                    units.Add("[" + parameter.GetDescription().UnitForExport + "]");
+                }
             }
             lines.Add(string.Join("\t", units));
             foreach (var line in lines) {
