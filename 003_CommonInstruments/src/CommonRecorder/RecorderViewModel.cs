@@ -272,7 +272,7 @@ namespace CommonInstruments.CommonRecorder
 
         private void HandleTriggerConfigChange(RecorderStreamInfo e)
         {
-            recorder.HandleTriggerConfigChange(e);
+            recorder?.HandleTriggerConfigChange(e);
         }
 
 
