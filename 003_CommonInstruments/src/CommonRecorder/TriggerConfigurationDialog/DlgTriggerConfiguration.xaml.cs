@@ -40,7 +40,10 @@ namespace CommonInstruments.CommonRecorder.TriggerConfigurationDialog
         private static int DoSpin(object sender, SpinEventArgs e, int min, int max)
         {
             var textBox = (TextBox)((ButtonSpinner)sender).Content;
-            var oldValue = int.Parse(textBox.Text);
+            if (!int.TryParse(textBox.Text, out var oldValue))
+            {
+                oldValue = min;
+            }
             if (e.Direction == SpinDirection.Increase)
             {
                 oldValue++;
