@@ -494,11 +494,11 @@ namespace CommonInstruments.CommonSpikeAnalyzer
             }
 
             headerRows.Add(string.Join("\t", headerRow2));
-            string columnValueForUnits2 = "\t[s]";
+            string columnValueForUnits2 = "[s]";
             
             List<string> headerRow3 = new List<string>();
-            // This cell already starts with a tab before "[s]", so this row begins differently
-            // from the two rows above it.
+            // This cell holds "[s]" above the time column, so this row lines up with the two rows
+            // above it.
             headerRow3.Add(columnValueForUnits2);
 
             foreach (EnSpikeAnalyzerParameter enSpikeAnalyzerParameter in Enum.GetValues(typeof(EnSpikeAnalyzerParameter)))
@@ -625,12 +625,12 @@ namespace CommonInstruments.CommonSpikeAnalyzer
             // First column: Name of electrode
             List<string> rows = new List<string>();
 
-            // "Name\t" and "t\t" are appended without a line break, so they end up at the start of
+            // "Name\t" and "t" are appended without a line break, so they end up at the start of
             // the first header row built below.
             stringBuilder.Append("Name\t");
 
             // Next column: time value
-            stringBuilder.Append("t\t");
+            stringBuilder.Append("t");
 
             string columnValueForParameterName = "";
             List<string> exportParams = new List<string>();
@@ -646,7 +646,7 @@ namespace CommonInstruments.CommonSpikeAnalyzer
 
             rows.Add(string.Join("\t", exportParams));
 
-            string columnValueForParameterUnit = "[s]";
+            string columnValueForParameterUnit = "\t[s]";
             List<string> exportParams2 = new List<string>();
             exportParams2.Add(columnValueForParameterUnit);
 
@@ -728,7 +728,7 @@ namespace CommonInstruments.CommonSpikeAnalyzer
             stringBuilder.Append("Name\t");
 
             // Next column: time value
-            stringBuilder.Append("t\t");
+            stringBuilder.Append("t");
 
             string columnValueForParameterName = "";
             List<string> exportParams = new List<string>();
@@ -743,7 +743,7 @@ namespace CommonInstruments.CommonSpikeAnalyzer
             }
             rows.Add(string.Join("\t", exportParams));
 
-            string columnValueForParameterUnit = "[s]";
+            string columnValueForParameterUnit = "\t[s]";
             List<string> exportParams2 = new List<string>();
             exportParams2.Add(columnValueForParameterUnit);
 
