@@ -220,12 +220,15 @@ namespace CommonInstruments.CommonSpikeDetector
         // prüft ob die Ch-IDs innerhalb der Channel-StateMaps übereinstimmen
         private bool IsSameChannelSetup(bool isSameSetup, SampledDataStreamSettings inportStreamSettings)
         {
-            // Different MEAs never count as the same setup. A missing map on either side counts as
-            // matching.
+            // Different MEAs never count as the same setup. A missing saved map does not count as
+            // matching; a missing input map does.
             if (!isSameSetup)
                 return false;
 
-            if (inportStreamSettings.ChannelStateMap == null || SpikeDetectorSettings.ChannelStateMap == null)
+            if (SpikeDetectorSettings.ChannelStateMap == null)
+                return false;
+
+            if (inportStreamSettings.ChannelStateMap == null)
                 return true;
 
             if (inportStreamSettings.ChannelStateMap.GetNumberOfChannels() != SpikeDetectorSettings.ChannelStateMap.GetNumberOfChannels())
@@ -566,7 +569,7 @@ namespace CommonInstruments.CommonSpikeDetector
                                         {
                                             // Peak liegt am Ende des aktuellen Packetes, ein Teil der (Vor-)Daten muss in diesem Packet liegen, 
                                             // ein Teil im folgenden Packet
-                                            int[] nextRawData = rawDataPackets[index + 1].Data[chanDataPair.Key].Data;
+                                            int[] nextRawData = index < rawDataPackets.Count - 1 ? rawDataPackets[index + 1].Data[chanDataPair.Key].Data : null;
 
                                             // Three-part cutout: the tail of the previous packet,
                                             // the whole current packet, and the head of the next
