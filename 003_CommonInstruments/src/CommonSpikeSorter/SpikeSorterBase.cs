@@ -431,6 +431,10 @@ namespace CommonInstruments.CommonSpikeSorter
                                             outputSweeps[kvp.Key].Add(new DataSegment<int>(segmentId, sortedSpike.Timestamp, false, segment, sortedSpike.UnitID));
                                         }
                                     }
+                                    else
+                                    {
+                                        outputSweeps[kvp.Key].Add(new DataSegment<int>(dataSegment.SegmentID, dataSegment.TimeStamp, dataSegment.Last, dataSegment.Segments, spike.UnitID));
+                                    }
                                 }
                                 else if (!SpikeSorterTraceDisplayViewModel.showOnlySpikesOfClustering)
                                 {
