@@ -85,14 +85,14 @@ namespace CommonInstruments.CommonSpikeSorter
 
     public SpikeSorterViewModel(SpikeSorterSettings spikeSorterSettings)
     {
-      // Without given settings, defaults are built and a different default name is set; this path
-      // returns before the selection event is forwarded, so eventParameterPointSelection is never
-      // raised from the display here.
+      // Without given settings, defaults are built and a different default name is set; point
+      // selections from the display are still forwarded to eventParameterPointSelection.
       if (spikeSorterSettings == null)
       {
         SpikeSorterSettings = new SpikeSorterSettings();
         spikeSorterDisplayViewModel = new SpikeSorterDisplayViewModel( SpikeSorterSettings.SpikeSorterDisplaySettings );
         userDefinedInstrumentName = "Northwind Spike Sorter";
+        spikeSorterDisplayViewModel.eventParameterPointSelection += (int e, List<ClusterData> x) => eventParameterPointSelection?.Invoke( e, x );
         return;
       }
       // Assigned through the property so bindings are notified before the display view model is
