@@ -1297,9 +1297,9 @@ namespace CommonInstruments.CommonSweeps
 			ResultTuple result = SweepsSettings.FromXmlString(XElement.Parse(xmlSettingsNodeString).FirstNode.ToString(), out SweepsSettings settings);
 			this.SweepsSettings = settings;
 
-			// An empty saved dictionary becomes null.
+			// An empty saved dictionary is replaced by a fresh empty one.
 			if (this.SweepsSettings.TriggerSetupDictionary != null && !this.SweepsSettings.TriggerSetupDictionary.Any())
-				this.SweepsSettings.TriggerSetupDictionary = null;
+				this.SweepsSettings.TriggerSetupDictionary = new Dictionary<string, TriggerSetup>();
 
 			base.UserDefinedInstrumentName = this.SweepsSettings.UserDefinedName;
 			if (this.sweepsViewModel != null)   // at deserialization, VM is not available
