@@ -146,7 +146,8 @@ namespace LanreRex
                     // The search pattern can also return longer extensions that start with "xml",
                     // so the exact extension is checked again.
                     if (file.Extension != "." + AbetFileExtension) continue;
-                    // Files that are not LiEvent documents or that fail to parse are skipped.
+                    // Files that are not LiEvent documents, that fail to parse or that hold no session
+                    // identifier are skipped.
                     if (!GetSessionIdentifierFromAbetFile(file.FullName, out var sessionId)) continue;
                     abetList.Add(Tuple.Create(file.FullName, sessionId));
                     // use the initial filepath from GUI selection. The video files are not necessarily located at the ABET file path
@@ -267,7 +268,7 @@ namespace LanreRex
         /// </summary>
         /// <param name="filename">Abet file name.</param>
         /// <param name="sid">sid.</param>
-        /// <returns>Whether the file is a readable LiEvent file.</returns>
+        /// <returns>Whether the file is a readable LiEvent file with a session identifier.</returns>
         private static bool GetSessionIdentifierFromAbetFile(string filename, out TormeraSessionIdentifier sid)
         {
 	        sid = null;
@@ -282,11 +283,10 @@ namespace LanreRex
 			        var param = element.Element("SessionIdentifier");
 			        var tormeraString = param == null ? string.Empty : param.Value;
 			        // When several ExportInformation elements exist, the last one wins; with none,
-			        // sid stays null yet true is returned, and the caller then reads sid without a
-			        // null check.
+			        // sid stays null and false is returned.
 			        sid = new TormeraSessionIdentifier(tormeraString);
 		        }
-		        return true;
+		        return sid != null;
 	        } catch (Exception) {
 		        return false;
 	        }
