@@ -699,10 +699,10 @@ namespace NorneMex.Core.Instruments.Contracts
             WorkingInterval wi = TriggerIntervalHandler.FindTrigger(minimalProgress);
             if (wi != null)
             {
-                // With a TTL stop, the stop time is derived from the event's own timestamp plus
+                // With a timer stop, the stop time is derived from the event's own timestamp plus
                 // StopTime/1000. Other stop modes instead reset the stop handler so older stop
                 // events do not end the new interval.
-                if (triggerSetups.First().StopTriggerConfiguration.GetTriggerMode() == EnTriggerMode.TTL)
+                if (triggerSetups.First().StopTriggerConfiguration.GetTriggerMode() == EnTriggerMode.Timer)
                 {
                     recorderStartTime = wi.TriggerStart;
                     recorderStopTime =
@@ -919,7 +919,8 @@ namespace NorneMex.Core.Instruments.Contracts
 
             if (triggerSetups == null)
             {
-                ContinuousWorkItems.Add(dataEventArgs);
+                if (ContinuousWorkItems.IsAddingCompleted == false)
+                    ContinuousWorkItems.Add(dataEventArgs);
                 return;
             }
 
@@ -944,7 +945,7 @@ namespace NorneMex.Core.Instruments.Contracts
                         triggeredDataQueues2?[i].AddData(dataEventArgs.StreamID, dataEventArgs);
                 }
 
-                // IsAddingCompleted is checked here but not in the no-setup path above. Add after
+                // IsAddingCompleted is checked here as in the no-setup path above. Add after
                 // CompleteAdding throws InvalidOperationException in the caller.
                 if (triggerSetups[i].IsContinuousStream(dataEventArgs.StreamID) &&
                     ContinuousWorkItems.IsAddingCompleted == false)
@@ -969,7 +970,8 @@ namespace NorneMex.Core.Instruments.Contracts
 
             if (triggerSetups == null)
             {
-                ContinuousWorkItems.Add(spikeTimestampsEventArgs);
+                if (ContinuousWorkItems.IsAddingCompleted == false)
+                    ContinuousWorkItems.Add(spikeTimestampsEventArgs);
                 return;
             }
 
@@ -1005,7 +1007,8 @@ namespace NorneMex.Core.Instruments.Contracts
                 return;
             if (triggerSetups == null)
             {
-                ContinuousWorkItems.Add(heartbeatTimestampsEventArgs);
+                if (ContinuousWorkItems.IsAddingCompleted == false)
+                    ContinuousWorkItems.Add(heartbeatTimestampsEventArgs);
                 return;
             }
 
@@ -1040,7 +1043,8 @@ namespace NorneMex.Core.Instruments.Contracts
             if (!IsAddToDataQueueAllowed)
                 return;
 
-            ContinuousWorkItems.Add(eventTimestampsEventArgs);
+            if (ContinuousWorkItems.IsAddingCompleted == false)
+                ContinuousWorkItems.Add(eventTimestampsEventArgs);
         }
 
         /// <summary>
@@ -1055,7 +1059,8 @@ namespace NorneMex.Core.Instruments.Contracts
             if (!IsAddToDataQueueAllowed)
                 return;
 
-            ContinuousWorkItems.Add(dataSegmentEventArgs);
+            if (ContinuousWorkItems.IsAddingCompleted == false)
+                ContinuousWorkItems.Add(dataSegmentEventArgs);
         }
 
         /// <summary>
@@ -1069,7 +1074,8 @@ namespace NorneMex.Core.Instruments.Contracts
             if (!IsAddToDataQueueAllowed)
                 return;
 
-            ContinuousWorkItems.Add(dataSweepsEventArgs);
+            if (ContinuousWorkItems.IsAddingCompleted == false)
+                ContinuousWorkItems.Add(dataSweepsEventArgs);
         }
 
         public void OnEvtDataAverage(DataAverageEventArgs dataAverageEventArgs)
@@ -1077,7 +1083,8 @@ namespace NorneMex.Core.Instruments.Contracts
             if (!IsAddToDataQueueAllowed)
                 return;
 
-            ContinuousWorkItems.Add(dataAverageEventArgs);
+            if (ContinuousWorkItems.IsAddingCompleted == false)
+                ContinuousWorkItems.Add(dataAverageEventArgs);
         }
 
         /// <summary>
