@@ -48,6 +48,7 @@ namespace NorneMex.Core.Instruments.TriggerHandling
         {
             // A second add of an existing ID is ignored, and the settings from the first add
             // remain.
+            lock (this.syncLock)
             if (!this.StreamExists(streamSettings.StreamID))
             {
                 // New streams start at progress 0, so until they report they hold the minimum at
@@ -64,6 +65,7 @@ namespace NorneMex.Core.Instruments.TriggerHandling
         /// <param name="streamID">The streamID.</param>
         public void RemoveStream(StreamID streamID)
         {
+            lock (this.syncLock)
             if (this.StreamExists(streamID))
             {
                 this.progressDictionary.Remove(streamID);
