@@ -26,6 +26,9 @@ namespace NorneMex.Core.Ports
 		/// Stream settings that belong to the InPort
 		/// </summary>
     public List<StreamSettings> InPortStreamSettings { get; set; }
+
+    // Out-ports connected while they carried no stream settings, so nothing was stored for them.
+    private readonly List<PortID> outPortsWithoutStreamSettings = new List<PortID>();
 		#endregion
 
 		#endregion
@@ -60,13 +63,17 @@ namespace NorneMex.Core.Ports
 		public override void HandleConnectToOutPort(IMultichannelSuiteInstrument inInstrument, DataOutPort outPort, bool isFromDeserialize, DeviceID deviceID)
 		{
 			// Counted before the settings check, so a connection without a stream still counts. On
-			// disconnect, though, the count is only lowered when stored settings were found.
+			// disconnect, the count is lowered for both kinds of connection.
 			NumberOfConnections += 1;
-			// With no upstream stream settings, nothing is stored for this link. The
-			// ConnectionAdded pass below still indexes InPortStreamSettings by stream Guid.
+			// With no upstream stream settings, nothing is stored for this link and the
+			// ConnectionAdded pass below is skipped.
 			if (outPort.OutPortStreamSettings != null)                           //propagate connection only, if data stream is available
 			{
 				AddBranelorStreamSettings(outPort, inInstrument);
+			}
+			else
+			{
+				outPortsWithoutStreamSettings.Add(outPort.ID);
 			}
 			
 		  // Each subscription here has a matching removal on disconnect. A handler added without
@@ -92,8 +99,11 @@ namespace NorneMex.Core.Ports
 		  // Sent after all handlers are attached, so the instrument and its out-ports learn about
 		  // the new link. isFromDeserialize and deviceID are passed through to the instrument
 		  // unchanged.
-		  var args = new StreamSettingsChangedEventArgs(outPort.OutPortStreamSettings, outPort, EnStreamSettingsChangedAction.ConnectionAdded);
-		  OnEvtStreamSettingsChangedHandler(args, EnStreamSettingsChangedAction.ConnectionAdded, isFromDeserialize, deviceID);
+		  if (outPort.OutPortStreamSettings != null)
+		  {
+		    var args = new StreamSettingsChangedEventArgs(outPort.OutPortStreamSettings, outPort, EnStreamSettingsChangedAction.ConnectionAdded);
+		    OnEvtStreamSettingsChangedHandler(args, EnStreamSettingsChangedAction.ConnectionAdded, isFromDeserialize, deviceID);
+		  }
 		}
 		#endregion
 
@@ -292,9 +302,10 @@ namespace NorneMex.Core.Ports
     /// <param name="outPort">an out port, from which this port has been disconnected</param>
     public override void HandleDisconnectFromOutPort(PortID outPort)
 		{
-			// Only proceeds when stored settings for this origin port existed. A second disconnect
-			// from the same port changes nothing.
-			if (RemoveBranelorStreamSettings(outPort))
+			// Only proceeds when this origin port was connected, with or without stored settings. A
+			// second disconnect from the same port changes nothing.
+			bool hadStreamSettings = RemoveBranelorStreamSettings(outPort);
+			if (hadStreamSettings || outPortsWithoutStreamSettings.Remove(outPort))
 			{
 				NumberOfConnections -= 1;
 
@@ -304,9 +315,12 @@ namespace NorneMex.Core.Ports
 
 				// The change is announced before the handlers are detached. Any events raised
 				// during that propagation still reach this port.
-				var args = new StreamSettingsChangedEventArgs(outPortToRemove.OutPortStreamSettings, outPortToRemove, EnStreamSettingsChangedAction.ConnectionRemoved);
-				// Null device ID: every own out-port's DeviceID is cleared in the handler.
-				OnEvtStreamSettingsChangedHandler(args, EnStreamSettingsChangedAction.ConnectionRemoved, false, null);
+				if (hadStreamSettings)
+				{
+					var args = new StreamSettingsChangedEventArgs(outPortToRemove.OutPortStreamSettings, outPortToRemove, EnStreamSettingsChangedAction.ConnectionRemoved);
+					// Null device ID: every own out-port's DeviceID is cleared in the handler.
+					OnEvtStreamSettingsChangedHandler(args, EnStreamSettingsChangedAction.ConnectionRemoved, false, null);
+				}
 
         outPortToRemove.EvtData -= OnEvtDataHandler;
         outPortToRemove.EvtStopPacket -= OnEvtStopPacketHandler;
