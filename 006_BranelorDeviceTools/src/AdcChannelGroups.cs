@@ -148,8 +148,8 @@ namespace Branelor.DeviceTools
         public void InitGroupHwChannelIds(EnChannelGroup group, Dictionary<int, bool> channelStates)
         {
             var args = new {channelStates};
-            // Unlike the ID overload, this keeps the given on/off states and leaves
-            // NumberOfChannels unchanged.
+            // Unlike the ID overload, this keeps the given on/off states; NumberOfChannels
+            // follows the number of states given.
             SetGroupHwChannelStates(channelGroups[group], args.channelStates);
         }
         
@@ -221,6 +221,7 @@ namespace Branelor.DeviceTools
             {
                 group.HardwareChannelStates.Add(channelState.Key, channelState.Value);
             }
+            group.NumberOfChannels = group.HardwareChannelStates.Count;
         }
 
         internal static List<int> GetAvailableHardwareIDs(AdcChannelGroup adcChannelGroup)
