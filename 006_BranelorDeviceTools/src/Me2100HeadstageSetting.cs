@@ -386,6 +386,16 @@ namespace Branelor.DeviceTools
                                 this.Label = reader.ReadElementString();
                             }
 
+                            if (reader.Name == "Connected")
+                            {
+                                this.Connected = bool.Parse(reader.ReadElementString());
+                            }
+
+                            if (reader.Name == "Selected")
+                            {
+                                this.Selected = bool.Parse(reader.ReadElementString());
+                            }
+
                             if (reader.Name == "SerialNumber")
                             {
                                 string val = reader.ReadElementString();
