@@ -295,6 +295,12 @@ namespace Branelor.DeviceTools
                                     this.Version = int.Parse(temp);
                                 }
 
+                                if (reader.Name == "MultiHeadstageMode")
+                                {
+                                    var val = reader.ReadElementString();
+                                    this.MultiHeadstageMode = bool.Parse(val);
+                                }
+
                                 if (reader.Name == "IsMe2100MultiInstanceMode")
                                 {
                                     var val = reader.ReadElementString();
