@@ -146,23 +146,22 @@ namespace Branelor.DeviceTools
             // elements to expect.
             writer.WriteAttributeString("Version", "3");
             this.ConversionFactors.Write(writer);
-            // Values are written with the current culture, and Read parses them as XML decimals,
-            // so a culture with a comma separator does not read back.
-            writer.WriteElementString("SampleRate", this.SampleRate.ToString());
-            writer.WriteElementString("UserDefinedGain", this.UserDefinedGain.ToString());
+            // Decimal values are written in XML format, matching how Read parses them.
+            writer.WriteElementString("SampleRate", XmlConvert.ToString(this.SampleRate));
+            writer.WriteElementString("UserDefinedGain", XmlConvert.ToString(this.UserDefinedGain));
             
             /* v1 additions */
             writer.WriteElementString("AdcZero", this.AdcZero.ToString());
             writer.WriteElementString("NumberOfAdcBits", this.NumberOfAdcBits.ToString());
             
             /* v2 additions */
-            writer.WriteElementString("VoltageRangeMinimumInMicroVolt", this.VoltageRangeMinimumInMicroVolt.ToString());
-            writer.WriteElementString("VoltageRangeMaximumInMicroVolt", this.VoltageRangeMaximumInMicroVolt.ToString());
+            writer.WriteElementString("VoltageRangeMinimumInMicroVolt", XmlConvert.ToString(this.VoltageRangeMinimumInMicroVolt));
+            writer.WriteElementString("VoltageRangeMaximumInMicroVolt", XmlConvert.ToString(this.VoltageRangeMaximumInMicroVolt));
 
             /* v3 additions */
-            writer.WriteElementString("RangeMaximum", this.RangeMaximum.ToString());
+            writer.WriteElementString("RangeMaximum", XmlConvert.ToString(this.RangeMaximum));
             // RangeUnit is neither written nor read, so it is lost on a round trip.
-            writer.WriteElementString("RangeMinimum", this.RangeMinimum.ToString());
+            writer.WriteElementString("RangeMinimum", XmlConvert.ToString(this.RangeMinimum));
             
             writer.WriteEndElement();
         }
