@@ -309,13 +309,13 @@ namespace DataAnalyzer
                     minValues[channelData.Key] = int.MaxValue;
                     maxValues[channelData.Key] = int.MinValue;
 
-                    if (averageRunningCount == averageSampleCount)
+                    if (averageRunningCount >= averageSampleCount)
                     {
-                        // Divides by the number of bins per average window, e.g. 20000 / 2000 = 10
+                        // Divides by the number of bins summed in this average window, e.g. 20000 / 2000 = 10
                         // bins for a 100 ms bin at 50 µs; when the bin is at least 1000 ms this is
                         // 1.
-                        int averageMin = (int)(sumMinValues[channelData.Key] / (averageSampleCount / binSampleCount));
-                        int averageMax = (int)(sumMaxValues[channelData.Key] / (averageSampleCount / binSampleCount));
+                        int averageMin = (int)(sumMinValues[channelData.Key] / (averageRunningCount / binSampleCount));
+                        int averageMax = (int)(sumMaxValues[channelData.Key] / (averageRunningCount / binSampleCount));
                         averageVoltageData.Add(channelData.Key, ts, ConvertToMicroVolt(averageMin), ConvertToMicroVolt(averageMax), ConvertToMicroVolt(averageMax - averageMin));
 
                         averageRunningCount = 0;
