@@ -62,8 +62,8 @@ namespace DataAnalyzer
             }
             set
             {
-                // Throws on null, which SetSelectedBinningTime passes on when the saved time
-                // matches no list entry.
+                // Throws on null; SetSelectedBinningTime skips saved times that match no list
+                // entry.
                 dataAnalyzerSettings.BinningTime = value.Interval;
             }
         }
@@ -202,7 +202,10 @@ namespace DataAnalyzer
         public void SetSelectedBinningTime(int time)
         {
             BinningTime binningTime = BinningTime.GetFromTime(time, AvailableBinningTimes);
-            SelectedBinningTime = binningTime;
+            if (binningTime != null)
+            {
+                SelectedBinningTime = binningTime;
+            }
         }
 
         /// <summary>
