@@ -98,8 +98,8 @@ namespace GalteLio.Persistance
 
     /// <summary>
     /// Never throws: any exception ends up as a failed-instrument entry whose message is the
-    /// exception text. A failed header check returns with LoadFailed still false and nothing
-    /// loaded; only the experiment version check sets LoadFailed.
+    /// exception text. A failed header check or experiment version check sets LoadFailed and
+    /// FailReason, and nothing is loaded.
     /// </summary>
     public LoadResult LoadFromXmlFile(string fileName, string pathToConfigFiles, string pathToCustomLayoutFiles)
     {
@@ -148,6 +148,11 @@ namespace GalteLio.Persistance
             ExperimentDiagramSettings.FromXmlString(nodeSettingsElement.ToString(), out var info);
             result.ExperimentDiagramSettings = info;
           }
+        }
+        else
+        {
+          result.LoadFailed = true;
+          result.FailReason = isFileOk.Message;
         }
       }
       catch (Exception ex)
@@ -240,8 +245,8 @@ namespace GalteLio.Persistance
       //////////////////////////////////////////////////////////////////
 
       XElement instrumentData = instrument.Element("InstrumentData");
-      // With no InstrumentData element the ID is cleared to null, so the second pass throws on
-      // info.InstrumentID.UniqueName and the whole load ends in the catch.
+      // With no InstrumentData element only the data is left empty; the ID is kept for the
+      // second pass.
       if (instrumentData != null)
       {
         if (instrumentData.FirstNode != null)
@@ -252,7 +257,7 @@ namespace GalteLio.Persistance
       else
       {
         //No instrument data found. Maybe an older format or non new instrument.
-        infoObj.InstrumentID = null;
+        infoObj.InstrumentData = null;
       }
 
       //////////////////////////////////////////////////////////////////
