@@ -108,7 +108,7 @@ namespace ExampleUserControls.Utilities
         }
 
         /// <summary>
-        /// The new value is stored as given, without scaling; duplicates or blank descriptions are
+        /// The new value is scaled by timeBaseFactor before storing; duplicates or blank descriptions are
         /// refused and false is returned.
         /// </summary>
         public bool AddTimeRange(decimal timeValueInSeconds, string description)
@@ -117,22 +117,23 @@ namespace ExampleUserControls.Utilities
             {
                 return false;
             }
-            if(this.ContainsTimeValueInSeconds(timeValueInSeconds) || this.ContainsDescription(description))
+            var timeValueScaled = timeValueInSeconds * this.timeBaseFactor;
+            if(this.ContainsTimeValueInSeconds(timeValueScaled) || this.ContainsDescription(description))
             {
                 return false;
             }
             // store the value for reselecting in list
             var actualValueInSeconds = this.TimeRange[actualTimeRange].Item1;
 
-            var index = this.TimeRange.FindIndex(time => timeValueInSeconds < time.Item1);
+            var index = this.TimeRange.FindIndex(time => timeValueScaled < time.Item1);
 
             if (index == -1) //larger than any other
             {
-                this.TimeRange.Add(new System.Tuple<decimal, string>(timeValueInSeconds, description));
+                this.TimeRange.Add(new System.Tuple<decimal, string>(timeValueScaled, description));
             }
             else
             {
-                this.TimeRange.Insert(index, new System.Tuple<decimal, string>(timeValueInSeconds, description));
+                this.TimeRange.Insert(index, new System.Tuple<decimal, string>(timeValueScaled, description));
             }
 
             // index could have been changed: reselect value from stored values
