@@ -88,6 +88,7 @@ namespace GrapheneCalibIO
             Vgs.SetValue(reader.ReadElementContentAsInt());
 
             Channels = new List<Channel>();
+            var channelsEmpty = reader.IsEmptyElement;
             // MoveToAttribute leaves the reader on the Count attribute. Read() then goes back to
             // the Channels element and on to its first child. If Count is absent, no channels are
             // read and ReadEndElement is called while the reader is positioned on the Channels
@@ -105,8 +106,9 @@ namespace GrapheneCalibIO
                     Channels.Add(c);
                 }
             }
-            // The first call closes </Channels> and the second closes </Headstage>.
-            reader.ReadEndElement();
+            // The first call closes </Channels> (an empty Channels element has no end tag) and the
+            // second closes </Headstage>.
+            if (!channelsEmpty) reader.ReadEndElement();
             reader.ReadEndElement();
         }
 
