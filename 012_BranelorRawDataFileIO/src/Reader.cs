@@ -129,18 +129,26 @@ namespace Branelor.RawDataFileIO
             // open event file for read
             if (File.Exists(fileName))
             {
-                // This shares the file field with FileOpen and disposes it here, so calling it
-                // while a file is open closes that file's reader.
-                using (file = new BinaryReader(File.OpenRead(fileName)))
+                // This temporarily uses the file field shared with FileOpen and restores the
+                // previous reader afterwards, so an open file stays readable.
+                var openFile = file;
+                try
                 {
-                    // read file header
-                    string param00 = ReadString("FileID", 50);
-                    int param01 = ReadInt("FileVersion", 50);
-                    // Returns only the file identifier and version. The identifier is trimmed of
-                    // eol, spaces and line breaks.
-                    fileInfo = new InfoFile(param00.Replace(eol, "").TrimEnd(System.Linq.Enumerable.ToArray(" " + '\r' + '\n')),
-                                            param01);
+                    using (file = new BinaryReader(File.OpenRead(fileName)))
+                    {
+                        // read file header
+                        string param00 = ReadString("FileID", 50);
+                        int param01 = ReadInt("FileVersion", 50);
+                        // Returns only the file identifier and version. The identifier is trimmed of
+                        // eol, spaces and line breaks.
+                        fileInfo = new InfoFile(param00.Replace(eol, "").TrimEnd(System.Linq.Enumerable.ToArray(" " + '\r' + '\n')),
+                                                param01);
 
+                    }
+                }
+                finally
+                {
+                    file = openFile;
                 }
             }
 
