@@ -1344,7 +1344,7 @@ namespace Branelor.MeaConfigurations
 			int arrayIndex = 0;
 			foreach (KeyValuePair<string, List<MultiLinearLayoutInfo.MultiLinearChannel>> multiLinearLayoutInfo in multiLinear.MultiLinear)
 			{
-				modifiedMultiLinear.Add(multiLinearLayoutInfo.Key, new List<MultiLinearLayoutInfo.MultiLinearChannel>());
+				modifiedMultiLinear.Add(multiLinearLayoutInfo.Key, multiLinearLayoutInfo.Value);
 
 				combinedMeaLayout.meaLayoutHeader = MeaLayoutHeader.GetDummyHeader(name + serials.Count, "Combined", arrayType, arrayType + serials.Count);
 				combinedMeaLayout.MultiWellInfo.MultiwellArrayInfo.ElectrodeArrayInfos[arrayIndex].IsPlaceholder = (multiLinearLayoutInfo.Value.Count == 0);
@@ -1409,6 +1409,10 @@ namespace Branelor.MeaConfigurations
 					}
 
 					modifiedMultiLinear[multiLinearLayoutInfo.Key] = checkedChannels;
+				}
+				else
+				{
+					serialIndex += multiLinearLayoutInfo.Value.Count;
 				}
 				arrayIndex++;
 			}
