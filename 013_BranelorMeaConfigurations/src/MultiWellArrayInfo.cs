@@ -146,6 +146,9 @@ namespace Branelor.MeaConfigurations
             arrayInfo.ArrayGridColumns = this.ArrayGridColumns;
             arrayInfo.ArrayGridRows = this.ArrayGridRows;
             arrayInfo.ChannelRoutingName = this.ChannelRoutingName;
+            arrayInfo.ChannelRoutingNumChannels = this.ChannelRoutingNumChannels;
+            arrayInfo.ChannelRoutingOffset = this.ChannelRoutingOffset;
+            arrayInfo.NamePrefix = this.NamePrefix;
 
             for (int i = 0; i < this.ElectrodeArrayInfos.Count; i++)
             {
