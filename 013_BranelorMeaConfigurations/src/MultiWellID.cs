@@ -60,6 +60,14 @@ namespace Branelor.MeaConfigurations
             return this.ArrayID == other.ArrayID && this.ElectrodeID == other.ElectrodeID;
         }
 
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                return (this.ArrayID * 397) ^ this.ElectrodeID;
+            }
+        }
+
         /// <param name="other"></param>
         /// <returns></returns>
         public int CompareTo(MultiWellID other)
