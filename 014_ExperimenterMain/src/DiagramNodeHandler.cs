@@ -351,9 +351,12 @@ namespace ExperimenterMain
 
 								foreach (Node node in this.diagramControl.Model.Nodes)
 								{
-										// Unlike the instance lookup, this does not skip palette
-										// items, so every node in the model must hold an
-										// InstrumentNodeContent.
+										// Like the instance lookup, this skips palette items,
+										// whose content is not an InstrumentNodeContent.
+										if (node.Content is PaletteItemContent)
+										{
+												continue;
+										}
 										InstrumentNodeContent binding = (InstrumentNodeContent)node.Content;
 										if (binding.DeviceID == null)
 										{
@@ -388,6 +391,10 @@ namespace ExperimenterMain
 
 								foreach (Node node in this.diagramControl.Model.Nodes)
 								{
+										if (node.Content is PaletteItemContent)
+										{
+												continue;
+										}
 										InstrumentNodeContent binding = (InstrumentNodeContent)node.Content;
 										if (binding.DeviceID == null)
 										{
