@@ -488,7 +488,7 @@ namespace ExperimenterMain
                 // The container can be null for items not yet generated, so the lookup may return
                 // null.
                 BlinkingLedCtrl ledCtrl = WpfHelper.FindVisualChild<BlinkingLedCtrl>(this.EvGenLedItemControl.ItemContainerGenerator.ContainerFromIndex(i));
-                if (i == args.SourceInstrumentID.Instance - 1)
+                if (ledCtrl != null && i == args.SourceInstrumentID.Instance - 1)
                 {
                     ledCtrl.RaiseLedAlarmEvent();
                 }
