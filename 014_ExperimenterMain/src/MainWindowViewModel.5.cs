@@ -220,7 +220,7 @@ namespace ExperimenterMain
 
             // Multi-instance uses the same connector-based rule as AddBaseStimulator, so the
             // instance's LED stays fixed regardless of AtLeastOneStimulatorIsConnected.
-            if (isMe2100ScuStimMultiInstance && e.StgDeviceID.IsMe2100OrMea2100LpMultiInstance())
+            if (isMe2100ScuStimMultiInstance && e.StgDeviceID is not null && e.StgDeviceID.IsMe2100OrMea2100LpMultiInstance())
             {
                 int connectorIndex = e.StgDeviceID.GetScuMultiInstanceHeadstageConnectorIndex();
                 SetS1S2S3S4LedVisibility(connectorIndex);
