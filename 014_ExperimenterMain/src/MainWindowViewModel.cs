@@ -750,11 +750,12 @@ namespace ExperimenterMain
 
             set
             {
-                // An ME2100 HS setter raises its own name and StgLedsVisibility, which depends on
-                // it.
+                // An ME2100 HS setter raises its own name, StgLedsVisibility and the ME2100 group
+                // visibility, which depend on it.
                 stgLedsMe2100Hs1Visibility = value;
                 OnChanged(nameof(StgLedsMe2100Hs1Visibility));
                 OnChanged(nameof(StgLedsVisibility));
+                OnChanged(nameof(StgLedsMe2100Visibility));
             }
         }
 
@@ -767,6 +768,7 @@ namespace ExperimenterMain
                 stgLedsMe2100Hs2Visibility = value;
                 OnChanged(nameof(StgLedsMe2100Hs2Visibility));
                 OnChanged(nameof(StgLedsVisibility));
+                OnChanged(nameof(StgLedsMe2100Visibility));
             }
         }
 
@@ -779,6 +781,7 @@ namespace ExperimenterMain
                 stgLedsMe2100Hs3Visibility = value;
                 OnChanged(nameof(StgLedsMe2100Hs3Visibility));
                 OnChanged(nameof(StgLedsVisibility));
+                OnChanged(nameof(StgLedsMe2100Visibility));
             }
         }
 
@@ -791,6 +794,7 @@ namespace ExperimenterMain
                 stgLedsMe2100Hs4Visibility = value;
                 OnChanged(nameof(StgLedsMe2100Hs4Visibility));
                 OnChanged(nameof(StgLedsVisibility));
+                OnChanged(nameof(StgLedsMe2100Visibility));
             }
         }
 
