@@ -159,7 +159,7 @@ namespace ExperimenterMain.OptionsDialog
             get
             {
                 // Gives the theme resource file name; a theme not listed yields an empty string.
-                switch (selectedTheme.Theme)
+                switch (selectedTheme?.Theme)
                 {
                     case Theme.Standard:
                         return "StandardTheme.xaml";
