@@ -96,9 +96,8 @@ namespace ExperimenterMain
 										counterInfo.IsVisible = visible;
 								}
 						}
-						// The overall area follows the last call, so hiding a single instance
-						// collapses every counter.
-						NotificationCounterVisibility = visible ? Visibility.Visible : Visibility.Collapsed;
+						// The overall area stays shown while any counter is still visible.
+						NotificationCounterVisibility = visible || NotificationCounterInfos.Any(c => c.IsVisible) ? Visibility.Visible : Visibility.Collapsed;
 				}
 
 				public void AddNotificationCounterForInstance(int instanceIndex, int numberOfTrigger)
