@@ -1146,8 +1146,8 @@ namespace ExperimenterMain
         {
             string nameWithoutDeviceId = devID.ToNameConformingString();
 
-            // The item is enabled only when an item with that name already exists and is enabled.
-            if (IsDacqDeviceAvailableWithEnableCheck("DataAcquisition" + nameWithoutDeviceId).enabled)
+            // The item is enabled only when an item with that name already exists.
+            if (IsDacqDeviceAvailableWithEnableCheck("DataAcquisition" + nameWithoutDeviceId).exists)
             {
                 SymbolPaletteItem dacq = FindPaletteItem("DataAcquisition" + nameWithoutDeviceId);
                 if (dacq != null)
