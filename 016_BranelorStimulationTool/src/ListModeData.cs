@@ -63,6 +63,8 @@ namespace Branelor.StimulationTool
 
             copy.MeaID = this.MeaID;
             copy.MeaName = this.MeaName;
+            copy.Loop = this.Loop;
+            copy.LoopCount = this.LoopCount;
             // ScuInfo is assigned by reference, not copied, so the copy and the original share one
             // ScuInfo instance.
             copy.ScuInfo = this.ScuInfo;
@@ -315,6 +317,7 @@ namespace Branelor.StimulationTool
                     if (reader.Name == "ElectrodePatterns" && reader.IsStartElement())
                     {
                         this.ElectrodePatterns.Clear();
+                        this.currentPattern = 0;
                         int count;
                         // If Count is missing or not a number, count stays 0 and no patterns are
                         // read.
