@@ -131,6 +131,7 @@ namespace Branelor.StimulationTool
                                 {
                                     prototypeNew.Add(new DataPoint(0, 0));
                                     prototypeNew.Add(new DataPoint(currentTimeStamp, currentAmplitude));
+                                    lastTime = currentTimeStamp;
                                 }
                                 else if(currentAmplitude != 0)
                                 {
