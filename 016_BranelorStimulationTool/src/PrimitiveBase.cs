@@ -179,10 +179,10 @@ namespace Branelor.StimulationTool
                 MarkerSignal = pb.MarkerSignal;
                 MarkerSignalRepeat = pb.MarkerSignalRepeat;
                 MarkerSignalOffset = pb.MarkerSignalOffset;
+                // The field is written directly because the setter would replace MarkerSignalDuration
+                // with two of the copied ticks. The duration copied below is kept.
+                dataAcquisitionTick = pb.DataAcquisitionTick;
                 MarkerSignalDuration = pb.MarkerSignalDuration;
-                // This comes last because its setter replaces MarkerSignalDuration with two of the
-                // copied ticks. The duration copied above does not survive.
-                DataAcquisitionTick = pb.DataAcquisitionTick;
             }
         }
 
@@ -434,7 +434,7 @@ namespace Branelor.StimulationTool
                         blank.Add(new DataPoint(DurationOfCycle(0) - MarkerSignalDuration - MarkerSignalOffset, 1));
                     }
 
-                    if (ISI > 0)
+                    if (Cycles > 1 && ISI > 0)
                     {
                         marker.Add(new DataPoint(ISI, 0));
                         blank.Add(new DataPoint(ISI, 0));
