@@ -120,7 +120,7 @@ namespace Branelor.StimulationTool
         }
 
         /// <summary>
-        /// Sums every cycle's width plus the ISI between cycles, with none after the last. Example:
+        /// Sums every cycle's width and pause plus the ISI between cycles, with none after the last. Example:
         /// 3 cycles, DurationPulse1 100, DeltaDurationPulse1 10, ISI 50 gives 100 + 110 + 120 + 2 *
         /// 50 = 430.
         /// </summary>
@@ -130,7 +130,7 @@ namespace Branelor.StimulationTool
 
             for (int i = 0; i < Cycles; i++)
             {
-                ret += (DurationPulse1 + i * DeltaDurationPulse1);
+                ret += (DurationPulse1 + i * DeltaDurationPulse1 + i * DeltaDurationPause);
 
                 if (i < Cycles - 1)
                 {
@@ -146,7 +146,7 @@ namespace Branelor.StimulationTool
         /// </summary>
         public override long DurationOfCycle(int cycle)
         {
-            return (DurationPulse1 + cycle * DeltaDurationPulse1);
+            return (DurationPulse1 + cycle * DeltaDurationPulse1 + cycle * DeltaDurationPause);
         }
 
 
