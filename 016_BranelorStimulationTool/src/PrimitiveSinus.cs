@@ -296,13 +296,13 @@ namespace Branelor.StimulationTool
                     {
                         step = (int)((Amplitude + c * DeltaAmplitude) * Math.Sin(phaseShift + t * piByPeriode));
                         step /= 2;
-                        step += shift;
+                        step += OutputRestriction == enOutputRestriciton.PositiveRange ? (Amplitude + c * DeltaAmplitude) / 2 : shift;
 
                         retLst.Add(new DataPoint(Tick, step));
                     }
                     if (ISI > 0 && c < Cycles - 1 && retLst.Count > 0)
                     {
-                        retLst.Add(new DataPoint(ISI, retLst[0].Value));
+                        retLst.Add(new DataPoint(ISI, retLst[retLst.Count - 1].Value));
                     }
                 }
             }
@@ -321,7 +321,7 @@ namespace Branelor.StimulationTool
                 {
                     step = (int)(Amplitude * Math.Sin(phaseShift + t * piByPeriode));
                     step /= 2;
-                    step += shift;
+                    step += Shift;
 
                     retLst.Add(new DataPoint(Tick, step));
                 }
@@ -354,6 +354,11 @@ namespace Branelor.StimulationTool
 
                 double samples = ((Amplitude + c * DeltaAmplitude) / 2);
                 double tolerance = samples / 10000.0;
+
+                if (OutputRestriction == enOutputRestriciton.PositiveRange)
+                {
+                    offsetShift = samples;
+                }
 
                 OptimalHarmonicSampling ohs = OptimalHarmonicSampling.FindOptimalSampling(samples, phaseShift, offsetShift, tolerance, warningThreshold);
 
