@@ -432,18 +432,18 @@ namespace Branelor.StimulationTool
             else
             {
                 // Any component that shrinks caps the cycle count at how many whole steps fit
-                // above minRampDuration. For example, (200 - 40) / 20 = 8 cycles. Components with
-                // a zero change leave the cap at maxCycles.
+                // above minRampDuration. For example, (200 - 40) / 20 = 8 cycles. Components that
+                // do not shrink leave the cap at maxCycles.
                 long minCycle = maxCycles;
-                if (primitive.DeltaDurationRamp1 != 0)
+                if (primitive.DeltaDurationRamp1 < 0)
                     minCycle = Math.Abs((primitive.DurationRamp1 - minRampDuration) / primitive.DeltaDurationRamp1);
 
                 long minCyclePause = maxCycles;
-                if (primitive.DeltaDurationPause != 0)
+                if (primitive.DeltaDurationPause < 0)
                     minCyclePause = Math.Abs((primitive.DurationPause - minRampDuration) / primitive.DeltaDurationPause);
 
                 long minCycleRamp2 = maxCycles;
-                if (primitive.DeltaDurationRamp2 != 0)
+                if (primitive.DeltaDurationRamp2 < 0)
                     minCycleRamp2 = Math.Abs((primitive.DurationRamp2 - minRampDuration) / primitive.DeltaDurationRamp2);
 
                 // The cap is never less than 1, because the cycles control has a minimum of 1. A
