@@ -99,9 +99,8 @@ namespace Branelor.StimulationTool
             // when the range actually changes.
             this.oldRange = primitive.Range;
             // Control ranges are set before values are assigned, because NumericUpDown rejects a
-            // value outside Minimum and Maximum.
+            // value outside Minimum and Maximum. The period ranges follow the values below.
             SetAmplitudeRanges();
-            SetDeltaPeriodRanges();
 
             // amplitude and delta amplitude
             if (outputMode == enOutputMode.Current)
@@ -140,10 +139,6 @@ namespace Branelor.StimulationTool
             // periode
             numericUpDownPeriode.Value = primitive.Periode;
             numericUpDownPeriode.Increment = primitive.Tick;
-            // The Minimum is set after the Value here, so a stored period below minPeriodDuration
-            // is raised to that minimum by the control. The write-back is not stored, because the
-            // initializing flag is still set.
-            numericUpDownPeriode.Minimum = minPeriodDuration;
             numericUpDownPhase.Value = primitive.Phase;
 
             numericUpDownCycles.Value = primitive.Cycles;
@@ -157,6 +152,10 @@ namespace Branelor.StimulationTool
 
             numericUpDownDeltaPeriode.Value = primitive.DeltaPeriode;
             numericUpDownDeltaPeriode.Increment = primitive.Tick;
+            // The period ranges are set after the values here, so a stored period, cycle count or
+            // per-cycle change outside them is moved into them by the control. The write-back is
+            // not stored, because the initializing flag is still set.
+            SetDeltaPeriodRanges();
 
             primitive.AdjustMarkerSignalDuration(); // prevent a period duration that is smaller than the marker pulse
             initializing = false;
