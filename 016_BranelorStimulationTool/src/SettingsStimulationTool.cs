@@ -236,7 +236,7 @@ namespace Branelor.StimulationTool
                                 SettingsStimulator stimulationStimulator = new Branelor.StimulationTool.SettingsStimulator(0);
                                 stimulationStimulator.Read(reader);
                                 //for settings version 1: channel 1 is always the voltage channel
-                                if (Version == 1)
+                                if (Version == 1 && stimulationStimulator.StimulusID == 1)
                                 {
                                     stimulationStimulator.OutputMode = enOutputMode.Voltage;
                                 }
