@@ -1652,7 +1652,7 @@ namespace Branelor.StimulationTool
         {
           break;
         }
-        else if (reader.NodeType == XmlNodeType.Element && !reader.IsEmptyElement)
+        else if (reader.NodeType == XmlNodeType.Element && (!reader.IsEmptyElement || "Primitives" == reader.Name || "Sites" == reader.Name))
         {
           if ("StimulusID" == reader.Name)
           {
@@ -1948,6 +1948,7 @@ namespace Branelor.StimulationTool
         this.MarkerPortID = rhs.MarkerPortID;
         this.Offset = rhs.Offset;
         this.OutputMode = rhs.OutputMode;
+        this.OutputRestriction = rhs.OutputRestriction;
         this.Range = rhs.Range;
         this.Resolution = rhs.Resolution;
         this.RetriggerAction = rhs.RetriggerAction;
