@@ -428,8 +428,10 @@ namespace Branelor.DeviceList
                     }
                     catch (Exception)
                     {
-                        // The connection is released only on the exception path. When the check
-                        // succeeds, a connection opened here stays open.
+                    }
+                    finally
+                    {
+                        // A connection opened here is released on every path.
                         DisconnectIfNecessary(device, wasInitiallyConnected);
                     }
                 }
