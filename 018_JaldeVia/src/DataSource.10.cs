@@ -524,8 +524,8 @@ namespace JaldeVia
         try
         {
          CW2100_FunctionNet w2100Functions = new CW2100_FunctionNet((CBranelorUsbNet)meaDevice);
-          // Port() throws ArgumentException for an unrecognised serial suffix; it is not a
-          // CUsbExceptionNet, so it is not turned into a fail result here.
+          // Port() throws ArgumentException for an unrecognised serial suffix; it is caught below
+          // and turned into a fail result like a CUsbExceptionNet.
           int portSerial1 = Port();
           if (enable)
           {
@@ -548,6 +548,10 @@ namespace JaldeVia
 
         }
         catch (CUsbExceptionNet ex)
+        {
+          result = DeviceResult.CreateFailResult("Failed to enable video sync: " + ex.Message);
+        }
+        catch (ArgumentException ex)
         {
           result = DeviceResult.CreateFailResult("Failed to enable video sync: " + ex.Message);
         }
@@ -639,6 +643,10 @@ namespace JaldeVia
             result = DeviceResult.CreateOkResult();
           }
           catch (CUsbExceptionNet ex)
+          {
+            result = DeviceResult.CreateFailResult("Failed to get video sync: " + ex.Message);
+          }
+          catch (ArgumentException ex)
           {
             result = DeviceResult.CreateFailResult("Failed to get video sync: " + ex.Message);
           }
