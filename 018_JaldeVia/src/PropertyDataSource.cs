@@ -5,6 +5,7 @@ using Branelor.DataStream;
 using System.IO;
 using System.Text;
 using System.Xml;
+using System.Globalization;
 
 namespace JaldeVia
 {
@@ -93,9 +94,9 @@ namespace JaldeVia
 
         public long TickInMicroSec
         {
-            // The getter returns microseconds, but the setter stores its value unchanged.
+            // The getter returns microseconds, and the setter converts its value to nanoseconds.
             get { return tick / 1000; }
-            set { tick = value; }
+            set { tick = value * 1000; }
         }
 
         public long Tick
@@ -292,7 +293,7 @@ namespace JaldeVia
 
             writer.WriteElementString("NumberOfDataBitsAnalogGroup", NumberOfDataBitsAnalogGroup.ToString());
 
-            writer.WriteElementString("UserDefinedGainElectrodeGroup", UserDefinedGainElectrodeGroup.ToString());
+            writer.WriteElementString("UserDefinedGainElectrodeGroup", UserDefinedGainElectrodeGroup.ToString(CultureInfo.InvariantCulture));
             writer.WriteEndElement(); // PropertyDataSource
         }
 
@@ -445,7 +446,11 @@ namespace JaldeVia
 
                     if ("UserDefinedGainElectrodeGroup" == reader.Name)
                     {
-                        this.UserDefinedGainElectrodeGroup = Decimal.Parse(reader.ReadString());
+                        var gainText = reader.ReadString();
+                        decimal gain;
+                        if (!Decimal.TryParse(gainText, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out gain))
+                            gain = Decimal.Parse(gainText);
+                        this.UserDefinedGainElectrodeGroup = gain;
                     }
                 }
             }
