@@ -248,25 +248,28 @@ namespace JaldeVia
 
             bool connected = this.ConnectIfNecessary();
 
-
-            // This loop runs at most once because of the break below. It acts as a guarded block
-            // that is skipped when the device is not connected, in which case the returned list is
-            // empty.
-            while (this.meaDevice.IsConnected())
+            try
             {
-                DriverVersionNet driverVersion = this.meaDevice.GetVersion();
-
-                for (uint i = 0; i < driverVersion.GetNumEntries(); ++i)
+                // This loop runs at most once because of the break below. It acts as a guarded block
+                // that is skipped when the device is not connected, in which case the returned list is
+                // empty.
+                while (this.meaDevice.IsConnected())
                 {
-                    FirmwareInfo fi = new FirmwareInfo(driverVersion.GetDestinationName(i), driverVersion.GetVersionString(i));
-                    list.Add(fi);
+                    DriverVersionNet driverVersion = this.meaDevice.GetVersion();
+
+                    for (uint i = 0; i < driverVersion.GetNumEntries(); ++i)
+                    {
+                        FirmwareInfo fi = new FirmwareInfo(driverVersion.GetDestinationName(i), driverVersion.GetVersionString(i));
+                        list.Add(fi);
+                    }
+
+                    break;
                 }
-
-                break;
             }
-
-
-            this.DisconnectIfNecessary(connected);
+            finally
+            {
+                this.DisconnectIfNecessary(connected);
+            }
 
             return list;
         }

@@ -1148,10 +1148,10 @@ namespace JaldeVia
             TestMemoryCapacity(stimulusID, unrolledSidebands, deviceDataAndUnrolledStimulusData);
 
             // In list mode the lowest stimulus ID's sideband depends on all the others through
-            // lastTimeOfStimulus. Changing any other stimulus therefore recomputes it; this throws
-            // if that ID has not been cached yet.
+            // lastTimeOfStimulus. Changing any other stimulus therefore recomputes it once that
+            // ID has been cached.
             int smallestActiveStimIndex = this.stimulatorIDHandler.GetStimulusIDs().Min();
-            if (isListModeActive && stimulus.StimulusID != smallestActiveStimIndex)
+            if (isListModeActive && stimulus.StimulusID != smallestActiveStimIndex && stimulusCache.ContainsKey(smallestActiveStimIndex))
             {
                 SetStimulus(stimulusCache[smallestActiveStimIndex]);
             }
@@ -2071,16 +2071,22 @@ namespace JaldeVia
             List<FirmwareInfo> f = new List<FirmwareInfo>();
             bool success = TestConnect();
 
-            if (stg.IsConnected())
+            try
             {
-                DriverVersionNet v = stg.GetVersion();
-                for (uint i = 0; i < v.GetNumEntries(); i++)
+                if (stg.IsConnected())
                 {
-                    FirmwareInfo firmwareInfo = new FirmwareInfo(v.GetDestinationName(i), v.GetVersionString(i));
-                    f.Add(firmwareInfo);
+                    DriverVersionNet v = stg.GetVersion();
+                    for (uint i = 0; i < v.GetNumEntries(); i++)
+                    {
+                        FirmwareInfo firmwareInfo = new FirmwareInfo(v.GetDestinationName(i), v.GetVersionString(i));
+                        f.Add(firmwareInfo);
+                    }
                 }
             }
-            TestDisconnect(success);
+            finally
+            {
+                TestDisconnect(success);
+            }
             return f;
         }
 
@@ -2197,7 +2203,10 @@ namespace JaldeVia
             {
                 Disconnect();
             }
-            Monitor.Exit(testConnectLock);
+            if (Monitor.IsEntered(testConnectLock))
+            {
+                Monitor.Exit(testConnectLock);
+            }
         }
 
         /// <summary>
