@@ -340,6 +340,13 @@ namespace JaldeVia
                     Version = int.Parse(version);
                 }
 
+                if (reader.Name == "MultiHeadstageMode")
+                {
+                    // Step to the text node only, so the loop's Read reaches the end tag next.
+                    reader.Read();
+                    MultiHeadstageMode = bool.Parse(reader.Value.Trim());
+                }
+
                 //read the number of settings
                 if (reader.Name == "Settings")
                 {
