@@ -267,9 +267,9 @@ namespace JaldeVia
                     int.TryParse(reader.GetAttribute("Size"), out int count);
                     for(int i = 0; i < count; i++)
                     {
-                        // Each Read moves to the next Channel element. With indented XML the Read
-                        // lands on whitespace, and ReadElementString then throws.
-                        reader.Read();
+                        // The first Read steps inside ChannelSelection. ReadElementString skips
+                        // whitespace and leaves the reader after each Channel element.
+                        if (i == 0) reader.Read();
                         // Any nonzero number counts as selected. For example, "2" loads as true,
                         // and text that is not a number throws.
                         int value = int.Parse(reader.ReadElementString());
