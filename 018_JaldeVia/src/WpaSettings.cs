@@ -293,7 +293,8 @@ namespace JaldeVia
               // attribute, not from the element contents.
               while (i < numberOfHeadstages)
               {
-                reader.Read();
+                if (!reader.Read())
+                  break;
                 if (reader.NodeType == XmlNodeType.Element && !reader.IsEmptyElement && reader.IsStartElement() &&
                     reader.Name == "WPASetting")
                 {
