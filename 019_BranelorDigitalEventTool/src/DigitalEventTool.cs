@@ -84,13 +84,26 @@ namespace Branelor.DigitalEventTool
 		}
 
 		/// <summary>
-		/// Only existing detectors are updated; a changed definition for a channel without a
-		/// detector is ignored here.
+		/// A changed definition is taken off detectors of other channels and given to the detector
+		/// of its channel, which is created when missing.
 		/// </summary>
 		void OnSettingsEvtSetEventDefinition(SettingsDigitalEventTool.EventDefinitionEventArgs obj)
 		{
-			if (detectors.ContainsKey(obj.EventDefinition.DigitalChannelID))
-				detectors[obj.EventDefinition.DigitalChannelID].SetEventDefinition(obj.EventDefinition);
+			foreach (var key in new List<int>(detectors.Keys))
+			{
+				if (key == obj.EventDefinition.DigitalChannelID)
+					continue;
+				detectors[key].RemoveEventDefinition(obj.EventDefinition);
+				if (!detectors[key].HasDefinitions())
+				{ // no event definitions that use that channel
+					detectors[key].EvtWatchdog -= OnDetectorEvtWatchdog;
+					detectors[key].EvtState -= OnDetectorEvtState;
+					detectors[key].EvtDetect -= OnDetectorEvtDetect;
+					detectors[key].Break();
+					detectors.Remove(key);
+				}
+			}
+			UpdateEventDefinition(obj.EventDefinition);
 		}
 
 		void OnSettingsEvtAddEventDefinition(SettingsDigitalEventTool.EventDefinitionEventArgs obj)
