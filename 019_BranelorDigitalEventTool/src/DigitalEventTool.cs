@@ -216,8 +216,8 @@ namespace Branelor.DigitalEventTool
 		#region Prerequisites for digital events
 		public virtual void SetDigitalBits(int count)
 		{
-			// Initialize clears the stored definitions directly, which raises no remove events, so
-			// existing detectors are not torn down by this call.
+			// Initialize removes the stored definitions through the remove events, so existing
+			// detectors are torn down as well.
 			Settings.Initialize(count);
 		}
 		#endregion

@@ -45,9 +45,9 @@ namespace Branelor.DigitalEventTool
 		/// <param name="digitalBits">number of digital bits</param>
 		public void Initialize(int digitalBits)
 		{
-			// Clears the dictionary directly: no remove events fire and OutputStreamEvent keeps
-			// its entities.
-			eventDefinitions.Clear();
+			// Removes definitions through the event path, so detectors and output entities are
+			// dropped as well.
+			ClearEventDefinitions();
 			DigitalBits = digitalBits;
 		}
 
