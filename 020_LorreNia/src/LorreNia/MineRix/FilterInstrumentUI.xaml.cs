@@ -31,9 +31,10 @@ namespace LorreNia.MineRix
             var spinner = (Xceed.Wpf.Toolkit.ButtonSpinner)s;
             var tb = (System.Windows.Controls.TextBox)spinner.Content;
 
-            // The box text must parse as an int; if it is not one of OrderSelection, IndexOf gives
+            // If the box text is not an int or not one of OrderSelection, the index is
             // -1, so Increase jumps to the first entry and Decrease is clamped to it.
-            int valueIndex = Array.IndexOf(CommonInstruments.CommonFilterInstrument.FilterInstrumentViewModelBase.OrderSelection, int.Parse(tb.Text));
+            int parsedOrder;
+            int valueIndex = int.TryParse(tb.Text, out parsedOrder) ? Array.IndexOf(CommonInstruments.CommonFilterInstrument.FilterInstrumentViewModelBase.OrderSelection, parsedOrder) : -1;
             
             // Each spin steps exactly one entry in the fixed selection table, so only listed
             // values can be reached.
@@ -68,7 +69,8 @@ namespace LorreNia.MineRix
 
             // Parsed with en-US so the box text is always read with a dot decimal separator
             // whatever the user's culture is.
-            int valueIndex = Array.IndexOf(CommonInstruments.CommonFilterInstrument.FilterInstrumentViewModelBase.ResonatorFrequencySelection, decimal.Parse(tb.Text, CultureInfo.CreateSpecificCulture("en-US")));
+            decimal parsedFrequency;
+            int valueIndex = decimal.TryParse(tb.Text, NumberStyles.Number, CultureInfo.CreateSpecificCulture("en-US"), out parsedFrequency) ? Array.IndexOf(CommonInstruments.CommonFilterInstrument.FilterInstrumentViewModelBase.ResonatorFrequencySelection, parsedFrequency) : -1;
 
             if (e.Direction == SpinDirection.Increase) ++valueIndex;
             else --valueIndex;
@@ -94,7 +96,8 @@ namespace LorreNia.MineRix
             var spinner = (Xceed.Wpf.Toolkit.ButtonSpinner)s;
             var tb = (System.Windows.Controls.TextBox)spinner.Content;
 
-            int valueIndex = Array.IndexOf(CommonInstruments.CommonFilterInstrument.FilterInstrumentViewModelBase.RippleDbSelection, decimal.Parse(tb.Text, CultureInfo.CreateSpecificCulture("en-US")));
+            decimal parsedRipple;
+            int valueIndex = decimal.TryParse(tb.Text, NumberStyles.Number, CultureInfo.CreateSpecificCulture("en-US"), out parsedRipple) ? Array.IndexOf(CommonInstruments.CommonFilterInstrument.FilterInstrumentViewModelBase.RippleDbSelection, parsedRipple) : -1;
 
             if (e.Direction == SpinDirection.Increase) ++valueIndex;
             else --valueIndex;
