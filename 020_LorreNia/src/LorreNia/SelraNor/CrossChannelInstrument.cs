@@ -126,7 +126,7 @@ namespace LorreNia.SelraNor
                 }
                 return -1;
             }
-            if (GetInPortStreamSettings()?.MeaLayout.GetNumberOfArrays() > 1)
+            if (GetInPortStreamSettings()?.MeaLayout?.GetNumberOfArrays() > 1)
             {
                 for (int i = 0; i < GetInPortStreamSettings().MeaLayout.GetNumberOfArrays(); i++)
                 {
@@ -649,8 +649,11 @@ namespace LorreNia.SelraNor
                     MakeInfoFromChannelStateMap();
                     break;
                 case EnStreamSettingsChangedAction.SetMeaLayout:
-                    SyncCrossChannelInstrumentSettingsWithMeaLayoutSettings(deviceID, args.StreamSettings.MeaLayout);
-                    crossChannelInstrumentViewModel.SelectedArray = args.StreamSettings.SelectedArrayIndex;
+                    lock (eventSyncLock)
+                    {
+                        SyncCrossChannelInstrumentSettingsWithMeaLayoutSettings(deviceID, args.StreamSettings.MeaLayout);
+                        crossChannelInstrumentViewModel.SelectedArray = args.StreamSettings.SelectedArrayIndex;
+                    }
                     // Every use below indexes [0], so a stream missing from the in-port throws.
                     var matchingInStreams = Ports.GetDataInPort(EnStreamType.Electrode).InPortStreamSettings.FindAll(s => s.StreamID.Guid.Equals(args.StreamSettings.StreamID.Guid));
                     if (args.StreamSettings.ChannelStateMap == null)
