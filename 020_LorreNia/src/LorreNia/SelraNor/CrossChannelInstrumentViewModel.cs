@@ -163,6 +163,10 @@ namespace LorreNia.SelraNor
             }
 
             var analogStream = sampledDataStreamSettings.InfoStream as InfoStreamAnalog;
+            if (null == analogStream)
+            {
+                return;
+            }
 
             // A new gains object replaces the old one, so channels dropped from the map lose their
             // old calibration.
