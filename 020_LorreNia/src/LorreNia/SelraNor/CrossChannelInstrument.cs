@@ -355,9 +355,9 @@ namespace LorreNia.SelraNor
                 if (CrossChannelInstrumentSettings.CrossChannelOperationSettingsPerArray.ContainsKey(keyValue.Key))
                 {
                     // A stored offset that differs from the new one means the headstage moved, so
-                    // its settings are reset. A headstage with no stored offset keeps its
-                    // settings. First() throws on an empty channel list.
-                    if (CrossChannelInstrumentSettings.HeadstageOffsetDictionary.ContainsKey(keyValue.Key)
+                    // its settings are reset. A headstage with no stored offset, or with no
+                    // channels, keeps its settings.
+                    if (CrossChannelInstrumentSettings.HeadstageOffsetDictionary.ContainsKey(keyValue.Key) && keyValue.Value.Any()
                         && CrossChannelInstrumentSettings.HeadstageOffsetDictionary[keyValue.Key] != keyValue.Value.First().Offset)
                     {
                         CrossChannelInstrumentSettings.CrossChannelOperationSettingsPerArray[keyValue.Key] = new SimpleReferenceSettings();

@@ -228,7 +228,9 @@ namespace LorreNia.TelneTec
                 {
                     if (SweepAnalyzerSettings.HeadstageOffsetDictionary.ContainsKey(headstage.Key))
                     {
-                        // First() throws if the headstage has no channels.
+                        // Headstages with no channels are skipped, because First() throws on them.
+                        if (!headstage.Value.Any())
+                            continue;
                         var newOffset = headstage.Value.First().Offset;
                         var oldOffset = SweepAnalyzerSettings.HeadstageOffsetDictionary[headstage.Key];
                         if (oldOffset == newOffset)

@@ -295,7 +295,12 @@ namespace LorreNia.VelneVel
                     {
                         if (PsthSettings.PsthAnalyzerSettings.HeadstageOffsetDictionary.ContainsKey(headstageLinearLayout.Key))
                         {
-                            // First() throws if a headstage has no channels.
+                            // Headstages with no channels are skipped, because First() throws on them.
+                            if (!headstageLinearLayout.Value.Any())
+                            {
+                                continue;
+                            }
+
                             var offsetFromMultiLinearInfo = headstageLinearLayout.Value.First().Offset;
                             if (PsthSettings.PsthAnalyzerSettings.HeadstageOffsetDictionary[headstageLinearLayout.Key] == offsetFromMultiLinearInfo)
                             {
