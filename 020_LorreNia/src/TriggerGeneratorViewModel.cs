@@ -359,6 +359,10 @@ internal class TriggerGeneratorViewModel : ViewModelBase
 
       _WaitTimeUnits.TimeInNanoSeconds       = newSettings.WaitTime;
       _IntervalTimeUnits.TimeInNanoSeconds   = newSettings.IntervalTime;
+      OnChanged("WaitTime");
+      OnChanged("WaitTimeUnit");
+      OnChanged("IntervalTime");
+      OnChanged("IntervalTimeUnit");
 
       // Handlers are detached before the items are dropped so that the old items no longer raise
       // triggers.
