@@ -454,8 +454,8 @@ namespace AlnoTra.Common2100Stimulator
         }
 
         /// <summary>
-        /// EvtListModeCommand, subscribed in SubscribeToStimulationToolEvents, is not detached
-        /// here.
+        /// Detaches the handlers subscribed in SubscribeToStimulationToolEvents, including
+        /// EvtListModeCommand.
         /// </summary>
         private void UnsubscribeFromStimulationToolEvents()
         {
@@ -470,6 +470,7 @@ namespace AlnoTra.Common2100Stimulator
             this.stimulationTool.EvtSelectionGuiStateChanged -= this.StimulationTool_EvtSelectionGuiStateChanged;
             this.stimulationTool.EvtStimulusSelection -= this.StimulationTool_EvtStimulusSelection;
             this.stimulationTool.EvtExternalStimulationElectrode -= this.StimulationTool_EvtExternalStimulationElectrode;
+            this.stimulationTool.EvtListModeCommand -= this.StimulationTool_EvtListModeCommand;
         }
 
         #endregion
