@@ -105,14 +105,16 @@ namespace AlnoTra.DraneDor {
       return retAmplitudes;
     }
 
+    private static readonly System.Random shuffleRandom_ = new System.Random();
+
     public static void Shuffle(List<int> list) {
-      var rand = new System.Random();
 
       int n = list.Count;
       // Fisher–Yates: each position n swaps with a random index from 0 to n.
       while (n > 1) {
         n--;
-        int k = rand.Next(n + 1);
+        int k;
+        lock (shuffleRandom_) { k = shuffleRandom_.Next(n + 1); }
         int x = list[k];
         list[k] = list[n];
         list[n] = x;
