@@ -185,15 +185,16 @@ namespace AlnoTra.DraneDor
         /// </summary>
         public void InitTriggerLists()
         {
-            // The trigger lists are replaced, but Pattern is appended to. Each call therefore adds
-            // two more patterns, and channel indices 0 and 1 keep pointing at the first two.
-            this.StartTrigger = new List<Trigger>();
-            this.StopTrigger = new List<Trigger>();
-            // This creates one pattern, start trigger and stop trigger per channel, for two
+            // Only missing lists and entries are filled in. Existing patterns and triggers are
+            // kept, so repeated calls add nothing.
+            if (this.StartTrigger == null) this.StartTrigger = new List<Trigger>();
+            if (this.StopTrigger == null) this.StopTrigger = new List<Trigger>();
+            // This ensures one pattern, start trigger and stop trigger per channel, for two
             // channels. Generators index Pattern by channel, so ch must be 0 or 1 after
             // construction.
             for (int i = 0; i < 2; i++)
             {
+                if (Pattern.Count <= i)
                 Pattern.Add(new NeuroStimulatorPattern(
                     100000,     // 100 µA
                     200000,     // 200µs
@@ -206,8 +207,8 @@ namespace AlnoTra.DraneDor
                     false,      // no pulse inversion
                     false));    // no mono phasic
 
-                StartTrigger.Add(new Trigger());
-                StopTrigger.Add(new Trigger());
+                if (StartTrigger.Count <= i) StartTrigger.Add(new Trigger());
+                if (StopTrigger.Count <= i) StopTrigger.Add(new Trigger());
             }
         }
 

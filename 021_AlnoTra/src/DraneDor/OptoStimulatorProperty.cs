@@ -137,26 +137,27 @@ namespace AlnoTra.DraneDor
         }
 
         /// <summary>
-        /// Creates fresh trigger lists but appends to Pattern. A second call therefore leaves four
-        /// patterns, and only entries 0 and 1 are ever read.
+        /// Fills in only missing lists and entries. Existing patterns and triggers are kept, so
+        /// repeated calls add nothing.
         /// </summary>
         public void InitTriggerLists()
         {
-            StartTrigger = new List<Trigger>();
-            StopTrigger = new List<Trigger>();
+            if (StartTrigger == null) StartTrigger = new List<Trigger>();
+            if (StopTrigger == null) StopTrigger = new List<Trigger>();
 
             for (int ch = 0; ch < 2; ch++)
             {
                 // The default pattern per channel: amplitude 10000000, a 100000000 pulse, a
                 // 1000000000 pulse pause repeated once, a 5000000000 pause repeated once, no early
                 // stop, and no start delay.
+                if (Pattern.Count <= ch)
                 Pattern.Add(new OptoStimulatorPattern(10000000, 
                     100000000L, 
                     1000000000L, 1,
                     5000000000L, 1,
                     false, 0L));
-                StartTrigger.Add(new Trigger());
-                StopTrigger.Add(new Trigger());
+                if (StartTrigger.Count <= ch) StartTrigger.Add(new Trigger());
+                if (StopTrigger.Count <= ch) StopTrigger.Add(new Trigger());
             }
         }
 
