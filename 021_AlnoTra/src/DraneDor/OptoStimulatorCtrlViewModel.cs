@@ -78,6 +78,9 @@ namespace AlnoTra.DraneDor
         OnChanged("AvailableStopModes");
         OnChanged("StopMode1");
         OnChanged("StopMode2");
+        OnChanged("StopImmediatelyAfterLastPulse1");
+        OnChanged("StopImmediatelyAfterLastPulse2");
+        OnChanged("MaxAmplitude");
       }
     }
 
