@@ -527,7 +527,7 @@ namespace AlnoTra.DraneDor
         {
             // On any device arrival the device is set up again; the device id passed in is not
             // checked.
-            _stg.Initialize();
+            if (null != _stg) _stg.Initialize();
         }
 
         private void OnDeviceRemoval(DeviceID devID)
@@ -740,16 +740,16 @@ namespace AlnoTra.DraneDor
         {
             bool ok = true;
             int currentTimeSlotNumber = GetSelectedHeadStageTimeSlot();
-            foreach (var serial in _manuallyStartedW2100HeadStages)
+            foreach (var serial in _manuallyStartedW2100HeadStages.ToList())
             {
                 // On resume, headstages started by hand are given their triggers and started
                 // again. Serials without a time slot are skipped.
                 if(!_headstageTimeSlotNumbers.ContainsKey(serial)) continue;
                 SelectW2100HeadStage(_headstageTimeSlotNumbers[serial]);
                 DownloadTriggerConfig(GetW2100StgInfo(serial));
-                // Start adds to the collection being looped over only when the serial is not
-                // already there. Every serial in it already is, so Start fails here, no item is
-                // added and the loop stays valid.
+                // The loop runs over a copy. The serial is taken out first, so Start can add it
+                // back to the list.
+                _manuallyStartedW2100HeadStages.Remove(serial);
                 if(!Start(GetW2100StgInfo(serial)).IsOK()) ok = false;
             }
             SelectW2100HeadStage(currentTimeSlotNumber);
@@ -1392,11 +1392,16 @@ namespace AlnoTra.DraneDor
         /// <returns>True if everything worked fine</returns>
         public ResultTuple Stop()
         {
+            return StopHeadstage(_viewModel.SelectedStgInfo);
+        }
+
+        private ResultTuple StopHeadstage(W2100StgInfo stgInfo)
+        {
             if (null != _stg)
             {
-                // Stop uses the view model's selected info, not the headstage currently selected
-                // on the device.
-                _stg.Stop(StimulusSelection(_viewModel.SelectedStgInfo));
+                // The stop mask comes from the given info, not from the headstage currently
+                // selected on the device.
+                _stg.Stop(StimulusSelection(stgInfo));
                 int timeSlotNumber = GetSelectedHeadStageTimeSlot();
 
                 // The serial leaves the manual list only when the slot is known, so an unknown
@@ -1771,7 +1776,7 @@ namespace AlnoTra.DraneDor
                     // Triggers are downloaded again before stopping, so the stop mask and the
                     // device match the stored properties.
                     DownloadTriggerConfig(GetW2100StgInfo(serial));
-                    ResultTuple res = Stop();
+                    ResultTuple res = StopHeadstage(stgInfo);
                     if (!res.IsOK())
                     {
                         serialsAlreadyStarted.Add(serial);
