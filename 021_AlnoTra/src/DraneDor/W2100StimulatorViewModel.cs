@@ -43,8 +43,10 @@ namespace AlnoTra.DraneDor
             this.m_W2100Ctrl = null;
             this.m_OptoStimulatorCtrlViewModel = new OptoStimulatorCtrlViewModel();
             this.m_NeuroStimulatorCtrlViewModel = new NeuroStimulatorCtrlViewModel();
-            DisplayStartDelay1 = true;
-            DisplayStartDelay2 = true;
+            this.m_OptoStimulatorCtrlViewModel.DisplayStartDelay1 = true;
+            this.m_NeuroStimulatorCtrlViewModel.DisplayStartDelay1 = true;
+            this.m_OptoStimulatorCtrlViewModel.DisplayStartDelay2 = true;
+            this.m_NeuroStimulatorCtrlViewModel.DisplayStartDelay2 = true;
         }
 
         /// <summary>
