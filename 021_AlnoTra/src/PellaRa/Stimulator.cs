@@ -472,12 +472,13 @@ namespace AlnoTra.PellaRa
                         bufferSuppression.Add(stimulator.StimulusID, stimulator.ArtefactSuppression);
                     }
                     stimulationTool.SetDataAcquisitionTick(dataAcquisitionTickInMicroSec);
-                    if (deviceID.IsMea21Device() || (deviceID.IsMea21_256Device() && deviceID.IsMe2100OrMea2100LpDevice()))
+                    if (deviceID != null && (deviceID.IsMea21Device() || (deviceID.IsMea21_256Device() && deviceID.IsMe2100OrMea2100LpDevice())))
                         SetListMode(StimulatorSettings.IsListModeActive);
                 }
                 else
                 {
-                    SetDefaultStimulators(deviceID, currentMeaLayout.Item1, dataAcquisitionTickInMicroSec);
+                    if (deviceID != null)
+                        SetDefaultStimulators(deviceID, currentMeaLayout.Item1, dataAcquisitionTickInMicroSec);
 
                     if (deviceID != null)
                     {
@@ -871,6 +872,7 @@ namespace AlnoTra.PellaRa
             if (stg2100.Initialize(true).IsOK())
             {
                 InitializeConfiguratedStgDevice();
+                bool fillBuffers = isDeserialized && bufferSelection.Selection.Count == 0;
 
                 foreach (var stimulator in stimulationTool.Settings.Stimulators.Values)
                 {
@@ -885,7 +887,7 @@ namespace AlnoTra.PellaRa
                     }
                     // The buffers are only filled when they are empty, so a selection restored at
                     // start-up is not overwritten on reconnect.
-                    if (isDeserialized && bufferSelection.Selection.Count == 0)
+                    if (fillBuffers)
                     {
                         bufferSelection.Selection.Add(stimulator.StimulusID, stimulator.Sites);
                         bufferSuppression.Add(stimulator.StimulusID, stimulator.ArtefactSuppression);
@@ -995,7 +997,7 @@ namespace AlnoTra.PellaRa
             if (hasVariantHeadstages)
             {
                 // Devices with variant headstages only continue for multi-linear layouts.
-                if (meaLayout.MultiWellInfo.MultiLinearLayoutInfo == null)
+                if (currentMeaLayout.MultiWellInfo.MultiLinearLayoutInfo == null)
                     return;
             }
 
