@@ -19,6 +19,7 @@ namespace AlnoTra.FenriDex
                 // Hidden rather than Collapsed, so the checkbox keeps its layout space when test
                 // mode is off.
                 CheckBoxNoBlankingVisibility = m_testModeEnabled ? Visibility.Visible : Visibility.Hidden;
+                OnChanged(nameof(CheckBoxNoBlankingVisibility));
                 OnChanged(nameof(TestModeEnabled));
             }
         }
@@ -38,8 +39,8 @@ namespace AlnoTra.FenriDex
 
         #region Public-Properties
         /// <summary>
-        /// Starts as Visible, the enum default, until TestModeEnabled is first set; there is no
-        /// change notification for this property of its own.
+        /// Starts as Visible, the enum default, until TestModeEnabled is first set; setting
+        /// TestModeEnabled raises its change notification.
         /// </summary>
         public Visibility CheckBoxNoBlankingVisibility { get; private set; }
         #endregion Public-Properties

@@ -105,7 +105,7 @@ namespace AlnoTra.PellaRa
 		public Visibility CheckBoxNoBlankingVisibility 
 		{
 			get { return _checkBoxNoBlankingVisibility; }
-			private set { _checkBoxNoBlankingVisibility = value; }
+			private set { _checkBoxNoBlankingVisibility = value; OnChanged("CheckBoxNoBlankingVisibility"); }
 		}
 
 		public override bool CheckBoxNoBlankingChecked
