@@ -41,6 +41,12 @@ namespace AlnoTra.SysaLio.CalibFileListerDialog
             {
                 selectedFileInfo = value;
                 ChannelInfos = new ChannelInfos();
+                if (selectedFileInfo == null)
+                {
+                    ChannelInfos.Channels = new List<ChannelInfo>();
+                    OnChanged(nameof(ChannelInfos));
+                    return;
+                }
                 // The file is reread on every selection, and the channel list is rebuilt from
                 // scratch rather than merged with the previous one.
                 var hsCals = CalibFileHandling.FileSelector.GetFileData(new System.IO.FileInfo(selectedFileInfo.FilePath));
@@ -68,8 +74,6 @@ namespace AlnoTra.SysaLio.CalibFileListerDialog
 
         public void LoadTestData()
         {
-            DirectoryInfo rootFileDirectory = new DirectoryInfo(_ge2100CalibrationFilePath);
-
             // Only files matching this vendor and product ID are listed.
             DeviceID deviceID = new DeviceID()
             {
@@ -81,6 +85,7 @@ namespace AlnoTra.SysaLio.CalibFileListerDialog
             // the files added before the failure stay in the list.
             try
             {
+                DirectoryInfo rootFileDirectory = new DirectoryInfo(_ge2100CalibrationFilePath);
                 var r = FileSelector.GetFilesForDevice(rootFileDirectory, deviceID);
                 foreach (var fileInfo in r)
                 {
