@@ -175,7 +175,7 @@ namespace AlnoTra.SysaLio.DaqConfiguration
         public Int32 IntanRegValue
         {
             get { return _intanRegValue; }
-            set { _intanRegValue = value; }
+            set { _intanRegValue = value; OnChanged("IntanRegValue"); }
         }
 
         /// <summary>
@@ -349,7 +349,7 @@ namespace AlnoTra.SysaLio.DaqConfiguration
         private void OnGetRegisterValue(object obj)
         {
             byte data = branelorDataSource.Ci4600VDI.GetIntanRegValue(IntanRegChip, IntanRegAddress);
-            // IntanRegValue raises no change notification, so the read value may not appear in the
+            // IntanRegValue raises a change notification, so the read value appears in the
             // text box.
             IntanRegValue = data;
         }
