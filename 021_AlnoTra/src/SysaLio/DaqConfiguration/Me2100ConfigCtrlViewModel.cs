@@ -754,9 +754,12 @@ namespace AlnoTra.SysaLio.DaqConfiguration
                 OnChanged("IsReferenceElectrodeSwitchPositionEnabled");
                 OnChanged("IsReferenceElectrodeSubtractionEnabled");
             }
-            // This runs even when no headstage is connected. SetMe2100SelectedScuHeadstageIndex
-            // reads selectedMe2100Headstage, so a null selection at this point throws.
-            SetMe2100SelectedScuHeadstageIndex(true);
+            // SetMe2100SelectedScuHeadstageIndex reads selectedMe2100Headstage, so it runs only
+            // when a headstage is selected.
+            if (selectedMe2100Headstage != null)
+            {
+                SetMe2100SelectedScuHeadstageIndex(true);
+            }
             OnChanged("IsMe2100HeadstageConnected");
             OnEvtMe2100HeadstageConnectionChanged(IsMe2100HeadstageConnected);
             return deviceResult;
