@@ -334,6 +334,7 @@ namespace AlnoTra.SysaLio
 
         public AnalogChannelConfigInfo()
         {
+            channelSettings = new AuxiliaryChannelSettings();
             Enabled = false;
         }
 
