@@ -91,6 +91,6 @@ namespace AlnoTra.SysaLio.DigitalOut
         /// <summary>
         /// A row is shown on the master device, or on the device the bit is assigned to.
         /// </summary>
-        public bool IsShownForVirtualVirtualDevice => _virtVirtDevInBitInfo == _virtVirtDevOfDOMaster || _virtVirtDevInBitInfo == SelectedVirtualVirtualDevice.Item1;
+        public bool IsShownForVirtualVirtualDevice => _virtVirtDevInBitInfo == _virtVirtDevOfDOMaster || _virtVirtDevInBitInfo == _bitInfo.VirtualVirtualDevice;
     }
 }
