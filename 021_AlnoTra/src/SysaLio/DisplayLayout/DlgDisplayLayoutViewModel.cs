@@ -112,9 +112,10 @@ namespace AlnoTra.SysaLio.DisplayLayout
                 FillDisplayLayoutComboBoxList();
                 var emptyLayout = new NamesTuple(EMPTY_LAYOUT_NAME);
                 AvailableDisplayLayouts.Add(emptyLayout);
-                // Selecting the empty entry runs OpenDisplayLayout, which clears the grid just
-                // built from the settings.
-                SelectedDisplayLayout = emptyLayout;
+                // The field is set without the property so that the grid just built from the
+                // settings is kept.
+                _selectedDisplayLayout = emptyLayout;
+                OnChanged(nameof(SelectedDisplayLayout));
             }
             else
             {
@@ -301,9 +302,8 @@ namespace AlnoTra.SysaLio.DisplayLayout
         {
             var resultTuple = Tools.ResultTuple.CreateFailTuple(string.Empty);
             displayLayoutName = string.Empty;
-            // XDocument.Load sits outside the try, so a missing or malformed file throws out of
-            // Validate and stops ReadSetFiles for all remaining files.
-            if (XDocument.Load(fullName).Root is { } root)
+            // A file that cannot be loaded gives no root and is reported as a failure.
+            if (LoadRoot(fullName) is { } root)
             {
                 try
                 {
@@ -342,6 +342,18 @@ namespace AlnoTra.SysaLio.DisplayLayout
             }
 
             return resultTuple;
+        }
+
+        private static XElement LoadRoot(string fullName)
+        {
+            try
+            {
+                return XDocument.Load(fullName).Root;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
 
         private void OpenDisplayLayout(NamesTuple layoutName)
