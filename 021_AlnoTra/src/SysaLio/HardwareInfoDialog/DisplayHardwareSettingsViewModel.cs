@@ -42,7 +42,7 @@ namespace AlnoTra.SysaLio.HardwareInfoDialog
         private readonly DataSource mDataSource;
         private bool CanDoCmdShowHardwareFilterInfo(object arg)
         {
-            return true;
+            return mDataSource != null;
         }
         /// <summary>
         /// Builds and shows the filter dialog modally, owned by whichever application window is
