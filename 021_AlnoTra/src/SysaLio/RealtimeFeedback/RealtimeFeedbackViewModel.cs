@@ -73,10 +73,14 @@ namespace AlnoTra.SysaLio.RealtimeFeedback
                     FeedbackRecordingType = RecordingType.RecordFilteredData;
                 }
                 // The activation event is raised only with a connected acquisition. Without one,
-                // only the bindings and the display are refreshed.
+                // the value is stored here and the bindings and the display are refreshed.
                 if (IsDataAcquisitionConnected)
                 {
                     OnRealtimeFeedbackOnOffButtonClickedEvent(value);
+                }
+                else
+                {
+                    _dacqSettings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.RealtimeFeedbackOn = value;
                 }
                 OnChanged("RealtimeFeedbackOn");
                 OnChanged("FeedbackWarningVisibility");
@@ -895,6 +899,12 @@ namespace AlnoTra.SysaLio.RealtimeFeedback
                     }
 
                     break;
+            }
+
+            if (SelectedFeedbackArrayIndex < 0 && FeedbackArrayNames.Count > 0)
+            {
+                buttonPanelItem.ButtonClickSucceeded = false;
+                return;
             }
 
             var arrayIndex = GetDisplayedArrayIndex(_dacqSettings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.MultiwellLayoutSettings[0]);
