@@ -102,6 +102,7 @@ namespace AlnoTra.SysaLio.ScuAnalogOutDialog
                     as Tuple<ListViewItem, DlgScuAnalogOutViewModel.ChannelInfo>;
 
                 // And then apply the changes
+                if (dragData == null) return;
                 HandleOutPortChannelChange(outChannelListIndex, dropData.Item2, dragData.Item2);
             }
         }
