@@ -123,8 +123,7 @@ namespace AlnoTra.SysaLio.W2100VideoSync
 
             remoteVideoSync = videoSync;
 
-            // Subscriptions made here are released in Finish for the log only; the state handler
-            // stays attached.
+            // Subscriptions made here are released in Finish.
             remoteVideoSync.EvtState += RemoteVideoSync_OnStateChange;
             remoteVideoSync.Log.CollectionChanged += Log_CollectionChanged;
 
@@ -189,6 +188,8 @@ namespace AlnoTra.SysaLio.W2100VideoSync
         /// </summary>
         public void Finish()
         {
+            if (remoteVideoSync != null)
+                remoteVideoSync.EvtState -= RemoteVideoSync_OnStateChange;
             if (remoteVideoSync?.Log != null)
                 remoteVideoSync.Log.CollectionChanged -= Log_CollectionChanged;
         }
