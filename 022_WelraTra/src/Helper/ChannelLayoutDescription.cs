@@ -187,9 +187,9 @@ namespace WelraTra.Helper {
         foreach (var channel in this.channelSlotLayout) {
           var ch = channel.Key;
           foreach (var tuple in channel.Value) {
-            // Throws when display names were left null by SetAllData or a channel has no name
-            // entry.
-            result.Append(ch.ToString()).Append(" - ").Append(this.channelDisplayNames[ch]).Append(": ");
+            // Shows an empty name when display names were left null by SetAllData or a channel has
+            // no name entry.
+            result.Append(ch.ToString()).Append(" - ").Append(this.GetDisplayNameOfChannel(ch)).Append(": ");
             result.Append("(").Append(tuple.Item1).Append(", ").Append(tuple.Item2).Append(")").Append(Environment.NewLine);
           }
         }
