@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Windows;
 
 namespace ExampleUserControls.Utilities
@@ -95,11 +96,13 @@ namespace ExampleUserControls.Utilities
                 catch (Exception e)
                 {
                     exceptionThrown = e;
+                    Trace.TraceError("UIAction.BeginInvoke: the queued action failed: " + e.Message);
                 }
             };
 
             // Returns before the action runs, so the exception check below sees only the state at
-            // queueing and normally finds nothing.
+            // queueing and normally finds nothing; exceptions from the action are traced on the UI
+            // thread.
             Application.Current.Dispatcher.BeginInvoke(safeAction);
 
             if (null != exceptionThrown)

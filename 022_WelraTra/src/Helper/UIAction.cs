@@ -1,5 +1,6 @@
 namespace WelraTra.Helper {
   using System;
+  using System.Diagnostics;
   using System.Windows;
   using System.Windows.Threading;
 
@@ -74,13 +75,14 @@ namespace WelraTra.Helper {
          }
          catch (Exception ex) {
            exceptionThrown = ex;
+           Trace.TraceError("UIAction.BeginInvoke: the queued action failed: " + ex.Message);
          }
        });
 
       Application.Current.Dispatcher.BeginInvoke(wrappedAction);
 
-      // BeginInvoke returns before the action runs, so this check almost always sees null and
-      // exceptions from the action are lost.
+      // BeginInvoke returns before the action runs, so this check almost always sees null;
+      // exceptions from the action are traced on the dispatcher thread instead.
       if (exceptionThrown != null) {
         throw exceptionThrown;
       }
