@@ -287,7 +287,7 @@ namespace Branelor.DataInterface
 
         public bool SetReaderPosition(int recording, Guid stream, int id, long timeStamp, bool forward)
         {
-            return rawDataReader.SetReaderPosition(recording, stream, id, timeStamp);
+            return rawDataReader.SetReaderPosition(recording, stream, id, timeStamp, forward);
         }
 
         public bool SetReaderPosition(int recording, Guid stream, long timeStamp)
