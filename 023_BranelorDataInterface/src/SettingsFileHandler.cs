@@ -286,9 +286,11 @@ namespace Branelor.DataInterface
         id = instrument.Element("ID").Element("DisplayName");
         instrumentSettings.DisplayName = id?.Value;
         id = instrument.Element("ID").Element("Instance");
-        // A missing Instance gives int.Parse(null), which throws ArgumentNullException rather than
-        // NullReferenceException, so it escapes the caller's catch.
-        instrumentSettings.Instance = int.Parse(id?.Value);
+        // A missing Instance leaves the instance at its default value.
+        if (id != null)
+        {
+          instrumentSettings.Instance = int.Parse(id.Value);
+        }
 
         XElement instrumentData = instrument.Element("InstrumentData");
         if (instrumentData != null && !instrumentData.IsEmpty)
