@@ -57,8 +57,8 @@ namespace Branelor.DataStream
         /// </summary>
         public InfoSegment()
         {
-            // A new instance has no SourceFrame, so it writes no SourceFrames element and ignores
-            // one on Read until a frame is attached.
+            // A new instance has no SourceFrame, so it writes no SourceFrames element; Read
+            // creates a frame when it meets one.
             this.writeVersion = 4;
             this.name = "InfoSegment";
             this.PreInterval = -1;
@@ -78,9 +78,8 @@ namespace Branelor.DataStream
             this.PreInterval = info.PreInterval;
             this.PostInterval = info.PostInterval;
             this.SegmentType = info.SegmentType;
-            // Only takes effect when this instance already has a SourceFrame, since the setter
-            // ignores values otherwise.
-            this.SegmentCount = info.SegmentCount;
+            // The stored count is copied as is; it is consulted only while SourceFrame is set.
+            this.segmentCount = info.segmentCount;
 
             this.SourceChannels.Clear();
             foreach (Int32 ichannel in info.SourceChannels.Keys)
@@ -90,10 +89,13 @@ namespace Branelor.DataStream
                 this.SourceChannels.Add(ichannel, chinfo);
             }
 
-            // The frame is copied only into an existing SourceFrame; a null one here stays null,
-            // so Copy() of a segment with a frame drops that frame.
-            if (this.SourceFrame != null && info.SourceFrame != null)
+            // A missing SourceFrame here is created before the frame is copied into it.
+            if (info.SourceFrame != null)
             {
+                if (this.SourceFrame == null)
+                {
+                    this.SourceFrame = new InfoFrame();
+                }
                 this.SourceFrame.Copy(info.SourceFrame);
             }
         }
@@ -202,9 +204,8 @@ namespace Branelor.DataStream
                         }
                         else if ("SegmentCount" == reader.Name)
                         {
-                            // Ignored unless SourceFrame is already set, because the setter only
-                            // stores it then.
-                            this.SegmentCount = int.Parse(reader.ReadString());
+                            // Stored as is; it is consulted only while SourceFrame is set.
+                            this.segmentCount = int.Parse(reader.ReadString());
                         }
                         else if ("SourceChannels" == reader.Name)
                         {
@@ -219,12 +220,13 @@ namespace Branelor.DataStream
                         }
                         else if ("SourceFrames" == reader.Name)
                         {
-                            if (this.SourceFrame != null)
+                            if (this.SourceFrame == null)
                             {
-                                // Read starts with its own reader.Read, which moves from the
-                                // SourceFrames wrapper onto the InfoFrame element inside it.
-                                this.SourceFrame.Read(reader);
+                                this.SourceFrame = new InfoFrame();
                             }
+                            // Read starts with its own reader.Read, which moves from the
+                            // SourceFrames wrapper onto the InfoFrame element inside it.
+                            this.SourceFrame.Read(reader);
                         }
                     }
                 }
