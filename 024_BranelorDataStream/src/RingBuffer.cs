@@ -137,6 +137,7 @@ namespace Branelor.DataStream
 				readFrom = 0;
 				this.tick = tick;
 				readTo = 0;
+				lastReadDataChunk = null;
 			}
 		}
 
