@@ -83,6 +83,18 @@ namespace Tests
         }
 
         [Fact]
+        public void MarkerOfASingleCycleEndsWithThePrimitive()
+        {
+            var constant = new PrimitiveConstant { Tick = 20, Amplitude = 100, Length = 1000, ISI = 500 };
+            constant.DataAcquisitionTick = 50;
+            constant.MarkerSignalDuration = 200;
+            constant.MarkerSignal = true;
+
+            Assert.Equal(1000, constant.GetMarker().Sum(p => p.Time));
+            Assert.Equal(1000, constant.GetBlank().Sum(p => p.Time));
+        }
+
+        [Fact]
         public void BiPhasicPulseHoldsEachPhaseAsAStepAndAddsTickEdgesAsARamp()
         {
             var pulse = new PrimitiveBiPhasicPulse
@@ -174,6 +186,26 @@ namespace Tests
             Assert.Equal(0, sinus.Shift);
         }
 
+        [Fact]
+        public void RestrictedSinusStepsStayAtOrAboveZero()
+        {
+            var sinus = new PrimitiveSinus { Tick = 250, Amplitude = 1000, Periode = 1000, OutputRestriction = enOutputRestriciton.PositiveRange };
+
+            Assert.Equal("250:0 250:500 250:1000 250:500", Points(sinus.GetAsStep()));
+            sinus.Cycles = 2;
+            sinus.DeltaAmplitude = 1000;
+            Assert.Equal("250:0 250:500 250:1000 250:500 250:0 250:1000 250:2000 250:1000", Points(sinus.GetAsStep()));
+        }
+
+        [Fact]
+        public void SinusPanelOpensForAStoredPeriodBelowItsMinimum()
+        {
+            var sinus = new PrimitiveSinus { Tick = 20, Amplitude = 1000, Periode = 100, DeltaPeriode = -20, Cycles = 3, Range = 2000000 };
+
+            using (var panel = new PrimitiveUISinus(sinus, enOutputMode.Voltage, enStimulatorProtocol.Ramp))
+                Assert.Equal(100, sinus.Periode);
+        }
+
 
         [Fact]
         public void FileThatIsNoStimulusDefinitionIsRefused()
@@ -184,6 +216,20 @@ namespace Tests
 
             Assert.Throws<FieldAccessException>(() => stimulator.ReadStimulus(file, false, false));
             File.Delete(file);
+        }
+
+        [Fact]
+        public void ImportingAStimulusWithoutPrimitivesClearsTheChannel()
+        {
+            var file = Path.GetTempFileName();
+            Stimulator().WriteStimulus(file);
+            var stimulator = Stimulator();
+            stimulator.AddPrimitive(0, enPrimitiveType.BiPhasicPulse);
+
+            stimulator.ReadStimulus(file, false, false);
+            File.Delete(file);
+
+            Assert.Equal(0, stimulator.GetPrimitiveCount());
         }
 
         private static ListModePattern Pattern(params (int stimulator, int[] electrodes)[] selection)
@@ -208,6 +254,20 @@ namespace Tests
             Assert.Equal(new[] { 3, 4 }, ids[0][1]);
             Assert.Empty(ids[0][2]);
             Assert.Equal(new[] { 9 }, ids[1][2]);
+        }
+
+        [Fact]
+        public void CopiedSettingsKeepTheListModeLoop()
+        {
+            var settings = new SettingsStimulationTool();
+            settings.ListModeData.Loop = true;
+            settings.ListModeData.LoopCount = 5;
+
+            var copy = new SettingsStimulationTool();
+            copy.CopySettingsFrom(settings);
+
+            Assert.True(copy.ListModeData.Loop);
+            Assert.Equal(5, copy.ListModeData.LoopCount);
         }
 
         [Fact]
