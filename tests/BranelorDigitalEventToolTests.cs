@@ -97,6 +97,19 @@ namespace Tests
         }
 
         [Fact]
+        public void DefinitionMovedToAnotherChannelIsDetectedOnThatChannelOnly()
+        {
+            var (tool, found) = Tool(Definition(1, 5, enCombineMode.OR, enBitState.RisingEdge));
+            Assert.True(tool.Settings.SetInputStream(DigitalStream(5, 6)));
+
+            tool.Settings.SetEventDefinition(Definition(1, 6, enCombineMode.OR, enBitState.RisingEdge));
+            tool.Work(Packet(0, 5, 0, 1));
+            tool.Work(Packet(100, 6, 0, 1));
+
+            Assert.Equal(new long[] { 110 }, found.ConvertAll(e => e.DataEvent.TimeStamp));
+        }
+
+        [Fact]
         public void InputStreamWithoutChannelsDropsAllDefinitions()
         {
             var (tool, found) = Tool(Definition(1, 5, enCombineMode.OR, enBitState.RisingEdge));
