@@ -22,5 +22,17 @@ namespace Tests
             Assert.Equal(13, buffer.Read(130L));
             Assert.Null(buffer.Read(0, 40));
         }
+
+        [Fact]
+        public void RingBufferReadsTheNewDataAfterAReset()
+        {
+            var buffer = new RingBuffer<int>(3, 10);
+            buffer.Write(Chunk(0, 0));
+            Assert.Equal(1, buffer.Read(10L));
+
+            buffer.Reset();
+            buffer.Write(Chunk(0, 100));
+            Assert.Equal(101, buffer.Read(10L));
+        }
     }
 }
