@@ -1,3 +1,6 @@
+using System.IO;
+using System.Text;
+using System.Xml;
 using Branelor.DataStream;
 using Xunit;
 
@@ -33,6 +36,32 @@ namespace Tests
             buffer.Reset();
             buffer.Write(Chunk(0, 100));
             Assert.Equal(101, buffer.Read(10L));
+        }
+
+        [Fact]
+        public void ASegmentStreamWithASourceFrameKeepsIdFrameAndCountWhenCopiedAndReadBack()
+        {
+            var stream = new InfoStreamSegment { Label = "Sweeps" };
+            var segment = new InfoSegment { ID = 3, Label = "Segment", SourceFrame = new InfoFrame { ID = 7, Label = "Frame" } };
+            segment.SegmentCount = 4;
+            stream.Entities.Add(segment);
+
+            var text = new StringBuilder();
+            using (var writer = XmlWriter.Create(text))
+            {
+                stream.Write(writer);
+            }
+            var read = new InfoStreamSegment();
+            using (var reader = XmlReader.Create(new StringReader(text.ToString())))
+            {
+                read.Read(reader);
+            }
+
+            foreach (var result in new[] { ((InfoStreamSegment)stream.Copy()).Entities.GetItem(3), read.Entities.GetItem(3) })
+            {
+                Assert.Equal((3, "Segment", 4), (result.ID, result.Label, result.SegmentCount));
+                Assert.Equal((7, "Frame"), (result.SourceFrame.ID, result.SourceFrame.Label));
+            }
         }
     }
 }
