@@ -169,6 +169,21 @@ namespace Tests
         }
 
         [Fact]
+        public void ASettingsFileWhoseExperimentInstrumentHasNoInstanceStillOpens()
+        {
+            string baseName = Record(ElectrodeStream());
+            string path = Path.Combine(_dir, baseName + "." + SettingsFileHandler.SettingsExtension);
+            XDocument doc = XDocument.Load(path);
+            doc.Root.Add(new XElement("Experiment", new XElement("Instruments", new XElement("Instrument",
+                new XElement("ID", new XElement("UniqueName", "DataAcquisition"), new XElement("DisplayName", "Data Acquisition"))))));
+            doc.Save(path);
+
+            Assert.True(new SettingsFileHandler(_dir, _dir).OpenSettingsFile(baseName, out StreamSettingsPersistent settings, true, out ExperimentSettingsInfo esi).IsOK());
+            Assert.Single(settings.AllSettings);
+            Assert.Equal(("DataAcquisition", "Data Acquisition"), Assert.Single(esi.GetInstrumentNames()));
+        }
+
+        [Fact]
         public void ARecordingReplaysThroughTheDispatcherWithItsLayoutUsable()
         {
             string baseName = Record(ElectrodeStream());
