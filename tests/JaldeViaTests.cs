@@ -307,6 +307,60 @@ namespace Tests
         }
 
         /// <summary>
+        /// A W2100 setup saved in multi headstage mode and opened while the receiver is unplugged
+        /// keeps that mode, which the data source then takes from its saved W2100 settings.
+        /// </summary>
+        [Fact]
+        public void SavedW2100DataSourceKeepsItsMultiHeadstageModeWhenTheReceiverIsUnplugged()
+        {
+            NamedDevice device = W2100(0);
+            NamedDevices.Add(device);
+            DataSource saved;
+            try
+            {
+                saved = new DataSource(ListedDevice());
+                saved.Property.DeviceDataSourceBus = EnDataSourceBus.DataSourceUSBCallbackMultiSequential;
+                Assert.True(saved.Initialize(true, false).state.IsOK());
+                Assert.True(saved.W2100Settings.MultiHeadstageMode);
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
+
+            var loaded = new DataSource();
+            loaded.FromXmlString(saved.GetXmlString());
+            Assert.False(loaded.Initialize(true, false).state.IsOK());
+
+            Assert.Equal((true, true), (loaded.W2100Settings.MultiHeadstageMode, loaded.DeviceID.W2100MultiHeadstageMode));
+        }
+
+        /// <summary>
+        /// The video sync panel of a W2100 whose serial number names no USB port ("-A" or "-B")
+        /// gets a failure, and the device is free again for the next caller.
+        /// </summary>
+        [Fact]
+        public void VideoSyncOfAW2100WhoseSerialNumberNamesNoPortFailsAndFreesTheDevice()
+        {
+            NamedDevice device = W2100(0);
+            NamedDevices.Add(device);
+            try
+            {
+                var dataSource = new DataSource(ListedDevice());
+                dataSource.Property.DeviceDataSourceBus = EnDataSourceBus.DataSourceUSBCallbackMultiSequential;
+                Assert.True(dataSource.Initialize(true, false).state.IsOK());
+
+                Assert.False(dataSource.ConfigureVideoSync(true, 25).IsOK());
+                Assert.False(dataSource.IsVideoSyncEnabled(out _).Item1.IsOK());
+                Assert.True(System.Threading.Tasks.Task.Run(() => dataSource.GetFirmwareInfo()).Wait(10000));
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
+        }
+
+        /// <summary>
         /// The W2100 stimulator keeps electrical (Neuro) and light (Opto) stimulators: a voltage
         /// or current stimulation headstage is an electrical one.
         /// </summary>
@@ -379,6 +433,45 @@ namespace Tests
                 Assert.Equal(new uint[] { 0, 1, 2 }, device.TriggerSources.Keys.OrderBy(trigger => trigger));
                 Assert.All(device.TriggerSources.Values, source => Assert.Equal(TriggerSourceEnumNet.enDigitalIn4, source));
                 Assert.All(device.RetriggerModes.Values, mode => Assert.Equal(RetriggerActionEnumNet.CSTG2XX_RA_IGNORE, mode.Action));
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
+        }
+
+        [Fact]
+        public void InListModeAStimulusCanBeSetBeforeTheListStimulus()
+        {
+            NamedDevice device = Mea2100(0);
+            NamedDevices.Add(device);
+            try
+            {
+                DeviceID deviceID = ListedDevice();
+                deviceID.PropDeviceConfig.AdapterType = DeviceID.EnAdapterType.MEACardType;
+                var stimulator = new StimulatorMEA2100(false, deviceID, false, false, 2);
+                Assert.True(stimulator.Initialize(false).IsOK());
+                stimulator.SetListMode(true, new Dictionary<int, (StimulatorMEA2100.enStartMode, StimulatorMEA2100.EnRetriggerAction)>
+                {
+                    { 1, (StimulatorMEA2100.enStartMode.DigitalIn3, StimulatorMEA2100.EnRetriggerAction.Restart) },
+                    { 2, (StimulatorMEA2100.enStartMode.Software, StimulatorMEA2100.EnRetriggerAction.Restart) }
+                });
+
+                // Stimulus 2 first, then the list stimulus 1; starting runs the list stimulus.
+                foreach (int stimulusID in new[] { 2, 1 })
+                {
+                    stimulator.SetStimulus(new StimulatorMEA2100.StimulusDefinition
+                    {
+                        StimulusID = stimulusID,
+                        StimulusPattern = new List<StimulatorMEA2100.DataPoint> { new StimulatorMEA2100.DataPoint(100, 1000), new StimulatorMEA2100.DataPoint(200, -500) },
+                        BlankingMarker = new List<StimulatorMEA2100.DataPoint> { new StimulatorMEA2100.DataPoint(100, 1), new StimulatorMEA2100.DataPoint(200, 1) },
+                        SyncSignal = new List<StimulatorMEA2100.DataPoint> { new StimulatorMEA2100.DataPoint(100, 1), new StimulatorMEA2100.DataPoint(200, 1) },
+                        StgMode = enStgMode.Voltage
+                    });
+                }
+                stimulator.Start(new List<int> { 1, 2 });
+
+                Assert.Equal(0b001u, device.StartedTriggers);
             }
             finally
             {
