@@ -262,6 +262,35 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// A list-mode restart clicked in the tool after the device was removed reaches no device.
+        /// </summary>
+        [Fact]
+        public void ListModeRestartAfterTheDeviceIsRemovedReachesNoDevice()
+        {
+            var device = new NamedDevice(VendorId, 0xC541, "0002-A") { DeviceName = "MEA2100", AdapterType = AdapterTypeEnumNet.Usb4ChMe60, AnalogChannels = 68, DigitalChannels = 5 };
+            try
+            {
+                DeviceID deviceID = Plug(device, "Stimulator");
+                deviceID.PropDeviceConfig.AdapterType = DeviceID.EnAdapterType.MEACardType;
+                var stimulator = new ToolStimulator(deviceID, Branelor.MeaConfigurations.MeaLayout.GetStandardValidLinearLayout(Enumerable.Range(0, 60).ToList(), "Linear", "Linear", 16));
+                stimulator.Tool.SetListMode(true);
+                stimulator.HandleRemove();
+
+                using (var window = new System.Windows.Forms.Form())
+                {
+                    window.Controls.Add(stimulator.Tool.SelectionView);
+                    window.Show();
+                    var restart = (System.Windows.Forms.Button)stimulator.Tool.SelectionView.Controls.Find("btnRestart", true).Single();
+                    Assert.Null(Record.Exception(() => restart.PerformClick()));
+                }
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
+        }
+
         [Fact]
         public void W2100NeuroStimulusIsDownloadedToTheChipOfTheSelectedHeadstage()
         {
