@@ -432,6 +432,40 @@ namespace Tests
             Assert.Empty(settings.RealtimeFeedbackLogicSettings.ChannelStateMap.Single().GetSelectedChannelIDs());
         }
 
+        /// <summary>
+        /// An electrode clicked in the feedback panel while none of the listed arrays is selected
+        /// is refused: the button goes back to its state before the click.
+        /// </summary>
+        [Fact]
+        public void FeedbackElectrodeClickWhileNoArrayIsSelectedIsRefused()
+        {
+            NamedDevice device = Mea2100();
+            NamedDevices.Add(device);
+            try
+            {
+                MeaLayout layout = MeaLayout.GetStandardLinearLayout(new Dictionary<int, string> { { 10, "A" }, { 11, "B" } }, "Test", 2);
+                var channels = new ChannelStateMap();
+                channels.GenerateMapFromHwIDs(new List<int> { 10, 11 }, new List<int> { 10, 11 });
+                var settings = new DataAcquisitionSettings();
+                settings.RealtimeFeedbackSettings.Initialize(layout, channels);
+                var panelStates = settings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.MultiwellLayoutSettings[0];
+                panelStates.InitButtonStates(layout, null, BranelorUserControls.ButtonPanelItem.EnMeaButtonState.Selected);
+                var feedback = new RealtimeFeedbackViewModel(settings, ListedDevice()) { MeaLayout = layout };
+                // No listed array is on connector 3, so nothing is selected.
+                feedback.SetSelectedItem(3);
+                BranelorUserControls.ButtonPanelItem button = panelStates.MeaButtonStates[11];
+                button.Click(BranelorUserControls.ButtonPanelItem.EnMeaButtonState.NotSelected);
+
+                feedback.OnEvtPanelButtonClicked(button);
+
+                Assert.Equal((false, BranelorUserControls.ButtonPanelItem.EnMeaButtonState.Selected), (button.ButtonClickSucceeded, button.ButtonState));
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
+        }
+
         [Fact]
         public void VideoSyncAssignmentOfDigitalOutsToCameraInputsIsKeptAndRestored()
         {
