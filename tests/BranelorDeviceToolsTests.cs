@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -66,6 +67,22 @@ namespace Tests
         }
 
         [Fact]
+        public void ScuSettingsKeepTheirModeAndWhichHeadstagesAreSelected()
+        {
+            var settings = new Me2100ScuSettings("ME2100") { MultiHeadstageMode = false };
+            var second = new Me2100HeadstageSetting("HS", 2, "H0002", 0, DeviceID.EnScuHeadstageId.Scu) { Selected = false, Connected = false };
+            settings.CreateHeadstageSettingsFromScan(new[] { new Me2100HeadstageSetting("HS", 4, "H0001", 2, DeviceID.EnScuHeadstageId.HS12), second }.ToList());
+
+            var loaded = new Me2100ScuSettings();
+            loaded.Read(Reader(Write(settings.Write)));
+
+            Assert.False(loaded.MultiHeadstageMode);
+            Assert.Equal((true, true), (loaded.HeadstageSettings["H0001"].Selected, loaded.HeadstageSettings["H0001"].Connected));
+            Assert.Equal((false, false), (loaded.HeadstageSettings["H0002"].Selected, loaded.HeadstageSettings["H0002"].Connected));
+            Assert.Equal(1, loaded.GetNumberOfSelectedMe2100Headstages());
+        }
+
+        [Fact]
         public void ChannelGroupsTakeConsecutiveHardwareIDsInGroupOrder()
         {
             var groups = new AdcChannelGroups();
@@ -82,6 +99,19 @@ namespace Tests
 
             Assert.False(groups.ElectrodeChannelGroup.IsChannelEnabled(5));
             Assert.Equal(59, groups.ElectrodeChannelGroup.GetSelectedHardwareIDs().Count);
+        }
+
+        [Fact]
+        public void ChannelGroupSetFromChannelStatesCountsThem()
+        {
+            var groups = new AdcChannelGroups();
+            groups.SetHwChannelIDs(4, 0, 1, 0, 0, 0, 0, 0, 0, 0);
+
+            groups.InitGroupHwChannelIds(AdcChannelGroups.EnChannelGroup.Electrode, new Dictionary<int, bool> { { 0, true }, { 1, false }, { 2, true }, { 3, true }, { 8, true }, { 9, false } });
+
+            Assert.Equal(6, groups.ElectrodeChannelGroup.NumberOfChannels);
+            Assert.Equal(7, groups.TotalNumberOfChannels);
+            Assert.Equal(new[] { 0, 2, 3, 8 }, groups.ElectrodeChannelGroup.GetSelectedHardwareIDs());
         }
 
         [Fact]
