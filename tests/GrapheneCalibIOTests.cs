@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using GrapheneCalibIO;
 using Xunit;
 
@@ -105,6 +106,29 @@ namespace Tests
             Assert.Equal(-408272, channel.OffsetAdc.Value);
             Assert.Equal(-85472164, channel.ElectrodeVoltagePerDigit.Value);
             Assert.Equal(-9, channel.ElectrodeVoltagePerDigit.Exponent);
+        }
+
+        [Fact]
+        public void HeadstageWithoutChannelsReadsBackWithTheHeadstageAfterIt()
+        {
+            WriteCalibFile(_dir, "a.gcd", 7718, 50510, "1");
+            var calibrated = new CalibReader("a.gcd", _dir);
+            calibrated.Read();
+            var empty = new Headstage { ID = 1, SerialNumber = "HS-2", NumberOfElectrodes = 16, MicroVoltPerDigit = Value("V", -6, 8500), Channels = new List<Channel>() };
+            foreach (var m in new[] { empty.VD, empty.VS, empty.Vds, empty.Vgs })
+                m.SetValue(0);
+            var writer = new CalibWriter("b.gcd", _dir) { Header = new Header(), Device = new Device { SerialNumber = "1" }, Headstages = new Headstages() };
+            writer.Headstages.HeadstageCalibrations.Add(empty);
+            writer.Headstages.HeadstageCalibrations.Add(calibrated.Headstages.HeadstageCalibrations[0]);
+            Assert.True(writer.Write().IsOk);
+
+            var reader = new CalibReader("b.gcd", _dir);
+            var result = reader.Read();
+
+            Assert.True(result.IsOk, result.Message);
+            Assert.Equal(new[] { "HS-2", "HS-1" }, reader.Headstages.HeadstageCalibrations.Select(h => h.SerialNumber));
+            Assert.Empty(reader.Headstages.HeadstageCalibrations[0].Channels);
+            Assert.Equal(7, Assert.Single(reader.Headstages.HeadstageCalibrations[1].Channels).ID);
         }
 
         [Fact]
