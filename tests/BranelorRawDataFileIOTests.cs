@@ -101,6 +101,22 @@ namespace Tests
         }
 
         [Fact]
+        public void FileInfoOfAnotherFileLeavesTheOpenFileReadable()
+        {
+            WriteRecording(_file, Guid.NewGuid());
+            var other = Path.Combine(_dir, "other.msrd");
+            WriteRecording(other, Guid.NewGuid());
+            var reader = new Reader();
+            reader.FileOpen(_file);
+
+            InfoFile info = reader.GetFileInfo(other);
+
+            Assert.Equal("RAW_DATA", info.FileID);
+            Assert.Equal(new[] { -1, -2, -3, -4, -5, -6, -7, -8 }, reader.GetChannelData<int>(0, AnalogStream, 4)[0]);
+            reader.FileClose();
+        }
+
+        [Fact]
         public void AFileThatIsNoRecordingOrIsCutShortIsRefused()
         {
             var text = Path.Combine(_dir, "values.csv");
