@@ -155,6 +155,28 @@ namespace Tests
         }
 
         [Fact]
+        public void CombinedLayoutKeepsTheHeadstagesAfterOneWithoutLayoutInPlace()
+        {
+            var multiLinear = new MultiLinearLayoutInfo();
+            multiLinear.Add("HS-1", new List<MultiLinearLayoutInfo.MultiLinearChannel>
+            {
+                new MultiLinearLayoutInfo.MultiLinearChannel(0, 0, "A_1", MeaElectrode.EnElectrodeType.Recording),
+                new MultiLinearLayoutInfo.MultiLinearChannel(1, 0, "A_2", MeaElectrode.EnElectrodeType.Recording)
+            });
+            multiLinear.Add("HS-2", new List<MultiLinearLayoutInfo.MultiLinearChannel>
+            {
+                new MultiLinearLayoutInfo.MultiLinearChannel(32, 32, "B_1", MeaElectrode.EnElectrodeType.Recording),
+                new MultiLinearLayoutInfo.MultiLinearChannel(33, 32, "B_2", MeaElectrode.EnElectrodeType.Recording)
+            });
+
+            MeaLayout combined = new DataSourceMeaConfiguration().CombinePredefined(multiLinear, false, new List<string> { "", "Linear2" }, "ME21Combi", "ME21Combi");
+
+            Assert.Empty(combined.GetHardwareIDsForArray(0));
+            Assert.Equal(new List<int> { 32, 33 }, combined.GetHardwareIDsForArray(1));
+            Assert.Equal(new List<int> { 0, 1, 32, 33 }, multiLinear.GetAllHardwareIDs());
+        }
+
+        [Fact]
         public void DataSourceOffersLinearLayoutsFileLayoutsAndOnlyTheCustomLayoutsOfItsDevice()
         {
             WriteTwoWellLayout();
