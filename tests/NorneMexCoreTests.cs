@@ -63,6 +63,36 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// A test instrument that starts on the event of the stream it is linked to and stops a
+        /// set time later, as a recorder set to "start on event" with a timed stop.
+        /// </summary>
+        private class EventStartTimedStop : TestInstrument
+        {
+            public readonly BlockingCollection<long> Stops = new BlockingCollection<long>();
+
+            public EventStartTimedStop(StreamID events, long stopTimeInNanoSeconds)
+            {
+                var setup = new TriggerSetup();
+                setup.StartTriggerConfiguration.TriggerMode = EnTriggerMode.Event;
+                setup.StartTriggerConfiguration.EventStreamIDStart = events;
+                setup.StopTriggerConfiguration.TriggerMode = EnTriggerMode.Timer;
+                setup.StopTriggerConfiguration.StopTime = stopTimeInNanoSeconds;
+                triggerSetups = new List<TriggerSetup> { setup };
+            }
+
+            public override void HandleInPortStreamSettingsChanged(StreamSettingsChangedEventArgs args, EnStreamSettingsChangedAction changedAction, out bool notifyOutPort, bool isFromDeserialize, DeviceID deviceID)
+            {
+                base.HandleInPortStreamSettingsChanged(args, changedAction, out notifyOutPort, isFromDeserialize, deviceID);
+                if (changedAction == EnStreamSettingsChangedAction.ConnectionAdded)
+                {
+                    progressHandler.AddStream(args.StreamSettings);
+                }
+            }
+
+            protected override void HandleStopTrigger(WorkingInterval wi) => Stops.Add(wi.TriggerStart);
+        }
+
         private class Importer
         {
             [ImportMany]
@@ -114,6 +144,25 @@ namespace Tests
 
             first.StopDataProcessing(false);
             second.StopDataProcessing(false);
+        }
+
+        [Fact]
+        public void APacketArrivingWhileSuspendedIsDroppedAndPacketsReachTheInstrumentAgainAfterResume()
+        {
+            var source = new TestInstrument();
+            var target = new TestInstrument();
+            Connect(source, target);
+            target.StartDataProcessing(true, null);
+            Assert.True(target.SuspendDataProcessing().IsOK());
+
+            source.OutPort.SendEvtNewData(Packet(source, 0));
+
+            Assert.True(target.ResumeDataProcessing(0).IsOK());
+            DataPacketEventArgs next = Packet(source, 150);
+            source.OutPort.SendEvtNewData(next);
+            Assert.True(target.Received.TryTake(out DataEventArgs received, 5000));
+            Assert.Same(next, received);
+            target.StopDataProcessing(false);
         }
 
         [Fact]
@@ -221,6 +270,24 @@ namespace Tests
             Assert.Equal("Left hemisphere", loaded.UserDefinedInstrumentName);
             Assert.True(loaded.Settings.IsInstrumentWindowOpen);
             Assert.False(loaded.SetSettingsFromXmlString("<Settings><Broken", null, null).IsOK());
+        }
+
+        [Fact]
+        public void AnEventStartWithATimedStopStopsTheSetTimeAfterTheEvent()
+        {
+            var source = new TestInstrument();
+            StreamID stream = source.OutPort.OutPortStreamSettings.StreamID;
+            var target = new EventStartTimedStop(stream, 2000000);
+            Connect(source, target);
+            target.StartDataProcessing(true, null);
+
+            source.OutPort.SendEvtNewTriggerTimestamps(new TriggerTimestampsEventArgs(stream, new DataEvent<int>(1, 1000, 0, false)));
+            source.OutPort.SendEvtProgress(new ProgressEventArgs(5000, stream));
+
+            // 2 ms (in nanoseconds) after the event at 1000 microseconds.
+            Assert.True(target.Stops.TryTake(out long stop, 5000));
+            Assert.Equal(3000, stop);
+            target.StopDataProcessing(false);
         }
 
         [Fact]
