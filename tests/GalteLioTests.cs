@@ -341,6 +341,40 @@ namespace Tests
         }
 
         [Fact]
+        public void AnInstrumentSavedWithoutItsDataElementStillLoadsWithTheRestOfTheExperiment()
+        {
+            var control = new InstrumentControl();
+            var source = New("TestSource", GalteLioPluginFixture.SourceGuid);
+            var processor = New("TestProcessor", GalteLioPluginFixture.ProcessorGuid);
+            control.AddInstrument(source, false, null);
+            control.AddInstrument(processor, false, null);
+            control.ConnectDataProcessingInstruments(source.Item2, EnStreamType.Analog, EnStreamSpecificType.ElectrodeRaw, processor.Item2, null, out _);
+            var persistance = new ExperimentSetupPersistance("Tests", "1.0");
+            XDocument doc = persistance.CreateXDocumentFromExperiment("setup.mcs", "", control, new ExperimentDiagramSettings());
+            doc.Descendants("InstrumentData").First().Remove();
+            string file = Path.Combine(dir, "setup.mcs");
+            ExperimentSetupPersistance.WriteXmlToFile(doc, file);
+
+            LoadResult loaded = persistance.LoadFromXmlFile(file, dir, dir);
+
+            Assert.Empty(loaded.FailedInstruments);
+            Assert.Equal(2, loaded.LoadedInstruments.Count);
+            Assert.Single(loaded.LoadedConnections);
+        }
+
+        [Fact]
+        public void AFileOfAnotherFormatFailsToLoadWithItsReason()
+        {
+            string file = Path.Combine(dir, "other.mcs");
+            File.WriteAllText(file, "<Other />");
+
+            LoadResult loaded = new ExperimentSetupPersistance("Tests", "1.0").LoadFromXmlFile(file, dir, dir);
+
+            Assert.True(loaded.LoadFailed);
+            Assert.Equal("wrong root, wrong file format", loaded.FailReason);
+        }
+
+        [Fact]
         public void InstrumentControlRefusesLoopsAndASecondLinkIntoASinglePort()
         {
             var control = new InstrumentControl();
