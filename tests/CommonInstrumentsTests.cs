@@ -152,6 +152,36 @@ namespace Tests
         }
 
         [Fact]
+        public void TotalSpikeCountOfABurstReachingPastTheCountedSpikesCountsEachSpikeOnce()
+        {
+            // As NetworkBurstDetector feeds its helper: spikes at 10, 20 and 30 ms and a burst from
+            // 10 ms are counted; then spikes at 40 and 50 ms come in, and a burst from 10 to 45 ms
+            // holds the spikes at 10, 20, 30 and 40 ms.
+            var helper = Activator.CreateInstance(typeof(NetworkBurstDetector).Assembly.GetType("CommonInstruments.CommonBurstAnalyzer.TotalSpikeCountHelper", true));
+            object Call(string name, params object[] args) => helper.GetType().GetMethod(name).Invoke(helper, args);
+            Call("AddTimestamps", 0, Spikes(10, 20, 30));
+            Call("UpdateSpikeCache");
+            Call("UpdateSpikeCountsForPendingActivity", new List<ChannelBurstActivity> { new ChannelBurstActivity(10000, new List<int> { 0 }) });
+            Call("UpdateEndCount");
+            Call("AddTimestamps", 0, Spikes(40, 50));
+            Call("UpdateSpikeCache");
+
+            Assert.Equal(4, Call("GetSpikeCount", 10000L, 45000L, new List<ChannelBurstActivity>()));
+        }
+
+        [Fact]
+        public void BurstAnalyzerSettingsWithoutSpikeBurstSettingsKeepTheirNetworkBurstSettings()
+        {
+            var saved = new BurstAnalyzerSettings { DetectorSettings = null };
+            saved.NetworkBurstDetectorSettings = new Dictionary<string, NetworkBurstDetectorSettings> { { "SN1", new NetworkBurstDetectorSettings(true) { MinChannelsActive = 7 } } };
+
+            Assert.True(saved.FromXmlString(saved.GetXmlString(), out var read).IsOK());
+
+            Assert.Equal(7, read.NetworkBurstDetectorSettings["SN1"].MinChannelsActive);
+            Assert.NotNull(read.DetectorSettings);
+        }
+
+        [Fact]
         public void PsthCountsEachTriggersSpikesOnceTheProgressHasPassedItsWindow()
         {
             // 10 ms before and 50 ms after triggers at 500 and 1200 ms; electrode 11 does not spike.
@@ -315,6 +345,27 @@ namespace Tests
 
             public DataPacketEventArgs Filter(RawDataPacket<int> packet) => GetFilteredData(packet);
 
+            /// <summary>
+            /// What FilterInstrument does when its settings change: the factor for the input rate,
+            /// checked against the filter families of its view model.
+            /// </summary>
+            public void UpdateDownSampling(decimal inputSampleRate)
+            {
+                filterInstrumentViewModel = new FilterViewModelWithoutView(this);
+                SetDownSampleFactor(inputSampleRate);
+            }
+
+            private class FilterViewModelWithoutView : FilterInstrumentViewModelBase
+            {
+                public FilterViewModelWithoutView(FilterInstrumentBase filter) : base(filter)
+                {
+                }
+
+                public override void ThemeChanged(NorneMex.Core.Instruments.Accessories.VisualAppearance.Theme oldTheme, NorneMex.Core.Instruments.Accessories.VisualAppearance.Theme newTheme)
+                {
+                }
+            }
+
             protected override void UpdateDisplayLayoutTo(DisplayElectrodeArrayLayout displayLayout)
             {
             }
@@ -371,6 +422,26 @@ namespace Tests
 
             Assert.False(result.IsOK());
             Assert.Equal("The filter frequency must lie between 0 and half the sample rate", result.Message);
+        }
+
+        [Fact]
+        public void FilterDownSamplingAnInputBelow1kHzKeepsEverySample()
+        {
+            // 500 Hz with the default high-pass at 200 Hz: the output rate is raised to 1000 Hz,
+            // above the input rate, so there is nothing to leave out.
+            var filter = new FilterOfOneArray();
+            var stream = Electrodes(EnStreamType.Electrode, EnStreamSpecificType.ElectrodeRaw, new InfoStreamAnalog());
+            stream.PhysicalUnitInfoHandler.SetSampleRate(500);
+            Connect(filter, stream);
+            Assert.True(filter.StartDataProcessing(false, null).IsOK());
+            filter.FilterSettings.DownSamplingEnabled = true;
+            filter.UpdateDownSampling(500);
+            var raw = new RawDataPacket<int>(0, 200000, new[] { 1, 2 }.ToDictionary(id => id, id => new DataChunk<int>(id, 0, false, new int[100])));
+
+            var filtered = filter.Filter(raw);
+
+            Assert.True(filter.FilterSettings.DownSamplingEnabled);
+            Assert.All(filtered.DataPacket.Data.Values, chunk => Assert.Equal(100, chunk.Data.Length));
         }
 
         [Fact]
