@@ -108,8 +108,8 @@ namespace CommonInstruments.CommonPSTH {
 
         private List<string> getDescriptionLinesForElectrode(MeaElectrode electrode, ParameterExportConfig settings) {
             var lines = new List<string>();
-            var tab = "t";
-            var line1 = new List<string>() { tab };
+            var timeHeading = "t";
+            var line1 = new List<string>() { timeHeading };
             // Header columns follow the enum declaration order, but row values follow the order of
             // parameterData.Parameter. The two orders must match or values end up under the wrong
             // names.
@@ -172,13 +172,13 @@ namespace CommonInstruments.CommonPSTH {
             builder.Append("Name\t");
             builder.Append("t");
             var line1 = "";
-            var list1 = new List<string>() { line1 };
+            var names = new List<string>() { line1 };
             foreach (EnPsthAnalyzerParameter parameter in Enum.GetValues(typeof(EnPsthAnalyzerParameter))) {
                 if (settings.IsParameterEnabled(parameter)) {
-                    list1.Add(parameter.GetDescription().NameForExport);
+                    names.Add(parameter.GetDescription().NameForExport);
                 }
             }
-            lines.Add(string.Join("\t", list1));
+            lines.Add(string.Join("\t", names));
 
             var unitLine = "[s]";
             var units = new List<string> { string.Empty, unitLine };
