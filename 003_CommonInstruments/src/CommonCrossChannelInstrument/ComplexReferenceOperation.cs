@@ -58,17 +58,17 @@ namespace CommonInstruments.CommonCrossChannelInstrument
 					{
 						if (rawDataPacket.Data.ContainsKey(id))
 						{
-							int[] doubles = new int[rawDataPacket.Data[id].Data.Length];
+							int[] referenced = new int[rawDataPacket.Data[id].Data.Length];
 							int[] intData = rawDataPacket.Data[id].Data;
-							for (int j = 0; j < doubles.Length; j++)
+							for (int j = 0; j < referenced.Length; j++)
 							{
 								// Assumes every reference channel has at least as many samples as
 								// this channel. For example, sample 100 with references 40 and 61
 								// averages to 50.5, which rounds to 50 and gives 50.
-								doubles[j] = intData[j] - average[j];
+								referenced[j] = intData[j] - average[j];
 							}
 
-							dic[id] = new DataChunk<int>(rawDataPacket.Data[id].ID, rawDataPacket.Data[id].TimeStamp, rawDataPacket.Data[id].Last, doubles);
+							dic[id] = new DataChunk<int>(rawDataPacket.Data[id].ID, rawDataPacket.Data[id].TimeStamp, rawDataPacket.Data[id].Last, referenced);
 						}
 					}
 				}
@@ -110,11 +110,11 @@ namespace CommonInstruments.CommonCrossChannelInstrument
 
 			foreach (int id in ids)
 			{
-				int[] doubles1 = rawDataPacket.Data[id].Data;
+				int[] channelData = rawDataPacket.Data[id].Data;
 
 				for (int i = 0; i < length; i++)
 				{
-					doubles[i] += weight * (doubles1[i]);
+					doubles[i] += weight * (channelData[i]);
 				}
 			}
 			int[] ints= new int[length];
