@@ -1252,22 +1252,22 @@ namespace CommonInstruments.CommonRecorder
 
             foreach (var hID in hwIDs)
             {
-                bool flag = true;
+                bool isInChannelMap = true;
 
                 // Enhanced MEA info streams may not hold every hardware ID. The key is checked
                 // first, so the indexer does not throw.
                 if (port.StreamID.SpecificType == EnStreamSpecificType.siMeaEnhanced)
                 {
-                    flag = port.ChannelStateMap.ChannelIDs.ContainsKey(hID);
+                    isInChannelMap = port.ChannelStateMap.ChannelIDs.ContainsKey(hID);
                 }
 
                 if (port.StreamID.SpecificType == EnStreamSpecificType.siMeaEnhancedPELTAVIK)
                 {
-                    flag = port.ChannelStateMap.ChannelIDs.ContainsKey(hID);
+                    isInChannelMap = port.ChannelStateMap.ChannelIDs.ContainsKey(hID);
                 }
 
                 // Only channels marked selected in the channel map are added to the header.
-                if (flag && (port.ChannelStateMap.ChannelIDs[hID] == ChannelStateMap.EnChannelState.csSelected))
+                if (isInChannelMap && (port.ChannelStateMap.ChannelIDs[hID] == ChannelStateMap.EnChannelState.csSelected))
                 {
                     InfoChannel infoChannel = ((InfoStreamAnalog)(port.InfoStream)).Entities.GetItem(hID);
                     currentRecordingHdr[nFile].AddAnalogStreamChannel(port.StreamID.Guid, infoChannel);
