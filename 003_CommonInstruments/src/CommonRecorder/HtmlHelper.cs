@@ -36,15 +36,15 @@ namespace CommonInstruments.CommonRecorder
         /// </summary>
         public static void WriteHtmlDocument(XDocument doc, string filename)
         {
-            XDocument doc2 = new XDocument();
-            doc2.AddFirst(new XDocumentType("html", "-//W3C//DTD XHTML 1.0 Transitional//EN", "http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd", null));
-            doc2.Add(doc.Root);
+            XDocument xhtmlDocument = new XDocument();
+            xhtmlDocument.AddFirst(new XDocumentType("html", "-//W3C//DTD XHTML 1.0 Transitional//EN", "http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd", null));
+            xhtmlDocument.Add(doc.Root);
 
             // No XML declaration is written, so the file starts with the doctype as browsers
             // expect for XHTML.
             using (XmlWriter w = XmlWriter.Create(filename, new XmlWriterSettings { OmitXmlDeclaration = true, Indent = true, CloseOutput = true }))
             {
-                doc2.WriteTo(w);
+                xhtmlDocument.WriteTo(w);
                 w.Flush();
             }
         }
