@@ -604,7 +604,7 @@ namespace CommonInstruments.CommonSpikeDetector
                                 }
 
                                 // Zeitpunkt der nächsten Detektions-Phase einstellen.
-                                detectionDataStore.nextDetectionTimeStamp[chanDataPair.Key] = tsPeak + (long)((long)settingsByArrayIndex.DeadTime);
+                                detectionDataStore.nextDetectionTimeStamp[chanDataPair.Key] = tsPeak + settingsByArrayIndex.DeadTime;
                             }
 
                             // Letzter Wert im aktuellen Packet...
