@@ -317,10 +317,10 @@ namespace CommonInstruments.CommonSpikeAnalyzer
             headerRows.Add(string.Join("\t", headerRow1));
 
             //  Create column header
-            string columnValueForUnits = "";
+            string columnValueForNames = "";
 
             List<string> headerRow2 = new List<string>();
-            headerRow2.Add(columnValueForUnits);
+            headerRow2.Add(columnValueForNames);
 
             foreach (MeaElectrode branelorElectrode in electrodes)
             {
@@ -335,10 +335,10 @@ namespace CommonInstruments.CommonSpikeAnalyzer
                 }
             }
             headerRows.Add(string.Join("\t", headerRow2));
-            string columnValueForUnits2 = "[s]";
+            string columnValueForUnits = "[s]";
 
             List<string> headerRow3 = new List<string>();
-            headerRow3.Add(columnValueForUnits2);
+            headerRow3.Add(columnValueForUnits);
             // Add "[" + "]" for all columns if the result should be shown
             foreach (MeaElectrode branelorElectrode in electrodes)
             {
@@ -479,10 +479,10 @@ namespace CommonInstruments.CommonSpikeAnalyzer
             headerRows.Add(string.Join("\t", headerRow1));
 
             //  Create column header
-            string columnValueForUnits = "";
+            string columnValueForNames = "";
 
             List<string> headerRow2 = new List<string>();
-            headerRow2.Add(columnValueForUnits);
+            headerRow2.Add(columnValueForNames);
 
             // The leading empty cell sits above the time column.
             foreach (EnSpikeAnalyzerParameter enSpikeAnalyzerParameter in Enum.GetValues(typeof(EnSpikeAnalyzerParameter)))
@@ -494,19 +494,19 @@ namespace CommonInstruments.CommonSpikeAnalyzer
             }
 
             headerRows.Add(string.Join("\t", headerRow2));
-            string columnValueForUnits2 = "[s]";
+            string columnValueForUnits = "[s]";
             
             List<string> headerRow3 = new List<string>();
             // This cell holds "[s]" above the time column, so this row lines up with the two rows
             // above it.
-            headerRow3.Add(columnValueForUnits2);
+            headerRow3.Add(columnValueForUnits);
 
             foreach (EnSpikeAnalyzerParameter enSpikeAnalyzerParameter in Enum.GetValues(typeof(EnSpikeAnalyzerParameter)))
             {
                 // Add "[" + "]" for all columns which should be appended
                 if (exportConfiguration.IsParameterEnabled(enSpikeAnalyzerParameter))
                 {
-                    columnValueForUnits2 += "[" + ParameterHelper.GetDescription(enSpikeAnalyzerParameter).UnitForExport + "]" + "\t";
+                    columnValueForUnits += "[" + ParameterHelper.GetDescription(enSpikeAnalyzerParameter).UnitForExport + "]" + "\t";
                     headerRow3.Add($"[{ParameterHelper.GetDescription(enSpikeAnalyzerParameter).UnitForExport}]");
                 }
             }
@@ -647,18 +647,18 @@ namespace CommonInstruments.CommonSpikeAnalyzer
             rows.Add(string.Join("\t", exportParams));
 
             string columnValueForParameterUnit = "\t[s]";
-            List<string> exportParams2 = new List<string>();
-            exportParams2.Add(columnValueForParameterUnit);
+            List<string> exportUnits = new List<string>();
+            exportUnits.Add(columnValueForParameterUnit);
 
             foreach (EnSpikeAnalyzerBinParameter enSpikeAnalyzerParameter in Enum.GetValues(typeof(EnSpikeAnalyzerBinParameter)))
             {
                 if (exportConfiguration.IsParameterEnabled(enSpikeAnalyzerParameter))
                 {
-                    exportParams2.Add($"[{ParameterHelper.GetDescription(enSpikeAnalyzerParameter).UnitForExport}]");
+                    exportUnits.Add($"[{ParameterHelper.GetDescription(enSpikeAnalyzerParameter).UnitForExport}]");
                 }
             }
 
-            rows.Add(string.Join("\t", exportParams2));
+            rows.Add(string.Join("\t", exportUnits));
 
             foreach (string row in rows)
             {
@@ -744,18 +744,18 @@ namespace CommonInstruments.CommonSpikeAnalyzer
             rows.Add(string.Join("\t", exportParams));
 
             string columnValueForParameterUnit = "\t[s]";
-            List<string> exportParams2 = new List<string>();
-            exportParams2.Add(columnValueForParameterUnit);
+            List<string> exportUnits = new List<string>();
+            exportUnits.Add(columnValueForParameterUnit);
 
             foreach (EnSpikeAnalyzerParameter enSpikeAnalyzerParameter in Enum.GetValues(typeof(EnSpikeAnalyzerParameter)))
             {
                 if (exportConfiguration.IsParameterEnabled(enSpikeAnalyzerParameter))
                 {
-                    exportParams2.Add($"[{ParameterHelper.GetDescription(enSpikeAnalyzerParameter).UnitForExport}]");
+                    exportUnits.Add($"[{ParameterHelper.GetDescription(enSpikeAnalyzerParameter).UnitForExport}]");
                 }
             }
 
-            rows.Add(string.Join("\t", exportParams2));
+            rows.Add(string.Join("\t", exportUnits));
 
             foreach (string row in rows)
             {
