@@ -846,7 +846,7 @@ namespace CommonInstruments.CommonSpikeDetector
             StreamSettings inStreamSettings = GetInPortStreamSettings();
             if (inStreamSettings != null)
             {
-                SampledDataStreamSettings staff = inStreamSettings as SampledDataStreamSettings;
+                SampledDataStreamSettings sampledDataStreamSettings = inStreamSettings as SampledDataStreamSettings;
 
                 ((InfoStreamTimeStamp)spikeDetectorTimestampStreamSettings.InfoStream).Entities.Clear();
                 ((InfoStreamSegment)spikeDetectorSegmentStreamSettings.InfoStream).Entities.Clear();
@@ -855,18 +855,18 @@ namespace CommonInstruments.CommonSpikeDetector
 
                 SetInfoStreamLabel(spikeDetectorTimestampStreamSettings);
                 spikeDetectorTimestampStreamSettings.InfoStream.Stream = spikeDetectorTimestampStreamSettings.StreamID.Guid;
-                spikeDetectorTimestampStreamSettings.InfoStream.SourceStream = staff.StreamID.Guid;
+                spikeDetectorTimestampStreamSettings.InfoStream.SourceStream = sampledDataStreamSettings.StreamID.Guid;
                 spikeDetectorTimestampStreamSettings.InfoStream.StreamType = Branelor.DataStream.enStreamType.TimeStamp;
                 ((InfoStreamTimeStamp)spikeDetectorTimestampStreamSettings.InfoStream).DataSubType = Branelor.DataStream.enTimeStampSubType.enNone;
 
                 SetInfoStreamLabel(spikeDetectorSegmentStreamSettings);
                 spikeDetectorSegmentStreamSettings.InfoStream.Stream = spikeDetectorSegmentStreamSettings.StreamID.Guid;
-                spikeDetectorSegmentStreamSettings.InfoStream.SourceStream = staff.StreamID.Guid;
+                spikeDetectorSegmentStreamSettings.InfoStream.SourceStream = sampledDataStreamSettings.StreamID.Guid;
                 spikeDetectorSegmentStreamSettings.InfoStream.StreamType = Branelor.DataStream.enStreamType.Segment;
                 ((InfoStreamSegment)spikeDetectorSegmentStreamSettings.InfoStream).DataSubType = Branelor.DataStream.enSegmentSubType.enVoltage;
 
                 // With no selected channels, the outputs report no progress.
-                if (staff.ChannelStateMap != null && staff.ChannelStateMap.GetNumberOfSelectedChannels() > 0)
+                if (sampledDataStreamSettings.ChannelStateMap != null && sampledDataStreamSettings.ChannelStateMap.GetNumberOfSelectedChannels() > 0)
                 {
                     spikeDetectorTimestampStreamSettings.DoesNotSendProgress = false;
                     spikeDetectorSegmentStreamSettings.DoesNotSendProgress   = false;
@@ -878,18 +878,18 @@ namespace CommonInstruments.CommonSpikeDetector
                 }
 
 
-                if (staff.ChannelStateMap != null && staff.MeaLayout != null)
+                if (sampledDataStreamSettings.ChannelStateMap != null && sampledDataStreamSettings.MeaLayout != null)
                 {
 
                     // Timestamp and segment IDs are numbered 0..n-1 in ChannelStateMap order, so
                     // both maps give a channel the same index.
                     int idCtr = 0;
-					foreach (KeyValuePair<int, ChannelStateMap.EnChannelState> item in staff.ChannelStateMap.ChannelIDs)
+					foreach (KeyValuePair<int, ChannelStateMap.EnChannelState> item in sampledDataStreamSettings.ChannelStateMap.ChannelIDs)
 					{
 						if (item.Value == ChannelStateMap.EnChannelState.Selected)
 						{
 							InfoChannel tempChannel = new InfoChannel();
-							tempChannel.Copy(((InfoStreamAnalog)staff.InfoStream).Entities.GetItem(item.Key));
+							tempChannel.Copy(((InfoStreamAnalog)sampledDataStreamSettings.InfoStream).Entities.GetItem(item.Key));
 
 							InfoTimeStamp tempTimeStamp = new InfoTimeStamp() { ID = idCtr, SourceChannels = { [item.Key] = tempChannel }, GroupID = tempChannel.GroupID, Unit = new Unit(enUnit.Second, -6), Label = tempChannel.Label };
 							((InfoStreamTimeStamp)spikeDetectorTimestampStreamSettings.InfoStream).Entities.Add(tempTimeStamp);
@@ -900,16 +900,16 @@ namespace CommonInstruments.CommonSpikeDetector
 					}
 
 					idCtr = 0;
-					foreach (var item in staff.ChannelStateMap.ChannelIDs)
+					foreach (var item in sampledDataStreamSettings.ChannelStateMap.ChannelIDs)
 					{
 						if (item.Value == ChannelStateMap.EnChannelState.Selected)
 						{
 
-							int arrayIndex = staff.MeaLayout.GetArrayFromHardwareID(item.Key);
+							int arrayIndex = sampledDataStreamSettings.MeaLayout.GetArrayFromHardwareID(item.Key);
 							var currSpikeDetectorSettings = GetDetectorSettings(arrayIndex);
 
 							InfoChannel channel = new InfoChannel();
-							channel.Copy(((InfoStreamAnalog)staff.InfoStream).Entities.GetItem(item.Key));
+							channel.Copy(((InfoStreamAnalog)sampledDataStreamSettings.InfoStream).Entities.GetItem(item.Key));
 
 							InfoSegment tempSegment = new InfoSegment() { ID = idCtr, SegmentType = enSegmentType.enSpike, GroupID = channel.GroupID, PostInterval = (long)currSpikeDetectorSettings.PostTrigger, PreInterval = (long)currSpikeDetectorSettings.PreTrigger, SourceChannels = { [item.Key] = channel }, Label = channel.Label };
 
