@@ -307,8 +307,8 @@ namespace CommonInstruments.CommonSweeps
 				// trigger itself and not the start of the window. For example, window start 5000
 				// with pre 20 ms gives 25000.
 				var from = rawDataPacket.From + (this.triggerSetups[triggerIndex].TriggerConfig1.PreTriggerTimeMilliSec * 1000);
-				var infor = rawDataPacket.Data[hwid].Last;
-				DataSegment<int> dataSegment = new DataSegment<int>(segId, from, infor, samples, 0);
+				var isLast = rawDataPacket.Data[hwid].Last;
+				DataSegment<int> dataSegment = new DataSegment<int>(segId, from, isLast, samples, 0);
 
 				DataAverage<int> dataAverage = null;
 
@@ -323,7 +323,7 @@ namespace CommonInstruments.CommonSweeps
 						this.averagerDictionary[hwid].AddItem(rawDataPacket.Data[hwid].Data);
 						var mean = this.averagerDictionary[hwid].GetMean();
 						var standardDeviation = this.averagerDictionary[hwid].GetStdDeviation(mean);
-						dataAverage = new DataAverage<int>(segId, rawDataPacket.From, rawDataPacket.To, infor,
+						dataAverage = new DataAverage<int>(segId, rawDataPacket.From, rawDataPacket.To, isLast,
 							Array.ConvertAll(mean, item => (int)item), Array.ConvertAll(standardDeviation, item => (int)item), this.averagerDictionary[hwid].GetNumberOfSamples());
 						break;
 					}
