@@ -422,7 +422,7 @@ namespace AlnoTra.PellaRa
             if (deviceID != null)
             {
                 // With a null deviceID the earlier stg2100 is kept and initialised again; on the
-                // first call it is null and line 422 would throw.
+                // first call it is null and stg2100.Initialize below would throw.
                 stg2100 = new JaldeVia.StimulatorMEA2100(GlobalEnvironment.TestMode, deviceID, false, false, 2);
             }
             _deviceManager = devManager;

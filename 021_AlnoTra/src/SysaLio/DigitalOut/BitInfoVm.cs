@@ -48,7 +48,7 @@ namespace AlnoTra.SysaLio.DigitalOut
         public Tuple<int, string> SelectedVirtualVirtualDevice
         {
             // Find returns null when the stored VirtualVirtualDevice is not in the available list,
-            // and the trailing Item2 then throws.
+            // and the getter then returns null.
             get => Tuple.Create(_bitInfo.VirtualVirtualDevice, DigitalOutSettings.GetAvailableVirtualVirtualDevices(_deviceID).Find(i => i.Item1.Equals(_bitInfo.VirtualVirtualDevice))).Item2;
             set
             {
