@@ -35,9 +35,8 @@ namespace AlnoTra.SysaLio
 			{
 				return;
 			}
-			Action<DaqStatusChangedEventArgs> action3 = action;
-			bool flag = false;
-			long num = -1L;
+			bool suspendModeEnabled = false;
+			long expectedDuration = -1L;
 			// In suspend mode, the Initial and Completed states carry the acquisition duration,
 			// and the service states carry the sleep duration. Every other state, or suspend mode
 			// off, sends false and -1.
@@ -45,47 +44,47 @@ namespace AlnoTra.SysaLio
 			{
 				if (e.State == JaldeVia.DataSource.EnState.Initial || e.State == JaldeVia.DataSource.EnState.Completed)
 				{
-					flag = true;
-					num = m_DataSource.W2100Settings.SuspendModeAcqDuration;
+					suspendModeEnabled = true;
+					expectedDuration = m_DataSource.W2100Settings.SuspendModeAcqDuration;
 				}
 				else if (e.State == JaldeVia.DataSource.EnState.ServiceListening || e.State == JaldeVia.DataSource.EnState.Service)
 				{
-					flag = true;
-					num = m_DataSource.W2100Settings.SuspendModeSleepDuration;
+					suspendModeEnabled = true;
+					expectedDuration = m_DataSource.W2100Settings.SuspendModeSleepDuration;
 				}
 			}
-			EnDaqStatus arg;
+			EnDaqStatus status;
 			switch (e.State)
 			{
 				case JaldeVia.DataSource.EnState.Initial:
 					isExpTimerRunning = false;
-					action3(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.Deinitialized, flag, num));
+					action(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.Deinitialized, suspendModeEnabled, expectedDuration));
 					break;
 				// Both service states raise ServiceListening and then Stopped, in that order, so
 				// listeners end up in Stopped.
 				case JaldeVia.DataSource.EnState.ServiceListening:
-					action3(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.ServiceListening, flag, num));
-					action3(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.Stopped, flag, num));
+					action(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.ServiceListening, suspendModeEnabled, expectedDuration));
+					action(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.Stopped, suspendModeEnabled, expectedDuration));
 					break;
 				case JaldeVia.DataSource.EnState.Service:
 					// Service marks the experiment timer as running. Completed uses this to tell
 					// whether a Measuring status was already sent.
 					isExpTimerRunning = true;
-					action3(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.ServiceListening, flag, num));
-					action3(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.Stopped, flag, num));
+					action(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.ServiceListening, suspendModeEnabled, expectedDuration));
+					action(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.Stopped, suspendModeEnabled, expectedDuration));
 					break;
 				case JaldeVia.DataSource.EnState.Started:
-					action3(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.Measuring, flag, num));
+					action(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.Measuring, suspendModeEnabled, expectedDuration));
 					break;
 				case JaldeVia.DataSource.EnState.Completed:
 					// If Completed arrives without a preceding Service state, Measuring is raised
 					// first, so listeners always see Measuring before DataAvailable.
 					if (!isExpTimerRunning)
 					{
-						action3(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.Measuring, flag, num));
+						action(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.Measuring, suspendModeEnabled, expectedDuration));
 					}
 					isExpTimerRunning = false;
-					action3(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.DataAvailable, flag, num));
+					action(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.DataAvailable, suspendModeEnabled, expectedDuration));
 					break;
 				case JaldeVia.DataSource.EnState.Failed:
 					{
@@ -94,25 +93,25 @@ namespace AlnoTra.SysaLio
 						switch (e.ReasonForStop)
 						{
 							case JaldeVia.DataSource.EnReasonForStop.Unknown:
-								arg = EnDaqStatus.Failed;
+								status = EnDaqStatus.Failed;
 								break;
 							case JaldeVia.DataSource.EnReasonForStop.DataDelayed:
-								arg = EnDaqStatus.Failed;
+								status = EnDaqStatus.Failed;
 								break;
 							case JaldeVia.DataSource.EnReasonForStop.FailedStart:
-								arg = EnDaqStatus.Failed;
+								status = EnDaqStatus.Failed;
 								break;
 							case JaldeVia.DataSource.EnReasonForStop.UsbMeTemperatureProtection:
-								arg = EnDaqStatus.Overheated;
+								status = EnDaqStatus.Overheated;
 								break;
 							case JaldeVia.DataSource.EnReasonForStop.Me2100TemperatureProtection:
-								arg = EnDaqStatus.Overheated;
+								status = EnDaqStatus.Overheated;
 								break;
 							default:
-								arg = EnDaqStatus.Failed;
+								status = EnDaqStatus.Failed;
 								break;
 						}
-						action3(new DaqStatusChangedEventArgs(e.TimeStamp, arg, flag, num));
+						action(new DaqStatusChangedEventArgs(e.TimeStamp, status, suspendModeEnabled, expectedDuration));
 						break;
 					}
 			}
@@ -267,7 +266,7 @@ namespace AlnoTra.SysaLio
 			{
 				if (!isConfigured)
 				{
-					int num = 0;
+					int numberOfElectrodeChannels = 0;
 					// In multi-instance mode, the first valid headstage matching the selected
 					// serial number wins. Otherwise the last valid headstage wins. With no valid
 					// headstage, the count stays 0 for the default layout.
@@ -277,18 +276,18 @@ namespace AlnoTra.SysaLio
 						{
 							if (Me2100HeadstageSetting.IsValidMe2100HeadstageSerialNumber(headstageSetting.Value.SerialNumber) && headstageSetting.Value.SerialNumber == m_DataSource.DeviceID.Me2100Settings.SelectedMultiInstanceSerialNumber)
 							{
-								num = headstageSetting.Value.NumberOfElectrodeChannels;
+								numberOfElectrodeChannels = headstageSetting.Value.NumberOfElectrodeChannels;
 								break;
 							}
 						}
 						else if (Me2100HeadstageSetting.IsValidMe2100HeadstageSerialNumber(headstageSetting.Value.SerialNumber))
 						{
-							num = headstageSetting.Value.NumberOfElectrodeChannels;
+							numberOfElectrodeChannels = headstageSetting.Value.NumberOfElectrodeChannels;
 						}
 					}
 					if (rawElectrodeStreamSettings.MeaLayout == null)
 					{
-						rawElectrodeStreamSettings.MeaLayout = m_DataSource.MeaConfiguration.GetDefaultMeaLayout(m_DataSource.DeviceID.PropDeviceConfig.AdapterType, num);
+						rawElectrodeStreamSettings.MeaLayout = m_DataSource.MeaConfiguration.GetDefaultMeaLayout(m_DataSource.DeviceID.PropDeviceConfig.AdapterType, numberOfElectrodeChannels);
 					}
 					DataAcquisitionSettings.SelectedMeaID = new MeaIdentifier(rawElectrodeStreamSettings.MeaLayout.MeaID, rawElectrodeStreamSettings.MeaLayout.MeaName);
 				}
@@ -435,14 +434,12 @@ namespace AlnoTra.SysaLio
 
 		private void InitializeDigitalOutViewModelAndStimConfiguration()
 		{
-			// Devices without digital out return here, leaving dOHandler unchanged.
-			bool flag = DigitalOutSettings.IsDigOutAvailable(m_DataSource.DeviceID.ProductID);
-			if (!flag)
+			// Devices without digital out return here, leaving m_dacqDigitalOutControl unchanged.
+			if (!DigitalOutSettings.IsDigOutAvailable(m_DataSource.DeviceID.ProductID))
 			{
 				return;
 			}
-			bool flag2 = m_DataSource.DeviceID.IsMea21_256Device();
-			if (flag2)
+			if (m_DataSource.DeviceID.IsMea21_256Device())
 			{
 				JaldeVia.DataSource.EnStimulationLayoutConfiguration stimulationLayoutConfiguration = m_DataSource.GetStimulationLayoutConfiguration();
 				// When the device reports a different stimulation layout than the one the settings
