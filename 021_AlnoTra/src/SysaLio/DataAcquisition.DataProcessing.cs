@@ -155,7 +155,7 @@ namespace AlnoTra.SysaLio
             m_firstDataReceived = true;
             m_nextDataToConsume = 0;
             m_lastBlockCounter = 0;
-            m_enabledMuxChannels = null;
+            m_lastDigitalSample = null;
 
             // Statistics are measured again only when none are stored yet.
             if (electrodeStatistics.Count == 0)
@@ -590,49 +590,48 @@ namespace AlnoTra.SysaLio
 
             List<long> spikes = new List<long>();
 
-            List<int> oredered = new List<int>(data.Data.Keys);
+            List<int> keys = new List<int>(data.Data.Keys);
 
             // Only the first chunk is examined, and its bits carry the feedback outputs.
             // Dictionary key order is not guaranteed to be sorted, so the first key is whichever
             // key enumerates first. An empty packet would throw here.
-            int firstKey = oredered[0];
+            int firstKey = keys[0];
 
-            int[] itds = data.Data[firstKey].Data;
-            for (int i = 0; i < itds.Length; i++)
+            int[] samples = data.Data[firstKey].Data;
+            for (int i = 0; i < samples.Length; i++)
             {
                 // The first sample of a packet is compared with the last sample of the previous
-                // packet, which is held in m_enabledMuxChannels, so an edge that falls across a
-                // packet boundary is still found. m_enabledMuxChannels is reset to null at start,
+                // packet, which is held in m_lastDigitalSample, so an edge that falls across a
+                // packet boundary is still found. m_lastDigitalSample is reset to null at start,
                 // so the first packet of a run has no predecessor.
-                int? value1 = i > 0 ? itds[i - 1] : m_enabledMuxChannels;
+                int? previousSample = i > 0 ? samples[i - 1] : m_lastDigitalSample;
 
-                int value2 = itds[i];
+                int currentSample = samples[i];
 
-                bool temp0 = GetRawBit(bit, value1, value2);
-                if (temp0)
+                if (GetRawBit(bit, previousSample, currentSample))
                 {
                     spikes.Add(data.From + (i * sampleTimeStampFactor));
                 }
             }
             // Stores the last sample for the next packet. An empty data array would throw here, so
             // packets are expected to hold at least one sample.
-            m_enabledMuxChannels = itds[itds.Length - 1];
+            m_lastDigitalSample = samples[samples.Length - 1];
 
             return spikes;
         }
 
-        private bool GetRawBit(int bit, int? value1, int value2)
+        private bool GetRawBit(int bit, int? previousSample, int currentSample)
         {
             // With no previous sample, as on the first packet after start, no edge can be decided
             // and the first sample is never reported as a spike.
-            if (value1 != null)
+            if (previousSample != null)
             {
                 // Detects a rising edge on the selected bit: true only when the bit is 0 in the
                 // previous sample and 1 in the current one. Masking both values keeps other bits
                 // from affecting the comparison, so with bit 3 the mask is 8, and 0b0000 followed
                 // by 0b1000 gives 8 > 0. A falling edge or a steady bit gives false.
                 int mask = 1 << bit;
-                if ((value2 & mask) > (value1.Value & mask))
+                if ((currentSample & mask) > (previousSample.Value & mask))
                 {
                     return true;
                 }

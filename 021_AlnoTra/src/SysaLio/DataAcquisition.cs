@@ -180,10 +180,10 @@ namespace AlnoTra.SysaLio
         private bool isAuxOffsetCorrectionActive;
         private bool isElectrodeOffsetCorrectionActive;
         /// <summary>
-        /// Null until the number of enabled mux channels is known; treat null as not yet determined
-        /// rather than zero channels.
+        /// Last digital sample of the previous packet, for edge detection across packets; null
+        /// at start, when there is none yet.
         /// </summary>
-        private int? m_enabledMuxChannels;
+        private int? m_lastDigitalSample;
         private bool isMe2100MultiInstance;
         private decimal m_enabledMuxChannelFrequency;
         private bool m_multiInstanceDaqScuMode; // => one instance of DaqScu: one digital mux state map for all devices and electrophy channels. when less than three DaqScu are available, we are in single instance mode
