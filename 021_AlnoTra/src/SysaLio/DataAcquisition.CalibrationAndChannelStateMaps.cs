@@ -170,8 +170,8 @@ namespace AlnoTra.SysaLio
             m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.Ge2100OffsetCorrection = ge2100OffsetCorrection;
             rawElectrodeStreamSettings.Ge2100OffsetCorrection = ge2100OffsetCorrection;
             // Update Thresholds,accordingly
-            var keys = new List<int>(m_DataAcquisitionViewModel.DaqDisplayViewModel.arraySpikeThresholds.FallingThresholdValue.Keys);
-            foreach (int key in keys)
+            var fallingKeys = new List<int>(m_DataAcquisitionViewModel.DaqDisplayViewModel.arraySpikeThresholds.FallingThresholdValue.Keys);
+            foreach (int key in fallingKeys)
             {
                 // Each threshold is shifted by ConversionFactor * Offset. It is added when
                 // correction is off and subtracted when correction is on, so switching the flag
@@ -181,8 +181,8 @@ namespace AlnoTra.SysaLio
                 m_DataAcquisitionViewModel.DaqDisplayViewModel.arraySpikeThresholds.FallingThresholdValue[key] += !m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.Ge2100OffsetCorrection ? (decimal)m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.CalibrationData[key].ConversionFactor * (decimal)m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.CalibrationData[key].Offset
                                                                                                                      : -(decimal)m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.CalibrationData[key].ConversionFactor * (decimal)m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.CalibrationData[key].Offset;
             }
-            var keys2 = new List<int>(m_DataAcquisitionViewModel.DaqDisplayViewModel.arraySpikeThresholds.RisingThresholdValue.Keys);
-            foreach (int key in keys2)
+            var risingKeys = new List<int>(m_DataAcquisitionViewModel.DaqDisplayViewModel.arraySpikeThresholds.RisingThresholdValue.Keys);
+            foreach (int key in risingKeys)
             {
                 m_DataAcquisitionViewModel.DaqDisplayViewModel.arraySpikeThresholds.RisingThresholdValue[key] += !m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.Ge2100OffsetCorrection ? (decimal)m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.CalibrationData[key].ConversionFactor * (decimal)m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.CalibrationData[key].Offset
                                                                                                                      : -(decimal)m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.CalibrationData[key].ConversionFactor * (decimal)m_DataAcquisitionViewModel.DaqDisplayViewModel.GainValues.CalibrationData[key].Offset;

@@ -145,11 +145,11 @@ namespace AlnoTra.SysaLio
         /// </summary>
         private void OnSegmentTick(JaldeVia.DataSource.SegmentTickEventArgs obj)
         {
-            long num = obj.Tick / 1000000;
-            long laut = m_nextDataToConsume + 1;
+            long segment = obj.Tick / 1000000;
+            long nextSegment = m_nextDataToConsume + 1;
             // At most one segment is counted per call, so a jump of several segments is caught up
             // over the following ticks.
-            if (num > laut)
+            if (segment > nextSegment)
             {
                 m_nextDataToConsume++;
                 m_lastBlockCounter = obj.Tick;
@@ -172,7 +172,7 @@ namespace AlnoTra.SysaLio
                     {
                         continue;
                     }
-                    List<int> list = m_DataSource.W2100Settings.MultiHeadstageMode ? rawElectrodeStreamSettings.MeaLayout.GetW2100MultiwellHardwareIDsForSerialNumber(setting.Key) : rawElectrodeStreamSettings.MeaLayout.GetElectrodeHardwareIDs();
+                    List<int> layoutHardwareIDs = m_DataSource.W2100Settings.MultiHeadstageMode ? rawElectrodeStreamSettings.MeaLayout.GetW2100MultiwellHardwareIDsForSerialNumber(setting.Key) : rawElectrodeStreamSettings.MeaLayout.GetElectrodeHardwareIDs();
 
                     // Each W2100 time slot owns a block of 32 hardware IDs, so slot 2 starts at ID
                     // 64 and its channel index 5 maps to ID 69.
@@ -191,7 +191,7 @@ namespace AlnoTra.SysaLio
                         int channelHardwareID = index + channelHardwareIDOffset;
                         // Channels the layout does not contain get no map entry;
                         // ChangeAdcChannelGroup later disables any available ID that has no entry.
-                        if (!list.Contains(channelHardwareID))
+                        if (!layoutHardwareIDs.Contains(channelHardwareID))
                         {
                             continue;
                         }

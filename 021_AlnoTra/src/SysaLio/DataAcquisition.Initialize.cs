@@ -554,53 +554,43 @@ namespace AlnoTra.SysaLio
                 case EnStreamSpecificType.BioAnalogData:
                     // These casts assume InfoStream is an InfoStreamAnalog for these stream types
                     // and throw otherwise.
-                    var dataStream2 = (InfoStreamAnalog)streamSettings.InfoStream;
-                    dataStream2.DataSubType = enAnalogSubType.SpikeContinuous;
+                    ((InfoStreamAnalog)streamSettings.InfoStream).DataSubType = enAnalogSubType.SpikeContinuous;
                     return;
 
                 case EnStreamSpecificType.MappingData:
-                    var dataStream3 = (InfoStreamAnalog)streamSettings.InfoStream;
-                    dataStream3.DataSubType = enAnalogSubType.Mapping;
+                    ((InfoStreamAnalog)streamSettings.InfoStream).DataSubType = enAnalogSubType.Mapping;
                     return;
 
                 case EnStreamSpecificType.SampledDataStream1:
-                    var dataStream4 = (InfoStreamAnalog)streamSettings.InfoStream;
-                    dataStream4.DataSubType = enAnalogSubType.None;
+                    ((InfoStreamAnalog)streamSettings.InfoStream).DataSubType = enAnalogSubType.None;
                     return;
 
                 case EnStreamSpecificType.SampledDataStream2:
-                    var dataStream5 = (InfoStreamAnalog)streamSettings.InfoStream;
-                    dataStream5.DataSubType = enAnalogSubType.None;
+                    ((InfoStreamAnalog)streamSettings.InfoStream).DataSubType = enAnalogSubType.None;
                     return;
 
                 case EnStreamSpecificType.SampledDataStream3:
-                    var dataStream6 = (InfoStreamAnalog)streamSettings.InfoStream;
-                    dataStream6.DataSubType = enAnalogSubType.None;
+                    ((InfoStreamAnalog)streamSettings.InfoStream).DataSubType = enAnalogSubType.None;
                     return;
 
                 case EnStreamSpecificType.SampledDataStream4:
-                    var dataStream7 = (InfoStreamAnalog)streamSettings.InfoStream;
-                    dataStream7.DataSubType = enAnalogSubType.None;
+                    ((InfoStreamAnalog)streamSettings.InfoStream).DataSubType = enAnalogSubType.None;
                     return;
 
                 case EnStreamSpecificType.SampledDataStream5:
-                    var dataStream8 = (InfoStreamAnalog)streamSettings.InfoStream;
-                    dataStream8.DataSubType = enAnalogSubType.None;
+                    ((InfoStreamAnalog)streamSettings.InfoStream).DataSubType = enAnalogSubType.None;
                     return;
 
                 case EnStreamSpecificType.OptoStimData:
-                    var dataStream9 = (InfoStreamAnalog)streamSettings.InfoStream;
-                    dataStream9.DataSubType = enAnalogSubType.None;
+                    ((InfoStreamAnalog)streamSettings.InfoStream).DataSubType = enAnalogSubType.None;
                     return;
 
                 case EnStreamSpecificType.FeedbackData:
-                    var dataStream10 = (InfoStreamAnalog)streamSettings.InfoStream;
-                    dataStream10.DataSubType = enAnalogSubType.Mapping;
+                    ((InfoStreamAnalog)streamSettings.InfoStream).DataSubType = enAnalogSubType.Mapping;
                     return;
 
                 case EnStreamSpecificType.AccData:
-                    var dataStream11 = (InfoStreamAnalog)streamSettings.InfoStream;
-                    dataStream11.DataSubType = enAnalogSubType.Mapping;
+                    ((InfoStreamAnalog)streamSettings.InfoStream).DataSubType = enAnalogSubType.Mapping;
                     return;
 
                 // GyroData breaks out of the switch instead of returning and reaches the Mapping

@@ -56,7 +56,7 @@ namespace AlnoTra.SysaLio
 
             for (var i = 0; i < DataAcquisitionSettings.RealtimeFeedbackSettings.RealtimeFeedbackLogicSettings.NumberOfDigitalChannels; i++)
             {
-                var onEvent0 = new EventDefinition
+                var onEvent = new EventDefinition
                 {
                     EventID = ++eventID,
                     DigitalChannelID = analogChannel.ID,
@@ -68,9 +68,9 @@ namespace AlnoTra.SysaLio
                     }
                 };
 
-                feedbackEventDetector.Settings.SetEventDefinition(onEvent0);
+                feedbackEventDetector.Settings.SetEventDefinition(onEvent);
 
-                var offEvent0 = new EventDefinition
+                var offEvent = new EventDefinition
                 {
                     EventID = ++eventID,
                     DigitalChannelID = analogChannel.ID,
@@ -82,7 +82,7 @@ namespace AlnoTra.SysaLio
                     }
                 };
 
-                feedbackEventDetector.Settings.SetEventDefinition(offEvent0);
+                feedbackEventDetector.Settings.SetEventDefinition(offEvent);
             }
         }
 
