@@ -144,7 +144,7 @@ namespace AlnoTra.SysaLio.DaqConfiguration
         {
             get
             {
-                bool flag = false;
+                bool isMuPaHeadstage = false;
                 // Without a break, the last headstage with a valid serial decides the result. This
                 // needs branelorDataSource to be set: the loop reads it before the null-conditional
                 // check below.
@@ -152,10 +152,10 @@ namespace AlnoTra.SysaLio.DaqConfiguration
                 {
                     if (Me2100HeadstageSetting.IsValidMe2100HeadstageSerialNumber(headstageSetting.Value.SerialNumber))
                     {
-                        flag = headstageSetting.Value.ScuHeadstageId == DeviceID.EnScuHeadstageId.MuPaSPartMEA30;
+                        isMuPaHeadstage = headstageSetting.Value.ScuHeadstageId == DeviceID.EnScuHeadstageId.MuPaSPartMEA30;
                     }
                 }
-                return branelorDataSource?.DeviceID.IsMe2100Device() == true && flag;
+                return branelorDataSource?.DeviceID.IsMe2100Device() == true && isMuPaHeadstage;
             }
         }
 
@@ -163,17 +163,17 @@ namespace AlnoTra.SysaLio.DaqConfiguration
         {
             get
             {
-                bool flag = false;
+                bool isGrapheneHeadstage = false;
                 foreach (KeyValuePair<string, Me2100HeadstageSetting> headstageSetting in branelorDataSource.DeviceID.Me2100Settings.HeadstageSettings)
                 {
                     // The assignment inside the condition records the match, and the loop stops at
                     // the first valid GrapheneIBA1024 headstage.
-                    if (Me2100HeadstageSetting.IsValidMe2100HeadstageSerialNumber(headstageSetting.Value.SerialNumber) && (flag = headstageSetting.Value.ScuHeadstageId == DeviceID.EnScuHeadstageId.GrapheneIBA1024))
+                    if (Me2100HeadstageSetting.IsValidMe2100HeadstageSerialNumber(headstageSetting.Value.SerialNumber) && (isGrapheneHeadstage = headstageSetting.Value.ScuHeadstageId == DeviceID.EnScuHeadstageId.GrapheneIBA1024))
                     {
                         break;
                     }
                 }
-                return branelorDataSource?.DeviceID.IsMe2100Device() == true && flag;
+                return branelorDataSource?.DeviceID.IsMe2100Device() == true && isGrapheneHeadstage;
             }
         }
 
@@ -297,11 +297,11 @@ namespace AlnoTra.SysaLio.DaqConfiguration
                     }
                     // The layout list is rebuilt only when the channel count changes, so switching
                     // between headstages of the same size keeps the list the UI is bound to.
-                    int num = selectedMe2100Headstage.NumberOfElectrodeChannels;
-                    if (AvailableHeadstageLayouts.NumberOfElectrodeChannels != num)
+                    int numberOfElectrodeChannels = selectedMe2100Headstage.NumberOfElectrodeChannels;
+                    if (AvailableHeadstageLayouts.NumberOfElectrodeChannels != numberOfElectrodeChannels)
                     {
-                        List<ValueTuple<string, string, string, int>> availableMeaIDsForChannels = branelorDataSource.MeaConfiguration.GetAvailableMeaIDsForChannels(num, DataSourceMeaConfiguration.EnLayoutUsage.Recording);
-                        LoadAvailableHeadstageLayouts(availableMeaIDsForChannels, num);
+                        List<ValueTuple<string, string, string, int>> availableMeaIDsForChannels = branelorDataSource.MeaConfiguration.GetAvailableMeaIDsForChannels(numberOfElectrodeChannels, DataSourceMeaConfiguration.EnLayoutUsage.Recording);
+                        LoadAvailableHeadstageLayouts(availableMeaIDsForChannels, numberOfElectrodeChannels);
                     }
                     OnChanged("SelectedHeadstageLayout");
                 }
@@ -336,18 +336,18 @@ namespace AlnoTra.SysaLio.DaqConfiguration
             {
                 if (dataAcquisitionSettings.SelectedMeaLayoutsForHeadstages.MeaLayoutInfos.TryGetValue(SelectedMe2100Headstage.SerialNumber, out MeaLayoutInfo meaLayoutInfo))
                 {
-                    int num = meaLayoutInfo.HeadstageConnectorIndex;
+                    int connectorIndex = meaLayoutInfo.HeadstageConnectorIndex;
                     if (IsMe2100Device)
                     {
                         // A multi-instance device reports index 0 to listeners, but the hardware
                         // call below still uses the real connector index.
-                        num = ((!branelorDataSource.DeviceID.IsScuMultiInstance()) ? meaLayoutInfo.HeadstageConnectorIndex : 0);
+                        connectorIndex = ((!branelorDataSource.DeviceID.IsScuMultiInstance()) ? meaLayoutInfo.HeadstageConnectorIndex : 0);
                     }
                     // Listeners first get a call with the old position and false, then a call with
                     // the new position and true, so they can undo the old state before applying
                     // the new one.
-                    EvtReferenceElectrodeSwitchPositionChanged?.Invoke(num, meaLayoutInfo.Me2100ReferenceElectrodeSwitchPosition, meaLayoutInfo.Me2100ReferenceElectrodeMode, arg4: false);
-                    EvtReferenceElectrodeSwitchPositionChanged?.Invoke(num, value, meaLayoutInfo.Me2100ReferenceElectrodeMode, arg4: true);
+                    EvtReferenceElectrodeSwitchPositionChanged?.Invoke(connectorIndex, meaLayoutInfo.Me2100ReferenceElectrodeSwitchPosition, meaLayoutInfo.Me2100ReferenceElectrodeMode, arg4: false);
+                    EvtReferenceElectrodeSwitchPositionChanged?.Invoke(connectorIndex, value, meaLayoutInfo.Me2100ReferenceElectrodeMode, arg4: true);
                     meaLayoutInfo.Me2100ReferenceElectrodeSwitchPosition = value;
                     // Subtraction is only possible when the switch is away from Reference, so
                     // moving to Reference turns it off first. That setter reads the position
@@ -580,9 +580,9 @@ namespace AlnoTra.SysaLio.DaqConfiguration
 
         private void Init(DeviceID deviceID)
         {
-            bool? flag = dataAcquisition?.GlobalEnvironment.TestMode;
-            // With no data acquisition the flag is null, which reads as false.
-            isHardInitDone = flag.GetValueOrDefault();
+            bool? testMode = dataAcquisition?.GlobalEnvironment.TestMode;
+            // With no data acquisition testMode is null, which reads as false.
+            isHardInitDone = testMode.GetValueOrDefault();
             availableMe2100HeadstageItems = new Me2100HeadstageItems(Me2100ScuSettings.MaxNumberOfMe2100Headstages);
             if (deviceID != null && deviceID.IsScuMultiInstance())
             {
@@ -822,11 +822,11 @@ namespace AlnoTra.SysaLio.DaqConfiguration
             {
                 dataAcquisition.SetSelectedScuHeadstageLayout(headstageChannelLayoutInfoMap, null);
             }
-            int num = selectedMe2100Headstage.NumberOfElectrodeChannels;
-            if (AvailableHeadstageLayouts.NumberOfElectrodeChannels != num)
+            int numberOfElectrodeChannels = selectedMe2100Headstage.NumberOfElectrodeChannels;
+            if (AvailableHeadstageLayouts.NumberOfElectrodeChannels != numberOfElectrodeChannels)
             {
-                List<ValueTuple<string, string, string, int>> availableMeaIDsForChannels = branelorDataSource.MeaConfiguration.GetAvailableMeaIDsForChannels(num, DataSourceMeaConfiguration.EnLayoutUsage.Recording);
-                LoadAvailableHeadstageLayouts(availableMeaIDsForChannels, num);
+                List<ValueTuple<string, string, string, int>> availableMeaIDsForChannels = branelorDataSource.MeaConfiguration.GetAvailableMeaIDsForChannels(numberOfElectrodeChannels, DataSourceMeaConfiguration.EnLayoutUsage.Recording);
+                LoadAvailableHeadstageLayouts(availableMeaIDsForChannels, numberOfElectrodeChannels);
             }
             MultiwellButtonPanelViewModel.IsEnabled = true;
             if (branelorDataSource.DeviceID.IsMe2100Device())
@@ -855,14 +855,14 @@ namespace AlnoTra.SysaLio.DaqConfiguration
                     // connectors in one shared numbering. A multi-instance device numbers each
                     // headstage on its own, so its offset is 0. Example: offset 32 with 32
                     // channels gives hardware IDs 32 to 63.
-                    int num = dataAcquisition.GetOffsetOfMe2100ScuChannels(branelorDataSource.Me2100Settings.HeadstageSettings, hsItem.HeadstageConnectorIndex);
+                    int channelOffset = dataAcquisition.GetOffsetOfMe2100ScuChannels(branelorDataSource.Me2100Settings.HeadstageSettings, hsItem.HeadstageConnectorIndex);
                     if (branelorDataSource.DeviceID.IsScuMultiInstance())
                     {
-                        num = 0;
+                        channelOffset = 0;
                     }
                     for (int i = 0; i < numberOfChannels; i++)
                     {
-                        HeadstageElectrodeInfo item = new HeadstageElectrodeInfo(num + i, branelorDataSource.Me2100Settings.HeadstageSettings[hsItem.SerialNumber].HeadstageConnectorIndex, MeaElectrode.EnElectrodeType.Normal);
+                        HeadstageElectrodeInfo item = new HeadstageElectrodeInfo(channelOffset + i, branelorDataSource.Me2100Settings.HeadstageSettings[hsItem.SerialNumber].HeadstageConnectorIndex, MeaElectrode.EnElectrodeType.Normal);
                         headstageChannelLayoutInfo.HeadstageElectrodeInfos.Add(item);
                     }
                     headstageChannelLayoutInfoList.AddHeadstageChannelLayoutInfo(headstageChannelLayoutInfo);
