@@ -173,9 +173,9 @@ namespace AlnoTra.PellaRa
                 else
                 {
                     var sconnectorIndex = deviceID.GetScuMultiInstanceHeadstageConnectorIndex();
-                    var isHeadstage2 = deviceID.IsScuMultiInstance() && sconnectorIndex != 0;
+                    var isNotFirstConnector = deviceID.IsScuMultiInstance() && sconnectorIndex != 0;
                     // The STG start mode is only offered on connector 0 of a multi-instance SCU.
-                    if (isHeadstage2) config.SelectableStartModes.Remove(Branelor.StimulationTool.SettingsStimulator.enStartMode.Event);
+                    if (isNotFirstConnector) config.SelectableStartModes.Remove(Branelor.StimulationTool.SettingsStimulator.enStartMode.Event);
                 }
             }
             else
@@ -965,16 +965,14 @@ namespace AlnoTra.PellaRa
             var tsNumbersForStimulators = new List<int>();
             foreach(var ts in tsNumbers)
             {
-                var oddTs = ts;
                 // A timeslot of -1 is skipped, so it adds no stimulator pair and no instrument ID.
-                var isHeadstage3 = oddTs == -1;
-                if (isHeadstage3)
+                if (ts == -1)
                     continue;
 
                 // Each timeslot feeds two stimulator outputs, so timeslot n maps to outputs 2n and
                 // 2n+1; for example timeslots [0, 1] give outputs [0, 1, 2, 3].
-                tsNumbersForStimulators.Add(oddTs * 2); //stimulator1 from ts[0] for stimulator2 from ts[1]
-                tsNumbersForStimulators.Add(oddTs * 2 + 1);
+                tsNumbersForStimulators.Add(ts * 2); //stimulator1 from ts[0] for stimulator2 from ts[1]
+                tsNumbersForStimulators.Add(ts * 2 + 1);
 
             }            
             // Instrument IDs are the output numbers shifted up by one, so outputs [0, 1, 2, 3]
@@ -1140,7 +1138,7 @@ namespace AlnoTra.PellaRa
                 }
                 else
                 {
-                    for (int stgNumber1 = 0; stgNumber1 < stimulationTool.Configuration.NumberOfStimulatorsPerHeadstage; stgNumber1++)
+                    for (int stgIndex = 0; stgIndex < stimulationTool.Configuration.NumberOfStimulatorsPerHeadstage; stgIndex++)
                     {
                         Branelor.StimulationTool.SettingsStimulator updatedStimulator = new Branelor.StimulationTool.SettingsStimulator(newStimulatorCounter)
                         {

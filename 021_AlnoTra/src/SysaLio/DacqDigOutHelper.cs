@@ -956,8 +956,7 @@ namespace AlnoTra.SysaLio
         private DeviceResult SetVdacDigitalOut(BitInfo d)
         {
             DeviceResult result;
-            bool isValid = ownerDevice.IsW2100Device();
-            if (isValid)
+            if (ownerDevice.IsW2100Device())
             {
                 result = dataSource.AssignVideoDigOut(d.Bit, d.VirtualVirtualDevice);
             }
