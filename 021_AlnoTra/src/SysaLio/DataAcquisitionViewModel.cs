@@ -1657,9 +1657,9 @@ namespace AlnoTra.SysaLio
 				var electrodeToDisplay = (m_dataSource == null) ? 60 :
 										(m_dataSource.DeviceID.IsMea21Device() &&
 										m_dataSource.DeviceID.PropDeviceConfig.AdapterType == DeviceID.EnAdapterType.BioCam) ?
-																	30: // #116002: in BioCAM0064 mode it should be 30 channels(2.8kHz)
+																	30: // in BioCAM0064 mode it should be 30 channels(2.8kHz)
 																	m_dataAcquisition.GlobalEnvironment.GrapheneOffsetCorrection ? 
-																			600 : // #116780: graphene in TLB-2 mode: we want to see the level shift 
+																			600 : // graphene in TLB-2 mode: we want to see the level shift 
 																				60; /*max 64 data channels*/
 
 
@@ -2531,7 +2531,7 @@ namespace AlnoTra.SysaLio
 				int right = Stereo ? ChannelsRightList[SelectedRightChannelIndex].ElectrodeID : ChannelsLeftList[SelectedLeftChannelIndex].ElectrodeID;
 				int volumeLeft = (int)VolumeLeft;
 				int volumeRight = Stereo ? (int)VolumeRight : (int)VolumeLeft;
-				this.m_dataAcquisition.SetAudioChannels(left, volumeLeft, right, volumeRight);  // see Graphene #19715: Volume selection CMOS Arrays does not work
+				this.m_dataAcquisition.SetAudioChannels(left, volumeLeft, right, volumeRight);
 			}
 		}
 
