@@ -137,12 +137,12 @@ namespace Branelor.RawDataFileIO
                     using (file = new BinaryReader(File.OpenRead(fileName)))
                     {
                         // read file header
-                        string param00 = ReadString("FileID", 50);
-                        int param01 = ReadInt("FileVersion", 50);
+                        string fileID = ReadString("FileID", 50);
+                        int fileVersion = ReadInt("FileVersion", 50);
                         // Returns only the file identifier and version. The identifier is trimmed of
                         // eol, spaces and line breaks.
-                        fileInfo = new InfoFile(param00.Replace(eol, "").TrimEnd(System.Linq.Enumerable.ToArray(" " + '\r' + '\n')),
-                                                param01);
+                        fileInfo = new InfoFile(fileID.Replace(eol, "").TrimEnd(System.Linq.Enumerable.ToArray(" " + '\r' + '\n')),
+                                                fileVersion);
 
                     }
                 }
