@@ -278,8 +278,7 @@ namespace Branelor.DeviceTools
                 {
                     // Only the closing DeviceConfiguration tag ends the loop; other end tags are
                     // passed over.
-                    bool isEndElementNameActuallyDevCfg = reader.Name == "DeviceConfiguration";
-                    if (isEndElementNameActuallyDevCfg)
+                    if (reader.Name == "DeviceConfiguration")
                     {
                         break;
                     }
