@@ -95,7 +95,7 @@ namespace LanreRex
 
         public static Tuple<ResultTuple, List<Tuple<string, TormeraSessionIdentifier>>> ListAbetFiles(string pathToTormeraAbetFiles)
         {
-            var success = false;
+            var searchSubdirectories = false;
             var abetList = new List<Tuple<string, TormeraSessionIdentifier>>();
             
             var tormeraFileFolder = new DirectoryInfo(pathToTormeraAbetFiles);
@@ -103,9 +103,9 @@ namespace LanreRex
 
             if (tormeraFileFolder.Exists)
             {
-                // Recursion into subfolders is controlled by success, which is always false here,
-                // so only the given folder is searched.
-                ListAbetFilesSpecificDirectory(pathToTormeraAbetFiles, abetList, success);
+                // Recursion into subfolders is controlled by searchSubdirectories, which is always
+                // false here, so only the given folder is searched.
+                ListAbetFilesSpecificDirectory(pathToTormeraAbetFiles, abetList, searchSubdirectories);
                 // An existing folder with no readable event files is reported as a failure, not as
                 // an empty success.
                 resTup = abetList.Count == 0 ? ResultTuple.CreateFailTuple("No " + AbetFileExtension + " data files found") : ResultTuple.CreateOkTuple(); 
@@ -124,24 +124,24 @@ namespace LanreRex
         /// </summary>
         /// <param name="dirPath">Directory path.</param>
         /// <param name="abetList">Abet list.</param>
-        /// <param name="success">Whether subdirectories are searched as well.</param>
-        private static void ListAbetFilesSpecificDirectory(string dirPath, List<Tuple<string, TormeraSessionIdentifier>> abetList, bool success)
+        /// <param name="searchSubdirectories">Whether subdirectories are searched as well.</param>
+        private static void ListAbetFilesSpecificDirectory(string dirPath, List<Tuple<string, TormeraSessionIdentifier>> abetList, bool searchSubdirectories)
         {
-            FileInfo[] di = null;
-            var di2 = new DirectoryInfo(dirPath);
+            FileInfo[] files = null;
+            var directory = new DirectoryInfo(dirPath);
             try
             {
                 // A folder that cannot be read is treated like a folder with no files rather than
                 // raising an error.
-                di = di2.GetFiles("*." + AbetFileExtension);
+                files = directory.GetFiles("*." + AbetFileExtension);
             }
             catch (UnauthorizedAccessException)
             {
             }
 
-            if (di != null)
+            if (files != null)
             {
-                foreach (var file in di)
+                foreach (var file in files)
                 {
                     // The search pattern can also return longer extensions that start with "xml",
                     // so the exact extension is checked again.
@@ -156,9 +156,9 @@ namespace LanreRex
 
                 // Subfolders are searched only when the folder's own files could be listed, and
                 // every deeper level is always searched too.
-                if (success)
+                if (searchSubdirectories)
                 {
-                    var dirList = di2.GetDirectories();
+                    var dirList = directory.GetDirectories();
 
                     foreach (var t in dirList)
                     {
