@@ -291,8 +291,8 @@ namespace Branelor.DeviceTools
                                 // so the version check below already sees the stored value.
                                 if (reader.Name == Name)
                                 {
-                                    var temp = reader.GetAttribute("Version");
-                                    this.Version = int.Parse(temp);
+                                    var version = reader.GetAttribute("Version");
+                                    this.Version = int.Parse(version);
                                 }
 
                                 if (reader.Name == "MultiHeadstageMode")
