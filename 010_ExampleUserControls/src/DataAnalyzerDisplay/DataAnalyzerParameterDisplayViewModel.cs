@@ -328,24 +328,24 @@ namespace ExampleUserControls.DataAnalyzerDisplay
                 // The raw timestamp in microseconds is divided by 1,000,000 into seconds, keeping
                 // the fraction. The same value is used as X for all three series and for the
                 // extreme times.
-                double timeInMS = voltageDataTimestamps[j] / 1000000.0;
+                double timeInSeconds = voltageDataTimestamps[j] / 1000000.0;
 
-                this.MinValues.Append((double)timeInMS, values.minValues[j]);
+                this.MinValues.Append(timeInSeconds, values.minValues[j]);
 
-                this.MaxValues.Append((double)timeInMS, values.maxValues[j]);
+                this.MaxValues.Append(timeInSeconds, values.maxValues[j]);
 
-                PeakPeakValues.Append((double)timeInMS, values.peakPeakValues[j]);
+                PeakPeakValues.Append(timeInSeconds, values.peakPeakValues[j]);
 
                 // NaN marks "no sample yet", so the first sample seeds the extreme. Later samples
                 // replace it only when strictly lower, which means a tie keeps the earlier time.
                 if(double.IsNaN(overallMinValue)) {
                     OverallMinValue = values.minValues[j];
-                    this.OverallMinTime = timeInMS; 
+                    this.OverallMinTime = timeInSeconds; 
                 } else {
                     if (values.minValues[j] < overallMinValue)
                     {
                         OverallMinValue = values.minValues[j];
-                        this.OverallMinTime = timeInMS;
+                        this.OverallMinTime = timeInSeconds;
                     }
                 }
 
@@ -356,13 +356,13 @@ namespace ExampleUserControls.DataAnalyzerDisplay
                 if (double.IsNaN(overallMaxValue))
                 {
                     this.OverallMaxValue = values.maxValues[j];
-                    this.OverallMaxTime = timeInMS;
+                    this.OverallMaxTime = timeInSeconds;
                 } else
                 {
                     if (values.maxValues[j] > overallMaxValue)
                     {
                         OverallMaxValue = values.maxValues[j];
-                        this.OverallMaxTime = timeInMS;
+                        this.OverallMaxTime = timeInSeconds;
                     }
                 }
             }
