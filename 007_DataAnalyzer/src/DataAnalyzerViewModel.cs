@@ -188,9 +188,9 @@ namespace DataAnalyzer
             SelectedBinningTime = AvailableBinningTimes[7];
         }
 
-        private void AddBinningTime(int t, string d)
+        private void AddBinningTime(int interval, string displayString)
         {
-            var binningTime = new BinningTime(t, d);
+            var binningTime = new BinningTime(interval, displayString);
             AvailableBinningTimes.Add(binningTime);
         }
 
