@@ -1363,10 +1363,10 @@ namespace Branelor.RawDataFileIO
                         toDelete2.Add(chan);
                         continue;
                     }
-                    chunkFrom[chan] = (long)dataChunk[chan].TimeStamp;
+                    chunkFrom[chan] = dataChunk[chan].TimeStamp;
                     // Chunk end time = start + samples * Tick. Example: start 1000, 500 samples,
                     // Tick 100 → 51000; this is exclusive.
-                    chunkTo[chan] = (long)dataChunk[chan].TimeStamp + (long)dataChunk[chan].Data.Length * info.Tick;
+                    chunkTo[chan] = dataChunk[chan].TimeStamp + (long)dataChunk[chan].Data.Length * info.Tick;
                     actualFrom[chan] = chunkFrom[chan];
                     // A chunk ending exactly at from is skipped, because from < chunkTo is
                     // required.
@@ -1426,7 +1426,7 @@ namespace Branelor.RawDataFileIO
                     }
                     else
                     {
-                        dataLast[chan] = (int)dataChunk[chan].Data.Length;
+                        dataLast[chan] = dataChunk[chan].Data.Length;
                     }
 
 
@@ -1455,8 +1455,8 @@ namespace Branelor.RawDataFileIO
                         continue;
                     }
 
-                    chunkFrom[chan] = (long)dataChunk[chan].TimeStamp;
-                    chunkTo[chan] = (long)dataChunk[chan].TimeStamp + (long)dataChunk[chan].Data.Length * info.Tick;
+                    chunkFrom[chan] = dataChunk[chan].TimeStamp;
+                    chunkTo[chan] = dataChunk[chan].TimeStamp + (long)dataChunk[chan].Data.Length * info.Tick;
 
                     // The next chunk starts at or after to, so the gathered run is complete.
                     if (to <= chunkFrom[chan])
@@ -1542,8 +1542,8 @@ namespace Branelor.RawDataFileIO
 
                 if (dataChunk == null) return data;
 
-                chunkFrom = (long)dataChunk.TimeStamp;
-                chunkTo = (long)dataChunk.TimeStamp + (long)dataChunk.Data.Length * infoChannel.Tick;
+                chunkFrom = dataChunk.TimeStamp;
+                chunkTo = dataChunk.TimeStamp + (long)dataChunk.Data.Length * infoChannel.Tick;
                 actualFrom = chunkFrom;
             } while (from > chunkTo );
 
@@ -1576,7 +1576,7 @@ namespace Branelor.RawDataFileIO
                 }
                 else
                 {
-                    dataLast = (int)dataChunk.Data.Length;
+                    dataLast = dataChunk.Data.Length;
                 }
 
                 #endregion
@@ -1603,8 +1603,8 @@ namespace Branelor.RawDataFileIO
                     data.Add(actualFrom, values.ToArray());
                     break;
                 }
-                chunkFrom = (long)dataChunk.TimeStamp;
-                chunkTo = (long)dataChunk.TimeStamp + (long)dataChunk.Data.Length * infoChannel.Tick;
+                chunkFrom = dataChunk.TimeStamp;
+                chunkTo = dataChunk.TimeStamp + (long)dataChunk.Data.Length * infoChannel.Tick;
                 if (to <= chunkFrom)
                 {
                     data.Add(actualFrom, values.ToArray());
@@ -1652,8 +1652,8 @@ namespace Branelor.RawDataFileIO
             dataChunk = this.ReadNextAnalog<T>(stream, channelID, infoChannel.RawDataBytes);
             if (dataChunk == null) return data;
 
-            chunkFrom = (long)dataChunk.TimeStamp;
-            chunkTo = (long)dataChunk.TimeStamp + (long)dataChunk.Data.Length * infoChannel.Tick;
+            chunkFrom = dataChunk.TimeStamp;
+            chunkTo = dataChunk.TimeStamp + (long)dataChunk.Data.Length * infoChannel.Tick;
             actualFrom = chunkFrom;
 
             while (true)
@@ -1673,8 +1673,8 @@ namespace Branelor.RawDataFileIO
                     data.Add(actualFrom, values.ToArray());
                     break;
                 }
-                chunkFrom = (long)dataChunk.TimeStamp;
-                chunkTo = (long)dataChunk.TimeStamp + (long)dataChunk.Data.Length * infoChannel.Tick;
+                chunkFrom = dataChunk.TimeStamp;
+                chunkTo = dataChunk.TimeStamp + (long)dataChunk.Data.Length * infoChannel.Tick;
                 // Splits into separate runs at gaps, the same way the range overload does; the
                 // runs are keyed by start time.
                 if (nCurrentChunkTo_InPositionReadUpdate != chunkFrom)

@@ -254,9 +254,9 @@ namespace Branelor.RawDataFileIO
                     // Column-major order: x is the outer loop and y the inner. With Left=0,
                     // Right=1, Top=0, Bottom=1 the order is (0,0), (0,1), (1,0), (1,1). Both
                     // bounds are inclusive.
-                    for (int x = (int) frame.Frame.Left; x <= frame.Frame.Right; x++)
+                    for (int x = frame.Frame.Left; x <= frame.Frame.Right; x++)
                     {
-                        for (int y = (int) frame.Frame.Top; y <= frame.Frame.Bottom; y++)
+                        for (int y = frame.Frame.Top; y <= frame.Frame.Bottom; y++)
                         {
                             // The factor is formatted with the current culture, unlike the filter
                             // frequencies.
