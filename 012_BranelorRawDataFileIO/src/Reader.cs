@@ -1029,7 +1029,7 @@ namespace Branelor.RawDataFileIO
 
             DataTimeStamp chunk = null;
             var timeStamps = new List<TimeStamp>();
-            var timeStamps2 = new List<TimeStamp>();
+            var chunkTimeStamps = new List<TimeStamp>();
             // With stopAtDispatchTo the effective end is the earlier of to and dispatchTo.
             // Example: to 5000, dispatchTo 3000 → 3000.
             long actualTo = stopAtDispatchTo ? Math.Min(to, dispatchTo) : to;
@@ -1044,17 +1044,17 @@ namespace Branelor.RawDataFileIO
                         break;
                     }
 
-                    timeStamps2.Clear();
+                    chunkTimeStamps.Clear();
                     foreach (var ts in chunk.TimeStamps)
                     {
                         // Drops timestamps before from in the chunk the seek landed on. This
                         // filter runs only on chunks that end before actualTo; the final chunk is
                         // filtered only by the upper bound.
                         if (ts.Timestamp < @from) continue;
-                        timeStamps2.Add(ts);
+                        chunkTimeStamps.Add(ts);
                     }
-                    if (timeStamps2.Count > 0)
-                        timeStamps.AddRange(timeStamps2.ToArray());
+                    if (chunkTimeStamps.Count > 0)
+                        timeStamps.AddRange(chunkTimeStamps.ToArray());
                     if (chunk.Last) break;
                 }
 
@@ -1326,7 +1326,7 @@ namespace Branelor.RawDataFileIO
             var actualFrom = new Dictionary<int, long>();
             var dataChunk = new Dictionary<int, DataChunk<T>>();
             var toDelete = new HashSet<int>();
-            var toDelete2 = new HashSet<int>();
+            var endedChannels = new HashSet<int>();
             var remaining = new HashSet<int>();
 
             foreach (var chan in channelIDsArray)
@@ -1360,7 +1360,7 @@ namespace Branelor.RawDataFileIO
                     if (dataChunk[chan] == null)
                     {
                         toDelete.Add(chan);
-                        toDelete2.Add(chan);
+                        endedChannels.Add(chan);
                         continue;
                     }
                     chunkFrom[chan] = dataChunk[chan].TimeStamp;
@@ -1387,7 +1387,7 @@ namespace Branelor.RawDataFileIO
             // Phase 2 restarts with all channels except those whose chain ended in phase 1.
             foreach (var chan in channelIDsArray)
                 remaining.Add(chan);
-            remaining.ExceptWith(toDelete2);
+            remaining.ExceptWith(endedChannels);
 
             
             // At position from find start value index and the to value index
