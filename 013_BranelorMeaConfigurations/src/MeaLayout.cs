@@ -785,7 +785,7 @@ namespace Branelor.MeaConfigurations
 
 		public int GetMultiWellIndexFromArrayRowCol(int row, int col)
 		{
-			int index = -1;
+			int index = InvalidArrayIndex;
 			foreach (ElectrodeArrayInfo electrodeArrayInfo in this.MultiWellInfo.MultiwellArrayInfo.ElectrodeArrayInfos)
 			{
 				// There is no break, so if several arrays share a grid cell the last one wins; -1
@@ -912,7 +912,7 @@ namespace Branelor.MeaConfigurations
 				{
 					return this.MultiWellInfo.ChannelRouting.ChannelRouting[hardwareID].ArrayID;
 				}
-				return -1;
+				return InvalidArrayIndex;
 			}
 
 			foreach (MeaElectrode electrode in this.electrodes)
@@ -922,7 +922,7 @@ namespace Branelor.MeaConfigurations
 					return 0;
 				}
 			}
-			return -1;
+			return InvalidArrayIndex;
 		}
 
 		public MeaElectrode GetElectrodeFromRowCol(int row, int col, int arrayIndex)
@@ -1196,7 +1196,7 @@ namespace Branelor.MeaConfigurations
 				return multiLinearInfo.GetHardwareIDsForSerialNumber(serialNumber);
 			}
 
-			int multiWellArrayIndex = -1;
+			int multiWellArrayIndex = InvalidArrayIndex;
 			int numArrays = this.GetNumberOfArrays();
 			for (int i = 0; i < numArrays; i++)
 			{
@@ -1206,7 +1206,7 @@ namespace Branelor.MeaConfigurations
 					break;
 				}
 			}
-			if (multiWellArrayIndex != -1)
+			if (multiWellArrayIndex != InvalidArrayIndex)
 			{
 				return this.GetHardwareIDsForArray(multiWellArrayIndex);
 			}
