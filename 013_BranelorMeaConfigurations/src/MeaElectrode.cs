@@ -95,7 +95,7 @@ namespace Branelor.MeaConfigurations
         public MeaElectrode(int id, int arrayIndex, string name, int gridRow, int gridColumn, EnElectrodeType electrodeType, int group = 0)
         {
             ID = id;
-            HardwareID = -1;
+            HardwareID = MeaLayout.InvalidHardwareID;
             ArrayIndex = arrayIndex;
             Name = name;
             GridColumn = gridColumn;
@@ -194,7 +194,7 @@ namespace Branelor.MeaConfigurations
                             string electrodeTypeString)
         {
             ID = int.Parse(id);
-            HardwareID = -1;  //we do not write that into the file as every headstage has different ids (including external ref and ground!)
+            HardwareID = MeaLayout.InvalidHardwareID;  //we do not write that into the file as every headstage has different ids (including external ref and ground!)
             Name = electrodeName;
             ArrayIndex = int.Parse(arrayIndex);
             GridColumn = int.Parse(col);
