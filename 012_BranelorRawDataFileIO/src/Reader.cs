@@ -137,12 +137,12 @@ namespace Branelor.RawDataFileIO
                     using (file = new BinaryReader(File.OpenRead(fileName)))
                     {
                         // read file header
-                        string param00 = ReadString("FileID", 50);
-                        int param01 = ReadInt("FileVersion", 50);
+                        string fileID = ReadString("FileID", 50);
+                        int fileVersion = ReadInt("FileVersion", 50);
                         // Returns only the file identifier and version. The identifier is trimmed of
                         // eol, spaces and line breaks.
-                        fileInfo = new InfoFile(param00.Replace(eol, "").TrimEnd(System.Linq.Enumerable.ToArray(" " + '\r' + '\n')),
-                                                param01);
+                        fileInfo = new InfoFile(fileID.Replace(eol, "").TrimEnd(System.Linq.Enumerable.ToArray(" " + '\r' + '\n')),
+                                                fileVersion);
 
                     }
                 }
@@ -1029,7 +1029,7 @@ namespace Branelor.RawDataFileIO
 
             DataTimeStamp chunk = null;
             var timeStamps = new List<TimeStamp>();
-            var timeStamps2 = new List<TimeStamp>();
+            var chunkTimeStamps = new List<TimeStamp>();
             // With stopAtDispatchTo the effective end is the earlier of to and dispatchTo.
             // Example: to 5000, dispatchTo 3000 → 3000.
             long actualTo = stopAtDispatchTo ? Math.Min(to, dispatchTo) : to;
@@ -1044,17 +1044,17 @@ namespace Branelor.RawDataFileIO
                         break;
                     }
 
-                    timeStamps2.Clear();
+                    chunkTimeStamps.Clear();
                     foreach (var ts in chunk.TimeStamps)
                     {
                         // Drops timestamps before from in the chunk the seek landed on. This
                         // filter runs only on chunks that end before actualTo; the final chunk is
                         // filtered only by the upper bound.
                         if (ts.Timestamp < @from) continue;
-                        timeStamps2.Add(ts);
+                        chunkTimeStamps.Add(ts);
                     }
-                    if (timeStamps2.Count > 0)
-                        timeStamps.AddRange(timeStamps2.ToArray());
+                    if (chunkTimeStamps.Count > 0)
+                        timeStamps.AddRange(chunkTimeStamps.ToArray());
                     if (chunk.Last) break;
                 }
 
@@ -1326,7 +1326,7 @@ namespace Branelor.RawDataFileIO
             var actualFrom = new Dictionary<int, long>();
             var dataChunk = new Dictionary<int, DataChunk<T>>();
             var toDelete = new HashSet<int>();
-            var toDelete2 = new HashSet<int>();
+            var endedChannels = new HashSet<int>();
             var remaining = new HashSet<int>();
 
             foreach (var chan in channelIDsArray)
@@ -1360,13 +1360,13 @@ namespace Branelor.RawDataFileIO
                     if (dataChunk[chan] == null)
                     {
                         toDelete.Add(chan);
-                        toDelete2.Add(chan);
+                        endedChannels.Add(chan);
                         continue;
                     }
-                    chunkFrom[chan] = (long)dataChunk[chan].TimeStamp;
+                    chunkFrom[chan] = dataChunk[chan].TimeStamp;
                     // Chunk end time = start + samples * Tick. Example: start 1000, 500 samples,
                     // Tick 100 → 51000; this is exclusive.
-                    chunkTo[chan] = (long)dataChunk[chan].TimeStamp + (long)dataChunk[chan].Data.Length * info.Tick;
+                    chunkTo[chan] = dataChunk[chan].TimeStamp + (long)dataChunk[chan].Data.Length * info.Tick;
                     actualFrom[chan] = chunkFrom[chan];
                     // A chunk ending exactly at from is skipped, because from < chunkTo is
                     // required.
@@ -1387,7 +1387,7 @@ namespace Branelor.RawDataFileIO
             // Phase 2 restarts with all channels except those whose chain ended in phase 1.
             foreach (var chan in channelIDsArray)
                 remaining.Add(chan);
-            remaining.ExceptWith(toDelete2);
+            remaining.ExceptWith(endedChannels);
 
             
             // At position from find start value index and the to value index
@@ -1426,7 +1426,7 @@ namespace Branelor.RawDataFileIO
                     }
                     else
                     {
-                        dataLast[chan] = (int)dataChunk[chan].Data.Length;
+                        dataLast[chan] = dataChunk[chan].Data.Length;
                     }
 
 
@@ -1455,8 +1455,8 @@ namespace Branelor.RawDataFileIO
                         continue;
                     }
 
-                    chunkFrom[chan] = (long)dataChunk[chan].TimeStamp;
-                    chunkTo[chan] = (long)dataChunk[chan].TimeStamp + (long)dataChunk[chan].Data.Length * info.Tick;
+                    chunkFrom[chan] = dataChunk[chan].TimeStamp;
+                    chunkTo[chan] = dataChunk[chan].TimeStamp + (long)dataChunk[chan].Data.Length * info.Tick;
 
                     // The next chunk starts at or after to, so the gathered run is complete.
                     if (to <= chunkFrom[chan])
@@ -1542,8 +1542,8 @@ namespace Branelor.RawDataFileIO
 
                 if (dataChunk == null) return data;
 
-                chunkFrom = (long)dataChunk.TimeStamp;
-                chunkTo = (long)dataChunk.TimeStamp + (long)dataChunk.Data.Length * infoChannel.Tick;
+                chunkFrom = dataChunk.TimeStamp;
+                chunkTo = dataChunk.TimeStamp + (long)dataChunk.Data.Length * infoChannel.Tick;
                 actualFrom = chunkFrom;
             } while (from > chunkTo );
 
@@ -1576,7 +1576,7 @@ namespace Branelor.RawDataFileIO
                 }
                 else
                 {
-                    dataLast = (int)dataChunk.Data.Length;
+                    dataLast = dataChunk.Data.Length;
                 }
 
                 #endregion
@@ -1603,8 +1603,8 @@ namespace Branelor.RawDataFileIO
                     data.Add(actualFrom, values.ToArray());
                     break;
                 }
-                chunkFrom = (long)dataChunk.TimeStamp;
-                chunkTo = (long)dataChunk.TimeStamp + (long)dataChunk.Data.Length * infoChannel.Tick;
+                chunkFrom = dataChunk.TimeStamp;
+                chunkTo = dataChunk.TimeStamp + (long)dataChunk.Data.Length * infoChannel.Tick;
                 if (to <= chunkFrom)
                 {
                     data.Add(actualFrom, values.ToArray());
@@ -1652,8 +1652,8 @@ namespace Branelor.RawDataFileIO
             dataChunk = this.ReadNextAnalog<T>(stream, channelID, infoChannel.RawDataBytes);
             if (dataChunk == null) return data;
 
-            chunkFrom = (long)dataChunk.TimeStamp;
-            chunkTo = (long)dataChunk.TimeStamp + (long)dataChunk.Data.Length * infoChannel.Tick;
+            chunkFrom = dataChunk.TimeStamp;
+            chunkTo = dataChunk.TimeStamp + (long)dataChunk.Data.Length * infoChannel.Tick;
             actualFrom = chunkFrom;
 
             while (true)
@@ -1673,8 +1673,8 @@ namespace Branelor.RawDataFileIO
                     data.Add(actualFrom, values.ToArray());
                     break;
                 }
-                chunkFrom = (long)dataChunk.TimeStamp;
-                chunkTo = (long)dataChunk.TimeStamp + (long)dataChunk.Data.Length * infoChannel.Tick;
+                chunkFrom = dataChunk.TimeStamp;
+                chunkTo = dataChunk.TimeStamp + (long)dataChunk.Data.Length * infoChannel.Tick;
                 // Splits into separate runs at gaps, the same way the range overload does; the
                 // runs are keyed by start time.
                 if (nCurrentChunkTo_InPositionReadUpdate != chunkFrom)
