@@ -57,14 +57,14 @@ namespace Branelor.StimulationTool
             this.toolStripComboBoxMarkerPort.Visible = visible;
         }
 
-        private void toolStrip_ItemClicked(object sender, ToolStripItemClickedEventArgs e)
+        private void toolStripDropDownButtonRetriggerAction_DropDownItemClicked(object sender, ToolStripItemClickedEventArgs e)
         {
             if (this.initializing)
                 return;
 
             // The clicked item's ToString() text must match an enRetriggerAction member name
-            // exactly, or Enum.Parse throws; every tool strip click lands here, so the name has to
-            // match for any item clicked.
+            // exactly, or Enum.Parse throws; only the retrigger drop-down's items land here, and
+            // UpdateToolStrip names each after an enRetriggerAction member.
             settings.RetriggerAction = (SettingsStimulator.enRetriggerAction)Enum.Parse(typeof(SettingsStimulator.enRetriggerAction), e.ClickedItem.ToString());
             UpdateToolStrip();
         }

@@ -296,7 +296,7 @@ namespace Branelor.StimulationTool
             this.toolStripDropDownButtonRetriggerAction.Size = new System.Drawing.Size(29, 25);
             this.toolStripDropDownButtonRetriggerAction.Text = "toolStripDropDownButton1";
             this.toolStripDropDownButtonRetriggerAction.ToolTipText = "Set Mode to start stimulation";
-            this.toolStripDropDownButtonRetriggerAction.DropDownItemClicked += new System.Windows.Forms.ToolStripItemClickedEventHandler(this.toolStrip_ItemClicked);
+            this.toolStripDropDownButtonRetriggerAction.DropDownItemClicked += new System.Windows.Forms.ToolStripItemClickedEventHandler(this.toolStripDropDownButtonRetriggerAction_DropDownItemClicked);
             // 
             // toolStripSeparatorStartStimulusMode
             // 
