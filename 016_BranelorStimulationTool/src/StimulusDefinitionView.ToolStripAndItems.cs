@@ -25,9 +25,9 @@ namespace Branelor.StimulationTool
                     this.toolStripLabelOffset.Text = "Offset [mV]";
                     // Range and Offset are held in units a thousand times finer than the shown mV
                     // or µA, so 5000 becomes 5; the cast truncates, so 1999 shows as 1.
-                    int num1 = (int)(this.settings.Range * 0.001);
-                    this.toolStripNumericUpDownOffset.NumericUpDownControl.Maximum = (Decimal)num1;
-                    this.toolStripNumericUpDownOffset.NumericUpDownControl.Minimum = (Decimal)(-num1);
+                    int rangeMilliVolt = (int)(this.settings.Range * 0.001);
+                    this.toolStripNumericUpDownOffset.NumericUpDownControl.Maximum = (Decimal)rangeMilliVolt;
+                    this.toolStripNumericUpDownOffset.NumericUpDownControl.Minimum = (Decimal)(-rangeMilliVolt);
                     // With a positive-only restriction the offset may not go below zero, so the
                     // minimum is raised after the symmetric limits are set.
                     if (this.settings.OutputRestriction == enOutputRestriciton.PositiveRange)
@@ -38,9 +38,9 @@ namespace Branelor.StimulationTool
                     break;
                 case enOutputMode.Current:
                     this.toolStripLabelOffset.Text = "Offset [µA]";
-                    int num2 = (int)(this.settings.Range * 0.001);
-                    this.toolStripNumericUpDownOffset.NumericUpDownControl.Maximum = (Decimal)num2;
-                    this.toolStripNumericUpDownOffset.NumericUpDownControl.Minimum = (Decimal)(-num2);
+                    int rangeMicroAmpere = (int)(this.settings.Range * 0.001);
+                    this.toolStripNumericUpDownOffset.NumericUpDownControl.Maximum = (Decimal)rangeMicroAmpere;
+                    this.toolStripNumericUpDownOffset.NumericUpDownControl.Minimum = (Decimal)(-rangeMicroAmpere);
                     if (this.settings.OutputRestriction == enOutputRestriciton.PositiveRange)
                         this.toolStripNumericUpDownOffset.NumericUpDownControl.Minimum = 0M;
                     this.toolStripNumericUpDownOffset.NumericUpDownControl.Value = (Decimal)(int)(this.settings.Offset * 0.001);
