@@ -18,7 +18,7 @@ namespace Branelor.StimulationTool
         /// </summary>
         private void UpdateToolStrip()
         {
-            this.toolStripNumericUpDownDeltaAmplitude.NumericUpDownControl.Value = (Decimal)this.settings.AmplitudeFactor;
+            this.toolStripNumericUpDownDeltaAmplitude.NumericUpDownControl.Value = this.settings.AmplitudeFactor;
             switch (this.settings.OutputMode)
             {
                 case enOutputMode.Voltage:
@@ -26,24 +26,24 @@ namespace Branelor.StimulationTool
                     // Range and Offset are held in units a thousand times finer than the shown mV
                     // or µA, so 5000 becomes 5; the cast truncates, so 1999 shows as 1.
                     int rangeMilliVolt = (int)(this.settings.Range * 0.001);
-                    this.toolStripNumericUpDownOffset.NumericUpDownControl.Maximum = (Decimal)rangeMilliVolt;
-                    this.toolStripNumericUpDownOffset.NumericUpDownControl.Minimum = (Decimal)(-rangeMilliVolt);
+                    this.toolStripNumericUpDownOffset.NumericUpDownControl.Maximum = rangeMilliVolt;
+                    this.toolStripNumericUpDownOffset.NumericUpDownControl.Minimum = -rangeMilliVolt;
                     // With a positive-only restriction the offset may not go below zero, so the
                     // minimum is raised after the symmetric limits are set.
                     if (this.settings.OutputRestriction == enOutputRestriciton.PositiveRange)
                         this.toolStripNumericUpDownOffset.NumericUpDownControl.Minimum = 0M;
                     // Value is assigned after Maximum and Minimum, because a NumericUpDown throws
                     // when the value lies outside its current limits.
-                    this.toolStripNumericUpDownOffset.NumericUpDownControl.Value = (Decimal)(int)(this.settings.Offset * 0.001);
+                    this.toolStripNumericUpDownOffset.NumericUpDownControl.Value = (int)(this.settings.Offset * 0.001);
                     break;
                 case enOutputMode.Current:
                     this.toolStripLabelOffset.Text = "Offset [µA]";
                     int rangeMicroAmpere = (int)(this.settings.Range * 0.001);
-                    this.toolStripNumericUpDownOffset.NumericUpDownControl.Maximum = (Decimal)rangeMicroAmpere;
-                    this.toolStripNumericUpDownOffset.NumericUpDownControl.Minimum = (Decimal)(-rangeMicroAmpere);
+                    this.toolStripNumericUpDownOffset.NumericUpDownControl.Maximum = rangeMicroAmpere;
+                    this.toolStripNumericUpDownOffset.NumericUpDownControl.Minimum = -rangeMicroAmpere;
                     if (this.settings.OutputRestriction == enOutputRestriciton.PositiveRange)
                         this.toolStripNumericUpDownOffset.NumericUpDownControl.Minimum = 0M;
-                    this.toolStripNumericUpDownOffset.NumericUpDownControl.Value = (Decimal)(int)(this.settings.Offset * 0.001);
+                    this.toolStripNumericUpDownOffset.NumericUpDownControl.Value = (int)(this.settings.Offset * 0.001);
                     break;
             }
             this.toolStripButtonLoop.BackColor = !this.settings.Loop ? Color.Transparent : Color.LightGreen;
@@ -63,7 +63,7 @@ namespace Branelor.StimulationTool
             }
             if (this.settings.StartMode == SettingsStimulator.enStartMode.Manual)
             {
-                this.toolStripDropDownButtonStartStimulusMode.Image = (System.Drawing.Image)Resources.CMOS_MEA_Control_manual_trigger;
+                this.toolStripDropDownButtonStartStimulusMode.Image = Resources.CMOS_MEA_Control_manual_trigger;
                 // The tooltip dictionary is keyed by the start mode name; a mode without an entry
                 // throws KeyNotFoundException here.
                 this.toolStripDropDownButtonStartStimulusMode.ToolTipText = this.toolTips[this.settings.StartMode.ToString()];
@@ -75,7 +75,7 @@ namespace Branelor.StimulationTool
             }
             else if (this.settings.StartMode == SettingsStimulator.enStartMode.Event)
             {
-                this.toolStripDropDownButtonStartStimulusMode.Image = (System.Drawing.Image)Resources.CMOS_MEA_Control_digital_trigger;
+                this.toolStripDropDownButtonStartStimulusMode.Image = Resources.CMOS_MEA_Control_digital_trigger;
                 this.toolStripDropDownButtonStartStimulusMode.ToolTipText = this.toolTips[this.settings.StartMode.ToString()];
                 this.toolStripLabelStartTriggerPort.Visible = true;
                 this.toolStripComboBoxTriggerPort.Visible = true;
@@ -97,7 +97,7 @@ namespace Branelor.StimulationTool
             }
             else if (this.settings.StartMode == SettingsStimulator.enStartMode.DacqStart)
             {
-                this.toolStripDropDownButtonStartStimulusMode.Image = (System.Drawing.Image)Resources.CMOS_MEA_Control_dacq_24;
+                this.toolStripDropDownButtonStartStimulusMode.Image = Resources.CMOS_MEA_Control_dacq_24;
                 this.toolStripDropDownButtonStartStimulusMode.ToolTipText = this.toolTips[this.settings.StartMode.ToString()];
                 this.toolStripLabelStartTriggerPort.Visible = false;
                 this.toolStripComboBoxTriggerPort.Visible = false;
@@ -114,7 +114,7 @@ namespace Branelor.StimulationTool
             }
             else if (this.settings.StartMode == SettingsStimulator.enStartMode.DigitalInput)
             {
-                this.toolStripDropDownButtonStartStimulusMode.Image = (System.Drawing.Image)Resources.CMOS_MEA_Control_digital_trigger;
+                this.toolStripDropDownButtonStartStimulusMode.Image = Resources.CMOS_MEA_Control_digital_trigger;
                 this.toolStripDropDownButtonStartStimulusMode.ToolTipText = this.toolTips[this.settings.StartMode.ToString()];
                 this.toolStripLabelStartTriggerPort.Visible = true;
                 this.toolStripComboBoxTriggerPort.Visible = true;
@@ -133,7 +133,7 @@ namespace Branelor.StimulationTool
             }
             else if (this.settings.StartMode == SettingsStimulator.enStartMode.Feedback)
             {
-                this.toolStripDropDownButtonStartStimulusMode.Image = (System.Drawing.Image)Resources.CMOS_MEA_Control_digital_trigger;
+                this.toolStripDropDownButtonStartStimulusMode.Image = Resources.CMOS_MEA_Control_digital_trigger;
                 this.toolStripDropDownButtonStartStimulusMode.ToolTipText = this.toolTips[this.settings.StartMode.ToString()];
                 this.toolStripLabelStartTriggerPort.Visible = true;
                 // Feedback shows the port label but hides the port combo box; the label text is
@@ -167,13 +167,13 @@ namespace Branelor.StimulationTool
             }
             // Retrigger actions outside these four leave the previous image in place.
             if (this.settings.RetriggerAction == SettingsStimulator.enRetriggerAction.Ignore)
-                this.toolStripDropDownButtonRetriggerAction.Image = (System.Drawing.Image)Resources.CMOS_MEA_Control_ignore_24;
+                this.toolStripDropDownButtonRetriggerAction.Image = Resources.CMOS_MEA_Control_ignore_24;
             else if (this.settings.RetriggerAction == SettingsStimulator.enRetriggerAction.Stop)
-                this.toolStripDropDownButtonRetriggerAction.Image = (System.Drawing.Image)Resources.CMOS_MEA_Control_stop_24;
+                this.toolStripDropDownButtonRetriggerAction.Image = Resources.CMOS_MEA_Control_stop_24;
             else if (this.settings.RetriggerAction == SettingsStimulator.enRetriggerAction.Gate)
-                this.toolStripDropDownButtonRetriggerAction.Image = (System.Drawing.Image)Resources.CMOS_MEA_Control_gate_24;
+                this.toolStripDropDownButtonRetriggerAction.Image = Resources.CMOS_MEA_Control_gate_24;
             else if (this.settings.RetriggerAction == SettingsStimulator.enRetriggerAction.Restart)
-                this.toolStripDropDownButtonRetriggerAction.Image = (System.Drawing.Image)Resources.CMOS_MEA_Control_restart_24;
+                this.toolStripDropDownButtonRetriggerAction.Image = Resources.CMOS_MEA_Control_restart_24;
             // In Feedback mode the combo box selection follows the feedback port, otherwise the
             // trigger port; an unknown port leaves the previous selection.
             if (this.settings.StartMode == SettingsStimulator.enStartMode.Feedback)
@@ -189,17 +189,17 @@ namespace Branelor.StimulationTool
             {
                 this.toolStripButtonDownload.Checked = false;
                 if (this.toolStrip.Dock == DockStyle.Bottom || this.toolStrip.Dock == DockStyle.Top)
-                    this.toolStripButtonDownload.Image = (System.Drawing.Image)Resources.CMOS_MEA_Control_set_stimulator_red_24px;
+                    this.toolStripButtonDownload.Image = Resources.CMOS_MEA_Control_set_stimulator_red_24px;
                 else
-                    this.toolStripButtonDownload.Image = (System.Drawing.Image)Resources.CMOS_MEA_Control_set_stimulator_red_32px;
+                    this.toolStripButtonDownload.Image = Resources.CMOS_MEA_Control_set_stimulator_red_32px;
             }
             else
             {
                 this.toolStripButtonDownload.Checked = true;
                 if (this.toolStrip.Dock == DockStyle.Bottom || this.toolStrip.Dock == DockStyle.Top)
-                    this.toolStripButtonDownload.Image = (System.Drawing.Image)Resources.CMOS_MEA_Control_set_stimulator_24px;
+                    this.toolStripButtonDownload.Image = Resources.CMOS_MEA_Control_set_stimulator_24px;
                 else
-                    this.toolStripButtonDownload.Image = (System.Drawing.Image)Resources.CMOS_MEA_Control_set_stimulator_32px;
+                    this.toolStripButtonDownload.Image = Resources.CMOS_MEA_Control_set_stimulator_32px;
             }
             // Runs last, after all settings are shown.
             this.EvaluateControlState();
@@ -271,7 +271,7 @@ namespace Branelor.StimulationTool
                         }
                         break;
                 }
-                this.flowLayoutPanelStimulus.Controls.Add((Control)primitiveItem);
+                this.flowLayoutPanelStimulus.Controls.Add(primitiveItem);
                 primitiveItem.MouseDown += new MouseEventHandler(this.PrimitiveItem_MouseDown);
                 primitiveItem.MouseUp += new MouseEventHandler(this.PrimitiveItem_MouseUp);
                 primitiveItem.MouseMove += new MouseEventHandler(this.PrimitiveItem_MouseMove);
@@ -340,7 +340,7 @@ namespace Branelor.StimulationTool
                 primitiveItem.MouseMove += new MouseEventHandler(this.PaletteItem_MouseMove);
                 primitiveItem.MouseEnter += new EventHandler(this.PaletteItem_MouseEnter);
                 primitiveItem.MouseLeave += new EventHandler(this.PaletteItem_MouseLeave);
-                this.flowLayoutPanelPalette.Controls.Add((Control)primitiveItem);
+                this.flowLayoutPanelPalette.Controls.Add(primitiveItem);
             }
         }
 
@@ -376,7 +376,7 @@ namespace Branelor.StimulationTool
             PrimitiveItem primitiveItem = (PrimitiveItem)sender;
             // DoDragDrop blocks until the drop ends, so the lines after it run only once the drag
             // is over.
-            primitiveItem.DoDragDrop((object)primitiveItem, DragDropEffects.Copy | DragDropEffects.Move);
+            primitiveItem.DoDragDrop(primitiveItem, DragDropEffects.Copy | DragDropEffects.Move);
             this.mouseDownOnPrimitiveItem = false;
             // Drops are allowed again here; a press on a loop marker that never becomes a drag
             // leaves AllowDrop off until the next drag.
@@ -407,7 +407,7 @@ namespace Branelor.StimulationTool
             // so dragging never removes them from the palette.
             if (Math.Abs(e.Location.X - this.mouseDownLocation.X) <= 10 && Math.Abs(e.Location.Y - this.mouseDownLocation.Y) <= 10)
                 return;
-            ((PrimitiveItem)sender).DoDragDrop((object)(PrimitiveItem)sender, DragDropEffects.Copy);
+            ((PrimitiveItem)sender).DoDragDrop((PrimitiveItem)sender, DragDropEffects.Copy);
             this.mouseDownOnPaletteItem = false;
         }
     }
