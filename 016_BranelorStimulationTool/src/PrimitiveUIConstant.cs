@@ -94,12 +94,12 @@ namespace Branelor.StimulationTool
         private void OnPrimitiveState(PrimitiveBaseCore.StateEventArgs e)
         {
             PrimitiveBase primitiveBase = e.Primitive as PrimitiveBase;
-            int? num = (primitiveBase != null) ? new int?(primitiveBase.Range) : null;
-            int? num2 = new int?(this.oldRange);
+            int? primitiveRange = (primitiveBase != null) ? new int?(primitiveBase.Range) : null;
+            int? appliedRange = new int?(this.oldRange);
 
             // Recompute the amplitude limits only when the primitive's Range differs from the last
             // one applied.
-            if (!(num.GetValueOrDefault() == num2.GetValueOrDefault() & num.HasValue == num2.HasValue))
+            if (!(primitiveRange.GetValueOrDefault() == appliedRange.GetValueOrDefault() & primitiveRange.HasValue == appliedRange.HasValue))
             {
                 this.oldRange = (((PrimitiveBase)e.Primitive).Range);
                 this.UpdateAmplitudeRange();
@@ -127,7 +127,7 @@ namespace Branelor.StimulationTool
             this.numericUpDownAmplitude.Minimum = -this.numericUpDownAmplitude.Maximum;
         }
 
-        private void numericUpDownAmplitude_ValueChanged(object e, EventArgs p)
+        private void numericUpDownAmplitude_ValueChanged(object sender, EventArgs e)
         {
             if (this.initializing)
             {
@@ -169,7 +169,7 @@ namespace Branelor.StimulationTool
             this.update = true;
         }
 
-        private void numericUpDownDuration_ValueChanged(object e, EventArgs p)
+        private void numericUpDownDuration_ValueChanged(object sender, EventArgs e)
         {
             if (this.initializing)
             {
@@ -179,11 +179,11 @@ namespace Branelor.StimulationTool
             // Snap the microsecond field to a whole number of ticks. Writing the snapped value
             // re-enters this handler, and that call commits it, so this one returns. With a tick
             // of 20, 30 µs becomes 40 µs.
-            var num2 = this.RoundToTick(this.numericUpDownMicroSeconds.Value, this.numericUpDownMicroSeconds.Minimum, this.numericUpDownMicroSeconds.Maximum);
+            var microSecondsOnTick = this.RoundToTick(this.numericUpDownMicroSeconds.Value, this.numericUpDownMicroSeconds.Minimum, this.numericUpDownMicroSeconds.Maximum);
 
-            if ((long)this.numericUpDownMicroSeconds.Value != num2)
+            if ((long)this.numericUpDownMicroSeconds.Value != microSecondsOnTick)
             {
-                this.numericUpDownMicroSeconds.Value = num2;
+                this.numericUpDownMicroSeconds.Value = microSecondsOnTick;
                 return;
             }
 
@@ -192,15 +192,15 @@ namespace Branelor.StimulationTool
                 return;
             }
 
-            var num = (long)this.numericUpDownMicroSeconds.Value;
-            num += 1000L * (long)this.numericUpDownMilliSeconds.Value;
-            num += 1000000L * (long)this.numericUpDownSeconds.Value;
-            num += 60000000L * (long)this.numericUpDownMinutes.Value;
-            num += 3600000000L * (long)this.numericUpDownHours.Value;
+            var duration = (long)this.numericUpDownMicroSeconds.Value;
+            duration += 1000L * (long)this.numericUpDownMilliSeconds.Value;
+            duration += 1000000L * (long)this.numericUpDownSeconds.Value;
+            duration += 60000000L * (long)this.numericUpDownMinutes.Value;
+            duration += 3600000000L * (long)this.numericUpDownHours.Value;
 
             // Raising the minimum above the current value pulls the field up, which re-enters this
             // handler and commits the raised duration.
-            if (num < this.minDuration && (long)this.numericUpDownMicroSeconds.Minimum != this.minDuration)
+            if (duration < this.minDuration && (long)this.numericUpDownMicroSeconds.Minimum != this.minDuration)
             {
                 this.numericUpDownMicroSeconds.Minimum = this.minDuration;
                 return;
@@ -208,17 +208,17 @@ namespace Branelor.StimulationTool
 
             // Below 1 ms the microsecond field may not go under minDuration. From 1 ms upward it
             // may be 0, so 1 ms 0 µs is accepted.
-            if (num < 1000L && (long)this.numericUpDownMicroSeconds.Minimum != this.minDuration)
+            if (duration < 1000L && (long)this.numericUpDownMicroSeconds.Minimum != this.minDuration)
             {
                 this.numericUpDownMicroSeconds.Minimum = this.minDuration;
             }
-            else if (num >= 1000L && (long)this.numericUpDownMicroSeconds.Minimum != 0L)
+            else if (duration >= 1000L && (long)this.numericUpDownMicroSeconds.Minimum != 0L)
             {
                 this.numericUpDownMicroSeconds.Minimum = 0M;
             }
 
-            this.primitive.Length = num;
-            // Refill the fields from the primitive's stored Length rather than from num, so the
+            this.primitive.Length = duration;
+            // Refill the fields from the primitive's stored Length rather than from duration, so the
             // display shows what the primitive holds.
             this.SetDuration(this.primitive.Length);
             // The marker duration is adjusted only after the new Length is set.
@@ -228,26 +228,26 @@ namespace Branelor.StimulationTool
         private long RoundToTick(decimal value, decimal min, decimal max)
         {
             // Round half away from zero to the nearest tick multiple, then clamp to [min, max].
-            var num = (long)(Math.Round(value / (decimal)this.primitive.Tick, MidpointRounding.AwayFromZero) * (decimal)this.primitive.Tick);
-            if (num > max)
+            var rounded = (long)(Math.Round(value / (decimal)this.primitive.Tick, MidpointRounding.AwayFromZero) * (decimal)this.primitive.Tick);
+            if (rounded > max)
             {
-                num = (long)max;
+                rounded = (long)max;
             }
 
-            if (num < min)
+            if (rounded < min)
             {
-                num = (long)min;
+                rounded = (long)min;
             }
 
-            return num;
+            return rounded;
         }
 
-        private void toolStripButtonSaveAsDefault_Click(object e, EventArgs p)
+        private void toolStripButtonSaveAsDefault_Click(object sender, EventArgs e)
         {
             EvtSetDefault?.Invoke(this.primitive);
         }
 
-        private void toolStripButtonMarker_Click(object e, EventArgs p)
+        private void toolStripButtonMarker_Click(object sender, EventArgs e)
         {
             this.primitive.ShowDlgSyncSignalDefinition();
         }
