@@ -583,21 +583,21 @@ namespace Branelor.StimulationTool {
 
     internal void ApplyValues() {
 
-      decimal temp1 = numericUpDownAmplitudePulse1.Value;
-      decimal temp2 = numericUpDownAmplitudePulse2.Value;
+      _ = numericUpDownAmplitudePulse1.Value;
+      _ = numericUpDownAmplitudePulse2.Value;
 
-      decimal temp3 = numericUpDownCycles.Value;
+      _ = numericUpDownCycles.Value;
 
-      decimal temp4 = numericUpDownDeltaAmplitudePulse1.Value;
-      decimal temp5 = numericUpDownDeltaAmplitudePulse2.Value;
-      decimal temp6 = numericUpDownDeltaDurationPause.Value;
-      decimal temp7 = numericUpDownDeltaDurationPulse1.Value;
-      decimal temp8 = numericUpDownDeltaDurationPulse2.Value;
-      decimal temp9 = numericUpDownDurationPause.Value;
-      decimal temp10 = numericUpDownDurationPulse1.Value;
-      decimal temp11 = numericUpDownDurationPulse2.Value;
+      _ = numericUpDownDeltaAmplitudePulse1.Value;
+      _ = numericUpDownDeltaAmplitudePulse2.Value;
+      _ = numericUpDownDeltaDurationPause.Value;
+      _ = numericUpDownDeltaDurationPulse1.Value;
+      _ = numericUpDownDeltaDurationPulse2.Value;
+      _ = numericUpDownDurationPause.Value;
+      _ = numericUpDownDurationPulse1.Value;
+      _ = numericUpDownDurationPulse2.Value;
 
-      decimal temp12 = numericUpDownISI.Value;
+      _ = numericUpDownISI.Value;
     }
 
 

@@ -433,14 +433,14 @@ namespace Branelor.StimulationTool
         /// </summary>
         internal void ApplyValues()
         {
-            var x = numericUpDownAmplitude.Value;
-            var y = numericUpDownCycles.Value;
-            var z = numericUpDownDeltaAmplitude.Value;
-            var z2 = numericUpDownDeltaPeriode.Value;
-            var z3 = numericUpDownISI.Value;
-            var z4 = numericUpDownPeriode.Value;
-            var z5 = numericUpDownPhase.Value;
-            var z6 = numericUpDownShift.Value;
+            _ = numericUpDownAmplitude.Value;
+            _ = numericUpDownCycles.Value;
+            _ = numericUpDownDeltaAmplitude.Value;
+            _ = numericUpDownDeltaPeriode.Value;
+            _ = numericUpDownISI.Value;
+            _ = numericUpDownPeriode.Value;
+            _ = numericUpDownPhase.Value;
+            _ = numericUpDownShift.Value;
             return;
         }
     }
