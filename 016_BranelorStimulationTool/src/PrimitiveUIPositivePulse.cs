@@ -607,7 +607,7 @@ namespace Branelor.StimulationTool
             // negative pause delta forces the cap down to 1.
             if (primitive.DeltaDurationPulse1 < 0 || primitive.DeltaDurationPause < 0)
             {
-                var cnt01 = -1 * (primitive.DurationPulse1 - minPulseDuration);
+                var minimumMinusDuration = -1 * (primitive.DurationPulse1 - minPulseDuration);
 
                 long maximalCyclesConstraintDeltaDurationPulse1;
                 if (primitive.DeltaDurationPulse1 >= 0)
@@ -619,7 +619,7 @@ namespace Branelor.StimulationTool
                     // Both operands are negative here, so the result is (duration - min) /
                     // |delta|, truncated. For example, a duration of 1000, a minimum of 50 and a
                     // delta of -100 give 950/100 = 9 cycles.
-                    maximalCyclesConstraintDeltaDurationPulse1 = (cnt01 / primitive.DeltaDurationPulse1);
+                    maximalCyclesConstraintDeltaDurationPulse1 = (minimumMinusDuration / primitive.DeltaDurationPulse1);
                 }
 
                 var minimalCyclesConstraintDeltaDurationPause = MaxCycles;
@@ -650,17 +650,17 @@ namespace Branelor.StimulationTool
         {
 
             // global minimum constraint
-            var cnt08 = -1 * (primitive.DurationPulse1 - minPulseDuration);
+            var minimumMinusDuration = -1 * (primitive.DurationPulse1 - minPulseDuration);
 
-            long minimumDurationPulse1 = cnt08;
+            long minimumDurationPulse1 = minimumMinusDuration;
 
             if (primitive.Cycles <= 1)
             {
-                minimumDurationPulse1 = cnt08;
+                minimumDurationPulse1 = minimumMinusDuration;
             }
             else
             {
-                minimumDurationPulse1 = cnt08 / primitive.Cycles;
+                minimumDurationPulse1 = minimumMinusDuration / primitive.Cycles;
             }
 
 
