@@ -177,16 +177,16 @@ namespace Branelor.DigitalEventTool
 			{
 				// Bits 0 to 31 are usable; bit 31 turns the mask negative, and it is widened to
 				// long for the comparison.
-				int d = (int)0x01 << bit;
+				int bitMask = 0x01 << bit;
 				// Each changed bit raises its own event, so one sample can produce several
 				// detections of the same event ID.
-				if ((value & d) > (prevValue & d))
+				if ((value & bitMask) > (prevValue & bitMask))
 					EvtDetect?.Invoke(new DetectEventArgs(eventID, timeStamp, 0, value));
 			}
 			foreach (int bit in lowBits[eventID])
 			{
-				int d = (int)0x01 << bit;
-				if ((value & d) < (prevValue & d))
+				int bitMask = 0x01 << bit;
+				if ((value & bitMask) < (prevValue & bitMask))
 					EvtDetect?.Invoke(new DetectEventArgs(eventID, timeStamp, 0, value));
 			}
 		}
@@ -196,21 +196,21 @@ namespace Branelor.DigitalEventTool
 		/// </summary>
 		private void CompareLevel(int eventID, long timeStamp, uint value)
 		{
-			int num = 0;
+			int matchingBits = 0;
 			foreach (int bit in highBits[eventID])
 			{
-				int d = (int)0x01 << bit;
-				if ((value & d) > 0)
-					num++;
+				int bitMask = 0x01 << bit;
+				if ((value & bitMask) > 0)
+					matchingBits++;
 			}
 			foreach (int bit in lowBits[eventID])
 			{
-				int d = (int)0x01 << bit;
-				if ((value & d) == 0)
-					num++;
+				int bitMask = 0x01 << bit;
+				if ((value & bitMask) == 0)
+					matchingBits++;
 			}
 			// With no listed bits both counts are 0, so the pattern always matches and fires once.
-			if (num == highBits[eventID].Count + lowBits[eventID].Count)
+			if (matchingBits == highBits[eventID].Count + lowBits[eventID].Count)
 			{
 				// Fires only on entry into the pattern; it must be left for at least one sample
 				// before it can fire again.
