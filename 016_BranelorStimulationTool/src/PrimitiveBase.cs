@@ -268,22 +268,22 @@ namespace Branelor.StimulationTool
         /// </summary>
         public long GetMarkerMaxDurationOffsetSum()
         {
-            long x = long.MaxValue;
+            long shortestCycle = long.MaxValue;
 
             for (int i = 0; i < Cycles; i++)
             {
-                if (DurationOfCycle(i) < x)
+                if (DurationOfCycle(i) < shortestCycle)
                 {
-                    x = DurationOfCycle(i);
+                    shortestCycle = DurationOfCycle(i);
                 }
             }
 
-            if (x < GetMarkerMinOnOffTime())
+            if (shortestCycle < GetMarkerMinOnOffTime())
             {
                 MarkerSignalRepeat = false;
             }
 
-            return Math.Max(0, x - GetMarkerMinOnOffTime());
+            return Math.Max(0, shortestCycle - GetMarkerMinOnOffTime());
         }
 
         public long GetMarkerMinOnOffTime()
@@ -307,10 +307,10 @@ namespace Branelor.StimulationTool
         /// </summary>
         public void AdjustMarkerSignalDuration()
         {
-            long x = MarkerSignalOffset + MarkerSignalDuration;
-            long m = GetMarkerMaxDurationOffsetSum();
+            long offsetPlusDuration = MarkerSignalOffset + MarkerSignalDuration;
+            long room = GetMarkerMaxDurationOffsetSum();
 
-            if (x > m)
+            if (offsetPlusDuration > room)
             {
                 long minSum = MarkerSignalOffset + GetMarkerMinOnOffTime();
                 long maxD = GetMarkerMaxDurationOffsetSum();
