@@ -897,8 +897,7 @@ namespace Branelor.StimulationTool {
         private void ToolStripButtonExternalStimulation_OnCheckStateChanged(Object sender, EventArgs e) {
             // Suppressed while SetExternalStimulationEnabled sets the checkbox programmatically,
             // so a host update is not echoed back as a user action.
-            bool preventControlActionLocal = this.preventControlAction;
-            if (!preventControlActionLocal) {
+            if (!this.preventControlAction) {
                 this.ExternaStimulationEnabled(this.CheckBoxExternalStimulation.Checked);
                 this.UpdateGuiState();
             }
