@@ -14,7 +14,7 @@ namespace Branelor.StimulationTool
     /// Dropping from another panel, the palette, inserts a copy of the dragged item at the drop
     /// position. Dropping within the same panel only moves the dragged item.
     /// </summary>
-    private void primitiveItemsTableLayoutPanel_DragDrop(object sender, DragEventArgs e)
+    private void flowLayoutPanelStimulus_DragDrop(object sender, DragEventArgs e)
     {
       PrimitiveItem item = (PrimitiveItem)e.Data.GetData(typeof(PrimitiveItem));
 
@@ -301,7 +301,7 @@ namespace Branelor.StimulationTool
     /// <summary>
     /// The effect set here is replaced by Move on each DragOver that follows.
     /// </summary>
-    private void primitiveItemsTableLayoutPanel_DragEnter(object sender, DragEventArgs e)
+    private void DropTarget_DragEnter(object sender, DragEventArgs e)
     {
       e.Effect = DragDropEffects.Copy;
     }
@@ -310,7 +310,7 @@ namespace Branelor.StimulationTool
     /// Dropping an item here deletes it from the stimulus. For a loop marker, the matching marker
     /// is deleted too.
     /// </summary>
-    private void flowLayoutPanelStimulation_DragDrop(object sender, DragEventArgs e)
+    private void panelTrash_DragDrop(object sender, DragEventArgs e)
     {
       PrimitiveItem item = (PrimitiveItem)e.Data.GetData(typeof(PrimitiveItem));
 
@@ -330,9 +330,9 @@ namespace Branelor.StimulationTool
 
           // counterPartItem is reset on every non-matching pass, so after the loop it is null
           // unless a marker with counterPartID was found.
-          foreach (object importedControl in parent.Controls)
+          foreach (object control in parent.Controls)
           {
-            counterPartItem = importedControl as PrimitiveItem;
+            counterPartItem = control as PrimitiveItem;
             if (counterPartItem != null && counterPartItem.Primitive is PrimitiveLoopMarker && ((PrimitiveLoopMarker)(counterPartItem).Primitive).ID == counterPartID)
             {
               break;
@@ -369,7 +369,7 @@ namespace Branelor.StimulationTool
       }
     }
 
-    private void primitiveItemsTableLayoutPanel_DragOver(object sender, DragEventArgs e)
+    private void DropTarget_DragOver(object sender, DragEventArgs e)
     {
       e.Effect = DragDropEffects.Move;
     }

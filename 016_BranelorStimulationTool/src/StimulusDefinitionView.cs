@@ -169,10 +169,10 @@ namespace Branelor.StimulationTool
             this.settings.EvtOutputRestriction += HandlerOutputRestriction;
 
             // Initialize view UI data context and event handlers for D&D.
-            flowLayoutPanelStimulus.DragEnter += primitiveItemsTableLayoutPanel_DragEnter;
-            flowLayoutPanelStimulus.DragDrop += primitiveItemsTableLayoutPanel_DragDrop;
-            panelTrash.DragEnter += primitiveItemsTableLayoutPanel_DragEnter;
-            panelTrash.DragDrop += flowLayoutPanelStimulation_DragDrop;
+            flowLayoutPanelStimulus.DragEnter += DropTarget_DragEnter;
+            flowLayoutPanelStimulus.DragDrop += flowLayoutPanelStimulus_DragDrop;
+            panelTrash.DragEnter += DropTarget_DragEnter;
+            panelTrash.DragDrop += panelTrash_DragDrop;
 
             // lineSync is added before lineStimulus, so the stimulus trace is drawn on top of the
             // marker.
