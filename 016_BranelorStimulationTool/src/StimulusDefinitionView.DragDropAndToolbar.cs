@@ -299,7 +299,7 @@ namespace Branelor.StimulationTool
     }
 
     /// <summary>
-    /// The effect set here is replaced by Move on each DragOver that follows.
+    /// DropTarget_DragOver is attached to no panel, so the Copy set here holds for the whole drag.
     /// </summary>
     private void DropTarget_DragEnter(object sender, DragEventArgs e)
     {
