@@ -357,7 +357,7 @@ namespace Branelor.StimulationTool
         private void PrimitiveItem_MouseDown(object sender, MouseEventArgs e)
         {
             // While a loop marker is pressed, drops onto the stimulus panel are turned off; the
-            // MouseMove handler turns them back on after a drag.
+            // MouseMove handler turns them back on after a drag, the MouseUp handler otherwise.
             if (((PrimitiveItem)sender).Primitive as PrimitiveLoopMarker != null)
                 this.flowLayoutPanelStimulus.AllowDrop = false;
             this.mouseDownOnPrimitiveItem = true;
@@ -378,8 +378,8 @@ namespace Branelor.StimulationTool
             // is over.
             primitiveItem.DoDragDrop(primitiveItem, DragDropEffects.Copy | DragDropEffects.Move);
             this.mouseDownOnPrimitiveItem = false;
-            // Drops are allowed again here; a press on a loop marker that never becomes a drag
-            // leaves AllowDrop off until the next drag.
+            // Drops are allowed again here; after a press that never becomes a drag,
+            // PrimitiveItem_MouseUp allows them again.
             this.flowLayoutPanelStimulus.AllowDrop = true;
         }
 
