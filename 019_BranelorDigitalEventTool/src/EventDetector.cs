@@ -73,7 +73,7 @@ namespace Branelor.DigitalEventTool
 		/// Guards the lookup tables, which are read by DoWork and rebuilt by Reset, possibly on
 		/// different threads.
 		/// </summary>
-		private readonly object reset = new object();
+		private readonly object resetLock = new object();
 		private List<int> eventIDs = new List<int>();
 		private readonly Dictionary<int, EventDefinition> eventDefinitions = new Dictionary<int, EventDefinition>();
 		
@@ -87,7 +87,7 @@ namespace Branelor.DigitalEventTool
 		/// </summary>
 		private void Reset()
 		{
-			lock (reset)
+			lock (resetLock)
 			{
 				eventIDs.Clear();
 				combineModes.Clear();
@@ -128,7 +128,7 @@ namespace Branelor.DigitalEventTool
 					// The first sample is stamped with the packet's From time and each later one
 					// with Tick added, e.g. From 1000 and Tick 10 give 1000, 1010, 1020.
 					long timeStamp = packet[rawDataStreamKey].From;
-					lock (reset)
+					lock (resetLock)
 					{
 						for (int i = 0; i < value.Length; i++)
 						{
