@@ -73,7 +73,7 @@ namespace Branelor.DigitalEventTool
 		/// Guards the lookup tables, which are read by DoWork and rebuilt by Reset, possibly on
 		/// different threads.
 		/// </summary>
-		private readonly object reset = new object();
+		private readonly object resetLock = new object();
 		private List<int> eventIDs = new List<int>();
 		private readonly Dictionary<int, EventDefinition> eventDefinitions = new Dictionary<int, EventDefinition>();
 		
@@ -87,7 +87,7 @@ namespace Branelor.DigitalEventTool
 		/// </summary>
 		private void Reset()
 		{
-			lock (reset)
+			lock (resetLock)
 			{
 				eventIDs.Clear();
 				combineModes.Clear();
@@ -128,7 +128,7 @@ namespace Branelor.DigitalEventTool
 					// The first sample is stamped with the packet's From time and each later one
 					// with Tick added, e.g. From 1000 and Tick 10 give 1000, 1010, 1020.
 					long timeStamp = packet[rawDataStreamKey].From;
-					lock (reset)
+					lock (resetLock)
 					{
 						for (int i = 0; i < value.Length; i++)
 						{
@@ -177,16 +177,16 @@ namespace Branelor.DigitalEventTool
 			{
 				// Bits 0 to 31 are usable; bit 31 turns the mask negative, and it is widened to
 				// long for the comparison.
-				int d = (int)0x01 << bit;
+				int bitMask = 0x01 << bit;
 				// Each changed bit raises its own event, so one sample can produce several
 				// detections of the same event ID.
-				if ((value & d) > (prevValue & d))
+				if ((value & bitMask) > (prevValue & bitMask))
 					EvtDetect?.Invoke(new DetectEventArgs(eventID, timeStamp, 0, value));
 			}
 			foreach (int bit in lowBits[eventID])
 			{
-				int d = (int)0x01 << bit;
-				if ((value & d) < (prevValue & d))
+				int bitMask = 0x01 << bit;
+				if ((value & bitMask) < (prevValue & bitMask))
 					EvtDetect?.Invoke(new DetectEventArgs(eventID, timeStamp, 0, value));
 			}
 		}
@@ -196,21 +196,21 @@ namespace Branelor.DigitalEventTool
 		/// </summary>
 		private void CompareLevel(int eventID, long timeStamp, uint value)
 		{
-			int num = 0;
+			int matchingBits = 0;
 			foreach (int bit in highBits[eventID])
 			{
-				int d = (int)0x01 << bit;
-				if ((value & d) > 0)
-					num++;
+				int bitMask = 0x01 << bit;
+				if ((value & bitMask) > 0)
+					matchingBits++;
 			}
 			foreach (int bit in lowBits[eventID])
 			{
-				int d = (int)0x01 << bit;
-				if ((value & d) == 0)
-					num++;
+				int bitMask = 0x01 << bit;
+				if ((value & bitMask) == 0)
+					matchingBits++;
 			}
 			// With no listed bits both counts are 0, so the pattern always matches and fires once.
-			if (num == highBits[eventID].Count + lowBits[eventID].Count)
+			if (matchingBits == highBits[eventID].Count + lowBits[eventID].Count)
 			{
 				// Fires only on entry into the pattern; it must be left for at least one sample
 				// before it can fire again.
