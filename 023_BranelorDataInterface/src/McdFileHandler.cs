@@ -141,7 +141,7 @@ namespace Branelor.DataInterface
             this.fileStartTimeStampTicks = startTime.GetLocalDateTimeTicks();
             startTime.Dispose();
             CMC_LayoutNet layout = this.fileNet.GetLayout();
-            McdFileInfo mcdFileInfo1 = new McdFileInfo();
+            McdFileInfo fileInfo = new McdFileInfo();
             string meaSourceName;
             // Source type 0, or type 3 when the first MEA is named "Headstage", gets a linear
             // layout sized from the channel count. Other sources are mapped by MEA name.
@@ -209,18 +209,18 @@ namespace Branelor.DataInterface
             int versionMajorLow = this.fileNet.GetSoftwareVersionMajor() & (int)ushort.MaxValue;
             int versionMinorHigh = this.fileNet.GetSoftwareVersionMinor() >> 16;
             int versionMinorLow = this.fileNet.GetSoftwareVersionMinor() & (int)ushort.MaxValue;
-            mcdFileInfo1.SwVersion = string.Format("{0:d}.{1:d}.{2:d}.{3:d}", versionMajorHigh, versionMajorLow, versionMinorHigh, versionMinorLow);
+            fileInfo.SwVersion = string.Format("{0:d}.{1:d}.{2:d}.{3:d}", versionMajorHigh, versionMajorLow, versionMinorHigh, versionMinorLow);
             this.streamSettingsPersistent.RecorderDataFileSettings.SwVersion = string.Format("{0:d}.{1:d}.{2:d}.{3:d}", versionMajorHigh, versionMajorLow, versionMinorHigh, versionMinorLow);
-            mcdFileInfo1.DataSource = this.fileNet.GetDataSourceName();
+            fileInfo.DataSource = this.fileNet.GetDataSourceName();
             this.streamSettingsPersistent.RecorderDataFileSettings.DataSource = this.fileNet.GetDataSourceName();
-            CMC_TimeStampNet startTime1 = this.fileNet.GetStartTime();
+            CMC_TimeStampNet recordingStartTime = this.fileNet.GetStartTime();
             CMC_TimeStampNet stopTime = this.fileNet.GetStopTime();
-            mcdFileInfo1.StartTime = startTime1.GetLocalDateTime();
-            mcdFileInfo1.StopTime = stopTime.GetLocalDateTime();
-            recordingHeader.TimeStamp = startTime1.GetLocalDateTimeTicks();
+            fileInfo.StartTime = recordingStartTime.GetLocalDateTime();
+            fileInfo.StopTime = stopTime.GetLocalDateTime();
+            recordingHeader.TimeStamp = recordingStartTime.GetLocalDateTimeTicks();
             // Ticks are 100 ns, so dividing by 10 gives the duration in microseconds.
-            recordingHeader.Duration = (stopTime.GetLocalDateTimeTicks() - startTime1.GetLocalDateTimeTicks()) / 10L;
-            this.streamSettingsPersistent.RecorderDataFileSettings.DateTimeRecorderStart = startTime1.GetLocalDateTime();
+            recordingHeader.Duration = (stopTime.GetLocalDateTimeTicks() - recordingStartTime.GetLocalDateTimeTicks()) / 10L;
+            this.streamSettingsPersistent.RecorderDataFileSettings.DateTimeRecorderStart = recordingStartTime.GetLocalDateTime();
             this.streamSettingsPersistent.RecorderDataFileSettings.DateTimeRecorderStop = stopTime.GetLocalDateTime();
             this.streamSettingsPersistent.RecorderDataFileSettings.TimeOffsetFirstRecordedData = long.MinValue;
             this.streamSettingsPersistent.RecorderDataFileSettings.TimeOffsetLastRecordedData = long.MinValue;
@@ -228,9 +228,9 @@ namespace Branelor.DataInterface
             int recordingModeNet = this.fileNet.GetRecordingMode();
             int sweepCount = this.fileNet.GetSweepCount();
             if (recordingModeNet == 0)
-                mcdFileInfo1.IsTriggeredFile = sweepCount > 1;
+                fileInfo.IsTriggeredFile = sweepCount > 1;
             else if (recordingModeNet == 1)
-                mcdFileInfo1.IsTriggeredFile = true;
+                fileInfo.IsTriggeredFile = true;
             string message = string.Empty;
             MeaLayout mea = null;
             // With an unknown MEA no layout is loaded and no streams are read.
@@ -240,7 +240,7 @@ namespace Branelor.DataInterface
                 string meaLayoutPath = this.buildPathOfMeaLayout(this.configFilePath, meaSourceName);
                 mea = new MeaLayout();
                 mea.Load(meaLayoutPath);
-                mcdFileInfo1.MeaName = mea.MeaName;
+                fileInfo.MeaName = mea.MeaName;
 
                 //iterate over file's streams, find all relevant streams
                 for (int ch = 0; ch < this.fileNet.GetStreamCount(); ++ch)
@@ -289,10 +289,10 @@ namespace Branelor.DataInterface
                         
                         streamSettingsPersistent.AllSettings.Add(eSds);
 
-                        mcdFileInfo1.TotalElectrodeChannels =hwIdsInMea.Count;
-                        mcdFileInfo1.SelectedElectrodeChannels = electrodeIDs.Count;
-                        mcdFileInfo1.ElectrodeSampleRate = Convert.ToDecimal(tmpStream.GetSampleRate());
-                        mcdFileInfo1.ElectrodeRawData = true;
+                        fileInfo.TotalElectrodeChannels =hwIdsInMea.Count;
+                        fileInfo.SelectedElectrodeChannels = electrodeIDs.Count;
+                        fileInfo.ElectrodeSampleRate = Convert.ToDecimal(tmpStream.GetSampleRate());
+                        fileInfo.ElectrodeRawData = true;
 
                         if (!loadingFileList)
                         {
@@ -347,10 +347,10 @@ namespace Branelor.DataInterface
                         
                         streamSettingsPersistent.AllSettings.Add(aSds);
 
-                        mcdFileInfo1.TotalAnalogChannels = availableHwIds.Count;
-                        mcdFileInfo1.SelectedAnalogChannels = electrodeIDs.Count;
-                        mcdFileInfo1.AnalogSampleRate = Convert.ToDecimal(tmpStream.GetSampleRate());
-                        mcdFileInfo1.AnalogRawData = true;
+                        fileInfo.TotalAnalogChannels = availableHwIds.Count;
+                        fileInfo.SelectedAnalogChannels = electrodeIDs.Count;
+                        fileInfo.AnalogSampleRate = Convert.ToDecimal(tmpStream.GetSampleRate());
+                        fileInfo.AnalogRawData = true;
 
                         if (!loadingFileList)
                         {
@@ -396,10 +396,10 @@ namespace Branelor.DataInterface
 
                         streamSettingsPersistent.AllSettings.Add(diSds);
 
-                        mcdFileInfo1.TotalDigitalChannels = availableDigitalHwIds.Count;
-                        mcdFileInfo1.SelectedDigitalChannels = electrodeIDs.Count;
-                        mcdFileInfo1.DigitalSampleRate = Convert.ToDecimal(tmpStream.GetSampleRate());
-                        mcdFileInfo1.DigitalRawData = true;
+                        fileInfo.TotalDigitalChannels = availableDigitalHwIds.Count;
+                        fileInfo.SelectedDigitalChannels = electrodeIDs.Count;
+                        fileInfo.DigitalSampleRate = Convert.ToDecimal(tmpStream.GetSampleRate());
+                        fileInfo.DigitalRawData = true;
 
                         if (!loadingFileList)
                         {
@@ -459,7 +459,7 @@ namespace Branelor.DataInterface
                             }
                         }
 
-                        mcdFileInfo1.HasTriggerEvents = true;
+                        fileInfo.HasTriggerEvents = true;
                     }
 
                     //electrode filter
@@ -503,7 +503,7 @@ namespace Branelor.DataInterface
                             
                             streamSettingsPersistent.AllSettings.Add(fltSDS);
 
-                            mcdFileInfo1.FilterData = true;
+                            fileInfo.FilterData = true;
 
                             if (!loadingFileList)
                             {
@@ -554,7 +554,7 @@ namespace Branelor.DataInterface
 
                             streamSettingsPersistent.AllSettings.Add(fltSDS);
 
-                            mcdFileInfo1.FilterData = true;
+                            fileInfo.FilterData = true;
 
                             if (!loadingFileList)
                             {
@@ -628,7 +628,7 @@ namespace Branelor.DataInterface
                         streamSettingsPersistent.AllSettings.Add(sds);
                         streamSettingsPersistent.AllSettings.Add(sdst);
 
-                        mcdFileInfo1.SpikeCutoutData = true;
+                        fileInfo.SpikeCutoutData = true;
 
                         //hardware id manager
                         bufferIndexToHwid.Add(sds.StreamID.Guid, new Dictionary<int, int>());
@@ -754,27 +754,27 @@ namespace Branelor.DataInterface
                             if (!loadingFileList)
                                 SetRecordingHeaderNumberOfEvents(setting, recordingHeader);
                         }
-                        mcdFileInfo1.HasTriggerEvents = true;
+                        fileInfo.HasTriggerEvents = true;
                     }
                 }
             }
             else
-                mcdFileInfo1.MeaName = meaSourceName;
-            mcdFileInfo1.SpikeCutoutToolTip = string.Empty;
+                fileInfo.MeaName = meaSourceName;
+            fileInfo.SpikeCutoutToolTip = string.Empty;
             for (int index = 0; index < spikeBufferNames.Count; ++index)
             {
                 if (index == 0)
-                    mcdFileInfo1.SpikeCutoutToolTip += spikeBufferNames[index];
+                    fileInfo.SpikeCutoutToolTip += spikeBufferNames[index];
                 else
-                    mcdFileInfo1.SpikeCutoutToolTip = mcdFileInfo1.SpikeCutoutToolTip + "\n" + spikeBufferNames[index];
+                    fileInfo.SpikeCutoutToolTip = fileInfo.SpikeCutoutToolTip + "\n" + spikeBufferNames[index];
             }
-            mcdFileInfo = mcdFileInfo1;
+            mcdFileInfo = fileInfo;
             // Problems with stream sizes are gathered and returned together. In that case FileHdr
             // is left unset.
             if (message != string.Empty)
                 return ResultTuple.CreateFailTuple(message);
             this.FileHdr = new FileHeader();
-            return this.DefineFileInformation(mea, startTime1.GetLocalDateTime(), startTime1.GetLocalDateTimeTicks(), mcdFileInfo1.SwVersion);
+            return this.DefineFileInformation(mea, recordingStartTime.GetLocalDateTime(), recordingStartTime.GetLocalDateTimeTicks(), fileInfo.SwVersion);
         }
 
         private void InitializeRecordingHeader(RecordingHeader recordingHeader)

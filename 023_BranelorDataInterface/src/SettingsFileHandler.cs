@@ -63,9 +63,9 @@ namespace Branelor.DataInterface
           {
             originalFileName = GetOriginalFileName(doc.Root);
           }
-          catch (NullReferenceException ex1)
+          catch (NullReferenceException ex)
           {
-            Trace.TraceWarning("LoadOriginalFilename failed: " + ex1.Message);
+            Trace.TraceWarning("LoadOriginalFilename failed: " + ex.Message);
           }
         }
         return res;
@@ -75,10 +75,10 @@ namespace Branelor.DataInterface
         originalFileName = string.Empty;
         return ResultTuple.CreateFailTuple("Invalid settings file data format in file: " + settingsPath + "\n" + ex.Message);
       }
-      catch (NullReferenceException ex1)
+      catch (NullReferenceException ex)
       {
         originalFileName = string.Empty;
-        return ResultTuple.CreateFailTuple("Null reference in file: " + settingsPath + "\n" + ex1.Message);
+        return ResultTuple.CreateFailTuple("Null reference in file: " + settingsPath + "\n" + ex.Message);
       }
       catch (Exception ex)
       {
