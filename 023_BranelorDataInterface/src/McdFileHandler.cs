@@ -206,9 +206,9 @@ namespace Branelor.DataInterface
                 meaSourceName = this.translateMEANameFromDataFile(layout.GetNameOfConfigMEA((ushort)0));
             // Each 32-bit version word holds two 16-bit parts. For example, 0x00020003 gives 2.3.
             int versionMajorHigh = this.fileNet.GetSoftwareVersionMajor() >> 16;
-            int versionMajorLow = this.fileNet.GetSoftwareVersionMajor() & (int)ushort.MaxValue;
+            int versionMajorLow = this.fileNet.GetSoftwareVersionMajor() & ushort.MaxValue;
             int versionMinorHigh = this.fileNet.GetSoftwareVersionMinor() >> 16;
-            int versionMinorLow = this.fileNet.GetSoftwareVersionMinor() & (int)ushort.MaxValue;
+            int versionMinorLow = this.fileNet.GetSoftwareVersionMinor() & ushort.MaxValue;
             fileInfo.SwVersion = string.Format("{0:d}.{1:d}.{2:d}.{3:d}", versionMajorHigh, versionMajorLow, versionMinorHigh, versionMinorLow);
             this.streamSettingsPersistent.RecorderDataFileSettings.SwVersion = string.Format("{0:d}.{1:d}.{2:d}.{3:d}", versionMajorHigh, versionMajorLow, versionMinorHigh, versionMinorLow);
             fileInfo.DataSource = this.fileNet.GetDataSourceName();
@@ -1231,7 +1231,7 @@ namespace Branelor.DataInterface
                 newInfoChannel.ADZero = 0;
                 // Sample period in microseconds. For example, 25000 Hz gives 40.
                 newInfoChannel.Tick =
-                    (long) ((decimal) 1000000 / newStreamSettingsEntity.PhysicalUnitInfoHandler.GetSampleRate());
+                    (long) (1000000 / newStreamSettingsEntity.PhysicalUnitInfoHandler.GetSampleRate());
                 // "V" keeps its exponent, "unknown" gives an unknown unit that keeps its exponent,
                 // and anything else gives an unknown unit with exponent 0.
                 newInfoChannel.Unit = newStreamSettingsEntity.PhysicalUnitInfoHandler.Unit != "V"
@@ -1498,7 +1498,7 @@ namespace Branelor.DataInterface
             int length = size / 2;
             int[] values = new int[length];
             for (int index = 0; index < length; ++index)
-                values[index] = (int)((ushort)arrData[index]) - arrAdZero;
+                values[index] = (ushort)arrData[index] - arrAdZero;
             return values;
         }
 
