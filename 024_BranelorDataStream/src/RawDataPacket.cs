@@ -38,8 +38,8 @@ namespace	Branelor.DataStream
 			// Indices round up so the copy starts at the first sample at or after firstTs;
 			// lastIndex is the last sample strictly before lastTs. With From 0, tick 10: 25..60
 			// gives indices 3..5.
-			int firstIndex = (int)System.Math.Ceiling((double)((firstTs - From)) / (double)(tick));
-			int lastIndex = (int)System.Math.Ceiling((double)((lastTs - From - tick)) / (double)(tick));
+			int firstIndex = (int)System.Math.Ceiling((double)(firstTs - From) / tick);
+			int lastIndex = (int)System.Math.Ceiling((double)(lastTs - From - tick) / tick);
 
 			RawDataPacket<T> packet = null;
 

@@ -58,7 +58,7 @@ namespace WelraTra.Helper.Extensions {
           // Adding 0.5 with the sign of the value and then truncating rounds halves away from
           // zero, e.g. 2.345 with two decimals gives 234.5 + 0.5 = 235, truncated and divided back
           // to 2.35. Casting NaN, infinity or values outside the decimal range to decimal throws.
-          return (double)(Decimal.Truncate(((decimal)value) * multiplier + ((decimal)0.5M * signo)) / multiplier);
+          return (double)(Decimal.Truncate(((decimal)value) * multiplier + (0.5M * signo)) / multiplier);
       }
 
       // Reached only for MidpointRounding values other than the two handled, which come back
