@@ -373,8 +373,8 @@ namespace JaldeVia
 
             Disconnect();
 
-            // Both queues are shut down, but Start creates only the one that matches the data
-            // mode. The other one may be null here.
+            // Both queues are shut down. Start replaces only the one that matches the data mode;
+            // the other is idle, and stopping it does no harm.
             dataQueueI.Break();
             dataQueueI.Finish();
 
