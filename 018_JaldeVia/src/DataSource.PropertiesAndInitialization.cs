@@ -360,9 +360,9 @@ namespace JaldeVia {
 
 		public DataSourceFeedbackFunctions DataSourceFeedbackFunctions => dataSourceFeedbackFunctions;
 
-		private Action<int> am;
-		private Action<DeviceErrorArgs> an;
-		private DataQueueWatchdogEventHandler ao;
+		private Action<int> dataLossHandlers;
+		private Action<DeviceErrorArgs> deviceErrorHandlers;
+		private DataQueueWatchdogEventHandler watchdogHandlers;
 
 		/// <summary>
 		/// event will be called, when data loss is detected
@@ -372,10 +372,10 @@ namespace JaldeVia {
 			add {
 				// Public events forward to the backing delegates, so subscribers attached here are
 				// the ones raised internally.
-				this.am += value;
+				this.dataLossHandlers += value;
 			}
 			remove {
-				this.am -= value;
+				this.dataLossHandlers -= value;
 			}
 		}
 
@@ -384,18 +384,18 @@ namespace JaldeVia {
 		/// </summary>
 		public event Action<DeviceErrorArgs> EvtDeviceError {
 			add {
-				this.an += value;
+				this.deviceErrorHandlers += value;
 			}
 			remove {
-				this.an -= value;
+				this.deviceErrorHandlers -= value;
 			}
 		}
 		public event DataQueueWatchdogEventHandler EvtWatchdog {
 			add {
-				ao += value;
+				watchdogHandlers += value;
 			}
 			remove {
-				ao -= value;
+				watchdogHandlers -= value;
 			}
 		}
 
@@ -552,11 +552,11 @@ namespace JaldeVia {
 		#region PRIVATE METHODS
 
 		void dataQueueI_EvtWatchdog(object sender, DataQueueWatchdog e) {
-			ao?.Invoke(this, e);
+			watchdogHandlers?.Invoke(this, e);
 		}
 
 		void dataQueueUS_EvtWatchdog(object sender, DataQueueWatchdog e) {
-			ao?.Invoke(this, e);
+			watchdogHandlers?.Invoke(this, e);
 		}
 
 		/// <summary>

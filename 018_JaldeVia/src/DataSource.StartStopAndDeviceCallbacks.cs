@@ -407,16 +407,16 @@ namespace JaldeVia
                     {
                         int total    = Int32.Parse(m.Groups[1].Value);
                         int lost     = Int32.Parse(m.Groups[2].Value);
-                        am?.Invoke(total - lost);
+                        dataLossHandlers?.Invoke(total - lost);
                     }
                     catch (Exception)
                     {
-                        am?.Invoke(0);
+                        dataLossHandlers?.Invoke(0);
                     }
                 }
                 else
                 {
-                    am?.Invoke(0);
+                    dataLossHandlers?.Invoke(0);
                 }
             }
             else if (!isQualityEvent && !isOverflowMessage)
@@ -426,7 +426,7 @@ namespace JaldeVia
                     SyncStop(EnReasonForStop.Error);
                 }
 
-                an?.Invoke(new DeviceErrorArgs(0, "Data Acquisition stopped because of Device Error: " + funcName));
+                deviceErrorHandlers?.Invoke(new DeviceErrorArgs(0, "Data Acquisition stopped because of Device Error: " + funcName));
             }
         }
 
