@@ -573,13 +573,13 @@ namespace JaldeVia
         /// Maps receiver index 0 or 1 and head stage index 0 to 3 to a data acquisition group. Any
         /// other combination falls back to DacqChannelGroup1H1.
         /// </summary>
-        private W2100DacqGroupChannelEnumNet GetAudioChannel(int recv163, int hs)
+        private W2100DacqGroupChannelEnumNet GetAudioChannel(int receiver, int hs)
         {
             switch (hs)
             {
                 case 0:
                     {
-                        switch (recv163)
+                        switch (receiver)
                         {
                             case 0:
                                 return W2100DacqGroupChannelEnumNet.DacqChannelGroup1H1;
@@ -590,7 +590,7 @@ namespace JaldeVia
                     }
                 case 1:
                     {
-                        switch (recv163)
+                        switch (receiver)
                         {
                             case 0:
                                 return W2100DacqGroupChannelEnumNet.DacqChannelGroup1H2;
@@ -601,7 +601,7 @@ namespace JaldeVia
                     }
                 case 2:
                     {
-                        switch (recv163)
+                        switch (receiver)
                         {
                             case 0:
                                 return W2100DacqGroupChannelEnumNet.DacqChannelGroup1H3;
@@ -612,7 +612,7 @@ namespace JaldeVia
                     }
                 case 3:
                     {
-                        switch (recv163)
+                        switch (receiver)
                         {
                             case 0:
                                 return W2100DacqGroupChannelEnumNet.DacqChannelGroup1H4;

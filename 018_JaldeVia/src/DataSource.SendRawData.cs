@@ -18,7 +18,7 @@ namespace JaldeVia
         /// before the shared path below. On an MEA2100 LP device with suspend mode enabled, blocks
         /// at or past the configured acquisition duration are cut off before sorting.
         /// </summary>
-        private void SendRawData(object sender, Dictionary<int, int[]> wd)
+        private void SendRawData(object sender, Dictionary<int, int[]> block)
         {
             if (DeviceID.IsW2100Device())
             {
@@ -41,7 +41,7 @@ namespace JaldeVia
 
                 AdcChannelGroups cgs = DeviceID.IsW2100Device() ? w2100AdcChannelGroups : AdcChannelGroups;
 
-                foreach (var kvp in wd)
+                foreach (var kvp in block)
                 {
                     // key: HwChannel
                     // value: sampleValues
@@ -57,12 +57,12 @@ namespace JaldeVia
                     // make Add throw.
                     if (cgs.ElectrodeChannelGroup.ContainsChannel(hwChannel))
                     {
-                        var values = Array.ConvertAll(kvp.Value, new Converter<int, int>(cj));
+                        var values = Array.ConvertAll(kvp.Value, new Converter<int, int>(PassElectrodeSample));
                         meaDataI.Add(adcChannel, new DataChunk<int>(branelorChannel, timeStampRecording, false, values));
                     }
                     else if (cgs.AnalogChannelGroup.ContainsChannel(hwChannel))
                     {
-                        var values = Array.ConvertAll(kvp.Value, new Converter<int, int>(ck));
+                        var values = Array.ConvertAll(kvp.Value, new Converter<int, int>(PassAnalogSample));
                         auxiliaryDataI.Add(adcChannel, new DataChunk<int>(branelorChannel, timeStampRecording, false, values));
                     }
                     else if (cgs.DigitalChannelGroup.IsChannelEnabled(hwChannel))
@@ -115,7 +115,7 @@ namespace JaldeVia
                 // Block duration is tick length times the sample count of the first channel, so
                 // every channel in a block must have the same length. For example, a 50 µs tick
                 // and 1000 samples give 50000 µs. A block with no channels throws here.
-                elapsedTime = Property.TickInMicroSec * wd[wd.Keys.ToList()[0]].Length;
+                elapsedTime = Property.TickInMicroSec * block[block.Keys.ToList()[0]].Length;
 
                 // dispatch the events
                 // Since we are using continuous time clock channels, we perform the
@@ -241,15 +241,15 @@ namespace JaldeVia
                         {
                             // the heasdstage can wake up on its own
                             // in this case we want to put it to sleep again
-                            GetWpaConnectionState(out var whc);
-                            if (whc.Contains(EnWpaConnectionState.Standby))
+                            GetWpaConnectionState(out var connectionStates);
+                            if (connectionStates.Contains(EnWpaConnectionState.Standby))
                             {
                                 List<int> timeslots = new List<int>();
                                 // The index into the connection-state array is taken as the
                                 // timeslot number.
-                                for (int iii = 0; iii < whc.Length; iii++)
-                                    if (whc[iii] == EnWpaConnectionState.Standby)
-                                        timeslots.Add(iii);
+                                for (int timeSlot = 0; timeSlot < connectionStates.Length; timeSlot++)
+                                    if (connectionStates[timeSlot] == EnWpaConnectionState.Standby)
+                                        timeslots.Add(timeSlot);
                                 long timeAvailable = (long)((timeStampWirelessDoWarmUp - timeStampRecording) / 1.2); // we extend the safety duration because suspending takes some time
                                 SetW2100HeadstagesForCertainTimeInactiveSamplingState(timeslots.ToArray(), timeAvailable);   // put everybody to sleep
                             }
@@ -351,7 +351,7 @@ namespace JaldeVia
             scuDataI = new Dictionary<int, DataChunk<int>>();
             peltavikDataI = new Dictionary<int, DataChunk<int>>();
 
-            foreach (var kvp in wd)
+            foreach (var kvp in block)
             {
                 var hwChannel = kvp.Key;
 
@@ -431,7 +431,7 @@ namespace JaldeVia
                 measureOffsetOn = false;
             }
 
-            elapsedTime = Property.TickInMicroSec * wd[wd.Keys.ToList()[0]].Length;
+            elapsedTime = Property.TickInMicroSec * block[block.Keys.ToList()[0]].Length;
 
             // dispatch the events
             // Since we are using continuous time clock channels, we perform the
@@ -494,11 +494,11 @@ namespace JaldeVia
         }
 
         /// <summary>
-        /// Electrode (cj) and analog (ck) samples of the W2100 are passed on as they arrive.
+        /// Electrode and analog samples of the W2100 are passed on as they arrive.
         /// </summary>
-        private static int cj(int sample) => sample;
+        private static int PassElectrodeSample(int sample) => sample;
 
-        private static int ck(int sample) => sample;
+        private static int PassAnalogSample(int sample) => sample;
 
         /// <summary>
         /// Returns true only for channels in the accelerometer, gyroscope or opto-stimulation
