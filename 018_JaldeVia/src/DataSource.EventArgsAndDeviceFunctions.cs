@@ -108,14 +108,14 @@ namespace JaldeVia
     /// <returns></returns>
     public bool HeadStageHasRedLed()
     {
-      bool hsp = false;
+      bool hasRedLed = false;
       if (meaDevice != null)
       {
         bool wasCon = ConnectIfNecessary();
-        hsp = meaDevice.WClassicFunctionNet.GetHasRedLedHeadstage();
+        hasRedLed = meaDevice.WClassicFunctionNet.GetHasRedLedHeadstage();
         DisconnectIfNecessary(wasCon);
       }
-      return hsp;
+      return hasRedLed;
     }
 
     /// <summary>
@@ -450,19 +450,19 @@ namespace JaldeVia
     {
       CSCUFunctionNet functionsNet = new CSCUFunctionNet((CBranelorUsbNet)meaDevice);
       bool wasCon = ConnectIfNecessary();
-      int i;
+      int sourceChannel;
       try
       {
-        i = (int)functionsNet.GetAnalogOutChannels((UInt32)outChannel);
+        sourceChannel = (int)functionsNet.GetAnalogOutChannels((UInt32)outChannel);
       }
       catch (CUsbExceptionNet)
       {
         // -1 is the only error signal, and it works because a valid source channel is never
         // negative.
-        i = -1;
+        sourceChannel = -1;
       }
       DisconnectIfNecessary(wasCon);
-      return i;
+      return sourceChannel;
     }
 
     public EnAnalogOutDacRange GetW2100DacRange()
@@ -526,21 +526,21 @@ namespace JaldeVia
          CW2100_FunctionNet w2100Functions = new CW2100_FunctionNet((CBranelorUsbNet)meaDevice);
           // Port() throws ArgumentException for an unrecognised serial suffix; it is caught below
           // and turned into a fail result like a CUsbExceptionNet.
-          int portSerial1 = Port();
+          int port = Port();
           if (enable)
           {
             //PulseGenerator
-            w2100Functions.PulseGenerator.SetPulseLength(portSerial1, 100);
+            w2100Functions.PulseGenerator.SetPulseLength(port, 100);
             // The period is counted in electrode samples per video frame, truncated toward zero:
             // at 10000 Hz and 25 fps it is 400; at 30 fps, 10000/30 = 333.33 becomes 333.
-            w2100Functions.PulseGenerator.SetPeriod(portSerial1, (int)(Property.SampleRateElectrodes / (decimal)frameRate));
+            w2100Functions.PulseGenerator.SetPeriod(port, (int)(Property.SampleRateElectrodes / (decimal)frameRate));
             // The port index is passed both as the generator and as the mode-select argument,
             // tying the pulse output to the same serial port.
-            w2100Functions.PulseGenerator.SetModeSelect(portSerial1, PulseGenerator_Mode_EnumNet.Both, portSerial1);
+            w2100Functions.PulseGenerator.SetModeSelect(port, PulseGenerator_Mode_EnumNet.Both, port);
           }
           else
           {
-            w2100Functions.PulseGenerator.SetModeSelect(portSerial1, PulseGenerator_Mode_EnumNet.Off, portSerial1);
+            w2100Functions.PulseGenerator.SetModeSelect(port, PulseGenerator_Mode_EnumNet.Off, port);
           }
 
           result = DeviceResult.CreateOkResult();
@@ -633,13 +633,13 @@ namespace JaldeVia
         if (meaDevice.IsConnected())
         {
           // Starting from Off means a failed read leaves enabled false.
-          PulseGenerator_Mode_EnumNet enum1 = PulseGenerator_Mode_EnumNet.Off;
+          PulseGenerator_Mode_EnumNet mode = PulseGenerator_Mode_EnumNet.Off;
           try
           {
             CW2100_FunctionNet w2100Functions = new CW2100_FunctionNet((CBranelorUsbNet)meaDevice);
             int port = Port();
             //PulseGenerator
-            w2100Functions.PulseGenerator.GetModeSelect(port, ref enum1, ref portSerial);
+            w2100Functions.PulseGenerator.GetModeSelect(port, ref mode, ref portSerial);
             result = DeviceResult.CreateOkResult();
           }
           catch (CUsbExceptionNet ex)
@@ -653,7 +653,7 @@ namespace JaldeVia
           DisconnectIfNecessary(wasCon);
           // Any mode other than Off counts as enabled, not just the Both mode set by
           // ConfigureVideoSync.
-          enabled = enum1 != PulseGenerator_Mode_EnumNet.Off;
+          enabled = mode != PulseGenerator_Mode_EnumNet.Off;
           return (result, enabled);
         }
         else
@@ -717,8 +717,8 @@ namespace JaldeVia
           int chip = kvp.Value.HeadstageConnectorIndex;
           // The dictionary indexer throws KeyNotFoundException if gcs has no entry for a
           // configured headstage serial.
-          var (gm, calib) = gcs.Ge2100Calib[kvp.Key];
-          SetChipGe2100HwCalibrationParams(gm, calib);
+          var (chipIndex, calib) = gcs.Ge2100Calib[kvp.Key];
+          SetChipGe2100HwCalibrationParams(chipIndex, calib);
         }
         // Reading the values back afterwards rebuilds GE2100CalibSettings from what the device now
         // holds.
@@ -760,8 +760,8 @@ namespace JaldeVia
       {
         bool wasCon = ConnectIfNecessary();
         {
-          var (gm, calib) = this.GE2100CalibSettings.Ge2100Calib[serialSource];
-          SetChipGe2100HwCalibrationParams(gm, calib);
+          var (chipIndex, calib) = this.GE2100CalibSettings.Ge2100Calib[serialSource];
+          SetChipGe2100HwCalibrationParams(chipIndex, calib);
           this.GetGE2100Params();
         }
 
@@ -842,10 +842,10 @@ namespace JaldeVia
           {
             // In multi-instance mode, unselected headstages on this connector still add false
             // entries, keeping the positions of the selected headstage's channels.
-            bool isTrue = kvp.Value.SerialNumber == DeviceID.Me2100Settings.SelectedMultiInstanceSerialNumber;
+            bool isSelected = kvp.Value.SerialNumber == DeviceID.Me2100Settings.SelectedMultiInstanceSerialNumber;
             for (int n = 0; n < kvp.Value.NumberOfElectrodeChannels; n++)
             {
-              results.Add(isTrue);
+              results.Add(isSelected);
             }
           }
         }
@@ -869,25 +869,25 @@ namespace JaldeVia
     private int EnableChannelsInGroup(SCUDacqGroupChannelEnumNet groupIndex, int hsIndex, DeviceID deviceID,
         CSCUDacqGroupChannelSelectionNet dacqGroupChannelSelectionNet, uint virtualDevice)
     {
-      var sample = new VirtualDeviceHolder { virtualDevice = virtualDevice };
-      var buffer = new ChannelSelectionHolder { dacqGroupChannelSelectionNet = dacqGroupChannelSelectionNet };
-      return EnableChannels(groupIndex, hsIndex, ref sample, ref buffer);
+      var virtualDeviceHolder = new VirtualDeviceHolder { virtualDevice = virtualDevice };
+      var channelSelectionHolder = new ChannelSelectionHolder { dacqGroupChannelSelectionNet = dacqGroupChannelSelectionNet };
+      return EnableChannels(groupIndex, hsIndex, ref virtualDeviceHolder, ref channelSelectionHolder);
     }
 
     private int EnableChannels(
         SCUDacqGroupChannelEnumNet groupIndex,
         int hsIndex,
-        ref VirtualDeviceHolder lpSample,
-        ref ChannelSelectionHolder lpBuffer)
+        ref VirtualDeviceHolder virtualDeviceHolder,
+        ref ChannelSelectionHolder channelSelectionHolder)
     {
       List<bool> channelsWeWant = FindWhichElectrodesAreVisibleFromClientConnectorIndex(hsIndex);
 
       uint virtualDevice;
-      // The virtual device from lpSample is only used in multi-instance mode; otherwise device 0
+      // The holder's virtual device is only used in multi-instance mode; otherwise device 0
       // is always used.
       if (DeviceID.Me2100Settings.IsMe2100MultiInstanceMode)
       {
-        virtualDevice = lpSample.virtualDevice;
+        virtualDevice = virtualDeviceHolder.virtualDevice;
       }
       else
       {
@@ -897,7 +897,7 @@ namespace JaldeVia
       // Nothing is sent to the group when no headstage matches the connector.
       if (channelsWeWant.Count > 0)
       {
-        lpBuffer.dacqGroupChannelSelectionNet.EnableChannelsInGroup(
+        channelSelectionHolder.dacqGroupChannelSelectionNet.EnableChannelsInGroup(
           groupIndex,
           channelsWeWant,
           virtualDevice);
