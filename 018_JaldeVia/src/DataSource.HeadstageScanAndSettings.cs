@@ -41,8 +41,8 @@ namespace JaldeVia
                 ushort dataWrite = GetWpaLedStates(wpaLedState.Item2.Item1, ledState);
                 try
                 {
-                    var wu2100 = new CW2100_FunctionNet((CBranelorUsbNet)this.meaDevice);
-                    wu2100.SetHeadstageOnOff(dataWrite, timeSlotNr);
+                    var w2100Function = new CW2100_FunctionNet((CBranelorUsbNet)this.meaDevice);
+                    w2100Function.SetHeadstageOnOff(dataWrite, timeSlotNr);
                     result = DeviceResult.CreateOkResult();
                 }
                 catch (CUsbExceptionNet ex)
@@ -76,8 +76,8 @@ namespace JaldeVia
                 ushort dataWrite = GetWpaLedStates(ledState, wpaLedState.Item2.Item2);
                 try
                 {
-                    var wu2100 = new CW2100_FunctionNet((CBranelorUsbNet)this.meaDevice);
-                    wu2100.SetHeadstageOnOff(dataWrite, timeSlotNr);
+                    var w2100Function = new CW2100_FunctionNet((CBranelorUsbNet)this.meaDevice);
+                    w2100Function.SetHeadstageOnOff(dataWrite, timeSlotNr);
                     result = DeviceResult.CreateOkResult();
                 }
                 catch (CUsbExceptionNet ex)
@@ -166,9 +166,9 @@ namespace JaldeVia
             DeviceResult result;
             try
             {
-                var wu2100 = new CW2100_FunctionNet((CBranelorUsbNet)this.meaDevice);
+                var w2100Function = new CW2100_FunctionNet((CBranelorUsbNet)this.meaDevice);
                 // Writing 0 as the on/off word powers the headstage off.
-                wu2100.SetHeadstageOnOff(0, timeSlotNr);
+                w2100Function.SetHeadstageOnOff(0, timeSlotNr);
                 result = DeviceResult.CreateOkResult();
             }
             catch (CUsbExceptionNet ex)
@@ -195,7 +195,7 @@ namespace JaldeVia
             DeviceResult result;
             try
             {
-                var wu2100 = new CW2100_FunctionNet((CBranelorUsbNet)this.meaDevice);
+                var w2100Function = new CW2100_FunctionNet((CBranelorUsbNet)this.meaDevice);
 
                 var activeHeadstages = new List<int>();
 
@@ -217,7 +217,7 @@ namespace JaldeVia
                 // command goes out.
                 foreach (var headstageTimeSlot in activeHeadstages)
                 {
-                    wu2100.SetHeadstageSamplingActive(false, headstageTimeSlot);
+                    w2100Function.SetHeadstageSamplingActive(false, headstageTimeSlot);
                 }
                 
                 // Setting sleep cycles.
@@ -228,7 +228,7 @@ namespace JaldeVia
                 {
                     foreach (var h in activeHeadstages)
                     {
-                        wu2100.SetHeadstageToSleep((uint)cycles, h);
+                        w2100Function.SetHeadstageToSleep((uint)cycles, h);
                     }
                 }
 
@@ -471,14 +471,14 @@ namespace JaldeVia
                 }
                 try
                 {
-                    var wu2100 = new CW2100_FunctionNet((CBranelorUsbNet)meaDevice);
+                    var w2100Function = new CW2100_FunctionNet((CBranelorUsbNet)meaDevice);
                     // Defaults are accelerometer and gyroscope on, a desired rate of 1600, an 8000
                     // mg acceleration range and a 2000 °/s gyro range. Every path returns on the
                     // first pass.
-                    wu2100.SetAccelGyroEnabled(W2100_Accel_Gyro_Select_EnumNet.AccelGyro, timeSlotNumber);
-                    wu2100.SetAccelGyroDesiredRate(1600, timeSlotNumber);
-                    wu2100.SetAccelRange(8000, timeSlotNumber);
-                    wu2100.SetGyroRange(2000, timeSlotNumber);
+                    w2100Function.SetAccelGyroEnabled(W2100_Accel_Gyro_Select_EnumNet.AccelGyro, timeSlotNumber);
+                    w2100Function.SetAccelGyroDesiredRate(1600, timeSlotNumber);
+                    w2100Function.SetAccelRange(8000, timeSlotNumber);
+                    w2100Function.SetGyroRange(2000, timeSlotNumber);
                     return DeviceResult.CreateOkResult();
                 }
                 catch (CUsbExceptionNet ex)
@@ -517,13 +517,13 @@ namespace JaldeVia
             {
                 try
                 {
-                    var wu2100 = new CW2100_FunctionNet((CBranelorUsbNet)this.meaDevice);
+                    var w2100Function = new CW2100_FunctionNet((CBranelorUsbNet)this.meaDevice);
                     var wpaSetting = this.W2100Settings.Settings[currentHeadstageData.SN];
-                    wpaSetting.ImuDesiredSampleRate = wu2100.GetAccelGyroDesiredRate(timeSlotNumber);
-                    this.W2100Settings.Settings[currentHeadstageData.SN].ImuCurrentSampleRate = wu2100.GetAccelGyroCurrentRate(timeSlotNumber);
-                    this.W2100Settings.Settings[currentHeadstageData.SN].ImuStatus = this.ConvertW2100ImuStatus(wu2100.GetAccelGyroEnabled(timeSlotNumber));
-                    this.W2100Settings.Settings[currentHeadstageData.SN].AccelerationRangeInMilliG = wu2100.GetAccelRange(timeSlotNumber);
-                    this.W2100Settings.Settings[currentHeadstageData.SN].GyroscopeRangeInDegreesPerSecond = wu2100.GetGyroRange(timeSlotNumber);
+                    wpaSetting.ImuDesiredSampleRate = w2100Function.GetAccelGyroDesiredRate(timeSlotNumber);
+                    this.W2100Settings.Settings[currentHeadstageData.SN].ImuCurrentSampleRate = w2100Function.GetAccelGyroCurrentRate(timeSlotNumber);
+                    this.W2100Settings.Settings[currentHeadstageData.SN].ImuStatus = this.ConvertW2100ImuStatus(w2100Function.GetAccelGyroEnabled(timeSlotNumber));
+                    this.W2100Settings.Settings[currentHeadstageData.SN].AccelerationRangeInMilliG = w2100Function.GetAccelRange(timeSlotNumber);
+                    this.W2100Settings.Settings[currentHeadstageData.SN].GyroscopeRangeInDegreesPerSecond = w2100Function.GetGyroRange(timeSlotNumber);
                     result = DeviceResult.CreateOkResult();
                 }
                 catch (CUsbExceptionNet ex)
@@ -598,13 +598,13 @@ namespace JaldeVia
             headstageLedData = new List<(HeadStageIDType headstageId, int timeSlotNumber, bool headstageConnected)>();
             try
             {
-                var wu2100 = new CW2100_FunctionNet((CBranelorUsbNet)this.meaDevice);
+                var w2100Function = new CW2100_FunctionNet((CBranelorUsbNet)this.meaDevice);
                 // Only slot 0 is queried unless multi-headstage mode is on.
                 int numSlots = W2100Settings.MultiHeadstageMode ? MaxTimeSlotNrForW2100MultiHeadstageMode : 1;
 
                 for (int slot = 0; slot < numSlots; slot++)
                 {
-                    var headstageState = wu2100.GetSelectedHeadstageState(slot);
+                    var headstageState = w2100Function.GetSelectedHeadstageState(slot);
                     // Slots whose ID reads 65535 are skipped and not listed as connected.
                     if (headstageState.IdType.ID != 65535)
                     {
@@ -617,7 +617,7 @@ namespace JaldeVia
 
                 // Headstages that are available but not selected are added with slot -1 and
                 // connected set to false.
-                var availableHeadstages = wu2100.GetAvailableHeadstages(30);
+                var availableHeadstages = w2100Function.GetAvailableHeadstages(30);
                 for (int i = 0; i < availableHeadstages.Length; i++)
                 {
                     headstageLedData.Add(new ValueTuple<HeadStageIDType, int, bool>(
@@ -733,10 +733,10 @@ namespace JaldeVia
         {
             try
             {
-                var wu2100 = new CW2100_FunctionNet((CBranelorUsbNet)this.meaDevice);
+                var w2100Function = new CW2100_FunctionNet((CBranelorUsbNet)this.meaDevice);
                 foreach (var setting in this.W2100Settings.Settings.Values.Where(s => s.W2100Selected))
                 {
-                    wu2100.SetHeadstageSamplingActive(true, setting.W2100TimeSlotNumber);
+                    w2100Function.SetHeadstageSamplingActive(true, setting.W2100TimeSlotNumber);
                 }
             }
             catch (CUsbExceptionNet)
