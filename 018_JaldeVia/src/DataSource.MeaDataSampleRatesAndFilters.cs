@@ -335,20 +335,20 @@ namespace JaldeVia
         // Gives a debug message only if the check failed.
         //
         // Parameters:
-        // [in] a: The new time stamp
-        // [in] p: The previous time stamp
-        private void CheckTimeStampInSequence(long a, long p)
+        // [in] timeStamp: The new time stamp
+        // [in] previousTimeStamp: The previous time stamp
+        private void CheckTimeStampInSequence(long timeStamp, long previousTimeStamp)
         {
-            // The loop body runs at most once. It starts with dt = p, which is not -1 in normal
-            // use, and the step sets dt to -1. A gap of exactly 100000 between the two stamps
-            // breaks out silently; any other gap writes a trace line.
-            for (long dt = p; dt != -1; dt = -1)
+            // The loop body runs at most once. It starts with dt = previousTimeStamp, which is not
+            // -1 in normal use, and the step sets dt to -1. A gap of exactly 100000 between the two
+            // stamps breaks out silently; any other gap writes a trace line.
+            for (long dt = previousTimeStamp; dt != -1; dt = -1)
             {
-                if (a - p == 100000L)
+                if (timeStamp - previousTimeStamp == 100000L)
                 {
                     break;
                 }
-                Trace.WriteLineIf(true, $"GD: timestamp difference: {a} {p}");
+                Trace.WriteLineIf(true, $"GD: timestamp difference: {timeStamp} {previousTimeStamp}");
             }
         }
 
