@@ -99,7 +99,6 @@ namespace JaldeVia
 
             // Gets the elapsed time of one data packet.
             this.elapsedTime = this.Property.TickInMicroSec * data[data.Keys.ToList()[0]].Length;
-            bool isAnyChannelActive = this.IsDataAcquisitionOn;
             if (this.EvtElectrodeChannelDataI != null && this.meaDataI.Count > 0)
             {
                 if (this.IsDataAcquisitionOn)
@@ -214,8 +213,6 @@ namespace JaldeVia
                     this.dataSended[i] = false;
 
                 this.timeStampRecording += this.elapsedTime;
-
-                bool isAnyChannelActive2 = this.IsDataAcquisitionOn;
 
                 this.oldTimeStampRecording = this.timeStampRecording;
 
