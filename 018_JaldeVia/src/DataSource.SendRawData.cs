@@ -67,17 +67,17 @@ namespace JaldeVia
                     }
                     else if (cgs.DigitalChannelGroup.IsChannelEnabled(hwChannel))
                     {
-                        var values = Array.ConvertAll(kvp.Value, v => (int)v);
+                        var values = Array.ConvertAll(kvp.Value, v => v);
                         digitalDataI.Add(adcChannel, new DataChunk<int>(branelorChannel, timeStampRecording, false, values));
                     }
                     else if (cgs.StgChannelGroup.IsChannelEnabled(hwChannel))
                     {
-                        var values = Array.ConvertAll(kvp.Value, v => (int)v);
+                        var values = Array.ConvertAll(kvp.Value, v => v);
                         stgDataI.Add(adcChannel, new DataChunk<int>(branelorChannel, timeStampRecording, false, values));
                     }
                     else if (cgs.QualityChannelGroup.IsChannelEnabled(hwChannel))
                     {
-                        var values = Array.ConvertAll(kvp.Value, v => (int)v);
+                        var values = Array.ConvertAll(kvp.Value, v => v);
                         qualityDataI.Add(adcChannel, new DataChunk<int>(branelorChannel, timeStampRecording, false, values));
                     }
                     else if (cgs.GyroChannelGroup.IsChannelEnabled(hwChannel))
@@ -327,7 +327,7 @@ namespace JaldeVia
                 {
                     // The cut-off needs an exact hit on the duration in µs (for example, 30 s
                     // gives 30,000,000). Blocks after that are dropped without raising events.
-                    if (timeStampRecording == ((long)Me2100Settings.SuspendModeAcqDuration) * 1000000L)
+                    if (timeStampRecording == Me2100Settings.SuspendModeAcqDuration * 1000000L)
                     {
                         // Break is called before the notification so the queue has stopped
                         // accepting data by the time listeners react.
@@ -337,7 +337,7 @@ namespace JaldeVia
 
                         return;
                     }
-                    if (timeStampRecording > ((long)Me2100Settings.SuspendModeAcqDuration) * 1000000L)
+                    if (timeStampRecording > Me2100Settings.SuspendModeAcqDuration * 1000000L)
                     {
                         return;
                     }

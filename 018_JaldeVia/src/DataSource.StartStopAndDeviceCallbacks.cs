@@ -139,7 +139,7 @@ namespace JaldeVia
 
                     // A segment holds one tenth of a second of samples, for example 2,000 frames
                     // at 20 kHz. Each queue buffers 20 segments, which is 2 s.
-                    rawDataSegmentSize = (int)((decimal)Property.SampleRateElectrodes / 10);
+                    rawDataSegmentSize = (int)(Property.SampleRateElectrodes / 10);
 
                     if(sampleSizeNet == SampleSizeNet.SampleSize16Bit)
                     {

@@ -19,7 +19,7 @@ namespace JaldeVia
         {
             Trace.TraceInformation("Ci64: GetNumberOfHWADCChannels");
             uint retVal = meaDevice.HWInfo.GetNumberOfHWADCChannels(out int numberOfHWADCChannels);
-            Property.NumberOfHardwareChannels = (int)numberOfHWADCChannels;
+            Property.NumberOfHardwareChannels = numberOfHWADCChannels;
 
             // The stored configuration is one above the virtual device configuration number, hence
             // the minus one before comparing. SetConfiguration is only sent when the two differ,
