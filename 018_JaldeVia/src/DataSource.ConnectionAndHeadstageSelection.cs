@@ -60,7 +60,7 @@ namespace JaldeVia
         public bool SetSampleRate(decimal sampleRate, bool toDevice)
         {
             bool isOk;
-            decimal newSampleRate = 10000.0m;
+            decimal newSampleRate = DefaultSampleRateWhichAllDevicesCanHandle;
 
             // A rate of zero is treated as 1000 Hz before any other check, so zero never reaches
             // the device or the converters.
@@ -508,12 +508,12 @@ namespace JaldeVia
             // The device expects exactly 32 entries, one per channel. Channels beyond the
             // settings' length are sent as inactive, so 8 selected flags give 8 values from the
             // settings followed by 24 zeros.
-            byte[] selectedChannelsPerGroup = new byte[32];
+            byte[] selectedChannelsPerGroup = new byte[W2100ChannelConfiguration.ElectrodeChannelsPerHS];
             for (int i = 0; i < channelSelected.Length; i++)
             {
                 selectedChannelsPerGroup[i] = (byte)(channelSelected[i] ? 1 : 0);
             }
-            for (int i = channelSelected.Length; i < 32; i++)
+            for (int i = channelSelected.Length; i < W2100ChannelConfiguration.ElectrodeChannelsPerHS; i++)
             {
                 // Missing entries are decoded that they are inactive.
                 selectedChannelsPerGroup[i] = 0;

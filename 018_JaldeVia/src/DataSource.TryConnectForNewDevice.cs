@@ -234,7 +234,7 @@ namespace JaldeVia
                 // the other families use.
                 meaDevice.SetDataMode(DataModeEnumNet.W2100_COMBINED_MODE, 0);
                 List<bool> enableFlagsHWADCGroup1 = new List<bool>();
-                for (int index = 0; index < 32; index++)
+                for (int index = 0; index < W2100ChannelConfiguration.ElectrodeChannelsPerHS; index++)
                     enableFlagsHWADCGroup1.Add(true);
                 List<bool> enableFlagsHWADCGroup2 = new List<bool>();
                 for (int index = 0; index < 2; index++)
