@@ -441,7 +441,7 @@ namespace JaldeVia
                                 // stops and the 5 kHz limit is not applied.
                                 if (setting.Value.ChannelSelection.Count(e => e) != 4)
                                 {
-                                    // HAW-35 For pipette usage smaple rates greater than or equal to 10kHz are allowed up to 4 channel per channel group.
+                                    // For pipette usage smaple rates greater than or equal to 10kHz are allowed up to 4 channel per channel group.
                                     break;
                                 }
                                 HS2withTSNr4activated = true;
