@@ -179,8 +179,7 @@ namespace JaldeVia
             info = "GetVersion";
             System.Diagnostics.Trace.TraceInformation("Ci64: " + info);
             // Only the version string for the download firmware destination is kept.
-            string sDriverVersion = driverVersion.GetVersionString(CFirmwareDestinationNet.FIRMWARE_DESTINATION_DL);
-            Property.DriverVersion = sDriverVersion;
+            Property.DriverVersion = driverVersion.GetVersionString(CFirmwareDestinationNet.FIRMWARE_DESTINATION_DL);
             return DeviceResult.CreateOkResult();
         }
 
