@@ -1479,9 +1479,9 @@ namespace JaldeVia
             ulong sideBastDurationInCalcEnvironment = 0;
             if (sideBandDurations.Length >= 4)
             {
-                for (int i1 = 0; i1 < sideBandDurations.Length - 2; i1++)
+                for (int i = 0; i < sideBandDurations.Length - 2; i++)
                 {
-                    sideBastDurationInCalcEnvironment += sideBandDurations[i1];
+                    sideBastDurationInCalcEnvironment += sideBandDurations[i];
                 }
             }
 
@@ -2180,8 +2180,7 @@ namespace JaldeVia
                 bool connected = stg.IsConnected();
                 if (!connected)
                 {
-                    bool c = Connect();
-                    if (c)
+                    if (Connect())
                     {
                         success = true;
                     }
