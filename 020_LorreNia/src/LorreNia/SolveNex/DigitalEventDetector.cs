@@ -832,9 +832,9 @@ namespace LorreNia.SolveNex
 
                         // A stream without channel info (the acquisition's digital stream) names
                         // the channel by its ID alone.
-                        var ch2 = ((InfoStreamAnalog)inSettings.InfoStream).Entities.GetItem(channelId.Key)?.Copy() ?? new InfoChannel { ID = channelId.Key };
-                        ch.SourceChannels[channelId.Key] = ch2;
-                        ch.GroupID = ch2.GroupID;
+                        var sourceChannel = ((InfoStreamAnalog)inSettings.InfoStream).Entities.GetItem(channelId.Key)?.Copy() ?? new InfoChannel { ID = channelId.Key };
+                        ch.SourceChannels[channelId.Key] = sourceChannel;
+                        ch.GroupID = sourceChannel.GroupID;
                         ch.RawDataType = enRawDataType.Int;
 
                         ((InfoStreamEvent)_dataOutSettings.InfoStream).Entities.Add(ch);
