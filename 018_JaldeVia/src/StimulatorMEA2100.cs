@@ -2068,18 +2068,18 @@ namespace JaldeVia
 
         public List<FirmwareInfo> GetFirmwareInfo()
         {
-            List<FirmwareInfo> f = new List<FirmwareInfo>();
+            List<FirmwareInfo> firmwareInfos = new List<FirmwareInfo>();
             bool success = TestConnect();
 
             try
             {
                 if (stg.IsConnected())
                 {
-                    DriverVersionNet v = stg.GetVersion();
-                    for (uint i = 0; i < v.GetNumEntries(); i++)
+                    DriverVersionNet driverVersion = stg.GetVersion();
+                    for (uint i = 0; i < driverVersion.GetNumEntries(); i++)
                     {
-                        FirmwareInfo firmwareInfo = new FirmwareInfo(v.GetDestinationName(i), v.GetVersionString(i));
-                        f.Add(firmwareInfo);
+                        FirmwareInfo firmwareInfo = new FirmwareInfo(driverVersion.GetDestinationName(i), driverVersion.GetVersionString(i));
+                        firmwareInfos.Add(firmwareInfo);
                     }
                 }
             }
@@ -2087,7 +2087,7 @@ namespace JaldeVia
             {
                 TestDisconnect(success);
             }
-            return f;
+            return firmwareInfos;
         }
 
         /// <summary>
