@@ -533,11 +533,11 @@ namespace LorreNia.SyleRex
                         long[] spikeTimestampsOfChannel = spikeTimestamps[channelId].ToArray();
                         TimeStamp[] timestampsOfChannel = spikeTimestampsOfChannel.Select(s => new TimeStamp(s, 0)).ToArray();
                         DataTimeStamp dataTimestamp = new DataTimeStamp(timestampId, this.mapTimestampIdToTimestampFrom[timestampId], timestampTo, false, timestampsOfChannel);
-                        SpikeTimestampsEventArgs sw = new SpikeTimestampsEventArgs(this.spikeDetectorTimestampStreamSettings.StreamID, dataTimestamp);
+                        SpikeTimestampsEventArgs spikeTimestampsArgs = new SpikeTimestampsEventArgs(this.spikeDetectorTimestampStreamSettings.StreamID, dataTimestamp);
                         // The next block for this timestamp id begins where this one ends, so
                         // consecutive blocks cover time without gaps or overlaps.
                         this.mapTimestampIdToTimestampFrom[timestampId] = timestampTo;
-                        this.Ports.GetDataOutPort(EnStreamType.TimeStamp).SendEvtNewSpikeTimestamps(sw);
+                        this.Ports.GetDataOutPort(EnStreamType.TimeStamp).SendEvtNewSpikeTimestamps(spikeTimestampsArgs);
                     }
                 }
             }
