@@ -1479,9 +1479,9 @@ namespace JaldeVia
             ulong sideBastDurationInCalcEnvironment = 0;
             if (sideBandDurations.Length >= 4)
             {
-                for (int i1 = 0; i1 < sideBandDurations.Length - 2; i1++)
+                for (int i = 0; i < sideBandDurations.Length - 2; i++)
                 {
-                    sideBastDurationInCalcEnvironment += sideBandDurations[i1];
+                    sideBastDurationInCalcEnvironment += sideBandDurations[i];
                 }
             }
 
@@ -2068,18 +2068,18 @@ namespace JaldeVia
 
         public List<FirmwareInfo> GetFirmwareInfo()
         {
-            List<FirmwareInfo> f = new List<FirmwareInfo>();
+            List<FirmwareInfo> firmwareInfos = new List<FirmwareInfo>();
             bool success = TestConnect();
 
             try
             {
                 if (stg.IsConnected())
                 {
-                    DriverVersionNet v = stg.GetVersion();
-                    for (uint i = 0; i < v.GetNumEntries(); i++)
+                    DriverVersionNet driverVersion = stg.GetVersion();
+                    for (uint i = 0; i < driverVersion.GetNumEntries(); i++)
                     {
-                        FirmwareInfo firmwareInfo = new FirmwareInfo(v.GetDestinationName(i), v.GetVersionString(i));
-                        f.Add(firmwareInfo);
+                        FirmwareInfo firmwareInfo = new FirmwareInfo(driverVersion.GetDestinationName(i), driverVersion.GetVersionString(i));
+                        firmwareInfos.Add(firmwareInfo);
                     }
                 }
             }
@@ -2087,7 +2087,7 @@ namespace JaldeVia
             {
                 TestDisconnect(success);
             }
-            return f;
+            return firmwareInfos;
         }
 
         /// <summary>
@@ -2180,8 +2180,7 @@ namespace JaldeVia
                 bool connected = stg.IsConnected();
                 if (!connected)
                 {
-                    bool c = Connect();
-                    if (c)
+                    if (Connect())
                     {
                         success = true;
                     }

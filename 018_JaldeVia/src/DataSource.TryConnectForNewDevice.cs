@@ -19,7 +19,7 @@ namespace JaldeVia
         {
             Trace.TraceInformation("Ci64: GetNumberOfHWADCChannels");
             uint retVal = meaDevice.HWInfo.GetNumberOfHWADCChannels(out int numberOfHWADCChannels);
-            Property.NumberOfHardwareChannels = (int)numberOfHWADCChannels;
+            Property.NumberOfHardwareChannels = numberOfHWADCChannels;
 
             // The stored configuration is one above the virtual device configuration number, hence
             // the minus one before comparing. SetConfiguration is only sent when the two differ,
@@ -234,7 +234,7 @@ namespace JaldeVia
                 // the other families use.
                 meaDevice.SetDataMode(DataModeEnumNet.W2100_COMBINED_MODE, 0);
                 List<bool> enableFlagsHWADCGroup1 = new List<bool>();
-                for (int index = 0; index < 32; index++)
+                for (int index = 0; index < W2100ChannelConfiguration.ElectrodeChannelsPerHS; index++)
                     enableFlagsHWADCGroup1.Add(true);
                 List<bool> enableFlagsHWADCGroup2 = new List<bool>();
                 for (int index = 0; index < 2; index++)

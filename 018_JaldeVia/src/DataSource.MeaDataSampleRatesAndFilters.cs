@@ -99,7 +99,6 @@ namespace JaldeVia
 
             // Gets the elapsed time of one data packet.
             this.elapsedTime = this.Property.TickInMicroSec * data[data.Keys.ToList()[0]].Length;
-            bool isAnyChannelActive = this.IsDataAcquisitionOn;
             if (this.EvtElectrodeChannelDataI != null && this.meaDataI.Count > 0)
             {
                 if (this.IsDataAcquisitionOn)
@@ -214,8 +213,6 @@ namespace JaldeVia
                     this.dataSended[i] = false;
 
                 this.timeStampRecording += this.elapsedTime;
-
-                bool isAnyChannelActive2 = this.IsDataAcquisitionOn;
 
                 this.oldTimeStampRecording = this.timeStampRecording;
 
@@ -335,20 +332,20 @@ namespace JaldeVia
         // Gives a debug message only if the check failed.
         //
         // Parameters:
-        // [in] a: The new time stamp
-        // [in] p: The previous time stamp
-        private void CheckTimeStampInSequence(long a, long p)
+        // [in] timeStamp: The new time stamp
+        // [in] previousTimeStamp: The previous time stamp
+        private void CheckTimeStampInSequence(long timeStamp, long previousTimeStamp)
         {
-            // The loop body runs at most once. It starts with dt = p, which is not -1 in normal
-            // use, and the step sets dt to -1. A gap of exactly 100000 between the two stamps
-            // breaks out silently; any other gap writes a trace line.
-            for (long dt = p; dt != -1; dt = -1)
+            // The loop body runs at most once. It starts with dt = previousTimeStamp, which is not
+            // -1 in normal use, and the step sets dt to -1. A gap of exactly 100000 between the two
+            // stamps breaks out silently; any other gap writes a trace line.
+            for (long dt = previousTimeStamp; dt != -1; dt = -1)
             {
-                if (a - p == 100000L)
+                if (timeStamp - previousTimeStamp == 100000L)
                 {
                     break;
                 }
-                Trace.WriteLineIf(true, $"GD: timestamp difference: {a} {p}");
+                Trace.WriteLineIf(true, $"GD: timestamp difference: {timeStamp} {previousTimeStamp}");
             }
         }
 
@@ -444,7 +441,7 @@ namespace JaldeVia
                                 // stops and the 5 kHz limit is not applied.
                                 if (setting.Value.ChannelSelection.Count(e => e) != 4)
                                 {
-                                    // HAW-35 For pipette usage smaple rates greater than or equal to 10kHz are allowed up to 4 channel per channel group.
+                                    // For pipette usage smaple rates greater than or equal to 10kHz are allowed up to 4 channel per channel group.
                                     break;
                                 }
                                 HS2withTSNr4activated = true;

@@ -139,7 +139,7 @@ namespace JaldeVia
 
                     // A segment holds one tenth of a second of samples, for example 2,000 frames
                     // at 20 kHz. Each queue buffers 20 segments, which is 2 s.
-                    rawDataSegmentSize = (int)((decimal)Property.SampleRateElectrodes / 10);
+                    rawDataSegmentSize = (int)(Property.SampleRateElectrodes / 10);
 
                     if(sampleSizeNet == SampleSizeNet.SampleSize16Bit)
                     {
@@ -373,8 +373,8 @@ namespace JaldeVia
 
             Disconnect();
 
-            // Both queues are shut down, but Start creates only the one that matches the data
-            // mode. The other one may be null here.
+            // Both queues are shut down. Start replaces only the one that matches the data mode;
+            // the other is idle, and stopping it does no harm.
             dataQueueI.Break();
             dataQueueI.Finish();
 
@@ -407,16 +407,16 @@ namespace JaldeVia
                     {
                         int total    = Int32.Parse(m.Groups[1].Value);
                         int lost     = Int32.Parse(m.Groups[2].Value);
-                        am?.Invoke(total - lost);
+                        dataLossHandlers?.Invoke(total - lost);
                     }
                     catch (Exception)
                     {
-                        am?.Invoke(0);
+                        dataLossHandlers?.Invoke(0);
                     }
                 }
                 else
                 {
-                    am?.Invoke(0);
+                    dataLossHandlers?.Invoke(0);
                 }
             }
             else if (!isQualityEvent && !isOverflowMessage)
@@ -426,7 +426,7 @@ namespace JaldeVia
                     SyncStop(EnReasonForStop.Error);
                 }
 
-                an?.Invoke(new DeviceErrorArgs(0, "Data Acquisition stopped because of Device Error: " + funcName));
+                deviceErrorHandlers?.Invoke(new DeviceErrorArgs(0, "Data Acquisition stopped because of Device Error: " + funcName));
             }
         }
 
