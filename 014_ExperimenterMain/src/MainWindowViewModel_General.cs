@@ -66,13 +66,13 @@ namespace ExperimenterMain
         private void HandleSaveExperimentAsEvent(object parameter)
         {
             LoadSaveExperiment.DlgSaveExperimentFileName dlg = new LoadSaveExperiment.DlgSaveExperimentFileName();
-            var (doSaveExperimentFile, fileName) = CheckDoSaveExperiment(dlg, ApplicationSettings.ConfigurationFilePath, "mse");
+            var (doSaveExperimentFile, fileDescription) = CheckDoSaveExperiment(dlg, ApplicationSettings.ConfigurationFilePath, "mse");
 
-            // Nothing is saved while the current rack file name is empty, even if the dialog
-            // confirmed a name.
+            // A confirmed name has set the current rack file name, so this check skips only a
+            // cancelled save.
             if (doSaveExperimentFile && currentRackFileName != string.Empty)
             {
-                NewCommandExecute(fileName, "mse");
+                NewCommandExecute(fileDescription, "mse");
             }
         }
 
