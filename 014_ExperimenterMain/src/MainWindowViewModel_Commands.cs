@@ -220,8 +220,7 @@ namespace ExperimenterMain
                     };
                     // The date comes from the ExperimentSetup element, not from the file system. A
                     // missing or unparsable date skips the file.
-                    DateTime fileDate = DateTime.Parse(doc.Root.Element("ExperimentSetup").Element("FileDate").Value);
-                    experimentFileInfo.FileDate = fileDate;
+                    experimentFileInfo.FileDate = DateTime.Parse(doc.Root.Element("ExperimentSetup").Element("FileDate").Value);
                     return experimentFileInfo;
                 }
             }
@@ -273,8 +272,7 @@ namespace ExperimenterMain
         /// <param name="e"></param>
         private void StartAllStimulatorsExecute(object e)
         {
-            InstrumentControl control = instrumentControl;
-            if (control != null)
+            if (instrumentControl != null)
             {
                 IStimulator myStimulator = instrumentControl.GetStimulator();
                 if (myStimulator != null)
@@ -303,8 +301,7 @@ namespace ExperimenterMain
 
         private void StartAllScuStimulatorsExecute(object e)
         {
-            InstrumentControl control = instrumentControl;
-            if (control != null)
+            if (instrumentControl != null)
             {
                 IStimulator myStimulator = instrumentControl.GetMe2100ScuStimulator();
                 if (myStimulator != null)
@@ -326,8 +323,7 @@ namespace ExperimenterMain
         private bool StartStopDataAcquisitionCommandCanExecute(object e)
         {
             bool canExecute = canExecuteStartStopDataAcquisition;
-            InstrumentControl control = instrumentControl;
-            if (control != null && canExecute)
+            if (instrumentControl != null && canExecute)
             {
                 // Hardware acquisition takes precedence over a replayer, and it needs sufficient
                 // buffer capacity for the current diagram.
@@ -414,31 +410,31 @@ namespace ExperimenterMain
             return experimentFileList;
         }
 
-        private bool IsAnyInternalProcessRunning(out string fileNameInstrument, out string fileNameInstance)
+        private bool IsAnyInternalProcessRunning(out string instrumentName, out string processName)
         {
             bool startBlocked = false;
-            fileNameInstrument = "";
-            string defaultName = "";
+            instrumentName = "";
+            string runningProcessName = "";
             // Only the first instrument with a running internal process is reported. A
             // user-defined name is preferred over its display name.
             foreach (Tuple<IBranelorExtensionMetadata, IMultichannelSuiteInstrument> item in instrumentControl.GetInstruments())
             {
                 IInternalProcessFlowInstrument internalProcessFlowInstrument = item.Item2 as IInternalProcessFlowInstrument;
-                if (internalProcessFlowInstrument != null && internalProcessFlowInstrument.IsInternalProcessRunning(out defaultName))
+                if (internalProcessFlowInstrument != null && internalProcessFlowInstrument.IsInternalProcessRunning(out runningProcessName))
                 {
                     if (item.Item2 as InstrumentBase is InstrumentBase myInstrument && !string.IsNullOrEmpty(myInstrument.UserDefinedInstrumentName))
                     {
-                        fileNameInstrument = myInstrument.UserDefinedInstrumentName;
+                        instrumentName = myInstrument.UserDefinedInstrumentName;
                     }
                     else
                     {
-                        fileNameInstrument = item.Item1.DisplayName;
+                        instrumentName = item.Item1.DisplayName;
                     }
                     startBlocked = true;
                     break;
                 }
             }
-            fileNameInstance = defaultName;
+            processName = runningProcessName;
             return startBlocked;
         }
 
@@ -548,8 +544,7 @@ namespace ExperimenterMain
 
         private bool CanSwitchRecorderOnOffCommandExecute(object e)
         {
-            InstrumentControl control = instrumentControl;
-            if (control != null)
+            if (instrumentControl != null)
             {
                 bool canSwitch = instrumentControl.HasRecorder() && RecorderHasValidInput;
                 // This CanExecute has a side effect: whenever the recorder input is invalid,
@@ -569,15 +564,13 @@ namespace ExperimenterMain
         private void SwitchRecorderOnOffCommandExecute(object e)
         {
             Branelor.Tools.ResultTuple result = Branelor.Tools.ResultTuple.CreateOkTuple();
-            EnRecorderState recState = RecorderState;
             // Both On and Standby fall into the default branch, so pressing the button in either
             // state switches the recorder off.
-            switch (recState)
+            switch (RecorderState)
             {
                 case EnRecorderState.Off:
                     {
-                        var cancelRecording = CancelRecordingForLowDiskSpace();
-                        if (!cancelRecording)
+                        if (!CancelRecordingForLowDiskSpace())
                         {
                             instrumentControl.EnableRecorder(true);
                             IsRecorderEnabled = true;
@@ -611,8 +604,8 @@ namespace ExperimenterMain
 
                 default:
                     {
-                        string internalProcess, internalProcessName;
-                        bool processIsRunning = IsAnyInternalProcessRunning(out internalProcess,  // out parameter
+                        string internalProcessInstrument, internalProcessName;
+                        bool processIsRunning = IsAnyInternalProcessRunning(out internalProcessInstrument,  // out parameter
                                                     out internalProcessName); // out parameter
                         // Switching off is refused while an internal process runs. The recorder
                         // state stays unchanged and only an error is shown.
@@ -623,7 +616,7 @@ namespace ExperimenterMain
                             // instrument reported a non-empty label.
                             if (!string.IsNullOrEmpty(internalProcessName))
                             {
-                                msg += "\n\n" + internalProcess + " instrument: " +
+                                msg += "\n\n" + internalProcessInstrument + " instrument: " +
                                   internalProcessName;
                             }
                             result = new Branelor.Tools.ResultTuple(false, msg);
