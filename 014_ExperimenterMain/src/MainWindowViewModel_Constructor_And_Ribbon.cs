@@ -74,7 +74,7 @@ namespace ExperimenterMain
                 if (freeMegaBytesAvailable == 0)
                     return string.Empty;
                 else
-                    return string.Format("{0:0.00} GB", (double)(freeMegaBytesAvailable / 1024.0));
+                    return string.Format("{0:0.00} GB", freeMegaBytesAvailable / 1024.0);
             }
         }
 
@@ -125,7 +125,7 @@ namespace ExperimenterMain
 
         private Visibility subtractionLeds4Me2100Visibility = Visibility.Collapsed;
 
-        private string daqTimeLabel = "DAQ Time:";
+        private string daqTimeLabel = DefaultDaqTimeLabel;
 
         /// <summary>
         /// Derived from the SCU LED visibility, so it turns true only once that visibility has been
@@ -572,9 +572,7 @@ namespace ExperimenterMain
 
             dlg.DataContext = dlgVm;
 
-            bool? showRetVal = dlg.ShowDialog();
-
-            if (showRetVal == true)
+            if (dlg.ShowDialog() == true)
             {
                 appSettings.AnalyzerExportFileNameBase = dlgVm.AnalyzerExportFileNameBase;
 
@@ -607,9 +605,7 @@ namespace ExperimenterMain
 
             dlg.DataContext = dlgVm;
 
-            bool? showRetVal = dlg.ShowDialog();
-
-            if (showRetVal == true)
+            if (dlg.ShowDialog() == true)
             {
                 appSettings.IsMe2100MultiInstanceMode = dlgVm.IsMultiInstanceMode;
                 appSettings.ScuStimulatorMode = dlgVm.EffectiveScuStimulatorMode;
@@ -661,9 +657,7 @@ namespace ExperimenterMain
             //attach viewmodel
             dlg.DataContext = dlgVm;
 
-            bool? showRetVal = dlg.ShowDialog();
-
-            if (showRetVal == true)
+            if (dlg.ShowDialog() == true)
             {
                 //write folders back in settings object
                 appSettings.PathToRackFiles = dlgVm.PathToRackFiles;
