@@ -508,11 +508,11 @@ namespace ExperimenterMain
         /// </summary>
         public Visibility StgLedsMea2100Visibility
         {
-            get => showStgMea2100;
+            get => stgLedsMea2100Visibility;
 
             set
             {
-                showStgMea2100 = value;
+                stgLedsMea2100Visibility = value;
                 OnChanged(nameof(StgLedsMea2100Visibility));
                 OnChanged(nameof(StgLedsVisibility));
                 OnChanged(nameof(StgLedsMea2100Led3Visibility));

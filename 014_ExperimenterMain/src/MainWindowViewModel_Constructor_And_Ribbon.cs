@@ -91,7 +91,7 @@ namespace ExperimenterMain
             }
         }
 
-        private Visibility showStgMea2100 = Visibility.Collapsed;
+        private Visibility stgLedsMea2100Visibility = Visibility.Collapsed;
 
         private Visibility stgLedsW2100Hs1Visibility = Visibility.Collapsed;
 
