@@ -189,10 +189,9 @@ namespace ExperimenterMain
         {
             // With a device the acquisition image for its category is used, otherwise the generic
             // instrument image; the named file is the fallback when the resource is not found.
-            var imageSource = WpfTools.BitmapResourceTools.GetImageSourceFromUri
+            return WpfTools.BitmapResourceTools.GetImageSourceFromUri
             (idDevice != null ? this.symbolPaletteHandler.GetDacqInstrumentImageUri(idDevice, ExtensionEnumerations.ParseDeviceCategoryString(extensionMetaData.DeviceCategory)) :
             this.symbolPaletteHandler.GetInstrumentImageUri(extensionMetaData), "DefaultDataAcquisitionIconNotFound.png");
-            return imageSource;
         }
 
         /// <summary>
@@ -247,8 +246,8 @@ namespace ExperimenterMain
                 {
                     this.LoadDacqSettings(pluginDc, null, false);
                     isCurrentSelectionReplaced = true;
-                    var tmpVirtualDevName = deviceID.PropDeviceConfig.VirtualDevice == 0 ? "A" : "B";
-                    result = ResultTuple.CreateFailTuple("The device saved in the Experiment Setup is already used in another program instance: MEA " + tmpVirtualDevName);
+                    var virtualDevName = deviceID.PropDeviceConfig.VirtualDevice == 0 ? "A" : "B";
+                    result = ResultTuple.CreateFailTuple("The device saved in the Experiment Setup is already used in another program instance: MEA " + virtualDevName);
                 }
                 else
                 {
@@ -284,8 +283,7 @@ namespace ExperimenterMain
                                 }
                                 else // Scu connected, but maybe scu with header was disconnected 
                                 {
-                                    var tmpSerialNum = deviceID.Me2100Settings.SelectedMultiInstanceSerialNumber;
-                                    searchResultID.Me2100Settings.SelectedMultiInstanceSerialNumber = tmpSerialNum;
+                                    searchResultID.Me2100Settings.SelectedMultiInstanceSerialNumber = deviceID.Me2100Settings.SelectedMultiInstanceSerialNumber;
 
                                     //Rebuild copy of Headstage, otherwise you cant select another Scu.
                                     foreach (var settings in searchResultID.Me2100Settings.HeadstageSettings)
@@ -626,8 +624,7 @@ namespace ExperimenterMain
         /// </summary>
         private void OnShutdownToolStarting(EventArgs e)
         {
-            bool checkLocalDispatcher = this.dispatcherStopped;
-            if (checkLocalDispatcher)
+            if (this.dispatcherStopped)
             {
                 return;
             }
@@ -759,10 +756,8 @@ namespace ExperimenterMain
         /// </summary>
         private List<W2100StgInfo> GetScuInfos()
         {
-            var mdaq = this.instrumentControl.GetDataAcquisition();
-
             var me2100StgConnections = new List<W2100StgInfo>();
-            IMultichannelSuiteInstrument dataAcquisition = mdaq;
+            IMultichannelSuiteInstrument dataAcquisition = this.instrumentControl.GetDataAcquisition();
             if (dataAcquisition != null)
             {
                 var dac = dataAcquisition as DataAcquisition;
