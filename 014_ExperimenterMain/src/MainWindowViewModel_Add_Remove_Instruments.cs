@@ -293,8 +293,8 @@ namespace ExperimenterMain
             // The special name "DataAcquisition" selects the first data acquisition device
             // available in the palette, not an item with that name.
             bool isFirstDacqInPalette = palleteItemName == "DataAcquisition";
-            SymbolPaletteItem firstAvailableDacqDevicePaletteItem = isFirstDacqInPalette ? this.symbolPaletteHandler.GetFirstAvailableDacqDevicePaletteItem() : this.symbolPaletteHandler.FindPaletteItem(palleteItemName);
-            if (firstAvailableDacqDevicePaletteItem == null)
+            SymbolPaletteItem paletteItem = isFirstDacqInPalette ? this.symbolPaletteHandler.GetFirstAvailableDacqDevicePaletteItem() : this.symbolPaletteHandler.FindPaletteItem(palleteItemName);
+            if (paletteItem == null)
             {
                 // When no palette item is found the wait cursor is cleared before returning null,
                 // so callers are not left with the busy cursor.
@@ -302,7 +302,7 @@ namespace ExperimenterMain
                 return null;
             }
 
-            PaletteItemContent paletteItemContent = (PaletteItemContent)firstAvailableDacqDevicePaletteItem.Content;
+            PaletteItemContent paletteItemContent = (PaletteItemContent)paletteItem.Content;
             Tuple<IBranelorExtensionMetadata, IMultichannelSuiteInstrument> instrument = InstrumentFactory.GetInstrumentInstanceOf(paletteItemContent.UniqueName, paletteItemContent.Guid);
 
             if (this.instrumentControl.AddInstrument(instrument, false, paletteItemContent.DeviceID).IsOK())
@@ -355,12 +355,10 @@ namespace ExperimenterMain
                 return;
             }
 
-            Branelor.Tools.ResultTuple result;
-
             bool createandaddedbyextension;
             // The connect result is not checked. The ports are looked up and the diagram
             // connection is added even when connecting failed.
-            result = this.instrumentControl.ConnectDataProcessingInstruments(dataAcqInstrument.Item2, streamDataType, streamSpecificDataType, recorderInstrument.Item2, null, out createandaddedbyextension);
+            this.instrumentControl.ConnectDataProcessingInstruments(dataAcqInstrument.Item2, streamDataType, streamSpecificDataType, recorderInstrument.Item2, null, out createandaddedbyextension);
 
             // Get the out port of dataAcq
             DataOutPort dataOutPort = dataAcqInstrument.Item2.Ports.GetDataOutPort(streamDataType);
@@ -533,10 +531,10 @@ namespace ExperimenterMain
         /// <returns>a result tuple about the successful reconstruction of the stored experiment.</returns>
         private ResultTuple LoadExperiment(bool isLastCoordinates)
         {
-            Tuple<ResultTuple, bool> inst = this.AddInstrumentsFromRestoredExperiment();
+            Tuple<ResultTuple, bool> restoreResult = this.AddInstrumentsFromRestoredExperiment();
             // Connections are only rebuilt when loading was not aborted. The result of the node
             // creation is returned in both cases.
-            if (!inst.Item2)
+            if (!restoreResult.Item2)
             {
                 // With isLastCoordinates set, the stored connections are not reconnected in the
                 // instrument control, but the diagram connections are still redrawn.
@@ -551,7 +549,7 @@ namespace ExperimenterMain
                 this.RedrawDiagramConnections();
             }
 
-            return inst.Item1;
+            return restoreResult.Item1;
         }
 
         /// <summary>
