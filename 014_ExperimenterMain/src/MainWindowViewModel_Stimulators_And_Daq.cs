@@ -189,9 +189,7 @@ namespace ExperimenterMain
             // MEA21 256 devices keep the start/stop-all button enabled while any stimulator runs,
             // even if the event reports it as disabled. All other devices take the event value
             // directly.
-            bool isMea21_256Device = e.DeviceID.IsMea21_256Device();
-
-            if (isMea21_256Device)
+            if (e.DeviceID.IsMea21_256Device())
             {
                 if (e.NumberOfAllStgsRunning > 0)
                 {
