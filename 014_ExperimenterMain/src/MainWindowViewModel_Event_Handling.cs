@@ -588,9 +588,8 @@ namespace ExperimenterMain
             // Cleared again because the queued load can also be called directly.
             ClearExperimentDiagram();
 
-            var oldLoadedSetup = experimentSetupPersistence.LoadFromXmlFile(fileNameFromDialog.Item1,
+            var loadedExperimentSetup = experimentSetupPersistence.LoadFromXmlFile(fileNameFromDialog.Item1,
                 ApplicationSettings.ConfigurationFilePath, appSettings.PathToCustomLayoutFiles);
-            var loadedExperimentSetup = oldLoadedSetup;
 
             if (loadedExperimentSetup.LoadFailed)
             {

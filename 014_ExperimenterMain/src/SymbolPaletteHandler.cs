@@ -183,8 +183,7 @@ namespace ExperimenterMain
         {
             string dacqInstrumentName = InstrumentControl.GetInstrumentNameWithDeviceID(deviceID, "DataAcquisition", null);
 
-            bool dacqDeviceAvailable = IsDacqDeviceAvailable(dacqInstrumentName);
-            if (!dacqDeviceAvailable)
+            if (!IsDacqDeviceAvailable(dacqInstrumentName))
             {
                 AddDataSourceToPalette(deviceID, metaData);
             }
@@ -1012,9 +1011,7 @@ namespace ExperimenterMain
 
         public override Uri GetInstrumentImageUri(IBranelorExtensionMetadata metaData)
         {
-            string symbolpaletteItemName = metaData.UniqueName;
-
-            string instrumentName = symbolpaletteItemName;
+            string instrumentName = metaData.UniqueName;
 
             switch (instrumentName)
             {
