@@ -1003,10 +1003,10 @@ namespace ExperimenterMain
             // The last two characters of the serial number are dropped before comparing, so two
             // W2100 serial numbers that differ only in those two trailing characters count as
             // equal. A serial number shorter than two characters makes Substring throw.
-            var serialNumberWithoutMode = fromDeviceId.Substring(0, fromDeviceId.Length - 2);
-            var serialNumberWithoutMode2 = fromIpc.Substring(0, fromDeviceId.Length - 2);
+            var deviceIdSerialWithoutMode = fromDeviceId.Substring(0, fromDeviceId.Length - 2);
+            var ipcSerialWithoutMode = fromIpc.Substring(0, fromDeviceId.Length - 2);
 
-            return serialNumberWithoutMode == serialNumberWithoutMode2;
+            return deviceIdSerialWithoutMode == ipcSerialWithoutMode;
         }
 
         public override Uri GetInstrumentImageUri(IBranelorExtensionMetadata metaData)
@@ -1303,14 +1303,14 @@ namespace ExperimenterMain
             foreach (SymbolPaletteItem item in stgDevicesGroup.Items)
             {
                 var itemContent = (PaletteItemContent)item.Content;
-                var rawName = InstrumentControl.GetPrefixFromNameWithDeviceID(itemContent.NameWithDeviceID);
+                var itemPrefix = InstrumentControl.GetPrefixFromNameWithDeviceID(itemContent.NameWithDeviceID);
                 // Only items whose prefix equals the requested prefix are compared. Names are then
                 // compared without the prefix and without the virtual device part.
-                if (rawName == prefix)
+                if (itemPrefix == prefix)
                 {
-                    var rawName2 = InstrumentControl.GetRawNameWithDeviceID(itemContent.NameWithDeviceID, rawName);
-                    var rawName3 = InstrumentControl.GetRawNameWithDeviceID(nameWithDeviceID, prefix);
-                    if (DeviceID.NameConformingStringEqualsWithoutVirtualDevice(rawName2, rawName3))
+                    var itemRawName = InstrumentControl.GetRawNameWithDeviceID(itemContent.NameWithDeviceID, itemPrefix);
+                    var requestedRawName = InstrumentControl.GetRawNameWithDeviceID(nameWithDeviceID, prefix);
+                    if (DeviceID.NameConformingStringEqualsWithoutVirtualDevice(itemRawName, requestedRawName))
                     {
                         sameStgItem = item;
                         break;
