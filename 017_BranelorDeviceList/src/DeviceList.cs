@@ -740,13 +740,13 @@ namespace Branelor.DeviceList
             try
             {
                 var deviceSpeed = device.GetDeviceSpeed();
-                int isEnumSpeed = device.GetEnumerationSpeed();
+                int enumerationSpeed = device.GetEnumerationSpeed();
                 // The root hub name is not queried and is always stored as "N/A".
                 string rootHubName = "N/A";
                 string rootHubVendorName = device.GetDeviceRootHubVendorName();
                 var rootHubEnum = device.GetDeviceRootHubVendorEnum();
                 usbInfo.DeviceSpeed = (int)deviceSpeed;
-                usbInfo.EnumerationSpeed = isEnumSpeed;
+                usbInfo.EnumerationSpeed = enumerationSpeed;
                 usbInfo.RootHubName = rootHubName;
                 usbInfo.RootHubVendorName = rootHubVendorName;
                 usbInfo.UsbVendorIdEnum = (int)rootHubEnum;
@@ -838,8 +838,7 @@ namespace Branelor.DeviceList
         {
             // The work is skipped when nobody is subscribed. The handler is read again before
             // raising, in case subscribers changed during the slow connect.
-            var tmp = EvtDeviceArrival;
-            if (tmp != null)
+            if (EvtDeviceArrival != null)
             {
                 if (IsDeviceSupported(listEntry))
                 {
@@ -848,8 +847,7 @@ namespace Branelor.DeviceList
                     // An arrival that yields no entries is not reported.
                     if (list.Count > 0)
                     {
-                        var tmp2 = EvtDeviceArrival;
-                        tmp2?.Invoke(list);
+                        EvtDeviceArrival?.Invoke(list);
                     }
                 }
             }
@@ -884,17 +882,14 @@ namespace Branelor.DeviceList
         }
         private void HandleDeviceRemoval(CBranelorUsbListEntryNet listEntry)
         {
-            var tmp = EvtDeviceRemoval;
-            if (tmp != null)
+            if (EvtDeviceRemoval != null)
             {
-                bool supported = IsDeviceSupported(listEntry);
-                if (supported)
+                if (IsDeviceSupported(listEntry))
                 {
                     var otherDevId = GetOtherDeviceID(listEntry);
                     if (otherDevId != null)
                     {
-                        var tmp2 = EvtDeviceRemoval;
-                        tmp2?.Invoke(otherDevId);
+                        EvtDeviceRemoval?.Invoke(otherDevId);
                     }
                 }
             }
@@ -906,7 +901,7 @@ namespace Branelor.DeviceList
             // Only these two vendor IDs produce a DeviceID; every other device gets null and is
             // ignored. Product 0xA100 under the first vendor is named "Ci4600" instead of using
             // its reported name.
-            if ((int)listEntry.DeviceId.IdVendor == 0x1E26)
+            if ((int)listEntry.DeviceId.IdVendor == DeviceID.BranelorVendorID)
             {
                 string deviceName = (int)listEntry.DeviceId.IdProduct == 0xA100 ? "Ci4600" : listEntry.DeviceName;
                 otherDevId = new DeviceID(listEntry.Manufacturer, listEntry.Product, deviceName, listEntry.SerialNumber,
