@@ -77,10 +77,10 @@ namespace Branelor.DeviceList
 
                     string snr = scu.GetHeadstageSerialNumber((uint)iHeadstageConnector);
                     SCU_HeadstageIdEnumNet hsId;
-                    var scu2 = new CSCUFunctionNet(device);
+                    var headstageIdScu = new CSCUFunctionNet(device);
                     try
                     {
-                        hsId = scu2.GetHeadstageID((uint)iHeadstageConnector);
+                        hsId = headstageIdScu.GetHeadstageID((uint)iHeadstageConnector);
                     }
                     catch (Exception)
                     {
@@ -257,7 +257,7 @@ namespace Branelor.DeviceList
         /// their per-headstage entries are added. USB-ME128 adds one extra virtual entry and
         /// USB-ME256 adds three.
         /// </summary>
-        private void ConnectToDevicePart2(CMeaDeviceNet device,
+        private void AddDeviceListEntries(CMeaDeviceNet device,
             List<(DeviceID devID, bool isCompatible)> deviceList,
             DeviceID devID,
             PropertyDeviceConfig propertyDeviceConfig,
@@ -312,13 +312,13 @@ namespace Branelor.DeviceList
             }
             else if (devID.IsScuDevice())
             {
-                bool isMe2100DeviceConnected = false;
+                bool connectedHere = false;
                 try
                 {
                     // Connects only if the device is not already connected. The returned flag
                     // records whether we opened the connection, so that only that connection is
                     // closed afterwards.
-                    isMe2100DeviceConnected = ConnectMe2100(device, devID, deviceEnum);
+                    connectedHere = ConnectMe2100(device, devID, deviceEnum);
                     var headstageSettings = SetDeviceIdSettingsFromScan(device, devID,
                         propertyDeviceConfig,
                         usbInfo,
@@ -335,7 +335,7 @@ namespace Branelor.DeviceList
 
                 // This runs even after a scan failure, so a connection opened above is not left
                 // open.
-                DisconnectIfNecessary(device, isMe2100DeviceConnected);
+                DisconnectIfNecessary(device, connectedHere);
             }
             else if (devID.IsMea21_256Device())
             {
@@ -417,7 +417,7 @@ namespace Branelor.DeviceList
                 using (var cfu = new UsbUpdateNetDll.CheckForFirmwareUpdate(device))
                 {
                     cfu.SetFirmwarePath(pathToFirmwareFiles);
-                    bool wasInitiallyConnected = ConnectMe2100(device, deviceId, deviceEnum);
+                    bool connectedHere = ConnectMe2100(device, deviceId, deviceEnum);
                     try
                     {
                         cfu.GetNewFirmwareFromIniFile();
@@ -432,7 +432,7 @@ namespace Branelor.DeviceList
                     finally
                     {
                         // A connection opened here is released on every path.
-                        DisconnectIfNecessary(device, wasInitiallyConnected);
+                        DisconnectIfNecessary(device, connectedHere);
                     }
                 }
             }
@@ -448,10 +448,10 @@ namespace Branelor.DeviceList
             DeviceEnumNet deviceEnum, out bool isW2100InMultiHeadstageMode)
         {
             isW2100InMultiHeadstageMode = false;
-            bool wasInitiallyConnected = false;
+            bool connectedHere = false;
             try
             {
-                wasInitiallyConnected = ConnectMe2100(device, deviceId, deviceEnum);
+                connectedHere = ConnectMe2100(device, deviceId, deviceEnum);
                 var wan = new CW2100_FunctionNet(device);
                 try
                 {
@@ -467,7 +467,7 @@ namespace Branelor.DeviceList
                 Trace.TraceInformation("Error in GetW2100HeadstageMode: " + e.Message);
             }
 
-            DisconnectIfNecessary(device, wasInitiallyConnected);
+            DisconnectIfNecessary(device, connectedHere);
         }
 
         /// <summary>
@@ -484,8 +484,8 @@ namespace Branelor.DeviceList
             if (scanResult.IsOK())
             {
                 var scu = new Me2100ScuSettings(deviceID.DeviceName);
-                // scusResult is not checked; the settings object is attached whatever the outcome.
-                DeviceResult scusResult = scu.CreateHeadstageSettingsFromScan(hsIDs);
+                // The result is not checked; the settings object is attached whatever the outcome.
+                scu.CreateHeadstageSettingsFromScan(hsIDs);
                 scu.IsMe2100MultiInstanceMode = isMe2100MultiInstance;
                 if (isMe2100MultiInstance && hsIDs.Count > 0)
                 {
@@ -877,7 +877,7 @@ namespace Branelor.DeviceList
             if (devID != null)
             {
                 devID.DeviceUsbInfo = DeviceUsbInfo.Clone(usbInfo);
-                ConnectToDevicePart2(device, deviceIdList, devID, propertyDeviceConfig, usbInfo);
+                AddDeviceListEntries(device, deviceIdList, devID, propertyDeviceConfig, usbInfo);
             }
         }
         private void HandleDeviceRemoval(CBranelorUsbListEntryNet listEntry)
