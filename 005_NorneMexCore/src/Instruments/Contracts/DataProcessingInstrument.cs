@@ -817,8 +817,8 @@ namespace NorneMex.Core.Instruments.Contracts
 
         /// <summary>
         /// Suspends data processing of the instrument at its next duty cycle. 
-        /// This means that arriving data packets will be collected by the queue and can be taken up later
-        /// when the instrument is resumed. 
+        /// The queue is completed, so data packets arriving while suspended are dropped, not
+        /// collected for the resume. 
         /// <para/>
         /// "Suspend" is needed when the simulation starts. After preparation time for the simulation has past the consumerTask of the
         /// last listed instrument by
