@@ -312,8 +312,8 @@ namespace CommonGui
             if (directory != null)
             {
                 // Path.Combine returns fileNameWithPath unchanged when it is rooted, so the state
-                // file is the full setup path plus "_dm.xml", extension included. For
-                // "C:\Racks\A.mse" that is "C:\Racks\A.mse_dm.xml".
+                // file is the given path plus "_dm.xml". The caller passes the setup path without
+                // extension: "C:\Racks\A" gives "C:\Racks\A_dm.xml".
                 var dockStateFile = Path.Combine(directory, fileNameWithPath + "_dm") + ".xml";
                 try
                 {
@@ -330,8 +330,7 @@ namespace CommonGui
             if (doLoad)
             {
                 // Loading drops the extension before adding "_dm", so "C:\Racks\A.mse" is looked
-                // up as "C:\Racks\A_dm.xml". That is not the name SaveDockingManager writes for
-                // the same path.
+                // up as "C:\Racks\A_dm.xml", the name SaveDockingManager writes for that setup.
                 var fileName = Path.GetFileNameWithoutExtension(fileNameWithPath);
                 var directory = Path.GetDirectoryName(fileNameWithPath);
                 fileName += "_dm";
