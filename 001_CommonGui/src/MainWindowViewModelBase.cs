@@ -121,13 +121,13 @@ namespace CommonGui
             this.CmdNodeContextMenuDelete =
                 new ActionCommand
                     (
-                        on_node_context_menu_delete,
+                        OnNodeContextMenuDelete,
                         OnNodeDeleteCanExecute
                     );
             this.CmdLineConnectorContextMenuDelete =
                 new ActionCommand
                     (
-                        on_node_context_menu_delete,
+                        OnNodeContextMenuDelete,
                         OnNodeDeleteCanExecute
                     );
         }
@@ -136,10 +136,10 @@ namespace CommonGui
         /// Item2 of the tuple is passed on as enablePing. In that case a window that is not the
         /// video player opens floating. Nothing happens when the node has no UI.
         /// </summary>
-        public void OpenInstrumentGui(Tuple<InstrumentNodeContentBase, bool> cnt, bool fromSerialize)
+        public void OpenInstrumentGui(Tuple<InstrumentNodeContentBase, bool> contentTuple, bool fromSerialize)
         {
-            InstrumentNodeContentBase c = cnt.Item1;
-            FrameworkElement fw = this.GetUIForNode( c );
+            InstrumentNodeContentBase content = contentTuple.Item1;
+            FrameworkElement fw = this.GetUIForNode( content );
             if ( fw != null )
             {
                 if (fromSerialize)
@@ -148,14 +148,14 @@ namespace CommonGui
                     // check. The wait cursor is then reset when the UI has actually loaded, not
                     // right away.
                     this.loaded = false;
-                    fw.Loaded += _on_instrument_ui_Loaded;
+                    fw.Loaded += OnInstrumentUiLoaded;
                 }
                 else
                     Mouse.OverrideCursor = null;
 
-                string displayName = this.diagramNodeHandler.GetNameForNode(c);
-                this.config_instrument_ui_for_docking(fw, displayName, c, this.diagramNodeHandler.GetInstrumentForNode(c), cnt.Item2, c.InstrumentImage, fromSerialize);
-                c.Instrument.OpenUI();
+                string displayName = this.diagramNodeHandler.GetNameForNode(content);
+                this.ConfigInstrumentUiForDocking(fw, displayName, content, this.diagramNodeHandler.GetInstrumentForNode(content), contentTuple.Item2, content.InstrumentImage, fromSerialize);
+                content.Instrument.OpenUI();
             }
         }
 
@@ -164,21 +164,21 @@ namespace CommonGui
         /// open. It then stays attached to later Loaded events of the same element, and each of
         /// those resets the cursor and sets loaded back to true.
         /// </summary>
-        private void _on_instrument_ui_Loaded(object sender, RoutedEventArgs e)
+        private void OnInstrumentUiLoaded(object sender, RoutedEventArgs e)
         {
             if (!this.loaded)
             {
                 foreach(var i in this.instrumentControl.GetInstruments())
                 {
                     if(i.Item2.Settings.IsInstrumentWindowOpen)
-                        ((FrameworkElement)sender).Loaded -= _on_instrument_ui_Loaded;
+                        ((FrameworkElement)sender).Loaded -= OnInstrumentUiLoaded;
                 }
             }
             Mouse.OverrideCursor = null;
             this.loaded = true;
         }
 
-        private void config_instrument_ui_for_docking(FrameworkElement fw, string displayName, InstrumentNodeContentBase contentNode, InstrumentBase instrument, bool enablePing, ImageSource imgSrc, bool fromSerialize)
+        private void ConfigInstrumentUiForDocking(FrameworkElement fw, string displayName, InstrumentNodeContentBase contentNode, InstrumentBase instrument, bool enablePing, ImageSource imgSrc, bool fromSerialize)
         {
             if (fw != null)
             {
@@ -284,11 +284,11 @@ namespace CommonGui
         /// <summary>
         /// Returns the instrument gui (UserControl) content for the node
         /// </summary>
-        /// <param name="cnt"></param>
+        /// <param name="content"></param>
         /// <returns></returns>
-        protected FrameworkElement GetUIForNode(InstrumentNodeContentBase cnt)
+        protected FrameworkElement GetUIForNode(InstrumentNodeContentBase content)
         {
-            return cnt.InstrumentUI;
+            return content.InstrumentUI;
         }
 
         /// <summary>
@@ -301,7 +301,7 @@ namespace CommonGui
             return !IsDataAcquisitionRunning;
         }
 
-        private void on_node_context_menu_delete(object obj)
+        private void OnNodeContextMenuDelete(object obj)
         {
             DiagramCommandManager.Delete.Execute(diagramView.Page, diagramView);
         }
@@ -395,11 +395,11 @@ namespace CommonGui
             var curTop = 0.0;
             var verticalDistance = 24.0;
 
-            x = ad_port_for_data_in(node, instrument, x, curTop, verticalDistance);
-            ad_port_for_trigger_in(node, instrument, x, curTop, verticalDistance);
+            x = AddPortsForDataIn(node, instrument, x, curTop, verticalDistance);
+            AddPortForTriggerIn(node, instrument, x, curTop, verticalDistance);
 
             x = 15.0;
-            ac_port_for_data_out(node, instrument, x, curTop, verticalDistance);
+            AddPortsForDataOut(node, instrument, x, curTop, verticalDistance);
         }
 
         /// <summary>
@@ -411,7 +411,7 @@ namespace CommonGui
         /// <param name="curTop"></param>
         /// <param name="verticalDistance"></param>
         /// <returns>next x position</returns>
-        private double ad_port_for_trigger_in(Node node, IMultichannelSuiteInstrument instrument, double x, double curTop, double verticalDistance)
+        private double AddPortForTriggerIn(Node node, IMultichannelSuiteInstrument instrument, double x, double curTop, double verticalDistance)
         {
             // Only a port of type TriggerInPort is added. Otherwise x is returned unchanged.
             if (instrument.Ports.GetTriggerInPort() is NorneMex.Core.Ports.TriggerInPort trigInPort)
@@ -433,7 +433,7 @@ namespace CommonGui
             return x;
         }
 
-        private void ac_port_for_data_out(Node node, IMultichannelSuiteInstrument instrument, double x, double curTop, double verticalDistance)
+        private void AddPortsForDataOut(Node node, IMultichannelSuiteInstrument instrument, double x, double curTop, double verticalDistance)
         {
             // Create Output Port
             foreach (var port in instrument.Ports.GetDataOutPorts())
@@ -523,7 +523,7 @@ namespace CommonGui
             }
         }
 
-        private double ad_port_for_data_in(Node parent, IMultichannelSuiteInstrument instrument, double x, double curTop, double verticalDistance)
+        private double AddPortsForDataIn(Node parent, IMultichannelSuiteInstrument instrument, double x, double curTop, double verticalDistance)
         {
             // Create In Port
             foreach (var port in instrument.Ports.GetDataInPorts())
@@ -595,7 +595,7 @@ namespace CommonGui
             foreach (var port in instrument.SyncPorts.GetSyncInPorts())
             {
                 // Create Input Port
-                var inPort = this.create_sync_port_for_sync_port_id( port.SyncPortID );
+                var inPort = this.CreateSyncPortForSyncPortID( port.SyncPortID );
                 inPort.Left = 0.0;
                 inPort.Top = node.Height / 2;
                 inPort.Node = node;
@@ -612,7 +612,7 @@ namespace CommonGui
             // Create Output Port
             foreach (var port in instrument.SyncPorts.GetSyncOutPorts())
             {
-                var outPort = this.create_sync_port_for_sync_port_id( port.SyncPortID );
+                var outPort = this.CreateSyncPortForSyncPortID( port.SyncPortID );
 
                 outPort.Left = node.Width;
                 outPort.Top = node.Height / 2;
@@ -634,7 +634,7 @@ namespace CommonGui
         /// </summary>
         /// <param name="id"></param>
         /// <returns></returns>
-        private Port create_sync_port_for_sync_port_id( NorneMex.Core.Ports.SyncPortID id)
+        private Port CreateSyncPortForSyncPortID( NorneMex.Core.Ports.SyncPortID id)
         {
             var portInstance =
                 new Port
@@ -642,7 +642,7 @@ namespace CommonGui
                     AllowDelete = false
                 };
             portInstance.MouseEnter += OnPortMouseEnter;
-            portInstance.MouseLeave += this._on_port_mouse_leave;
+            portInstance.MouseLeave += this.OnPortMouseLeave;
             // The Tag holds the port id. Code matching connections to ports reads it from here.
             portInstance.Tag = id;
 
@@ -662,13 +662,13 @@ namespace CommonGui
                     AllowDelete = false
                 };
             portInstance.MouseEnter += OnPortMouseEnter;
-            portInstance.MouseLeave += this._on_port_mouse_leave;
+            portInstance.MouseLeave += this.OnPortMouseLeave;
             portInstance.Tag = port.ID;
 
             return portInstance;
         }
 
-        private void _on_port_mouse_leave(object sender, MouseEventArgs e)
+        private void OnPortMouseLeave(object sender, MouseEventArgs e)
         {
             // Leaving a port turns off both connection drawing and drawing tools, even if entering
             // it was blocked.
