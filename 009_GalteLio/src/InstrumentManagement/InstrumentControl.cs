@@ -56,13 +56,13 @@ namespace GalteLio.InstrumentManagement
         {
             // Example: the name "Rec" with a device ID gives "Rec___" followed by the device's
             // name string. A null device ID leaves the name unchanged.
-            var tmpStr = uniqueName;
+            var name = uniqueName;
             if (deviceID != null)
             {
-                tmpStr += NameWithDeviceIDSeparator;
-                tmpStr += deviceID.ToNameConformingString(headstageSerialNumber);
+                name += NameWithDeviceIDSeparator;
+                name += deviceID.ToNameConformingString(headstageSerialNumber);
             }
-            return tmpStr;
+            return name;
         }
 
         /// <summary>
@@ -527,9 +527,9 @@ namespace GalteLio.InstrumentManagement
                     // The recorder receives a snapshot of the whole experiment: instruments,
                     // connections and sync connections. This happens before it starts, so the
                     // snapshot matches the setup at start time.
-                    var Xml_Experiment = new SerializationXmlData(GetConnectionsVersion(), GetInstrumentXmlElements(),
+                    var experimentXmlData = new SerializationXmlData(GetConnectionsVersion(), GetInstrumentXmlElements(),
                         GetConnectionXmlElements(), GetSyncConnectionXmlElements());
-                    recorder.SetExperimentXmlString(PersistanceTools.CreateExperimentXmlElementString(string.Empty, "Recorder generated", Xml_Experiment));
+                    recorder.SetExperimentXmlString(PersistanceTools.CreateExperimentXmlElementString(string.Empty, "Recorder generated", experimentXmlData));
                     recorder.SetInstrumentXmlElements(GetInstrumentXmlElements());
                     recorder.SetInstrumentSettingsHtml(GetInstrumentSettingsHtmlForDevice());
                     var dataAcquisition = instruments.GetDataAcquisition();
@@ -573,10 +573,10 @@ namespace GalteLio.InstrumentManagement
             bool suspendModeEnabled = false;
             if (hardwareDataAcquisition is IDevice hardwareDevice)
             {
-                var obj = hardwareDevice.GetDeviceID();
-                if (obj != null)
+                var deviceID = hardwareDevice.GetDeviceID();
+                if (deviceID != null)
                 {
-                    if (obj.Me2100Settings?.SuspendModeEnabled == true)
+                    if (deviceID.Me2100Settings?.SuspendModeEnabled == true)
                     {
                         suspendModeEnabled = true;
                         // The timer starts disabled. It is enabled only when the acquisition
@@ -595,8 +595,8 @@ namespace GalteLio.InstrumentManagement
                         // duration of 60 s gives sleepUntilTime 50000 and warmupUntilTime 60000.
                         // If the duration is less than warmupTime, sleepUntilTime is negative and
                         // is never matched.
-                        sleepUntilTime = (obj.Me2100Settings.SuspendModeSleepDuration - warmupTime) * 1000L;
-                        warmupUntilTime = obj.Me2100Settings.SuspendModeSleepDuration * 1000L;
+                        sleepUntilTime = (deviceID.Me2100Settings.SuspendModeSleepDuration - warmupTime) * 1000L;
+                        warmupUntilTime = deviceID.Me2100Settings.SuspendModeSleepDuration * 1000L;
                     }
                 }
             }
@@ -625,8 +625,7 @@ namespace GalteLio.InstrumentManagement
             }
             else
             {
-                var dataAcquisitionResultTuple = tmpDataAcquisition.StartDataAcquisition();
-                return dataAcquisitionResultTuple;
+                return tmpDataAcquisition.StartDataAcquisition();
             }
         }
 
@@ -749,9 +748,9 @@ namespace GalteLio.InstrumentManagement
                 }
 
                 EnableRecorder(true);
-                var Xml_Experiment = new SerializationXmlData(GetConnectionsVersion(), GetInstrumentXmlElements(),
+                var experimentXmlData = new SerializationXmlData(GetConnectionsVersion(), GetInstrumentXmlElements(),
                     GetConnectionXmlElements(), GetSyncConnectionXmlElements());
-                recorderInstrument.SetExperimentXmlString(PersistanceTools.CreateExperimentXmlElementString(string.Empty, "Offline Recorder generated", Xml_Experiment));
+                recorderInstrument.SetExperimentXmlString(PersistanceTools.CreateExperimentXmlElementString(string.Empty, "Offline Recorder generated", experimentXmlData));
                 recorderInstrument.SetInstrumentXmlElements(GetInstrumentXmlElements());
                 recorderInstrument.SetInstrumentSettingsHtml(GetInstrumentSettingsHtmlForDevice());
                 var dataAcquisition = instruments.GetDataAcquisition();
@@ -821,16 +820,16 @@ namespace GalteLio.InstrumentManagement
         /// <returns>Stimulator</returns>
         public IStimulator GetStimulator()
         {
-            var dr = instruments.GetMea2100Stimulator();
-            if (dr != null)
+            var stimulator = instruments.GetMea2100Stimulator();
+            if (stimulator != null)
             {
-                return dr as IStimulator;
+                return stimulator as IStimulator;
             }
 
-            dr = instruments.GetW2100Stimulator();
-            if (dr != null)
+            stimulator = instruments.GetW2100Stimulator();
+            if (stimulator != null)
             {
-                return dr as IStimulator;
+                return stimulator as IStimulator;
             }
 
             return null;
@@ -842,10 +841,10 @@ namespace GalteLio.InstrumentManagement
         /// <returns>Stimulator</returns>
         public IStimulator GetMe2100ScuStimulator()
         {
-            var dr = instruments.GetME2100ScuStimulator();
-            if (dr != null)
+            var stimulator = instruments.GetME2100ScuStimulator();
+            if (stimulator != null)
             {
-                return dr as IStimulator;
+                return stimulator as IStimulator;
             }
 
             return null;
@@ -1112,9 +1111,7 @@ namespace GalteLio.InstrumentManagement
 
         private (DataOutPort outPort, DataInPort inPort) ConnectDefault(ref EnStreamType streamType, ref EnStreamSpecificType streamSpecificType, IMultichannelSuiteInstrument outInstrument, IMultichannelSuiteInstrument inInstrument)
         {
-            var tmpOutPort = outInstrument.Ports.GetDataOutPort(streamType, streamSpecificType);
-            var tmpInPort = inInstrument.Ports.GetDataInPort(streamType, streamSpecificType);
-            return (tmpOutPort, tmpInPort);
+            return (outInstrument.Ports.GetDataOutPort(streamType, streamSpecificType), inInstrument.Ports.GetDataInPort(streamType, streamSpecificType));
         }
 
         /// <summary>
