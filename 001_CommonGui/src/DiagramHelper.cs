@@ -6,7 +6,6 @@ using NorneMex.Core.Streams;
 using Syncfusion.Windows.Diagram;
 using Syncfusion.Windows.Tools.Controls;
 using System;
-using System.Collections;
 using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Controls;
@@ -626,8 +625,7 @@ namespace CommonGui
         /// </summary>
         private void Connections_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            IList li = e.NewItems;
-            if (li != null)
+            if (e.NewItems != null)
             {
                 LineConnector newConnector = e.NewItems[0] as LineConnector;
                 if (newConnector.HeadNode == null || newConnector.TailNode == null)

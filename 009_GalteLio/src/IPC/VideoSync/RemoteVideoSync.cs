@@ -472,8 +472,7 @@ namespace GalteLio.IPC.VideoSync
 
       Client.EvtError -= ClientOnEvtError;
       Client.EvtState -= ClientOnEvtState;
-      var isConnected = Client.IsConnected;
-      if (isConnected)
+      if (Client.IsConnected)
       {
         // Close(false) is used here, unlike the Close(true) used when reinitializing.
         Client.Close(false);
