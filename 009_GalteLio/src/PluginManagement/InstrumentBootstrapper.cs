@@ -269,15 +269,15 @@ namespace GalteLio.PluginManagement
 
       try
       {
-        SafeDirectoryCatalog x = new SafeDirectoryCatalog(pluginAssemblySource.BranelorPluginPath);
+        SafeDirectoryCatalog directoryCatalog = new SafeDirectoryCatalog(pluginAssemblySource.BranelorPluginPath);
         // Assemblies the catalog could not load give a warning but do not stop Start; the plug-ins
         // that did load are still used.
-        if (x.ErrorString != null)
+        if (directoryCatalog.ErrorString != null)
         {
-          warningMessage = x.ErrorString;
+          warningMessage = directoryCatalog.ErrorString;
         }
 
-        aggregateCatalog = new AggregateCatalog(x);
+        aggregateCatalog = new AggregateCatalog(directoryCatalog);
       }
       catch (BadImageFormatException e)
       {

@@ -104,9 +104,7 @@ namespace GalteLio.Tools
 
       filePath += ".txt";
 
-      var fipa = Path.Combine(defaultExportDataPath, filePath);
-
-      return fipa;
+      return Path.Combine(defaultExportDataPath, filePath);
     }
 
     public void WriteParameterAndUnitLines(bool isOfflineInstrument, string instrumentDisplayName, StreamSettings streamSettings, InstrumentSettings settings)
