@@ -531,19 +531,19 @@ namespace NorneMex.Core.Instruments.Contracts
             while (consumeWorkRunning && !ContinuousWorkItems.IsCompleted)
             {
                 bool localDelayQueue = delayQueue;
-                long mpg;
+                long minimalProgress;
                 if (localDelayQueue)
-                    mpg = Interlocked.Read(ref minimalProgressGlobal) - 200000;
+                    minimalProgress = Interlocked.Read(ref minimalProgressGlobal) - 200000;
                 else
-                    mpg = Interlocked.Read(ref minimalProgressGlobal);
+                    minimalProgress = Interlocked.Read(ref minimalProgressGlobal);
                 if (triggeredDataQueues1 != null)
                 {
                     for (int i = 0; i < triggeredDataQueues1.Count; i++)
                     {
-                        DoTriggeredWork(i, triggeredDataQueues1[i], TriggerIntervalHandlers1 != null && i < TriggerIntervalHandlers1.Count? TriggerIntervalHandlers1[i] : null, mpg);
+                        DoTriggeredWork(i, triggeredDataQueues1[i], TriggerIntervalHandlers1 != null && i < TriggerIntervalHandlers1.Count? TriggerIntervalHandlers1[i] : null, minimalProgress);
                         // triggeredDataQueues2 is indexed with the same i as triggeredDataQueues1,
                         // so both lists must be the same length whenever the first is non-null.
-                        DoTriggeredWork(i, triggeredDataQueues2[i], TriggerIntervalHandlers2 != null && i < TriggerIntervalHandlers2.Count ? TriggerIntervalHandlers2[i] : null, mpg);
+                        DoTriggeredWork(i, triggeredDataQueues2[i], TriggerIntervalHandlers2 != null && i < TriggerIntervalHandlers2.Count ? TriggerIntervalHandlers2[i] : null, minimalProgress);
                     }
                 }
                 if (ContinuousWorkItems.Count == 0)
@@ -559,7 +559,7 @@ namespace NorneMex.Core.Instruments.Contracts
                         // In delay mode only the head packet is checked. While its timestamp is
                         // not below the threshold, dargs stays null and the loop sleeps, so every
                         // later packet waits behind it.
-                        if (ContinuousWorkItems.First().GetTimestamp() < mpg)
+                        if (ContinuousWorkItems.First().GetTimestamp() < minimalProgress)
                             dargs = ContinuousWorkItems.Take(cancelToken);
                     }
                     else
@@ -630,9 +630,8 @@ namespace NorneMex.Core.Instruments.Contracts
                     if (TriggerIntervalHandlers2?.Count > 0)
                         highestTimeStamp = Math.Max(highestTimeStamp, TriggerIntervalHandlers2.Max(o => o.PreTrigger));
 
-                    long mpg = minimalProgress;
                     List<WorkingInterval> workingIntervals =
-                        TriggerIntervalHandler?.GetIntervalsUpTo(mpg);
+                        TriggerIntervalHandler?.GetIntervalsUpTo(minimalProgress);
 
                     if (workingIntervals != null && workingIntervals.Count > 0)
                     {
@@ -670,8 +669,8 @@ namespace NorneMex.Core.Instruments.Contracts
                     }
                     // If highestTimeStamp stayed long.MinValue because both handler lists are
                     // null, this subtraction overflows in unchecked arithmetic.
-                    triggeredDataQueue.CatchUp(mpg - highestTimeStamp);
-                    HandleProgressForTriggeredInstrument(mpg - highestTimeStamp);
+                    triggeredDataQueue.CatchUp(minimalProgress - highestTimeStamp);
+                    HandleProgressForTriggeredInstrument(minimalProgress - highestTimeStamp);
                 }
             }
         }
