@@ -195,8 +195,7 @@ namespace GalteLio.Persistance
     /// </summary>
     private static ResultTuple LoadXmlVersion1(string pathToConfigFiles, string pathToCustomLayoutFiles, XDocument xdoc, LoadResult result)
     {
-      // Holds only the last instrument's deserialize result, so an earlier failure is reported
-      // through result and not through the return value.
+      // Never changed, so OK is returned; failures are reported through result only.
       ResultTuple functionExecuted = ResultTuple.CreateOkTuple();
       // =============================================================================
       // Get Instruments XML sources, unpack them
