@@ -68,7 +68,7 @@ namespace CommonInstruments.CommonBurstAnalyzer
 
         public void AddBurstAnalyserData(bool isOfflineInstrument, MeaLayout meaLayout, BurstAnalyzerData data)
         {
-            lock (this.testLock)
+            lock (this.writerLock)
             {
                 if (this.mapArrayIndexToStreamWriter != null)
                 {
@@ -127,7 +127,7 @@ namespace CommonInstruments.CommonBurstAnalyzer
 
         public void WriteBurstAnalyserData(MeaLayout meaLayout)
         {
-            lock (this.testLock)
+            lock (this.writerLock)
             {
                 if (this.mapArrayIndexToStreamWriter != null)
                 {

@@ -39,11 +39,11 @@ namespace CommonInstruments.CommonPSTH {
         }
 
         /// <summary>
-        /// Writes one line per channel under testLock, so the writers are not changed mid-update.
+        /// Writes one line per channel under writerLock, so the writers are not changed mid-update.
         /// This does nothing while no writers are open.
         /// </summary>
         public void Update(Dictionary<Int32, Int32> latencies, MeaLayout layout, Dictionary<Int32, PsthAnalyzerData> parameters) {
-            lock (testLock) {
+            lock (writerLock) {
                 if (null != mapArrayIndexToStreamWriter) {
                     foreach (KeyValuePair<Int32, PsthAnalyzerData> pair in parameters) {
                         int channel = pair.Key;

@@ -52,7 +52,7 @@ namespace CommonInstruments.CommonSpikeAnalyzer
     /// </summary>
     public void Append(Dictionary<int, int> mapTimestampIDtoHWEntityID, MeaLayout meaLayout, SpikeAnalyzerEvent ise, SpikeAnalyzerEvent iseBin)
     {
-      lock (testLock)
+      lock (writerLock)
       {
         if (mapArrayIndexToStreamWriter == null)
         {
@@ -68,7 +68,7 @@ namespace CommonInstruments.CommonSpikeAnalyzer
           return;
         }
         var line = GetLine(meaLayout, ise, iseBin, hardwareID);
-        // Writing happens under testLock, so lines from concurrent events are never interleaved
+        // Writing happens under writerLock, so lines from concurrent events are never interleaved
         // within one file.
         streamWriter.Write(line.ToString());
       }
@@ -122,7 +122,7 @@ namespace CommonInstruments.CommonSpikeAnalyzer
         var layout = streamSettings?.MeaLayout;
         if (layout != null)
         {
-          lock (testLock)
+          lock (writerLock)
           {
             for (int arrayIndex = 0; arrayIndex < streamSettings.MeaLayout.GetNumberOfArrays(); arrayIndex++)
             {

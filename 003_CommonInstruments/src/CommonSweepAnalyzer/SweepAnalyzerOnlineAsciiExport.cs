@@ -74,7 +74,7 @@ namespace CommonInstruments.CommonSweepAnalyzer
         public void WriteSweepAnalyzerResultToFile(int numberOfRois, MeaLayout meaLayout, Dictionary<int, List<List<SweepAnalyzerEvent>>> sweepAnalyzerEvents)
         {
             // The lock keeps writes from different threads from interleaving within a file.
-            lock (testLock)
+            lock (writerLock)
             {
                 if (mapArrayIndexToStreamWriter != null)
                 {

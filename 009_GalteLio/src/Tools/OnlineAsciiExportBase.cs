@@ -11,7 +11,7 @@ namespace GalteLio.Tools
 {
   public abstract class OnlineAsciiExportBase
   {
-    protected readonly object testLock = new object();
+    protected readonly object writerLock = new object();
     protected Dictionary<int, StreamWriter> mapArrayIndexToStreamWriter = new Dictionary<int, StreamWriter>();
 
     public bool ClosedFromRecordingFinished { get; private set; }
@@ -30,7 +30,7 @@ namespace GalteLio.Tools
       ClosedFromRecordingFinished = false;
       if (streamSettings?.MeaLayout != null)
       {
-        lock (testLock)
+        lock (writerLock)
         {
           // Writers left from an earlier open are disposed first so a re-open never leaks file
           // handles; dispose errors are ignored because the old files are abandoned anyway.
@@ -69,7 +69,7 @@ namespace GalteLio.Tools
       var nowDateTime = DateTime.Now;
       var dateFormat = nowDateTime.ToString("yyyy-MM-ddTHH-mm-ss");
       var fileName = GetFullOutputFile(defaultExportDataPath, dateFormat, exportFileNameBase, instanceIndex, instrumentName, streamSettings.MeaLayout, arrayIndex);
-      lock (testLock)
+      lock (writerLock)
       {
         var writer = new StreamWriter(fileName,
           true)
@@ -111,7 +111,7 @@ namespace GalteLio.Tools
     {
       if (streamSettings?.MeaLayout != null)
       {
-        lock (testLock)
+        lock (writerLock)
         {
           // The map key must match how the files were opened, the selected array when offline and
           // 0..n-1 online, or the indexer throws KeyNotFoundException.
@@ -136,7 +136,7 @@ namespace GalteLio.Tools
 
     public void Close(bool fromRecordingFinished)
     {
-      lock (testLock)
+      lock (writerLock)
       {
         ClosedFromRecordingFinished = fromRecordingFinished;
         // Writers are closed but stay in the map; the next open disposes them again and then
