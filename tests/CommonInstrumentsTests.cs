@@ -717,8 +717,8 @@ namespace Tests
 
         /// <summary>Each binding of the instruments' dialogs names a public member of its view model.</summary>
         [Theory]
-        [InlineData("003_CommonInstruments/src/CommonRecorder/TriggerConfigurationDialog/DlgTriggerConfiguration.xaml", "CommonInstruments.CommonRecorder.TriggerConfigurationDialog.DlgTriggerConfigurationViewModel, CommonInstruments", null)]
-        [InlineData("003_CommonInstruments/src/CommonSpikeAnalyzer/SpikeAnalyzerAsciiExportDialog.xaml", "CommonInstruments.CommonSpikeAnalyzer.SpikeAnalyzerAsciiExportDialogViewModel, CommonInstruments", null)]
+        [InlineData("CommonInstruments/src/CommonRecorder/TriggerConfigurationDialog/DlgTriggerConfiguration.xaml", "CommonInstruments.CommonRecorder.TriggerConfigurationDialog.DlgTriggerConfigurationViewModel, CommonInstruments", null)]
+        [InlineData("CommonInstruments/src/CommonSpikeAnalyzer/SpikeAnalyzerAsciiExportDialog.xaml", "CommonInstruments.CommonSpikeAnalyzer.SpikeAnalyzerAsciiExportDialogViewModel, CommonInstruments", null)]
         public void DialogBindingsNamePublicMembersOfTheirViewModels(string xaml, string viewModel, string itemType)
         {
             AlnoTraTests.AssertBindingsNameMembers(xaml, viewModel, itemType);

@@ -90,8 +90,8 @@ namespace Tests
         /// overview's tiles bind to the parameter display view model.
         /// </summary>
         [Theory]
-        [InlineData("010_ExampleUserControls/src/DataAnalyzerDisplay/DataAnalyzerDisplay.xaml", "ExampleUserControls.DataAnalyzerDisplay.DataAnalyzerDisplayViewModel, ExampleUserControls", null)]
-        [InlineData("010_ExampleUserControls/src/DataAnalyzerDisplay/DataAnalyzerOverviewDisplay.xaml", "ExampleUserControls.DataAnalyzerDisplay.DataAnalyzerOverviewDisplayViewModel, ExampleUserControls", "ExampleUserControls.DataAnalyzerDisplay.DataAnalyzerParameterDisplayViewModel, ExampleUserControls")]
+        [InlineData("ExampleUserControls/src/DataAnalyzerDisplay/DataAnalyzerDisplay.xaml", "ExampleUserControls.DataAnalyzerDisplay.DataAnalyzerDisplayViewModel, ExampleUserControls", null)]
+        [InlineData("ExampleUserControls/src/DataAnalyzerDisplay/DataAnalyzerOverviewDisplay.xaml", "ExampleUserControls.DataAnalyzerDisplay.DataAnalyzerOverviewDisplayViewModel, ExampleUserControls", "ExampleUserControls.DataAnalyzerDisplay.DataAnalyzerParameterDisplayViewModel, ExampleUserControls")]
         public void DisplayBindingsNamePublicMembersOfTheirViewModels(string xaml, string viewModel, string itemType)
         {
             AlnoTraTests.AssertBindingsNameMembers(xaml, viewModel, itemType);

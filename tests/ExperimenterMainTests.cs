@@ -204,13 +204,13 @@ namespace Tests
 
         /// <summary>Each binding of the main window's dialogs names a public member of its view model.</summary>
         [Theory]
-        [InlineData("014_ExperimenterMain/src/OptionsDialog/DlgOptions.xaml", "ExperimenterMain.OptionsDialog.DlgOptionsViewModel, ExperimenterMain", null)]
-        [InlineData("014_ExperimenterMain/src/LoadSaveExperiment/DlgSaveExperiment.xaml", "CommonGui.DlgSaveExperimentViewModel, CommonGui", null)]
-        [InlineData("014_ExperimenterMain/src/AboutDialog/DlgAbout.xaml", "ExperimenterMain.AboutDialog.DlgAboutViewModel, ExperimenterMain", null)]
-        [InlineData("014_ExperimenterMain/src/DlgShowInstrumentInfo.xaml", "ExperimenterMain.DlgShowInstrumentInfoViewModel, ExperimenterMain", null)]
-        [InlineData("014_ExperimenterMain/src/DlgChangeMeDeviceLayout/DlgChangeDeviceLayout.xaml", "ExperimenterMain.DlgChangeMeDeviceLayout.DlgChangeDeviceLayoutViewModel, ExperimenterMain", null)]
-        [InlineData("014_ExperimenterMain/src/DlgChangeW2100HeadstageMode/DlgChangeW2100HeadstageMode.xaml", "ExperimenterMain.DlgChangeW2100HeadstageMode.DlgChangeW2100HeadstageModeViewModel, ExperimenterMain", null)]
-        [InlineData("014_ExperimenterMain/src/DlgChangeWirelessDevice/DlgChangeWirelessDevice.xaml", "ExperimenterMain.DlgChangeWirelessDevice.DlgChangeWirelessDeviceViewModel, ExperimenterMain", null)]
+        [InlineData("ExperimenterMain/src/OptionsDialog/DlgOptions.xaml", "ExperimenterMain.OptionsDialog.DlgOptionsViewModel, ExperimenterMain", null)]
+        [InlineData("ExperimenterMain/src/LoadSaveExperiment/DlgSaveExperiment.xaml", "CommonGui.DlgSaveExperimentViewModel, CommonGui", null)]
+        [InlineData("ExperimenterMain/src/AboutDialog/DlgAbout.xaml", "ExperimenterMain.AboutDialog.DlgAboutViewModel, ExperimenterMain", null)]
+        [InlineData("ExperimenterMain/src/DlgShowInstrumentInfo.xaml", "ExperimenterMain.DlgShowInstrumentInfoViewModel, ExperimenterMain", null)]
+        [InlineData("ExperimenterMain/src/DlgChangeMeDeviceLayout/DlgChangeDeviceLayout.xaml", "ExperimenterMain.DlgChangeMeDeviceLayout.DlgChangeDeviceLayoutViewModel, ExperimenterMain", null)]
+        [InlineData("ExperimenterMain/src/DlgChangeW2100HeadstageMode/DlgChangeW2100HeadstageMode.xaml", "ExperimenterMain.DlgChangeW2100HeadstageMode.DlgChangeW2100HeadstageModeViewModel, ExperimenterMain", null)]
+        [InlineData("ExperimenterMain/src/DlgChangeWirelessDevice/DlgChangeWirelessDevice.xaml", "ExperimenterMain.DlgChangeWirelessDevice.DlgChangeWirelessDeviceViewModel, ExperimenterMain", null)]
         public void DialogBindingsNamePublicMembersOfTheirViewModels(string xaml, string viewModel, string itemType)
         {
             AlnoTraTests.AssertBindingsNameMembers(xaml, viewModel, itemType);

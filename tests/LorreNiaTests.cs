@@ -117,18 +117,18 @@ namespace Tests
         /// the trigger generator's rows bind to its trigger time and manual event item types.
         /// </summary>
         [Theory]
-        [InlineData("020_LorreNia/src/LorreNia/PriteZa/BurstAnalyzerUI.xaml", "CommonInstruments.CommonBurstAnalyzer.BurstAnalyzerViewModel, CommonInstruments", null)]
-        [InlineData("020_LorreNia/src/LorreNia/SolveNex/DigitalEventDetectorUI.xaml", "LorreNia.SolveNex.DigitalEventDetectorViewModel, LorreNia", null)]
-        [InlineData("020_LorreNia/src/LorreNia/SyleRex/SpikeDetectorUI.xaml", "SpikeDetectorPanelViewModel, LorreNia", null)]
-        [InlineData("020_LorreNia/src/LorreNia/MinoFen/SpikeSorterUI.xaml", "CommonInstruments.CommonSpikeSorter.SpikeSorterViewModel, CommonInstruments", null)]
-        [InlineData("020_LorreNia/src/LorreNia/SolmeLix/LongtermDisplayUI.xaml", "LorreNia.SolmeLix.LongtermDisplayViewModel, LorreNia", null)]
-        [InlineData("020_LorreNia/src/LorreNia/VeltaLor/TimerTriggerUI.xaml", "TriggerGeneratorViewModel, LorreNia", "TriggerGeneratorViewModel+EventTimeItem, LorreNia;LorreNia.SybeVik.ManualEventItemVm, LorreNia")]
-        [InlineData("020_LorreNia/src/LorreNia/TelneTec/SweepAnalyzerUI.xaml", "CommonInstruments.CommonSweepAnalyzer.SweepAnalyzerViewModel, CommonInstruments", null)]
-        [InlineData("020_LorreNia/src/LorreNia/BranelorSweeps/SweepsUI.xaml", "CommonInstruments.CommonSweeps.SweepsViewModel, CommonInstruments", null)]
-        [InlineData("020_LorreNia/src/LorreNia/DalbeTix/SpikeAnalyzerUI.xaml", "CommonInstruments.CommonSpikeAnalyzer.SpikeAnalyzerViewModel, CommonInstruments", null)]
-        [InlineData("020_LorreNia/src/LorreNia/SelraNor/CrossChannelInstrumentUI.xaml", "LorreNia.SelraNor.CrossChannelInstrumentViewModel, LorreNia", null)]
-        [InlineData("020_LorreNia/src/LorreNia/VelneVel/PsthInstrumentUI.xaml", "CommonInstruments.CommonPSTH.PsthInstrumentViewModel, CommonInstruments", null)]
-        [InlineData("020_LorreNia/src/LorreNia/MineRix/FilterInstrumentUI.xaml", "LorreNia.MineRix.FilterInstrumentViewModel, LorreNia", null)]
+        [InlineData("LorreNia/src/LorreNia/PriteZa/BurstAnalyzerUI.xaml", "CommonInstruments.CommonBurstAnalyzer.BurstAnalyzerViewModel, CommonInstruments", null)]
+        [InlineData("LorreNia/src/LorreNia/SolveNex/DigitalEventDetectorUI.xaml", "LorreNia.SolveNex.DigitalEventDetectorViewModel, LorreNia", null)]
+        [InlineData("LorreNia/src/LorreNia/SyleRex/SpikeDetectorUI.xaml", "SpikeDetectorPanelViewModel, LorreNia", null)]
+        [InlineData("LorreNia/src/LorreNia/MinoFen/SpikeSorterUI.xaml", "CommonInstruments.CommonSpikeSorter.SpikeSorterViewModel, CommonInstruments", null)]
+        [InlineData("LorreNia/src/LorreNia/SolmeLix/LongtermDisplayUI.xaml", "LorreNia.SolmeLix.LongtermDisplayViewModel, LorreNia", null)]
+        [InlineData("LorreNia/src/LorreNia/VeltaLor/TimerTriggerUI.xaml", "TriggerGeneratorViewModel, LorreNia", "TriggerGeneratorViewModel+EventTimeItem, LorreNia;LorreNia.SybeVik.ManualEventItemVm, LorreNia")]
+        [InlineData("LorreNia/src/LorreNia/TelneTec/SweepAnalyzerUI.xaml", "CommonInstruments.CommonSweepAnalyzer.SweepAnalyzerViewModel, CommonInstruments", null)]
+        [InlineData("LorreNia/src/LorreNia/BranelorSweeps/SweepsUI.xaml", "CommonInstruments.CommonSweeps.SweepsViewModel, CommonInstruments", null)]
+        [InlineData("LorreNia/src/LorreNia/DalbeTix/SpikeAnalyzerUI.xaml", "CommonInstruments.CommonSpikeAnalyzer.SpikeAnalyzerViewModel, CommonInstruments", null)]
+        [InlineData("LorreNia/src/LorreNia/SelraNor/CrossChannelInstrumentUI.xaml", "LorreNia.SelraNor.CrossChannelInstrumentViewModel, LorreNia", null)]
+        [InlineData("LorreNia/src/LorreNia/VelneVel/PsthInstrumentUI.xaml", "CommonInstruments.CommonPSTH.PsthInstrumentViewModel, CommonInstruments", null)]
+        [InlineData("LorreNia/src/LorreNia/MineRix/FilterInstrumentUI.xaml", "LorreNia.MineRix.FilterInstrumentViewModel, LorreNia", null)]
         public void InstrumentViewBindingsNamePublicMembersOfTheirViewModels(string xaml, string viewModel, string itemType)
         {
             AlnoTraTests.AssertBindingsNameMembers(xaml, viewModel, itemType);
