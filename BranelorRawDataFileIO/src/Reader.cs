@@ -137,8 +137,8 @@ namespace Branelor.RawDataFileIO
                     using (file = new BinaryReader(File.OpenRead(fileName)))
                     {
                         // read file header
-                        string fileID = ReadString("FileID", 50);
-                        int fileVersion = ReadInt("FileVersion", 50);
+                        string fileID = ReadString("FileID", (int)FieldSize.Text);
+                        int fileVersion = ReadInt("FileVersion", (int)FieldSize.Text);
                         // Returns only the file identifier and version. The identifier is trimmed of
                         // eol, spaces and line breaks.
                         fileInfo = new InfoFile(fileID.Replace(eol, "").TrimEnd(System.Linq.Enumerable.ToArray(" " + '\r' + '\n')),
@@ -349,16 +349,16 @@ namespace Branelor.RawDataFileIO
                 file.BaseStream.Seek(fPosNextID[entityID], SeekOrigin.Begin);
 
                 // Read the header
-                if (entityID == ReadInt(50))
+                if (entityID == ReadInt((int)FieldSize.Text))
                 {
-                    fPosPrev = ReadLong(50);
-                    fPosPrevID[entityID] = ReadLong(50);
-                    fPosNext = ReadLong(50);
+                    fPosPrev = ReadLong((int)FieldSize.Text);
+                    fPosPrevID[entityID] = ReadLong((int)FieldSize.Text);
+                    fPosNext = ReadLong((int)FieldSize.Text);
                     // Advancing fPosNextID here is what makes repeated calls walk the entity's
                     // chunk chain forward. It must be read before the Last flag below is computed.
-                    fPosNextID[entityID] = ReadLong(50);
-                    long fPosTime = ReadLong(50);
-                    int bytes = CheckSize(ReadInt(50));
+                    fPosNextID[entityID] = ReadLong((int)FieldSize.Text);
+                    long fPosTime = ReadLong((int)FieldSize.Text);
+                    int bytes = CheckSize(ReadInt((int)FieldSize.Text));
 
                     byte[] buffer = file.ReadBytes(bytes);
                     // The element count is bytes / typeSize, and BlockCopy copies all bytes.
@@ -422,32 +422,32 @@ namespace Branelor.RawDataFileIO
                 file.BaseStream.Seek(fPosNextID[entityID], SeekOrigin.Begin);
 
                 // Read the header
-                if (entityID == ReadInt(50))
+                if (entityID == ReadInt((int)FieldSize.Text))
                 {
-                    fPosPrev = ReadLong(50);
-                    fPosPrevID[entityID] = ReadLong(50);
-                    fPosNext = ReadLong(50);
-                    fPosNextID[entityID] = ReadLong(50);
+                    fPosPrev = ReadLong((int)FieldSize.Text);
+                    fPosPrevID[entityID] = ReadLong((int)FieldSize.Text);
+                    fPosNext = ReadLong((int)FieldSize.Text);
+                    fPosNextID[entityID] = ReadLong((int)FieldSize.Text);
                     // For averages an extra long precedes the from/to pair. It is read only to
                     // keep the stream aligned. SetSegmentBasedReaderPosition skips the same extra
                     // field for the Average subtype.
-                    ReadLong(50);
+                    ReadLong((int)FieldSize.Text);
 
-                    long fPosFrom = ReadLong(50);
-                    long fPosTo = ReadLong(50);
-                    int noOfRecordingsAveraged = ReadInt(50);
+                    long fPosFrom = ReadLong((int)FieldSize.Text);
+                    long fPosTo = ReadLong((int)FieldSize.Text);
+                    int noOfRecordingsAveraged = ReadInt((int)FieldSize.Text);
 
                     // Skip selection storage
-                    ReadString(50);
+                    ReadString((int)FieldSize.Text);
                     ///////////////////////////////
-                    var bytes = CheckSize(ReadInt(50));
+                    var bytes = CheckSize(ReadInt((int)FieldSize.Text));
                     byte[] buffer = file.ReadBytes(bytes);
                     var meanValues = new T[bytes / typeSize];
                     Buffer.BlockCopy(buffer, 0, meanValues, 0, bytes);
                     ///////////////////////////////
-                    ReadString(50);
+                    ReadString((int)FieldSize.Text);
                     ///////////////////////////////
-                    bytes = CheckSize(ReadInt(50));
+                    bytes = CheckSize(ReadInt((int)FieldSize.Text));
                     buffer = file.ReadBytes(bytes);
                     var varianceValues = new T[bytes / typeSize];
                     Buffer.BlockCopy(buffer, 0, varianceValues, 0, bytes);
@@ -486,29 +486,29 @@ namespace Branelor.RawDataFileIO
                     fPosCurrent = file.BaseStream.Seek(fPosNextID[entityID], SeekOrigin.Begin);
 
                     // Read the header
-                    if (entityID == ReadInt(50))
+                    if (entityID == ReadInt((int)FieldSize.Text))
                     {
-                        fPosPrev = ReadLong(50);
-                        fPosPrevID[entityID] = ReadLong(50);
-                        fPosNext = ReadLong(50);
-                        fPosNextID[entityID] = ReadLong(50);
-                        ReadLong(50);
+                        fPosPrev = ReadLong((int)FieldSize.Text);
+                        fPosPrevID[entityID] = ReadLong((int)FieldSize.Text);
+                        fPosNext = ReadLong((int)FieldSize.Text);
+                        fPosNextID[entityID] = ReadLong((int)FieldSize.Text);
+                        ReadLong((int)FieldSize.Text);
 
-                        long fPosFrom = ReadLong(50);
-                        long fPosTo = ReadLong(50);
-                        int noOfRecordingsAveraged = ReadInt(50);
+                        long fPosFrom = ReadLong((int)FieldSize.Text);
+                        long fPosTo = ReadLong((int)FieldSize.Text);
+                        int noOfRecordingsAveraged = ReadInt((int)FieldSize.Text);
 
                         // Skip selection storage
-                        ReadString(50);
+                        ReadString((int)FieldSize.Text);
                         ///////////////////////////////
-                        int bytes = CheckSize(ReadInt(50));
+                        int bytes = CheckSize(ReadInt((int)FieldSize.Text));
                         var buffer = file.ReadBytes(bytes);
                         var meanValues = new T[bytes / typeSize];
                         Buffer.BlockCopy(buffer, 0, meanValues, 0, bytes);
                         ///////////////////////////////
-                        ReadString(50);
+                        ReadString((int)FieldSize.Text);
                         ///////////////////////////////
-                        bytes = CheckSize(ReadInt(50));
+                        bytes = CheckSize(ReadInt((int)FieldSize.Text));
                         buffer = file.ReadBytes(bytes);
                         var varianceValues = new T[bytes / typeSize];
                         Buffer.BlockCopy(buffer, 0, varianceValues, 0, bytes);
@@ -533,29 +533,29 @@ namespace Branelor.RawDataFileIO
                     file.BaseStream.Seek(fPosPrevID[entityID], SeekOrigin.Begin);
 
                     // Read the header
-                    if (entityID == ReadInt(50))
+                    if (entityID == ReadInt((int)FieldSize.Text))
                     {
-                        fPosPrev = ReadLong(50);
-                        fPosPrevID[entityID] = ReadLong(50);
-                        fPosNext = ReadLong(50);
-                        fPosNextID[entityID] = ReadLong(50);
-                        ReadLong(50);
+                        fPosPrev = ReadLong((int)FieldSize.Text);
+                        fPosPrevID[entityID] = ReadLong((int)FieldSize.Text);
+                        fPosNext = ReadLong((int)FieldSize.Text);
+                        fPosNextID[entityID] = ReadLong((int)FieldSize.Text);
+                        ReadLong((int)FieldSize.Text);
 
-                        long fPosFrom = ReadLong(50);
-                        long fPosTo = ReadLong(50);
-                        int noOfRecordingsAveraged = ReadInt(50);
+                        long fPosFrom = ReadLong((int)FieldSize.Text);
+                        long fPosTo = ReadLong((int)FieldSize.Text);
+                        int noOfRecordingsAveraged = ReadInt((int)FieldSize.Text);
 
                         // Skip selection storage
-                        ReadString(50);
+                        ReadString((int)FieldSize.Text);
                         ///////////////////////////////
-                        int bytes = CheckSize(ReadInt(50));
+                        int bytes = CheckSize(ReadInt((int)FieldSize.Text));
                         var buffer = file.ReadBytes(bytes);
                         var meanValues = new T[bytes / typeSize];
                         Buffer.BlockCopy(buffer, 0, meanValues, 0, bytes);
                         ///////////////////////////////
-                        ReadString(50);
+                        ReadString((int)FieldSize.Text);
                         ///////////////////////////////
-                        bytes = CheckSize(ReadInt(50));
+                        bytes = CheckSize(ReadInt((int)FieldSize.Text));
                         buffer = file.ReadBytes(bytes);
                         var varianceValues = new T[bytes / typeSize];
                         Buffer.BlockCopy(buffer, 0, varianceValues, 0, bytes);
@@ -639,24 +639,24 @@ namespace Branelor.RawDataFileIO
                 file.BaseStream.Seek(fPosNextID[entityID], SeekOrigin.Begin);
 
                 // Read the header
-                if (entityID == ReadInt(50))
+                if (entityID == ReadInt((int)FieldSize.Text))
                 {
-                    fPosPrev = ReadLong(50);
-                    fPosPrevID[entityID] = ReadLong(50);
-                    fPosNext = ReadLong(50);
-                    fPosNextID[entityID] = ReadLong(50);
+                    fPosPrev = ReadLong((int)FieldSize.Text);
+                    fPosPrevID[entityID] = ReadLong((int)FieldSize.Text);
+                    fPosNext = ReadLong((int)FieldSize.Text);
+                    fPosNextID[entityID] = ReadLong((int)FieldSize.Text);
 
-                    long fPosTime = ReadLong(50);
-                    int bytes = CheckSize(ReadInt(50));
+                    long fPosTime = ReadLong((int)FieldSize.Text);
+                    int bytes = CheckSize(ReadInt((int)FieldSize.Text));
                     // Segment chunks hold number records of equal size bytes, each prefixed by a
                     // source channel id. Both values pass CheckSize, but number * bytes is not
                     // checked as a whole.
-                    int number = CheckSize(ReadInt(50));
+                    int number = CheckSize(ReadInt((int)FieldSize.Text));
 
                     var dataDictionary = new Dictionary<int, T[]>();
                     for (int i = 0; i < number; i++)
                     {
-                        var id = ReadInt(50);
+                        var id = ReadInt((int)FieldSize.Text);
                         byte[] buffer = file.ReadBytes(bytes);
                         var bufferT = new T[bytes / typeSize];
                         Buffer.BlockCopy(buffer, 0, bufferT, 0, bytes);
@@ -669,7 +669,7 @@ namespace Branelor.RawDataFileIO
                     // 0, and reading it there would desynchronise the stream.
                     if (FileHdr.FileVersion >= 15)
                     {
-                        tag = ReadInt(50);
+                        tag = ReadInt((int)FieldSize.Text);
                     }
                     values = new DataSegment<T>(segmentID, fPosTime, fPosNextID[entityID] == -1, dataDictionary, tag);
                 }
@@ -704,27 +704,27 @@ namespace Branelor.RawDataFileIO
                     fPosCurrent = file.BaseStream.Seek(fPosNextID[entityID], SeekOrigin.Begin);
 
                     // Read the header
-                    if (entityID == ReadInt(50))
+                    if (entityID == ReadInt((int)FieldSize.Text))
                     {
-                        fPosPrev = ReadLong(50);
-                        fPosPrevID[entityID] = ReadLong(50);
-                        fPosNext = ReadLong(50);
-                        fPosNextID[entityID] = ReadLong(50);
+                        fPosPrev = ReadLong((int)FieldSize.Text);
+                        fPosPrevID[entityID] = ReadLong((int)FieldSize.Text);
+                        fPosNext = ReadLong((int)FieldSize.Text);
+                        fPosNextID[entityID] = ReadLong((int)FieldSize.Text);
 
-                        long fPosTime = ReadLong(50);
-                        int bytes = CheckSize(ReadInt(50));
-                        int number = CheckSize(ReadInt(50));
+                        long fPosTime = ReadLong((int)FieldSize.Text);
+                        int bytes = CheckSize(ReadInt((int)FieldSize.Text));
+                        int number = CheckSize(ReadInt((int)FieldSize.Text));
                         var dataDictionary = new Dictionary<int, T[]>();
                         for (int i = 0; i < number; i++)
                         {
-                            var id = ReadInt(50);
+                            var id = ReadInt((int)FieldSize.Text);
                             byte[] buffer = file.ReadBytes(bytes);
                             var bufferT = new T[bytes / typeSize];
                             Buffer.BlockCopy(buffer, 0, bufferT, 0, bytes);
                             dataDictionary.Add(id, bufferT);
                         }
 
-                        var tag = FileHdr.FileVersion >= 15 ? ReadInt(50) : 0;
+                        var tag = FileHdr.FileVersion >= 15 ? ReadInt((int)FieldSize.Text) : 0;
                         values.Add(new DataSegment<T>(segmentID, fPosTime, fPosNextID[entityID] == -1, dataDictionary, tag));
                         count++;
                     }
@@ -741,28 +741,28 @@ namespace Branelor.RawDataFileIO
                     file.BaseStream.Seek(fPosPrevID[entityID], SeekOrigin.Begin);
 
                     // Read the header
-                    if (entityID == ReadInt(50))
+                    if (entityID == ReadInt((int)FieldSize.Text))
                     {
-                        fPosPrev = ReadLong(50);
-                        fPosPrevID[entityID] = ReadLong(50);
-                        fPosNext = ReadLong(50);
-                        fPosNextID[entityID] = ReadLong(50);
+                        fPosPrev = ReadLong((int)FieldSize.Text);
+                        fPosPrevID[entityID] = ReadLong((int)FieldSize.Text);
+                        fPosNext = ReadLong((int)FieldSize.Text);
+                        fPosNextID[entityID] = ReadLong((int)FieldSize.Text);
 
-                        long fPosTime = ReadLong(50);
-                        int bytes = CheckSize(ReadInt(50));
-                        int number = CheckSize(ReadInt(50));
+                        long fPosTime = ReadLong((int)FieldSize.Text);
+                        int bytes = CheckSize(ReadInt((int)FieldSize.Text));
+                        int number = CheckSize(ReadInt((int)FieldSize.Text));
 
                         var dataDictionary = new Dictionary<int, T[]>();
                         for (int i = 0; i < number; i++)
                         {
-                            var id = ReadInt(50);
+                            var id = ReadInt((int)FieldSize.Text);
                             byte[] buffer = file.ReadBytes(bytes);
                             var bufferT = new T[bytes / typeSize];
                             Buffer.BlockCopy(buffer, 0, bufferT, 0, bytes);
                             dataDictionary.Add(id, bufferT);
                         }
 
-                        var tag = FileHdr.FileVersion >= 15 ? ReadInt(50) : 0;
+                        var tag = FileHdr.FileVersion >= 15 ? ReadInt((int)FieldSize.Text) : 0;
                         values.Add(new DataSegment<T>(segmentID, fPosTime, fPosNextID[entityID] == -1, dataDictionary, tag));
                         count++;
                     }
@@ -797,18 +797,18 @@ namespace Branelor.RawDataFileIO
                 file.BaseStream.Seek(fPosNextID[entityID], SeekOrigin.Begin);
 
                 // Read the header
-                if (entityID == ReadInt(50))
+                if (entityID == ReadInt((int)FieldSize.Text))
                 {
-                    fPosPrev = ReadLong(50);
-                    fPosPrevID[entityID] = ReadLong(50);
-                    fPosNext = ReadLong(50);
-                    fPosNextID[entityID] = ReadLong(50);
+                    fPosPrev = ReadLong((int)FieldSize.Text);
+                    fPosPrevID[entityID] = ReadLong((int)FieldSize.Text);
+                    fPosNext = ReadLong((int)FieldSize.Text);
+                    fPosNextID[entityID] = ReadLong((int)FieldSize.Text);
 
-                    long fPosTime = ReadLong(50);
+                    long fPosTime = ReadLong((int)FieldSize.Text);
                     // Event chunks carry an extra timestamp index between the time and the byte
                     // count, unlike analog chunks.
-                    long timeStampIndex = ReadLong(50);
-                    int bytes = CheckSize(ReadInt(50));
+                    long timeStampIndex = ReadLong((int)FieldSize.Text);
+                    int bytes = CheckSize(ReadInt((int)FieldSize.Text));
 
                     byte[] buffer = file.ReadBytes(bytes);
                     var buff = new T[bytes / typeSize];
@@ -843,15 +843,15 @@ namespace Branelor.RawDataFileIO
                 file.BaseStream.Seek(fPosNextID[entityID], SeekOrigin.Begin);
 
                 // Read the header
-                if (entityID == ReadInt(50))
+                if (entityID == ReadInt((int)FieldSize.Text))
                 {
-                    fPosPrev = ReadLong(50);
-                    fPosPrevID[entityID] = ReadLong(50);
-                    fPosNext = ReadLong(50);
-                    fPosNextID[entityID] = ReadLong(50);
+                    fPosPrev = ReadLong((int)FieldSize.Text);
+                    fPosPrevID[entityID] = ReadLong((int)FieldSize.Text);
+                    fPosNext = ReadLong((int)FieldSize.Text);
+                    fPosNextID[entityID] = ReadLong((int)FieldSize.Text);
 
-                    long fPosTime = ReadLong(50);
-                    long timeStampIndex = ReadLong(50);
+                    long fPosTime = ReadLong((int)FieldSize.Text);
+                    long timeStampIndex = ReadLong((int)FieldSize.Text);
 
                     // Timestamp payload format by version. From 17 on, count records of (Int64
                     // value, Int32) are read and both are kept. Versions 15 and 16 store the same
@@ -861,7 +861,7 @@ namespace Branelor.RawDataFileIO
                     {
                         // From version 15 this value is a record count, not a byte count. Each
                         // record occupies 12 bytes, and CheckSize only bounds the count itself.
-                        var bytes = CheckSize(ReadInt(50));
+                        var bytes = CheckSize(ReadInt((int)FieldSize.Text));
                         var buff = new TimeStamp[bytes];
                         for (int i = 0; i < bytes; i++)
                         {
@@ -872,7 +872,7 @@ namespace Branelor.RawDataFileIO
                     }
                     else if (FileHdr.FileVersion >= 15)
                     {
-                        var bytes = CheckSize(ReadInt(50));
+                        var bytes = CheckSize(ReadInt((int)FieldSize.Text));
                         var buff = new TimeStamp[bytes];
                         for (int i = 0; i < bytes; i++)
                         {
@@ -885,7 +885,7 @@ namespace Branelor.RawDataFileIO
                     }
                     else
                     {
-                        int bytes = CheckSize(ReadInt(50));
+                        int bytes = CheckSize(ReadInt((int)FieldSize.Text));
                         // Older files give bytes. Example: 80 bytes → 10 timestamps. Trailing
                         // bytes that do not form a whole Int64 are ignored by the loop but still
                         // copied by BlockCopy into a smaller array, which throws.
@@ -1978,15 +1978,15 @@ namespace Branelor.RawDataFileIO
                 lastNext = next;
                 fPosCurrent = fPosNextChunk;
                 file.BaseStream.Seek(fPosCurrent, SeekOrigin.Begin);
-                ReadInt(50);
-                prev = ReadLong(50);
-                prevID = ReadLong(50);
-                next = ReadLong(50);
-                fPosNextChunk = ReadLong(50);
-                long chunkFrom = ReadLong(50);
+                ReadInt((int)FieldSize.Text);
+                prev = ReadLong((int)FieldSize.Text);
+                prevID = ReadLong((int)FieldSize.Text);
+                next = ReadLong((int)FieldSize.Text);
+                fPosNextChunk = ReadLong((int)FieldSize.Text);
+                long chunkFrom = ReadLong((int)FieldSize.Text);
                 // Timestamp chunks store their own end time, unlike analog chunks, whose end is
                 // computed from the byte count.
-                long chunkTo = ReadLong(50);
+                long chunkTo = ReadLong((int)FieldSize.Text);
                 // The first chunk containing timeStamp, or the first starting after it, is chosen,
                 // so a time inside a gap moves forward to the next data.
                 if (chunkFrom <= timeStamp && timeStamp < chunkTo)
@@ -2033,14 +2033,14 @@ namespace Branelor.RawDataFileIO
                 lastNext = next;
                 fPosCurrent = fPosNextChunk;
                 file.BaseStream.Seek(fPosCurrent, SeekOrigin.Begin);
-                ReadInt(50);
-                prev = ReadLong(50);
-                prevID = ReadLong(50);
-                next = ReadLong(50);
-                fPosNextChunk = ReadLong(50);
-                long chunkTime = ReadLong(50);
-                ReadLong(50);
-                ReadInt(50);
+                ReadInt((int)FieldSize.Text);
+                prev = ReadLong((int)FieldSize.Text);
+                prevID = ReadLong((int)FieldSize.Text);
+                next = ReadLong((int)FieldSize.Text);
+                fPosNextChunk = ReadLong((int)FieldSize.Text);
+                long chunkTime = ReadLong((int)FieldSize.Text);
+                ReadLong((int)FieldSize.Text);
+                ReadInt((int)FieldSize.Text);
                 // An event chunk matches when its time is at or after timeStamp; events are
                 // treated as points.
                 if (chunkTime >= timeStamp)
@@ -2088,12 +2088,12 @@ namespace Branelor.RawDataFileIO
                 lastNext = next;
                 fPosCurrent = fPosNextChunk;
                 file.BaseStream.Seek(fPosCurrent, SeekOrigin.Begin);
-                ReadInt(50);
-                prev = ReadLong(50);
-                prevID = ReadLong(50);
-                next = ReadLong(50);
-                fPosNextChunk = ReadLong(50);
-                long chunkTime = ReadLong(50);
+                ReadInt((int)FieldSize.Text);
+                prev = ReadLong((int)FieldSize.Text);
+                prevID = ReadLong((int)FieldSize.Text);
+                next = ReadLong((int)FieldSize.Text);
+                fPosNextChunk = ReadLong((int)FieldSize.Text);
+                long chunkTime = ReadLong((int)FieldSize.Text);
                 // Frames match at the first frame at or after timeStamp.
                 if (timeStamp <= chunkTime)
                     found = true;
@@ -2131,13 +2131,13 @@ namespace Branelor.RawDataFileIO
                 lastNext = next;
                 fPosCurrent = fPosNextChunk;
                 file.BaseStream.Seek(fPosCurrent, SeekOrigin.Begin);
-                ReadInt(50);
-                prev = ReadLong(50);
-                prevID = ReadLong(50);
-                next = ReadLong(50);
-                fPosNextChunk = ReadLong(50);
-                long chunkFrom = ReadLong(50);
-                int bytes = ReadInt(50);
+                ReadInt((int)FieldSize.Text);
+                prev = ReadLong((int)FieldSize.Text);
+                prevID = ReadLong((int)FieldSize.Text);
+                next = ReadLong((int)FieldSize.Text);
+                fPosNextChunk = ReadLong((int)FieldSize.Text);
+                long chunkFrom = ReadLong((int)FieldSize.Text);
+                int bytes = ReadInt((int)FieldSize.Text);
                 // The analog chunk end is computed from its size. Example: start 1000, 400 bytes,
                 // 2-byte samples, interval 100 → 1000 + 200 * 100 = 21000. Integer division drops
                 // a partial sample.
@@ -2195,18 +2195,18 @@ namespace Branelor.RawDataFileIO
                 lastNext = next;
                 fPosCurrent = fPosNextChunk;
                 file.BaseStream.Seek(fPosCurrent, SeekOrigin.Begin);
-                ReadInt(50);
-                prev = ReadLong(50);
-                prevID = ReadLong(50);
-                next = ReadLong(50);
-                fPosNextChunk = ReadLong(50);
+                ReadInt((int)FieldSize.Text);
+                prev = ReadLong((int)FieldSize.Text);
+                prevID = ReadLong((int)FieldSize.Text);
+                next = ReadLong((int)FieldSize.Text);
+                fPosNextChunk = ReadLong((int)FieldSize.Text);
                 // Average chunks carry one extra long before the time field; it is read only to
                 // stay aligned.
                 if (dataSubType == enSegmentSubType.Average)
-                    ReadLong(50);
-                long chunkTime = ReadLong(50);
+                    ReadLong((int)FieldSize.Text);
+                long chunkTime = ReadLong((int)FieldSize.Text);
                 // The field after the time is skipped; the match uses only the start time.
-                ReadLong(50);
+                ReadLong((int)FieldSize.Text);
 
                 switch (dataSubType)
                 {
@@ -2275,9 +2275,9 @@ namespace Branelor.RawDataFileIO
         {
             var header = new FileHeader();
             // The keyed "FileID" field anchors parsing; a file without it fails immediately.
-            header.Magic = ReadString("FileID", 50);
-            header.FileVersion = ReadInt(50);
-            header.FPosFirstRecordingHdr = ReadLong(50);
+            header.Magic = ReadString("FileID", (int)FieldSize.Text);
+            header.FileVersion = ReadInt((int)FieldSize.Text);
+            header.FPosFirstRecordingHdr = ReadLong((int)FieldSize.Text);
 
             // Field widths vary by version: labels and names grew from 50 to 100 or 200 characters
             // after version 13. These checks must match the writer exactly or every later field
@@ -2285,42 +2285,42 @@ namespace Branelor.RawDataFileIO
             if (header.FileVersion > 13)
                 header.MeaName = ReadString(100);
             else
-                header.MeaName = ReadString(50);
+                header.MeaName = ReadString((int)FieldSize.Text);
 
             if (header.FileVersion >= 10)
             {
-                header.MeaSN = ReadString(50);
+                header.MeaSN = ReadString((int)FieldSize.Text);
                 if (header.FileVersion > 13)
                     header.MeaLayout = ReadString(100);
                 else
-                    header.MeaLayout = ReadString(50);
+                    header.MeaLayout = ReadString((int)FieldSize.Text);
             }
             else
             {
                 // Before version 10 a single 50-character field stands where the serial number and
                 // layout are.
-                ReadInt(50);
+                ReadInt((int)FieldSize.Text);
             }
 
             // This field is consumed but not stored.
-            ReadString(50);
-            header.DateTicks = ReadLong(50);
-            header.ProgramName = ReadString(50);
-            header.ProgramVersion = ReadString(50);
+            ReadString((int)FieldSize.Text);
+            header.DateTicks = ReadLong((int)FieldSize.Text);
+            header.ProgramName = ReadString((int)FieldSize.Text);
+            header.ProgramVersion = ReadString((int)FieldSize.Text);
             // new Guid throws FormatException for a field that is not a valid GUID string.
-            header.Guid = new Guid(ReadString(50));
+            header.Guid = new Guid(ReadString((int)FieldSize.Text));
 
             if (header.FileVersion >= 13)
             {
-                var unit = (enUnit)Enum.Parse(typeof(enUnit), ReadString(50));
-                int exponent = ReadInt(50);
+                var unit = (enUnit)Enum.Parse(typeof(enUnit), ReadString((int)FieldSize.Text));
+                int exponent = ReadInt((int)FieldSize.Text);
                 header.TickUnit = new Unit(unit, exponent);
             }
 
             // fieldCommentSize comes from the base class and must match the writer's comment
             // width.
             header.Comment = ReadString(fieldCommentSize);
-            header.CheckSum = ReadLong(50);
+            header.CheckSum = ReadLong((int)FieldSize.Text);
 
             return header;
         }
@@ -2330,26 +2330,26 @@ namespace Branelor.RawDataFileIO
             file.BaseStream.Seek(position, SeekOrigin.Begin);
 
             var header = new RecordingHeader();
-            header.RecordingID = ReadInt("RecordingID", 50);
-            header.FPosFirstChunk = ReadLong(50);
-            header.FPosNextRecordingHdr = ReadLong(50);
+            header.RecordingID = ReadInt("RecordingID", (int)FieldSize.Text);
+            header.FPosFirstChunk = ReadLong((int)FieldSize.Text);
+            header.FPosNextRecordingHdr = ReadLong((int)FieldSize.Text);
 
             if (FileHdr.FileVersion >= 10)
             {
                 // From version 10 the header points to an entity-size table, which is read by
                 // seeking away and back.
-                header.FPosEntitiySizes = ReadLong(50);
+                header.FPosEntitiySizes = ReadLong((int)FieldSize.Text);
                 ReadEntitySizes(header, header.FPosEntitiySizes);
             }
 
-            header.RecordingType = ReadString(50);
-            header.TimeStamp = ReadLong(50);
-            header.Duration = ReadLong(50);
+            header.RecordingType = ReadString((int)FieldSize.Text);
+            header.TimeStamp = ReadLong((int)FieldSize.Text);
+            header.Duration = ReadLong((int)FieldSize.Text);
 
             if (FileHdr.FileVersion > 13)
                 header.Label = ReadString(200);
             else
-                header.Label = ReadString(50);
+                header.Label = ReadString((int)FieldSize.Text);
 
             // Stream descriptions use three layouts: before 7 one unnamed stream per kind, exactly
             // 7 a count per kind, and after 7 a self-describing list.
@@ -2363,11 +2363,11 @@ namespace Branelor.RawDataFileIO
             }
             else
             {
-                int streams = ReadInt("Streams", 50);
+                int streams = ReadInt("Streams", (int)FieldSize.Text);
                 for (int i = 0; i < streams; i++)
                 {
-                    var stream = new Guid(ReadString("Stream", 50));
-                    var streamType = (enStreamType)Enum.Parse(typeof(enStreamType), ReadString(50));
+                    var stream = new Guid(ReadString("Stream", (int)FieldSize.Text));
+                    var streamType = (enStreamType)Enum.Parse(typeof(enStreamType), ReadString((int)FieldSize.Text));
                     // An unlisted stream type leaves its description unread and breaks the
                     // following fields.
                     switch (streamType)
@@ -2398,7 +2398,7 @@ namespace Branelor.RawDataFileIO
 
         private void ReadStreamsBeforeVersion7(RecordingHeader header)
         {
-            int frames = ReadInt("Frames", 50);
+            int frames = ReadInt("Frames", (int)FieldSize.Text);
             if (frames > 0)
             {
                 var frameStream = new InfoStreamFrame();
@@ -2425,7 +2425,7 @@ namespace Branelor.RawDataFileIO
                 }
             }
 
-            int channels = ReadInt("Channels", 50);
+            int channels = ReadInt("Channels", (int)FieldSize.Text);
             if (channels > 0)
             {
                 var analogStream = new InfoStreamAnalog();
@@ -2449,9 +2449,9 @@ namespace Branelor.RawDataFileIO
             }
 
             // The event count is read to stay aligned; old-format events are not described.
-            ReadInt("Events", 50);
+            ReadInt("Events", (int)FieldSize.Text);
 
-            int segments = ReadInt("Segments", 50);
+            int segments = ReadInt("Segments", (int)FieldSize.Text);
             if (segments <= 0)
                 return;
 
@@ -2478,20 +2478,20 @@ namespace Branelor.RawDataFileIO
 
         private void ReadStreamsVersion7(RecordingHeader header)
         {
-            int count = ReadInt("FrameStreams", 50);
+            int count = ReadInt("FrameStreams", (int)FieldSize.Text);
             for (int i = 0; i < count; i++)
             {
                 var frameStream = new InfoStreamFrame();
-                frameStream.Stream = new Guid(ReadString("Stream", 50));
-                frameStream.StreamType = (enStreamType)Enum.Parse(typeof(enStreamType), ReadString(50));
-                frameStream.DataSubType = (enFrameSubType)Enum.Parse(typeof(enFrameSubType), ReadString(50));
+                frameStream.Stream = new Guid(ReadString("Stream", (int)FieldSize.Text));
+                frameStream.StreamType = (enStreamType)Enum.Parse(typeof(enStreamType), ReadString((int)FieldSize.Text));
+                frameStream.DataSubType = (enFrameSubType)Enum.Parse(typeof(enFrameSubType), ReadString((int)FieldSize.Text));
                 frameStream.SourceStream = Guid.Empty;
                 if (header.FrameStreams.ContainsKey(frameStream.Stream))
                     continue;
 
                 header.FrameStreams.Add(frameStream.Stream, frameStream);
                 header.EntityMap.Add(frameStream.Stream, new Dictionary<int, int>());
-                int entities = ReadInt("Entities", 50);
+                int entities = ReadInt("Entities", (int)FieldSize.Text);
                 for (int j = 0; j < entities; j++)
                 {
                     int entityID = ReadEntityID(header);
@@ -2502,20 +2502,20 @@ namespace Branelor.RawDataFileIO
                 }
             }
 
-            count = ReadInt("AnalogStreams", 50);
+            count = ReadInt("AnalogStreams", (int)FieldSize.Text);
             for (int i = 0; i < count; i++)
             {
                 var analogStream = new InfoStreamAnalog();
-                analogStream.Stream = new Guid(ReadString("Stream", 50));
-                analogStream.StreamType = (enStreamType)Enum.Parse(typeof(enStreamType), ReadString(50));
-                analogStream.DataSubType = (enAnalogSubType)Enum.Parse(typeof(enAnalogSubType), ReadString(50));
+                analogStream.Stream = new Guid(ReadString("Stream", (int)FieldSize.Text));
+                analogStream.StreamType = (enStreamType)Enum.Parse(typeof(enStreamType), ReadString((int)FieldSize.Text));
+                analogStream.DataSubType = (enAnalogSubType)Enum.Parse(typeof(enAnalogSubType), ReadString((int)FieldSize.Text));
                 analogStream.SourceStream = Guid.Empty;
                 if (header.AnalogStreams.ContainsKey(analogStream.Stream))
                     continue;
 
                 header.AnalogStreams.Add(analogStream.Stream, analogStream);
                 header.EntityMap.Add(analogStream.Stream, new Dictionary<int, int>());
-                int entities = ReadInt("Entities", 50);
+                int entities = ReadInt("Entities", (int)FieldSize.Text);
                 for (int j = 0; j < entities; j++)
                 {
                     int entityID = ReadEntityID(header);
@@ -2526,23 +2526,23 @@ namespace Branelor.RawDataFileIO
                 }
             }
 
-            count = ReadInt("EventStreams", 50);
+            count = ReadInt("EventStreams", (int)FieldSize.Text);
             // The event stream count is read and overwritten; version 7 files are not expected to
             // describe event streams here.
-            count = ReadInt("SegmentStreams", 50);
+            count = ReadInt("SegmentStreams", (int)FieldSize.Text);
             for (int i = 0; i < count; i++)
             {
                 var segmentStream = new InfoStreamSegment();
-                segmentStream.Stream = new Guid(ReadString("Stream", 50));
-                segmentStream.StreamType = (enStreamType)Enum.Parse(typeof(enStreamType), ReadString(50));
-                segmentStream.DataSubType = (enSegmentSubType)Enum.Parse(typeof(enSegmentSubType), ReadString(50));
+                segmentStream.Stream = new Guid(ReadString("Stream", (int)FieldSize.Text));
+                segmentStream.StreamType = (enStreamType)Enum.Parse(typeof(enStreamType), ReadString((int)FieldSize.Text));
+                segmentStream.DataSubType = (enSegmentSubType)Enum.Parse(typeof(enSegmentSubType), ReadString((int)FieldSize.Text));
                 segmentStream.SourceStream = Guid.Empty;
                 if (header.SegmentStreams.ContainsKey(segmentStream.Stream))
                     continue;
 
                 header.SegmentStreams.Add(segmentStream.Stream, segmentStream);
                 header.EntityMap.Add(segmentStream.Stream, new Dictionary<int, int>());
-                int entities = ReadInt("Entities", 50);
+                int entities = ReadInt("Entities", (int)FieldSize.Text);
                 for (int j = 0; j < entities; j++)
                 {
                     int entityID = ReadEntityID(header);
@@ -2559,12 +2559,12 @@ namespace Branelor.RawDataFileIO
             var frameStream = new InfoStreamFrame();
             frameStream.Stream = stream;
             frameStream.StreamType = enStreamType.Frame;
-            frameStream.DataSubType = (enFrameSubType)Enum.Parse(typeof(enFrameSubType), ReadString(50));
+            frameStream.DataSubType = (enFrameSubType)Enum.Parse(typeof(enFrameSubType), ReadString((int)FieldSize.Text));
 
             if (FileHdr.FileVersion > 13)
                 frameStream.Label = ReadString(200);
             else
-                frameStream.Label = ReadString(50);
+                frameStream.Label = ReadString((int)FieldSize.Text);
 
             frameStream.SourceStream = new Guid(ReadString(100));
             // A GUID seen twice in one recording keeps the first description. Its entity list is
@@ -2574,7 +2574,7 @@ namespace Branelor.RawDataFileIO
 
             header.FrameStreams.Add(frameStream.Stream, frameStream);
             header.EntityMap.Add(frameStream.Stream, new Dictionary<int, int>());
-            int entities = ReadInt("Entities", 50);
+            int entities = ReadInt("Entities", (int)FieldSize.Text);
             for (int i = 0; i < entities; i++)
             {
                 int entityID = ReadEntityID(header);
@@ -2589,7 +2589,7 @@ namespace Branelor.RawDataFileIO
             var analogStream = new InfoStreamAnalog();
             analogStream.Stream = stream;
             analogStream.StreamType = enStreamType.Analog;
-            analogStream.DataSubType = (enAnalogSubType)Enum.Parse(typeof(enAnalogSubType), ReadString(50));
+            analogStream.DataSubType = (enAnalogSubType)Enum.Parse(typeof(enAnalogSubType), ReadString((int)FieldSize.Text));
 
             // Analog stream labels exist only from version 10; segment stream labels likewise from
             // version 10.
@@ -2598,7 +2598,7 @@ namespace Branelor.RawDataFileIO
                 if (FileHdr.FileVersion > 13)
                     analogStream.Label = ReadString(200);
                 else
-                    analogStream.Label = ReadString(50);
+                    analogStream.Label = ReadString((int)FieldSize.Text);
             }
 
             analogStream.SourceStream = new Guid(ReadString(100));
@@ -2607,7 +2607,7 @@ namespace Branelor.RawDataFileIO
 
             header.AnalogStreams.Add(analogStream.Stream, analogStream);
             header.EntityMap.Add(analogStream.Stream, new Dictionary<int, int>());
-            int entities = ReadInt("Entities", 50);
+            int entities = ReadInt("Entities", (int)FieldSize.Text);
             for (int i = 0; i < entities; i++)
             {
                 int entityID = ReadEntityID(header);
@@ -2622,12 +2622,12 @@ namespace Branelor.RawDataFileIO
             var eventStream = new InfoStreamEvent();
             eventStream.Stream = stream;
             eventStream.StreamType = enStreamType.Event;
-            eventStream.DataSubType = (enEventSubType)Enum.Parse(typeof(enEventSubType), ReadString(50));
+            eventStream.DataSubType = (enEventSubType)Enum.Parse(typeof(enEventSubType), ReadString((int)FieldSize.Text));
 
             if (FileHdr.FileVersion > 13)
                 eventStream.Label = ReadString(200);
             else
-                eventStream.Label = ReadString(50);
+                eventStream.Label = ReadString((int)FieldSize.Text);
 
             eventStream.SourceStream = new Guid(ReadString(100));
             if (header.EventStreams.ContainsKey(eventStream.Stream))
@@ -2635,7 +2635,7 @@ namespace Branelor.RawDataFileIO
 
             header.EventStreams.Add(eventStream.Stream, eventStream);
             header.EntityMap.Add(eventStream.Stream, new Dictionary<int, int>());
-            int entities = ReadInt("Entities", 50);
+            int entities = ReadInt("Entities", (int)FieldSize.Text);
             for (int i = 0; i < entities; i++)
             {
                 int entityID = ReadEntityID(header);
@@ -2650,12 +2650,12 @@ namespace Branelor.RawDataFileIO
             var timeStampStream = new InfoStreamTimeStamp();
             timeStampStream.Stream = stream;
             timeStampStream.StreamType = enStreamType.TimeStamp;
-            timeStampStream.DataSubType = (enTimeStampSubType)Enum.Parse(typeof(enTimeStampSubType), ReadString(50));
+            timeStampStream.DataSubType = (enTimeStampSubType)Enum.Parse(typeof(enTimeStampSubType), ReadString((int)FieldSize.Text));
 
             if (FileHdr.FileVersion > 13)
                 timeStampStream.Label = ReadString(200);
             else
-                timeStampStream.Label = ReadString(50);
+                timeStampStream.Label = ReadString((int)FieldSize.Text);
 
             timeStampStream.SourceStream = new Guid(ReadString(100));
             if (header.TimeStampStreams.ContainsKey(timeStampStream.Stream))
@@ -2663,7 +2663,7 @@ namespace Branelor.RawDataFileIO
 
             header.TimeStampStreams.Add(timeStampStream.Stream, timeStampStream);
             header.EntityMap.Add(timeStampStream.Stream, new Dictionary<int, int>());
-            int entities = ReadInt("Entities", 50);
+            int entities = ReadInt("Entities", (int)FieldSize.Text);
             for (int i = 0; i < entities; i++)
             {
                 int entityID = ReadEntityID(header);
@@ -2678,14 +2678,14 @@ namespace Branelor.RawDataFileIO
             var segmentStream = new InfoStreamSegment();
             segmentStream.Stream = stream;
             segmentStream.StreamType = enStreamType.Segment;
-            segmentStream.DataSubType = (enSegmentSubType)Enum.Parse(typeof(enSegmentSubType), ReadString(50));
+            segmentStream.DataSubType = (enSegmentSubType)Enum.Parse(typeof(enSegmentSubType), ReadString((int)FieldSize.Text));
 
             if (FileHdr.FileVersion > 9)
             {
                 if (FileHdr.FileVersion > 13)
                     segmentStream.Label = ReadString(200);
                 else
-                    segmentStream.Label = ReadString(50);
+                    segmentStream.Label = ReadString((int)FieldSize.Text);
             }
 
             segmentStream.SourceStream = new Guid(ReadString(100));
@@ -2694,7 +2694,7 @@ namespace Branelor.RawDataFileIO
 
             header.SegmentStreams.Add(segmentStream.Stream, segmentStream);
             header.EntityMap.Add(segmentStream.Stream, new Dictionary<int, int>());
-            int entities = ReadInt("Entities", 50);
+            int entities = ReadInt("Entities", (int)FieldSize.Text);
             for (int i = 0; i < entities; i++)
             {
                 int entityID = ReadEntityID(header);
@@ -2709,15 +2709,15 @@ namespace Branelor.RawDataFileIO
             int entityID;
             // The entity id key was "StreamID" up to version 6 and "Entity" afterwards.
             if (FileHdr.FileVersion <= 6)
-                entityID = ReadInt("StreamID", 50);
+                entityID = ReadInt("StreamID", (int)FieldSize.Text);
             else
-                entityID = ReadInt("Entity", 50);
+                entityID = ReadInt("Entity", (int)FieldSize.Text);
 
-            long fPosFirstChunk = ReadLong(50);
+            long fPosFirstChunk = ReadLong((int)FieldSize.Text);
             // Duplicate entity ids across streams make this Add throw.
             header.FPosFirstEntityChunk.Add(entityID, fPosFirstChunk);
 
-            long fPosIndex = ReadLong(50);
+            long fPosIndex = ReadLong((int)FieldSize.Text);
             // The index is read by seeking elsewhere; ReadIndex restores the position, so parsing
             // continues after this field.
             ReadIndex(header, fPosIndex);
@@ -2729,42 +2729,42 @@ namespace Branelor.RawDataFileIO
         {
             var info = new InfoFrame();
 
-            int refLeft = ReadInt(50);
-            int refTop = ReadInt(50);
-            int refRight = ReadInt(50);
-            int refBottom = ReadInt(50);
+            int refLeft = ReadInt((int)FieldSize.Text);
+            int refTop = ReadInt((int)FieldSize.Text);
+            int refRight = ReadInt((int)FieldSize.Text);
+            int refBottom = ReadInt((int)FieldSize.Text);
             info.ReferenceFrame = new Frame(refLeft, refTop, refRight, refBottom);
 
-            info.ID = ReadInt(50);
+            info.ID = ReadInt((int)FieldSize.Text);
             if (FileHdr.FileVersion >= 8)
-                info.GroupID = ReadInt(50);
+                info.GroupID = ReadInt((int)FieldSize.Text);
 
             if (FileHdr.FileVersion > 13)
                 info.Label = ReadString(200);
             else
-                info.Label = ReadString(50);
+                info.Label = ReadString((int)FieldSize.Text);
 
-            int left = ReadInt(50);
-            int top = ReadInt(50);
-            int right = ReadInt(50);
-            int bottom = ReadInt(50);
+            int left = ReadInt((int)FieldSize.Text);
+            int top = ReadInt((int)FieldSize.Text);
+            int right = ReadInt((int)FieldSize.Text);
+            int bottom = ReadInt((int)FieldSize.Text);
             info.Frame = new Frame(left, top, right, bottom);
 
-            info.RawDataType = (enRawDataType)Enum.Parse(typeof(enRawDataType), ReadString(50));
-            info.ADZero = ReadInt(50);
+            info.RawDataType = (enRawDataType)Enum.Parse(typeof(enRawDataType), ReadString((int)FieldSize.Text));
+            info.ADZero = ReadInt((int)FieldSize.Text);
             if (FileHdr.FileVersion >= 12)
-                info.ADCBits = ReadInt(50);
+                info.ADCBits = ReadInt((int)FieldSize.Text);
 
             if (FileHdr.FileVersion >= 7)
             {
-                var unit = (enUnit)Enum.Parse(typeof(enUnit), ReadString(50));
-                int exponent = ReadInt(50);
+                var unit = (enUnit)Enum.Parse(typeof(enUnit), ReadString((int)FieldSize.Text));
+                int exponent = ReadInt((int)FieldSize.Text);
                 info.Unit = new Unit(unit, exponent);
             }
 
             // The count is always read to keep the layout aligned; from version 11 on it is not
             // used to size the loop.
-            int conversionFactors = ReadInt("ConversionFactors", 50);
+            int conversionFactors = ReadInt("ConversionFactors", (int)FieldSize.Text);
             if (FileHdr.FileVersion > 10)
             {
                 string[] factors = ReadVariableField().Split(' ');
@@ -2801,13 +2801,13 @@ namespace Branelor.RawDataFileIO
                 }
             }
 
-            info.Tick = ReadLong(50);
-            info.HighPassFilterType = ReadString(50);
-            info.HighPassFilterOrder = ReadInt(50);
-            info.HighPassFilterCutOffFrequency = ReadDecimal(50);
-            info.LowPassFilterType = ReadString(50);
-            info.LowPassFilterOrder = ReadInt(50);
-            info.LowPassFilterCutOffFrequency = ReadDecimal(50);
+            info.Tick = ReadLong((int)FieldSize.Text);
+            info.HighPassFilterType = ReadString((int)FieldSize.Text);
+            info.HighPassFilterOrder = ReadInt((int)FieldSize.Text);
+            info.HighPassFilterCutOffFrequency = ReadDecimal((int)FieldSize.Text);
+            info.LowPassFilterType = ReadString((int)FieldSize.Text);
+            info.LowPassFilterOrder = ReadInt((int)FieldSize.Text);
+            info.LowPassFilterCutOffFrequency = ReadDecimal((int)FieldSize.Text);
 
             return info;
         }
@@ -2815,28 +2815,28 @@ namespace Branelor.RawDataFileIO
         private InfoChannel ReadInfoChannel()
         {
             var info = new InfoChannel();
-            info.ID = ReadInt(50);
+            info.ID = ReadInt((int)FieldSize.Text);
             if (FileHdr.FileVersion >= 8)
-                info.GroupID = ReadInt(50);
+                info.GroupID = ReadInt((int)FieldSize.Text);
 
             if (FileHdr.FileVersion > 13)
                 info.Label = ReadString(200);
             else
-                info.Label = ReadString(50);
+                info.Label = ReadString((int)FieldSize.Text);
 
-            info.RawDataType = (enRawDataType)Enum.Parse(typeof(enRawDataType), ReadString(50));
-            info.ADZero = ReadInt(50);
+            info.RawDataType = (enRawDataType)Enum.Parse(typeof(enRawDataType), ReadString((int)FieldSize.Text));
+            info.ADZero = ReadInt((int)FieldSize.Text);
             if (FileHdr.FileVersion >= 12)
-                info.ADCBits = ReadInt(50);
+                info.ADCBits = ReadInt((int)FieldSize.Text);
 
             if (FileHdr.FileVersion >= 7)
             {
-                var unit = (enUnit)Enum.Parse(typeof(enUnit), ReadString(50));
-                int exponent = ReadInt(50);
+                var unit = (enUnit)Enum.Parse(typeof(enUnit), ReadString((int)FieldSize.Text));
+                int exponent = ReadInt((int)FieldSize.Text);
                 info.Unit = new Unit(unit, exponent);
             }
 
-            info.ConversionFactor = ReadLong(50);
+            info.ConversionFactor = ReadLong((int)FieldSize.Text);
             // Offset appears from version 18 and ElectrodeGroup from version 16, both in
             // 20-character fields.
             if (FileHdr.FileVersion >= 18)
@@ -2844,13 +2844,13 @@ namespace Branelor.RawDataFileIO
             if (FileHdr.FileVersion > 15)
                 info.ElectrodeGroup = ReadInt(20);
 
-            info.Tick = ReadLong(50);
-            info.HighPassFilterType = ReadString(50);
-            info.HighPassFilterOrder = ReadInt(50);
-            info.HighPassFilterCutOffFrequency = ReadDecimal(50);
-            info.LowPassFilterType = ReadString(50);
-            info.LowPassFilterOrder = ReadInt(50);
-            info.LowPassFilterCutOffFrequency = ReadDecimal(50);
+            info.Tick = ReadLong((int)FieldSize.Text);
+            info.HighPassFilterType = ReadString((int)FieldSize.Text);
+            info.HighPassFilterOrder = ReadInt((int)FieldSize.Text);
+            info.HighPassFilterCutOffFrequency = ReadDecimal((int)FieldSize.Text);
+            info.LowPassFilterType = ReadString((int)FieldSize.Text);
+            info.LowPassFilterOrder = ReadInt((int)FieldSize.Text);
+            info.LowPassFilterCutOffFrequency = ReadDecimal((int)FieldSize.Text);
 
             return info;
         }
@@ -2858,17 +2858,17 @@ namespace Branelor.RawDataFileIO
         private InfoEvent ReadInfoEvent()
         {
             var info = new InfoEvent();
-            info.ID = ReadInt(50);
-            info.GroupID = ReadInt(50);
+            info.ID = ReadInt((int)FieldSize.Text);
+            info.GroupID = ReadInt((int)FieldSize.Text);
 
             if (FileHdr.FileVersion > 13)
                 info.Label = ReadString(200);
             else
-                info.Label = ReadString(50);
+                info.Label = ReadString((int)FieldSize.Text);
 
-            info.RawDataType = (enRawDataType)Enum.Parse(typeof(enRawDataType), ReadString(50));
+            info.RawDataType = (enRawDataType)Enum.Parse(typeof(enRawDataType), ReadString((int)FieldSize.Text));
 
-            int sourceChannels = ReadInt("SourceChannels", 50);
+            int sourceChannels = ReadInt("SourceChannels", (int)FieldSize.Text);
             for (int i = 0; i < sourceChannels; i++)
             {
                 var channel = ReadInfoChannel();
@@ -2881,18 +2881,18 @@ namespace Branelor.RawDataFileIO
         private InfoTimeStamp ReadInfoTimeStamp()
         {
             var info = new InfoTimeStamp();
-            info.ID = ReadInt(50);
-            info.GroupID = ReadInt(50);
+            info.ID = ReadInt((int)FieldSize.Text);
+            info.GroupID = ReadInt((int)FieldSize.Text);
 
             if (FileHdr.FileVersion > 13)
                 info.Label = ReadString(200);
             else
-                info.Label = ReadString(50);
+                info.Label = ReadString((int)FieldSize.Text);
 
-            var unit = new Unit((enUnit)Enum.Parse(typeof(enUnit), ReadString(50)), ReadInt(50));
+            var unit = new Unit((enUnit)Enum.Parse(typeof(enUnit), ReadString((int)FieldSize.Text)), ReadInt((int)FieldSize.Text));
             info.Unit = unit;
 
-            int sourceChannels = ReadInt("SourceChannels", 50);
+            int sourceChannels = ReadInt("SourceChannels", (int)FieldSize.Text);
             for (int i = 0; i < sourceChannels; i++)
             {
                 var channel = ReadInfoChannel();
@@ -2906,21 +2906,21 @@ namespace Branelor.RawDataFileIO
         {
             var info = new InfoSegment();
             if (FileHdr.FileVersion >= 7)
-                info.ID = ReadInt(50);
+                info.ID = ReadInt((int)FieldSize.Text);
             if (FileHdr.FileVersion >= 8)
-                info.GroupID = ReadInt(50);
+                info.GroupID = ReadInt((int)FieldSize.Text);
 
-            info.SegmentType = (enSegmentType)Enum.Parse(typeof(enSegmentType), ReadString(50));
+            info.SegmentType = (enSegmentType)Enum.Parse(typeof(enSegmentType), ReadString((int)FieldSize.Text));
 
             if (FileHdr.FileVersion > 13)
                 info.Label = ReadString(200);
             else
-                info.Label = ReadString(50);
+                info.Label = ReadString((int)FieldSize.Text);
 
-            info.PreInterval = ReadInt(50);
-            info.PostInterval = ReadInt(50);
+            info.PreInterval = ReadInt((int)FieldSize.Text);
+            info.PostInterval = ReadInt((int)FieldSize.Text);
 
-            int sourceChannels = ReadInt("SourceChannels", 50);
+            int sourceChannels = ReadInt("SourceChannels", (int)FieldSize.Text);
             for (int i = 0; i < sourceChannels; i++)
             {
                 var channel = ReadInfoChannel();
@@ -2950,11 +2950,11 @@ namespace Branelor.RawDataFileIO
             long fPosCurrent = file.BaseStream.Position;
             file.BaseStream.Seek(position, SeekOrigin.Begin);
 
-            int count = ReadInt("EntitySizes", 50);
+            int count = ReadInt("EntitySizes", (int)FieldSize.Text);
             for (int i = 0; i < count; i++)
             {
-                int entity = ReadInt("Entity", 50);
-                long size = ReadLong("Size", 50);
+                int entity = ReadInt("Entity", (int)FieldSize.Text);
+                long size = ReadLong("Size", (int)FieldSize.Text);
                 header.EntitySizes.Add(entity, size);
             }
 
@@ -2971,11 +2971,11 @@ namespace Branelor.RawDataFileIO
 
             int entityID;
             if (FileHdr.FileVersion <= 6)
-                entityID = ReadInt("StreamIDIndex", 50);
+                entityID = ReadInt("StreamIDIndex", (int)FieldSize.Text);
             else
-                entityID = ReadInt("EntityIndex", 50);
+                entityID = ReadInt("EntityIndex", (int)FieldSize.Text);
 
-            int count = CheckSize(ReadInt(50));
+            int count = CheckSize(ReadInt((int)FieldSize.Text));
             // The index holds (time, position) longs in pairs, so an odd count, or more longs than
             // the bytes left, is rejected.
             if (count % 2 != 0 || (long)count * 8 > file.BaseStream.Length - file.BaseStream.Position)
@@ -3133,7 +3133,7 @@ namespace Branelor.RawDataFileIO
         {
             // The size comes from a preceding keyed "FieldSize" field and is bounded by CheckSize
             // before any chars are read.
-            int size = CheckSize(ReadInt("FieldSize", 50));
+            int size = CheckSize(ReadInt("FieldSize", (int)FieldSize.Text));
             // ReadChars counts characters, not bytes; the CheckSize bound above is compared
             // against remaining bytes.
             return new string(file.ReadChars(size));
