@@ -32,7 +32,7 @@ namespace LorreNia.MineRix
             var tb = (System.Windows.Controls.TextBox)spinner.Content;
 
             // If the box text is not an int or not one of OrderSelection, the index is
-            // -1, so Increase jumps to the first entry.
+            // -1, so Increase jumps to the first entry and Decrease is clamped to it.
             int parsedOrder;
             int valueIndex = int.TryParse(tb.Text, out parsedOrder) ? Array.IndexOf(CommonInstruments.CommonFilterInstrument.FilterInstrumentViewModelBase.OrderSelection, parsedOrder) : -1;
             
@@ -41,8 +41,8 @@ namespace LorreNia.MineRix
             if (e.Direction == SpinDirection.Increase) ++valueIndex;
             else --valueIndex;
 
-            // Unlike the other spinners nothing clamps the index here, so spinning past either end
-            // of OrderSelection throws.
+            // Clamp at both ends so spinning past the first or last entry keeps that entry instead
+            // of going out of range.
             if (valueIndex < 0)
             {
                 valueIndex = 0;
