@@ -247,8 +247,9 @@ namespace DataAnalyzer
 
         /// <summary>
         /// Updates one channel's running min and max and emits a binned point each time
-        /// binSampleCount samples have been seen; after every averageSampleCount samples it also
-        /// emits the average of the bin extremes. Returns the updated bin and average counters.
+        /// binSampleCount samples have been seen; the first bin to close once at least
+        /// averageSampleCount samples have been seen since the last average also emits the
+        /// average of the bin extremes. Returns the updated bin and average counters.
         /// </summary>
         private Tuple<int, int> CalculateVoltageData(long tsFrom, ChannelData channelData, VoltageData voltageData, AverageVoltageData averageVoltageData)
         {
