@@ -513,23 +513,21 @@ namespace CommonInstruments.CommonSpikeDetector
                                         // ein Teil im folgenden Packet
                                         if (index < rawDataPackets.Count - 1)
                                         {
-                                            // Despite its name, this is the current packet; the
-                                            // cutout continues from it into rawDataPackets[index +
-                                            // 1].
-                                            int[] previousRawData = rawDataPackets[index].Data[chanDataPair.Key].Data;
+                                            // The cutout continues from the current packet into
+                                            // rawDataPackets[index + 1].
                                             int[] nextRawData = rawDataPackets[index + 1].Data[chanDataPair.Key].Data;
 
                                             // The window overruns the end of the current packet;
                                             // the overflow frameIdx + post - Length must fit
                                             // inside the next packet, otherwise the cutout stays
                                             // empty and no segment is stored.
-                                            if (frameIdx + postTriggerFrames - previousRawData.Length <= nextRawData.Length - 1)
+                                            if (frameIdx + postTriggerFrames - currentRawData.Length <= nextRawData.Length - 1)
                                             {
-                                                for (int dataIndex = frameIdx - preTriggerFrames; dataIndex < previousRawData.Length; dataIndex++)
+                                                for (int dataIndex = frameIdx - preTriggerFrames; dataIndex < currentRawData.Length; dataIndex++)
                                                 {
-                                                    cutout.Data.Add(previousRawData[dataIndex]);
+                                                    cutout.Data.Add(currentRawData[dataIndex]);
                                                 }
-                                                for (int dataIndex = 0; dataIndex <= frameIdx + postTriggerFrames - previousRawData.Length; dataIndex++)
+                                                for (int dataIndex = 0; dataIndex <= frameIdx + postTriggerFrames - currentRawData.Length; dataIndex++)
                                                 {
                                                     cutout.Data.Add(nextRawData[dataIndex]);
                                                 }
