@@ -909,7 +909,7 @@ namespace CommonInstruments.CommonSpikeDetector
 							InfoChannel channel = new InfoChannel();
 							channel.Copy(((InfoStreamAnalog)sampledDataStreamSettings.InfoStream).Entities.GetItem(item.Key));
 
-							InfoSegment tempSegment = new InfoSegment() { ID = idCtr, SegmentType = enSegmentType.enSpike, GroupID = channel.GroupID, PostInterval = (long)currSpikeDetectorSettings.PostTrigger, PreInterval = (long)currSpikeDetectorSettings.PreTrigger, SourceChannels = { [item.Key] = channel }, Label = channel.Label };
+							InfoSegment tempSegment = new InfoSegment() { ID = idCtr, SegmentType = enSegmentType.enSpike, GroupID = channel.GroupID, PostInterval = currSpikeDetectorSettings.PostTrigger, PreInterval = currSpikeDetectorSettings.PreTrigger, SourceChannels = { [item.Key] = channel }, Label = channel.Label };
 
 
 							((InfoStreamSegment)spikeDetectorSegmentStreamSettings.InfoStream).Entities.Add(tempSegment);
