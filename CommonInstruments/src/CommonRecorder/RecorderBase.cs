@@ -1896,9 +1896,7 @@ namespace CommonInstruments.CommonRecorder
                 return;
             }
 
-            long delayNotUsed = timeOffsetFirstRecordedData;
-
-            if (delayNotUsed == -1)
+            if (timeOffsetFirstRecordedData == -1)
             {
                 timeOffsetFirstRecordedData = data.GetTimestamp();
                 SetTimeOffsetFirstRecordedDataToBegin();
@@ -1973,8 +1971,7 @@ namespace CommonInstruments.CommonRecorder
             List<TimeStamp> test = data.Timestamp.TimeStamps.Where(IsInRecordingRange).ToList();
 
             var res = test.ToList();
-            long delayNotUsed = timeOffsetFirstRecordedData;
-            if (delayNotUsed == -1)
+            if (timeOffsetFirstRecordedData == -1)
             {
                 timeOffsetFirstRecordedData = res.First().Timestamp;
                 SetTimeOffsetFirstRecordedDataToBegin();
@@ -2039,8 +2036,7 @@ namespace CommonInstruments.CommonRecorder
                 return;
             }
 
-            var delayNotUsed = timeOffsetFirstRecordedData;
-            if (delayNotUsed == -1)
+            if (timeOffsetFirstRecordedData == -1)
             {
                 timeOffsetFirstRecordedData = (dsea.GetTimestamp() - preInterval);
                 SetTimeOffsetFirstRecordedDataToBegin();
@@ -2087,8 +2083,7 @@ namespace CommonInstruments.CommonRecorder
                 return;
             }
 
-            long delayNotUsed = timeOffsetFirstRecordedData;
-            if (delayNotUsed == -1)
+            if (timeOffsetFirstRecordedData == -1)
             {
                 timeOffsetFirstRecordedData = (e.GetTimestamp() - preInterval);
                 SetTimeOffsetFirstRecordedDataToBegin();
