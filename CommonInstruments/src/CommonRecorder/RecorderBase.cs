@@ -1968,9 +1968,7 @@ namespace CommonInstruments.CommonRecorder
             }
             // Timestamps before the recording start are dropped. The block range start is clamped
             // at 0 after normalizing.
-            List<TimeStamp> test = data.Timestamp.TimeStamps.Where(IsInRecordingRange).ToList();
-
-            var res = test.ToList();
+            var res = data.Timestamp.TimeStamps.Where(IsInRecordingRange).ToList();
             if (timeOffsetFirstRecordedData == -1)
             {
                 timeOffsetFirstRecordedData = res.First().Timestamp;
