@@ -1331,10 +1331,7 @@ namespace CommonInstruments.CommonSweeps
 			int triggerIndex = 0;
 			while (triggerIndex < GetNumberOfDataSetups())
 			{
-				int atriggerIndex = triggerIndex;
-				int t = 1;
-				bool add = true;
-				FillInitTriggerEventHanding(atriggerIndex, t, add);
+				FillInitTriggerEventHanding(triggerIndex, 1, true);
 				FillInitTriggerEventHanding(triggerIndex, 2, true);
 				triggerIndex++;
 			}
