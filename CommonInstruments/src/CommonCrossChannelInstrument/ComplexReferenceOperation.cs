@@ -43,8 +43,8 @@ namespace CommonInstruments.CommonCrossChannelInstrument
 			Dictionary<int, DataChunk<int>> dic = new Dictionary<int, DataChunk<int>>();
 
             // With no reference channels the result is empty, so no channel is passed on.
-            int padCount = settings.ReferenceChannels.Count;
-            if (padCount > 0)
+            int referenceChannelCount = settings.ReferenceChannels.Count;
+            if (referenceChannelCount > 0)
 			{
 				// Reference channels missing from this packet leave the average.
 				List<int> channelIDsToProcess = settings.ReferenceChannels.Where(ch => rawDataPacket.Data.ContainsKey(ch.ID)).Select(ch => ch.ID).ToList();
