@@ -270,7 +270,7 @@ namespace CommonInstruments.CommonFilterInstrument
                         int[] filteredData = new int[rawDataPacket.Data[channelId].Data.Length];
                         // The copy matters because each filter keeps state between calls and
                         // filters in place. The raw packet may still be read by other consumers.
-                        Array.Copy(rawDataPacket.Data[channelId].Data, filteredData, (int)rawDataPacket.Data[channelId].Data.Length);
+                        Array.Copy(rawDataPacket.Data[channelId].Data, filteredData, rawDataPacket.Data[channelId].Data.Length);
                         dspDataFilters[channelId].Process(filteredData);
                         DataChunk<int> chunk = new DataChunk<int>(rawDataPacket.Data[channelId].ID, rawDataPacket.Data[channelId].TimeStamp, rawDataPacket.Data[channelId].Last, filteredData);
                         filteredDataChunk[channelId] = chunk;
