@@ -40,29 +40,29 @@ namespace CommonInstruments.CommonRecorder.TriggerConfigurationDialog
         private static int DoSpin(object sender, SpinEventArgs e, int min, int max)
         {
             var textBox = (TextBox)((ButtonSpinner)sender).Content;
-            if (!int.TryParse(textBox.Text, out var oldValue))
+            if (!int.TryParse(textBox.Text, out var value))
             {
-                oldValue = min;
+                value = min;
             }
             if (e.Direction == SpinDirection.Increase)
             {
-                oldValue++;
+                value++;
             }
             else
             {
-                oldValue--;
+                value--;
             }
 
-            if (oldValue < min)
+            if (value < min)
             {
-                oldValue = min;
+                value = min;
             }
-            else if (oldValue > max)
+            else if (value > max)
             {
-                oldValue = max;
+                value = max;
             }
-            textBox.Text = oldValue.ToString();
-            return oldValue;
+            textBox.Text = value.ToString();
+            return value;
         }
 
         private void spinnerDurationMinutes_Spin(object sender, SpinEventArgs e)
