@@ -121,8 +121,8 @@ namespace CommonInstruments.CommonPSTH {
 
             lines.Add(string.Join("\t", line1));
 
-            var t = "";
-            var line2 = new List<string>() { t };
+            var emptyCell = "";
+            var line2 = new List<string>() { emptyCell };
             foreach (EnPsthAnalyzerParameter parameter in Enum.GetValues(typeof(EnPsthAnalyzerParameter))) {
                 if (settings.IsParameterEnabled(parameter)) {
                     line2.Add(parameter.GetDescription().NameForExport);
@@ -171,8 +171,8 @@ namespace CommonInstruments.CommonPSTH {
             List<string> lines = new List<string>();
             builder.Append("Name\t");
             builder.Append("t");
-            var line1 = "";
-            var names = new List<string>() { line1 };
+            var emptyCell = "";
+            var names = new List<string>() { emptyCell };
             foreach (EnPsthAnalyzerParameter parameter in Enum.GetValues(typeof(EnPsthAnalyzerParameter))) {
                 if (settings.IsParameterEnabled(parameter)) {
                     names.Add(parameter.GetDescription().NameForExport);
