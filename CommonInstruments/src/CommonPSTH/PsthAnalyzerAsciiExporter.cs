@@ -152,11 +152,11 @@ namespace CommonInstruments.CommonPSTH {
             var isParamExportEnabled = config.ParameterExportConfig.Enabled;
             // Only the "Param" entry is written here. The key must match the one added in
             // getFileNameDictionary.
-            if (isParamExportEnabled && fileDictionary.ContainsKey("Param")) {
+            if (isParamExportEnabled && fileDictionary.ContainsKey(PsthAnalyzerAsciiExportConfig.ParameterFileSuffix)) {
                 var paramAscii = new StringBuilder();
                 writeHeader(paramAscii);
                 writeParameterHeadContentTo(electrodes, paramAscii, config.ParameterExportConfig);
-                using (StreamWriter sw = new StreamWriter(fileDictionary["Param"])) {
+                using (StreamWriter sw = new StreamWriter(fileDictionary[PsthAnalyzerAsciiExportConfig.ParameterFileSuffix])) {
                     sw.Write(paramAscii.ToString());
                 }
             }
@@ -273,8 +273,8 @@ namespace CommonInstruments.CommonPSTH {
             var isParamExportEnabled = settings.ParameterExportConfig.Enabled;
 
             if (isParamExportEnabled) {
-                var paramFilename = MakeUniqueFileName(baseFileName, "Param");
-                dict.Add("Param", paramFilename);
+                var paramFilename = MakeUniqueFileName(baseFileName, PsthAnalyzerAsciiExportConfig.ParameterFileSuffix);
+                dict.Add(PsthAnalyzerAsciiExportConfig.ParameterFileSuffix, paramFilename);
             }
             return dict;
         }

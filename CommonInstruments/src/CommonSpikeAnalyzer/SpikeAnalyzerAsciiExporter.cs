@@ -530,7 +530,7 @@ namespace CommonInstruments.CommonSpikeAnalyzer
             bool exportInst = config.InstantaneousExportConfig.Enabled;
 
             // Export Inst params
-            if (exportInst && filesToBeExported.ContainsKey("Inst"))
+            if (exportInst && filesToBeExported.ContainsKey(SpikeAnalyzerAsciiExportConfig.InstantaneousFileSuffix))
             {
                 StringBuilder stringBuilderInst = new StringBuilder();
 
@@ -541,14 +541,14 @@ namespace CommonInstruments.CommonSpikeAnalyzer
 
                 // Files are written one after another. If one fails, the files already written
                 // remain and later ones are not written.
-                using (var outputFileInst = new StreamWriter(filesToBeExported["Inst"]))
+                using (var outputFileInst = new StreamWriter(filesToBeExported[SpikeAnalyzerAsciiExportConfig.InstantaneousFileSuffix]))
                 {
                     outputFileInst.Write(stringBuilderInst.ToString());
                 }
             }
 
             // Export binned params
-            if (config.BinnedExportConfig.Enabled && filesToBeExported.ContainsKey("Bins"))
+            if (config.BinnedExportConfig.Enabled && filesToBeExported.ContainsKey(SpikeAnalyzerAsciiExportConfig.BinnedFileSuffix))
             {
                 StringBuilder stringBuilderBin = new StringBuilder();
 
@@ -556,14 +556,14 @@ namespace CommonInstruments.CommonSpikeAnalyzer
 
                 ExportBinnedParamsInSeparatedFile(electrodes, stringBuilderBin, config.BinnedExportConfig);
 
-                using (var outputFileBin = new StreamWriter(filesToBeExported["Bins"]))
+                using (var outputFileBin = new StreamWriter(filesToBeExported[SpikeAnalyzerAsciiExportConfig.BinnedFileSuffix]))
                 {
                     outputFileBin.Write(stringBuilderBin.ToString());
                 }
             }
 
             // Export Histograms
-            if (config.HistogramExportConfig.Enabled && filesToBeExported.ContainsKey("Hist"))
+            if (config.HistogramExportConfig.Enabled && filesToBeExported.ContainsKey(SpikeAnalyzerAsciiExportConfig.HistogramFileSuffix))
             {
                 StringBuilder stringBuilderHistogram = new StringBuilder();
 
@@ -571,20 +571,20 @@ namespace CommonInstruments.CommonSpikeAnalyzer
 
                 ExportHistogramInSeparatedFile(electrodes, stringBuilderHistogram);
 
-                using (var outputFileHistogram = new StreamWriter(filesToBeExported["Hist"]))
+                using (var outputFileHistogram = new StreamWriter(filesToBeExported[SpikeAnalyzerAsciiExportConfig.HistogramFileSuffix]))
                 {
                     outputFileHistogram.Write(stringBuilderHistogram.ToString());
                 }
             }
 
-            if (config.NumericalResults && filesToBeExported.ContainsKey("Num"))
+            if (config.NumericalResults && filesToBeExported.ContainsKey(SpikeAnalyzerAsciiExportConfig.NumericalResultsFileSuffix))
             {
                 StringBuilder stringBuilderNumericalResults = new StringBuilder();
                 CreateHeader(stringBuilderNumericalResults);
 
                 ExportNumericalResultsInSeparatedFile(electrodes, stringBuilderNumericalResults);
 
-                using (var outputFileNumericalResults = new StreamWriter(filesToBeExported["Num"]))
+                using (var outputFileNumericalResults = new StreamWriter(filesToBeExported[SpikeAnalyzerAsciiExportConfig.NumericalResultsFileSuffix]))
                 {
                     outputFileNumericalResults.Write(stringBuilderNumericalResults.ToString());
                 }
@@ -872,26 +872,26 @@ namespace CommonInstruments.CommonSpikeAnalyzer
             bool exportInst = exportConfiguration.InstantaneousExportConfig.Enabled;
             if (exportInst)
             {
-                string saveFileName = CreateSingleFileName(fileName, "Inst");
-                names.Add("Inst", saveFileName);
+                string saveFileName = CreateSingleFileName(fileName, SpikeAnalyzerAsciiExportConfig.InstantaneousFileSuffix);
+                names.Add(SpikeAnalyzerAsciiExportConfig.InstantaneousFileSuffix, saveFileName);
             }
 
             if (exportConfiguration.BinnedExportConfig.Enabled)
             {
-                string saveFileName = CreateSingleFileName(fileName, "Bins");
-                names.Add("Bins", saveFileName);
+                string saveFileName = CreateSingleFileName(fileName, SpikeAnalyzerAsciiExportConfig.BinnedFileSuffix);
+                names.Add(SpikeAnalyzerAsciiExportConfig.BinnedFileSuffix, saveFileName);
             }
 
             if (exportConfiguration.HistogramExportConfig.Enabled)
             {
-                string saveFileName = CreateSingleFileName(fileName, "Hist");
-                names.Add("Hist", saveFileName);
+                string saveFileName = CreateSingleFileName(fileName, SpikeAnalyzerAsciiExportConfig.HistogramFileSuffix);
+                names.Add(SpikeAnalyzerAsciiExportConfig.HistogramFileSuffix, saveFileName);
             }
 
             if (exportConfiguration.NumericalResults)
             {
-                string saveFileName = CreateSingleFileName(fileName, "Num");
-                names.Add("Num", saveFileName);
+                string saveFileName = CreateSingleFileName(fileName, SpikeAnalyzerAsciiExportConfig.NumericalResultsFileSuffix);
+                names.Add(SpikeAnalyzerAsciiExportConfig.NumericalResultsFileSuffix, saveFileName);
             }
 
             return names;
