@@ -289,8 +289,8 @@ namespace JaldeVia
             {
               int numberOfHeadstages = int.Parse(strNumberOfHeadstages);
               int i = 0;
-              // Keeps reading until Size WPASetting elements are found; the count comes from the
-              // attribute, not from the element contents.
+              // Keeps reading until Size WPASetting elements are found or the input ends; the count
+              // comes from the attribute, not from the element contents.
               while (i < numberOfHeadstages)
               {
                 if (!reader.Read())
