@@ -354,9 +354,8 @@ namespace JaldeVia
                     if (countAttr != null)
                     {
                         int count = int.Parse(countAttr);
-                        // This steps past the Settings start tag to its first child. It assumes no
-                        // whitespace text node comes first, otherwise ReadStartElement("item")
-                        // fails.
+                        // This steps past the Settings start tag. ReadStartElement("item") skips
+                        // any whitespace that comes before an item.
                         reader.Read();
                         for (int i = 0; i < count; i++)
                         {
