@@ -855,8 +855,8 @@ namespace Branelor.DeviceList
 
         /// <summary>
         /// The device is opened only for reading its properties and is then closed. If Connect
-        /// fails, the config keeps its defaults, but the device is still listed, though with a
-        /// different instance index.
+        /// fails, the config keeps its defaults apart from the instance index, and the device is
+        /// still listed.
         /// </summary>
         private void ConnectToDevice(CBranelorUsbListEntryNet listEntry, List<(DeviceID devID, bool isCompatible)> deviceIdList)
         {
