@@ -357,7 +357,7 @@ namespace Branelor.DeviceList
         private static bool ConnectMe2100(CMeaDeviceNet device, DeviceID deviceId,
             DeviceEnumNet deviceEnum)
         {
-            bool isCurrentlyConnected = false;
+            bool connectedHere = false;
             if (!device.IsConnected())
             {
                 var listEntry = GetListEntryForDeviceID(deviceId, deviceEnum);
@@ -365,12 +365,12 @@ namespace Branelor.DeviceList
                 {
                     if (device.Connect(listEntry, 0) == 0)
                     {
-                        isCurrentlyConnected = true;
+                        connectedHere = true;
                     }
                 }
             }
 
-            return isCurrentlyConnected;
+            return connectedHere;
         }
 
         /// <summary>
