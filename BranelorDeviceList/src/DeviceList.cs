@@ -452,10 +452,10 @@ namespace Branelor.DeviceList
             try
             {
                 connectedHere = ConnectMe2100(device, deviceId, deviceEnum);
-                var wan = new CW2100_FunctionNet(device);
+                var w2100Function = new CW2100_FunctionNet(device);
                 try
                 {
-                    isW2100InMultiHeadstageMode = wan.GetMultiHeadstageMode();
+                    isW2100InMultiHeadstageMode = w2100Function.GetMultiHeadstageMode();
                 }
                 catch (CUsbExceptionNet e)
                 {
