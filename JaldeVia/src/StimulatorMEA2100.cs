@@ -1615,9 +1615,9 @@ namespace JaldeVia
 
                 bool[] b = CalculateBlankingSettingsForSelectedElectrodes(artefactSuppression, disableHardAndSoftBlanking, allElectrodes, stimDev, galvaCathodIDsToStimulatorIDs, elCon, arrayIndex);
 
-                ElectrodeModeEnumNet[] electrodeModes = SetupSelectedAndOtherElectrodes(artefactSuppression, layout, arrayIndex, disableHardAndSoftBlanking, allElectrodes, stimDev, galvaCathodIDsToStimulatorIDs, elCon, out var da, out var ea, out var a1);
+                ElectrodeModeEnumNet[] electrodeModes = SetupSelectedAndOtherElectrodes(artefactSuppression, layout, arrayIndex, disableHardAndSoftBlanking, allElectrodes, stimDev, galvaCathodIDsToStimulatorIDs, elCon, out var electrodeDacMuxArray, out var electrodeEnables, out var blankings);
 
-                SetElectrodesAndBlankings(elCon, ea, b, electrodeModes, da, a1, arrayIndex);
+                SetElectrodesAndBlankings(elCon, electrodeEnables, b, electrodeModes, electrodeDacMuxArray, blankings, arrayIndex);
             }
         }
 
