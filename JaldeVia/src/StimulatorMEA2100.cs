@@ -706,7 +706,7 @@ namespace JaldeVia
         /// </summary>
         private void SetStartMode2(List<int> stimulusIDs, EnRetriggerAction retriggerAction, TriggerSourceEnumNet newTriggerSource, StimulatorMEA2100.enStartMode mode)
         {
-            RetriggerActionEnumNet a = DetermineRetriggerAction(retriggerAction);
+            RetriggerActionEnumNet deviceRetriggerAction = DetermineRetriggerAction(retriggerAction);
             List<int> allStimulatorIds = stimulatorIDHandler.GetStimulatorIDs(stimulusIDs);
 
             if (isListModeActive)
@@ -737,7 +737,7 @@ namespace JaldeVia
                 foreach (int stimulatorId in allStimulatorIds)
                 {
                     stg.SetTriggerSource((uint)stimulatorId, triggerSource);
-                    stg.SetupRetriggerMode((sbyte)stimulatorId, a, RetriggerActionEnumNet.CSTG2XX_RA_IGNORE);
+                    stg.SetupRetriggerMode((sbyte)stimulatorId, deviceRetriggerAction, RetriggerActionEnumNet.CSTG2XX_RA_IGNORE);
                 }
             }
             else
@@ -745,33 +745,33 @@ namespace JaldeVia
                 foreach (int stimulatorId in allStimulatorIds)
                 {
                     stg.SetTriggerSource((uint)stimulatorId, newTriggerSource);
-                    stg.SetupRetriggerMode((sbyte)stimulatorId, a, RetriggerActionEnumNet.CSTG2XX_RA_IGNORE);
+                    stg.SetupRetriggerMode((sbyte)stimulatorId, deviceRetriggerAction, RetriggerActionEnumNet.CSTG2XX_RA_IGNORE);
                 }
             }
         }
 
         private static RetriggerActionEnumNet DetermineRetriggerAction(EnRetriggerAction retriggerAction)
         {
-            RetriggerActionEnumNet retriggerAction2 = RetriggerActionEnumNet.CSTG2XX_RA_IGNORE;
+            RetriggerActionEnumNet deviceRetriggerAction = RetriggerActionEnumNet.CSTG2XX_RA_IGNORE;
             switch (retriggerAction)
             {
                 case EnRetriggerAction.Gate:
-                    retriggerAction2 = RetriggerActionEnumNet.CSTG2XX_RA_GATE;
+                    deviceRetriggerAction = RetriggerActionEnumNet.CSTG2XX_RA_GATE;
                     break;
 
                 case EnRetriggerAction.Ignore:
-                    retriggerAction2 = RetriggerActionEnumNet.CSTG2XX_RA_IGNORE;
+                    deviceRetriggerAction = RetriggerActionEnumNet.CSTG2XX_RA_IGNORE;
                     break;
 
                 case EnRetriggerAction.Restart:
-                    retriggerAction2 = RetriggerActionEnumNet.CSTG2XX_RA_RESTART;
+                    deviceRetriggerAction = RetriggerActionEnumNet.CSTG2XX_RA_RESTART;
                     break;
 
                 case EnRetriggerAction.Stop:
-                    retriggerAction2 = RetriggerActionEnumNet.CSTG2XX_RA_STOP;
+                    deviceRetriggerAction = RetriggerActionEnumNet.CSTG2XX_RA_STOP;
                     break;
             }
-            return retriggerAction2;
+            return deviceRetriggerAction;
         }
 
         /// <summary>
