@@ -680,7 +680,7 @@ namespace JaldeVia
 
             if (triggerSourceSet)
             {
-                SetStartMode2(stimulusIDs, retriggerAction, newTriggerSource, mode);
+                SetTriggerSourceAndRetriggerMode(stimulusIDs, retriggerAction, newTriggerSource, mode);
             }
         }
 
@@ -704,7 +704,7 @@ namespace JaldeVia
         /// the request includes the list stimulus; otherwise the current source of the first
         /// stimulator is kept.
         /// </summary>
-        private void SetStartMode2(List<int> stimulusIDs, EnRetriggerAction retriggerAction, TriggerSourceEnumNet newTriggerSource, StimulatorMEA2100.enStartMode mode)
+        private void SetTriggerSourceAndRetriggerMode(List<int> stimulusIDs, EnRetriggerAction retriggerAction, TriggerSourceEnumNet newTriggerSource, StimulatorMEA2100.enStartMode mode)
         {
             RetriggerActionEnumNet deviceRetriggerAction = DetermineRetriggerAction(retriggerAction);
             List<int> allStimulatorIds = stimulatorIDHandler.GetStimulatorIDs(stimulusIDs);
