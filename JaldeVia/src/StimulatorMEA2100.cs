@@ -1810,20 +1810,20 @@ namespace JaldeVia
         /// </summary>
         private Dictionary<int, int> CreateGalvaCathodToStimulatorIDs(Dictionary<int, List<int>> selectedElectrodeIDs, (int elAmp, int elCon, int elOff) elValues)
         {
-            Dictionary<int, int> elIdsto = new Dictionary<int, int>();
-            foreach (int stimid in selectedElectrodeIDs.Keys)
+            Dictionary<int, int> electrodeToStimulatorIDs = new Dictionary<int, int>();
+            foreach (int stimulatorID in selectedElectrodeIDs.Keys)
             {
-                foreach (int stimulusId in selectedElectrodeIDs[stimid])
+                foreach (int electrodeID in selectedElectrodeIDs[stimulatorID])
                 {
-                    int eleid = stimulusId + elValues.elOff;
-                    if (!elIdsto.ContainsKey(eleid))
+                    int shiftedElectrodeID = electrodeID + elValues.elOff;
+                    if (!electrodeToStimulatorIDs.ContainsKey(shiftedElectrodeID))
                     {
-                        elIdsto.Add(eleid, stimid);
+                        electrodeToStimulatorIDs.Add(shiftedElectrodeID, stimulatorID);
                     }
                 }
             }
 
-            return elIdsto;
+            return electrodeToStimulatorIDs;
         }
 
         private void SetAmplifierProtectionSwitches(int stimulatorId, bool[] protections, int device)
