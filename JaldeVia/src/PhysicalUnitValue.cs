@@ -55,49 +55,49 @@ namespace JaldeVia
         }
 
         /// <summary>
-        /// Raises a to the power p by walking p's bits from the top, squaring each step and
-        /// multiplying by a where a bit is set. p of 0 gives 1 and p of 1 gives a; expM only passes
-        /// non-negative p.
+        /// Raises value to the given power by walking the power's bits from the top, squaring each
+        /// step and multiplying by value where a bit is set. A power of 0 gives 1 and a power of 1
+        /// gives value; ScaleByPowerOfTen only passes a non-negative power.
         /// </summary>
-        private static int raiseM(int a, int p)
+        private static int IntPower(int value, int power)
         {
-            if (p == 0) return 1;
-            var m = 1;
-            for (var j = p; j != 1; j >>= 1)
+            if (power == 0) return 1;
+            var result = 1;
+            for (var j = power; j != 1; j >>= 1)
             {
                 var i = 31;
                 while ((j <<= 1) >= 0) i--;
-                m = a;
+                result = value;
                 for (i -= 1; i > 0; i--)
-                    m = m * m * ((j <<= 1) < 0 ? a : 1);
-                return m;
+                    result = result * result * ((j <<= 1) < 0 ? value : 1);
+                return result;
             }
 
-            return a;
+            return value;
         }
 
         /// <summary>
-        /// Scales p by ten to the power (a - t) and rounds to int. A negative difference divides
-        /// instead, e.g. a - t = -1 turns 25 into 2.5. Math.Round on decimal rounds halves to even,
-        /// so that 2.5 becomes 2.
+        /// Scales rawValue by ten to the power (targetExponent - exponent) and rounds to int. A
+        /// negative difference divides instead, e.g. a difference of -1 turns 25 into 2.5.
+        /// Math.Round on decimal rounds halves to even, so that 2.5 becomes 2.
         /// </summary>
-        private static int expM(int a, int p, int t)
+        private static int ScaleByPowerOfTen(int targetExponent, int rawValue, int exponent)
         {
-            for (var m = a - t;; m = 0)
+            for (var difference = targetExponent - exponent;; difference = 0)
             {
                 decimal pow;
-                if (m < 0)
-                    pow = 1.0m / raiseM(10, -m);
+                if (difference < 0)
+                    pow = 1.0m / IntPower(10, -difference);
                 else
-                    pow = raiseM(10, m);
-                return (int)Math.Round(p * pow);
+                    pow = IntPower(10, difference);
+                return (int)Math.Round(rawValue * pow);
             }
         }
 
         public int GetValueInMicroUnits()
         {
             // An Exponent of 6 leaves RawValue unchanged.
-            return expM(6, RawValue, Exponent);
+            return ScaleByPowerOfTen(6, RawValue, Exponent);
         }
 
         public void Write(XmlWriter writer)
@@ -133,7 +133,7 @@ namespace JaldeVia
         public int GetValueInPicoUnits()
         {
             // Works in int, so large raw values or exponent differences can exceed its range.
-            return expM(12, RawValue, Exponent);
+            return ScaleByPowerOfTen(12, RawValue, Exponent);
         }
     }
 }
