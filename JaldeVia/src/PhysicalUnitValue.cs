@@ -119,8 +119,7 @@ namespace JaldeVia
             reader.MoveToContent();
             while (true)
             {
-                var label = reader.ReadElementContentAsString("Label", string.Empty);
-                Label = label;
+                Label = reader.ReadElementContentAsString("Label", string.Empty);
                 reader.Read();
                 RawValue = reader.ReadElementContentAsInt("RawValue", string.Empty);
                 reader.Read();
