@@ -113,7 +113,6 @@ namespace JaldeVia
 				// set path, read ini, update dictionary is kept before the entry lookup.
 				checkForUpdate.GetNewFirmwareFromIniFile();
 				checkForUpdate.UpdateDictionary();
-				CBranelorUsbListEntryNet TestEntry = _currentUsbListEntry;
 				// Null when the ini file names no feedback firmware; then nothing is uploaded and
 				// the method returns false.
 				Branelor.UsbUpdateNetDll.FirmwareCodeEntry updateObject = checkForUpdate.GetFirmwareEntry(CFirmwareDestinationNet.FeedbackFirmware);
@@ -125,7 +124,7 @@ namespace JaldeVia
 
 					// Both progress callbacks are left empty, so no progress is reported to the
 					// caller.
-					rv = new CBranelorUsbFactoryNet().UpdateFirmware(FirmwareFilenamePath, TestEntry, CFirmwareDestinationNet.FeedbackFirmware, (_1) => { }, (_2) => { }, false, 0x80000000);
+					rv = new CBranelorUsbFactoryNet().UpdateFirmware(FirmwareFilenamePath, _currentUsbListEntry, CFirmwareDestinationNet.FeedbackFirmware, (_1) => { }, (_2) => { }, false, 0x80000000);
 				}
 
 				((CBranelorUsbNet)dataSource.meaDevice).Disconnect();
