@@ -357,7 +357,7 @@ namespace Branelor.DeviceList
         private static bool ConnectMe2100(CMeaDeviceNet device, DeviceID deviceId,
             DeviceEnumNet deviceEnum)
         {
-            bool isCurrentlyConnected = false;
+            bool connectedHere = false;
             if (!device.IsConnected())
             {
                 var listEntry = GetListEntryForDeviceID(deviceId, deviceEnum);
@@ -365,12 +365,12 @@ namespace Branelor.DeviceList
                 {
                     if (device.Connect(listEntry, 0) == 0)
                     {
-                        isCurrentlyConnected = true;
+                        connectedHere = true;
                     }
                 }
             }
 
-            return isCurrentlyConnected;
+            return connectedHere;
         }
 
         /// <summary>
@@ -452,10 +452,10 @@ namespace Branelor.DeviceList
             try
             {
                 connectedHere = ConnectMe2100(device, deviceId, deviceEnum);
-                var wan = new CW2100_FunctionNet(device);
+                var w2100Function = new CW2100_FunctionNet(device);
                 try
                 {
-                    isW2100InMultiHeadstageMode = wan.GetMultiHeadstageMode();
+                    isW2100InMultiHeadstageMode = w2100Function.GetMultiHeadstageMode();
                 }
                 catch (CUsbExceptionNet e)
                 {
@@ -855,8 +855,8 @@ namespace Branelor.DeviceList
 
         /// <summary>
         /// The device is opened only for reading its properties and is then closed. If Connect
-        /// fails, the config keeps its defaults, but the device is still listed, though with a
-        /// different instance index.
+        /// fails, the config keeps its defaults apart from the instance index, and the device is
+        /// still listed.
         /// </summary>
         private void ConnectToDevice(CBranelorUsbListEntryNet listEntry, List<(DeviceID devID, bool isCompatible)> deviceIdList)
         {

@@ -680,7 +680,7 @@ namespace JaldeVia
 
             if (triggerSourceSet)
             {
-                SetStartMode2(stimulusIDs, retriggerAction, newTriggerSource, mode);
+                SetTriggerSourceAndRetriggerMode(stimulusIDs, retriggerAction, newTriggerSource, mode);
             }
         }
 
@@ -704,9 +704,9 @@ namespace JaldeVia
         /// the request includes the list stimulus; otherwise the current source of the first
         /// stimulator is kept.
         /// </summary>
-        private void SetStartMode2(List<int> stimulusIDs, EnRetriggerAction retriggerAction, TriggerSourceEnumNet newTriggerSource, StimulatorMEA2100.enStartMode mode)
+        private void SetTriggerSourceAndRetriggerMode(List<int> stimulusIDs, EnRetriggerAction retriggerAction, TriggerSourceEnumNet newTriggerSource, StimulatorMEA2100.enStartMode mode)
         {
-            RetriggerActionEnumNet a = DetermineRetriggerAction(retriggerAction);
+            RetriggerActionEnumNet deviceRetriggerAction = DetermineRetriggerAction(retriggerAction);
             List<int> allStimulatorIds = stimulatorIDHandler.GetStimulatorIDs(stimulusIDs);
 
             if (isListModeActive)
@@ -737,7 +737,7 @@ namespace JaldeVia
                 foreach (int stimulatorId in allStimulatorIds)
                 {
                     stg.SetTriggerSource((uint)stimulatorId, triggerSource);
-                    stg.SetupRetriggerMode((sbyte)stimulatorId, a, RetriggerActionEnumNet.CSTG2XX_RA_IGNORE);
+                    stg.SetupRetriggerMode((sbyte)stimulatorId, deviceRetriggerAction, RetriggerActionEnumNet.CSTG2XX_RA_IGNORE);
                 }
             }
             else
@@ -745,33 +745,33 @@ namespace JaldeVia
                 foreach (int stimulatorId in allStimulatorIds)
                 {
                     stg.SetTriggerSource((uint)stimulatorId, newTriggerSource);
-                    stg.SetupRetriggerMode((sbyte)stimulatorId, a, RetriggerActionEnumNet.CSTG2XX_RA_IGNORE);
+                    stg.SetupRetriggerMode((sbyte)stimulatorId, deviceRetriggerAction, RetriggerActionEnumNet.CSTG2XX_RA_IGNORE);
                 }
             }
         }
 
         private static RetriggerActionEnumNet DetermineRetriggerAction(EnRetriggerAction retriggerAction)
         {
-            RetriggerActionEnumNet retriggerAction2 = RetriggerActionEnumNet.CSTG2XX_RA_IGNORE;
+            RetriggerActionEnumNet deviceRetriggerAction = RetriggerActionEnumNet.CSTG2XX_RA_IGNORE;
             switch (retriggerAction)
             {
                 case EnRetriggerAction.Gate:
-                    retriggerAction2 = RetriggerActionEnumNet.CSTG2XX_RA_GATE;
+                    deviceRetriggerAction = RetriggerActionEnumNet.CSTG2XX_RA_GATE;
                     break;
 
                 case EnRetriggerAction.Ignore:
-                    retriggerAction2 = RetriggerActionEnumNet.CSTG2XX_RA_IGNORE;
+                    deviceRetriggerAction = RetriggerActionEnumNet.CSTG2XX_RA_IGNORE;
                     break;
 
                 case EnRetriggerAction.Restart:
-                    retriggerAction2 = RetriggerActionEnumNet.CSTG2XX_RA_RESTART;
+                    deviceRetriggerAction = RetriggerActionEnumNet.CSTG2XX_RA_RESTART;
                     break;
 
                 case EnRetriggerAction.Stop:
-                    retriggerAction2 = RetriggerActionEnumNet.CSTG2XX_RA_STOP;
+                    deviceRetriggerAction = RetriggerActionEnumNet.CSTG2XX_RA_STOP;
                     break;
             }
-            return retriggerAction2;
+            return deviceRetriggerAction;
         }
 
         /// <summary>
@@ -1615,9 +1615,9 @@ namespace JaldeVia
 
                 bool[] b = CalculateBlankingSettingsForSelectedElectrodes(artefactSuppression, disableHardAndSoftBlanking, allElectrodes, stimDev, galvaCathodIDsToStimulatorIDs, elCon, arrayIndex);
 
-                ElectrodeModeEnumNet[] electrodeModes = SetupSelectedAndOtherElectrodes(artefactSuppression, layout, arrayIndex, disableHardAndSoftBlanking, allElectrodes, stimDev, galvaCathodIDsToStimulatorIDs, elCon, out var da, out var ea, out var a1);
+                ElectrodeModeEnumNet[] electrodeModes = SetupSelectedAndOtherElectrodes(artefactSuppression, layout, arrayIndex, disableHardAndSoftBlanking, allElectrodes, stimDev, galvaCathodIDsToStimulatorIDs, elCon, out var electrodeDacMuxArray, out var electrodeEnables, out var blankings);
 
-                SetElectrodesAndBlankings(elCon, ea, b, electrodeModes, da, a1, arrayIndex);
+                SetElectrodesAndBlankings(elCon, electrodeEnables, b, electrodeModes, electrodeDacMuxArray, blankings, arrayIndex);
             }
         }
 
@@ -1810,20 +1810,20 @@ namespace JaldeVia
         /// </summary>
         private Dictionary<int, int> CreateGalvaCathodToStimulatorIDs(Dictionary<int, List<int>> selectedElectrodeIDs, (int elAmp, int elCon, int elOff) elValues)
         {
-            Dictionary<int, int> elIdsto = new Dictionary<int, int>();
-            foreach (int stimid in selectedElectrodeIDs.Keys)
+            Dictionary<int, int> electrodeToStimulatorIDs = new Dictionary<int, int>();
+            foreach (int stimulatorID in selectedElectrodeIDs.Keys)
             {
-                foreach (int stimulusId in selectedElectrodeIDs[stimid])
+                foreach (int electrodeID in selectedElectrodeIDs[stimulatorID])
                 {
-                    int eleid = stimulusId + elValues.elOff;
-                    if (!elIdsto.ContainsKey(eleid))
+                    int shiftedElectrodeID = electrodeID + elValues.elOff;
+                    if (!electrodeToStimulatorIDs.ContainsKey(shiftedElectrodeID))
                     {
-                        elIdsto.Add(eleid, stimid);
+                        electrodeToStimulatorIDs.Add(shiftedElectrodeID, stimulatorID);
                     }
                 }
             }
 
-            return elIdsto;
+            return electrodeToStimulatorIDs;
         }
 
         private void SetAmplifierProtectionSwitches(int stimulatorId, bool[] protections, int device)
