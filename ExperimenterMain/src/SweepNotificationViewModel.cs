@@ -109,8 +109,8 @@ namespace ExperimenterMain
 
 				/// <summary>
 				/// A linear search places the item ahead of the first element that is not smaller,
-				/// so the list stays ascending and equal keys go after the items already in the
-				/// list.
+				/// so the list stays ascending and an equal key goes ahead of the items already
+				/// holding it.
 				/// </summary>
 				private static void InsertSorted<T>(IList<T> list, T item, IComparer<T> comparer = null)
 				{
