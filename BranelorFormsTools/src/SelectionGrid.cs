@@ -357,8 +357,8 @@ namespace Branelor.FormsTools
       if (this.AutoSizeElements is true && this.Columns > 0 && this.Rows > 0)
       {
         // Integer division picks the largest square cell that fits both ways: 300 x 200 pixels
-        // with 10 columns and 5 rows gives min(30, 40) = 30. Columns and Rows must be above zero
-        // here, or the division throws.
+        // with 10 columns and 5 rows gives min(30, 40) = 30. The check above keeps Columns and
+        // Rows above zero, so the division cannot throw.
         var defaultSize = Math.Min(this.Width / this.Columns, this.Height / this.Rows);
         this.ElementSize = new Size(defaultSize, defaultSize);
 
