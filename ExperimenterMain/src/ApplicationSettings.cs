@@ -171,7 +171,7 @@ namespace ExperimenterMain
         {
             get
             {
-                return ScuStimulatorMode == 1;
+                return ScuStimulatorMode == EnScuStimulatorMode.MultiInstance;
             }
         }
 
@@ -179,7 +179,7 @@ namespace ExperimenterMain
         {
             get
             {
-                return ScuStimulatorMode == 2;
+                return ScuStimulatorMode == EnScuStimulatorMode.FirstInstance;
             }
         }
 
@@ -520,24 +520,24 @@ namespace ExperimenterMain
                     // instance, as the Is... properties read it. The two branches below keep mode
                     // 1 in step with IsMe2100MultiInstanceMode: multi instance on forces 0 up to
                     // 1, and off forces 1 down to 0. Mode 2 is left untouched in both cases.
-                    ScuStimulatorMode = commonIniFileHandler[ConfigSection].GetInt("ScuStimulatorMode", (int)0);
+                    ScuStimulatorMode = commonIniFileHandler[ConfigSection].GetInt("ScuStimulatorMode", EnScuStimulatorMode.SingleInstance);
 
                     if (IsMe2100MultiInstanceMode)
                     {
                         // Multiinstance without setting is not allowed. One instance must be set to multi instance.
                         //
-                        if (ScuStimulatorMode == 0)
+                        if (ScuStimulatorMode == EnScuStimulatorMode.SingleInstance)
                         {
-                            ScuStimulatorMode = 1;
+                            ScuStimulatorMode = EnScuStimulatorMode.MultiInstance;
                         }
                     }
                     else
                     {
                         // The multi instance mode must be disabled, too.
                         // 
-                        if (ScuStimulatorMode == 1)
+                        if (ScuStimulatorMode == EnScuStimulatorMode.MultiInstance)
                         {
-                            ScuStimulatorMode = 0;
+                            ScuStimulatorMode = EnScuStimulatorMode.SingleInstance;
                         }
                     }
                     break;
