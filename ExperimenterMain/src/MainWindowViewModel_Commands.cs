@@ -31,16 +31,16 @@ namespace ExperimenterMain
         private void NewCommandExecute(object param)
         {
             DlgSaveExperimentFileName dlg = new DlgSaveExperimentFileName();
-            (string fileName, string description) = GetFilenameFromSaveDialog(rackFilePath, currentRackFileName, currentRackFileDescription, "mse", dlg);
+            (string fileName, string description) = GetFilenameFromSaveDialog(rackFilePath, currentRackFileName, currentRackFileDescription, ExperimentSetupFileExtension, dlg);
 
             // An empty file name means no name was chosen, and nothing is created.
             if (fileName != string.Empty)
             {
-                if (!SetNewFilename((fileName, description), "mse"))
+                if (!SetNewFilename((fileName, description), ExperimentSetupFileExtension))
                 {
                     return; // user selected no
                 }
-                NewCommandExecute(description, "mse");
+                NewCommandExecute(description, ExperimentSetupFileExtension);
             }
         }
 

@@ -66,13 +66,13 @@ namespace ExperimenterMain
         private void HandleSaveExperimentAsEvent(object parameter)
         {
             LoadSaveExperiment.DlgSaveExperimentFileName dlg = new LoadSaveExperiment.DlgSaveExperimentFileName();
-            var (doSaveExperimentFile, fileDescription) = CheckDoSaveExperiment(dlg, ApplicationSettings.ConfigurationFilePath, "mse");
+            var (doSaveExperimentFile, fileDescription) = CheckDoSaveExperiment(dlg, ApplicationSettings.ConfigurationFilePath, ExperimentSetupFileExtension);
 
             // A confirmed name has set the current rack file name, so this check skips only a
             // cancelled save.
             if (doSaveExperimentFile && currentRackFileName != string.Empty)
             {
-                NewCommandExecute(fileDescription, "mse");
+                NewCommandExecute(fileDescription, ExperimentSetupFileExtension);
             }
         }
 
