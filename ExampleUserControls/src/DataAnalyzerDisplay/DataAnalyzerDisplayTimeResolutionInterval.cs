@@ -23,7 +23,7 @@ namespace ExampleUserControls.DataAnalyzerDisplay
         }
 
         public DataAnalyzerDisplayTimeResolutionInterval()
-            : this(10000.0M)
+            : this(DefaultTimeRange)
         {
         }
 
