@@ -123,7 +123,7 @@ namespace ExampleUserControls.Utilities
                 return false;
             }
             // store the value for reselecting in list
-            var actualValueInSeconds = this.TimeRange[actualTimeRange].Item1;
+            var actualStoredValue = this.TimeRange[actualTimeRange].Item1;
 
             var index = this.TimeRange.FindIndex(time => timeValueScaled < time.Item1);
 
@@ -137,7 +137,7 @@ namespace ExampleUserControls.Utilities
             }
 
             // index could have been changed: reselect value from stored values
-            this.actualTimeRange = this.TimeRange.FindIndex(time => time.Item1 == actualValueInSeconds);
+            this.actualTimeRange = this.TimeRange.FindIndex(time => time.Item1 == actualStoredValue);
 
             return true;
         }
