@@ -417,7 +417,7 @@ namespace ExperimenterMain.OptionsDialog
         private void ExecuteChangePathFromParameter(string dataPathTypeParameter)
         {
             var folderChooser = new WPFFolderBrowserDialog();
-            SetFolderBrowserProperties2(dataPathTypeParameter, folderChooser);
+            SetFolderBrowserInitialDirectory(dataPathTypeParameter, folderChooser);
             folderChooser.Title = "Choose " + dataPathTypeParameter + " Data File Directory";
             // ShowDialog returns bool?, so a cancelled or closed picker (false or null) leaves the
             // paths as they were.
@@ -454,7 +454,7 @@ namespace ExperimenterMain.OptionsDialog
             }
         }
 
-        private void SetFolderBrowserProperties2(string dataPathTypeParameter, WPFFolderBrowserDialog folderChooser)
+        private void SetFolderBrowserInitialDirectory(string dataPathTypeParameter, WPFFolderBrowserDialog folderChooser)
         {
             switch (dataPathTypeParameter)
             {
