@@ -787,11 +787,11 @@ namespace ExperimenterMain
             }
         }
 
-        private static void ChangeWirelessDeviceSettings(DeviceID e)
+        private static void ChangeWirelessDeviceSettings(DeviceID deviceID)
         {
             DlgChangeWirelessDevice.DlgChangeWirelessDevice dlgChangeWirelessDevice = new DlgChangeWirelessDevice.DlgChangeWirelessDevice();
 
-            DataSource dataSource = new DataSource(e);
+            DataSource dataSource = new DataSource(deviceID);
             dataSource.Property.DeviceDataSourceBus = EnDataSourceBus.Unknown;
 
             dataSource.CreateDevice();
@@ -823,9 +823,9 @@ namespace ExperimenterMain
             dataSource.DisposeDevice();
         }
 
-        private void HandlePaletteSettingsCommandForW2100(DeviceID e)
+        private void HandlePaletteSettingsCommandForW2100(DeviceID deviceID)
         {
-            DataSource dataSource = new DataSource(e);
+            DataSource dataSource = new DataSource(deviceID);
             dataSource.Property.DeviceDataSourceBus = EnDataSourceBus.Unknown;
 
             dataSource.CreateDevice();
@@ -859,7 +859,7 @@ namespace ExperimenterMain
                     // Other palette devices of the same product but with a different serial number
                     // get the new multi-headstage mode. The chosen device itself is updated
                     // through SetW2100HeadstageMode.
-                    if (dacqDevice.IsSameProduct(e) && dacqDevice.SerialNumber != e.SerialNumber)
+                    if (dacqDevice.IsSameProduct(deviceID) && dacqDevice.SerialNumber != deviceID.SerialNumber)
                     {
                         dacqDevice.W2100MultiHeadstageMode = dlgChangeW2100HeadstageModeViewModel.IsMultiHeadstageMode;
                     }
@@ -869,20 +869,20 @@ namespace ExperimenterMain
             dataSource.DisposeDevice();
         }
 
-        private void ChangeMeDeviceLayout(DeviceID e)
+        private void ChangeMeDeviceLayout(DeviceID deviceID)
         {
             DlgChangeDeviceLayout dlgChangeMeDeviceLayout = new DlgChangeDeviceLayout();
 
             DlgChangeDeviceLayoutViewModel dlgChangeMeDeviceLayoutViewModel = new DlgChangeDeviceLayoutViewModel();
             dlgChangeMeDeviceLayout.DataContext = dlgChangeMeDeviceLayoutViewModel;
             // Get current stored device layout.
-            dlgChangeMeDeviceLayoutViewModel.IsLinearLayout = appSettings.IsUsbMeLinearLayout(e);
+            dlgChangeMeDeviceLayoutViewModel.IsLinearLayout = appSettings.IsUsbMeLinearLayout(deviceID);
 
             bool? dialogResult = dlgChangeMeDeviceLayout.ShowDialog();
             if (dialogResult == true)
             {
                 // Store new device layout in settings
-                appSettings.SetUsbMeLinearLayout(e, dlgChangeMeDeviceLayoutViewModel.IsLinearLayout);
+                appSettings.SetUsbMeLinearLayout(deviceID, dlgChangeMeDeviceLayoutViewModel.IsLinearLayout);
             }
         }
 
