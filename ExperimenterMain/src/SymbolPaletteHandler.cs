@@ -1332,9 +1332,9 @@ namespace ExperimenterMain
             foreach (SymbolPaletteItem item in stgDevicesGroup.Items)
             {
                 var itemContent = (PaletteItemContent)item.Content;
-                string name1WithoutPrefix = InstrumentControl.GetRawNameWithDeviceID(itemContent.NameWithDeviceID, "W2100Stimulator");
-                string name2WithoutPrefix = InstrumentControl.GetRawNameWithDeviceID(stimulatorNameWithDeviceID, "W2100Stimulator");
-                if (DeviceID.NameConformingStringEqualsWithoutVirtualDevice(name1WithoutPrefix, name2WithoutPrefix))
+                string itemRawName = InstrumentControl.GetRawNameWithDeviceID(itemContent.NameWithDeviceID, "W2100Stimulator");
+                string requestedRawName = InstrumentControl.GetRawNameWithDeviceID(stimulatorNameWithDeviceID, "W2100Stimulator");
+                if (DeviceID.NameConformingStringEqualsWithoutVirtualDevice(itemRawName, requestedRawName))
                 {
                     sameStgItem = item;
                 }
