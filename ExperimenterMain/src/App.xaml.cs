@@ -28,8 +28,8 @@ namespace ExperimenterMain {
 
         protected override void OnStartup(StartupEventArgs e) {
             // Reporting only; the runtime still ends the process after this handler returns.
-            AppDomain.CurrentDomain.UnhandledException += (xx, x) => {
-                var ex = x.ExceptionObject as Exception;
+            AppDomain.CurrentDomain.UnhandledException += (sender, args) => {
+                var ex = args.ExceptionObject as Exception;
                 MessageBox.Show($"Error: {ex.Message}", "Unhandled Thread Exception", MessageBoxButton.OK, MessageBoxImage.Error);
             };
 
