@@ -177,13 +177,13 @@ namespace WelraTra.Helper
             // The cell size is the space left after the gaps, split evenly and truncated. The
             // excess is what truncation dropped. Canvas 101, 3 rows, gap 5: 91 / 3 gives 30, with
             // excess 1.
-            double cSMinusGap = canvasSize - (rowOrCol - 1) * separationGap;
+            double sizeWithoutGaps = canvasSize - (rowOrCol - 1) * separationGap;
 
-            double tvalue = Math.Truncate(cSMinusGap / rowOrCol);
-            double excessvalue = cSMinusGap - rowOrCol * tvalue;
+            double cellSize = Math.Truncate(sizeWithoutGaps / rowOrCol);
+            double excess = sizeWithoutGaps - rowOrCol * cellSize;
 
-            calculateUniformOffsets(tvalue, separationGap, excessvalue, offsetArray);
-            return tvalue;
+            calculateUniformOffsets(cellSize, separationGap, excess, offsetArray);
+            return cellSize;
         }
 
         /// <summary>
