@@ -80,10 +80,8 @@ namespace ExperimenterMain
 				/// </summary>
 				public void SetVisibilityOfInstance(int instanceIndex, bool visible)
 				{
-						var index = -1;
 						foreach (EvGenLedBinding evGenLedInfo in EvGenLedInfos)
 						{
-								index += 1;
 								if (evGenLedInfo.InstanceIndex == instanceIndex)
 								{
 										evGenLedInfo.IsVisible = visible;
