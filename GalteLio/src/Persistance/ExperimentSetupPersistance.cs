@@ -195,7 +195,8 @@ namespace GalteLio.Persistance
     /// </summary>
     private static ResultTuple LoadXmlVersion1(string pathToConfigFiles, string pathToCustomLayoutFiles, XDocument xdoc, LoadResult result)
     {
-      // Never changed, so OK is returned; failures are reported through result only.
+      // Holds only the last instrument's deserialize result, so an earlier failure is reported
+      // through result and not through the return value.
       ResultTuple functionExecuted = ResultTuple.CreateOkTuple();
       // =============================================================================
       // Get Instruments XML sources, unpack them
