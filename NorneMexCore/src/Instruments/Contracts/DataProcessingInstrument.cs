@@ -82,8 +82,8 @@ namespace NorneMex.Core.Instruments.Contracts
 
         /// <summary>
         /// Suspends the data processing of the instrument. 
-        /// This means that arriving data packets will be collected by the queues and can be taken up later
-        /// if the instrument is resumed. Derived classes should overwrite this method in case they
+        /// SuspendDataProcessing then completes the queue, so data packets arriving while suspended are
+        /// dropped, not collected for the resume. Derived classes should overwrite this method in case they
         /// have also other actions to process during the suspension (see the simulation discussion below). 
         /// <para/>
         /// "Suspend" is needed when the simulation starts. During the simulation analyzers must process
