@@ -141,7 +141,8 @@ namespace LorreNia.SelraNor
 
         /// <summary>
         /// Rebuilds the per-channel calibration from the stream's analog entities; a missing
-        /// settings object, unit handler or channel state map leaves the existing gains untouched.
+        /// settings object, unit handler, channel state map or analog info stream leaves the
+        /// existing gains untouched.
         /// </summary>
         public static void SetGainValues(BranelorDisplayControls.DataDisplay.DataDisplayViewModel crossChannelDisplayVm, NorneMex.Core.Streams.SampledDataStreamSettings sampledDataStreamSettings)
         {
