@@ -39,7 +39,7 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
 
     #region Private fields
 
-    private readonly TriggerGeneratorViewModel progressHandler;
+    private readonly TriggerGeneratorViewModel triggerGeneratorViewModel;
 
     private readonly StreamSettings outPortStreamSettings;
 
@@ -81,9 +81,9 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
     {
         Settings = new TimerTriggerSettings();
 
-        progressHandler = new TriggerGeneratorViewModel(this);
-        progressHandler.TimerTriggerModeChanged += ProgressHandler_TimerTriggerModeChanged;
-        progressHandler.ManualLabelChanged += ProgressHandler_ManualEventCountChanged;
+        triggerGeneratorViewModel = new TriggerGeneratorViewModel(this);
+        triggerGeneratorViewModel.TimerTriggerModeChanged += ViewModel_TimerTriggerModeChanged;
+        triggerGeneratorViewModel.ManualLabelChanged += ViewModel_ManualLabelChanged;
 
         StreamSettings trackingStreamSettings = new SampledDataStreamSettings(EnStreamType.Electrode, EnStreamSpecificType.ElectrodeRaw, OutputData.OutputPortName1, false);
         AddDataInPort(trackingStreamSettings);
@@ -121,7 +121,7 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
     /// This handler rebuilds the manual entity list whatever the current mode is. Its int argument
     /// is not used.
     /// </summary>
-    private void ProgressHandler_ManualEventCountChanged(int e)
+    private void ViewModel_ManualLabelChanged(int e)
     {
         foreach (DataOutPort dataOutPort in Ports.GetDataOutPorts())
         {
@@ -138,7 +138,7 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
         }
     }
 
-    private void ProgressHandler_TimerTriggerModeChanged(EnTimerTriggerMode e)
+    private void ViewModel_TimerTriggerModeChanged(EnTimerTriggerMode e)
     {
         foreach (DataOutPort dataOutPort in Ports.GetDataOutPorts())
         {
@@ -234,7 +234,7 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
     public override string GetInstrumentXmlString()
     {
         // This only flushes the UI's trigger times into the settings. An empty string is returned.
-        progressHandler.ApplyTriggerEventTimes(true);
+        triggerGeneratorViewModel.ApplyTriggerEventTimes(true);
         
 
         return string.Empty;
@@ -282,10 +282,10 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
 
         base.UserDefinedInstrumentName = TimerTriggerSettings.UserDefinedName;
         
-        if (this.progressHandler != null)
+        if (this.triggerGeneratorViewModel != null)
         {
-            this.progressHandler.UserDefinedInstrumentName = TimerTriggerSettings.UserDefinedName;
-            progressHandler.LoadSettings(TimerTriggerSettings);
+            this.triggerGeneratorViewModel.UserDefinedInstrumentName = TimerTriggerSettings.UserDefinedName;
+            triggerGeneratorViewModel.LoadSettings(TimerTriggerSettings);
         }
 
         return resultDeserialize;
@@ -298,9 +298,9 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
     protected override FrameworkElement LoadUI()
     {
         TimerTriggerUI ui = new TimerTriggerUI();
-        ui.DataContext = this.progressHandler;
+        ui.DataContext = this.triggerGeneratorViewModel;
 
-        this.progressHandler.EnableControls = true;
+        this.triggerGeneratorViewModel.EnableControls = true;
         return ui;
     }
 
@@ -355,7 +355,7 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
         trigNum = 1;
         // The times entered in the view model are pushed into the settings before
         // TriggerEventTimes is copied below, so the list reflects the latest edits.
-        progressHandler.ApplyTriggerEventTimes(true);
+        triggerGeneratorViewModel.ApplyTriggerEventTimes(true);
 
         List<long> triggerTimeCopy = new List<long>(TimerTriggerSettings.TriggerEventTimes);
         // A value of -1 marks an unused slot in TriggerEventTimes and must never become an event.
@@ -650,7 +650,7 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
 
     protected override void HandleUserDefinedInstrumentNameChanged()
     {
-        this.progressHandler.UserDefinedInstrumentName = this.UserDefinedInstrumentName;
+        this.triggerGeneratorViewModel.UserDefinedInstrumentName = this.UserDefinedInstrumentName;
 
         base.SetInfoStreamLabel(outPortStreamSettings);
         DataOutPort dataOutPortEvents = Ports.GetDataOutPort(EnStreamType.Event);
@@ -667,12 +667,12 @@ internal partial class TriggerGeneratorInstrument : DataProcessingInstrument
     #region Update UI
     private void UpdateUIControls_Start()
     {
-        this.progressHandler.EnableControls = false;
+        this.triggerGeneratorViewModel.EnableControls = false;
     }
 
     private void UpdateUIControls_Stop()
     {
-        this.progressHandler.EnableControls = true;
+        this.triggerGeneratorViewModel.EnableControls = true;
     }
     #endregion
     #endregion
