@@ -226,8 +226,8 @@ internal class TriggerGeneratorViewModel : ViewModelBase
       TriggerEventTimes = new ObservableCollection<EventTimeItem>();
       // One row per stored event slot with empty fields; ApplyTriggerEventTimes(false) fills in
       // the values.
-      for (int obj = 0; obj < triggerGenerator.TimerTriggerSettings.TriggerEventTimes.Count; obj++)
-         TriggerEventTimes.Add(new EventTimeItem(obj + 1));
+      for (int i = 0; i < triggerGenerator.TimerTriggerSettings.TriggerEventTimes.Count; i++)
+         TriggerEventTimes.Add(new EventTimeItem(i + 1));
 
       try
       {
