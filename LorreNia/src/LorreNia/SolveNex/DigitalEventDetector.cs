@@ -340,9 +340,9 @@ namespace LorreNia.SolveNex
 
                 Ports.GetDataOutPort(EnStreamType.Event).SendEvtNewEventTimestamps(timeStampsEventArgs);
 
-                var args2 = new TriggerTimestampsEventArgs(_dataOutSettings.StreamID, dataEvent);
+                var triggerTimestampsEventArgs = new TriggerTimestampsEventArgs(_dataOutSettings.StreamID, dataEvent);
 
-                Ports.GetDataOutPort(EnStreamType.Event).SendEvtNewTriggerTimestamps(args2);
+                Ports.GetDataOutPort(EnStreamType.Event).SendEvtNewTriggerTimestamps(triggerTimestampsEventArgs);
             }
 
             Ports.GetDataOutPort(EnStreamType.Event).SendEvtProgress(
@@ -749,18 +749,18 @@ namespace LorreNia.SolveNex
 
             for (var overlapIndex = 0; overlapIndex < DigitalEventDetectorSettings.BitMaskButtonPanelSettings.BitMaskSettings.Count; overlapIndex++)
             {
-                var digialInputIndex = 1 << overlapIndex;
+                var bitMask = 1 << overlapIndex;
                 var isEvent = false;
                 if (DigitalEventDetectorSettings.BitMaskButtonPanelSettings.BitMaskSettings[overlapIndex].BitState == (int)BitMaskButtonState.ENTER)
                 {
-                    if ((packetData & digialInputIndex) > 0)
+                    if ((packetData & bitMask) > 0)
                     {
                         isEvent = true;
                     }
                 }
                 else if (DigitalEventDetectorSettings.BitMaskButtonPanelSettings.BitMaskSettings[overlapIndex].BitState == (int)BitMaskButtonState.SUPPRESS)
                 {
-                    if ((packetData & digialInputIndex) == 0)
+                    if ((packetData & bitMask) == 0)
                     {
                         isEvent = true;
                     }
@@ -856,9 +856,9 @@ namespace LorreNia.SolveNex
 
             if (outPort != null)
             {
-                var outArugmnets = new StreamSettingsChangedEventArgs(outPort.OutPortStreamSettings, outPort, EnStreamSettingsChangedAction.StreamSettingsChanged);
+                var settingsChangedArgs = new StreamSettingsChangedEventArgs(outPort.OutPortStreamSettings, outPort, EnStreamSettingsChangedAction.StreamSettingsChanged);
 
-                outPort.SendEvtStreamSettingsChanged(outArugmnets);
+                outPort.SendEvtStreamSettingsChanged(settingsChangedArgs);
             }
 
             // The label is applied to the live entities and downstream is notified before the
