@@ -676,15 +676,15 @@ namespace LorreNia.SyleRex
                         this.spikeDetectorViewModel.MultiArrayLayout = this.SpikeDetectorSettings.Count > 1;
                         #endregion
 
-                        PhysicalUnitInfoHandler perfectInfo = inSettings.PhysicalUnitInfoHandler;
-                        if (perfectInfo != null)
+                        PhysicalUnitInfoHandler physicalUnitInfoHandler = inSettings.PhysicalUnitInfoHandler;
+                        if (physicalUnitInfoHandler != null)
                         {
-                            decimal sampleRate = perfectInfo.GetSampleRate();
+                            decimal sampleRate = physicalUnitInfoHandler.GetSampleRate();
                             // The sample-rate dependent values are only updated when physical unit
                             // information is present.
                             this.UpdateSettingsValuesForSampleRate(sampleRate);
-                            this.spikeDetectorViewModel.ManualThresholdMinimum = perfectInfo.VoltageRangeMinimumInMicroVolt;
-                            this.spikeDetectorViewModel.ManualThresholdMaximum = perfectInfo.VoltageRangeMaximumInMicroVolt;
+                            this.spikeDetectorViewModel.ManualThresholdMinimum = physicalUnitInfoHandler.VoltageRangeMinimumInMicroVolt;
+                            this.spikeDetectorViewModel.ManualThresholdMaximum = physicalUnitInfoHandler.VoltageRangeMaximumInMicroVolt;
                         }
 
                         this.SetInPortChannelStateMap(args);
@@ -722,11 +722,11 @@ namespace LorreNia.SyleRex
                             this.SetLayout(isFromDeserialize);
 
                             var inSettings = (SampledDataStreamSettings)args.StreamSettings;
-                            var perfectInfo = inSettings.PhysicalUnitInfoHandler;
+                            var physicalUnitInfoHandler = inSettings.PhysicalUnitInfoHandler;
 
-                            if (perfectInfo != null)
+                            if (physicalUnitInfoHandler != null)
                             {
-                                decimal sampleRateAsDecimal = perfectInfo.GetSampleRate();
+                                decimal sampleRateAsDecimal = physicalUnitInfoHandler.GetSampleRate();
                                 this.UpdateSettingsValuesForSampleRate(sampleRateAsDecimal);
                             }
 
