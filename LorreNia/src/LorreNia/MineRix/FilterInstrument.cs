@@ -455,17 +455,17 @@ namespace LorreNia.MineRix
                 }
                 case EnStreamSettingsChangedAction.ChangedSampledSettings:
                 {
-                    var into = (SampledDataStreamSettings) args.StreamSettings;
+                    var sampledSettings = (SampledDataStreamSettings) args.StreamSettings;
                     var displayViewModel = ((FilterInstrumentViewModel) filterInstrumentViewModel).FilterDisplayViewModel;
                     SetInPortSampledStreamSettings(args);
                     CopySettingsToOutPort(args);
-                    filterInstrumentViewModel.SignalSampleFrequency = into.PhysicalUnitInfoHandler.GetSampleRate();
-                    displayViewModel.ElectrodeSampleRate = into.PhysicalUnitInfoHandler.GetSampleRate();
+                    filterInstrumentViewModel.SignalSampleFrequency = sampledSettings.PhysicalUnitInfoHandler.GetSampleRate();
+                    displayViewModel.ElectrodeSampleRate = sampledSettings.PhysicalUnitInfoHandler.GetSampleRate();
                     // This is set to the raw rate first; UpdateOutPortSettings below replaces it
                     // with the down-sampled rate.
-                    displayViewModel.FilteredElectrodeSampleRate = into.PhysicalUnitInfoHandler.GetSampleRate();
-                    UpdateTheDisplayConversionFactors(displayViewModel, into);
-                    displayViewModel.ElectrodeAdcStepFactor = into.PhysicalUnitInfoHandler.GetConversionFactor() / 1000000;
+                    displayViewModel.FilteredElectrodeSampleRate = sampledSettings.PhysicalUnitInfoHandler.GetSampleRate();
+                    UpdateTheDisplayConversionFactors(displayViewModel, sampledSettings);
+                    displayViewModel.ElectrodeAdcStepFactor = sampledSettings.PhysicalUnitInfoHandler.GetConversionFactor() / 1000000;
                     MakeInfoFromChannelStateMap();
                     UpdateOutPortSettings();
                 }
