@@ -1517,20 +1517,20 @@ namespace GalteLio.InstrumentManagement
         /// <returns></returns>
         public List<Connection> GetReplayerConnections()
         {
-            List<Connection> tmpReplays = new List<Connection>();
-            IMultichannelSuiteInstrument replay = GetReplayer();
+            List<Connection> replayerConnections = new List<Connection>();
+            IMultichannelSuiteInstrument replayer = GetReplayer();
 
             foreach (var connection in connections.ConnectionList)
             {
                 // The comparison is by reference. If no replayer exists, this collects connections
                 // whose parent instrument is null.
-                if (connection.OutPortID.ParentInstrument == replay)
+                if (connection.OutPortID.ParentInstrument == replayer)
                 {
-                    tmpReplays.Add(connection);
+                    replayerConnections.Add(connection);
                 }
             }
 
-            return tmpReplays;
+            return replayerConnections;
         }
 
         /// <summary>
@@ -1556,18 +1556,18 @@ namespace GalteLio.InstrumentManagement
         /// <returns></returns>
         public List<Connection> GetDataSourceConnections()
         {
-            List<Connection> tmpReplays = new List<Connection>();
-            IMultichannelSuiteInstrument replay = GetDataSource();
+            List<Connection> dataSourceConnections = new List<Connection>();
+            IMultichannelSuiteInstrument dataSource = GetDataSource();
 
             foreach (var connection in connections.ConnectionList)
             {
-                if (connection.OutPortID.ParentInstrument == replay)
+                if (connection.OutPortID.ParentInstrument == dataSource)
                 {
-                    tmpReplays.Add(connection);
+                    dataSourceConnections.Add(connection);
                 }
             }
 
-            return tmpReplays;
+            return dataSourceConnections;
         }
 
         /// <summary>
