@@ -317,8 +317,7 @@ namespace GalteLio.InstrumentManagement
 
         private void Daq_EvtMeaArrayChanged(MeaArrayChangedEventArgs e)
         {
-            var tmpMea2100 = instruments.GetMea2100Stimulator();
-            if (tmpMea2100 is IMeaSelect mea)
+            if (instruments.GetMea2100Stimulator() is IMeaSelect mea)
             {
                 // In the single-instance case the array index is passed twice, once as the array
                 // and once as the connector argument.
@@ -332,9 +331,8 @@ namespace GalteLio.InstrumentManagement
 
         private void Daq_EvtMeaLayoutChanged(MeaLayoutChangedEventArgs e)
         {
-            var tmpMea2100 = instruments.GetMea2100Stimulator();
             // We also must give the information to the Mea21StimulatorControl instance
-            if (tmpMea2100 is IMeaSelect mea)
+            if (instruments.GetMea2100Stimulator() is IMeaSelect mea)
             {
                 // An SCU multi-instance device takes its connector index from its device ID. Every
                 // other device uses the selected array index as the connector.
