@@ -129,10 +129,9 @@ namespace NorneMex.Core.Instruments.TriggerHandling
         /// <param name="streamID">The stream identifier.</param>
         public void SetStreamFinished(StreamID streamID)
         {
-            var baseID = streamID;
             lock (this.syncLock)
             {
-                List<StreamID> keys = this.streamFinished.Keys.Where(a => a.Equals(baseID)).ToList();
+                List<StreamID> keys = this.streamFinished.Keys.Where(a => a.Equals(streamID)).ToList();
                 // Keys are unique, so the count is 0 or 1. An unknown ID leaves everything
                 // unchanged.
                 if (keys.Count == 1)
@@ -149,10 +148,9 @@ namespace NorneMex.Core.Instruments.TriggerHandling
         /// <returns>True, if the stream has finished its process, else false.</returns>
         public bool IsStreamFinished(StreamID streamID)
         {
-            var baseID = streamID;
             lock (this.syncLock)
             {
-                List<StreamID> keys = this.streamFinished.Keys.Where(a => a.Equals(baseID)).ToList();
+                List<StreamID> keys = this.streamFinished.Keys.Where(a => a.Equals(streamID)).ToList();
                 if (keys.Count == 1)
                 {
                     return this.streamFinished[keys.First()];
