@@ -317,8 +317,7 @@ namespace GalteLio.InstrumentManagement
 
         private void Daq_EvtMeaArrayChanged(MeaArrayChangedEventArgs e)
         {
-            var tmpMea2100 = instruments.GetMea2100Stimulator();
-            if (tmpMea2100 is IMeaSelect mea)
+            if (instruments.GetMea2100Stimulator() is IMeaSelect mea)
             {
                 // In the single-instance case the array index is passed twice, once as the array
                 // and once as the connector argument.
@@ -332,9 +331,8 @@ namespace GalteLio.InstrumentManagement
 
         private void Daq_EvtMeaLayoutChanged(MeaLayoutChangedEventArgs e)
         {
-            var tmpMea2100 = instruments.GetMea2100Stimulator();
             // We also must give the information to the Mea21StimulatorControl instance
-            if (tmpMea2100 is IMeaSelect mea)
+            if (instruments.GetMea2100Stimulator() is IMeaSelect mea)
             {
                 // An SCU multi-instance device takes its connector index from its device ID. Every
                 // other device uses the selected array index as the connector.
@@ -1517,20 +1515,20 @@ namespace GalteLio.InstrumentManagement
         /// <returns></returns>
         public List<Connection> GetReplayerConnections()
         {
-            List<Connection> tmpReplays = new List<Connection>();
-            IMultichannelSuiteInstrument replay = GetReplayer();
+            List<Connection> replayerConnections = new List<Connection>();
+            IMultichannelSuiteInstrument replayer = GetReplayer();
 
             foreach (var connection in connections.ConnectionList)
             {
                 // The comparison is by reference. If no replayer exists, this collects connections
                 // whose parent instrument is null.
-                if (connection.OutPortID.ParentInstrument == replay)
+                if (connection.OutPortID.ParentInstrument == replayer)
                 {
-                    tmpReplays.Add(connection);
+                    replayerConnections.Add(connection);
                 }
             }
 
-            return tmpReplays;
+            return replayerConnections;
         }
 
         /// <summary>
@@ -1556,18 +1554,18 @@ namespace GalteLio.InstrumentManagement
         /// <returns></returns>
         public List<Connection> GetDataSourceConnections()
         {
-            List<Connection> tmpReplays = new List<Connection>();
-            IMultichannelSuiteInstrument replay = GetDataSource();
+            List<Connection> dataSourceConnections = new List<Connection>();
+            IMultichannelSuiteInstrument dataSource = GetDataSource();
 
             foreach (var connection in connections.ConnectionList)
             {
-                if (connection.OutPortID.ParentInstrument == replay)
+                if (connection.OutPortID.ParentInstrument == dataSource)
                 {
-                    tmpReplays.Add(connection);
+                    dataSourceConnections.Add(connection);
                 }
             }
 
-            return tmpReplays;
+            return dataSourceConnections;
         }
 
         /// <summary>
