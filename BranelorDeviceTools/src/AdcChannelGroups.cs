@@ -137,20 +137,16 @@ namespace Branelor.DeviceTools
         /// </summary>
         public void InitGroupHwChannelIds(EnChannelGroup group, IEnumerable<int> hardwareIds)
         {
-            // Wraps the argument in an anonymous object before passing it on; the value itself is
-            // unchanged.
-            var args = new {hardwareIds};
             // Throws KeyNotFoundException for a group not in the map. Duplicate IDs in hardwareIds
             // throw from Dictionary.Add.
-            SetGroupHwChannelIds(channelGroups[group], args.hardwareIds);
+            SetGroupHwChannelIds(channelGroups[group], hardwareIds);
         }
 
         public void InitGroupHwChannelIds(EnChannelGroup group, Dictionary<int, bool> channelStates)
         {
-            var args = new {channelStates};
             // Unlike the ID overload, this keeps the given on/off states; NumberOfChannels
             // follows the number of states given.
-            SetGroupHwChannelStates(channelGroups[group], args.channelStates);
+            SetGroupHwChannelStates(channelGroups[group], channelStates);
         }
         
 
