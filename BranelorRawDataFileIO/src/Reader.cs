@@ -1593,7 +1593,7 @@ namespace Branelor.RawDataFileIO
                     break;
                 }
 
-                var nCurrentChunkTo_InPositionReadUpdate = chunkTo;
+                var previousChunkTo = chunkTo;
 
 
                 // read next chunk
@@ -1613,7 +1613,7 @@ namespace Branelor.RawDataFileIO
 
                 // Chunks are contiguous when the next start equals the previous end. Example:
                 // previous end 51000 and next start 52000 → a new run keyed 52000 begins.
-                if (nCurrentChunkTo_InPositionReadUpdate != chunkFrom) // there are gaps where no value was recorded: start new vector
+                if (previousChunkTo != chunkFrom) // there are gaps where no value was recorded: start new vector
                 {
                     data.Add(actualFrom, values.ToArray());
                     values = new List<T>();
@@ -1665,7 +1665,7 @@ namespace Branelor.RawDataFileIO
                     break;
                 }
 
-                var nCurrentChunkTo_InPositionReadUpdate = chunkTo;
+                var previousChunkTo = chunkTo;
 
                 dataChunk = this.ReadNextAnalog<T>(stream, channelID, infoChannel.RawDataBytes);
                 if (dataChunk == null)
@@ -1677,7 +1677,7 @@ namespace Branelor.RawDataFileIO
                 chunkTo = dataChunk.TimeStamp + (long)dataChunk.Data.Length * infoChannel.Tick;
                 // Splits into separate runs at gaps, the same way the range overload does; the
                 // runs are keyed by start time.
-                if (nCurrentChunkTo_InPositionReadUpdate != chunkFrom)
+                if (previousChunkTo != chunkFrom)
                 {
                     data.Add(actualFrom, values.ToArray());
                     values.Clear();
