@@ -215,7 +215,7 @@ namespace Branelor.RawDataFileIO
                 return false;
 
             int entityID = RecordingHdr[recording].EntityMap[stream][id];
-            long preInterval = RecordingHdr[recording].GetTick(stream, id);
+            long tick = RecordingHdr[recording].GetTick(stream, id);
             int typeSingleItem = RecordingHdr[recording].GetRawDataBytes(stream, id);
 
             // Seeking dispatches on stream type, because each chunk kind stores its time and size
@@ -234,7 +234,7 @@ namespace Branelor.RawDataFileIO
                 var segment = streamSegment.Entities.GetItem(id);
                 // The forward, non-precise segment search is used here: with no match, reads
                 // return null.
-                back = SetSegmentBasedReaderPosition(recording, streamSegment.DataSubType, segment.PreInterval * 1000, entityID, timeStamp, preInterval, typeSingleItem, true, false);
+                back = SetSegmentBasedReaderPosition(recording, streamSegment.DataSubType, segment.PreInterval * 1000, entityID, timeStamp, tick, typeSingleItem, true, false);
             }
             else if (RecordingHdr[recording].GetStreamType(stream) == enStreamType.Event)
             {
@@ -242,7 +242,7 @@ namespace Branelor.RawDataFileIO
             }
             else
             {
-                back = SetReaderPosition(recording, entityID, timeStamp, preInterval, typeSingleItem);
+                back = SetReaderPosition(recording, entityID, timeStamp, tick, typeSingleItem);
             }
 
             return back;
@@ -270,12 +270,12 @@ namespace Branelor.RawDataFileIO
                 return false;
 
             var entityID = RecordingHdr[recording].EntityMap[stream][id];
-            long preInterval = RecordingHdr[recording].GetTick(stream, id);
+            long tick = RecordingHdr[recording].GetTick(stream, id);
             int typeSingleItem = RecordingHdr[recording].GetRawDataBytes(stream, id);
 
             var streamSegment = RecordingHdr[recording].SegmentStreams[stream];
             var segment = streamSegment.Entities.GetItem(id);
-            back = SetSegmentBasedReaderPosition(recording, streamSegment.DataSubType, segment.PreInterval * 1000, entityID, timeStamp, preInterval, typeSingleItem, forward, true);
+            back = SetSegmentBasedReaderPosition(recording, streamSegment.DataSubType, segment.PreInterval * 1000, entityID, timeStamp, tick, typeSingleItem, forward, true);
 
             return back;
         }
