@@ -193,8 +193,7 @@ namespace Branelor.DataStream
         /// <returns>list of group Ids</returns>
         public List<int> GetGroupIDs() {
             var li = new List<int>();
-            foreach (var it in items.Values) {
-                var item = (InfoBase)it;
+            foreach (var item in items.Values) {
                 // Each group ID appears once, in first-seen order. The List.Contains check makes
                 // this quadratic in the number of groups.
                 if (!li.Contains(item.GroupID)) li.Add(item.GroupID);
