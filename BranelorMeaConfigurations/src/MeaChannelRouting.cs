@@ -51,17 +51,16 @@ namespace Branelor.MeaConfigurations
                 foreach (var chanNode in root.Element("Channels").Elements("Channel"))
                 {
                     var hardwareID = int.Parse(chanNode.Element("ID").Value);
-                    // Despite the local names, these hold the array index and the electrode ID.
-                    var headstageChannelID = int.Parse(chanNode.Element("ArrayIndex").Value);
-                    var connectorChannelID = int.Parse(chanNode.Element("ElectrodeID").Value);
+                    var arrayIndex = int.Parse(chanNode.Element("ArrayIndex").Value);
+                    var electrodeID = int.Parse(chanNode.Element("ElectrodeID").Value);
                     if (hardwareID == -1) //hardware ID -1 = additional channel
                     {
-                        AdditionalChannels.Add(new MultiWellID(headstageChannelID, connectorChannelID));
+                        AdditionalChannels.Add(new MultiWellID(arrayIndex, electrodeID));
                     }
                     else
                     {
                         // The add call lets duplicate hardware IDs reach the dictionary.
-                        ChannelRouting.Add(hardwareID, new MultiWellID(headstageChannelID, connectorChannelID));
+                        ChannelRouting.Add(hardwareID, new MultiWellID(arrayIndex, electrodeID));
                     }
                 }
             }
