@@ -1608,7 +1608,7 @@ namespace Branelor.DataInterface
                     this.evtSpikeNet[stream].GetADDataArray(bytedata);
                     int[] values = new int[count];
                     for (int index = 0; index < count; ++index)
-                        values[index] = (int)((ushort)bytedata[index]) - this.streamNet[stream].GetADZero();
+                        values[index] = (ushort)bytedata[index] - this.streamNet[stream].GetADZero();
                     CMC_TimeStampNet timeStamp = this.evtSpikeNet[stream].GetTimeStamp();
                     long ticks =
                         timeStamp.GetLocalDateTimeTicks() -
