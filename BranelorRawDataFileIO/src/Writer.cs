@@ -512,8 +512,7 @@ namespace Branelor.RawDataFileIO
         {
             lock (writeLock)
             {
-                var tempFPosChEntityHdr = file.BaseStream.Position;
-                fPosEntitySizes = tempFPosChEntityHdr;
+                fPosEntitySizes = file.BaseStream.Position;
 
                 //entity sizes            
                 writeField((int) FieldSize.Text, "EntitySizes", recordingHdr.EntitySizes.Count.ToString());
