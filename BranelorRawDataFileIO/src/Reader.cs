@@ -215,7 +215,7 @@ namespace Branelor.RawDataFileIO
                 return false;
 
             int entityID = RecordingHdr[recording].EntityMap[stream][id];
-            long preInterval = RecordingHdr[recording].GetTick(stream, id);
+            long tick = RecordingHdr[recording].GetTick(stream, id);
             int typeSingleItem = RecordingHdr[recording].GetRawDataBytes(stream, id);
 
             // Seeking dispatches on stream type, because each chunk kind stores its time and size
@@ -234,7 +234,7 @@ namespace Branelor.RawDataFileIO
                 var segment = streamSegment.Entities.GetItem(id);
                 // The forward, non-precise segment search is used here: with no match, reads
                 // return null.
-                back = SetSegmentBasedReaderPosition(recording, streamSegment.DataSubType, segment.PreInterval * 1000, entityID, timeStamp, preInterval, typeSingleItem, true, false);
+                back = SetSegmentBasedReaderPosition(recording, streamSegment.DataSubType, segment.PreInterval * 1000, entityID, timeStamp, tick, typeSingleItem, true, false);
             }
             else if (RecordingHdr[recording].GetStreamType(stream) == enStreamType.Event)
             {
@@ -242,7 +242,7 @@ namespace Branelor.RawDataFileIO
             }
             else
             {
-                back = SetReaderPosition(recording, entityID, timeStamp, preInterval, typeSingleItem);
+                back = SetReaderPosition(recording, entityID, timeStamp, tick, typeSingleItem);
             }
 
             return back;
@@ -270,12 +270,12 @@ namespace Branelor.RawDataFileIO
                 return false;
 
             var entityID = RecordingHdr[recording].EntityMap[stream][id];
-            long preInterval = RecordingHdr[recording].GetTick(stream, id);
+            long tick = RecordingHdr[recording].GetTick(stream, id);
             int typeSingleItem = RecordingHdr[recording].GetRawDataBytes(stream, id);
 
             var streamSegment = RecordingHdr[recording].SegmentStreams[stream];
             var segment = streamSegment.Entities.GetItem(id);
-            back = SetSegmentBasedReaderPosition(recording, streamSegment.DataSubType, segment.PreInterval * 1000, entityID, timeStamp, preInterval, typeSingleItem, forward, true);
+            back = SetSegmentBasedReaderPosition(recording, streamSegment.DataSubType, segment.PreInterval * 1000, entityID, timeStamp, tick, typeSingleItem, forward, true);
 
             return back;
         }
@@ -1593,7 +1593,7 @@ namespace Branelor.RawDataFileIO
                     break;
                 }
 
-                var nCurrentChunkTo_InPositionReadUpdate = chunkTo;
+                var previousChunkTo = chunkTo;
 
 
                 // read next chunk
@@ -1613,7 +1613,7 @@ namespace Branelor.RawDataFileIO
 
                 // Chunks are contiguous when the next start equals the previous end. Example:
                 // previous end 51000 and next start 52000 → a new run keyed 52000 begins.
-                if (nCurrentChunkTo_InPositionReadUpdate != chunkFrom) // there are gaps where no value was recorded: start new vector
+                if (previousChunkTo != chunkFrom) // there are gaps where no value was recorded: start new vector
                 {
                     data.Add(actualFrom, values.ToArray());
                     values = new List<T>();
@@ -1665,7 +1665,7 @@ namespace Branelor.RawDataFileIO
                     break;
                 }
 
-                var nCurrentChunkTo_InPositionReadUpdate = chunkTo;
+                var previousChunkTo = chunkTo;
 
                 dataChunk = this.ReadNextAnalog<T>(stream, channelID, infoChannel.RawDataBytes);
                 if (dataChunk == null)
@@ -1677,7 +1677,7 @@ namespace Branelor.RawDataFileIO
                 chunkTo = dataChunk.TimeStamp + (long)dataChunk.Data.Length * infoChannel.Tick;
                 // Splits into separate runs at gaps, the same way the range overload does; the
                 // runs are keyed by start time.
-                if (nCurrentChunkTo_InPositionReadUpdate != chunkFrom)
+                if (previousChunkTo != chunkFrom)
                 {
                     data.Add(actualFrom, values.ToArray());
                     values.Clear();
