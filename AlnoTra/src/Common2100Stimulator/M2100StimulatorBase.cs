@@ -443,7 +443,7 @@ namespace AlnoTra.Common2100Stimulator
                 case SelectionView.EnListModeCommand.Restart:
                     this.stg2100.ListModeRestart();
                     break;
-                // Commands other than Load, Disable and Resume are ignored here.
+                // Commands other than Activate, Deactivate and Restart are ignored here.
                 default:
                     break;
             }
