@@ -936,13 +936,13 @@ namespace AlnoTra.Common2100Stimulator
         protected void OnStimulationToolEvtFeedbackPort(SettingsStimulator.FeedbackPortEventArgs obj)
         {
             SettingsStimulator.enStartMode startMode = this.stimulationTool.Settings.Stimulators[obj.StimulusID].StartMode;
-            var uponReadyStartMode = SettingsStimulator.enStartMode.Feedback;
+            var feedbackStartMode = SettingsStimulator.enStartMode.Feedback;
 
-            // A feedback-port change matters only in UponAllStimulatorsReady mode.
-            if (startMode == uponReadyStartMode)
+            // A feedback-port change matters only in Feedback start mode.
+            if (startMode == feedbackStartMode)
             {
                 SettingsStimulator.enRetriggerAction retrigger = this.stimulationTool.Settings.Stimulators[obj.StimulusID].RetriggerAction;
-                this.OnStimulationToolEvtStartMode(new SettingsStimulator.StartModeEventArgs(obj.StimulusID, uponReadyStartMode, retrigger));
+                this.OnStimulationToolEvtStartMode(new SettingsStimulator.StartModeEventArgs(obj.StimulusID, feedbackStartMode, retrigger));
             }
         }
 
