@@ -1195,13 +1195,11 @@ namespace AlnoTra.Common2100Stimulator
                 var eventItem = new InfoEvent();
                 eventItem.ID = eventDefinition.EventID;
                 eventItem.Label = eventDefinition.Label;
-                int id = samplingChannel.ID;
-                eventItem.SourceChannels[id] = samplingChannel;
+                eventItem.SourceChannels[samplingChannel.ID] = samplingChannel;
                 eventItem.GroupID = samplingChannel.GroupID;
                 eventItem.RawDataType = enRawDataType.UInt;
                 
-                var e = eventItem;
-                ((InfoStreamEvent)this.eventStreamSettings.InfoStream).Entities.Add(e);
+                ((InfoStreamEvent)this.eventStreamSettings.InfoStream).Entities.Add(eventItem);
             }
         }
 
