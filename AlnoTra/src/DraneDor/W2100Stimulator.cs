@@ -1150,8 +1150,9 @@ namespace AlnoTra.DraneDor
             if (null != _stg)
             {
                 // For each channel, the stored start and stop triggers are sent only if that
-                // channel is marked for download. Otherwise both are cleared to None, bit 0,
-                // falling edge, so no trigger is left on the device from an earlier setup.
+                // channel is marked for download. Otherwise both are reset to Manual, which sets no
+                // trigger source, with bit 0 and falling edge, so no trigger is left on the device
+                // from an earlier setup.
                 switch (selectedStgInfo.StimulationType)
                 {
                     case EnW2100StimulationType.None:

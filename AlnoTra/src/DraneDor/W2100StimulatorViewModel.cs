@@ -777,7 +777,7 @@ namespace AlnoTra.DraneDor
         {
             get
             {
-                // The edge icon is hidden, not collapsed, unless the trigger type is DIGITAL_IN,
+                // The edge icon is hidden, not collapsed, unless the trigger type is DigIn,
                 // so the layout keeps its space.
                 return this.m_SelectedStgInfo.StimulationType == EnW2100StimulationType.LedOnly
                        ? (this.m_OptoStimulatorCtrlViewModel.OptoStimulatorProperty.StartTrigger[0].TriggerType == enTrigger.DigIn)
@@ -1003,7 +1003,7 @@ namespace AlnoTra.DraneDor
         }
 
         /// <summary>
-        /// Start is only enabled when at least one shown channel has a MANUAL start trigger.
+        /// Start is only enabled when at least one shown channel has a Manual start trigger.
         /// Channels started by other triggers are not started from this button.
         /// </summary>
         private bool CanStart(object arg)
