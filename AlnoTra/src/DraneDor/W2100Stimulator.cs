@@ -1728,7 +1728,7 @@ namespace AlnoTra.DraneDor
 
         public ResultTuple StartAllStimulators()
         {
-            List<string> serialsAlreadyStarted = new List<string>();
+            List<string> failedSerials = new List<string>();
             int currentTimeSlotNumber = GetSelectedHeadStageTimeSlot();
             foreach (var stgInfo in _viewModel.StgInfos)
             {
@@ -1748,21 +1748,21 @@ namespace AlnoTra.DraneDor
                     {
                         // Collects the serials whose start failed, including serials already on
                         // the manual list. The result joins them with commas.
-                        serialsAlreadyStarted.Add(serial);
+                        failedSerials.Add(serial);
                     }
                 }
             }
             SelectW2100HeadStage(currentTimeSlotNumber);
-            if (serialsAlreadyStarted.Count > 0)
+            if (failedSerials.Count > 0)
             {
-                return ResultTuple.CreateFailTuple(String.Join(", ", serialsAlreadyStarted.ToArray()));
+                return ResultTuple.CreateFailTuple(String.Join(", ", failedSerials.ToArray()));
             }
             return ResultTuple.CreateOkTuple();
         }
 
         public ResultTuple StopStimulation()
         {
-            List<string> serialsAlreadyStarted = new List<string>();
+            List<string> failedSerials = new List<string>();
             int currentTimeSlotNumber = GetSelectedHeadStageTimeSlot();
             foreach (var stgInfo in _viewModel.StgInfos)
             {
@@ -1780,14 +1780,14 @@ namespace AlnoTra.DraneDor
                     ResultTuple res = StopHeadstage(stgInfo);
                     if (!res.IsOK())
                     {
-                        serialsAlreadyStarted.Add(serial);
+                        failedSerials.Add(serial);
                     }
                 }
             }
             SelectW2100HeadStage(currentTimeSlotNumber);
-            if (serialsAlreadyStarted.Count > 0)
+            if (failedSerials.Count > 0)
             {
-                return ResultTuple.CreateFailTuple(String.Join(", ", serialsAlreadyStarted.ToArray()));
+                return ResultTuple.CreateFailTuple(String.Join(", ", failedSerials.ToArray()));
             }
             return ResultTuple.CreateOkTuple();
         }
