@@ -61,7 +61,7 @@ namespace AlnoTra.DraneDor
         private StreamSettings _streamsettings_Out_Event;
         private DigitalEventTool _digitalEventTool;
         private Dictionary<int, string> _detectedEventLabels = new Dictionary<int, string>();
-        private bool _hellotosent;
+        private bool _headstageListSentToGui;
         private Action<StgW2100StatusChangedEventArgs> _evtStatusChanged;
         public event Action<StgW2100StatusChangedEventArgs> EvtStatusChanged
         {
@@ -276,7 +276,7 @@ namespace AlnoTra.DraneDor
         {
             // While the headstage lists are rebuilt, OnHeadstageState sends no GUI start or stop
             // state. The flag is set again once the GUI has been told about the new list.
-            _hellotosent = false;
+            _headstageListSentToGui = false;
             List<W2100StgInfo> stgInfos = new List<W2100StgInfo>();
             _headstageTimeSlotNumbers.Clear();
             _headstageStates.Clear();
@@ -361,7 +361,7 @@ namespace AlnoTra.DraneDor
             {
                 _evtGuiStateChanged(new StimGuiStateChangedEventArgs(_devID, "", false, 0, 0, false, stgInfos.Count > 0, false, null));
             }
-            _hellotosent = true;
+            _headstageListSentToGui = true;
             List<string> removedSerials = new List<string>();
             // Serials no longer in the list are removed from both the downloaded and the manually
             // started lists, so resume and wake-up skip headstages that are gone.
@@ -584,10 +584,10 @@ namespace AlnoTra.DraneDor
             {
                 _evtStatusChanged(new StgW2100StatusChangedEventArgs(headstate0, headstate1, headstate2, headstate3));
             }
-            // The start and stop GUI texts are sent only after SetW2100StgInfos has finished. If
-            // any channel runs, the GUI offers stop; if none runs, it offers start. Exactly one of
-            // the two applies.
-            if (_hellotosent)
+            // The start and stop GUI texts are sent only once SetW2100StgInfos has told the GUI
+            // about the headstage list. If any channel runs, the GUI offers stop; if none runs, it
+            // offers start. Exactly one of the two applies.
+            if (_headstageListSentToGui)
             {
                 if (_headstageStates.Values.Any(i => i.Channel1Running || i.Channel2Running))
                 {
