@@ -333,8 +333,7 @@ namespace AlnoTra.DraneDor
                 else
                 {
                     // The placeholder keeps the selection non-null when no headstage is present.
-                    W2100StgInfo tmp = new W2100StgInfo() { SerialNumber = string.Empty, StimulationType = EnW2100StimulationType.None, TimeslotNumber = -1 };
-                    _viewModel.SelectedStgInfo = tmp;
+                    _viewModel.SelectedStgInfo = new W2100StgInfo() { SerialNumber = string.Empty, StimulationType = EnW2100StimulationType.None, TimeslotNumber = -1 };
                 }
             }
             else
@@ -352,8 +351,7 @@ namespace AlnoTra.DraneDor
                 }
                 else
                 {
-                    W2100StgInfo tmp = new W2100StgInfo() { SerialNumber = string.Empty, StimulationType = EnW2100StimulationType.None, TimeslotNumber = -1 };
-                    _viewModel.SelectedStgInfo = tmp;
+                    _viewModel.SelectedStgInfo = new W2100StgInfo() { SerialNumber = string.Empty, StimulationType = EnW2100StimulationType.None, TimeslotNumber = -1 };
                 }
             }
 
@@ -908,8 +906,7 @@ namespace AlnoTra.DraneDor
             {
                 case EnStreamSettingsChangedAction.ConnectionAdded:
                 case EnStreamSettingsChangedAction.Connected:
-                    StreamSettingsChangedEventArgs newArg = streamSettingsChangedEventArgs;
-                    CheckChannelStateMapHasChanged(newArg);
+                    CheckChannelStateMapHasChanged(streamSettingsChangedEventArgs);
                     SetSampledDataStreamSettings(streamSettingsChangedEventArgs);
                     // The event definitions must exist before SetOutStreamSettings, because that
                     // builds one info entity per definition.
