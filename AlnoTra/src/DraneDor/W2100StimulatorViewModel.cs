@@ -68,10 +68,10 @@ namespace AlnoTra.DraneDor
             this.CmdStop = new ActionCommand(this.Stop, this.CanStop);
             this.CmdLoad = new ActionCommand(this.Load, this.CanLoad);
             this.CmdSave = new ActionCommand(this.Save, this.CanSave);
-            this.CmdTriggerEdgeStart1Click = new ActionCommand(this.TriggerEdgeStartClick1, this.IsCollapsed);
-            this.CmdTriggerEdgeStart2Click = new ActionCommand(this.TriggerEdgeStartClick2, this.IsCollapsed);
-            this.CmdTriggerEdgeStop1Click = new ActionCommand(this.TriggerEdgeStopClick1, this.IsCollapsed);
-            this.CmdTriggerEdgeStop2Click = new ActionCommand(this.TriggerEdgeStopClick2, this.IsCollapsed);
+            this.CmdTriggerEdgeStart1Click = new ActionCommand(this.TriggerEdgeStartClick1, this.CanToggleTriggerEdge);
+            this.CmdTriggerEdgeStart2Click = new ActionCommand(this.TriggerEdgeStartClick2, this.CanToggleTriggerEdge);
+            this.CmdTriggerEdgeStop1Click = new ActionCommand(this.TriggerEdgeStopClick1, this.CanToggleTriggerEdge);
+            this.CmdTriggerEdgeStop2Click = new ActionCommand(this.TriggerEdgeStopClick2, this.CanToggleTriggerEdge);
         }
 
         #endregion
@@ -1113,7 +1113,7 @@ namespace AlnoTra.DraneDor
         /// <summary>
         /// This always returns true, so the four trigger edge commands are always enabled.
         /// </summary>
-        private bool IsCollapsed(object arg)
+        private bool CanToggleTriggerEdge(object arg)
         {
             return true;
         }
