@@ -1053,9 +1053,8 @@ namespace AlnoTra.PellaRa
             // The stimulators with a valid headstage serial are copied out before the dictionary
             // is cleared, because the clear below empties the same collection that the tool's
             // settings hold.
-            var realStimulators = Enumerable.ToList<Branelor.StimulationTool.SettingsStimulator>(Enumerable.Where<Branelor.StimulationTool.SettingsStimulator>((IEnumerable<Branelor.StimulationTool.SettingsStimulator>)stimulationTool.Settings.Stimulators.Values, (Branelor.StimulationTool.SettingsStimulator i) => Branelor.DeviceTools.Me2100HeadstageSetting.IsValidMe2100HeadstageSerialNumber(i.SerialNumber)));
-            var virtualStimulators = stimulationTool.Settings.Stimulators;
-            virtualStimulators.Clear();
+            var realStimulators = Enumerable.ToList<Branelor.StimulationTool.SettingsStimulator>(Enumerable.Where<Branelor.StimulationTool.SettingsStimulator>(stimulationTool.Settings.Stimulators.Values, (Branelor.StimulationTool.SettingsStimulator i) => Branelor.DeviceTools.Me2100HeadstageSetting.IsValidMe2100HeadstageSerialNumber(i.SerialNumber)));
+            stimulationTool.Settings.Stimulators.Clear();
             const int minimumEmptyStimulatorId = 1; //startvalue for invalid stimulators - BRANELOR Control for MIW reported invalid STG marked as "-" in StimulatorPage
             var newStimulatorCounter = minimumEmptyStimulatorId;
 
