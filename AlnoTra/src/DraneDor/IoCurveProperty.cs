@@ -83,8 +83,8 @@ namespace AlnoTra.DraneDor {
       availableMaxPulseAmplitudes_ = new List<int>() { 20, 30, 40, 50, 60, 70, 80, 90, 100, 110, 120, 130, 140, 150, 160, 170, 180, 190, 200, 250 };
 
       pulseForm_ = enPulseForm.BiphasicNegPos;
-      minPulseAmplitude_ = AvailableMinPulseAmplitudes[4];
-      maxPulseAmplitude_ = AvailableMaxPulseAmplitudes[8];
+      minPulseAmplitude_ = DefaultMinPulseAmplitude;
+      maxPulseAmplitude_ = DefaultMaxPulseAmplitude;
       durationPulse_ = 200000L;
       durationPulsePause_ = 1000000000L;
       repeat_ = 1;
