@@ -443,7 +443,7 @@ namespace AlnoTra.Common2100Stimulator
                 case SelectionView.EnListModeCommand.Restart:
                     this.stg2100.ListModeRestart();
                     break;
-                // Commands other than Load, Disable and Resume are ignored here.
+                // Commands other than Activate, Deactivate and Restart are ignored here.
                 default:
                     break;
             }
@@ -936,13 +936,13 @@ namespace AlnoTra.Common2100Stimulator
         protected void OnStimulationToolEvtFeedbackPort(SettingsStimulator.FeedbackPortEventArgs obj)
         {
             SettingsStimulator.enStartMode startMode = this.stimulationTool.Settings.Stimulators[obj.StimulusID].StartMode;
-            var uponReadyStartMode = SettingsStimulator.enStartMode.Feedback;
+            var feedbackStartMode = SettingsStimulator.enStartMode.Feedback;
 
-            // A feedback-port change matters only in UponAllStimulatorsReady mode.
-            if (startMode == uponReadyStartMode)
+            // A feedback-port change matters only in Feedback start mode.
+            if (startMode == feedbackStartMode)
             {
                 SettingsStimulator.enRetriggerAction retrigger = this.stimulationTool.Settings.Stimulators[obj.StimulusID].RetriggerAction;
-                this.OnStimulationToolEvtStartMode(new SettingsStimulator.StartModeEventArgs(obj.StimulusID, uponReadyStartMode, retrigger));
+                this.OnStimulationToolEvtStartMode(new SettingsStimulator.StartModeEventArgs(obj.StimulusID, feedbackStartMode, retrigger));
             }
         }
 
@@ -1195,13 +1195,11 @@ namespace AlnoTra.Common2100Stimulator
                 var eventItem = new InfoEvent();
                 eventItem.ID = eventDefinition.EventID;
                 eventItem.Label = eventDefinition.Label;
-                int id = samplingChannel.ID;
-                eventItem.SourceChannels[id] = samplingChannel;
+                eventItem.SourceChannels[samplingChannel.ID] = samplingChannel;
                 eventItem.GroupID = samplingChannel.GroupID;
                 eventItem.RawDataType = enRawDataType.UInt;
                 
-                var e = eventItem;
-                ((InfoStreamEvent)this.eventStreamSettings.InfoStream).Entities.Add(e);
+                ((InfoStreamEvent)this.eventStreamSettings.InfoStream).Entities.Add(eventItem);
             }
         }
 

@@ -61,7 +61,7 @@ namespace AlnoTra.DraneDor
         private StreamSettings _streamsettings_Out_Event;
         private DigitalEventTool _digitalEventTool;
         private Dictionary<int, string> _detectedEventLabels = new Dictionary<int, string>();
-        private bool _hellotosent;
+        private bool _headstageListSentToGui;
         private Action<StgW2100StatusChangedEventArgs> _evtStatusChanged;
         public event Action<StgW2100StatusChangedEventArgs> EvtStatusChanged
         {
@@ -276,7 +276,7 @@ namespace AlnoTra.DraneDor
         {
             // While the headstage lists are rebuilt, OnHeadstageState sends no GUI start or stop
             // state. The flag is set again once the GUI has been told about the new list.
-            _hellotosent = false;
+            _headstageListSentToGui = false;
             List<W2100StgInfo> stgInfos = new List<W2100StgInfo>();
             _headstageTimeSlotNumbers.Clear();
             _headstageStates.Clear();
@@ -333,8 +333,7 @@ namespace AlnoTra.DraneDor
                 else
                 {
                     // The placeholder keeps the selection non-null when no headstage is present.
-                    W2100StgInfo tmp = new W2100StgInfo() { SerialNumber = string.Empty, StimulationType = EnW2100StimulationType.None, TimeslotNumber = -1 };
-                    _viewModel.SelectedStgInfo = tmp;
+                    _viewModel.SelectedStgInfo = new W2100StgInfo() { SerialNumber = string.Empty, StimulationType = EnW2100StimulationType.None, TimeslotNumber = -1 };
                 }
             }
             else
@@ -352,8 +351,7 @@ namespace AlnoTra.DraneDor
                 }
                 else
                 {
-                    W2100StgInfo tmp = new W2100StgInfo() { SerialNumber = string.Empty, StimulationType = EnW2100StimulationType.None, TimeslotNumber = -1 };
-                    _viewModel.SelectedStgInfo = tmp;
+                    _viewModel.SelectedStgInfo = new W2100StgInfo() { SerialNumber = string.Empty, StimulationType = EnW2100StimulationType.None, TimeslotNumber = -1 };
                 }
             }
 
@@ -361,7 +359,7 @@ namespace AlnoTra.DraneDor
             {
                 _evtGuiStateChanged(new StimGuiStateChangedEventArgs(_devID, "", false, 0, 0, false, stgInfos.Count > 0, false, null));
             }
-            _hellotosent = true;
+            _headstageListSentToGui = true;
             List<string> removedSerials = new List<string>();
             // Serials no longer in the list are removed from both the downloaded and the manually
             // started lists, so resume and wake-up skip headstages that are gone.
@@ -584,10 +582,10 @@ namespace AlnoTra.DraneDor
             {
                 _evtStatusChanged(new StgW2100StatusChangedEventArgs(headstate0, headstate1, headstate2, headstate3));
             }
-            // The start and stop GUI texts are sent only after SetW2100StgInfos has finished. If
-            // any channel runs, the GUI offers stop; if none runs, it offers start. Exactly one of
-            // the two applies.
-            if (_hellotosent)
+            // The start and stop GUI texts are sent only once SetW2100StgInfos has told the GUI
+            // about the headstage list. If any channel runs, the GUI offers stop; if none runs, it
+            // offers start. Exactly one of the two applies.
+            if (_headstageListSentToGui)
             {
                 if (_headstageStates.Values.Any(i => i.Channel1Running || i.Channel2Running))
                 {
@@ -908,8 +906,7 @@ namespace AlnoTra.DraneDor
             {
                 case EnStreamSettingsChangedAction.ConnectionAdded:
                 case EnStreamSettingsChangedAction.Connected:
-                    StreamSettingsChangedEventArgs newArg = streamSettingsChangedEventArgs;
-                    CheckChannelStateMapHasChanged(newArg);
+                    CheckChannelStateMapHasChanged(streamSettingsChangedEventArgs);
                     SetSampledDataStreamSettings(streamSettingsChangedEventArgs);
                     // The event definitions must exist before SetOutStreamSettings, because that
                     // builds one info entity per definition.
@@ -1150,8 +1147,9 @@ namespace AlnoTra.DraneDor
             if (null != _stg)
             {
                 // For each channel, the stored start and stop triggers are sent only if that
-                // channel is marked for download. Otherwise both are cleared to None, bit 0,
-                // falling edge, so no trigger is left on the device from an earlier setup.
+                // channel is marked for download. Otherwise both are reset to Manual, which sets no
+                // trigger source, with bit 0 and falling edge, so no trigger is left on the device
+                // from an earlier setup.
                 switch (selectedStgInfo.StimulationType)
                 {
                     case EnW2100StimulationType.None:
@@ -1727,7 +1725,7 @@ namespace AlnoTra.DraneDor
 
         public ResultTuple StartAllStimulators()
         {
-            List<string> serialsAlreadyStarted = new List<string>();
+            List<string> failedSerials = new List<string>();
             int currentTimeSlotNumber = GetSelectedHeadStageTimeSlot();
             foreach (var stgInfo in _viewModel.StgInfos)
             {
@@ -1747,21 +1745,21 @@ namespace AlnoTra.DraneDor
                     {
                         // Collects the serials whose start failed, including serials already on
                         // the manual list. The result joins them with commas.
-                        serialsAlreadyStarted.Add(serial);
+                        failedSerials.Add(serial);
                     }
                 }
             }
             SelectW2100HeadStage(currentTimeSlotNumber);
-            if (serialsAlreadyStarted.Count > 0)
+            if (failedSerials.Count > 0)
             {
-                return ResultTuple.CreateFailTuple(String.Join(", ", serialsAlreadyStarted.ToArray()));
+                return ResultTuple.CreateFailTuple(String.Join(", ", failedSerials.ToArray()));
             }
             return ResultTuple.CreateOkTuple();
         }
 
         public ResultTuple StopStimulation()
         {
-            List<string> serialsAlreadyStarted = new List<string>();
+            List<string> failedSerials = new List<string>();
             int currentTimeSlotNumber = GetSelectedHeadStageTimeSlot();
             foreach (var stgInfo in _viewModel.StgInfos)
             {
@@ -1779,14 +1777,14 @@ namespace AlnoTra.DraneDor
                     ResultTuple res = StopHeadstage(stgInfo);
                     if (!res.IsOK())
                     {
-                        serialsAlreadyStarted.Add(serial);
+                        failedSerials.Add(serial);
                     }
                 }
             }
             SelectW2100HeadStage(currentTimeSlotNumber);
-            if (serialsAlreadyStarted.Count > 0)
+            if (failedSerials.Count > 0)
             {
-                return ResultTuple.CreateFailTuple(String.Join(", ", serialsAlreadyStarted.ToArray()));
+                return ResultTuple.CreateFailTuple(String.Join(", ", failedSerials.ToArray()));
             }
             return ResultTuple.CreateOkTuple();
         }

@@ -68,10 +68,10 @@ namespace AlnoTra.DraneDor
             this.CmdStop = new ActionCommand(this.Stop, this.CanStop);
             this.CmdLoad = new ActionCommand(this.Load, this.CanLoad);
             this.CmdSave = new ActionCommand(this.Save, this.CanSave);
-            this.CmdTriggerEdgeStart1Click = new ActionCommand(this.TriggerEdgeStartClick1, this.IsCollapsed);
-            this.CmdTriggerEdgeStart2Click = new ActionCommand(this.TriggerEdgeStartClick2, this.IsCollapsed);
-            this.CmdTriggerEdgeStop1Click = new ActionCommand(this.TriggerEdgeStopClick1, this.IsCollapsed);
-            this.CmdTriggerEdgeStop2Click = new ActionCommand(this.TriggerEdgeStopClick2, this.IsCollapsed);
+            this.CmdTriggerEdgeStart1Click = new ActionCommand(this.TriggerEdgeStartClick1, this.CanToggleTriggerEdge);
+            this.CmdTriggerEdgeStart2Click = new ActionCommand(this.TriggerEdgeStartClick2, this.CanToggleTriggerEdge);
+            this.CmdTriggerEdgeStop1Click = new ActionCommand(this.TriggerEdgeStopClick1, this.CanToggleTriggerEdge);
+            this.CmdTriggerEdgeStop2Click = new ActionCommand(this.TriggerEdgeStopClick2, this.CanToggleTriggerEdge);
         }
 
         #endregion
@@ -777,7 +777,7 @@ namespace AlnoTra.DraneDor
         {
             get
             {
-                // The edge icon is hidden, not collapsed, unless the trigger type is DIGITAL_IN,
+                // The edge icon is hidden, not collapsed, unless the trigger type is DigIn,
                 // so the layout keeps its space.
                 return this.m_SelectedStgInfo.StimulationType == EnW2100StimulationType.LedOnly
                        ? (this.m_OptoStimulatorCtrlViewModel.OptoStimulatorProperty.StartTrigger[0].TriggerType == enTrigger.DigIn)
@@ -1003,7 +1003,7 @@ namespace AlnoTra.DraneDor
         }
 
         /// <summary>
-        /// Start is only enabled when at least one shown channel has a MANUAL start trigger.
+        /// Start is only enabled when at least one shown channel has a Manual start trigger.
         /// Channels started by other triggers are not started from this button.
         /// </summary>
         private bool CanStart(object arg)
@@ -1113,7 +1113,7 @@ namespace AlnoTra.DraneDor
         /// <summary>
         /// This always returns true, so the four trigger edge commands are always enabled.
         /// </summary>
-        private bool IsCollapsed(object arg)
+        private bool CanToggleTriggerEdge(object arg)
         {
             return true;
         }
