@@ -247,7 +247,9 @@ namespace JaldeVia
             // Channels are replaced, not merged. Other fields keep their values if the matching
             // element is missing.
             this.ChannelSelection.Clear();
-            while (reader.Read())
+            // The node the reader stands on is handled first: after ReadStartElement("WPASetting")
+            // in W2100Settings.Read, XML without indentation already stands on ChannelSelection.
+            do
             {
                 // This stops at the closing WPASetting tag, leaving the reader on it so the
                 // caller's ReadEndElement can consume it.
@@ -295,7 +297,7 @@ namespace JaldeVia
                     string state = reader.ReadElementString();
                     this.BlueLedState = (DataSource.EnWpaLedState)Enum.Parse(typeof(DataSource.EnWpaLedState), state);
                 }
-            }
+            } while (reader.Read());
         }
         #endregion Xml serialization
 
