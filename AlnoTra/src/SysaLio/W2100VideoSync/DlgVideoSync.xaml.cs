@@ -184,7 +184,8 @@ namespace AlnoTra.SysaLio.W2100VideoSync
         }
 
         /// <summary>
-        /// Called when the window closes, so log changes no longer reach a closed dialog.
+        /// Called when the window closes, so state and log changes no longer reach a closed
+        /// dialog.
         /// </summary>
         public void Finish()
         {
