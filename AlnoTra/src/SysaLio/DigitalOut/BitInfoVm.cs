@@ -55,7 +55,8 @@ namespace AlnoTra.SysaLio.DigitalOut
                 _bitInfo.VirtualVirtualDevice = value.Item1;
 
                 // After changing the target device, an instrument that the new device does not
-                // offer is reset to Unknown so the instrument getter can still look it up.
+                // offer is reset to Zero ("None"), which every instrument table lists, so the
+                // instrument getter can still look it up.
                 if (!DigitalOutSettings.GetAvailableDigitalOutInstruments(_deviceID, _bitInfo.VirtualVirtualDevice, _stimulationLayoutConfigurationForMea21_256, _isScuStimulatorMultiInstanceMode).ContainsKey(_bitInfo.DigitalOutInstrument))
                 {
                     _bitInfo.DigitalOutInstrument = EnDigitalOutInstrument.Zero;
