@@ -46,8 +46,7 @@ namespace AlnoTra.SysaLio.ScuAnalogOutDialog
         /// </summary>
         private void OnInChannelList_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            var listView = sender as ListView;
-            ListView source = listView;
+            ListView source = sender as ListView;
 
             var hitTestResult = GetData(source, e.GetPosition(source));
             if (hitTestResult == null) return;
@@ -88,8 +87,7 @@ namespace AlnoTra.SysaLio.ScuAnalogOutDialog
         private void HandleListViewOnDrop(object sender, DragEventArgs e, int outChannelListIndex)
         {
             // Find item that is dropped on
-            var listView = sender as ListView;
-            ListView source = listView;
+            ListView source = sender as ListView;
             var hitTestResult = GetData(source, e.GetPosition(source));
 
             if (hitTestResult != null)
@@ -113,8 +111,7 @@ namespace AlnoTra.SysaLio.ScuAnalogOutDialog
         /// </summary>
         private void OnOutChannelLabelKeyDown(object sender, ExecutedRoutedEventArgs e)
         {
-            var mouseEvent = e.Source as ListView;
-            ListView source = mouseEvent;
+            ListView source = e.Source as ListView;
             if (source == null) return;
             
             var outChannelListIndex = -1;
