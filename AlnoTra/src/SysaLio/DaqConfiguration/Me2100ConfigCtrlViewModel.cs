@@ -326,9 +326,9 @@ namespace AlnoTra.SysaLio.DaqConfiguration
                 {
                     return EnMe2100ReferenceElectrodeSwitchPosition.Reference;
                 }
-                if (dataAcquisitionSettings.SelectedMeaLayoutsForHeadstages.MeaLayoutInfos.TryGetValue(SelectedMe2100Headstage.SerialNumber, out MeaLayoutInfo value))
+                if (dataAcquisitionSettings.SelectedMeaLayoutsForHeadstages.MeaLayoutInfos.TryGetValue(SelectedMe2100Headstage.SerialNumber, out MeaLayoutInfo meaLayoutInfo))
                 {
-                    return value.Me2100ReferenceElectrodeSwitchPosition;
+                    return meaLayoutInfo.Me2100ReferenceElectrodeSwitchPosition;
                 }
                 return EnMe2100ReferenceElectrodeSwitchPosition.Reference;
             }
@@ -374,9 +374,9 @@ namespace AlnoTra.SysaLio.DaqConfiguration
                 {
                     return false;
                 }
-                if (dataAcquisitionSettings.SelectedMeaLayoutsForHeadstages.MeaLayoutInfos.TryGetValue(SelectedMe2100Headstage.SerialNumber, out MeaLayoutInfo value))
+                if (dataAcquisitionSettings.SelectedMeaLayoutsForHeadstages.MeaLayoutInfos.TryGetValue(SelectedMe2100Headstage.SerialNumber, out MeaLayoutInfo meaLayoutInfo))
                 {
-                    switch (value.Me2100ReferenceElectrodeMode)
+                    switch (meaLayoutInfo.Me2100ReferenceElectrodeMode)
                     {
                         case EnMe2100ReferenceElectrodeMode.Off:
                             return false;
@@ -388,18 +388,18 @@ namespace AlnoTra.SysaLio.DaqConfiguration
             }
             set
             {
-                if (dataAcquisitionSettings.SelectedMeaLayoutsForHeadstages.MeaLayoutInfos.TryGetValue(SelectedMe2100Headstage.SerialNumber, out MeaLayoutInfo value2))
+                if (dataAcquisitionSettings.SelectedMeaLayoutsForHeadstages.MeaLayoutInfos.TryGetValue(SelectedMe2100Headstage.SerialNumber, out MeaLayoutInfo meaLayoutInfo))
                 {
                     // Asking for subtraction while the switch is at Reference still stores and
                     // sends Off.
-                    value2.Me2100ReferenceElectrodeMode = ((value && value2.Me2100ReferenceElectrodeSwitchPosition != EnMe2100ReferenceElectrodeSwitchPosition.Reference) ? EnMe2100ReferenceElectrodeMode.SubtractOn : EnMe2100ReferenceElectrodeMode.Off);
-                    DeviceResult deviceResult = branelorDataSource.SetMe2100ReferenceElectrodeMode(value2.HeadstageConnectorIndex, value2.Me2100ReferenceElectrodeMode);
-                    int index_APConfiguration = value2.HeadstageConnectorIndex;
+                    meaLayoutInfo.Me2100ReferenceElectrodeMode = ((value && meaLayoutInfo.Me2100ReferenceElectrodeSwitchPosition != EnMe2100ReferenceElectrodeSwitchPosition.Reference) ? EnMe2100ReferenceElectrodeMode.SubtractOn : EnMe2100ReferenceElectrodeMode.Off);
+                    DeviceResult deviceResult = branelorDataSource.SetMe2100ReferenceElectrodeMode(meaLayoutInfo.HeadstageConnectorIndex, meaLayoutInfo.Me2100ReferenceElectrodeMode);
+                    int index_APConfiguration = meaLayoutInfo.HeadstageConnectorIndex;
                     if (IsMe2100Device && branelorDataSource.DeviceID.IsScuMultiInstance())
                     {
                         index_APConfiguration = 0;
                     }
-                    EvtMe2100ReferenceElectrodeModeChanged?.Invoke(index_APConfiguration, value2.HeadstageConnectorIndex, value2.Me2100ReferenceElectrodeSwitchPosition, value2.Me2100ReferenceElectrodeMode);
+                    EvtMe2100ReferenceElectrodeModeChanged?.Invoke(index_APConfiguration, meaLayoutInfo.HeadstageConnectorIndex, meaLayoutInfo.Me2100ReferenceElectrodeSwitchPosition, meaLayoutInfo.Me2100ReferenceElectrodeMode);
                     if (!deviceResult.IsOK())
                     {
                         MessageBox.Show(deviceResult.Message);
@@ -417,7 +417,7 @@ namespace AlnoTra.SysaLio.DaqConfiguration
                 {
                     return false;
                 }
-                if (dataAcquisitionSettings.SelectedMeaLayoutsForHeadstages.MeaLayoutInfos.TryGetValue(SelectedMe2100Headstage.SerialNumber, out MeaLayoutInfo value))
+                if (dataAcquisitionSettings.SelectedMeaLayoutsForHeadstages.MeaLayoutInfos.TryGetValue(SelectedMe2100Headstage.SerialNumber, out MeaLayoutInfo meaLayoutInfo))
                 {
                     // Subtraction cannot be changed while acquisition or the stimulator runs, or
                     // while the switch is at Reference.
@@ -429,7 +429,7 @@ namespace AlnoTra.SysaLio.DaqConfiguration
                     {
                         return false;
                     }
-                    return value.Me2100ReferenceElectrodeSwitchPosition != EnMe2100ReferenceElectrodeSwitchPosition.Reference;
+                    return meaLayoutInfo.Me2100ReferenceElectrodeSwitchPosition != EnMe2100ReferenceElectrodeSwitchPosition.Reference;
                 }
                 return false;
             }
