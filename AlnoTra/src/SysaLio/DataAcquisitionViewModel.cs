@@ -2394,9 +2394,9 @@ namespace AlnoTra.SysaLio
 					W2100Settings = m_dataSource.W2100Settings;
 				}
 
-				int b = 0;
+				int receiver = 0;
 				// Receivers whose serial number ends in "B" use source index 1; all others use 0.
-				if (deviceID.SerialNumber.EndsWith("B")) b = 1;
+				if (deviceID.SerialNumber.EndsWith("B")) receiver = 1;
 
 				// Multi-linear probes get one entry per electrode, but only for probes whose key
 				// appears in the W2100 settings. The audio ID is the hardware ID minus the
@@ -2410,7 +2410,7 @@ namespace AlnoTra.SysaLio
 						{
 							if (W2100Settings.Settings.ContainsKey(probe.Key))
 							{
-								_channelComboBoxPairs.Add(new AudioChannelComboBoxPair(electrode.ChannelName, electrode.HwID - electrode.Offset, new AlnoTra.SysaLio.DaqConfiguration.W2100AudioSource(b, W2100Settings.Settings[probe.Key].W2100TimeSlotNumber)));
+								_channelComboBoxPairs.Add(new AudioChannelComboBoxPair(electrode.ChannelName, electrode.HwID - electrode.Offset, new AlnoTra.SysaLio.DaqConfiguration.W2100AudioSource(receiver, W2100Settings.Settings[probe.Key].W2100TimeSlotNumber)));
 							}
 						}
 					}
@@ -2419,7 +2419,7 @@ namespace AlnoTra.SysaLio
 				{
 					foreach (var id in m_fastRepetitionCountingMeaLayout.GetRecordingElectrodeIDs())
 					{
-						_channelComboBoxPairs.Add(new AudioChannelComboBoxPair(m_fastRepetitionCountingMeaLayout.GetNameFromElectrodeId(id, SelectedArrayIndex), id, new AlnoTra.SysaLio.DaqConfiguration.W2100AudioSource(b, 0)));
+						_channelComboBoxPairs.Add(new AudioChannelComboBoxPair(m_fastRepetitionCountingMeaLayout.GetNameFromElectrodeId(id, SelectedArrayIndex), id, new AlnoTra.SysaLio.DaqConfiguration.W2100AudioSource(receiver, 0)));
 					}
 				}
 			}
