@@ -25,10 +25,10 @@ namespace AlnoTra.SysaLio.DigitalOut
         public DigitalOutViewModel(DigitalOutSettings digitalOutSettings, DeviceID deviceID, bool isScuStimulatorMultiInstanceMode)
         {
             // get virtual device
-            var virtualJaldeVia = deviceID.GetVirtualVirtualDevice();
+            var virtualVirtualDevice = deviceID.GetVirtualVirtualDevice();
 
             // DigitalOutSelection
-            DigitalOutSelectViewModel = new DigitalOutSelectViewModel(digitalOutSettings, virtualJaldeVia,  deviceID, isScuStimulatorMultiInstanceMode);            
+            DigitalOutSelectViewModel = new DigitalOutSelectViewModel(digitalOutSettings, virtualVirtualDevice,  deviceID, isScuStimulatorMultiInstanceMode);            
             // Both children raise the same download handler, so either one refreshes the shared
             // info strings of both before the selection is downloaded.
             DigitalOutSelectViewModel.EvtDownload += DigitalOutViewModel_EvtDownload;
@@ -37,7 +37,7 @@ namespace AlnoTra.SysaLio.DigitalOut
             DigitalOutSelectViewModel.EvtIoModeChanged += DigitalOutSelectViewModelOnEvtIoModeChanged;
 
             // DigitalOutGenerator
-            DigitalOutGeneratorViewModel = new DigitalOutGeneratorViewModel(digitalOutSettings, virtualJaldeVia, deviceID);
+            DigitalOutGeneratorViewModel = new DigitalOutGeneratorViewModel(digitalOutSettings, virtualVirtualDevice, deviceID);
             DigitalOutGeneratorViewModel.EvtDownload += DigitalOutViewModel_EvtDownload;
             DigitalOutGeneratorViewModel.EvtDigitalOutStimulatorStartStop += DigitalOutGeneratorViewModelOnEvtDigitalOutStimulatorStartStop;
         }
