@@ -58,8 +58,7 @@ namespace AlnoTra.SysaLio.CalibFileListerDialog
                 {
                     foreach (var channel in headstageCalibration.Channels)
                     {
-                        var ew = channel.ElectrodeVoltagePerDigit;
-                        ChannelInfos.Channels.Add(new ChannelInfo(headstageCalibration.SerialNumber, channel.ID, ew, channel.OffsetAdc, channel.CalibrationCurve));
+                        ChannelInfos.Channels.Add(new ChannelInfo(headstageCalibration.SerialNumber, channel.ID, channel.ElectrodeVoltagePerDigit, channel.OffsetAdc, channel.CalibrationCurve));
                     }
                 }
 
@@ -86,12 +85,10 @@ namespace AlnoTra.SysaLio.CalibFileListerDialog
             try
             {
                 DirectoryInfo rootFileDirectory = new DirectoryInfo(_ge2100CalibrationFilePath);
-                var r = FileSelector.GetFilesForDevice(rootFileDirectory, deviceID);
-                foreach (var fileInfo in r)
+                var calibrationFiles = FileSelector.GetFilesForDevice(rootFileDirectory, deviceID);
+                foreach (var fileInfo in calibrationFiles)
                 {
-                    var ax = new FileInfo(fileInfo);
-
-                    CalibFileInfos.Add(ax);
+                    CalibFileInfos.Add(new FileInfo(fileInfo));
                 }
             }
             catch (Exception e)

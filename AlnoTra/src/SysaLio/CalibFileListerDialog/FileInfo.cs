@@ -19,8 +19,7 @@ namespace AlnoTra.SysaLio.CalibFileListerDialog
             _headstageInfos = new HeadstageInfos();
             foreach (var hsInfo in fileInfo.HeadstageSerialNumbers)
             {
-                var hsia = new HeadstageInfo(hsInfo);
-                _headstageInfos.Infos.Add(hsia);
+                _headstageInfos.Infos.Add(new HeadstageInfo(hsInfo));
             }
         }
 
