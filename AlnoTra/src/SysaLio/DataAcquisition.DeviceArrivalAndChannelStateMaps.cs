@@ -165,9 +165,8 @@ namespace AlnoTra.SysaLio
 
             if (isW2100Device)
             {
-                foreach (KeyValuePair<string, WpaSetting> idWaspSetting in m_DataSource.W2100Settings.Settings)
+                foreach (KeyValuePair<string, WpaSetting> setting in m_DataSource.W2100Settings.Settings)
                 {
-                    KeyValuePair<string, WpaSetting> setting = idWaspSetting;
                     if (!setting.Value.W2100Selected)
                     {
                         continue;

@@ -392,18 +392,16 @@ namespace AlnoTra.SysaLio
 
         private void SetPhysicalUnitInfos(SampledDataStreamSettings streamSettings)
         {
-            foreach (var info in ((InfoStreamAnalog)streamSettings.InfoStream).Entities)
+            foreach (var channelInfo in ((InfoStreamAnalog)streamSettings.InfoStream).Entities)
             {
-                var channelInfo = info;
                 SetPhysicalUnitInfo(streamSettings.PhysicalUnitInfoHandler, channelInfo);
             }
         }
 
         private void ConfigureAuxiliaryStreamInfos(SampledDataStreamSettings streamSettings)
         {
-            foreach (var info in ((InfoStreamAnalog)streamSettings.InfoStream).Entities)
+            foreach (var channelInfo in ((InfoStreamAnalog)streamSettings.InfoStream).Entities)
             {
-                var channelInfo = info;
                 ConfigureAuxiliaryInfoStreamInfos(streamSettings.PhysicalUnitInfoHandler, channelInfo);
             }
         }
