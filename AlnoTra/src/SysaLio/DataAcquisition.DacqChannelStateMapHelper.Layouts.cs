@@ -35,7 +35,7 @@ namespace AlnoTra.SysaLio
                     {
                         // One quality channel per headstage, indexed by its time slot. With offset
                         // 200 and slot 3 the ID is 203.
-                        enableHwIDs.Add(m_dataSource.GetW2100QualityChannelOffset(m_dataSource.DeviceID.IsRealtimeFeedbackAvailable()) + (int)setting.W2100TimeSlotNumber);
+                        enableHwIDs.Add(m_dataSource.GetW2100QualityChannelOffset(m_dataSource.DeviceID.IsRealtimeFeedbackAvailable()) + setting.W2100TimeSlotNumber);
                     }
                 }
 
@@ -87,7 +87,7 @@ namespace AlnoTra.SysaLio
                             {
                                 // Each time slot owns 3 consecutive IDs, one per axis. With offset
                                 // 100 and slot 2 the IDs are 106, 107 and 108.
-                                enableHwIDs.Add(m_dataSource.GetW2100GyroChannelOffset(m_dataSource.DeviceID.IsRealtimeFeedbackAvailable()) + (int)setting.W2100TimeSlotNumber * 3 + i);
+                                enableHwIDs.Add(m_dataSource.GetW2100GyroChannelOffset(m_dataSource.DeviceID.IsRealtimeFeedbackAvailable()) + setting.W2100TimeSlotNumber * 3 + i);
                             }
                         }
                     }
@@ -141,7 +141,7 @@ namespace AlnoTra.SysaLio
                         {
                             for (int i = 0; i < 3; i++)
                             {
-                                enableHwIDs.Add(m_dataSource.GetW2100AccChannelOffset(m_dataSource.DeviceID.IsRealtimeFeedbackAvailable()) + (int)setting.W2100TimeSlotNumber * 3 + i);
+                                enableHwIDs.Add(m_dataSource.GetW2100AccChannelOffset(m_dataSource.DeviceID.IsRealtimeFeedbackAvailable()) + setting.W2100TimeSlotNumber * 3 + i);
                             }
                         }
                     }
@@ -192,7 +192,7 @@ namespace AlnoTra.SysaLio
                         {
                             for (int i = 0; i < 2; i++)
                             {
-                                enableHwIDs.Add(m_dataSource.GetW2100OptoStimChannelOffset(m_dataSource.DeviceID.IsRealtimeFeedbackAvailable()) + (int)setting.W2100TimeSlotNumber * 2 + i);
+                                enableHwIDs.Add(m_dataSource.GetW2100OptoStimChannelOffset(m_dataSource.DeviceID.IsRealtimeFeedbackAvailable()) + setting.W2100TimeSlotNumber * 2 + i);
                             }
                         }
                     }
