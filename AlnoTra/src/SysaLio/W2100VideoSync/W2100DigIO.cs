@@ -7,7 +7,7 @@ namespace AlnoTra.SysaLio.W2100VideoSync
         /// <summary>
         /// Index -1 lies outside the 0 to 15 range of real lines, marking an input that is not set.
         /// </summary>
-        private static readonly DigIn undefinedDigIn = new DigIn(-1);
+        private static readonly DigIn undefinedDigIn = new DigIn(DigInOutInfo.UndefinedChannel);
         /// <summary>
         /// Built once and shared, so code comparing lines by reference sees the same instances
         /// everywhere.

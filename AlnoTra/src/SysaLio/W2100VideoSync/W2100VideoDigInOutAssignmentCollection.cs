@@ -257,8 +257,7 @@ namespace AlnoTra.SysaLio.W2100VideoSync
       var digInIndex = digIn.ChannelIndex;
       // Channel index -1 marks the undefined dig in; passing it clears the dig out instead of
       // assigning.
-      var undefinedDigInIndex = -1;
-      if (digInIndex == undefinedDigInIndex)
+      if (digInIndex == DigInOutInfo.UndefinedChannel)
       {
         ClearAssignmentForDigOut(digOut);
         return;
