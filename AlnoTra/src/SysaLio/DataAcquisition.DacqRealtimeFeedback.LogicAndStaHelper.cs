@@ -271,7 +271,7 @@ namespace AlnoTra.SysaLio
             private void ConfigureRealtimeFeedbackFilter( int sampleRate, DataSource branelorDataSource)
             {
                 int order = _settings.GetRtFeedbackFilterOrder();
-                // [37_18] Imperfect format for showing the filter parameters (low- and high-pass)
+                // Imperfect format for showing the filter parameters (low- and high-pass)
 
                     double high_pass_filter = _settings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.HighpassCutoffFrequency / sampleRate;
                     double low_pass_filter = _settings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.LowpassCutoffFrequency/ sampleRate;
@@ -291,7 +291,6 @@ namespace AlnoTra.SysaLio
                     ButterworthFilterHighPassNet highPassFilter = new ButterworthFilterHighPassNet((order + 1) / 2, order, sampleRate, 
                         _settings.RealtimeFeedbackSettings.RealtimeFeedbackFilterSettings.HighpassCutoffFrequency);
 
-                    // [37_18]
                     branelorDataSource.DataSourceFeedbackFunctions.FeedbackSetIIRFilterParameter(24, 0, new double[0]);
                     branelorDataSource.DataSourceFeedbackFunctions.FeedbackSetIIRFilterParameter(25, 0, new double[0]);
                     branelorDataSource.DataSourceFeedbackFunctions.FeedbackSetIIRFilterParameter(26, 0, new double[0]);
@@ -399,7 +398,7 @@ namespace AlnoTra.SysaLio
                     }
                     else
                     {
-                        // [30_18] Simplify logic: Always output a trigger followed by LED
+                        // Simplify logic: Always output a trigger followed by LED
                         result = branelorDataSource.DataSourceFeedbackFunctions.FeedbackSetLogic(nextRateDetector, rl, nextRateCounter, LogicLine);
                         nextRateDetector++;
                         logicchannels[n_tmp] = nextRateCounter;
@@ -436,7 +435,7 @@ namespace AlnoTra.SysaLio
                 return   DeviceResult.CreateOkResult();
             }
 
-            // [48_18] GUI for distributing a threshold across all electrodes
+            // GUI for distributing a threshold across all electrodes
             public void SetManualThresholds(decimal risingThresholdValue, decimal fallingThresholdValue)
             {
                 if (_chosenStreamSettings != null)
@@ -478,7 +477,7 @@ namespace AlnoTra.SysaLio
                 List<int> queryHardwareIds;
                 if (RemeasureStatisticalValuesforAllArrays)
                 {
-                    // [37_18] if remeasure the statistical values for all arrays
+                    // if remeasure the statistical values for all arrays
                     // if the channelstatemap is null then the statValAsimates cannot be calculated and this function returns
                     if (_chosenStreamSettings.ChannelStateMap == null)
                         return;
@@ -489,7 +488,7 @@ namespace AlnoTra.SysaLio
                 }
                 else
                 {
-                    // [37_18] meaLayout may be null when stream is changed
+                    // meaLayout may be null when stream is changed
                     if (_chosenStreamSettings.MeaLayout == null)
                         return;
                     queryHardwareIds = _chosenStreamSettings.MeaLayout.GetHardwareIDsForArray(_chosenStreamSettings.SelectedArrayIndex).Where(IsSelected).ToList();
