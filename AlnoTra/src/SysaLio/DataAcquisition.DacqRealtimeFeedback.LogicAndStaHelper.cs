@@ -335,7 +335,7 @@ namespace AlnoTra.SysaLio
                 int n_logic_input, ushort[] ratelogicchannels, bool onduringcondition, ushort digout, out ushort trigger_in)
             {
                 trigger_in = 0;
-                int n_tmp = 0;
+                int n_logic_output = 0;
                 ushort j;
                 ushort[] logicchannels = new ushort[65];
 
@@ -401,8 +401,8 @@ namespace AlnoTra.SysaLio
                         // Simplify logic: Always output a trigger followed by LED
                         result = branelorDataSource.DataSourceFeedbackFunctions.FeedbackSetLogic(nextRateDetector, rl, nextRateCounter, LogicLine);
                         nextRateDetector++;
-                        logicchannels[n_tmp] = nextRateCounter;
-                        n_tmp++;
+                        logicchannels[n_logic_output] = nextRateCounter;
+                        n_logic_output++;
 
                         if (c == 1) // there is only 1 logic
                         {
@@ -423,12 +423,12 @@ namespace AlnoTra.SysaLio
                     }
                 }
 
-                // The recursion passes the n_tmp intermediate outputs as new inputs with the same
-                // And/Or mode. The process repeats until one element remains, so trigger_in is set
-                // only by the last level.
+                // The recursion passes the n_logic_output intermediate outputs as new inputs with
+                // the same And/Or mode. The process repeats until one element remains, so
+                // trigger_in is set only by the last level.
                 if (c > 1)
                 {
-                    return   ConfigureComplexLogicSetting(branelorDataSource, andor, n_tmp, logicchannels,
+                    return   ConfigureComplexLogicSetting(branelorDataSource, andor, n_logic_output, logicchannels,
                         onduringcondition, digout, out trigger_in);
                 }
 
