@@ -62,17 +62,17 @@ namespace AlnoTra.SysaLio.W2100VideoSync
         /// Shared across all combo boxes using the behaviour, so only one text-change watcher can
         /// be pending at a time.
         /// </summary>
-        private static bool campLostFocus = false;
+        private static bool isTextWatcherPending = false;
         /// <summary>
         /// SelectionChanged fires before Text is updated, so the commit is deferred to the next
         /// Text change.
         /// </summary>
         static void Combo_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            if (!campLostFocus)
+            if (!isTextWatcherPending)
             {
                 DependencyPropertyDescriptor.FromProperty(ComboBox.TextProperty, typeof(ComboBox)).AddValueChanged(sender, Combo_TextChanged);
-                campLostFocus = true;
+                isTextWatcherPending = true;
             }
         }
 
@@ -86,9 +86,9 @@ namespace AlnoTra.SysaLio.W2100VideoSync
             ComboBox comboBox = sender as ComboBox;
             if (comboBox != null)
             {
-                if (campLostFocus)
+                if (isTextWatcherPending)
                 {
-                    campLostFocus = false;
+                    isTextWatcherPending = false;
                     if (comboBox.IsDropDownOpen)
                     {
                         comboBox.GetBindingExpression(ComboBox.TextProperty)?.UpdateSource();
