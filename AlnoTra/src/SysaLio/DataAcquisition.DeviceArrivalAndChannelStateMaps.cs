@@ -28,9 +28,9 @@ namespace AlnoTra.SysaLio
         {
             if (m_DataSource != null && m_DataSource.DeviceID.Equals(deviceID))
             {
-                // While m_modeToggleAnimationRunning is set, arrival and removal of the current
+                // While m_firmwareUpdateRunning is set, arrival and removal of the current
                 // device are ignored completely.
-                if (m_modeToggleAnimationRunning)
+                if (m_firmwareUpdateRunning)
                 {
                     return;
                 }
@@ -121,7 +121,7 @@ namespace AlnoTra.SysaLio
             // variant still disconnects this instance.
             if (m_DataSource != null && m_DataSource.DeviceID.EqualsWithoutVirtualDevice(deviceID))
             {
-                if (m_modeToggleAnimationRunning)
+                if (m_firmwareUpdateRunning)
                 {
                     return;
                 }

@@ -420,12 +420,12 @@ namespace AlnoTra.SysaLio
         #region Initialize/Reset Device
 
         /// <summary>
-        /// m_modeToggleAnimationRunning stays true for the duration of the call. If FirmwareUpdate
+        /// m_firmwareUpdateRunning stays true for the duration of the call. If FirmwareUpdate
         /// throws, it is never reset to false.
         /// </summary>
         private void UpdateW2100Firmware(bool checkOnly = false)
         {
-            m_modeToggleAnimationRunning = true;
+            m_firmwareUpdateRunning = true;
             var updateResult = m_DataSource.FirmwareUpdate(DataAcquisitionSettings.FirmwareFilePath, checkOnly);
             if (!updateResult.IsOK())
             {
@@ -438,7 +438,7 @@ namespace AlnoTra.SysaLio
                     MessageBox.Show("Firmware update failed: " + updateResult.Message);
             }
 
-            m_modeToggleAnimationRunning = false;
+            m_firmwareUpdateRunning = false;
         }
 
         private void ResetStreamSettings()

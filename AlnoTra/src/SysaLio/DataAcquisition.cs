@@ -117,7 +117,7 @@ namespace AlnoTra.SysaLio
         private string tempPath;
         private string tempFile;
         private bool isTradeFair;
-        private bool m_modeToggleAnimationRunning;
+        private bool m_firmwareUpdateRunning;
         private bool m_showMe2100ReferenceElectrodeSubtractionStatus;
         private readonly SampledDataStreamSettings rawElectrodeStreamSettings;
         private readonly SampledDataStreamSettings analogStreamSettings;
