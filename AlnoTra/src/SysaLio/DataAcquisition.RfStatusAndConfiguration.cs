@@ -253,8 +253,8 @@ namespace AlnoTra.SysaLio
         public void HandleBeforeStimulusDownload(bool fromSleepMode)
         {
             // Downloads that come out of sleep mode leave the sample rate and the timer alone. The
-            // matching after-download call must get the same fromSleepMode value, or ul would be
-            // restored without having been saved.
+            // matching after-download call must get the same fromSleepMode value, or
+            // m_sampleRateBeforeStimulusDownload would be restored without having been saved.
             if (!fromSleepMode)
             {
                 // The RF status timer is switched off during the download. CheckRfStatus also
@@ -263,10 +263,10 @@ namespace AlnoTra.SysaLio
                 timer.Enabled = false;
 
                 //It is needed to set the sample rate down for the file downloads over slow USB connections
-                m_enabledMuxChannelFrequency = m_DataSource.GetSampleRate();
+                m_sampleRateBeforeStimulusDownload = m_DataSource.GetSampleRate();
                 // Lowering the rate to 1000 Hz keeps the slow USB link free for the stimulus file
-                // transfer. The previous rate is saved in ul first so that
-                // HandleAfterStimulusDownload can restore it.
+                // transfer. The previous rate is saved in m_sampleRateBeforeStimulusDownload first,
+                // so that HandleAfterStimulusDownload can restore it.
                 m_DataSource.SetSampleRate(1000, true);
             }
         }
@@ -278,7 +278,7 @@ namespace AlnoTra.SysaLio
                 // Restores the rate saved before the download, then turns the status timer back
                 // on. The rate is restored first so the timer never runs while the device is still
                 // at 1000 Hz.
-                m_DataSource.SetSampleRate(m_enabledMuxChannelFrequency, true);
+                m_DataSource.SetSampleRate(m_sampleRateBeforeStimulusDownload, true);
                 timer.Enabled = true;
             }
         }

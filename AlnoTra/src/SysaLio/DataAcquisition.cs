@@ -185,7 +185,7 @@ namespace AlnoTra.SysaLio
         /// </summary>
         private int? m_lastDigitalSample;
         private bool isMe2100MultiInstance;
-        private decimal m_enabledMuxChannelFrequency;
+        private decimal m_sampleRateBeforeStimulusDownload;
         private bool m_multiInstanceDaqScuMode; // => one instance of DaqScu: one digital mux state map for all devices and electrophy channels. when less than three DaqScu are available, we are in single instance mode
         private bool isW2100MultiWellMode;
         private bool isW2100MultiWell;
