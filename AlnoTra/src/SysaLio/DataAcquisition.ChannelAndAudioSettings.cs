@@ -322,7 +322,7 @@ namespace AlnoTra.SysaLio
         public void HandleWpaHeadstagesChanged(int numberOfConnectedHeadstages, bool notifyOtherInstances)
         {
             // The timer is changed only while the instrument window is open, and is enabled only
-            // with at least one headstage connected and the tr flag set.
+            // with at least one headstage connected and m_hideStreams set.
             if (DataAcquisitionSettings.IsInstrumentWindowOpen)
             {
                 timer.Enabled = numberOfConnectedHeadstages > 0 && m_hideStreams;

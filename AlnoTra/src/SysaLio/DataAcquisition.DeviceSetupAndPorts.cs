@@ -222,7 +222,7 @@ namespace AlnoTra.SysaLio
             if (!scanResult.IsOK())
             {
                 m_DataAcquisitionViewModel.InitEmptyHeadstageItems();
-                // Here to.Enabled takes the value of tr, not a fixed value.
+                // Here timer.Enabled takes the value of m_hideStreams, not a fixed value.
                 timer.Enabled = m_hideStreams;
 
                 return ResultTuple.CreateFailTuple(scanResult.Message);
@@ -356,8 +356,8 @@ namespace AlnoTra.SysaLio
 
             var hsLayoutResult = m_DataAcquisitionViewModel.ScanW2100Headstages(true, isConfigured);
 
-            // A failed scan always disables to. A successful scan sets it to tr only while the
-            // window is open; otherwise to is left unchanged.
+            // A failed scan always disables the timer. A successful scan sets it to m_hideStreams
+            // only while the window is open; otherwise the timer is left unchanged.
             if (hsLayoutResult.IsOK())
             {
                 if (DataAcquisitionSettings.IsInstrumentWindowOpen)

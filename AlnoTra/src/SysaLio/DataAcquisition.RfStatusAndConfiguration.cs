@@ -258,7 +258,7 @@ namespace AlnoTra.SysaLio
             if (!fromSleepMode)
             {
                 // The RF status timer is switched off during the download. CheckRfStatus also
-                // checks to.Enabled and skips its UI update while it is off, so no status is
+                // checks timer.Enabled and skips its UI update while it is off, so no status is
                 // pushed during the transfer.
                 timer.Enabled = false;
 
