@@ -255,7 +255,8 @@ namespace AlnoTra.SysaLio
 
         private bool HasHsAndAudioHasMaxThreeSelectedChannelsLinesEtc()
         {
-            // When uk is set, the headstage count below is skipped and the method returns true.
+            // When isMe2100MultiInstance is set, the headstage count below is skipped and the
+            // method returns true.
             bool available = isMe2100MultiInstance;
             if (available)
             {

@@ -173,7 +173,7 @@ namespace AlnoTra.SysaLio
             m_firstDataReceived = false;
 
             // On a manual stop, the SCU headstage is powered back on if it is off. When the
-            // recording ends by itself, it is powered off and the uq callback runs.
+            // recording ends by itself, it is powered off and EvtMiniSuspend is raised.
             if (!fromRecordingFinished)
             {
                 if (m_DataSource.DeviceID.IsScuDevice() && !IsScuHsPowered())
