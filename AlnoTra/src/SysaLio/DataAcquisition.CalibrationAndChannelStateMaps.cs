@@ -257,8 +257,7 @@ namespace AlnoTra.SysaLio
         {
             // When isMe2100MultiInstance is set, the headstage count below is skipped and the
             // method returns true.
-            bool available = isMe2100MultiInstance;
-            if (available)
+            if (isMe2100MultiInstance)
             {
                 return true;
             }
