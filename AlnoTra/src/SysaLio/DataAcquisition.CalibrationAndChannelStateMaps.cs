@@ -255,9 +255,9 @@ namespace AlnoTra.SysaLio
 
         private bool HasHsAndAudioHasMaxThreeSelectedChannelsLinesEtc()
         {
-            // When uk is set, the headstage count below is skipped and the method returns true.
-            bool available = isMe2100MultiInstance;
-            if (available)
+            // When isMe2100MultiInstance is set, the headstage count below is skipped and the
+            // method returns true.
+            if (isMe2100MultiInstance)
             {
                 return true;
             }

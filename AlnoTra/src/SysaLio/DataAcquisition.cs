@@ -117,7 +117,7 @@ namespace AlnoTra.SysaLio
         private string tempPath;
         private string tempFile;
         private bool isTradeFair;
-        private bool m_modeToggleAnimationRunning;
+        private bool m_firmwareUpdateRunning;
         private bool m_showMe2100ReferenceElectrodeSubtractionStatus;
         private readonly SampledDataStreamSettings rawElectrodeStreamSettings;
         private readonly SampledDataStreamSettings analogStreamSettings;
@@ -185,7 +185,7 @@ namespace AlnoTra.SysaLio
         /// </summary>
         private int? m_lastDigitalSample;
         private bool isMe2100MultiInstance;
-        private decimal m_enabledMuxChannelFrequency;
+        private decimal m_sampleRateBeforeStimulusDownload;
         private bool m_multiInstanceDaqScuMode; // => one instance of DaqScu: one digital mux state map for all devices and electrophy channels. when less than three DaqScu are available, we are in single instance mode
         private bool isW2100MultiWellMode;
         private bool isW2100MultiWell;
