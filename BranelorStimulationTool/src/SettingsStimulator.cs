@@ -687,28 +687,27 @@ namespace Branelor.StimulationTool
 
     /// <summary>
     /// Adds each site whose ID, and with withNameComparison also Name, is not already present.
-    /// allreadyAdded actually means "not yet present".
     /// </summary>
     public void AddSites(System.Collections.Generic.List<Branelor.InstrumentBase.InfoSite> sites, bool withNameComparison)
     {
       foreach (Branelor.InstrumentBase.InfoSite item in sites)
       {
-        bool allreadyAdded = true;
+        bool notYetPresent = true;
         foreach (Branelor.InstrumentBase.InfoSite site in this.Sites)
         {
-          bool bAdd = 
+          bool sameSite = 
             (withNameComparison)
             ? site.ID == item.ID && site.Name == item.Name
             : site.ID == item.ID;
 
-          if (bAdd)
+          if (sameSite)
           { // allready added
-            allreadyAdded = false;
+            notYetPresent = false;
             break;
           }
         }
 
-        if (allreadyAdded)
+        if (notYetPresent)
         {
           this.Sites.Add(item);
         }
