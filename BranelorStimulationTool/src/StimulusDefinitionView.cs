@@ -286,12 +286,11 @@ namespace Branelor.StimulationTool
             lineStimulus.Clear();
             lineStimulus.Color = colorStimulusTrace;
 
-            // Despite the name, this is the number of stimulus points, not a byte count; an empty
-            // list skips both protocols and leaves the trace cleared.
-            Int32 stimulusByteLength = stimulus.Count;
+            // An empty list skips both protocols and leaves the trace cleared.
+            Int32 stimulusPointCount = stimulus.Count;
 
             // fill the stimulus series
-            if (stimulusByteLength > 0)
+            if (stimulusPointCount > 0)
             {
                 if (settings.StimulatorProtocol == enStimulatorProtocol.Ramp)
                 {
