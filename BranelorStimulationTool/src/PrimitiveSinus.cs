@@ -199,9 +199,9 @@ namespace Branelor.StimulationTool
                 for (int c = 0; c < Cycles; c++)
                 {
                     long periode = Periode + c * DeltaPeriode;
-                    // Number of Tick steps in one period, e.g. 1000 / 10 = 100. It is passed on as
-                    // the warning threshold.
-                    int warningThreshold = (int)(periode / Tick);
+                    // Number of Tick steps in one period, e.g. 1000 / 10 = 100. The sampling starts
+                    // from that many points per period.
+                    int samplesPerPeriod = (int)(periode / Tick);
 
                     // The sum is halved in integer arithmetic before it is converted to double.
                     double halfAmplitude = (Amplitude + c * DeltaAmplitude) / 2;
@@ -215,7 +215,7 @@ namespace Branelor.StimulationTool
                     // Samples are placed so the line between them stays within the tolerance of
                     // the sine. This makes the tolerance 1/1000 of the half amplitude here, 1/5000
                     // for the single-cycle case and 1/10000 in ExpandOverlay.
-                    OptimalHarmonicSampling ohs = OptimalHarmonicSampling.FindOptimalSampling(halfAmplitude, phaseShift, offsetShift, tolerance, warningThreshold);
+                    OptimalHarmonicSampling ohs = OptimalHarmonicSampling.FindOptimalSampling(halfAmplitude, phaseShift, offsetShift, tolerance, samplesPerPeriod);
 
                     for (int i = 1; i < ohs.X.Count; i++)
                     {
@@ -244,7 +244,7 @@ namespace Branelor.StimulationTool
                     retLst.Add(new DataPoint(0, 0));
                 }
 
-                int warningThreshold = (int)(Periode / Tick);
+                int samplesPerPeriod = (int)(Periode / Tick);
 
                 double halfAmplitude = Amplitude / 2;
                 double tolerance = halfAmplitude / 5000.0;
@@ -254,7 +254,7 @@ namespace Branelor.StimulationTool
                     offsetShift = halfAmplitude;
                 }
 
-                OptimalHarmonicSampling ohs = OptimalHarmonicSampling.FindOptimalSampling(halfAmplitude, phaseShift, offsetShift, tolerance, warningThreshold);
+                OptimalHarmonicSampling ohs = OptimalHarmonicSampling.FindOptimalSampling(halfAmplitude, phaseShift, offsetShift, tolerance, samplesPerPeriod);
 
                 for (int i = 1; i < ohs.X.Count; i++)
                 {
@@ -350,17 +350,17 @@ namespace Branelor.StimulationTool
             {
                 List<DataPoint> lst = new List<DataPoint>();
 
-                int warningThreshold = (int)((Periode + c * DeltaPeriode) / Tick);
+                int samplesPerPeriod = (int)((Periode + c * DeltaPeriode) / Tick);
 
-                double samples = ((Amplitude + c * DeltaAmplitude) / 2);
-                double tolerance = samples / 10000.0;
+                double halfAmplitude = ((Amplitude + c * DeltaAmplitude) / 2);
+                double tolerance = halfAmplitude / 10000.0;
 
                 if (OutputRestriction == enOutputRestriciton.PositiveRange)
                 {
-                    offsetShift = samples;
+                    offsetShift = halfAmplitude;
                 }
 
-                OptimalHarmonicSampling ohs = OptimalHarmonicSampling.FindOptimalSampling(samples, phaseShift, offsetShift, tolerance, warningThreshold);
+                OptimalHarmonicSampling ohs = OptimalHarmonicSampling.FindOptimalSampling(halfAmplitude, phaseShift, offsetShift, tolerance, samplesPerPeriod);
 
                 long periode = Periode + c * DeltaPeriode;
 
