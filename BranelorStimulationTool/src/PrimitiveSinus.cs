@@ -291,7 +291,8 @@ namespace Branelor.StimulationTool
                     piByPeriode = (2.0 * Math.PI) / toggleTime;
 
                     // One segment per Tick across the period. The level is (amplitude * sin) / 2 +
-                    // shift, truncated to int at each step.
+                    // shift, truncated to int at each step; in PositiveRange the shift is half
+                    // this cycle's amplitude.
                     for (long t = 0; t < toggleTime; t += Tick)
                     {
                         step = (int)((Amplitude + c * DeltaAmplitude) * Math.Sin(phaseShift + t * piByPeriode));
