@@ -466,8 +466,7 @@ namespace Branelor.StimulationTool {
     /// </summary>
     private void InitUIDurationCycles() {
 
-      var tmpDeltaDurationPulse1 = primitive.DeltaDurationPulse1;
-      if( tmpDeltaDurationPulse1 >= 0 ) {
+      if( primitive.DeltaDurationPulse1 >= 0 ) {
 
         numericUpDownDurationPulse1.Minimum = minPulseDuration;
       }
