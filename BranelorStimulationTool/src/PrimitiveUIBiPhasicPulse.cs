@@ -507,15 +507,15 @@ namespace Branelor.StimulationTool {
       }
       else {
 
-        long maxCycles1 = 10000;
+        long maxCycles1 = maxCycles;
         if( primitive.DeltaDurationPulse1 < 0 )
           maxCycles1 = (-1 * ( primitive.DurationPulse1 - minPulseDuration ) / primitive.DeltaDurationPulse1);
 
-        long maxCycles2 = 10000;
+        long maxCycles2 = maxCycles;
         if( primitive.DeltaDurationPause < 0 )
           maxCycles2 = (-1 * ( primitive.DurationPause ) / primitive.DeltaDurationPause);
 
-        long maxCycles3 = 10000;
+        long maxCycles3 = maxCycles;
         if( primitive.DeltaDurationPulse2 < 0 )
           maxCycles3 = (-1 * ( primitive.DurationPulse2 - minPulseDuration ) / primitive.DeltaDurationPulse2);
 
