@@ -507,20 +507,20 @@ namespace Branelor.StimulationTool {
       }
       else {
 
-        long maxCycles1 = maxCycles;
+        long maxCyclesPulse1 = maxCycles;
         if( primitive.DeltaDurationPulse1 < 0 )
-          maxCycles1 = (-1 * ( primitive.DurationPulse1 - minPulseDuration ) / primitive.DeltaDurationPulse1);
+          maxCyclesPulse1 = (-1 * ( primitive.DurationPulse1 - minPulseDuration ) / primitive.DeltaDurationPulse1);
 
-        long maxCycles2 = maxCycles;
+        long maxCyclesPause = maxCycles;
         if( primitive.DeltaDurationPause < 0 )
-          maxCycles2 = (-1 * ( primitive.DurationPause ) / primitive.DeltaDurationPause);
+          maxCyclesPause = (-1 * ( primitive.DurationPause ) / primitive.DeltaDurationPause);
 
-        long maxCycles3 = maxCycles;
+        long maxCyclesPulse2 = maxCycles;
         if( primitive.DeltaDurationPulse2 < 0 )
-          maxCycles3 = (-1 * ( primitive.DurationPulse2 - minPulseDuration ) / primitive.DeltaDurationPulse2);
+          maxCyclesPulse2 = (-1 * ( primitive.DurationPulse2 - minPulseDuration ) / primitive.DeltaDurationPulse2);
 
         // At least 1 is kept so the cycles maximum never falls below its designer minimum of 1.
-        numericUpDownCycles.Maximum = Math.Max( 1, Math.Min( maxCycles1, Math.Min( maxCycles2, maxCycles3 ) ) );
+        numericUpDownCycles.Maximum = Math.Max( 1, Math.Min( maxCyclesPulse1, Math.Min( maxCyclesPause, maxCyclesPulse2 ) ) );
       }
 
 
