@@ -92,21 +92,21 @@ namespace Branelor.StimulationTool
 
             base.DeepCopy(primitive);
 
-            PrimitiveBiPhasicPulse wrs = primitive as PrimitiveBiPhasicPulse;
-            if (wrs != null)
+            PrimitiveBiPhasicPulse biPhasicPulse = primitive as PrimitiveBiPhasicPulse;
+            if (biPhasicPulse != null)
             {
-                DurationPulse1 = wrs.DurationPulse1;
-                DurationPulse2 = wrs.DurationPulse2;
-                DurationPause = wrs.DurationPause;
-                AmplitudePulse1 = wrs.AmplitudePulse1;
-                AmplitudePulse2 = wrs.AmplitudePulse2;
+                DurationPulse1 = biPhasicPulse.DurationPulse1;
+                DurationPulse2 = biPhasicPulse.DurationPulse2;
+                DurationPause = biPhasicPulse.DurationPause;
+                AmplitudePulse1 = biPhasicPulse.AmplitudePulse1;
+                AmplitudePulse2 = biPhasicPulse.AmplitudePulse2;
 
-                DeltaDurationPulse1 = wrs.DeltaDurationPulse1;
-                DeltaDurationPulse2 = wrs.DeltaDurationPulse2;
-                DeltaDurationPause = wrs.DeltaDurationPause;
+                DeltaDurationPulse1 = biPhasicPulse.DeltaDurationPulse1;
+                DeltaDurationPulse2 = biPhasicPulse.DeltaDurationPulse2;
+                DeltaDurationPause = biPhasicPulse.DeltaDurationPause;
 
-                DeltaAmplitudePulse1 = wrs.DeltaAmplitudePulse1;
-                DeltaAmplitudePulse2 = wrs.DeltaAmplitudePulse2;
+                DeltaAmplitudePulse1 = biPhasicPulse.DeltaAmplitudePulse1;
+                DeltaAmplitudePulse2 = biPhasicPulse.DeltaAmplitudePulse2;
             }
 
             Notify = true;

@@ -118,10 +118,10 @@ namespace Branelor.StimulationTool
 
             base.DeepCopy(primitive);
 
-            PrimitiveLoopMarker wrs = primitive as PrimitiveLoopMarker;
-            if (wrs != null)
+            PrimitiveLoopMarker loopMarker = primitive as PrimitiveLoopMarker;
+            if (loopMarker != null)
             {
-                Cycles = wrs.Cycles;
+                Cycles = loopMarker.Cycles;
             }
 
             Notify = true;
