@@ -149,13 +149,13 @@ namespace Branelor.StimulationTool
         /// </summary>
         void PrimitiveBase_EvtState(PrimitiveBaseCore.StateEventArgs e)
         {
-            PrimitiveBase primitiveBaseTemp = e.Primitive as PrimitiveBase;
+            PrimitiveBase primitiveBase = e.Primitive as PrimitiveBase;
 
-            if (primitiveBaseTemp != null)
+            if (primitiveBase != null)
             {
-                if (primitiveBaseTemp.Range != oldRange)
+                if (primitiveBase.Range != oldRange)
                 {
-                    oldRange = ((PrimitiveBase)e.Primitive).Range;
+                    oldRange = primitiveBase.Range;
 
                     LimitAmplitudeUD();
 
