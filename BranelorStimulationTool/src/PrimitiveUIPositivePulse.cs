@@ -652,24 +652,24 @@ namespace Branelor.StimulationTool
             // global minimum constraint
             var minimumMinusDuration = -1 * (primitive.DurationPulse1 - minPulseDuration);
 
-            long minimumDurationPulse1 = minimumMinusDuration;
+            long minimumDelta = minimumMinusDuration;
 
             if (primitive.Cycles <= 1)
             {
-                minimumDurationPulse1 = minimumMinusDuration;
+                minimumDelta = minimumMinusDuration;
             }
             else
             {
-                minimumDurationPulse1 = minimumMinusDuration / primitive.Cycles;
+                minimumDelta = minimumMinusDuration / primitive.Cycles;
             }
 
 
             // Integer division truncates toward zero, so the bound moves toward zero, staying on
             // the permitted side.
-            minimumDurationPulse1 = (minimumDurationPulse1 / primitive.Tick * primitive.Tick);
+            minimumDelta = (minimumDelta / primitive.Tick * primitive.Tick);
 
 
-            return (long)minimumDurationPulse1;
+            return (long)minimumDelta;
 
         }
 
