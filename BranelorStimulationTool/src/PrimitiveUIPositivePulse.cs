@@ -669,7 +669,7 @@ namespace Branelor.StimulationTool
             minimumDelta = (minimumDelta / primitive.Tick * primitive.Tick);
 
 
-            return (long)minimumDelta;
+            return minimumDelta;
 
         }
 
