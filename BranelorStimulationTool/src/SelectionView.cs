@@ -1159,10 +1159,7 @@ namespace Branelor.StimulationTool {
         private void toolStripButtonBlanking_Click(object sender, EventArgs e) {
             // The settings view is updated first. The combined mode is then derived from both
             // toggles and published.
-            var masc = this.StgSettingsView;
-            var bs = this.toolStripButtonBlanking.Checked;
-            var ds = this.toolStripButtonDedicatedStim.Checked;
-            masc.UpdateArtefactSuppression(bs, ds);
+            this.StgSettingsView.UpdateArtefactSuppression(this.toolStripButtonBlanking.Checked, this.toolStripButtonDedicatedStim.Checked);
             var artefactSuppression = SettingsStimulator.enArtefactSuppression.None;
             if (this.toolStripButtonBlanking.Checked && this.toolStripButtonDedicatedStim.Checked) {
                 artefactSuppression = SettingsStimulator.enArtefactSuppression.DedicatedAndBlanking;
