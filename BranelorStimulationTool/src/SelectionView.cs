@@ -1219,22 +1219,22 @@ namespace Branelor.StimulationTool {
         /// Loop maps to 0. A checked Loop with no combo selection also yields -1.
         /// </summary>
         private int GetLoopCount() {
-            int lc = -1;
+            int loopCount = -1;
             if (cbLoop.Checked) {
 
                 if (cbLoopCount.SelectedIndex == 0) {
-                    lc = -1;
+                    loopCount = -1;
                 } else if (cbLoopCount.SelectedIndex == 1) {
-                    lc = 1;
+                    loopCount = 1;
                 } else if (cbLoopCount.SelectedIndex == 2) {
-                    lc = 2;
+                    loopCount = 2;
                 } else if (cbLoopCount.SelectedIndex == 3) {
-                    lc = 3;
+                    loopCount = 3;
                 }
             } else {
-                lc = 0;
+                loopCount = 0;
             }
-            return lc;
+            return loopCount;
         }
 
         /// <summary>
@@ -1517,9 +1517,9 @@ namespace Branelor.StimulationTool {
                             return;
                         }
                     }
-                    string ln = this.ListModeData.ReadMeaID(openFileDialog.FileName);
-                    if (ln != currentMeaID) {
-                        MessageBox.Show("Could not load electrode pattern file " + openFileDialog.FileName + ": MEA layouts are not compatible: Current: " + currentMeaID + ", File: " + ln);
+                    string fileMeaID = this.ListModeData.ReadMeaID(openFileDialog.FileName);
+                    if (fileMeaID != currentMeaID) {
+                        MessageBox.Show("Could not load electrode pattern file " + openFileDialog.FileName + ": MEA layouts are not compatible: Current: " + currentMeaID + ", File: " + fileMeaID);
                         return;
                     }
                     // ReadFile replaces the pattern data. The ListBox is then rebuilt from it.
