@@ -365,15 +365,15 @@ namespace Branelor.StimulationTool
 
             for (int i = 0; i < this.Cycles; ++i)
             {
-                List<DataPoint> temp = new List<DataPoint>();
+                List<DataPoint> cycle = new List<DataPoint>();
 
                 for (int j = 0; j < this.prototype.Count; ++j)
                 {
                     // Keeps absolute times, one list per cycle, so cycles can be overlaid rather
                     // than chained.
-                    temp.Add(new DataPoint(this.prototype[j].Time, (this.prototype[j].Value + (this.prototype[j].Value * this.amplitude / 100) + ((i * this.prototype[j].Value) * this.deltaAmplitude / 100))));
+                    cycle.Add(new DataPoint(this.prototype[j].Time, (this.prototype[j].Value + (this.prototype[j].Value * this.amplitude / 100) + ((i * this.prototype[j].Value) * this.deltaAmplitude / 100))));
                 }
-                primitives.Add(temp);
+                primitives.Add(cycle);
             }
 
             return primitives;
