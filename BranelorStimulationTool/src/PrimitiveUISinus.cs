@@ -423,7 +423,7 @@ namespace Branelor.StimulationTool
             // without exceeding the headroom. Example with Tick 20: -190 becomes -180.
             dDeltaPeriod = dDeltaPeriod / primitive.Tick * primitive.Tick;
             // A non-negative result, which happens when the period is already at or below the
-            // minimum, would forbid negative deltas. It is floored at 0 so zero always stays
+            // minimum, would forbid negative deltas. It is capped at 0 so zero always stays
             // allowed.
             numericUpDownDeltaPeriode.Minimum = Math.Min(dDeltaPeriod, 0);
         }
