@@ -107,7 +107,7 @@ namespace Branelor.StimulationTool
         {
             // Throws if the list is empty, because GetCurrentPattern then returns null. The
             // returned pattern is a separate copy from the one added to the list, which is built
-            // by AddNewPattern.
+            // by AddNewPatternWithSites.
             ListModePattern pattern = GetCurrentPattern().Copy();
             AddNewPatternWithSites(pattern.Name, pattern.Sites);
             return pattern;
