@@ -47,18 +47,18 @@ namespace Branelor.StimulationTool.OptimalSampling
             // including both ends.
             double[] yArr = new double[baseSamplingPerCyclePeriod + 1];
             double[] xArr = new double[baseSamplingPerCyclePeriod + 1];
-            bool[] arr = new bool[baseSamplingPerCyclePeriod + 1];
+            bool[] kept = new bool[baseSamplingPerCyclePeriod + 1];
             for (int i = 0; i < baseSamplingPerCyclePeriod; i++)
             {
                 xArr[i] = i * step;
                 yArr[i] = amplitude * Math.Sin(i * step + phase);
-                arr[i] = true;
+                kept[i] = true;
             }
             // The last point reuses the first y value, so the cycle closes exactly and does not
             // pick up rounding from Sin(2π + phase).
             xArr[baseSamplingPerCyclePeriod] = period;
             yArr[baseSamplingPerCyclePeriod] = yArr[0];
-            arr[baseSamplingPerCyclePeriod] = true;
+            kept[baseSamplingPerCyclePeriod] = true;
 
             bool complete = false;
             int i1, i2;
@@ -71,26 +71,26 @@ namespace Branelor.StimulationTool.OptimalSampling
                 complete = true;
                 while (i1 < baseSamplingPerCyclePeriod - 1)
                 {
-                    if (arr[i1])
+                    if (kept[i1])
                     {
                         // The first and last points are never candidates for removal, because i2
                         // only ranges over 1 to N-1.
                         i2 = i1 + 1;
                         while (i2 < baseSamplingPerCyclePeriod)
                         {
-                            if (arr[i2])
+                            if (kept[i2])
                             {
                                 int i3 = i2 + 1;
                                 while (i3 <= baseSamplingPerCyclePeriod)
                                 {
-                                    if (arr[i3])
+                                    if (kept[i3])
                                     {
                                         //Linear interpolation
                                         r = LinInt(xArr[i2], xArr[i1], yArr[i1], xArr[i3], yArr[i3]);
                                         //if diff less than precision then it will be eliminated and we search again
                                         if (Math.Abs(yArr[i2] - r) < precision)
                                         {
-                                            arr[i2] = false;
+                                            kept[i2] = false;
                                             complete = false;
                                             // After i1++ the scan resumes at i3, so in this pass
                                             // the surviving point i1 is not tested against its new
@@ -117,11 +117,11 @@ namespace Branelor.StimulationTool.OptimalSampling
                 }
 
             }
-            int p = 0;
-            for (int i = 0; i <= baseSamplingPerCyclePeriod; i++) if (arr[i]) p++;
+            int keptCount = 0;
+            for (int i = 0; i <= baseSamplingPerCyclePeriod; i++) if (kept[i]) keptCount++;
             ret.X = new List<double>();
             ret.Y = new List<double>();
-            for (int i = 0; i < p; i++)
+            for (int i = 0; i < keptCount; i++)
             {
                 ret.X.Add(0);
                 ret.Y.Add(0);
@@ -130,7 +130,7 @@ namespace Branelor.StimulationTool.OptimalSampling
             int j = 0;
             for (int i = 0; i <= baseSamplingPerCyclePeriod; i++)
             {
-                if (arr[i])
+                if (kept[i])
                 {
                     ret.X[j] = xArr[i];
                     // The baseline is added only here, so the elimination works on the unshifted
