@@ -81,6 +81,7 @@ namespace NorneMex.Core.Instruments.TriggerHandling
         /// <param name="doesNotSend">True, if the stream will not send progress.</param>
         public void UpdateDoesNotSendProgress(StreamID streamID, bool doesNotSend)
         {
+            lock (this.syncLock)
             if (this.StreamExists(streamID))
             {
                 // Changing the flag moves the stream into or out of the set used by
@@ -169,7 +170,8 @@ namespace NorneMex.Core.Instruments.TriggerHandling
         {
             // Any returns false on an empty collection, so with no streams this reports that none
             // sends progress.
-            return this.doesNotSendProgress.Any(a => !a.Value);
+            lock (this.syncLock)
+                return this.doesNotSendProgress.Any(a => !a.Value);
         }
 
         #endregion Public methods
