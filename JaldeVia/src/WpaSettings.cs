@@ -289,11 +289,11 @@ namespace JaldeVia
             {
               int numberOfHeadstages = int.Parse(strNumberOfHeadstages);
               int i = 0;
-              // Keeps reading until Size WPASetting elements are found or the input ends; the count
+              // Keeps reading until Size WPASetting elements are found or Settings ends; the count
               // comes from the attribute, not from the element contents.
               while (i < numberOfHeadstages)
               {
-                if (!reader.Read())
+                if (!reader.Read() || (reader.NodeType == XmlNodeType.EndElement && reader.Name == "Settings"))
                   break;
                 if (reader.NodeType == XmlNodeType.Element && !reader.IsEmptyElement && reader.IsStartElement() &&
                     reader.Name == "WPASetting")
