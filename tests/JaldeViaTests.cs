@@ -513,5 +513,35 @@ namespace Tests
                 NamedDevices.Remove(device);
             }
         }
+
+        /// <summary>
+        /// A data source file whose WPA settings give a Size larger than their headstages still loads
+        /// the selected headstage and the W2100 settings that follow them.
+        /// </summary>
+        [Fact]
+        public void WpaSettingsWithATooLargeSizeLeaveTheW2100SettingsAfterThemInPlace()
+        {
+            var saved = new WpaSettings();
+            saved.Settings.Clear();
+            saved.Settings.Add(new WpaSetting { SerialNumber = "P0" });
+            saved.Settings.Add(new WpaSetting { SerialNumber = "P1" });
+            saved.SelectedHeadstageIndex = 1;
+            var w2100Settings = new W2100Settings { MultiHeadstageMode = true };
+            w2100Settings.Settings.Add("hs1", new WpaSetting { SerialNumber = "W-1" });
+            var xml = new System.Text.StringBuilder();
+            using (var writer = System.Xml.XmlWriter.Create(xml, new System.Xml.XmlWriterSettings { Indent = true, OmitXmlDeclaration = true }))
+            {
+                writer.WriteStartElement("DataSource");
+                saved.Write(writer);
+                w2100Settings.Write(writer);
+                writer.WriteEndElement();
+            }
+
+            var loaded = new DataSource();
+            loaded.FromXmlString(xml.ToString().Replace("<Settings Size=\"2\">", "<Settings Size=\"3\">"));
+
+            Assert.Equal((2, 1), (loaded.WpaSettings.Settings.Count, loaded.WpaSettings.SelectedHeadstageIndex));
+            Assert.Equal((true, "W-1"), (loaded.W2100Settings.MultiHeadstageMode, loaded.W2100Settings.Settings["hs1"].SerialNumber));
+        }
     }
 }
