@@ -49,7 +49,7 @@ namespace AlnoTra.DraneDor
             // re-seed every Units wrapper from the new pattern. Those wrappers keep their own copy
             // of each time, and the getters read the wrapper rather than the pattern. CheckLimits
             // runs before the notifications, so the clamped amplitudes are the ones the bindings
-            // read back.
+            // read back. The selected pulse forms are taken from the new pattern as well.
             set
             {
                 if (neuroStimulatorProperty != value)
@@ -63,6 +63,8 @@ namespace AlnoTra.DraneDor
                     this.durationPause2.TimeInNanoSeconds = neuroStimulatorProperty.Pattern[1].DurationPause;
                     this.startDelay1.TimeInNanoSeconds = neuroStimulatorProperty.Pattern[0].StartDelay;
                     this.startDelay2.TimeInNanoSeconds = neuroStimulatorProperty.Pattern[1].StartDelay;
+                    this.selectedPulseForm1 = availablePulseForms.First(item => item.PulseForm == neuroStimulatorProperty.Pattern[0].GetPulseForm());
+                    this.selectedPulseForm2 = availablePulseForms.First(item => item.PulseForm == neuroStimulatorProperty.Pattern[1].GetPulseForm());
                     // May show a message box and lower Pattern amplitudes to the current headstage
                     // range.
                     CheckLimits();
@@ -1062,11 +1064,12 @@ namespace AlnoTra.DraneDor
                 if (ioCurveProperty != value)
                 {
                     ioCurveProperty = value;
+                    // The selected pulse form for the curve is taken from the new object. The
+                    // constructor sets this property before the pulse form list exists.
+                    selectedPulseFormIoCurve = availablePulseForms?.First(item => item.PulseForm == ioCurveProperty.PulseForm);
 
                     // update all the dependent properties
                     OnChanged("SelectedPulseFormItemIoCurve");
-                    // The view model keeps its own selected pulse form for the curve, so replacing
-                    // the property does not push that form into the new object.
                     OnChanged("IoCurveMinPulseAmplitude");
                     OnChanged("IoCurveMaxPulseAmplitude");
                     OnChanged("IoCurvePulseAmplitudes");
