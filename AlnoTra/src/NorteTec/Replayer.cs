@@ -799,7 +799,7 @@ namespace AlnoTra.NorteTec
         /// <inheritdoc />
         public bool IsConnected()
         {
-            return _dispatcher.IsFileOpen;
+            return _dispatcher?.IsFileOpen == true;
         }
 
         /// <inheritdoc />
