@@ -313,6 +313,34 @@ namespace Tests
         }
 
         /// <summary>
+        /// The output selection of new settings on an MEA2100-256 offers each bit the instruments of
+        /// the first stimulation layout, with "None" selected.
+        /// </summary>
+        [Fact]
+        public void DigitalOutSelectionOfNewMea2100x256SettingsOffersTheFirstLayout()
+        {
+            var device = new NamedDevice(VendorId, 0xC545, "0004-A") { DeviceName = "MEA2100-256", BcdDevice = 0x0300 };
+            NamedDevices.Add(device);
+            DeviceID deviceID;
+            try
+            {
+                deviceID = ListedDevice();
+            }
+            finally
+            {
+                NamedDevices.Remove(device);
+            }
+
+            var settings = new DataAcquisitionSettings();
+            settings.DigitalOutSettings.InitInfos(deviceID);
+            DigitalOutSelectViewModel select = new DigitalOutViewModel(settings.DigitalOutSettings, deviceID, false).DigitalOutSelectViewModel;
+            select.CreateVMs(0);
+
+            Assert.Equal("None", select.BitInfoVMs[0].SelectedDigitalOutInstrument.Item2);
+            Assert.Contains("Digital Out Generator", select.BitInfoVMs[0].AvailableDigitalOutInstruments.Select(i => i.Item2));
+        }
+
+        /// <summary>
         /// The generator's grid of a bit edits that bit's stimulus: its rows are the stimulus's pulse
         /// lines and its tag the stimulus's index, under which the grid keeps repeat groups and the
         /// preview draws; the edit enables the download.

@@ -455,7 +455,7 @@ namespace AlnoTra.SysaLio
 			}
 			else
 			{
-				// Devices other than MEA21_256 always get the default layout. That way a later
+				// Devices other than MEA21_256 always get Unknown. That way a later
 				// MEA21_256 session sees a mismatch and resets its infos.
 				DataAcquisitionSettings.DigitalOutSettings.SetStimulationLayoutConfigurationForMea21_256(JaldeVia.DataSource.EnStimulationLayoutConfiguration.Unknown);
 			}

@@ -169,7 +169,7 @@ namespace AlnoTra.SysaLio.DigitalOut
             BitInfos = new List<BitInfo>();
             StimulusInfos = new List<StimulusInfo>();
             DigitalOutGeneratorDisplaySettings = new DigitalOutGeneratorDisplaySettings();
-            StimulationLayoutConfigurationForMea21_256 = EnStimulationLayoutConfiguration.Unknown; // the first layout is default
+            StimulationLayoutConfigurationForMea21_256 = EnStimulationLayoutConfiguration.SingleWell; // the first layout is default
         }
 
         public EnOutputMode OutputMode { get; set; }
@@ -180,7 +180,7 @@ namespace AlnoTra.SysaLio.DigitalOut
 
         /// <summary>
         /// A missing element is ignored when loading, so XML saved without this property still
-        /// loads and keeps the constructor default, Normal.
+        /// loads and keeps the constructor default, SingleWell.
         /// </summary>
         [YAXErrorIfMissed(YAXExceptionTypes.Ignore, DefaultValue = null)]
         public EnStimulationLayoutConfiguration StimulationLayoutConfigurationForMea21_256 { get; set; }
@@ -360,9 +360,8 @@ namespace AlnoTra.SysaLio.DigitalOut
             }
             else if (deviceID.IsMea21_256Device())
             {
-                // Only the three listed layouts set a table. For any other value, including the
-                // Normal default set in the constructor, the empty dictionary from the top of the
-                // method is returned.
+                // Only the three listed layouts set a table. For any other value, such as Unknown,
+                // the empty dictionary from the top of the method is returned.
                 if (stimulationLayoutConfiguration == EnStimulationLayoutConfiguration.SingleWell)
                 {
                     availableInstruments = new SortedDictionary<EnDigitalOutInstrument, string>
