@@ -460,13 +460,11 @@ namespace AlnoTra.SysaLio
                             m_vidiomErrorTimestampsElectrophy[dataChunk.Key] += countTotalSpkSamplePoints;
                         }
 
-                        // The ratio is reported once the total count of the first channel equals
+                        // The ratio is reported once the total count of the first channel reaches
                         // the electrode sample rate, which is one second of samples.
-                        // CalculateRatio then resets the ExtendedAnalog counters. The check uses
-                        // equality, so a total that steps past the rate without matching it
-                        // exactly never triggers until the counters change.
+                        // CalculateRatio then resets the ExtendedAnalog counters.
                         KeyValuePair<int, long> sampleRate = m_vidiomErrorTimestampsExtendedAnalog.First();
-                        if (sampleRate.Value == m_DataSource.Property.SampleRateElectrodes)
+                        if (sampleRate.Value >= m_DataSource.Property.SampleRateElectrodes)
                         {
                             CalculateRatio(m_vidiomWarningTimestampsExtendedAnalog, m_vidiomErrorTimestampsExtendedAnalog, false);
                         }
