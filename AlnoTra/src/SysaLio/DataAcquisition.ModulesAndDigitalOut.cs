@@ -67,17 +67,17 @@ namespace AlnoTra.SysaLio
 					action(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.Stopped, suspendModeEnabled, expectedDuration));
 					break;
 				case JaldeVia.DataSource.EnState.Service:
-					// Service marks the experiment timer as running. Completed uses this to tell
-					// whether a Measuring status was already sent.
-					isExpTimerRunning = true;
 					action(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.ServiceListening, suspendModeEnabled, expectedDuration));
 					action(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.Stopped, suspendModeEnabled, expectedDuration));
 					break;
 				case JaldeVia.DataSource.EnState.Started:
+					// Started marks the experiment timer as running. Completed uses this to tell
+					// whether a Measuring status was already sent.
+					isExpTimerRunning = true;
 					action(new DaqStatusChangedEventArgs(e.TimeStamp, EnDaqStatus.Measuring, suspendModeEnabled, expectedDuration));
 					break;
 				case JaldeVia.DataSource.EnState.Completed:
-					// If Completed arrives without a preceding Service state, Measuring is raised
+					// If Completed arrives without a preceding Started state, Measuring is raised
 					// first, so listeners always see Measuring before DataAvailable.
 					if (!isExpTimerRunning)
 					{
