@@ -298,7 +298,7 @@ namespace AlnoTra.SysaLio
                                     if (!result.IsOK())
                                     {
                                         Trace.TraceWarning("Could not download realtime feedback parameters: " + result.Message);
-                                        MessageBox.Show("Could not download realtime feedback parameters: " + result.Message);
+                                        UIAction.BeginInvoke(() => MessageBox.Show("Could not download realtime feedback parameters: " + result.Message));
                                     }
                                 }
                             }
