@@ -391,7 +391,7 @@ namespace AlnoTra.SysaLio
             try
             {
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-                result = m_DataSource.DataSourceFeedbackFunctions.UploadFeedbackFirmwareIfNecessary(DataAcquisitionSettings.FirmwareFilePath);
+                result = m_DataSource.DataSourceFeedbackFunctions.UploadFeedbackFirmwareIfNecessary(firmwarePath);
             }
             finally
             {
