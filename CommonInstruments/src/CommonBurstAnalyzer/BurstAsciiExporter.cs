@@ -415,8 +415,7 @@ namespace CommonInstruments.CommonBurstAnalyzer
                 export.Append(channel.Name);
 
                 int id;
-                // Channels with no timestamp-id mapping get their name but no newline, so the next
-                // channel's name continues on the same line. Only mapped channels end their row.
+                // Channels with no timestamp-id mapping get a row with their name only.
                 if (timeStampIdToHwId.TryGetKey(channel.HardwareID, out id))
                     {
                     // Assumes every mapped id has a detector; a missing key throws
@@ -443,9 +442,9 @@ namespace CommonInstruments.CommonBurstAnalyzer
                     // Same scaling as the burst duration: the detector value is divided by
                     // MillisecondsPerSecond and printed with two decimals.
                     AppendEntryToLine(config.MeanInterBurstInterval, (meanInterBurstInterval / Constants.MillisecondsPerSecond).ToString("F2"), export, ref firstEntry);
-
-                    export.Append(Environment.NewLine);
                     }
+
+                export.Append(Environment.NewLine);
                 }
             }
 
