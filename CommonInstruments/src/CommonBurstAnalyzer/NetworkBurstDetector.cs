@@ -248,15 +248,15 @@ namespace CommonInstruments.CommonBurstAnalyzer
 
             //this removes all old timestamps from cache
             var duration = 2 * Math.Max(this.MaxSpikeBurstDecisionDelay, packetDuration); //must be 2 times bigger as later used in BSCH
-            // The cache is trimmed only when the window grows beyond every earlier window; at a
-            // steady duration this block runs once.
+            // The cache keeps the widest window seen so far and is trimmed to it at every call.
             if (duration > this.currentCacheDuration)
             {
-                // Clamped at zero so early timestamps do not yield a negative cut-off.
-                var removeTill = Math.Max(0, timeStamp - duration);
-                this.spikeCountHelper.RemoveTimestampsFromCache(removeTill);
                 this.currentCacheDuration = duration;
             }
+
+            // Clamped at zero so early timestamps do not yield a negative cut-off.
+            var removeTill = Math.Max(0, timeStamp - this.currentCacheDuration);
+            this.spikeCountHelper.RemoveTimestampsFromCache(removeTill);
         }
 
         public void AddTimeStamps(int channelID, TimeStamp[] timeStamps)
