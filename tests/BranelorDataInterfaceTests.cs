@@ -85,6 +85,7 @@ namespace Tests
             Assert.Equal(new long[] { 6000000, 18000000 }, presses.Select(e => e.TimeStamp));
             Assert.Equal(new long[] { 1000000, 500000 }, presses.Select(e => e.Duration));
             Assert.True(presses.Last().Last);
+            Assert.Equal(new long[] { 6000000 }, reader.GetDataEvents(0, lever, 0, 0, 10000000, 62000000, false).Select(e => e.TimeStamp));
             Assert.Equal(1000000, Assert.Single(reader.GetEvents<int>(0, StartTrigger, 0)).TimeStamp);
             reader.FileClose();
         }

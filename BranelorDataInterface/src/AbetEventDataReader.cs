@@ -37,6 +37,15 @@ namespace Branelor.DataInterface
 
         public List<DataEvent<int>> GetDataEvents(int recording, Guid stream, int eventID, long from, long to, long dispatchTo, bool stopAtDispatchTo)
         {
+            if (mapEventIdToChannelId.ContainsKey(stream))
+            {
+                // Abet streams select their stored events as the wrapped reader selects events.
+                long actualTo = stopAtDispatchTo ? Math.Min(to, dispatchTo) : to;
+                var events = GetEvents<int>(recording, stream, eventID).Where(e => e.TimeStamp >= from && e.TimeStamp < actualTo).ToList();
+                if (stopAtDispatchTo && events.Count > 0 && dispatchTo <= to)
+                    events.Last().SetLast();
+                return events;
+            }
             return rawDataReader.GetDataEvents(recording, stream, eventID, from, to, dispatchTo, stopAtDispatchTo);
         }
 
