@@ -149,6 +149,32 @@ namespace Tests
             var burst = Assert.Single(found);
             Assert.Equal((1000000L, 70000L, 8), (burst.Timestamp, burst.Duration, burst.SpikeCount));
             Assert.Equal(8 / 0.07 / 3, burst.SpikeFrequency, 6);
+
+            // Spikes older than twice the decision delay (300 ms) have left the spike cache.
+            var helper = typeof(NetworkBurstDetector).GetField("spikeCountHelper", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(network);
+            Assert.DoesNotContain(250000L, (List<long>)helper.GetType().GetField("spikeCache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(helper));
+        }
+
+        [Fact]
+        public void AggregatedBurstExportGivesAChannelWithoutSpikeTimestampsARowOfItsOwn()
+        {
+            // Electrodes 1 to 3 selected; the spike stream holds timestamps of 1 and 3 only.
+            var hardwareIDs = new List<int> { 0, 1, 2 };
+            var map = new ChannelStateMap();
+            map.GenerateMapFromHwIDs(hardwareIDs, hardwareIDs);
+            var electrodes = ElectrodeHelper.GetSelectedMeaElectrodesForArray(map, MeaLayout.GetStandardValidLinearLayout(hardwareIDs, "Linear", "Linear", 3), 0);
+            var ids = new BiDirectionalDictionary<int, long>();
+            ids.Add(10, 0);
+            ids.Add(12, 2);
+            var detectors = new Dictionary<int, BurstDetector> { { 10, new BurstDetector(10) }, { 12, new BurstDetector(12) } };
+            var export = new System.Text.StringBuilder();
+            typeof(BurstDetector).Assembly.GetType("CommonInstruments.CommonBurstAnalyzer.BurstAsciiExporter", true).GetMethod("ExportBursts")
+                .Invoke(null, new object[] { electrodes, export, new BranelorDisplayControls.BurstAnalyzerDisplay.AggregatedBurstExportConfig(), ids, detectors });
+
+            var lines = export.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+            var rows = lines.Skip(lines.Length - 4).Take(3).ToList();
+            Assert.Equal(new[] { "1", "2", "3" }, rows.Select(r => r.Split('\t')[0]));
+            Assert.Equal(new[] { 8, 1, 8 }, rows.Select(r => r.Split('\t').Length));
         }
 
         [Fact]
