@@ -515,6 +515,31 @@ namespace Tests
         }
 
         /// <summary>
+        /// The data source's properties written without indentation, so no whitespace lies between
+        /// the elements of its physical unit values, read back.
+        /// </summary>
+        [Fact]
+        public void PropertiesWrittenWithoutIndentationReadBack()
+        {
+            var saved = new PropertyDataSource();
+            saved.SetResolutionPerDigitElectrodeGroup(59600, 12, AnalogUnitEnumNet.Volt);
+            saved.SetResolutionPerDigitAnalogGroup(27418136, 15, AnalogUnitEnumNet.Volt);
+            saved.SetRangesElectrodeGroup(-2000000, 6, 2000000, 6, AnalogUnitEnumNet.Volt);
+            saved.SetRangesAnalogGroup(-4000000, 6, 4000000, 6, AnalogUnitEnumNet.Volt);
+            var xml = new System.Text.StringBuilder();
+            using (var writer = System.Xml.XmlWriter.Create(xml, new System.Xml.XmlWriterSettings { OmitXmlDeclaration = true }))
+            {
+                saved.Write(writer);
+            }
+
+            var loaded = new PropertyDataSource();
+            loaded.FromXmlString(xml.ToString());
+
+            Assert.Equal((59600, 27418), (loaded.ResolutionPerDigitInPicoVoltElectrodeGroup, loaded.ResolutionPerDigitInPicoVoltAnalogGroup));
+            Assert.Equal(("-2000.0 mV to +2000.0 mV", -4000000m), (loaded.VoltageRangesDisplayStringElectrodeGroup, loaded.VoltageRangeMinInMicroVoltAnalogGroup));
+        }
+
+        /// <summary>
         /// A data source file whose WPA settings give a Size larger than their headstages still loads
         /// the selected headstage and the W2100 settings that follow them.
         /// </summary>

@@ -120,9 +120,9 @@ namespace JaldeVia
             while (true)
             {
                 Label = reader.ReadElementContentAsString("Label", string.Empty);
-                reader.Read();
+                reader.MoveToContent();
                 RawValue = reader.ReadElementContentAsInt("RawValue", string.Empty);
-                reader.Read();
+                reader.MoveToContent();
                 Exponent = reader.ReadElementContentAsInt("Exponent", string.Empty);
                 reader.ReadEndElement();
                 break;
