@@ -50,6 +50,23 @@ namespace Tests
         }
 
         [Fact]
+        public void OutputModeOfLoadedSettingsIsTheHighlightedButton()
+        {
+            var tool = new StimulationTool(new ConfigStimulationTool());
+            tool.SetStimulator(1, 20, 2000000, 571);
+            var loaded = new SettingsStimulationTool();
+            loaded.CopySettingsFrom(tool.Settings);
+            var voltage = (System.Windows.Forms.RadioButton)tool.SettingsView.Controls.Find("radioButtonVoltage", true)[0];
+
+            foreach (var mode in new[] { enOutputMode.Current, enOutputMode.Voltage })
+            {
+                loaded.Stimulators[1].OutputMode = mode;
+                tool.Settings.CopySettingsFrom(loaded);
+                Assert.Equal(mode == enOutputMode.Voltage, voltage.BackColor == System.Drawing.Color.LightGreen);
+            }
+        }
+
+        [Fact]
         public void GainAndOffsetAreAddedToEverySampleAndTheResultIsClampedToTheRange()
         {
             var stimulator = Stimulator(range: 1200);

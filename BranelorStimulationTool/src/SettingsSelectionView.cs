@@ -239,8 +239,8 @@ namespace Branelor.StimulationTool
                     radioButtonVoltage.Checked = false;
                     break;
                 case enOutputMode.Voltage:
-                    radioButtonCurrent.Checked = false;
                     radioButtonVoltage.Checked = true;
+                    radioButtonCurrent.Checked = false;
                     break;
                 default:
                     break;
