@@ -49,6 +49,20 @@ namespace Tests
         }
 
         [Fact]
+        public void HandlerSavedAsXmlLoadsBackWithItsRangeAndRangeUnit()
+        {
+            var handler = new PhysicalUnitInfoHandler { Unit = "V", Exponent = -12, SampleRate = 20000, RangeMinimum = -5, RangeMaximum = 5, RangeUnit = "mV" };
+            var text = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(text))
+                handler.Write(writer);
+
+            var loaded = new PhysicalUnitInfoHandler();
+            loaded.Read(Reader(text.ToString()));
+
+            Assert.Equal((20000m, -5m, 5m, "mV"), (loaded.SampleRate, loaded.RangeMinimum, loaded.RangeMaximum, loaded.RangeUnit));
+        }
+
+        [Fact]
         public void ScuSettingsSavedAsXmlLoadBackWithTheirHeadstages()
         {
             var settings = new Me2100ScuSettings("ME2100") { IsMe2100MultiInstanceMode = true, SuspendModeEnabled = true, SuspendModeAcqDuration = 60 };

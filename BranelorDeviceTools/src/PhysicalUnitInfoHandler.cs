@@ -144,7 +144,7 @@ namespace Branelor.DeviceTools
             writer.WriteStartElement("PhysicalUnitInfoHandler");
             // Version must rise whenever elements are added, because Read decides from it which
             // elements to expect.
-            writer.WriteAttributeString("Version", "3");
+            writer.WriteAttributeString("Version", "4");
             this.ConversionFactors.Write(writer);
             // Decimal values are written in XML format, matching how Read parses them.
             writer.WriteElementString("SampleRate", XmlConvert.ToString(this.SampleRate));
@@ -160,8 +160,10 @@ namespace Branelor.DeviceTools
 
             /* v3 additions */
             writer.WriteElementString("RangeMaximum", XmlConvert.ToString(this.RangeMaximum));
-            // RangeUnit is neither written nor read, so it is lost on a round trip.
             writer.WriteElementString("RangeMinimum", XmlConvert.ToString(this.RangeMinimum));
+
+            /* v4 additions */
+            writer.WriteElementString("RangeUnit", this.RangeUnit);
             
             writer.WriteEndElement();
         }
@@ -204,6 +206,11 @@ namespace Branelor.DeviceTools
             {
                 this.RangeMaximum = reader.ReadElementContentAsDecimal("RangeMaximum", string.Empty);
                 this.RangeMinimum = reader.ReadElementContentAsDecimal("RangeMinimum", string.Empty);
+            }
+
+            if (version > 3)
+            {
+                this.RangeUnit = reader.ReadElementContentAsString("RangeUnit", string.Empty);
             }
             
             reader.ReadEndElement();
