@@ -177,6 +177,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ArrayWithoutOwnLayoutShowsEightChannelsPerRow()
+        {
+            var multiLinear = new MultiLinearLayoutInfo();
+            multiLinear.Add("HS-1", Enumerable.Range(0, 12).Select(id => new MultiLinearLayoutInfo.MultiLinearChannel(id, 0, "A_" + id, MeaElectrode.EnElectrodeType.Recording)).ToList());
+            var layout = new MeaLayout { MultiWellInfo = MultiWellInfo.GetInfoFromMultiLinear(multiLinear, "W") };
+
+            ElectrodeArrayInfo single = MultiWellInfo.GetDummyInfo(32, 0, "MEA").MultiwellArrayInfo.ElectrodeArrayInfos[0];
+
+            Assert.Equal((8, 2), (layout.DisplayGridColumns(0), layout.DisplayGridRows(0)));
+            Assert.Equal((8, 4), (single.DisplayGridColumns, single.DisplayGridRows));
+        }
+
+        [Fact]
         public void DataSourceOffersLinearLayoutsFileLayoutsAndOnlyTheCustomLayoutsOfItsDevice()
         {
             WriteTwoWellLayout();

@@ -55,7 +55,7 @@ namespace Branelor.MeaConfigurations
             arrayInfo.ChannelRoutingNumChannels = numChannels;
             arrayInfo.ChannelRoutingOffset = 0;
             arrayInfo.ElectrodeArrayInfos = new List<ElectrodeArrayInfo>();
-            var singleArrayInfo = new ElectrodeArrayInfo(0, "A", string.Empty, "", 0, 0, numRows, numCols, false, 0);
+            var singleArrayInfo = new ElectrodeArrayInfo(0, "A", string.Empty, "", 0, 0, numCols, numRows, false, 0);
             singleArrayInfo.NumberOfGroups = 0;
             arrayInfo.ElectrodeArrayInfos.Add(singleArrayInfo);
             arrayInfo.NamePrefix = namePrefix;
@@ -76,7 +76,7 @@ namespace Branelor.MeaConfigurations
             arrayInfo.ChannelRoutingNumChannels = numChannels;
             arrayInfo.ChannelRoutingOffset = 0;
             arrayInfo.ElectrodeArrayInfos = new List<ElectrodeArrayInfo>();
-            var singleArrayInfo = new ElectrodeArrayInfo(0, "A", string.Empty, "", 0, 0, numRows, numCols, false, 0);
+            var singleArrayInfo = new ElectrodeArrayInfo(0, "A", string.Empty, "", 0, 0, numCols, numRows, false, 0);
             singleArrayInfo.NumberOfGroups = 0;
             arrayInfo.ElectrodeArrayInfos.Add(singleArrayInfo);
             arrayInfo.NamePrefix = namePrefix;
@@ -130,7 +130,7 @@ namespace Branelor.MeaConfigurations
                 var numChannels = multiLinear.GetHardwareIDsForSerialNumber(item.Value).Count;
                 var numRows = ((numChannels - 1) / 8) + 1;
                 var numCols = numChannels >= 8 ? 8 : numChannels;
-                var singleArrayInfo = new ElectrodeArrayInfo(item.Index, item.Value, string.Empty, "", item.Index, 0, numRows, numCols, false, 0);
+                var singleArrayInfo = new ElectrodeArrayInfo(item.Index, item.Value, string.Empty, "", item.Index, 0, numCols, numRows, false, 0);
                 arrayInfo.ElectrodeArrayInfos.Add(singleArrayInfo);
             }
             arrayInfo.NamePrefix = prefix;
