@@ -195,9 +195,10 @@ namespace ExperimenterMain
             string pathToFirmwares = GetFirmwareDirectory();
             this.Loaded += this.OnLoaded;
             this.Closed += this.MainWindow_OnClosed;
-            // This runs next to MainWindow_OnClosing from the XAML, and either handler may set
-            // Cancel; setting it keeps the window open.
+            // Setting Cancel here keeps the window open; MainWindow_OnClosing is added after it, so
+            // it sees the Cancel and shuts nothing down.
             this.Closing += this.PreventClosingIfDataAcquisitionIsRunning;
+            this.Closing += this.MainWindow_OnClosing;
 
             this.dockingManagerHelper = new DockingManagerHelper(this.DockingManagerMain, this.DiagramControlMain);
             this.dockingManagerHelper.InitDockingManager();

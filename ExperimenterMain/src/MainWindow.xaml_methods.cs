@@ -313,8 +313,12 @@ namespace ExperimenterMain
         /// </param>
         private void MainWindow_OnClosing(object sender, CancelEventArgs e)
         {
-            // This handler comes from the XAML and runs even when the other closing handler
-            // cancels, so shutdown can happen while the window stays open.
+            // Runs after PreventClosingIfDataAcquisitionIsRunning; a cancelled close shuts nothing down.
+            if (e.Cancel)
+            {
+                return;
+            }
+
             IMultichannelSuiteInstrument hardwareDataAcquisition = this.instrumentControl?.GetHardwareDataAcquisition();
             if (hardwareDataAcquisition != null)
             {
