@@ -280,11 +280,12 @@ namespace Tests
         }
 
         /// <summary>
-        /// The MEA2100 as the data acquisition plug-in lists it, unplugged again afterwards.
+        /// The MEA2100 (or the given device) as the data acquisition plug-in lists it, unplugged
+        /// again afterwards.
         /// </summary>
-        private static DeviceID ListedMea2100()
+        private static DeviceID ListedMea2100(NamedDevice device = null)
         {
-            NamedDevice device = Mea2100();
+            device = device ?? Mea2100();
             NamedDevices.Add(device);
             try
             {
@@ -319,17 +320,7 @@ namespace Tests
         [Fact]
         public void DigitalOutSelectionOfNewMea2100x256SettingsOffersTheFirstLayout()
         {
-            var device = new NamedDevice(VendorId, 0xC545, "0004-A") { DeviceName = "MEA2100-256", BcdDevice = 0x0300 };
-            NamedDevices.Add(device);
-            DeviceID deviceID;
-            try
-            {
-                deviceID = ListedDevice();
-            }
-            finally
-            {
-                NamedDevices.Remove(device);
-            }
+            DeviceID deviceID = ListedMea2100(new NamedDevice(VendorId, 0xC545, "0004-A") { DeviceName = "MEA2100-256", BcdDevice = 0x0300 });
 
             var settings = new DataAcquisitionSettings();
             settings.DigitalOutSettings.InitInfos(deviceID);
